@@ -1,0 +1,5 @@
+using CombatHelicopters;
+using UnityEngine;
+public class AudioListenerController : MonoBehaviour
+{
+}

@@ -1,0 +1,240 @@
+using Helicopters;
+using ProtoBuf;
+using UnityEngine;
+
+namespace CombatHelicopters.Common
+{
+  /// <summary>
+  /// Player input for one helicopter. Only the ProtoMember fields travel over the network, so call
+  /// CodeControls before sending and DecodeControls after receiving.
+  /// </summary>
+  [ProtoContract]
+  [System.Serializable]
+  public class HeliControl : SmallData
+  {
+    public bool up = false;
+    public bool down = false;
+    public bool left = false;
+    public bool right = false;
+    public bool forward = false;
+    public bool backward = false;
+    public float simpleMove = 0.0f;
+    public float simpleStrafe = 0.0f;
+    public float simpleClimb = 0.0f;
+    public bool advanced = false;
+    public bool processed = false;
+    public float cyclicForward = 0.0f;
+    public float cyclicLateral = 0.0f;
+    public float collective = 0.0f;
+    public float torque = 0.0f;
+    public float feedbackCurrentTangage = 0.0f;
+    public float feedbackStrafeTilt = 0.0f;
+    public float feedbackCurrentDirection = 0.0f;
+    public float desiredX = 0.0f;
+    public float desiredY = 0.0f;
+    [ProtoMember(1)]
+    public byte[] shots = (byte[]) null;
+    public float specialX = 0.0f;
+    public float specialY = 0.0f;
+    [ProtoMember(2)]
+    public byte simpleControl = 0;
+    [ProtoMember(3)]
+    public float[] courseControl = (float[]) null;
+    [ProtoMember(4)]
+    public float[] additionnalControl;
+    [ProtoMember(5)]
+    public byte[] simpleByte;
+    [ProtoMember(6)]
+    public byte[] advancedByte;
+    public float actualX = 0.0f;
+    public float actualY = 0.0f;
+    /// <summary>
+    /// Flag bits of simpleControl. Bit 1 is never set. CodeControls and DecodeControls use the same
+    /// values as literals, so any change must be made in all three places.
+    /// </summary>
+    private const byte UpMask = 2;
+    private const byte DownMask = 4;
+    private const byte LeftMask = 8;
+    private const byte RightMask = 16;
+    private const byte ForwardMask = 32;
+    private const byte BackwardMask = 64;
+
+    public bool SimpleForward => this.forward || (double) this.simpleMove > 0.0;
+
+    public bool SimpleBackward => this.backward || (double) this.simpleMove < 0.0;
+
+    public void Clear()
+    {
+      this.ClearMovementAndShots();
+      this.desiredX = 0.0f;
+      this.desiredY = 0.0f;
+      this.specialX = 0.0f;
+      this.specialY = 0.0f;
+    }
+
+    public void ClearMovementAndShots()
+    {
+      this.up = false;
+      this.down = false;
+      this.left = false;
+      this.right = false;
+      this.forward = false;
+      this.backward = false;
+      this.simpleMove = 0.0f;
+      this.simpleStrafe = 0.0f;
+      this.simpleClimb = 0.0f;
+      this.cyclicForward = 0.0f;
+      this.cyclicLateral = 0.0f;
+      this.torque = 0.0f;
+      this.collective = 0.0f;
+      this.shots = (byte[]) null;
+    }
+
+    /// <summary>
+    /// Packs input into the ProtoMember fields. Advanced mode fills advancedByte and a 4-entry
+    /// courseControl. Simple mode fills simpleControl, simpleByte and a 2-entry courseControl.
+    /// </summary>
+    public void CodeControls()
+    {
+      this.simpleControl = (byte) 0;
+      if (this.advanced)
+      {
+        this.advancedByte = new byte[4]
+        {
+          this.PackFloat(this.cyclicForward),
+          this.PackFloat(this.cyclicLateral),
+          this.PackFloat(this.collective),
+          this.PackFloat(this.torque)
+        };
+        this.courseControl = new float[4]
+        {
+          this.desiredX,
+          this.desiredY,
+          this.feedbackCurrentTangage,
+          this.feedbackCurrentDirection
+        };
+      }
+      else
+      {
+        if (this.up)
+          this.simpleControl |= (byte) 2;
+        if (this.down)
+          this.simpleControl |= (byte) 4;
+        if (this.left)
+          this.simpleControl |= (byte) 8;
+        if (this.right)
+          this.simpleControl |= (byte) 16;
+        if (this.forward)
+          this.simpleControl |= (byte) 32;
+        if (this.backward)
+          this.simpleControl |= (byte) 64;
+        this.courseControl = new float[2]
+        {
+          this.desiredX,
+          this.desiredY
+        };
+        this.simpleByte = new byte[3]
+        {
+          this.PackFloat(this.simpleMove),
+          this.PackFloat(this.simpleStrafe),
+          this.PackFloat(this.simpleClimb)
+        };
+      }
+      // float.Epsilon threshold: additionnalControl is written only when both specialX and
+      // specialY are non-zero.
+      if ((double) System.Math.Abs(this.specialX) <= 1.4012984643248171E-45 || (double) System.Math.Abs(this.specialY) <= 1.4012984643248171E-45)
+        return;
+      this.additionnalControl = new float[2]
+      {
+        this.specialX,
+        this.specialY
+      };
+    }
+
+    /// <summary>
+    /// Which arrays are present decides the mode. courseControl must always be set. With
+    /// advancedByte it needs 4 entries. Without advancedByte, simpleByte is required.
+    /// </summary>
+    public void DecodeControls()
+    {
+      this.desiredX = this.courseControl[0];
+      this.desiredY = this.courseControl[1];
+      if (this.additionnalControl != null)
+      {
+        this.specialX = this.additionnalControl[0];
+        this.specialY = this.additionnalControl[1];
+      }
+      if (this.advancedByte != null)
+      {
+        this.advanced = true;
+        this.processed = true;
+        this.cyclicForward = this.UnpackByte(this.advancedByte[0]);
+        this.cyclicLateral = this.UnpackByte(this.advancedByte[1]);
+        this.collective = this.UnpackByte(this.advancedByte[2]);
+        this.torque = this.UnpackByte(this.advancedByte[3]);
+        this.feedbackCurrentTangage = this.courseControl[2];
+        this.feedbackCurrentDirection = this.courseControl[3];
+      }
+      else
+      {
+        this.advanced = false;
+        this.up = ((int) this.simpleControl & 2) != 0;
+        this.down = ((int) this.simpleControl & 4) != 0;
+        this.left = ((int) this.simpleControl & 8) != 0;
+        this.right = ((int) this.simpleControl & 16) != 0;
+        this.forward = ((int) this.simpleControl & 32) != 0;
+        this.backward = ((int) this.simpleControl & 64) != 0;
+        this.simpleMove = this.UnpackByte(this.simpleByte[0]);
+        this.simpleStrafe = this.UnpackByte(this.simpleByte[1]);
+        this.simpleClimb = this.UnpackByte(this.simpleByte[2]);
+      }
+    }
+
+    /// <summary>
+    /// Stores a value in hundredths, adding 100 for negatives. For example, 0.5 becomes 50 and -0.5
+    /// becomes 150. Magnitudes are expected within 0..1.
+    /// </summary>
+    private byte PackFloat(float val)
+    {
+      int num = (double) val >= 0.0 ? 0 : 100;
+      return (byte) ((int) (byte) (Mathf.Abs(val) * 100f) + num);
+    }
+
+    /// <summary>
+    /// Inverse of PackFloat. Bytes above 100 are negative, so 150 gives -0.5 and 100 gives +1.0.
+    /// </summary>
+    private float UnpackByte(byte val)
+    {
+      float num1 = val > (byte) 100 ? -1f : 1f;
+      byte num2 = val > (byte) 100 ? (byte) ((uint) val - 100U) : val;
+      return num1 * ((float) num2 / 100f);
+    }
+
+    /// <summary>
+    /// Maps negative angles into 0..360 and keeps hundredths of a degree. For example, -90 becomes
+    /// 270, which becomes 27000.
+    /// </summary>
+    private int PackFloatAngle(float ang)
+    {
+      if ((double) ang < 0.0)
+        ang += 360f;
+      return (int) (ang * 100f);
+    }
+
+    /// <summary>
+    /// Values above 180 degrees come back negative. For example, 27000 becomes 270, which becomes
+    /// -90.
+    /// </summary>
+    private float UnpackFloatAngle(int ang)
+    {
+      float num = (float) ang / 100f;
+      if ((double) num > 180.0)
+        num = -(360f - num);
+      return num;
+    }
+
+    public float DesiredMoveForward => 100f;
+
+    public float DesiredMoveBackward => 100f;
+  }
+}

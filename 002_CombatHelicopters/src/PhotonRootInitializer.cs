@@ -1,0 +1,18 @@
+using Beebyte.Obfuscator;
+using UnityEngine;
+
+[Skip]
+public class PhotonRootInitializer : MonoBehaviour
+{
+	public GameObject photonRootPrefab;
+
+	private void Awake()
+	{
+		// Keeps a single PhotonRoot: a scene that already has one does not spawn another.
+		if (GameObject.Find("PhotonRoot") == null)
+		{
+			GameObject gameObject = Object.Instantiate(photonRootPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+			gameObject.name = "PhotonRoot";
+		}
+	}
+}

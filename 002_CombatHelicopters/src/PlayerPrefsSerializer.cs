@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using Beebyte.Obfuscator;
+using CombatHelicopters.EnhancedSettings;
+using JetBrains.Annotations;
+using UnityEngine;
+
+/// <summary>
+/// Used for serializing and deserializing complex objects to the <see cref="PlayerPrefs" />.
+/// </summary>
+[Skip]
+public static class PlayerPrefsSerializer {
+	static readonly BinaryFormatter Formatter = new BinaryFormatter();
+
+	/// <summary>
+	/// Saved the serializable object to PlayerPrefs.
+	/// </summary>
+	/// <param name="prefKey">PlayerPrefs key associated with the value being saved.</param>
+	/// <param name="serializableObject">The object to save. It must be marked by SerializableAttribute.</param>
+	public static void Save([NotNull] string prefKey, [NotNull] object serializableObject) {
+		if (prefKey == null) throw new ArgumentNullException("prefKey");
+		if (serializableObject == null) throw new ArgumentNullException("serializableObject");
+
+		MemoryStream stream = new MemoryStream();
+		Formatter.Serialize(stream, serializableObject);
+		string value = Convert.ToBase64String(stream.ToArray());
+		SettingsWorker.SetString(prefKey, value);
+	}
+
+	/// <summary>
+	/// If the PlayerPrefs has the serialized object with the specified key, this method will deserialize it and return the deserialized object. Otherwise it will return null.
+	/// </summary>
+	/// <param name="prefKey">PlayerPrefs key associated with the value being loaded.</param>
+	[CanBeNull]
+	public static object Load([NotNull] string prefKey) {
+		if (prefKey == null) throw new ArgumentNullException("prefKey");
+
+		string value = SettingsWorker.GetString(prefKey, string.Empty);
+
+		if (value == string.Empty) return null;
+
+		MemoryStream stream = new MemoryStream(Convert.FromBase64String(value));
+		try {
+			return Formatter.Deserialize(stream);
+		} catch (Exception ex) {
+			Debug.LogException(ex);
+			Debug.LogWarning($"We failed to load data from PlayerPrefs at key={prefKey}. Default value will be returned instead.");
+			return null;
+		}
+
+	}
+}

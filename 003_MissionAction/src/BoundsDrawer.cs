@@ -1,0 +1,7 @@
+using Beebyte.Obfuscator;
+using UnityEngine;
+
+[SkipRename]
+public class BoundsDrawer : MonoBehaviour
+{
+}

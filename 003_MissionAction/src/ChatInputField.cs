@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+/// <summary>
+/// Adds no members. It behaves exactly like InputField.
+/// </summary>
+public class ChatInputField : InputField
+{
+}

@@ -1,0 +1,19 @@
+using Photon;
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour.
+/// </summary>
+public class LoginGUI : MonoBehaviour
+{
+    // Use this for initialization
+    void Start()
+    {
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+}

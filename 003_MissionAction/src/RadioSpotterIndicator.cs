@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// No behaviour of its own beyond WeaponIndicator.
+/// </summary>
+public class RadioSpotterIndicator : WeaponIndicator {
+}

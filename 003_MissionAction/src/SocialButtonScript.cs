@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SocialButtonScript : MonoBehaviour
+{
+    public string buttonLink;
+    public void OpenLinkURL()
+    {
+        Application.OpenURL(buttonLink);
+    }
+}

@@ -1,0 +1,82 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class StartCombatHUD: MonoBehaviour
+{
+    public enum ViewMode
+    {
+        None,
+        Start,
+        WaitingOther
+    }
+
+    [Header("Labels")]
+    public Text labelHead;
+    public Text labelText;
+
+    [Header("Objects")]
+    public GameObject startButton;
+
+    [Header("Localizations")]
+    public string localizationStartHead = string.Empty;
+    public string localizationStartText = string.Empty;
+    public string localizationWaitingOtherHead = string.Empty;
+    public string localizationWaitingOtherText = string.Empty;
+
+    private ViewMode CurrentViewMode;
+
+    public void OnStartCombatPress()
+    {
+        if (IngameHUD.Ref != null)
+        {
+            IngameHUD.Ref.OnStartCombat();
+        }
+    }
+
+    /// <summary>
+    /// Setting the mode that is already current does nothing; None falls through to the error log.
+    /// </summary>
+    public void SetViewMode(ViewMode value)
+    {
+        if (CurrentViewMode != value)
+        {
+            switch (value)
+            {
+                case ViewMode.Start:
+                    SetStartView();
+                    break;
+                case ViewMode.WaitingOther:
+                    SetWaitingOtherView();
+                    break;
+                default:
+                    Debug.LogError("Strange ViewMode!?");
+                    break;
+            }
+        }
+    }
+
+    public void SetStartView()
+    {
+        CurrentViewMode = ViewMode.Start;
+        labelHead.text = Localization.Get(localizationStartHead);
+        labelText.text = Localization.Get(localizationStartText);
+        // The start view hides the start button and the waiting view shows it.
+        SetActiveStartButton(false);
+    }
+
+    public void SetWaitingOtherView()
+    {
+        CurrentViewMode = ViewMode.WaitingOther;
+        labelHead.text = Localization.Get(localizationWaitingOtherHead);
+        labelText.text = Localization.Get(localizationWaitingOtherText);
+        SetActiveStartButton(true);
+    }
+
+    public void SetActiveStartButton(bool value)
+    {
+        if (startButton.activeSelf != value)
+        {
+            startButton.SetActive(value);
+        }
+    }
+}
