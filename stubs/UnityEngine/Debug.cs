@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Debug, Time): the log goes to the console; time is the frame loop's.
+// Stand-in for the Unity engine (Debug): the log goes to the console and to Application.logMessageReceived; nothing is drawn.
 using System;
 
 namespace UnityEngine
@@ -13,6 +13,7 @@ namespace UnityEngine
         {
             var text = message?.ToString() ?? "Null";
             Logged?.Invoke(text, type);
+            Application.RaiseLog(text, type == LogType.Exception ? (message as Exception)?.StackTrace ?? "" : "", type);
             Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
         }
 
@@ -37,18 +38,5 @@ namespace UnityEngine
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void Break() { }
         public static bool isDebugBuild => true;
-    }
-
-    public static class Time
-    {
-        public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; } = 0.02f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; } = 0.02f;
-        public static float realtimeSinceStartup { get; internal set; }
-        public static float timeSinceLevelLoad { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
     }
 }

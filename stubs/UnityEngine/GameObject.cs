@@ -1,24 +1,32 @@
-// Stand-in for the Unity engine (GameObject, Component, Behaviour, MonoBehaviour, ScriptableObject).
+// Stand-in for the Unity engine (GameObject, Component, Behaviour, ScriptableObject): plain bookkeeping of the hierarchy.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
     public sealed class GameObject : Object
     {
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         private bool activeSelf_ = true;
+        internal bool isPrefab;
+        internal Scene scene_;
 
         public GameObject() : this("New Game Object") { }
 
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
+            scene_ = SceneManager.sceneForNewObjects;
             all.Add(this);
-            AddComponent<Transform>();
-            foreach (var t in types) AddComponent(t);
+            var t = new Transform();
+            t.gameObject = this;
+            components.Add(t);
+            foreach (var type in types) AddComponent(type);
         }
 
         public Transform transform => (Transform)components[0];
@@ -26,48 +34,137 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => activeSelf_;
+        public Scene scene => transform.root.gameObject.scene_;
 
-        public bool activeInHierarchy =>
-            activeSelf_ && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (!activeSelf_ || destroyed) return false;
+                var p = transform.parent;
+                return p == null ? !isPrefab : p.gameObject.activeInHierarchy;
+            }
+        }
 
-        public void SetActive(bool value) => activeSelf_ = value;
+        public void SetActive(bool value)
+        {
+            if (activeSelf_ == value) return;
+            bool before = activeInHierarchy;
+            activeSelf_ = value;
+            EngineLoop.ActiveChanged(this, before);
+        }
 
         public Component AddComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
+            if (c is Transform t)
+            {
+                transform.MoveStateTo(t);
+                components[0] = t;
+                return t;
+            }
             components.Add(c);
+            EngineLoop.ComponentAdded(c);
             return c;
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public T GetComponent<T>() => GetComponents<T>().FirstOrDefault();
 
-        public Component GetComponent(Type type) =>
-            components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+
+        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
 
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
-        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
+        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            transform.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            var list = new List<T>();
+            foreach (var go in Hierarchy())
+                if (includeInactive || go.activeInHierarchy) list.AddRange(go.GetComponents<T>());
+            return list.ToArray();
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            for (var t = transform; t != null; t = t.parent)
+            {
+                if (!t.gameObject.activeInHierarchy) continue;
+                var c = t.gameObject.GetComponents<T>();
+                if (c.Length > 0) return c[0];
+            }
+            return default;
+        }
+
+        /// <summary>This object and all below it, parents before children.</summary>
+        internal IEnumerable<GameObject> Hierarchy()
+        {
+            yield return this;
+            foreach (Transform child in transform)
+                foreach (var go in child.gameObject.Hierarchy())
+                    yield return go;
+        }
 
         public bool CompareTag(string t) => tag == t;
 
-        public static GameObject Find(string name) =>
-            all.FirstOrDefault(g => g && g.activeInHierarchy && g.name == name);
-
-        internal override void OnDestroyRequested()
+        public static GameObject Find(string name)
         {
-            base.OnDestroyRequested();
-            foreach (var c in components) c.destroyed = true;
-            foreach (Transform child in transform) child.gameObject.OnDestroyRequested();
-            all.Remove(this);
+            if (name.Contains("/"))
+            {
+                var path = name.TrimStart('/');
+                var first = path.Split('/')[0];
+                foreach (var root in all.Where(g => g.transform.parent == null && g.name == first && g.activeInHierarchy))
+                {
+                    var found = path == first ? root.transform : root.transform.Find(path.Substring(first.Length + 1));
+                    if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
+                }
+                return null;
+            }
+            return all.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+
+        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
+
+        public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options) =>
+            EngineLoop.SendMessage(new[] { this }, methodName, value, options);
+
+        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) =>
+            EngineLoop.SendMessage(Hierarchy().ToArray(), methodName, parameter, options);
+
+        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
+
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        {
+            var chain = new List<GameObject>();
+            for (var t = transform; t != null; t = t.parent) chain.Add(t.gameObject);
+            EngineLoop.SendMessage(chain.ToArray(), methodName, value, options);
+        }
+
+        internal override void DestroyNow() => EngineLoop.DestroyGameObject(this);
     }
 
     public class Component : Object
@@ -81,34 +178,63 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject_.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject_.GetComponent(type);
+        public Component GetComponent(string type) => gameObject_.GetComponent(type);
         public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
+        public Component[] GetComponents(Type type) => gameObject_.GetComponents(type);
         public T GetComponentInChildren<T>() => gameObject_.GetComponentInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            gameObject_.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>(bool includeInactive) => gameObject_.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => gameObject_.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject_.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject_.GetComponentInParent<T>();
         public bool CompareTag(string t) => gameObject_.CompareTag(t);
 
-        internal override void OnDestroyRequested()
-        {
-            base.OnDestroyRequested();
-            gameObject_?.components.Remove(this);
-        }
+        public void SendMessage(string methodName) => gameObject_.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => gameObject_.SendMessage(methodName, value);
+        public void SendMessage(string methodName, SendMessageOptions options) => gameObject_.SendMessage(methodName, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => gameObject_.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName) => gameObject_.BroadcastMessage(methodName);
+        public void BroadcastMessage(string methodName, object parameter) => gameObject_.BroadcastMessage(methodName, parameter);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => gameObject_.BroadcastMessage(methodName, options);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) =>
+            gameObject_.BroadcastMessage(methodName, parameter, options);
+        public void SendMessageUpwards(string methodName) => gameObject_.SendMessageUpwards(methodName);
+        public void SendMessageUpwards(string methodName, object value) => gameObject_.SendMessageUpwards(methodName, value);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => gameObject_.SendMessageUpwards(methodName, options);
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) =>
+            gameObject_.SendMessageUpwards(methodName, value, options);
+
+        internal override void DestroyNow() => EngineLoop.DestroyComponent(this);
     }
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled => enabled && gameObject != null && gameObject.activeInHierarchy;
-    }
+        private bool enabled_ = true;
 
-    public class MonoBehaviour : Behaviour
-    {
-        public static void print(object message) => Debug.Log(message);
+        /// <summary>Setting it on a MonoBehaviour of an active object calls OnEnable or OnDisable.</summary>
+        public bool enabled
+        {
+            get => enabled_;
+            set
+            {
+                if (enabled_ == value) return;
+                enabled_ = value;
+                if (this is MonoBehaviour mb) EngineLoop.EnabledChanged(mb);
+            }
+        }
+
+        public bool isActiveAndEnabled => enabled_ && gameObject != null && gameObject.activeInHierarchy;
     }
 
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            EngineLoop.Call(so, "Awake");
+            EngineLoop.Call(so, "OnEnable");
+            return so;
+        }
     }
 }

@@ -1,18 +1,21 @@
 // Stand-in for the Unity engine (UnityEngine.Object): plain bookkeeping, nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public class Object
     {
+        private static int nextId;
+        private int id = ++nextId;
         internal bool destroyed;
 
         public string name { get; set; }
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+        public int GetInstanceID() => id;
 
         public override string ToString() => name + " (" + GetType().Name + ")";
 
@@ -30,37 +33,82 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !this;
 
-        public override int GetHashCode() => GetInstanceID();
+        public override int GetHashCode() => id;
 
+        /// <summary>Destroys the object at the end of the frame (or once <paramref name="t"/> seconds have passed).</summary>
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
         public static void Destroy(Object obj, float t)
         {
-            if (ReferenceEquals(obj, null)) return;
-            obj.OnDestroyRequested();
+            if (obj) EngineLoop.QueueDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
-
-        internal virtual void OnDestroyRequested() => destroyed = true;
-
-        public static void DontDestroyOnLoad(Object target) { }
-
-        public static T FindObjectOfType<T>() where T : Object
+        public static void DestroyImmediate(Object obj)
         {
-            foreach (var o in FindObjectsOfType<T>()) return o;
-            return null;
+            if (obj) obj.DestroyNow();
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
+
+        internal virtual void DestroyNow() => destroyed = true;
+
+        public static void DontDestroyOnLoad(Object target)
         {
-            var list = new List<T>();
+            var go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go) go.transform.root.gameObject.scene_ = SceneManagement.SceneManager.dontDestroyOnLoadScene;
+        }
+
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
+
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+            Instantiate(original, position, rotation, null);
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            var clone = Instantiate(original, parent, false);
+            var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
+            t?.SetPositionAndRotation(position, rotation);
+            return clone;
+        }
+
+        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
+        {
+            if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
+            var go = original as GameObject ?? (original as Component)?.gameObject;
+            if (go == null)
+            {
+                var copy = (Object)original.MemberwiseClone();
+                copy.id = ++nextId;
+                copy.name = original.name + "(Clone)";
+                return (T)copy;
+            }
+            var map = new Dictionary<Object, Object>();
+            var root = Cloning.CloneHierarchy(go, map);
+            root.name = go.name + "(Clone)";
+            if (parent == null || instantiateInWorldSpace)
+                root.transform.SetPositionAndRotation(go.transform.position, go.transform.rotation);
+            root.transform.SetParent(parent, instantiateInWorldSpace);
+            EngineLoop.Activate(root);
+            return (T)map[original];
+        }
+
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+
+        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
+
+        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var list = new List<Object>();
             foreach (var go in GameObject.all)
             {
                 if (!go || !go.activeInHierarchy) continue;
-                if (go is T t) list.Add(t);
+                if (type.IsInstanceOfType(go)) list.Add(go);
                 foreach (var c in go.components)
-                    if (c is T tc && !c.destroyed) list.Add(tc);
+                    if (type.IsInstanceOfType(c) && !c.destroyed) list.Add(c);
             }
             return list.ToArray();
         }

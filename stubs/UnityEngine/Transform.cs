@@ -1,17 +1,20 @@
-// Stand-in for the Unity engine (Transform): the hierarchy and positions are kept for real.
+// Stand-in for the Unity engine (Transform, Space): the hierarchy and positions are kept for real.
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum Space { World, Self }
+
     public class Transform : Component, IEnumerable
     {
-        private readonly List<Transform> children = new List<Transform>();
+        private List<Transform> children = new List<Transform>();
         private Transform parent_;
 
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
+        public bool hasChanged { get; set; }
 
         public Transform parent
         {
@@ -23,8 +26,14 @@ namespace UnityEngine
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
+            if (p == parent_) return;
+            for (var t = p; t != null; t = t.parent_)
+                if (t == this) return;
             var pos = position;
             var rot = rotation;
+            var scale = lossyScale;
+            bool before = gameObject.activeInHierarchy;
+            if (p == null) gameObject.scene_ = gameObject.scene;
             parent_?.children.Remove(this);
             parent_ = p;
             p?.children.Add(this);
@@ -32,7 +41,33 @@ namespace UnityEngine
             {
                 position = pos;
                 rotation = rot;
+                var ps = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
+            EngineLoop.ActiveChanged(gameObject, before);
+        }
+
+        /// <summary>Takes a destroyed object out of its parent's children, with no message.</summary>
+        internal void Detach()
+        {
+            parent_?.children.Remove(this);
+            parent_ = null;
+        }
+
+        private static float Div(float a, float b) => b == 0 ? 0 : a / b;
+
+        /// <summary>Hands the hierarchy over to a transform of another kind (as when a RectTransform is added).</summary>
+        internal void MoveStateTo(Transform t)
+        {
+            t.localPosition = localPosition;
+            t.localRotation = localRotation;
+            t.localScale = localScale;
+            t.parent_ = parent_;
+            t.children = children;
+            if (parent_ != null) parent_.children[parent_.children.IndexOf(this)] = t;
+            foreach (var c in children) c.parent_ = t;
+            children = new List<Transform>();
+            parent_ = null;
         }
 
         public Vector3 position
@@ -50,26 +85,101 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 lossyScale => parent_ == null ? localScale : Vector3.Scale(parent_.lossyScale, localScale);
         public int childCount => children.Count;
         public Transform root => parent_ == null ? this : parent_.root;
 
-        public Transform GetChild(int index) => children[index];
-
-        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
-
-        public Vector3 InverseTransformPoint(Vector3 p)
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
-            var local = Quaternion.Inverse(rotation) * (p - position);
-            var s = lossyScale;
-            return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
+            this.position = position;
+            this.rotation = rotation;
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Transform GetChild(int index) => children[index];
 
+        public int GetSiblingIndex() => parent_ == null ? 0 : parent_.children.IndexOf(this);
+
+        public void SetSiblingIndex(int index)
+        {
+            if (parent_ == null) return;
+            var list = parent_.children;
+            list.Remove(this);
+            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
+        }
+
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public void DetachChildren()
+        {
+            foreach (var c in children.ToArray()) c.SetParent(null);
+        }
+
+        public bool IsChildOf(Transform p)
+        {
+            for (var t = this; t != null; t = t.parent_)
+                if (t == p) return true;
+            return false;
+        }
+
+        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+        public Vector3 InverseTransformPoint(Vector3 p) => Unscale(Quaternion.Inverse(rotation) * (p - position));
+        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
+        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
+        public Vector3 InverseTransformVector(Vector3 v) => Unscale(Quaternion.Inverse(rotation) * v);
+
+        private Vector3 Unscale(Vector3 v)
+        {
+            var s = lossyScale;
+            return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
+        }
+
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+
+        public void Translate(Vector3 translation, Space relativeTo) =>
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
+        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
+
+        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+        public void Rotate(Vector3 eulers, Space relativeTo) => Apply(Quaternion.Euler(eulers), relativeTo);
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
+        public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
+        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
+        public void Rotate(Vector3 axis, float angle, Space relativeTo) => Apply(Quaternion.AngleAxis(angle, axis), relativeTo);
+
+        private void Apply(Quaternion q, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) localRotation = localRotation * q;
+            else rotation = q * rotation;
+        }
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            var dir = worldPosition - position;
+            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
+        }
+
+        /// <summary>Finds a child by name, or by a path of names split by '/'; inactive children count too.</summary>
         public Transform Find(string path)
         {
             var t = this;
@@ -84,43 +194,8 @@ namespace UnityEngine
             return t;
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            if (!gameObject.activeInHierarchy) return default;
-            var own = gameObject.GetComponent<T>();
-            if (own != null && !own.Equals(null)) return own;
-            foreach (var c in children)
-            {
-                var found = c.GetComponentInChildren<T>();
-                if (found != null && !found.Equals(null)) return found;
-            }
-            return default;
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            Collect(list, includeInactive);
-            return list.ToArray();
-        }
-
-        private void Collect<T>(List<T> list, bool includeInactive)
-        {
-            if (!includeInactive && !gameObject.activeInHierarchy) return;
-            list.AddRange(gameObject.GetComponents<T>());
-            foreach (var c in children) c.Collect(list, includeInactive);
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var t = this; t != null; t = t.parent_)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null && !c.Equals(null)) return c;
-            }
-            return default;
-        }
-
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+
+        internal override void DestroyNow() => Debug.LogError("Destroying the Transform component is not permitted.");
     }
 }

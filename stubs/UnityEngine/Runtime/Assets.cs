@@ -1,0 +1,86 @@
+// Stand-in for the Unity engine (TextAsset, AssetBundle, Resources): an asset bundle is a folder; a text asset is a file in it; there are no other assets.
+using System;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        private readonly byte[] bytes_;
+
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { bytes_ = System.Text.Encoding.UTF8.GetBytes(text); }
+        internal TextAsset(string name, byte[] bytes) { this.name = name; bytes_ = bytes; }
+
+        public string text => System.Text.Encoding.UTF8.GetString(bytes_);
+        public byte[] bytes => bytes_;
+        public override string ToString() => text;
+    }
+
+    /// <summary>A bundle is the folder at the path given (by the game, under Application.streamingAssetsPath).</summary>
+    public sealed class AssetBundle : Object
+    {
+        private readonly string folder;
+
+        private AssetBundle(string folder)
+        {
+            this.folder = folder;
+            name = Path.GetFileName(folder);
+        }
+
+        public bool isStreamedSceneAssetBundle => false;
+
+        public static AssetBundle LoadFromFile(string path) => Directory.Exists(path) ? new AssetBundle(path) : null;
+
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+        {
+            var request = new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) };
+            request.Complete();
+            return request;
+        }
+
+        /// <summary>A TextAsset read from the file of that name (with or without its extension) in the folder; null for any other asset.</summary>
+        public Object LoadAsset(string name, Type type)
+        {
+            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
+            var file = Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).FirstOrDefault(f =>
+                string.Equals(Path.GetFileName(f), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase)
+                || string.Equals(Path.GetFileNameWithoutExtension(f), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase));
+            return file == null ? null : new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
+        }
+
+        public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
+
+        public AssetBundleRequest LoadAssetAsync(string name, Type type)
+        {
+            var request = new AssetBundleRequest { asset = LoadAsset(name, type) };
+            request.Complete();
+            return request;
+        }
+
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => LoadAssetAsync(name, typeof(T));
+
+        public void Unload(bool unloadAllLoadedObjects) => destroyed = true;
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        public AssetBundle assetBundle { get; internal set; }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    public static class Resources
+    {
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var op = new AsyncOperation();
+            op.Complete();
+            return op;
+        }
+    }
+}
