@@ -194,6 +194,8 @@ namespace UnityEngine
             return t;
         }
 
+        public Transform FindChild(string path) => Find(path);
+
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         internal override void DestroyNow() => Debug.LogError("Destroying the Transform component is not permitted.");

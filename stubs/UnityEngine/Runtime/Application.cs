@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Application, RuntimePlatform, Screen, Resolution, Cursor, SystemInfo): plain values, settable folders; nothing is opened or shown.
+// Stand-in for the Unity engine (Application, RuntimePlatform, ScreenCapture, Screen, Resolution, Cursor, SystemInfo): plain values, settable folders; nothing is opened or shown.
 using System;
 using System.IO;
 using UnityEngine.SceneManagement;
@@ -62,6 +62,11 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { }
 
+        public static void CaptureScreenshot(string filename) { }
+    }
+
+    public static class ScreenCapture
+    {
         public static void CaptureScreenshot(string filename) { }
     }
 
