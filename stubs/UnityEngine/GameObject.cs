@@ -56,13 +56,18 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            if (type.IsInstanceOfType(transform)) return transform;
+            for (var t = type; !Cloning.active && t != null; t = t.BaseType)
+                foreach (var a in t.GetCustomAttributesData().Where(a => a.AttributeType == typeof(RequireComponent)))
+                    foreach (var arg in a.ConstructorArguments)
+                        if (arg.Value is Type required && !required.IsAbstract && GetComponent(required) == null) AddComponent(required);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
-            if (c is Transform t)
+            if (c is Transform tr)
             {
-                transform.MoveStateTo(t);
-                components[0] = t;
-                return t;
+                transform.MoveStateTo(tr);
+                components[0] = tr;
+                return tr;
             }
             components.Add(c);
             EngineLoop.ComponentAdded(c);
@@ -174,7 +179,8 @@ namespace UnityEngine
         public GameObject gameObject { get => gameObject_; internal set => gameObject_ = value; }
         public Transform transform => gameObject_.transform;
         public string tag { get => gameObject_.tag; set => gameObject_.tag = value; }
-        public new string name { get => gameObject_.name; set => gameObject_.name = value; }
+        internal override string GetName() => gameObject_?.name;
+        internal override void SetName(string value) => gameObject_.name = value;
 
         public T GetComponent<T>() => gameObject_.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject_.GetComponent(type);

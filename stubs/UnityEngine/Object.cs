@@ -11,7 +11,12 @@ namespace UnityEngine
         private int id = ++nextId;
         internal bool destroyed;
 
-        public string name { get; set; }
+        private string name_;
+
+        public string name { get => GetName(); set => SetName(value); }
+
+        internal virtual string GetName() => name_;
+        internal virtual void SetName(string value) => name_ = value;
 
         public HideFlags hideFlags { get; set; }
 

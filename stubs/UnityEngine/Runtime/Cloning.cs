@@ -10,11 +10,13 @@ namespace UnityEngine
     internal static class Cloning
     {
         private static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
+        internal static bool active;
 
         /// <summary>Copies a GameObject, its children and their components; no message is sent yet.</summary>
         internal static GameObject CloneHierarchy(GameObject original, Dictionary<Object, Object> map)
         {
             EngineLoop.suspend++;
+            active = true;
             try
             {
                 var root = CreateCopies(original, null, map);
@@ -23,7 +25,11 @@ namespace UnityEngine
                         CopyFields(c, pair.Value, map, 0);
                 return root;
             }
-            finally { EngineLoop.suspend--; }
+            finally
+            {
+                EngineLoop.suspend--;
+                active = false;
+            }
         }
 
         private static GameObject CreateCopies(GameObject original, Transform parent, Dictionary<Object, Object> map)

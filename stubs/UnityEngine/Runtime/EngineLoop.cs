@@ -60,7 +60,10 @@ namespace UnityEngine
             PlayerPrefs.Reset();
         }
 
-        /// <summary>Turns a GameObject into a prefab: it is kept out of the scene (no messages, not found, not unloaded) and can be instantiated.</summary>
+        /// <summary>
+        /// Turns a GameObject into a prefab: it is kept out of the scenes (no messages, not found, not unloaded by a scene
+        /// load) and Object.Instantiate copies it into the scene. Call it before adding the components, so that they get no Awake.
+        /// </summary>
         public static GameObject MakePrefab(GameObject root)
         {
             bool before = root.activeInHierarchy;

@@ -36,21 +36,12 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, 0f);
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            if (repeatRate <= 0.00001f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
-            EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-        }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) =>
+            EngineLoop.AddInvoke(this, methodName, time, System.Math.Max(repeatRate, 0.00001f));
 
         public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
         public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-    }
-
-    public class UnityException : Exception
-    {
-        public UnityException() { }
-        public UnityException(string message) : base(message) { }
     }
 }

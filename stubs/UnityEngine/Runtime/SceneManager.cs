@@ -152,6 +152,7 @@ namespace UnityEngine.SceneManagement
                 foreach (var s in unloaded) sceneUnloaded?.Invoke(s);
             }
             loaded.Add(scene);
+            int before = GameObject.all.Count;
             EngineLoop.suspend++;
             building = scene;
             try { builders[name](); }
@@ -161,7 +162,7 @@ namespace UnityEngine.SceneManagement
                 building = null;
                 EngineLoop.suspend--;
             }
-            foreach (var root in scene.GetRootGameObjects()) EngineLoop.Activate(root);
+            foreach (var root in GameObject.all.Skip(before).Where(g => g.transform.parent == null).ToArray()) EngineLoop.Activate(root);
             if (mode == LoadSceneMode.Single)
             {
                 active = scene;
