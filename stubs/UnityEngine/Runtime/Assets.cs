@@ -29,7 +29,13 @@ namespace UnityEngine
             name = Path.GetFileName(folder);
         }
 
-        public bool isStreamedSceneAssetBundle => false;
+        /// <summary>True when the folder holds scenes: files ending in ".unity".</summary>
+        public bool isStreamedSceneAssetBundle => GetAllScenePaths().Length > 0;
+
+        /// <summary>The ".unity" files in the folder, by their path inside it (for example "Assets/Scenes/Lobby.unity").</summary>
+        public string[] GetAllScenePaths() =>
+            Directory.EnumerateFiles(folder, "*.unity", SearchOption.AllDirectories)
+                .Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/')).OrderBy(f => f, StringComparer.Ordinal).ToArray();
 
         public static AssetBundle LoadFromFile(string path) => Directory.Exists(path) ? new AssetBundle(path) : null;
 

@@ -75,7 +75,8 @@ namespace UnityEngine.SceneManagement
             builders[name] = build;
         }
 
-        internal static bool IsRegistered(string name) => builders.ContainsKey(name);
+        internal static bool IsRegistered(string name) =>
+            builders.ContainsKey(name.EndsWith(".unity") ? System.IO.Path.GetFileNameWithoutExtension(name) : name);
 
         public static int sceneCount => loaded.Count;
         public static int sceneCountInBuildSettings => buildScenes.Count;
@@ -97,7 +98,7 @@ namespace UnityEngine.SceneManagement
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene) => go.transform.root.gameObject.scene_ = scene;
 
-        /// <summary>Loads the scene at the start of the next frame.</summary>
+        /// <summary>Loads the scene at the start of the next frame. A scene path ("Assets/Scenes/Lobby.unity") names the scene "Lobby".</summary>
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
@@ -112,6 +113,7 @@ namespace UnityEngine.SceneManagement
 
         private static AsyncOperation Queue(string name, LoadSceneMode mode)
         {
+            if (name != null && name.EndsWith(".unity")) name = System.IO.Path.GetFileNameWithoutExtension(name);
             if (name == null || !builders.ContainsKey(name))
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
