@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CombatHelicopters.HUD;
 using UnityEngine;
-using UnityEngine.Assertions;
 using CombatHelicopters.EnhancedSettings;
 
 namespace CombatHelicopters {

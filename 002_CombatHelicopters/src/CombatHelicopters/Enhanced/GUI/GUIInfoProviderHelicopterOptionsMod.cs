@@ -6,7 +6,6 @@ using JEM.Unity.Common;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

@@ -1,0 +1,145 @@
+// Stand-in for the Unity engine (Vector4, Rect, Bounds, Ray, Plane, Matrix4x4, LayerMask): real arithmetic.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Vector4
+    {
+        public float x, y, z, w;
+        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public Vector4(float x, float y) : this(x, y, 0f, 0f) { }
+        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
+        public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
+        public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
+    }
+
+    [Serializable]
+    public struct Rect
+    {
+        public float x, y, width, height;
+        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
+        public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
+        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
+        public Vector2 min => new Vector2(xMin, yMin);
+        public Vector2 max => new Vector2(xMax, yMax);
+        public float xMin => Math.Min(x, x + width);
+        public float xMax => Math.Max(x, x + width);
+        public float yMin => Math.Min(y, y + height);
+        public float yMax => Math.Max(y, y + height);
+        public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
+        public bool Contains(Vector3 p) => Contains(new Vector2(p.x, p.y));
+        public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
+        public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
+    }
+
+    [Serializable]
+    public struct Bounds
+    {
+        public Vector3 center, extents;
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+        public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
+        public Vector3 min => center - extents;
+        public Vector3 max => center + extents;
+        public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
+        public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
+        public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
+        public bool Contains(Vector3 p) =>
+            p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
+        public bool Intersects(Bounds b) =>
+            min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
+        public Vector3 ClosestPoint(Vector3 p) => Vector3.Min(Vector3.Max(p, min), max);
+    }
+
+    public struct Ray
+    {
+        private Vector3 direction_;
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; direction_ = direction.normalized; }
+        public Vector3 origin { get; set; }
+        public Vector3 direction { get => direction_; set => direction_ = value.normalized; }
+        public Vector3 GetPoint(float distance) => origin + direction_ * distance;
+    }
+
+    public struct Plane
+    {
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
+        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(normal, p) + distance;
+        public bool Raycast(Ray ray, out float enter)
+        {
+            var vdot = Vector3.Dot(ray.direction, normal);
+            var ndot = -Vector3.Dot(ray.origin, normal) - distance;
+            if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
+    }
+
+    // Column-major 4x4 matrix, as the engine keeps it.
+    public struct Matrix4x4
+    {
+        public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
+
+        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
+
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            Vector3 r = q * new Vector3(s.x, 0, 0), u = q * new Vector3(0, s.y, 0), f = q * new Vector3(0, 0, s.z);
+            return new Matrix4x4
+            {
+                m00 = r.x, m10 = r.y, m20 = r.z, m01 = u.x, m11 = u.y, m21 = u.z,
+                m02 = f.x, m12 = f.y, m22 = f.z, m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1
+            };
+        }
+
+        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
+            m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
+
+        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
+            m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
+    }
+
+    [Serializable]
+    public struct LayerMask
+    {
+        // The game's own layer table (UnityConstants.Layers).
+        private static readonly Dictionary<int, string> names = new Dictionary<int, string>
+        {
+            [0] = "Default", [1] = "TransparentFX", [2] = "Ignore Raycast", [4] = "Water", [5] = "UI", [8] = "Ground",
+            [9] = "NonDestructable", [10] = "Destructable", [11] = "GroundForces", [12] = "Helicopters",
+            [13] = "DeadHelicopter", [14] = "Airborne", [15] = "15", [16] = "Ammo", [17] = "Boats", [18] = "Suimono_Water",
+            [19] = "Suimono_Depth", [20] = "OnlyHelicopters", [21] = "OnlyVehicleObstacle", [22] = "Helmet",
+            [23] = "Suimono_Screen", [24] = "GhostHelicopter", [28] = "PostProcessingGlobalLayer",
+            [29] = "PostProcessingHelmet", [31] = "GroundDetails"
+        };
+
+        private int mask;
+        public int value { get => mask; set => mask = value; }
+
+        public static implicit operator int(LayerMask m) => m.mask;
+        public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
+
+        public static string LayerToName(int layer) => names.TryGetValue(layer, out var n) ? n : "";
+
+        public static int NameToLayer(string layerName)
+        {
+            foreach (var kv in names)
+                if (kv.Value == layerName) return kv.Key;
+            return -1;
+        }
+
+        public static int GetMask(params string[] layerNames)
+        {
+            var m = 0;
+            foreach (var n in layerNames)
+            {
+                var l = NameToLayer(n);
+                if (l >= 0) m |= 1 << l;
+            }
+            return m;
+        }
+    }
+}

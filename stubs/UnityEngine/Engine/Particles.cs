@@ -1,0 +1,169 @@
+// Stand-in for the Unity engine (particle systems and the legacy particle components): settings are held, no particle is simulated.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ParticleSystemSimulationSpace { Local, World, Custom }
+    public enum ParticleSystemOverlapAction { Ignore, Kill, Callback }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+
+    public class ParticleSystem : Component
+    {
+        private bool playing, paused;
+        private float rate = 10f, speed = 5f, lifetime = 5f;
+        private bool emitting = true, shapeOn = true, forceOn;
+        private float shapeAngle = 25f, forceX, forceY, forceZ;
+        private ParticleSystemSimulationSpace forceSpace;
+        private ParticleSystemOverlapAction inside, outside, enter, exit;
+        private bool triggerOn;
+        private float triggerRadiusScale = 1f;
+        private readonly List<Component> triggerColliders = new List<Component>();
+
+        public bool isPlaying => playing && !paused;
+        public bool isPaused => paused;
+        public bool isStopped => !playing;
+        public bool isEmitting => isPlaying && emitting;
+        public int particleCount => 0;
+        public bool loop { get; set; } = true;
+        public bool playOnAwake { get; set; } = true;
+        public bool enableEmission { get => emitting; set => emitting = value; }
+        public float emissionRate { get => rate; set => rate = value; }
+        public float startSpeed { get => speed; set => speed = value; }
+        public float startLifetime { get => lifetime; set => lifetime = value; }
+
+        public void Play() => Play(true);
+        public void Play(bool withChildren) { playing = true; paused = false; }
+        public void Stop() => Stop(true);
+        public void Stop(bool withChildren) { playing = false; paused = false; }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => Stop(withChildren);
+        public void Pause() => paused = true;
+        public void Clear() { }
+        public void Clear(bool withChildren) { }
+        public void Emit(int count) { }
+        public bool IsAlive() => isPlaying;
+        public bool IsAlive(bool withChildren) => isPlaying;
+        public int GetParticles(Particle[] particles) => 0;
+
+        public MainModule main => new MainModule(this);
+        public EmissionModule emission => new EmissionModule(this);
+        public ShapeModule shape => new ShapeModule(this);
+        public ForceOverLifetimeModule forceOverLifetime => new ForceOverLifetimeModule(this);
+        public TriggerModule trigger => new TriggerModule(this);
+
+        public struct Particle
+        {
+            public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
+        }
+
+        public struct MinMaxCurve
+        {
+            public float constant { get; set; }
+            public MinMaxCurve(float constant) { this.constant = constant; }
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+
+        public struct MainModule
+        {
+            private readonly ParticleSystem ps;
+            internal MainModule(ParticleSystem ps) { this.ps = ps; }
+            public float startSpeedMultiplier { get => ps.speed; set => ps.speed = value; }
+            public float startLifetimeMultiplier { get => ps.lifetime; set => ps.lifetime = value; }
+            public MinMaxCurve startSpeed { get => ps.speed; set => ps.speed = value.constant; }
+            public MinMaxCurve startLifetime { get => ps.lifetime; set => ps.lifetime = value.constant; }
+            public bool loop { get => ps.loop; set => ps.loop = value; }
+            public bool playOnAwake { get => ps.playOnAwake; set => ps.playOnAwake = value; }
+        }
+
+        public struct EmissionModule
+        {
+            private readonly ParticleSystem ps;
+            internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
+            public bool enabled { get => ps.emitting; set => ps.emitting = value; }
+            public MinMaxCurve rateOverTime { get => ps.rate; set => ps.rate = value.constant; }
+            public float rateOverTimeMultiplier { get => ps.rate; set => ps.rate = value; }
+        }
+
+        public struct ShapeModule
+        {
+            private readonly ParticleSystem ps;
+            internal ShapeModule(ParticleSystem ps) { this.ps = ps; }
+            public bool enabled { get => ps.shapeOn; set => ps.shapeOn = value; }
+            public float angle { get => ps.shapeAngle; set => ps.shapeAngle = value; }
+        }
+
+        public struct ForceOverLifetimeModule
+        {
+            private readonly ParticleSystem ps;
+            internal ForceOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
+            public bool enabled { get => ps.forceOn; set => ps.forceOn = value; }
+            public float xMultiplier { get => ps.forceX; set => ps.forceX = value; }
+            public float yMultiplier { get => ps.forceY; set => ps.forceY = value; }
+            public float zMultiplier { get => ps.forceZ; set => ps.forceZ = value; }
+            public ParticleSystemSimulationSpace space { get => ps.forceSpace; set => ps.forceSpace = value; }
+        }
+
+        public struct TriggerModule
+        {
+            private readonly ParticleSystem ps;
+            internal TriggerModule(ParticleSystem ps) { this.ps = ps; }
+            public bool enabled { get => ps.triggerOn; set => ps.triggerOn = value; }
+            public float radiusScale { get => ps.triggerRadiusScale; set => ps.triggerRadiusScale = value; }
+            public void SetCollider(int index, Component collider)
+            {
+                while (ps.triggerColliders.Count <= index) ps.triggerColliders.Add(null);
+                ps.triggerColliders[index] = collider;
+            }
+            public ParticleSystemOverlapAction inside { get => ps.inside; set => ps.inside = value; }
+            public ParticleSystemOverlapAction outside { get => ps.outside; set => ps.outside = value; }
+            public ParticleSystemOverlapAction enter { get => ps.enter; set => ps.enter = value; }
+            public ParticleSystemOverlapAction exit { get => ps.exit; set => ps.exit = value; }
+        }
+    }
+
+    public struct ParticleCollisionEvent
+    {
+        public Vector3 intersection { get; internal set; }
+        public Vector3 normal { get; internal set; }
+        public Vector3 velocity { get; internal set; }
+        public Component colliderComponent { get; internal set; }
+    }
+
+    /// <summary>No particle collides: there are never collision events.</summary>
+    public static class ParticlePhysicsExtensions
+    {
+        public static int GetSafeCollisionEventSize(this ParticleSystem ps) => 0;
+        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
+        {
+            collisionEvents.Clear();
+            return 0;
+        }
+        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, ParticleCollisionEvent[] collisionEvents) => 0;
+    }
+
+    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
+
+    public class ParticleSystemRenderer : Renderer
+    {
+        public ParticleSystemRenderMode renderMode { get; set; }
+    }
+
+    // The legacy particle components.
+    public class ParticleEmitter : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool emit { get; set; } = true;
+        public float minEmission { get; set; }
+        public float maxEmission { get; set; }
+        public void Emit() { }
+        public void Emit(int count) { }
+        public void ClearParticles() { }
+    }
+
+    public class ParticleAnimator : Component
+    {
+        public bool autodestruct { get; set; }
+    }
+
+    public class ParticleRenderer : Renderer { }
+}

@@ -1,0 +1,284 @@
+// Stand-in for the Unity engine (physics): Rigidbody integrates velocity, forces and gravity each fixed step; queries find no collider.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
+        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
+        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+    }
+
+    public class Rigidbody : Component
+    {
+        private static readonly List<Rigidbody> all = new List<Rigidbody>();
+        private Vector3 force, torque;
+
+        public Rigidbody() { all.Add(this); }
+
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public bool detectCollisions { get; set; } = true;
+        public RigidbodyConstraints constraints { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+        public Vector3 centerOfMass { get; set; }
+        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
+        public float maxAngularVelocity { get; set; } = 7f;
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+
+        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
+        {
+            switch (mode)
+            {
+                case ForceMode.Force: force += f; break;
+                case ForceMode.Acceleration: force += f * mass; break;
+                case ForceMode.Impulse: velocity += f / mass; break;
+                default: velocity += f; break;
+            }
+        }
+
+        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
+        public void AddRelativeForce(Vector3 f, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(f), mode);
+
+        public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force)
+        {
+            switch (mode)
+            {
+                case ForceMode.Force: torque += t; break;
+                case ForceMode.Acceleration: torque += t * mass; break;
+                case ForceMode.Impulse: angularVelocity += t / mass; break;
+                default: angularVelocity += t; break;
+            }
+        }
+
+        public void AddRelativeTorque(Vector3 t, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(t), mode);
+
+        public void AddForceAtPosition(Vector3 f, Vector3 pos, ForceMode mode = ForceMode.Force)
+        {
+            AddForce(f, mode);
+            AddTorque(Vector3.Cross(pos - worldCenterOfMass, f), mode);
+        }
+
+        public Vector3 GetPointVelocity(Vector3 worldPoint) =>
+            velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
+
+        public void MovePosition(Vector3 p) => position = p;
+        public void MoveRotation(Quaternion r) => rotation = r;
+        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+        public void WakeUp() { }
+
+        /// <summary>One fixed step for every live rigidbody: forces and gravity change velocity, velocity moves the body.</summary>
+        public static void StepAll(float dt)
+        {
+            all.RemoveAll(r => r.destroyed);
+            foreach (var r in all.ToArray())
+                if (r.gameObject != null && r.gameObject.activeInHierarchy) r.Step(dt);
+        }
+
+        private void Step(float dt)
+        {
+            if (isKinematic) { force = torque = Vector3.zero; return; }
+            var v = velocity + force / mass * dt;
+            if (useGravity) v += Physics.gravity * dt;
+            v *= 1f / (1f + drag * dt);
+            var c = constraints;
+            if ((c & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0;
+            if ((c & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0;
+            if ((c & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0;
+            var w = angularVelocity + torque / mass * dt;
+            w *= 1f / (1f + angularDrag * dt);
+            if ((c & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0;
+            if ((c & RigidbodyConstraints.FreezeRotationY) != 0) w.y = 0;
+            if ((c & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0;
+            w = Vector3.ClampMagnitude(w, maxAngularVelocity);
+            velocity = v;
+            angularVelocity = w;
+            force = torque = Vector3.zero;
+            transform.position += v * dt;
+            if (w.sqrMagnitude > 0f)
+                transform.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w) * transform.rotation;
+        }
+    }
+
+    public class PhysicMaterial : Object
+    {
+        public float bounciness { get; set; }
+        public float dynamicFriction { get; set; }
+        public float staticFriction { get; set; }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public PhysicMaterial material { get; set; }
+        public PhysicMaterial sharedMaterial { get; set; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public Vector3 ClosestPoint(Vector3 position) => transform.position;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+    }
+
+    public class MeshCollider : Collider
+    {
+        public bool convex { get; set; }
+        public Mesh sharedMesh { get; set; }
+    }
+
+    public struct WheelHit
+    {
+        public Collider collider;
+        public Vector3 point, normal;
+        public float force;
+    }
+
+    public class WheelCollider : Collider
+    {
+        public float motorTorque { get; set; }
+        public float brakeTorque { get; set; }
+        public float steerAngle { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float suspensionDistance { get; set; } = 0.3f;
+        public float rpm => 0f;
+        public bool isGrounded => false;
+        public bool GetGroundHit(out WheelHit hit) { hit = default; return false; }
+
+        public void GetWorldPose(out Vector3 pos, out Quaternion quat)
+        {
+            pos = transform.position;
+            quat = transform.rotation;
+        }
+    }
+
+    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+
+    public class CharacterController : Collider
+    {
+        public bool isGrounded { get; private set; }
+        public Vector3 velocity { get; private set; }
+
+        public CollisionFlags Move(Vector3 motion)
+        {
+            velocity = Time.deltaTime > 0 ? motion / Time.deltaTime : Vector3.zero;
+            transform.position += motion;
+            return CollisionFlags.None;
+        }
+
+        public bool SimpleMove(Vector3 speed)
+        {
+            Move((speed + Physics.gravity) * Time.deltaTime);
+            return isGrounded;
+        }
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public Collider thisCollider { get; set; }
+        public Collider otherCollider { get; set; }
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; set; }
+        public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
+        public Vector3 relativeVelocity { get; set; }
+        public Vector3 impulse { get; set; }
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public int contactCount => contacts.Length;
+        public ContactPoint GetContact(int index) => contacts[index];
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+    }
+
+    /// <summary>The scene holds no collision geometry: every query finds nothing.</summary>
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = -5;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => new RaycastHit[0];
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers) => new RaycastHit[0];
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
+        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => 0;
+        public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo,
+            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        { hitInfo = default; return false; }
+        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation,
+            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        { hitInfo = default; return false; }
+        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => new Collider[0];
+        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => 0;
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
+    }
+}

@@ -1,0 +1,193 @@
+// Stand-in for the Unity engine (renderers, materials, textures, sprites, meshes, lights): values are held, nothing is drawn.
+using System.Collections.Generic;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public class Shader : Object
+    {
+        private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+        public static int globalMaximumLOD { get; set; } = int.MaxValue;
+        public static Shader Find(string name) => new Shader { name = name };
+        public static int PropertyToID(string name)
+        {
+            if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1;
+            return id;
+        }
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalFloat(int nameID, float value) { }
+        public static void SetGlobalFloatArray(string name, float[] values) { }
+        public static void SetGlobalFloatArray(int nameID, float[] values) { }
+        public static void SetGlobalVectorArray(string name, Vector4[] values) { }
+        public static void SetGlobalVectorArray(int nameID, Vector4[] values) { }
+    }
+
+    public class Material : Object
+    {
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; }
+
+        public Shader shader { get; set; }
+        public Color color { get; set; } = Color.white;
+        public Texture mainTexture { get; set; }
+        public int renderQueue { get; set; } = -1;
+
+        private T Get<T>(string name) => values.TryGetValue(name, out var v) && v is T t ? t : default;
+        public void SetFloat(string name, float value) => values[name] = value;
+        public void SetFloat(int nameID, float value) => values["#" + nameID] = value;
+        public float GetFloat(string name) => Get<float>(name);
+        public float GetFloat(int nameID) => Get<float>("#" + nameID);
+        public void SetColor(string name, Color value) => values[name] = value;
+        public Color GetColor(string name) => Get<Color>(name);
+        public void SetTexture(string name, Texture value) => values[name] = value;
+        public Texture GetTexture(string name) => Get<Texture>(name);
+        public void EnableKeyword(string keyword) => values["keyword:" + keyword] = true;
+        public void DisableKeyword(string keyword) => values.Remove("keyword:" + keyword);
+    }
+
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        private Color[] pixels;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
+        {
+            Resize(width, height);
+            this.format = format;
+        }
+
+        public TextureFormat format { get; private set; }
+
+        private void Resize(int w, int h)
+        {
+            width = w;
+            height = h;
+            pixels = new Color[w * h];
+        }
+
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
+        public Color GetPixel(int x, int y) =>
+            pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+
+        // No image decoder stands in: the bytes are not read, and the texture keeps its size.
+        public bool LoadImage(byte[] data) => false;
+    }
+
+    public class RenderTexture : Texture
+    {
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
+            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Bounds bounds { get; set; }
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh mesh { get; set; }
+        public Mesh sharedMesh { get; set; }
+    }
+
+    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
+
+    public class Renderer : Component
+    {
+        private Material[] materials_ = new Material[0];
+
+        public bool enabled { get; set; } = true;
+        public bool isVisible => false;
+        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
+        public Material sharedMaterial { get => materials_.Length > 0 ? materials_[0] : null; set => materials_ = new[] { value }; }
+        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
+        public Material[] sharedMaterials { get => materials_; set => materials_ = value; }
+        public Material[] materials { get => materials_; set => materials_ = value; }
+    }
+
+    public class MeshRenderer : Renderer { }
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class LineRenderer : Renderer
+    {
+        private Vector3[] positions = new Vector3[0];
+        public int positionCount { get => positions.Length; set => System.Array.Resize(ref positions, value); }
+        public void SetPosition(int index, Vector3 position) => positions[index] = position;
+    }
+
+    public class TrailRenderer : Renderer
+    {
+        public float time { get; set; } = 5f;
+        public bool emitting { get; set; } = true;
+        public void Clear() { }
+    }
+
+    public enum LightType { Spot, Directional, Point, Area }
+    public enum LightShadows { None, Hard, Soft }
+
+    public class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public LightShadows shadows { get; set; }
+        public int cullingMask { get; set; } = -1;
+    }
+
+    public class Flare : Object { }
+
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum BuiltinShaderType { DeferredShading, DeferredReflections, LegacyDeferredLighting, ScreenSpaceShadows, DepthNormals, MotionVectors }
+    public enum BuiltinShaderMode { Disabled, UseBuiltin, UseCustom }
+
+    public static class GraphicsSettings
+    {
+        public static void SetShaderMode(BuiltinShaderType type, BuiltinShaderMode mode) { }
+        public static void SetCustomShader(BuiltinShaderType type, Shader shader) { }
+    }
+}

@@ -1,0 +1,48 @@
+// Stand-in for the Unity engine (Terrain, TerrainData, WindZone): settings are held, no terrain is drawn.
+using System.Collections.Generic;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public class TerrainData : Object
+    {
+        public int treeInstanceCount { get; set; }
+    }
+
+    public class Terrain : Behaviour
+    {
+        private static readonly List<Terrain> all = new List<Terrain>();
+
+        public Terrain() { all.Add(this); }
+
+        public static Terrain[] activeTerrains
+        {
+            get
+            {
+                all.RemoveAll(t => t.destroyed);
+                return all.FindAll(t => t.isActiveAndEnabled).ToArray();
+            }
+        }
+
+        public TerrainData terrainData { get; set; }
+        public float detailObjectDistance { get; set; } = 80f;
+        public float detailObjectDensity { get; set; } = 1f;
+        public float treeDistance { get; set; } = 5000f;
+        public float treeBillboardDistance { get; set; } = 50f;
+        public float treeCrossFadeLength { get; set; } = 5f;
+        public int treeMaximumFullLODCount { get; set; } = 50;
+        public bool drawTreesAndFoliage { get; set; } = true;
+        public float heightmapPixelError { get; set; } = 5f;
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.TwoSided;
+    }
+
+    public enum WindZoneMode { Directional, Spherical }
+
+    public class WindZone : Component
+    {
+        public WindZoneMode mode { get; set; }
+        public float windMain { get; set; } = 1f;
+        public float windTurbulence { get; set; } = 1f;
+        public float radius { get; set; } = 20f;
+    }
+}
