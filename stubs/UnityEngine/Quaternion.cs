@@ -123,6 +123,8 @@ namespace UnityEngine
             return q.normalized;
         }
 
+        public void SetLookRotation(Vector3 view, Vector3 up) => this = LookRotation(view, up);
+
         public static float Angle(Quaternion a, Quaternion b)
         {
             var d = Math.Min(Math.Abs(Dot(a.normalized, b.normalized)), 1f);

@@ -129,6 +129,7 @@ namespace UnityEngine
         private int state;
 
         public float speed { get; set; } = 1f;
+        public bool isInitialized => gameObject != null && gameObject.activeInHierarchy;
 
         public static int StringToHash(string name)
         {

@@ -25,6 +25,8 @@ namespace UnityEngine
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool bypassEffects { get; set; }
+        public bool bypassListenerEffects { get; set; }
+        public bool bypassReverbZones { get; set; }
         public int priority { get; set; } = 128;
         public float spatialBlend { get; set; }
         public float panStereo { get; set; }

@@ -75,6 +75,15 @@ namespace UnityEngine
             AddTorque(Vector3.Cross(pos - worldCenterOfMass, f), mode);
         }
 
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f,
+            ForceMode mode = ForceMode.Force)
+        {
+            var dir = worldCenterOfMass - (explosionPosition - Vector3.up * upwardsModifier);
+            var dist = dir.magnitude;
+            if (explosionRadius > 0f && dist > explosionRadius) return;
+            AddForce(dir.normalized * explosionForce * (explosionRadius > 0f ? 1f - dist / explosionRadius : 1f), mode);
+        }
+
         public Vector3 GetPointVelocity(Vector3 worldPoint) =>
             velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
@@ -130,20 +139,32 @@ namespace UnityEngine
         public PhysicMaterial material { get; set; }
         public PhysicMaterial sharedMaterial { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public Vector3 ClosestPoint(Vector3 position) => transform.position;
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
+
+        // World bounds of a local box, through the transform's rotation and scale.
+        internal Bounds WorldBounds(Vector3 localCenter, Vector3 localSize)
+        {
+            var b = new Bounds(transform.TransformPoint(localCenter), Vector3.zero);
+            var e = Vector3.Scale(localSize * 0.5f, transform.lossyScale);
+            for (var i = 0; i < 8; i++)
+                b.Encapsulate(b.center + transform.rotation * new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z));
+            return b;
+        }
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
+        public override Bounds bounds => WorldBounds(center, size);
     }
 
     public class SphereCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
+        public override Bounds bounds => WorldBounds(center, Vector3.one * radius * 2f);
     }
 
     public class CapsuleCollider : Collider

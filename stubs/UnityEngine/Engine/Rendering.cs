@@ -38,6 +38,8 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetFloat(int nameID, float value) => values["#" + nameID] = value;
         public float GetFloat(string name) => Get<float>(name);
+        public void SetInt(string name, int value) => values[name] = value;
+        public void SetOverrideTag(string tag, string val) => values["tag:" + tag] = val;
         public float GetFloat(int nameID) => Get<float>("#" + nameID);
         public void SetColor(string name, Color value) => values[name] = value;
         public Color GetColor(string name) => Get<Color>(name);
@@ -64,7 +66,7 @@ namespace UnityEngine
         private Color[] pixels;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear = false)
         {
             Resize(width, height);
             this.format = format;
@@ -82,6 +84,13 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public Color GetPixel(int x, int y) =>
             pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        public void LoadRawTextureData(byte[] data)
+        {
+            if (format != TextureFormat.RGBA32) return;
+            for (var i = 0; i < pixels.Length && i * 4 + 3 < data.Length; i++)
+                pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
+        }
+
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
 
@@ -100,6 +109,9 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
+        public Bounds bounds => new Bounds(
+            new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f),
+            new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };

@@ -32,6 +32,10 @@ namespace UnityEngine
         public float treeCrossFadeLength { get; set; } = 5f;
         public int treeMaximumFullLODCount { get; set; } = 50;
         public bool drawTreesAndFoliage { get; set; } = true;
+        public bool drawHeightmap { get; set; } = true;
+        public bool drawInstanced { get; set; }
+        public float basemapDistance { get; set; } = 1000f;
+        public bool preserveTreePrototypeLayers { get; set; }
         public float heightmapPixelError { get; set; } = 5f;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.TwoSided;
     }
