@@ -1,0 +1,27 @@
+// Stand-in for the Unity engine (UnityEngine.UI layout: LayoutElement, ContentSizeFitter, LayoutRebuilder): values are held; no automatic layout pass runs.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class LayoutElement : UIBehaviour
+    {
+        public virtual float minWidth { get; set; } = -1f;
+        public virtual float minHeight { get; set; } = -1f;
+        public virtual float preferredWidth { get; set; } = -1f;
+        public virtual float preferredHeight { get; set; } = -1f;
+    }
+
+    public class ContentSizeFitter : UIBehaviour
+    {
+        protected void SetDirty()
+        {
+            if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
+        }
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        public static void MarkLayoutForRebuild(RectTransform rect) { }
+    }
+}
