@@ -24,7 +24,6 @@ namespace UnityEngine.Events
         protected Delegate[] Calls => listeners.ToArray();
 
         public void RemoveAllListeners() => listeners.Clear();
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]

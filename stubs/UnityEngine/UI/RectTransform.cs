@@ -1,46 +1,36 @@
-// Stand-in for the Unity engine (RectTransform, CanvasGroup, CanvasRenderer): UI rectangles laid out by real anchor math; nothing is drawn.
+// Stand-in for the Unity engine (RectTransform, CanvasGroup, CanvasRenderer): UI rectangles placed by real math; nothing is drawn.
 namespace UnityEngine
 {
+    // The anchors stay at the engine's default, the parent's centre: the game's files never set them.
     public sealed class RectTransform : Transform
     {
-        private Vector2 anchorMin_ = new Vector2(0.5f, 0.5f), anchorMax_ = new Vector2(0.5f, 0.5f), pivot_ = new Vector2(0.5f, 0.5f);
+        private Vector2 pivot_ = new Vector2(0.5f, 0.5f);
 
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 
-        public Vector2 anchorMin { get => anchorMin_; set { var p = anchoredPosition; anchorMin_ = value; anchoredPosition = p; } }
-        public Vector2 anchorMax { get => anchorMax_; set { var p = anchoredPosition; anchorMax_ = value; anchoredPosition = p; } }
+        // Changing the pivot keeps anchoredPosition, so the rectangle moves around the pivot.
         public Vector2 pivot { get => pivot_; set { var p = anchoredPosition; pivot_ = value; anchoredPosition = p; } }
 
-        private Vector2 ParentSize => parent is RectTransform p ? p.rect.size : Vector2.zero;
+        public Rect rect => new Rect(-pivot_.x * sizeDelta.x, -pivot_.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
 
-        // The point in the parent's rectangle that anchoredPosition is measured from: between the anchors, placed by the pivot.
-        private Vector2 AnchorReference
+        // anchoredPosition is the pivot's offset from the anchor, the centre of the parent's rectangle.
+        private Vector2 Anchor
         {
             get
             {
                 if (!(parent is RectTransform p)) return Vector2.zero;
                 var r = p.rect;
-                return new Vector2(
-                    r.x + r.width * (anchorMin_.x + (anchorMax_.x - anchorMin_.x) * pivot_.x),
-                    r.y + r.height * (anchorMin_.y + (anchorMax_.y - anchorMin_.y) * pivot_.y));
+                return new Vector2(r.x + r.width * 0.5f, r.y + r.height * 0.5f);
             }
         }
 
         public Vector2 anchoredPosition
         {
-            get => (Vector2)localPosition - AnchorReference;
-            set { var a = AnchorReference; localPosition = new Vector3(a.x + value.x, a.y + value.y, localPosition.z); }
+            get => (Vector2)localPosition - Anchor;
+            set { var a = Anchor; localPosition = new Vector3(a.x + value.x, a.y + value.y, localPosition.z); }
         }
 
-        public Rect rect
-        {
-            get
-            {
-                var size = Vector2.Scale(ParentSize, anchorMax_ - anchorMin_) + sizeDelta;
-                return new Rect(-pivot_.x * size.x, -pivot_.y * size.y, size.x, size.y);
-            }
-        }
-
+        // The lower left corner's offset from the anchor; setting it keeps the upper right corner in place.
         public Vector2 offsetMin
         {
             get => anchoredPosition - Vector2.Scale(sizeDelta, pivot_);
@@ -49,17 +39,6 @@ namespace UnityEngine
                 var d = value - offsetMin;
                 sizeDelta -= d;
                 anchoredPosition += Vector2.Scale(d, Vector2.one - pivot_);
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot_);
-            set
-            {
-                var d = value - offsetMax;
-                sizeDelta += d;
-                anchoredPosition += Vector2.Scale(d, pivot_);
             }
         }
 
@@ -76,8 +55,6 @@ namespace UnityEngine
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public sealed class CanvasRenderer : Component
@@ -85,6 +62,5 @@ namespace UnityEngine
         private float alpha = 1f;
 
         public void SetAlpha(float alpha) => this.alpha = alpha;
-        public float GetAlpha() => alpha;
     }
 }
