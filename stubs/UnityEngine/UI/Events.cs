@@ -15,11 +15,7 @@ namespace UnityEngine.Events
 
         protected void Add(Delegate call) { if (call != null) listeners.Add(call); }
 
-        protected void Remove(Delegate call)
-        {
-            var i = listeners.FindIndex(d => d.Equals(call));
-            if (i >= 0) listeners.RemoveAt(i);
-        }
+        protected void Remove(Delegate call) => listeners.RemoveAll(d => d.Equals(call));
 
         protected Delegate[] Calls => listeners.ToArray();
 
