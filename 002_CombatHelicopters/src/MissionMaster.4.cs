@@ -6,6 +6,7 @@ using System.Linq;
 using Random = UnityEngine.Random;
 using Beebyte.Obfuscator;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using System.Diagnostics.CodeAnalysis;
 using CombatHelicopters.Common;
 using MiniJSON;

@@ -1,6 +1,5 @@
 using Beebyte.Obfuscator;
 using CombatHelicopters.Backend.Data.Battle;
-using Photon.Pun;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using CombatHelicopters.Client;
 using CombatHelicopters.Common;
 
-using Photon.Pun;
-using Photon.Realtime;
 
 using System.Collections.Generic;
 using System.Linq;

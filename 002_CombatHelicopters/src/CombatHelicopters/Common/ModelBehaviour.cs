@@ -8,6 +8,7 @@ using CombatHelicopters.HeliNames;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,0 +1,15 @@
+// Stand-in for ExitGames.Client.Photon.StatusCode and DebugLevel: the peer's status reports and log levels.
+namespace ExitGames.Client.Photon
+{
+    public enum StatusCode
+    {
+        ExceptionOnConnect,
+        Disconnect
+    }
+
+    public enum DebugLevel : byte
+    {
+        ERROR = 1,
+        ALL = 5
+    }
+}

@@ -1,0 +1,38 @@
+// Stand-in for ExitGames.Client.Photon.LoadBalancing.Player: an actor, its name and its custom properties.
+namespace ExitGames.Client.Photon.LoadBalancing
+{
+    public class Player
+    {
+        internal Player(string name, int actorId)
+        {
+            Name = name;
+            ID = actorId;
+        }
+
+        /// <summary>The actor number in the room; -1 until a room is joined.</summary>
+        public int ID { get; internal set; }
+
+        public string Name { get; set; }
+
+        /// <summary>The same name as Name.</summary>
+        public string NickName
+        {
+            get { return Name; }
+            set { Name = value; }
+        }
+
+        public Hashtable CustomProperties { get; } = new Hashtable();
+
+        /// <summary>Merges the given properties into CustomProperties; a null value removes its key. In a room
+        /// the server would pass them on to the others; no room is joined here.</summary>
+        public void SetCustomProperties(Hashtable propertiesToSet)
+        {
+            if (propertiesToSet == null) return;
+            foreach (var entry in propertiesToSet)
+            {
+                if (entry.Value == null) CustomProperties.Remove(entry.Key);
+                else CustomProperties[entry.Key] = entry.Value;
+            }
+        }
+    }
+}
