@@ -10,7 +10,6 @@ using System;
 using ExitGames.Client.Photon;
 using Beebyte.Obfuscator;
 using JEM.Unity.Common;
-using CombatHelicopters.Steam;
 using Steamworks;
 using CombatHelicopters.MireZa;
 using Hashtable = ExitGames.Client.Photon.Hashtable;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Steamworks;
+using CombatHelicopters.WorldCommon.Steamworks;
 
 /// <summary>
 /// Maps the game's achievement and stat enums to the store's API names and copies the store's

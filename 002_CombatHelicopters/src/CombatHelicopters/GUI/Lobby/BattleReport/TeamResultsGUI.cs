@@ -224,7 +224,7 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
 
             if (this._participants.ContainsKey(playerId))
             {
-                Texture2D userAvatar = SteamFriendsGUI.GetFlippedTexture(SteamFriends.GetSmallFriendAvatar(steamId));
+                Texture2D userAvatar = SteamFriendsGUI.GetFlippedTexture(Steamworks.SteamFriends.GetSmallFriendAvatar(steamId));
                 this._participants[playerId].avatar.overrideSprite = Sprite.Create(userAvatar,
                     new Rect(0.0f, 0.0f, 32.0f, 32.0f), new Vector2(0.5f, 0.5f));
                 this._participants[playerId].avatar.gameObject.SetActive(true);
