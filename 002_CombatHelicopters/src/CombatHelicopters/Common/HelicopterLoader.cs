@@ -15,7 +15,6 @@ using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;
 using JetBrains.Annotations;
 using JEM.Unity.Common;
-using Rewired.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
