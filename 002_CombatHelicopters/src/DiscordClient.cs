@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CombatHelicopters.Common.ExitGames.Client.Photon;
 using CombatHelicopters.Photon;
 using Discord;
 using Discord.Json;
