@@ -1,5 +1,4 @@
 using JEM.Unity.Common;
-using JEM.Unity.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using JEM.Unity.UI.Core;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
@@ -15,12 +14,9 @@ using CombatHelicopters.Photon;
 using CombatHelicopters.Photon.Networking;
 using CombatHelicopters.Session;
 using CombatHelicopters.User;
-using JEM.Tools;
-using JEM.Unity.Audio;
 using CodeStage.AntiCheat.ObscuredTypes;
 using ExitGames.Client.Photon;
 using JEM.Unity.Common;
-using JEM.Unity.Math;
 using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;

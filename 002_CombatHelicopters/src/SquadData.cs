@@ -12,7 +12,7 @@ using UnityEngine;
 using CombatHelicopters.WorldCommon.Managers;
 using JetBrains.Annotations;
 using CombatHelicopters.Photon;
-using Beebyte;
+using Obfuscator = Beebyte.Obfuscator;
 
 #pragma warning disable CS0618
 

@@ -11,6 +11,7 @@ using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;
 using JEM.Unity.Common;
+using Beebyte.Obfuscator;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;

@@ -16,7 +16,6 @@ using CombatHelicopters.Server;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.LoadBalancing;
 using JEM.Unity.Common;
-using JEM.Unity.UI.Base;
 using JetBrains.Annotations;
 using ServerCommon;
 using ServerCommon.DataClasses;

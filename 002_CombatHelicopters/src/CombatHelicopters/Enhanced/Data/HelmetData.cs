@@ -1,7 +1,6 @@
 using System;
 using Beebyte.Obfuscator;
 using CombatHelicopters.Data;
-using JEM.Common;
 using JetBrains.Annotations;
 
 namespace CombatHelicopters.Enhanced.Data

@@ -11,7 +11,6 @@ using CombatHelicopters.HeliborneCommon.Utils;
 using Photon.LoadBalancing.GameCommon.DataClasses;
 using JEM.Unity.Common;
 using CombatHelicopters.Localization;
-using JEM.Core.Attributes;
 
 namespace CombatHelicopters.GUI.Lobby
 {

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using JEM.Unity.Common.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using CombatHelicopters.Client;
 using CombatHelicopters.Photon;
 using JEM.Unity.Common;
-using JEM.Unity.Common.Extensions;
 using JetBrains.Annotations;
 using Photon.LoadBalancing.GameCommon.DataClasses;
 using ServerCommon.DataClasses;

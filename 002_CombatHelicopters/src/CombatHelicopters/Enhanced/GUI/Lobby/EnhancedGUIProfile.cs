@@ -12,13 +12,11 @@ using CombatHelicopters.Client;
 using CombatHelicopters.Enhanced.Common.UI;
 
 using CombatHelicopters.Enhanced.Platform;
-using JEM.Unity.Application.UI;
 using JEM.Unity.Extension;
 using JetBrains.Annotations;
 using ServerCommon.DataClasses;
 
 using JEM.Unity.UI.Animation;
-using JEM.Unity.UI.Components;
 using CombatHelicopters.HUD;
 using CombatHelicopters.WorldCommon.UI.Hats;
 

@@ -1,6 +1,5 @@
 using System;
 using CombatHelicopters.HUD;
-using JEM.Unity.General;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using JEM.Unity.Common;
-using JEM.Unity.Utilities;
 
 using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced.Platform;

@@ -1,5 +1,4 @@
 using JEM.Unity.Common;
-using JEM.Unity.Utilities;
 
 using UnityEngine;
 using UnityEngine.Networking;
