@@ -1,5 +1,3 @@
-using ACTk.DataClasses;
-using Bearroll.CatmullRomSpline;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CombatHelicopters.Client;
 using CombatHelicopters.Common;
@@ -11,10 +9,8 @@ using CombatHelicopters.Mobs.Air;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
 using ExitGames.Client.Photon;
-using Gameplay.GameModes;
 using JEM.Unity.Common;
 using JetBrains.Annotations;
-using Localization.Phrases;
 using ServerCommon.DataClasses;
 using System;
 using System.Collections;

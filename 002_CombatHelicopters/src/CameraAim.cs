@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using UnityEngine;
-using UnityStandardAssets.Effects;
 using CombatHelicopters.Client.Audio;
 using CombatHelicopters.Common;
 

@@ -8,8 +8,6 @@ using Beebyte.Obfuscator;
 using ExitGames.Client.Photon;
 using System.Diagnostics.CodeAnalysis;
 using CombatHelicopters.Common;
-using MiniJSON;
-using ArmoredVehicles;
 using CombatHelicopters.HUD;
 using Teams = CombatHelicopters.Common.EnhancedNationTeam;
 using LocalizationManager = CombatHelicopters.HUD.Localization;

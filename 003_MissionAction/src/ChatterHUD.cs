@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Pooling.Extensions;
+using CombatHelicopters.HeliborneCommon.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

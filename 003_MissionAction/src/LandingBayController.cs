@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using RootMotion;
 using CodeStage.AntiCheat.ObscuredTypes; // make some variables hard to hack
 
 public class LandingBayController : MonoBehaviour {

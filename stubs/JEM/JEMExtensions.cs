@@ -1,4 +1,4 @@
-// Stand-in for JEM's extension methods (JEM.Unity.Extension): colour and transform helpers.
+// Stand-in for JEM's extension methods (JEM.Unity.Extension): colour, component and transform helpers.
 using System.Globalization;
 using UnityEngine;
 
@@ -51,6 +51,12 @@ namespace JEM.Unity.Extension
             if (includeAlpha) hex += c.a.ToString("X2", CultureInfo.InvariantCulture);
             return includeHash ? "#" + hex : hex;
         }
+    }
+
+    public static class JEMExtensionComponent
+    {
+        /// <summary>Turns the component's GameObject on or off.</summary>
+        public static void SetActive(this Component component, bool activeState) => component.gameObject.SetActive(activeState);
     }
 
     public static class JEMExtensionTransform

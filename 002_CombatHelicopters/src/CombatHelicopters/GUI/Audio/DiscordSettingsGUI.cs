@@ -7,7 +7,6 @@ using CombatHelicopters.Photon;
 using JEM.Unity.Common;
 
 using Discord.Json;
-using nStuff.RTxtTools;
 
 using TextField = Discord.Json.VoiceSettingsBase.VoiceSettingsMode.TextField;
 

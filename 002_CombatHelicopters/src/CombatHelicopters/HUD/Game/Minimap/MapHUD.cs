@@ -1,7 +1,6 @@
 #if !DEDICATED_SERVER
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using CombatHelicopters.Photon;
-using DigitalOpus.MB.Core;
 using UnityEngine.Events;
 using System.Collections.Generic;
 using UnityEngine;

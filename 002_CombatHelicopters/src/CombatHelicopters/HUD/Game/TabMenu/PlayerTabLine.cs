@@ -1,5 +1,4 @@
 using System.Text;
-using Acts.Helpers;
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
