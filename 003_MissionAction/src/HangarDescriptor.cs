@@ -1,10 +1,11 @@
+using JEM.Unity.Common;
 using UnityEngine;
 
 /// <summary>
 /// Scene anchor for the hangar cameras, sample positions and practice targets; Instance is only set
 /// once Start has run.
 /// </summary>
-public class HangarDescriptor : MonoBehaviour {
+public class HangarDescriptor : JEMSingletonBehaviour<HangarDescriptor> {
     public static HangarDescriptor Instance;
 
     public GameObject SquadCamera, SingleCamera, PlayCamera;
