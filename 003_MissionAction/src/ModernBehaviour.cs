@@ -1,5 +1,7 @@
 using UnityEngine;
 
+namespace CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
+
 /// <summary>
 /// Base class for cached component lookups. Each getter calls GetComponent again while the cache
 /// compares equal to null, including after the component is destroyed.

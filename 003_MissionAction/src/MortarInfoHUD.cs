@@ -1,4 +1,5 @@
 using System.Collections;
+using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using UnityEngine;
 using Time = UnityEngine.Time;
 using Object = UnityEngine.Object;

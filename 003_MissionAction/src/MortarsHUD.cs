@@ -1,3 +1,4 @@
+using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using UnityEngine;
 
 /// <summary>
