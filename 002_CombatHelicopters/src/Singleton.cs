@@ -1,0 +1,21 @@
+using UnityEngine;
+
+/// <summary>
+/// One scene instance of T: looked up on first use and kept in _Instance until it is destroyed.
+/// </summary>
+public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
+{
+	protected static T _Instance;
+
+	public static T Instance
+	{
+		get
+		{
+			if (_Instance == null)
+			{
+				_Instance = FindObjectOfType<T>();
+			}
+			return _Instance;
+		}
+	}
+}
