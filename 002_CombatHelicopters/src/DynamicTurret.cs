@@ -1,4 +1,3 @@
-using BattlefieldPosition;
 using CombatHelicopters.Common;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;

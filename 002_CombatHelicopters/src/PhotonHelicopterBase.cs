@@ -254,9 +254,9 @@ public abstract class PhotonHelicopterBase : PossibleTarget
 		return GetActorId();
 	}
 
-	public override TargetType GetTargetType()
+	public override int GetTargetType()
 	{
-		return TargetType.AirTarget;
+		return (int)TargetType.AirTarget;
 	}
 	
 	public EnhancedHelicopterInfo GetHelicopterInfo()
