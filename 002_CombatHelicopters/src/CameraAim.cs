@@ -5,10 +5,8 @@ using CombatHelicopters.Client.Audio;
 using CombatHelicopters.Common;
 
 using CombatHelicopters.Client;
-using CombatHelicopters.CommonClient;
 using CombatHelicopters.Client.Settings;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.HeliborneCommon.Utils.Data;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 
 [Beebyte.Obfuscator.SkipRename]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CombatHelicopters.Client;
-using CombatHelicopters.CommonClient;
 using CombatHelicopters.Client.Settings;
 
 [Beebyte.Obfuscator.SkipRename]

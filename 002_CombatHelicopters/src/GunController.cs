@@ -6,7 +6,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using Beebyte.Obfuscator;
 using CombatHelicopters.Enhanced.Audio;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Inanimate;
 using CombatHelicopters.Photon;
 using JEM.Unity.Common;
 using UnityEngine;

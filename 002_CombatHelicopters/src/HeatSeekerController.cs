@@ -1,4 +1,3 @@
-using CombatHelicopters.Common.MissionSDK;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using CombatHelicopters;

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Beebyte.Obfuscator;
 using CombatHelicopters.Common;
-using CombatHelicopters.DebugHelpers;
-using CombatHelicopters.Database;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.HUD;

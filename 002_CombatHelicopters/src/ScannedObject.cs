@@ -1,5 +1,4 @@
 using CombatHelicopters.Common;
-using CombatHelicopters.Common.GameSingleton;
 using CombatHelicopters.Enhanced.Level;
 using CombatHelicopters.HUD;
 using JEM.Unity.Common;

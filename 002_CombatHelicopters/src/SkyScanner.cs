@@ -1,7 +1,6 @@
 using System;
 using CombatHelicopters;
 using CombatHelicopters.Common;
-using CombatHelicopters.Common.GameSingleton;
 using JEM.Unity.Common;
 using System.Collections.Generic;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CombatHelicopters.Client;
 using CombatHelicopters.Common;
 using CombatHelicopters.HeliborneCommon.Utils;
-using CombatHelicopters.HeliborneCommon.WeaponStats;
 using CombatHelicopters.HUD.Game;
 using CombatHelicopters.Localization;
 using CombatHelicopters.Maps;

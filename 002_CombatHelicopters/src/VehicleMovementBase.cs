@@ -1,5 +1,4 @@
 using Beebyte.Obfuscator;
-using CombatHelicopters.Backend.Data.Battle;
 using Photon.Pun;
 using System.Collections.Generic;
 using UnityEngine;

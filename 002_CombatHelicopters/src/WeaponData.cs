@@ -3,7 +3,6 @@ using UnityEngine;
 
 
 using System.Collections.Generic;
-using CombatHelicopters.GameData.Scripts.Recoil;
 
 /// <summary>
 /// Scene component that loads per-weapon damage and caliber into static tables on Start, replacing

@@ -4,7 +4,6 @@ using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
-using CombatHelicopters.Utils;
 using JetBrains.Annotations;
 using JEM.Unity.Common;
 using JEM.Unity.UI;

@@ -8,7 +8,6 @@ namespace CombatHelicopters
     using Rewired;
     using CombatHelicopters.Client;
     using CombatHelicopters.HUD.Game;
-    using CombatHelicopters.Lib;
 
     public class ReadInputScript : MonoBehaviour
     {

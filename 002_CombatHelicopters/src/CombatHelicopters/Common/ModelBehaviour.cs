@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CombatHelicopters.ArmamentName;
-using CombatHelicopters.CameraSwitch;
 using CombatHelicopters.Enhanced.Experimental.Interpolation;
-using CombatHelicopters.HeliNames;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;

@@ -1,6 +1,5 @@
 using System;
 using Beebyte.Obfuscator;
-using CombatHelicopters.Data;
 using JEM.Common;
 using JetBrains.Annotations;
 

@@ -1,4 +1,3 @@
-using CombatHelicopters.Networking;
 using CombatHelicopters.HUD;
 using UnityEngine;
 

@@ -12,7 +12,6 @@ using CombatHelicopters.GUI.Lobby.Squadron;
 using CombatHelicopters.WorldCommon.Managers;
 using CombatHelicopters.Photon;
 using CombatHelicopters.HeliborneCommon.Utils;
-using CombatHelicopters.Enums;
 using CombatHelicopters.Common;
 using JEM.Unity.Common;
 using CombatHelicopters.HUD;

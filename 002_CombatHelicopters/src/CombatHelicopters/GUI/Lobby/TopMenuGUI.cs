@@ -1,4 +1,3 @@
-using CombatHelicopters.Control;
 using CombatHelicopters.Photon;
 using JEM.Unity.Common;
 using Rewired;

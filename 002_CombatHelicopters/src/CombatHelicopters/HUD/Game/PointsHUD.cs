@@ -3,7 +3,6 @@ using CombatHelicopters.Common;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using CombatHelicopters.Photon;
-using CombatHelicopters.TriggerEvents;
 using JEM.Unity.Common;
 using JEM.Unity.UI.Animation;
 using TMPro;

@@ -1,4 +1,3 @@
-using CombatHelicopters.HeliborneCommon.Types;
 using JEM.Unity.Common;
 using CombatHelicopters.Client;
 using CombatHelicopters.Photon;

@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
-using CombatHelicopters.Data.Models;
-using CombatHelicopters.DataSource;
 using CombatHelicopters.Enhanced.Common;
 using CombatHelicopters.Enhanced.Common.UI;
-using CombatHelicopters.Enhanced.Helicopter.HUD.MessagesLog;
 using CombatHelicopters.Hangar.GUI.Items;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Localization.GUI;

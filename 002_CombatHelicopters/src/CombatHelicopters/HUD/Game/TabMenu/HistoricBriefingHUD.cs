@@ -1,5 +1,4 @@
 using System.Text;
-using CombatHelicopters.HeliborneCommon.Mission;
 using UnityEngine;
 using UnityEngine.UI;
 
