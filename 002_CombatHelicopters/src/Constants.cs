@@ -1,7 +1,7 @@
 /// <summary>
 /// Event codes share one byte range, so each EV_ value must be unique; 12 and 14 are unassigned.
 /// </summary>
-public static class Constants
+public static partial class Constants
 {
     //== EVENT CODES
     internal const byte EV_HELICOPTER = 0;
