@@ -3,12 +3,10 @@ using System.Linq;
 using UnityEngine;
 
 using CombatHelicopters.Common;
-using CombatHelicopters.Main;
 using CombatHelicopters.HUD;
 using Beebyte.Obfuscator;
 using JEM.Unity.Emu;
 using CombatHelicopters.HeliborneCommon;
-using CombatHelicopters.HeliborneCommon.Weapons;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using JEM.Core.Extensions;
 using JEM.Unity.Common;

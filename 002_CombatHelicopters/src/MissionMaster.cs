@@ -6,10 +6,6 @@ using Beebyte.Obfuscator;
 using Steamworks;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.Map.Spawns;
-using CombatHelicopters.Map.COIN;
-using CombatHelicopters.Map.Spawns.Vehicle;
-using CombatHelicopters.Map.Mission.GameModes.Coop;
-using CombatHelicopters.Map.Teams.Holders;
 using CombatHelicopters.Common;
 
 [SkipRename]

@@ -16,7 +16,7 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 /// A networked infantry soldier. It runs to ordered spots, is dressed for its team, takes damage,
 /// dies, and can be marked for evacuation.
 /// </summary>
-public class WarriorController : PossibleTarget {
+public partial class WarriorController : PossibleTarget {
 
     #region CONSTANTS
 

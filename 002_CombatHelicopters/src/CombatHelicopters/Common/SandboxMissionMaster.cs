@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Beebyte.Obfuscator;
 using CombatHelicopters.Common;
+using CombatHelicopters.Enums;
 using UnityEngine;
 using CombatHelicopters.Map.Spawns;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
