@@ -11,7 +11,6 @@ using ExitGames.Client.Photon;
 using Beebyte.Obfuscator;
 using JEM.Unity.Common;
 using Steamworks;
-using CombatHelicopters.MireZa;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 //---------------------------------------------------------------------------------------------------------------------

@@ -1,6 +1,5 @@
 using System;
 using Beebyte.Obfuscator;
-using CombatHelicopters.Data;
 using JetBrains.Annotations;
 
 namespace CombatHelicopters.Enhanced.Data
