@@ -1,13 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CombatHelicopters.ArmamentName;
-using CombatHelicopters.CameraSwitch;
 using CombatHelicopters.Enhanced.Experimental.Interpolation;
-using CombatHelicopters.HeliNames;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Serialization;
