@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Application, RuntimePlatform, ScreenCapture, Screen, Resolution, Cursor, SystemInfo): plain values, settable folders; nothing is opened or shown.
+// Stand-in for the Unity engine (Application, RuntimePlatform, ScreenCapture, Screen, Resolution, Cursor, SystemInfo, GraphicsDeviceType): plain values, settable folders; nothing is opened or shown.
 using System;
 using System.IO;
 using UnityEngine.SceneManagement;
@@ -117,5 +117,15 @@ namespace UnityEngine
         public static string graphicsDeviceName => "none";
         public static int graphicsMemorySize => 0;
         public static int graphicsShaderLevel => 0;
+        public static UnityEngine.Rendering.GraphicsDeviceType graphicsDeviceType => UnityEngine.Rendering.GraphicsDeviceType.Null;
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum GraphicsDeviceType
+    {
+        OpenGL2, Direct3D9, Direct3D11, PlayStation3, Null, Xbox360, OpenGLES2, OpenGLES3, PlayStationVita, PlayStation4,
+        XboxOne, PlayStationMobile, Metal, OpenGLCore, Direct3D12, N3DS, Vulkan, Switch, XboxOneD3D12
     }
 }

@@ -31,7 +31,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Runs <paramref name="frames"/> frames. Each frame: time advances; pending scene loads finish; Start runs for
-        /// newly enabled scripts; FixedUpdate (once per fixed step) and WaitForFixedUpdate coroutines; Invoke calls;
+        /// newly enabled scripts; per fixed step, FixedUpdate, the rigidbodies' step and WaitForFixedUpdate coroutines; Invoke calls;
         /// Update; coroutines waiting on null, WaitForSeconds, CustomYieldInstruction or AsyncOperation; LateUpdate;
         /// WaitForEndOfFrame coroutines; then the objects given to Destroy are destroyed. After Application.Quit the
         /// loop sends OnApplicationQuit and runs no more frames.
@@ -41,7 +41,11 @@ namespace UnityEngine
             for (int i = 0; i < frames && !quitDone; i++) RunFrame();
         }
 
-        /// <summary>Destroys every object (with OnDisable/OnDestroy) and clears time, input, scenes, coroutines and the quit state.</summary>
+        /// <summary>
+        /// For tests: destroys every object (sending OnDisable/OnDestroy), and clears time, input, the registered scenes,
+        /// coroutines, Invoke calls, the quit state and unsaved PlayerPrefs; Random starts again from seed 0.
+        /// Handlers added to SceneManager's and Application's events stay.
+        /// </summary>
         public static void Reset()
         {
             foreach (var go in GameObject.all.Where(g => g.transform.parent == null).ToArray()) go.DestroyNow();
@@ -53,7 +57,9 @@ namespace UnityEngine
             invokes.Clear();
             destroyQueue.Clear();
             suspend = 0;
+            Cloning.active = false;
             quitRequested = quitDone = false;
+            Random.InitState(0);
             Time.Reset();
             Input.Reset();
             SceneManager.Reset();
@@ -86,6 +92,7 @@ namespace UnityEngine
             {
                 RunStarts();
                 Broadcast("FixedUpdate");
+                Rigidbody.StepAll(Time.fixedDeltaTime);
                 Resume(Wait.FixedUpdate);
             }
             Time.EndFixedSteps();

@@ -73,6 +73,21 @@ namespace UnityEngine
         public byte[] bytes { get; } = new byte[0];
         public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public AssetBundle assetBundle => path == null ? null : AssetBundle.LoadFromFile(path);
+
+        public Texture2D texture
+        {
+            get
+            {
+                var t = new Texture2D(2, 2);
+                LoadImageIntoTexture(t);
+                return t;
+            }
+        }
+
+        public void LoadImageIntoTexture(Texture2D texture) => texture.LoadImage(bytes);
+
+        /// <summary>No audio decoder stands in: null.</summary>
+        public AudioClip GetAudioClip(bool threeD, bool stream) => null;
         public override bool keepWaiting => false;
         public void Dispose() { }
     }
