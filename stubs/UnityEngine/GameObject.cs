@@ -18,7 +18,7 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name, params Type[] types)
+        public GameObject(string name)
         {
             this.name = name;
             scene_ = SceneManager.sceneForNewObjects;
@@ -26,7 +26,6 @@ namespace UnityEngine
             var t = new Transform();
             t.gameObject = this;
             components.Add(t);
-            foreach (var type in types) AddComponent(type);
         }
 
         public Transform transform => (Transform)components[0];
@@ -84,8 +83,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
-        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -135,14 +132,10 @@ namespace UnityEngine
                 }
                 return null;
             }
-            return all.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+            return all.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+        public static GameObject FindGameObjectWithTag(string tag) => all.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
@@ -186,7 +179,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => gameObject_.GetComponent(type);
         public Component GetComponent(string type) => gameObject_.GetComponent(type);
         public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
-        public Component[] GetComponents(Type type) => gameObject_.GetComponents(type);
         public T GetComponentInChildren<T>() => gameObject_.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject_.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject_.GetComponentsInChildren<T>();

@@ -18,8 +18,6 @@ namespace UnityEngine
         internal virtual string GetName() => name_;
         internal virtual void SetName(string value) => name_ = value;
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() => id;
 
         public override string ToString() => name + " (" + GetType().Name + ")";
@@ -74,7 +72,11 @@ namespace UnityEngine
         {
             var clone = Instantiate(original, parent, false);
             var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            t?.SetPositionAndRotation(position, rotation);
+            if (t != null)
+            {
+                t.position = position;
+                t.rotation = rotation;
+            }
             return clone;
         }
 
@@ -93,15 +95,16 @@ namespace UnityEngine
             var root = Cloning.CloneHierarchy(go, map);
             root.name = go.name + "(Clone)";
             if (parent == null || instantiateInWorldSpace)
-                root.transform.SetPositionAndRotation(go.transform.position, go.transform.rotation);
+            {
+                root.transform.position = go.transform.position;
+                root.transform.rotation = go.transform.rotation;
+            }
             root.transform.SetParent(parent, instantiateInWorldSpace);
             EngineLoop.Activate(root);
             return (T)map[original];
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
 
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
@@ -117,19 +120,5 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-    }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
     }
 }

@@ -53,7 +53,6 @@ namespace UnityEngine
 
         /// <summary>True for the scenes the host registered with SceneManager.RegisterSceneBuilder.</summary>
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManager.IsRegistered(levelName);
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < SceneManager.sceneCountInBuildSettings;
 
         public static void LoadLevel(int index) => SceneManager.LoadScene(index);
 
@@ -85,7 +84,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static float dpi => 96f;
-        public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { currentResolution };
@@ -95,7 +93,6 @@ namespace UnityEngine
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 

@@ -37,7 +37,7 @@ namespace UnityEngine
             Directory.EnumerateFiles(folder, "*.unity", SearchOption.AllDirectories)
                 .Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/')).OrderBy(f => f, StringComparer.Ordinal).ToArray();
 
-        public static AssetBundle LoadFromFile(string path) => Directory.Exists(path) ? new AssetBundle(path) : null;
+        internal static AssetBundle LoadFromFile(string path) => Directory.Exists(path) ? new AssetBundle(path) : null;
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
         {
@@ -47,7 +47,7 @@ namespace UnityEngine
         }
 
         /// <summary>A TextAsset read from the file of that name (with or without its extension) in the folder; null for any other asset.</summary>
-        public Object LoadAsset(string name, Type type)
+        private Object LoadAsset(string name, Type type)
         {
             if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
             var file = Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).FirstOrDefault(f =>
@@ -55,8 +55,6 @@ namespace UnityEngine
                 || string.Equals(Path.GetFileNameWithoutExtension(f), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase));
             return file == null ? null : new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
         }
-
-        public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {

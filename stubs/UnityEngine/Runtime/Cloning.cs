@@ -34,7 +34,7 @@ namespace UnityEngine
 
         private static GameObject CreateCopies(GameObject original, Transform parent, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(original.name) { tag = original.tag, layer = original.layer, hideFlags = original.hideFlags };
+            var go = new GameObject(original.name) { tag = original.tag, layer = original.layer };
             go.SetActive(original.activeSelf);
             map[original] = go;
             var ot = original.transform;

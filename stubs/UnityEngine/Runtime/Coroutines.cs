@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Coroutine, YieldInstruction, WaitFor*, CustomYieldInstruction, AsyncOperation): the frame loop reads them.
+// Stand-in for the Unity engine (Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, CustomYieldInstruction, AsyncOperation): the frame loop reads them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
-        internal readonly string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal EngineLoop.Wait wait;
@@ -19,11 +18,10 @@ namespace UnityEngine
         internal double until;
         internal int frame;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
             this.routine = routine;
-            this.methodName = methodName;
             stack.Push(routine);
         }
     }
@@ -47,24 +45,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private double end = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (end < 0) end = Time.realtimeSinceStartupAsDouble + waitTime;
-                if (Time.realtimeSinceStartupAsDouble < end) return true;
-                end = -1;
-                return false;
-            }
-        }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         private readonly Func<bool> predicate;
@@ -72,33 +52,16 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     /// <summary>An operation that finishes in a later frame; a coroutine yielding it waits until isDone.</summary>
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> completed_;
         public bool isDone { get; private set; }
-        public float progress { get; internal set; }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else completed_ += value; }
-            remove => completed_ -= value;
-        }
+        public float progress { get; private set; }
 
         internal void Complete()
         {
             progress = 1f;
             isDone = true;
-            completed_?.Invoke(this);
         }
     }
 }

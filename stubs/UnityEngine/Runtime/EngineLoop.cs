@@ -32,7 +32,7 @@ namespace UnityEngine
         /// <summary>
         /// Runs <paramref name="frames"/> frames. Each frame: time advances; pending scene loads finish; Start runs for
         /// newly enabled scripts; per fixed step, FixedUpdate, the rigidbodies' step and WaitForFixedUpdate coroutines; Invoke calls;
-        /// Update; coroutines waiting on null, WaitForSeconds, CustomYieldInstruction or AsyncOperation; LateUpdate;
+        /// Update; coroutines waiting on null, WaitForSeconds, WaitUntil, another coroutine or an AsyncOperation; LateUpdate;
         /// WaitForEndOfFrame coroutines; then the objects given to Destroy are destroyed. After Application.Quit the
         /// loop sends OnApplicationQuit and runs no more frames.
         /// </summary>
@@ -293,7 +293,7 @@ namespace UnityEngine
             object result;
             try { result = m.Invoke(target, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return; }
-            if (result is IEnumerator routine && target is MonoBehaviour mb) StartCoroutine(mb, routine, null);
+            if (result is IEnumerator routine && target is MonoBehaviour mb) StartCoroutine(mb, routine);
         }
 
         internal static void SendMessage(GameObject[] objects, string name, object value, SendMessageOptions options)
@@ -324,7 +324,7 @@ namespace UnityEngine
 
         internal enum Wait { None, NextFrame, Seconds, EndOfFrame, FixedUpdate, Routine, Async }
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!owner.gameObject.activeInHierarchy)
@@ -332,7 +332,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine(owner, routine, methodName);
+            var co = new Coroutine(owner, routine);
             coroutines.Add(co);
             Step(co);
             return co;

@@ -42,7 +42,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool anyKey => held.Count > 0 || mouse.Any(b => b);
         public static bool anyKeyDown => down.Count > 0 || mouseDown.Any(b => b);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
         public static bool GetMouseButton(int button) => mouse[button];

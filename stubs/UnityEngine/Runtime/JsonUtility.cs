@@ -45,10 +45,5 @@ namespace UnityEngine
 
         public static object FromJson(string json, Type type) =>
             string.IsNullOrWhiteSpace(json) ? null : JsonConvert.DeserializeObject(json, type, settings);
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (!string.IsNullOrWhiteSpace(json)) JsonConvert.PopulateObject(json, objectToOverwrite, settings);
-        }
     }
 }

@@ -6,57 +6,39 @@ namespace UnityEngine.Networking
 {
     public class DownloadHandler
     {
-        public byte[] data => null;
         public string text => null;
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
-        public string url { get; set; }
-        public string method { get; set; }
+        private UnityWebRequest() { }
+
         public string error { get; private set; }
-        public bool isDone { get; private set; }
-        public bool isNetworkError => error != null;
-        public bool isHttpError => false;
-        public long responseCode => 0;
-        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
-        public UnityWebRequest(string url, string method)
-        {
-            this.url = url;
-            this.method = method;
-        }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET");
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest();
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             error = "Cannot connect to destination host";
-            isDone = true;
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             op.Complete();
             return op;
         }
-
-        public void Dispose() { }
     }
 }
 
 namespace UnityEngine
 {
     /// <summary>Reads a file:// address from disk; any other address ends at once with a connection error.</summary>
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private readonly string path;
 
         public WWW(string url)
         {
-            this.url = url;
             if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
             {
                 path = new Uri(url).LocalPath;
@@ -66,7 +48,6 @@ namespace UnityEngine
             else error = "Cannot connect to destination host";
         }
 
-        public string url { get; }
         public string error { get; }
         public bool isDone => true;
         public float progress => 1f;
@@ -89,6 +70,5 @@ namespace UnityEngine
         /// <summary>No audio decoder stands in: null.</summary>
         public AudioClip GetAudioClip(bool threeD, bool stream) => null;
         public override bool keepWaiting => false;
-        public void Dispose() { }
     }
 }

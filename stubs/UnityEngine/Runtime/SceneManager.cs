@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.SceneManagement): a scene is what a builder the host registered creates; loading one destroys what DontDestroyOnLoad did not keep.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace UnityEngine.SceneManagement
@@ -9,26 +10,17 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene : IEquatable<Scene>
     {
-        internal readonly int handle;
-        private readonly string name_;
-        private readonly int buildIndex_;
+        private readonly int handle;
 
         internal Scene(int handle, string name, int buildIndex)
         {
             this.handle = handle;
-            name_ = name;
-            buildIndex_ = buildIndex;
+            this.name = name;
+            this.buildIndex = buildIndex;
         }
 
-        public string name => name_;
-        public int buildIndex => handle == 0 ? -1 : buildIndex_;
-        public bool isLoaded => SceneManager.loaded.Contains(this);
-        public bool IsValid() => handle != 0;
-        public GameObject[] GetRootGameObjects()
-        {
-            var self = this;
-            return GameObject.all.Where(g => g.transform.parent == null && g.scene == self).ToArray();
-        }
+        public string name { get; }
+        public int buildIndex { get; }
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => handle;
@@ -48,7 +40,7 @@ namespace UnityEngine.SceneManagement
         private static readonly List<string> buildScenes = new List<string>();
         private static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         private static readonly List<Pending> pending = new List<Pending>();
-        internal static readonly List<Scene> loaded = new List<Scene>();
+        private static readonly List<Scene> loaded = new List<Scene>();
         private static int nextHandle = 3;
         private static Scene active = Untitled();
         private static Scene? building;
@@ -57,7 +49,6 @@ namespace UnityEngine.SceneManagement
         internal static Scene sceneForNewObjects => building ?? active;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
         public static event Action<Scene, Scene> activeSceneChanged;
 
         static SceneManager() => loaded.Add(active);
@@ -67,7 +58,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>
         /// Registers the scene <paramref name="name"/> (its build index is the order of registration). Loading it runs
         /// <paramref name="build"/>, which creates the scene's objects: they get Awake/OnEnable only after it returns,
-        /// as when a scene's objects are read from disk, then sceneLoaded is raised.
+        /// as when a scene's objects are read from disk; then activeSceneChanged (Single mode) and sceneLoaded are raised.
         /// </summary>
         public static void RegisterSceneBuilder(string name, Action build)
         {
@@ -75,48 +66,30 @@ namespace UnityEngine.SceneManagement
             builders[name] = build;
         }
 
-        internal static bool IsRegistered(string name) =>
-            builders.ContainsKey(name.EndsWith(".unity") ? System.IO.Path.GetFileNameWithoutExtension(name) : name);
+        /// <summary>A scene path ("Assets/Scenes/Lobby.unity") names the scene "Lobby".</summary>
+        private static string SceneName(string nameOrPath) =>
+            nameOrPath != null && nameOrPath.EndsWith(".unity") ? Path.GetFileNameWithoutExtension(nameOrPath) : nameOrPath;
 
-        public static int sceneCount => loaded.Count;
-        public static int sceneCountInBuildSettings => buildScenes.Count;
+        internal static bool IsRegistered(string name) => builders.ContainsKey(SceneName(name) ?? "");
 
         public static Scene GetActiveScene() => active;
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = active;
-            active = scene;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-
         public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name);
-
-        public static Scene GetSceneAt(int index) => loaded[index];
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene) => go.transform.root.gameObject.scene_ = scene;
 
-        /// <summary>Loads the scene at the start of the next frame. A scene path ("Assets/Scenes/Lobby.unity") names the scene "Lobby".</summary>
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Queue(NameOf(sceneBuildIndex), mode);
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Queue(NameOf(sceneBuildIndex), mode);
+        /// <summary>Loads the scene (by name, scene path or build index) at the start of the next frame.</summary>
+        public static void LoadScene(string sceneName) => Queue(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex) => Queue(sceneBuildIndex >= 0 && sceneBuildIndex < buildScenes.Count ? buildScenes[sceneBuildIndex] : "#" + sceneBuildIndex, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName) => Queue(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
 
-        private static string NameOf(int index) => index >= 0 && index < buildScenes.Count ? buildScenes[index] : "#" + index;
-
-        private static AsyncOperation Queue(string name, LoadSceneMode mode)
+        private static AsyncOperation Queue(string nameOrPath, LoadSceneMode mode)
         {
-            if (name != null && name.EndsWith(".unity")) name = System.IO.Path.GetFileNameWithoutExtension(name);
+            var name = SceneName(nameOrPath);
             if (name == null || !builders.ContainsKey(name))
             {
-                Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
+                Debug.LogError("Scene '" + nameOrPath + "' couldn't be loaded because it has not been added to the build settings");
                 return null;
             }
             var p = new Pending { name = name, mode = mode, operation = new AsyncOperation() };
@@ -124,17 +97,12 @@ namespace UnityEngine.SceneManagement
             return p.operation;
         }
 
-        /// <summary>Finishes the loads asked for before this frame (an async one only once allowSceneActivation is true).</summary>
+        /// <summary>Finishes the loads asked for before this frame, in order.</summary>
         internal static void ProcessPending()
         {
             while (pending.Count > 0)
             {
                 var p = pending[0];
-                if (!p.operation.allowSceneActivation)
-                {
-                    p.operation.progress = 0.9f;
-                    return;
-                }
                 pending.RemoveAt(0);
                 Load(p.name, p.mode);
                 p.operation.Complete();
@@ -149,9 +117,7 @@ namespace UnityEngine.SceneManagement
             {
                 foreach (var go in GameObject.all.Where(g => g.transform.parent == null && g.scene_ != dontDestroyOnLoadScene).ToArray())
                     go.DestroyNow();
-                var unloaded = loaded.ToArray();
                 loaded.Clear();
-                foreach (var s in unloaded) sceneUnloaded?.Invoke(s);
             }
             loaded.Add(scene);
             int before = GameObject.all.Count;
@@ -168,7 +134,6 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 active = scene;
-                Time.LevelLoaded();
                 activeSceneChanged?.Invoke(old, scene);
             }
             sceneLoaded?.Invoke(scene, mode);

@@ -3,22 +3,20 @@ namespace UnityEngine
 {
     public static class Time
     {
-        private static double time_, fixedTime_, unscaledTime_, realtime_, levelLoadTime_;
+        private static double time_, fixedTime_, unscaledTime_, realtime_;
         private static float deltaTime_ = 0.02f;
         private static bool inFixedStep;
 
         public static float time => (float)timeAsDouble;
-        public static double timeAsDouble => inFixedStep ? fixedTime_ : time_;
+        internal static double timeAsDouble => inFixedStep ? fixedTime_ : time_;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : deltaTime_;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime => (float)fixedTime_;
         public static float unscaledTime => (float)unscaledTime_;
         public static float unscaledDeltaTime { get; private set; } = 0.02f;
         public static float realtimeSinceStartup => (float)realtime_;
-        public static double realtimeSinceStartupAsDouble => realtime_;
-        public static float timeSinceLevelLoad => (float)(time_ - levelLoadTime_);
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
 
         internal static void BeginFrame(float frameTime)
         {
@@ -41,11 +39,9 @@ namespace UnityEngine
 
         internal static void EndFixedSteps() => inFixedStep = false;
 
-        internal static void LevelLoaded() => levelLoadTime_ = time_;
-
         internal static void Reset()
         {
-            time_ = fixedTime_ = unscaledTime_ = realtime_ = levelLoadTime_ = 0;
+            time_ = fixedTime_ = unscaledTime_ = realtime_ = 0;
             deltaTime_ = unscaledDeltaTime = 0.02f;
             inFixedStep = false;
             frameCount = 0;
