@@ -9,7 +9,7 @@ namespace ExitGames.Client.Photon
 
     public enum DebugLevel : byte
     {
-        ERROR = 1,
-        ALL = 5
+        ERROR,
+        ALL
     }
 }

@@ -6,10 +6,6 @@ namespace ExitGames.Client.Photon
 {
     public class Hashtable : Dictionary<object, object>
     {
-        public Hashtable() { }
-
-        public Hashtable(int capacity) : base(capacity) { }
-
         /// <summary>A missing key reads as null; setting adds or replaces.</summary>
         public new object this[object key]
         {

@@ -26,24 +26,24 @@ namespace ExitGames.Client.Photon
             Listener = listener;
         }
 
-        public int MaximumTransferUnit { get; set; } = 1200;
+        public int MaximumTransferUnit { get; set; }
 
-        public int DisconnectTimeout { get; set; } = 10000;
+        public int DisconnectTimeout { get; set; }
 
-        public DebugLevel DebugOut { get; set; } = DebugLevel.ERROR;
+        public DebugLevel DebugOut { get; set; }
 
         public bool TrafficStatsEnabled { get; set; }
 
         public byte QuickResendAttempts { get; set; }
 
-        public int SentCountAllowance { get; set; } = 7;
+        public int SentCountAllowance { get; set; }
 
         public bool CrcEnabled { get; set; }
 
         /// <summary>No round trip was ever measured: 0.</summary>
-        public int RoundTripTime { get; private set; }
+        public int RoundTripTime { get; }
 
-        public int PacketLossByCrc { get; private set; }
+        public int PacketLossByCrc { get; }
 
         /// <summary>Keeps the custom type's code and serialize/deserialize pair; a type or code given twice is refused.</summary>
         public static bool RegisterType(Type customType, byte code, SerializeMethod serializeMethod, DeserializeMethod constructor)

@@ -38,14 +38,14 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
         public string MasterServerAddress { get; set; }
 
-        public string NameServerAddress { get; set; } = string.Empty;
+        public string NameServerAddress { get; } = string.Empty;
 
         /// <summary>The address of the server the peer last connected to.</summary>
         public string CurrentServerAddress { get; private set; }
 
-        public string AppId { get; set; }
+        public string AppId { get; private set; }
 
-        public string AppVersion { get; set; }
+        public string AppVersion { get; private set; }
 
         public bool AutoJoinLobby { get; set; } = true;
 
@@ -82,9 +82,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
         /// <summary>The lobby's rooms by name, as the server lists them; empty here.</summary>
         public Dictionary<string, RoomInfo> RoomInfoList { get; } = new Dictionary<string, RoomInfo>();
 
-        public int PlayersOnMasterCount { get; private set; }
+        public int PlayersOnMasterCount { get; }
 
-        public int PlayersInRoomsCount { get; private set; }
+        public int PlayersInRoomsCount { get; }
 
         /// <summary>Starts connecting to MasterServerAddress. Authentication would follow the connection,
         /// which never comes: the failure is reported by the next loadBalancingPeer.DispatchIncomingCommands.</summary>

@@ -10,7 +10,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
         }
 
         /// <summary>The actor number in the room; -1 until a room is joined.</summary>
-        public int ID { get; internal set; }
+        public int ID { get; }
 
         public string Name { get; set; }
 

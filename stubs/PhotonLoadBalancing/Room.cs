@@ -18,9 +18,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
         public string Name { get; }
 
-        public byte MaxPlayers { get; internal set; }
+        public byte MaxPlayers { get; }
 
-        public int PlayerCount { get; internal set; }
+        public int PlayerCount { get; }
 
         public bool IsOpen { get; set; } = true;
 
@@ -37,9 +37,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
         public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
 
-        public string[] PropsListedInLobby { get; internal set; }
+        public string[] PropsListedInLobby { get; }
 
-        public int MasterClientId { get; internal set; }
+        public int MasterClientId { get; }
 
         public Player GetPlayer(int id)
         {
