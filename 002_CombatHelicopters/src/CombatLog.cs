@@ -10,9 +10,7 @@ using System;
 using ExitGames.Client.Photon;
 using Beebyte.Obfuscator;
 using JEM.Unity.Common;
-using CombatHelicopters.Steam;
 using Steamworks;
-using CombatHelicopters.MireZa;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 //---------------------------------------------------------------------------------------------------------------------

@@ -9,8 +9,6 @@ using ExitGames.Client.Photon;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using System.Diagnostics.CodeAnalysis;
 using CombatHelicopters.Common;
-using MiniJSON;
-using ArmoredVehicles;
 using CombatHelicopters.HUD;
 using Teams = CombatHelicopters.Common.EnhancedNationTeam;
 using LocalizationManager = CombatHelicopters.HUD.Localization;
