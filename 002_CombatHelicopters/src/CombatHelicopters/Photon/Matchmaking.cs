@@ -10,6 +10,7 @@ using Photon.LoadBalancing.GameCommon.DataClasses;
 using ServerCommon.Events;
 using UnityEngine;
 using UnityEngine.Events;
+using EventCaching = ExitGames.Client.Photon.LoadBalancing.EventCaching;
 
 namespace CombatHelicopters.Photon
 {
