@@ -44,6 +44,7 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => values[name] = value;
         public Color GetColor(string name) => Get<Color>(name);
         public void SetTexture(string name, Texture value) => values[name] = value;
+        public void SetTexture(int nameID, Texture value) => values["#" + nameID] = value;
         public Texture GetTexture(string name) => Get<Texture>(name);
         public void EnableKeyword(string keyword) => values["keyword:" + keyword] = true;
         public void DisableKeyword(string keyword) => values.Remove("keyword:" + keyword);
