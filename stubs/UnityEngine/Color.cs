@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Color, Color32): plain values.
+// Stand-in for the Unity engine (Color, Color32, ColorUtility): plain values.
 using System;
 
 namespace UnityEngine
@@ -53,5 +53,29 @@ namespace UnityEngine
         public static implicit operator Color32(Color c) => new Color32(
             (byte)Math.Round(Mathf.Clamp01(c.r) * 255f), (byte)Math.Round(Mathf.Clamp01(c.g) * 255f),
             (byte)Math.Round(Mathf.Clamp01(c.b) * 255f), (byte)Math.Round(Mathf.Clamp01(c.a) * 255f));
+    }
+}
+
+namespace UnityEngine
+{
+    public static class ColorUtility
+    {
+        /// <summary>Reads "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA".</summary>
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = new Color(0, 0, 0, 0);
+            if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#') return false;
+            var hex = htmlString.Substring(1);
+            if (hex.Length == 3 || hex.Length == 4)
+            {
+                var wide = "";
+                foreach (var ch in hex) wide += new string(ch, 2);
+                hex = wide;
+            }
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out var v)) return false;
+            if (hex.Length == 6) v = (v << 8) | 0xFF;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
     }
 }
