@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-
     [Serializable]
     public struct Keyframe
     {
@@ -61,7 +59,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
     }
 
     public class AnimationState
@@ -72,7 +69,6 @@ namespace UnityEngine
         public float time { get; set; }
         public float normalizedTime { get; set; }
         public float length => clip != null ? clip.length : 0f;
-        public WrapMode wrapMode { get; set; }
         public bool enabled { get; set; }
         public float weight { get; set; }
     }
@@ -84,8 +80,6 @@ namespace UnityEngine
         private AnimationState playing;
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
         public bool isPlaying => playing != null;
 
         public AnimationState this[string name] => states.TryGetValue(name, out var s) ? s : null;
@@ -108,7 +102,6 @@ namespace UnityEngine
             return true;
         }
 
-        public void CrossFade(string animation) => Play(animation);
         public void Stop() { if (playing != null) playing.enabled = false; playing = null; }
         public bool IsPlaying(string name) => playing != null && playing.name == name;
         public IEnumerator GetEnumerator() => states.Values.GetEnumerator();
@@ -116,10 +109,7 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal int hash;
-        public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public bool IsName(string name) => hash == Animator.StringToHash(name);
+        public int nameHash { get; internal set; }
     }
 
     /// <summary>Parameters are held and the state asked for is kept; no state machine runs.</summary>
@@ -147,7 +137,7 @@ namespace UnityEngine
         public void Play(int stateNameHash) => state = stateNameHash;
         public void Play(int stateNameHash, int layer) => Play(stateNameHash);
         public void Play(int stateNameHash, int layer, float normalizedTime) => Play(stateNameHash);
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { hash = state };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { nameHash = state };
 
         private T Get<T>(int id) => parameters.TryGetValue(id, out var v) && v is T t ? t : default;
         public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
@@ -158,9 +148,6 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => parameters[id] = value;
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
         public bool GetBool(int id) => Get<bool>(id);
-        public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => parameters[id] = value;
-        public int GetInteger(string name) => Get<int>(StringToHash(name));
         public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
         public void SetTrigger(int id) => parameters[id] = true;
         public void ResetTrigger(string name) => parameters.Remove(StringToHash(name));

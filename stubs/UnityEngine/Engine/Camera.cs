@@ -19,8 +19,8 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public int cullingMask { get; set; } = -1;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
+        private static int pixelWidth => Screen.width;
+        private static int pixelHeight => Screen.height;
         public float aspect { get => aspect_ ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => aspect_ = value; }
 
         public Vector3 WorldToViewportPoint(Vector3 position)

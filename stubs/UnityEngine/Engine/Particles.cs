@@ -5,14 +5,13 @@ namespace UnityEngine
 {
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemOverlapAction { Ignore, Kill, Callback }
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
     public class ParticleSystem : Component
     {
         private bool playing, paused;
         private float rate = 10f, speed = 5f, lifetime = 5f;
         private bool emitting = true, shapeOn = true, forceOn;
-        private float shapeAngle = 25f, forceX, forceY, forceZ;
+        private float shapeAngle = 25f, forceY, forceZ;
         private ParticleSystemSimulationSpace forceSpace;
         private ParticleSystemOverlapAction inside, outside, enter, exit;
         private bool triggerOn;
@@ -20,9 +19,6 @@ namespace UnityEngine
         private readonly List<Component> triggerColliders = new List<Component>();
 
         public bool isPlaying => playing && !paused;
-        public bool isPaused => paused;
-        public bool isStopped => !playing;
-        public bool isEmitting => isPlaying && emitting;
         public int particleCount => 0;
         public bool loop { get; set; } = true;
         public bool playOnAwake { get; set; } = true;
@@ -35,7 +31,6 @@ namespace UnityEngine
         public void Play(bool withChildren) { playing = true; paused = false; }
         public void Stop() => Stop(true);
         public void Stop(bool withChildren) { playing = false; paused = false; }
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => Stop(withChildren);
         public void Pause() => paused = true;
         public void Clear() { }
         public void Clear(bool withChildren) { }
@@ -97,7 +92,6 @@ namespace UnityEngine
             private readonly ParticleSystem ps;
             internal ForceOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
             public bool enabled { get => ps.forceOn; set => ps.forceOn = value; }
-            public float xMultiplier { get => ps.forceX; set => ps.forceX = value; }
             public float yMultiplier { get => ps.forceY; set => ps.forceY = value; }
             public float zMultiplier { get => ps.forceZ; set => ps.forceZ = value; }
             public ParticleSystemSimulationSpace space { get => ps.forceSpace; set => ps.forceSpace = value; }
@@ -141,20 +135,13 @@ namespace UnityEngine
         public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, ParticleCollisionEvent[] collisionEvents) => 0;
     }
 
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
-
-    public class ParticleSystemRenderer : Renderer
-    {
-        public ParticleSystemRenderMode renderMode { get; set; }
-    }
+    public class ParticleSystemRenderer : Renderer { }
 
     // The legacy particle components.
     public class ParticleEmitter : Component
     {
         public bool enabled { get; set; } = true;
         public bool emit { get; set; } = true;
-        public float minEmission { get; set; }
-        public float maxEmission { get; set; }
         public void Emit() { }
         public void Emit(int count) { }
         public void ClearParticles() { }

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 
     [Flags]
     public enum RigidbodyConstraints
@@ -35,10 +33,8 @@ namespace UnityEngine
         public bool detectCollisions { get; set; } = true;
         public RigidbodyConstraints constraints { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 centerOfMass { get; set; }
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
-        public float maxAngularVelocity { get; set; } = 7f;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
@@ -67,14 +63,6 @@ namespace UnityEngine
             }
         }
 
-        public void AddRelativeTorque(Vector3 t, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(t), mode);
-
-        public void AddForceAtPosition(Vector3 f, Vector3 pos, ForceMode mode = ForceMode.Force)
-        {
-            AddForce(f, mode);
-            AddTorque(Vector3.Cross(pos - worldCenterOfMass, f), mode);
-        }
-
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f,
             ForceMode mode = ForceMode.Force)
         {
@@ -84,13 +72,8 @@ namespace UnityEngine
             AddForce(dir.normalized * explosionForce * (explosionRadius > 0f ? 1f - dist / explosionRadius : 1f), mode);
         }
 
-        public Vector3 GetPointVelocity(Vector3 worldPoint) =>
-            velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
-
         public void MovePosition(Vector3 p) => position = p;
         public void MoveRotation(Quaternion r) => rotation = r;
-        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
 
         /// <summary>One fixed step for every live rigidbody: forces and gravity change velocity, velocity moves the body.</summary>
         public static void StepAll(float dt)
@@ -115,7 +98,7 @@ namespace UnityEngine
             if ((c & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0;
             if ((c & RigidbodyConstraints.FreezeRotationY) != 0) w.y = 0;
             if ((c & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0;
-            w = Vector3.ClampMagnitude(w, maxAngularVelocity);
+            w = Vector3.ClampMagnitude(w, 7f);
             velocity = v;
             angularVelocity = w;
             force = torque = Vector3.zero;
@@ -125,12 +108,7 @@ namespace UnityEngine
         }
     }
 
-    public class PhysicMaterial : Object
-    {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; }
-        public float staticFriction { get; set; }
-    }
+    public class PhysicMaterial : Object { }
 
     public class Collider : Component
     {
@@ -175,54 +153,26 @@ namespace UnityEngine
         public int direction { get; set; } = 1;
     }
 
-    public class MeshCollider : Collider
-    {
-        public bool convex { get; set; }
-        public Mesh sharedMesh { get; set; }
-    }
-
-    public struct WheelHit
-    {
-        public Collider collider;
-        public Vector3 point, normal;
-        public float force;
-    }
-
     public class WheelCollider : Collider
     {
         public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
         public float steerAngle { get; set; }
         public float radius { get; set; } = 0.5f;
-        public float suspensionDistance { get; set; } = 0.3f;
         public float rpm => 0f;
         public bool isGrounded => false;
-        public bool GetGroundHit(out WheelHit hit) { hit = default; return false; }
-
-        public void GetWorldPose(out Vector3 pos, out Quaternion quat)
-        {
-            pos = transform.position;
-            quat = transform.rotation;
-        }
     }
-
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public class CharacterController : Collider
     {
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
 
-        public CollisionFlags Move(Vector3 motion)
-        {
-            velocity = Time.deltaTime > 0 ? motion / Time.deltaTime : Vector3.zero;
-            transform.position += motion;
-            return CollisionFlags.None;
-        }
-
+        // Moves at the given speed (plus gravity, as nothing holds it up) for this frame's time.
         public bool SimpleMove(Vector3 speed)
         {
-            Move((speed + Physics.gravity) * Time.deltaTime);
+            velocity = speed + Physics.gravity;
+            transform.position += velocity * Time.deltaTime;
             return isGrounded;
         }
     }
@@ -244,8 +194,6 @@ namespace UnityEngine
         public GameObject gameObject => collider != null ? collider.gameObject : null;
         public Transform transform => collider != null ? collider.transform : null;
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public int contactCount => contacts.Length;
-        public ContactPoint GetContact(int index) => contacts[index];
     }
 
     public struct RaycastHit
@@ -264,42 +212,21 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => false;
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => new RaycastHit[0];
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers) => new RaycastHit[0];
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
+            int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        { hitInfo = default; return false; }
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) => false;
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
+        { hitInfo = default; return false; }
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => 0;
+            int layerMask = DefaultRaycastLayers) => 0;
         public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        { hitInfo = default; return false; }
+            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        { hitInfo = default; return false; }
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => false;
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => new Collider[0];
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => 0;
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
+            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
+        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers) => false;
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) => new Collider[0];
     }
 }

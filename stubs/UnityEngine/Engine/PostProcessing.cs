@@ -43,7 +43,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class PostProcessVolume : MonoBehaviour
     {
         public PostProcessProfile sharedProfile { get; set; } = ScriptableObject.CreateInstance<PostProcessProfile>();
-        public bool isGlobal { get; set; }
         public float weight { get; set; } = 1f;
         public float priority { get; set; }
     }

@@ -50,16 +50,12 @@ namespace UnityEngine
         public void DisableKeyword(string keyword) => values.Remove("keyword:" + keyword);
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -99,11 +95,6 @@ namespace UnityEngine
         public bool LoadImage(byte[] data) => false;
     }
 
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-    }
-
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
@@ -118,18 +109,7 @@ namespace UnityEngine
             new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
     }
 
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-        public Bounds bounds { get; set; }
-    }
-
-    public class MeshFilter : Component
-    {
-        public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get; set; }
-    }
+    public class MeshFilter : Component { }
 
     public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
 
@@ -141,38 +121,18 @@ namespace UnityEngine
         public bool isVisible => false;
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
         public Material sharedMaterial { get => materials_.Length > 0 ? materials_[0] : null; set => materials_ = new[] { value }; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Material[] sharedMaterials { get => materials_; set => materials_ = value; }
         public Material[] materials { get => materials_; set => materials_ = value; }
     }
 
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-    }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-    }
-
-    public class LineRenderer : Renderer
-    {
-        private Vector3[] positions = new Vector3[0];
-        public int positionCount { get => positions.Length; set => System.Array.Resize(ref positions, value); }
-        public void SetPosition(int index, Vector3 position) => positions[index] = position;
-    }
-
-    public class TrailRenderer : Renderer
-    {
-        public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
-        public void Clear() { }
     }
 
     public enum LightType { Spot, Directional, Point, Area }
@@ -182,7 +142,6 @@ namespace UnityEngine
     {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
         public int cullingMask { get; set; } = -1;

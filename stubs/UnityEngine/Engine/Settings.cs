@@ -10,7 +10,6 @@ namespace UnityEngine
     public static class QualitySettings
     {
         private static int level;
-        public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index) => level = index;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
         public static int antiAliasing { get; set; }
