@@ -1,0 +1,90 @@
+// Stands in for Rewired's Player: action N's value is the engine stand-in's Input axis N (a button is held while it is not 0); no map is loaded.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Rewired
+{
+    public sealed class Player
+    {
+        private sealed class ActionState
+        {
+            public int frame = -1;
+            public float value, before;
+        }
+
+        private readonly Dictionary<string, ActionState> _actions = new Dictionary<string, ActionState>();
+
+        public ControllerSet controllers { get; } = new ControllerSet();
+
+        public float GetAxis(string actionName) => Read(actionName).value;
+        public bool GetButton(string actionName) => Read(actionName).value != 0f;
+
+        public bool GetButtonDown(string actionName)
+        {
+            var s = Read(actionName);
+            return s.value != 0f && s.before == 0f;
+        }
+
+        public bool GetButtonUp(string actionName)
+        {
+            var s = Read(actionName);
+            return s.value == 0f && s.before != 0f;
+        }
+
+        /// <summary>Reads the action now; 'before' is its value as last read in an earlier frame.</summary>
+        private ActionState Read(string actionName)
+        {
+            if (!_actions.TryGetValue(actionName, out var s))
+                _actions[actionName] = s = new ActionState();
+            if (s.frame != Time.frameCount)
+            {
+                s.before = s.value;
+                s.frame = Time.frameCount;
+            }
+            s.value = Input.GetAxis(actionName);
+            return s;
+        }
+
+        public sealed class ControllerSet
+        {
+            public IList<Joystick> Joysticks { get; } = new List<Joystick>();
+            public MapSet maps { get; } = new MapSet();
+        }
+
+        public sealed class MapSet
+        {
+            public IEnumerable<ControllerMap> GetAllMaps() => new ControllerMap[0];
+
+            public ActionElementMap GetFirstElementMapWithAction(string actionName, bool skipDisabledMaps) => null;
+
+            public ActionElementMap GetFirstElementMapWithAction(ControllerType controllerType, string actionName, bool skipDisabledMaps) => null;
+
+            public IEnumerable<ActionElementMap> ElementMapsWithAction(string actionName, bool skipDisabledMaps) => new ActionElementMap[0];
+
+            public void SetMapsEnabled(bool state, int categoryId) { }
+        }
+    }
+
+    public sealed class Joystick { }
+
+    public sealed class ControllerMap
+    {
+        public bool enabled { get; set; }
+
+        public IEnumerable<ActionElementMap> ButtonMapsWithAction(string actionName, bool skipDisabledMaps) => new ActionElementMap[0];
+    }
+
+    public sealed class ActionElementMap
+    {
+        public ControllerElementType elementType { get; set; }
+        public Pole axisContribution { get; set; }
+        public string elementIdentifierName { get; set; }
+        public bool invert { get; set; }
+    }
+
+    public enum ControllerType { Keyboard, Mouse, Joystick }
+
+    public enum ControllerElementType { Axis, Button }
+
+    public enum Pole { Positive, Negative }
+}
