@@ -7,7 +7,6 @@ using JEM.Unity.Common;
 
 using Discord.Json;
 
-using TextField = Discord.Json.VoiceSettingsBase.VoiceSettingsMode.TextField;
 
 namespace CombatHelicopters.GUI.Audio
 {
