@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Beebyte.Obfuscator;
 using CodeStage.AntiCheat.ObscuredTypes;
+using CombatHelicopters.Common;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.Photon;
 using JEM.Unity.Common;

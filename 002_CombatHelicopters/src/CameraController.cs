@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using JEM.Unity.Common;
+using CombatHelicopters;
 using Rewired;
 using CombatHelicopters.HUD.Game;
 using CombatHelicopters.HUD;

@@ -1,5 +1,6 @@
 using CombatHelicopters.Enhanced.Experimental;
 using CombatHelicopters.Enhanced.Platform;
+using CombatHelicopters;
 using CombatHelicopters.Behaviours;
 using CombatHelicopters.Behaviours.HeliPartsBehaviours;
 using CombatHelicopters.Behaviours.Landing;
@@ -9,6 +10,7 @@ using CombatHelicopters.Enhanced.Level;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.HUD;
 using CombatHelicopters.HUD.Game;
+using CombatHelicopters.HUD.Game.WeaponIndicators;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Pings;
