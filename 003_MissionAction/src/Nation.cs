@@ -4,5 +4,10 @@
 public enum Nation
 {
     USSR,
-    USA
+    USA,
+    RU = USSR,
+    /// <summary>
+    /// No nation chosen; -1 is what SquadConstructor.SetInitialNation takes for that.
+    /// </summary>
+    Undefined = -1
 }

@@ -6,6 +6,12 @@ namespace CombatHelicopters.Common
     public enum EnhancedNation
     {
         USSR,
-        USA
+        USA,
+
+        /// <summary>
+        /// The nations of team A and team B.
+        /// </summary>
+        EnhancedNationTeamA = USSR,
+        EnhancedNationTeamB = USA
     }
 }

@@ -7,6 +7,22 @@ namespace CombatHelicopters.Common
         /// </summary>
         Unknown,
         TeamA,
-        TeamB
+        TeamB,
+
+        /// <summary>
+        /// Other names the files use: no team (also observers, and the player's own marker), the
+        /// Soviet and US sides of team A, and USSR for team B.
+        /// </summary>
+        None = Unknown,
+        NONE = Unknown,
+        NoTeam = Unknown,
+        Neutral = Unknown,
+        NEUTRAL = Unknown,
+        TeamNeutral = Unknown,
+        Observer = Unknown,
+        Player = Unknown,
+        Soviet = TeamA,
+        US = TeamA,
+        USSR = TeamB
     }
 }

@@ -36,7 +36,7 @@ using GUIPlayMenu = CombatHelicopters.GUI.Lobby.PlayMenuGUI;
 
 namespace CombatHelicopters.Photon
 {
-    public sealed class PhotonLauncher : JEMSingletonBehaviour<PhotonLauncher>
+    public sealed partial class PhotonLauncher : JEMSingletonBehaviour<PhotonLauncher>
     {
         public delegate void CallChatChannel(string withMessage);
 
