@@ -5,7 +5,6 @@ using System.IO;
 using CombatHelicopters.Client;
 using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced.Common;
-using CombatHelicopters.Enhanced.EntityScripts;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.HUD;
@@ -17,11 +16,10 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Serialization;
-using Weapons;
 
 namespace CombatHelicopters.Enhanced.Audio
 {
-    public sealed class EnhancedAudio : PhotonSystem<EnhancedAudio>
+    public sealed partial class EnhancedAudio : PhotonSystem<EnhancedAudio>
     {
         #region Ver3
         public AudioSource UIAudioSource;
@@ -1097,8 +1095,8 @@ namespace CombatHelicopters.Enhanced.Audio
             if (JEMSingletonBehaviour<PhotonLauncher>.Instance != null && JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter != null)
             {
                 // In the local game mode for the player the national audio dialogue will be played.
-                NationID localDriverNation = JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter.GetHelicopterInfo().Nation;
-                language = localDriverNation == NationID.Russia ? "russian" : "english";
+                EnhancedNation localDriverNation = JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter.GetHelicopterInfo().Nation;
+                language = localDriverNation == EnhancedNation.USSR ? "russian" : "english";
             }
 
             return language;
