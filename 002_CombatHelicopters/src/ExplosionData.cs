@@ -14,7 +14,8 @@ public class ExplosionData {
 		Mortar,
 		ExplosiveRound,
 		BigGunRound,
-		ExplosiveRoundDirectHit
+		ExplosiveRoundDirectHit,
+		MissileBlast
 	}
 
 	public float Damage;

@@ -371,7 +371,7 @@ public sealed class KeybindsManager : JEMRegenerableBehaviour<KeybindsManager> {
 	/// </summary>
 	public static string GetKeybindKey(Keybind kb) {
 		foreach (var key in kb.GetKeyParameters()) {
-			if (key.Type != KeybindParameters.KeybindType.NONE)
+			if (key.Type != KeybindParameters.KeyType.None)
 				return key.ToString();
 		}
 

@@ -32,7 +32,8 @@ public class LandingZone : MonoBehaviour
     public enum ViewType
     {
         Regular,
-        Dock
+        Dock,
+        Neutral = Regular
     }
 
     [SkipRenameAttribute]

@@ -34,7 +34,8 @@ public class MissionHUD : MonoBehaviour
     {
         None,
         Success,
-        Failed
+        Failed,
+        Complete = Success
     }
     /// <summary>
     /// Keyed by objective index; missing entries count as None and are filled in on the next

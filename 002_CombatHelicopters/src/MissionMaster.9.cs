@@ -12,7 +12,8 @@ public abstract partial class MissionMaster : MonoBehaviour {
     public enum SandboxMissionDifficulty {
         Easy = 0,
         Medium,
-        Hard
+        Hard,
+        Expert
     }
 
     public interface IMissionWithSoldierDrop {

@@ -19,7 +19,8 @@ public class MortarState
 		Shooting,
 		Reloading,
 		OutOfReach,
-		Inactive
+		Inactive,
+		TooClose
 	}
 
 	private State _VisibleState;

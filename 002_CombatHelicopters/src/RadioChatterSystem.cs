@@ -111,7 +111,10 @@ public class RadioChatterSystem : JEMSingletonBehaviour<RadioChatterSystem>
         /// the members listed above.
         /// </summary>
         LZ_ATTACK_CONVOY_OUT = 42,
-        TASK_NEW = 62
+        TASK_NEW = 62,
+
+        HELO_INFANTRY_DROP = HELO_FIELD_DROP,
+        HELO_ADDITIONAL_SUPPORT_DROP = HELO_MORTAR_DROP
     }
 
     public class ChatterAudioRequest

@@ -142,7 +142,7 @@ public class TetFourScript : CampaignMission
         base.ObjectiveCompleted(objective);
         // Only destroy-equipment completions, which are the artillery groups, play the hit
         // chatter.
-        if (objective.MissionType == (int) MissionMaster.MissionType.DESTROY_EQUIPMENT)
+        if (objective.MissionType == MissionMaster.SandboxMission.MISSION_DESTROY_EQUIPMENT)
         {
             LaunchChatterSequence(artyHit);
         }

@@ -8,6 +8,7 @@ namespace MissionAction
         None,
         Success,
         Cancel,
-        Failed
+        Failed,
+        Negative = Failed
     }
 }

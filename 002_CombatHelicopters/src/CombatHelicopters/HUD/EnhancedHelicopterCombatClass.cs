@@ -8,6 +8,7 @@ namespace CombatHelicopters.HUD
         None = -1,
         Reconnaissance = 0,
         Transport = 1,
-        Attack = 2
+        Attack = 2,
+        First = Reconnaissance
     }
 }
