@@ -1,4 +1,3 @@
-using JEM.Unity.UI.Core;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
@@ -11,12 +10,9 @@ using CombatHelicopters.HUD.Game;
 using CombatHelicopters.Localization;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
-using JEM.Tools;
-using JEM.Unity.Audio;
 using CodeStage.AntiCheat.ObscuredTypes;
 using ExitGames.Client.Photon;
 using JEM.Unity.Common;
-using JEM.Unity.Math;
 using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;

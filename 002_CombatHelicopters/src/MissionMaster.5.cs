@@ -5,10 +5,8 @@ using UnityEngine;
 using CombatHelicopters.Common;
 using CombatHelicopters.HUD;
 using Beebyte.Obfuscator;
-using JEM.Unity.Emu;
 using CombatHelicopters.HeliborneCommon;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
-using JEM.Core.Extensions;
 using JEM.Unity.Common;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 

@@ -5,6 +5,7 @@ using CombatHelicopters.Enhanced.Experimental.Interpolation;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Serialization;

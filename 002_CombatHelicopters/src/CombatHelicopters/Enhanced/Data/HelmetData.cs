@@ -1,6 +1,5 @@
 using System;
 using Beebyte.Obfuscator;
-using JEM.Common;
 using JetBrains.Annotations;
 
 namespace CombatHelicopters.Enhanced.Data
