@@ -1,7 +1,6 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using CombatHelicopters.Client;
 using CombatHelicopters.Common;
-using CombatHelicopters.Common.Scripts.Giveaway;
 using CombatHelicopters.Enhanced.Common;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.Maps;

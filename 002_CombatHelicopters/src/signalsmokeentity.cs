@@ -2,7 +2,6 @@ using CombatHelicopters.HeliborneCommon.Utils;
 using System.Collections.Generic;
 using UnityEngine;
 using UObject = UnityEngine.Object;
-using static CombatHelicopters.HeliborneCommon.Utils.LayerMaskExtensions;
 
 /// <summary>
 /// Ground smoke marker that keeps a static registry of live smokes so callers can find, ensure or
