@@ -233,7 +233,7 @@ public class MortarsController : ModernBehaviour
 
     private void HelicopterWeaponSwitched(PhotonHelicopterBase helicopter, int weaponID)
     {
-        if (weaponID == (int) HelicopterWeapons.MortarStrike) AddPlayer(helicopter);
+        if (weaponID == PhotonLauncher.WEAPON_MORTAR) AddPlayer(helicopter);
         else RemovePlayer(helicopter);
     }
 
