@@ -1,0 +1,7 @@
+/// <summary>
+/// The Vehicle.state code of a fortified vehicle.
+/// </summary>
+public static class VehicleStatus
+{
+	public const int Fortified = Vehicle.STATE_FORTIFY;
+}
