@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CombatHelicopters.Common.HelicopterLoader;
+using static CombatHelicopters.Common.HelicopterLoader;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;
