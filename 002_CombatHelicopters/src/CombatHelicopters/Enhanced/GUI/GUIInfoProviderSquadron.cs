@@ -195,14 +195,14 @@ namespace CombatHelicopters.Enhanced.GUI
             
             // These arrays must be assigned even if empty, because a null array throws here.
             foreach (var image in nationThemeSoviet)
-                image.enabled = squadronData.Nation == SquadNation.USSR;
+                image.enabled = squadronData.Nation == (int)CombatHelicopters.Common.EnhancedNation.USSR;
 
             foreach (var image in nationThemeUSA)
-                image.enabled = squadronData.Nation == SquadNation.USA;
+                image.enabled = squadronData.Nation == (int)CombatHelicopters.Common.EnhancedNation.USA;
             
             // Any nation other than USSR gets the USA colour.
             foreach(var image in nationColoredImages)
-                image.color = squadronData.Nation == SquadNation.USSR ? nationColorSoviet : nationColorUSA;
+                image.color = squadronData.Nation == (int)CombatHelicopters.Common.EnhancedNation.USSR ? nationColorSoviet : nationColorUSA;
             // Selection is cleared before the rebuild, and the rebuild passes the selection
             // delegate stored just above.
             SetSelection(false);

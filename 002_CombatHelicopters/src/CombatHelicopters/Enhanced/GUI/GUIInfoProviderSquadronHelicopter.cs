@@ -117,10 +117,10 @@ namespace CombatHelicopters.Enhanced.GUI
             iconImage.sprite = helicopterInfo.IconActive;
             
             foreach (var image in nationThemeSoviet)
-                image.enabled = helicopterInfo.Nation == Common.EnhancedNation.USSR;
+                image.enabled = helicopterInfo.Nation == CombatHelicopters.Common.EnhancedNation.USSR;
 
             foreach (var image in nationThemeUSA)
-                image.enabled = helicopterInfo.Nation == Common.EnhancedNation.USA;
+                image.enabled = helicopterInfo.Nation == CombatHelicopters.Common.EnhancedNation.USA;
             
             if (nameText != null)
                 nameText.text = GameData.GetHelicopterName(helicopterInfo.name, HelicopterNameType.Formal);

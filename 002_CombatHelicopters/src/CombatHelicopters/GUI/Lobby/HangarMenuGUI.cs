@@ -712,7 +712,7 @@ namespace CombatHelicopters.GUI.Lobby
 				}
 				// When nations differ, only hA is checked. An hA with the default nation sorts
 				// first.
-				if (hA.Nation != default(EnhancedHelicopterNation))
+				if (hA.Nation != default(CombatHelicopters.Common.EnhancedNation))
 				{
 					return 1;
 				}

@@ -19,7 +19,7 @@ namespace CombatHelicopters.GUI.Lobby
         {
             // Side 0 is used only for NationEnum.IL2CppWhiteHat; every other nation falls through
             // to side 1.
-            if (helicopterInfo.Nation == NationEnum.IL2CppWhiteHat)
+            if (helicopterInfo.Nation == CombatHelicopters.Common.EnhancedNation.USSR)
             {
                 GameSettings.LastOpenedProgressSide(0);
                 return;

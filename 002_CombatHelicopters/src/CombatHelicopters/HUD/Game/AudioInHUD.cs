@@ -409,7 +409,7 @@ namespace CombatHelicopters.HUD.Game
                 && JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter != null)
             {
                 language = JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter
-                    .GetHelicopterInfo().Nation == HelicopterNation.Russian
+                    .GetHelicopterInfo().Nation == CombatHelicopters.Common.EnhancedNation.USSR
                     ? "russian"
                     : "english";
             }

@@ -109,14 +109,14 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             // battle.
             headerText.text = $"After Action Report {mapName}/{DateTime.Now:yyyy.dd.MM}";
 
-            Common.EnhancedNationTeam team = PlayerData.CurrentTeam;
+            CombatHelicopters.Common.EnhancedNationTeam team = PlayerData.CurrentTeam;
             // A historic campaign log takes its side from that campaign rather than from the
             // player's current team, so the enemy and friendly columns below match the logged
             // battle.
             if (CombatLog.IsLogFromHistoric())
-                team = (Common.EnhancedNationTeam)CombatLog.GetLastHistoricCampaign().team;
+                team = (CombatHelicopters.Common.EnhancedNationTeam)CombatLog.GetLastHistoricCampaign().team;
 
-            Common.EnhancedNationTeam enemyTeam = team == Common.EnhancedNationTeam.TeamA ? Common.EnhancedNationTeam.TeamB : Common.EnhancedNationTeam.TeamA;
+            CombatHelicopters.Common.EnhancedNationTeam enemyTeam = team == CombatHelicopters.Common.EnhancedNationTeam.TeamA ? CombatHelicopters.Common.EnhancedNationTeam.TeamB : CombatHelicopters.Common.EnhancedNationTeam.TeamA;
 
             pointsEarned.SetSingleText(CombatLog.GetLatestPointsEarned().ToString());
             objectivesDone.SetActive(objectiveMission);

@@ -58,7 +58,7 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 				CombatStatistics.PlayerRecord value = keyValuePair.Value;
 				// Records with no team are skipped; every other team that is not ours goes to the
 				// enemy list.
-				if (value.Team != TeamType.None)
+				if (value.Team != EnhancedNationTeam.None)
 				{
 					if (currentTeam == value.Team)
 					{
