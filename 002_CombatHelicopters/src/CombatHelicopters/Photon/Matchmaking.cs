@@ -11,6 +11,7 @@ using Photon.LoadBalancing.GameCommon.DataClasses;
 using ServerCommon.Events;
 using UnityEngine;
 using UnityEngine.Events;
+using EventCaching = ExitGames.Client.Photon.LoadBalancing.EventCaching;
 
 namespace CombatHelicopters.Photon
 {
