@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// List helpers: a random element, the first element, dropping the last one, and an emptiness test.
+/// List helpers: a random element, the first and last elements, dropping the last one, the count,
+/// and an emptiness test.
 /// </summary>
 public static class ListExtensions
 {
@@ -15,9 +16,19 @@ public static class ListExtensions
 		return list[0];
 	}
 
+	public static T Last<T>(this List<T> list)
+	{
+		return list[list.Count - 1];
+	}
+
 	public static void RemoveLast<T>(this List<T> list)
 	{
 		list.RemoveAt(list.Count - 1);
+	}
+
+	public static int Count<T>(this List<T> list)
+	{
+		return list.Count;
 	}
 
 	public static bool Empty<T>(this List<T> list)

@@ -29,6 +29,12 @@ namespace CombatHelicopters.HeliborneCommon.Utils
         public static GameObject Spawn(this GameObject prefab, in Transform parent, in Vector3 position) =>
             Spawn(prefab, parent, position, prefab.transform.localRotation);
 
+        public static GameObject Spawn(this GameObject prefab, in Vector3 position) =>
+            Spawn(prefab, null, position, prefab.transform.localRotation);
+
+        public static GameObject Spawn(this GameObject prefab, in Vector3 position, in Quaternion rotation) =>
+            Spawn(prefab, null, position, rotation);
+
         public static GameObject Spawn(this GameObject prefab, in Transform parent, in Vector3 position, in Quaternion rotation)
         {
             CreatePool(prefab);
