@@ -1,16 +1,19 @@
+using Photon.LoadBalancing.GameCommon.DataClasses;
+
 namespace ServerCommon.Operations
 {
     /// <summary>
-    /// Keys of the room properties sent when a pregame is created.
+    /// Keys of the room properties sent when a pregame is created: the PregamePublicField keys
+    /// under the names PhotonStarter uses (the password goes in the first hash field).
     /// </summary>
     public enum PregameSettings : short
     {
-        MapName = 1,
-        ModeName = 2,
-        Generation = 3,
-        Password = 4,
-        MaximumSize = 8,
-        CoopSettings = 9,
-        PvPSettings = 10
+        MapName = PregamePublicField.MAP,
+        ModeName = PregamePublicField.MODE,
+        Generation = PregamePublicField.GENERATION,
+        Password = PregamePublicField.HASH1,
+        MaximumSize = PregamePublicField.MAX_SIZE,
+        CoopSettings = PregamePublicField.COOP,
+        PvPSettings = PregamePublicField.PVP
     }
 }

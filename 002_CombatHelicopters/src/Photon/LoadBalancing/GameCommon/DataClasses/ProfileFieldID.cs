@@ -1,19 +1,20 @@
 namespace Photon.LoadBalancing.GameCommon.DataClasses
 {
     /// <summary>
-    /// Keys of a pregame player profile table.
+    /// The PregameProfileField keys of a pregame player profile table, under the names
+    /// PregameProfile reads them by.
     /// </summary>
     public enum ProfileFieldID : short
     {
-        SteamID = 0,
-        Rank = 1,
-        GamesPlayed = 2,
-        GamesWon = 3,
-        AwardId = 4,
-        AwardNum = 5,
-        Helmet = 6,
-        Patch = 7,
-        Name = 8,
-        Helicopters = 9
+        SteamID = PregameProfileField.STEAM_ID,
+        Rank = PregameProfileField.RANK,
+        GamesPlayed = PregameProfileField.PLAYED,
+        GamesWon = PregameProfileField.WON,
+        AwardId = PregameProfileField.AWARD_ID_ARRAY,
+        AwardNum = PregameProfileField.AWARD_NUM_ARRAY,
+        Helmet = PregameProfileField.HELMET_ID,
+        Patch = PregameProfileField.PATCH_ID,
+        Name = PregameProfileField.PLAYER_NAME,
+        Helicopters = PregameProfileField.HELICOPTERS
     }
 }
