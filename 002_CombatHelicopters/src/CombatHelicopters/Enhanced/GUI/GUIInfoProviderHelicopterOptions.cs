@@ -29,7 +29,7 @@ namespace CombatHelicopters.Enhanced.GUI
     using UnityEngine;
     using UnityEngine.UI;
 
-    using WorldCommon.Data;
+    using CombatHelicopters.Common;
     using WorldCommon.Managers;
 
     public sealed class GUIInfoProviderHelicopterOptions : MonoBehaviour

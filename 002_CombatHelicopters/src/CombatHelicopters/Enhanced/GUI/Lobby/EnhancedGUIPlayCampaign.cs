@@ -3,7 +3,6 @@ using System.ComponentModel;
 using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;
-using CombatHelicopters.Photon.Interfaces;
 using CombatHelicopters.UI;
 using JEM.Unity.Common;
 using JEM.Unity.Extension;

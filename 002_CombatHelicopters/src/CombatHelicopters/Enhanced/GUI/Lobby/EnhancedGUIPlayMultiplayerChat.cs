@@ -1,6 +1,5 @@
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;
-using CombatHelicopters.Photon.Interfaces;
 using JEM.Unity.Common;
 using System.Collections.Generic;
 using CombatHelicopters.Enhanced.Platform;
