@@ -343,7 +343,7 @@ public class COINMissionMaster : SandboxMissionMaster
 		}
 		foreach (LandingZone item in list)
 		{
-			PrepareLZ(item, PlayerTeam, startWithFriendlyCap: true);
+			PrepareLZ(item, PlayerTeam, true);
 		}
 		// Relations are refreshed after the friendly caps are set, because the team checks below
 		// read `value.team`.
@@ -1016,20 +1016,20 @@ public class COINMissionMaster : SandboxMissionMaster
 					continue;
 				}
 				ConvoyZone convoyZone = (ConvoyZone)value;
-				foreach (ConvoyZone allFriendlyCZ in convoyZone.GetAllFriendlyCZs(checkKonvoyInbound: true))
+				foreach (ConvoyZone allFriendlyCZ in convoyZone.GetAllFriendlyCZs(true))
 				{
-					if (convoyZone.HasEmptyRouteTo(allFriendlyCZ, ignoreGameLogicZone: true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(allFriendlyCZ, PlayerTeam) >= 2 && !allFriendlyCZ.HasFriendlyConvoyInbound(true))
+					if (convoyZone.HasEmptyRouteTo(allFriendlyCZ, true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(allFriendlyCZ, PlayerTeam) >= 2 && !allFriendlyCZ.HasFriendlyConvoyInbound(true))
 					{
 						list2.Add(new MissionEscortVehicleConvoy(value, allFriendlyCZ));
 					}
 				}
-				foreach (LandingZone allEnemyCZ in convoyZone.GetAllEnemyCZs(includeNeutral: false, ignoreAntitankOutposts: true))
+				foreach (LandingZone allEnemyCZ in convoyZone.GetAllEnemyCZs(false, true))
 				{
-					if (allEnemyCZ is ConvoyZone && ((ConvoyZone)allEnemyCZ).HasEmptyRouteTo(convoyZone, ignoreGameLogicZone: true))
+					if (allEnemyCZ is ConvoyZone && ((ConvoyZone)allEnemyCZ).HasEmptyRouteTo(convoyZone, true))
 					{
 						list2.Add(new MissionStopSingleAttack(convoyZone, allEnemyCZ));
 					}
-					if (allEnemyCZ is ConvoyZone && convoyZone.HasEmptyRouteTo(allEnemyCZ, ignoreGameLogicZone: true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(allEnemyCZ, EnemyTeam) >= 2)
+					if (allEnemyCZ is ConvoyZone && convoyZone.HasEmptyRouteTo(allEnemyCZ, true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(allEnemyCZ, EnemyTeam) >= 2)
 					{
 						list2.Add(new StopRunawayConvoy(convoyZone, allEnemyCZ));
 					}
@@ -1518,9 +1518,9 @@ public class COINMissionMaster : SandboxMissionMaster
 			ConvoyZone convoyZone = value as ConvoyZone;
 			if (convoyZone.IsReinforcedWithVehicles())
 			{
-				foreach (ConvoyZone allFriendlyCZ in convoyZone.GetAllFriendlyCZs(checkKonvoyInbound: false))
+				foreach (ConvoyZone allFriendlyCZ in convoyZone.GetAllFriendlyCZs(false))
 				{
-					if (convoyZone.HasEmptyRouteTo(allFriendlyCZ, ignoreGameLogicZone: true) && !allFriendlyCZ.IsReinforcedWithVehicles())
+					if (convoyZone.HasEmptyRouteTo(allFriendlyCZ, true) && !allFriendlyCZ.IsReinforcedWithVehicles())
 					{
 						list.Add(new VehicleConvoyReinforcement(convoyZone, allFriendlyCZ));
 					}

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// List helpers: a random element, the first and last elements, dropping the last one, the count,
+/// List helpers: a random element, the first and last elements, dropping the first or last one, the count,
 /// and an emptiness test.
 /// </summary>
 public static class ListExtensions
@@ -19,6 +19,11 @@ public static class ListExtensions
 	public static T Last<T>(this List<T> list)
 	{
 		return list[list.Count - 1];
+	}
+
+	public static void RemoveFirst<T>(this List<T> list)
+	{
+		list.RemoveAt(0);
 	}
 
 	public static void RemoveLast<T>(this List<T> list)

@@ -435,7 +435,7 @@ public abstract class Vehicle : PossibleTarget
 	/// An empty path keeps the previous currentPath. The change is only broadcast after Start and
 	/// by the leader, so network-driven and pre-start calls do not echo.
 	/// </summary>
-	public void ResetPath(string p, int step)
+	public void ResetPath(string p, int step = 0)
 	{
 		path = p;
 		pathStep = step;

@@ -698,7 +698,7 @@ namespace CombatHelicopters.Common
             yield return new WaitForSeconds(0.3f);
             Battlefield.SendSandboxMessage(message);
         }
-        protected void LaunchMissions(float inTime, int amount)
+        protected void LaunchMissions(float inTime, int amount = 1)
         {
             StartCoroutine(CallMissionLaunchAfter(inTime, amount));
         }
@@ -793,9 +793,9 @@ namespace CombatHelicopters.Common
         /// <summary>
         /// Requests only raise a counter; Update releases them one every 15 seconds.
         /// </summary>
-        protected void AddEventRequest(bool positive, int amount)
+        protected void AddEventRequest(bool isPositive, int amount = 1)
         {
-            if (positive)
+            if (isPositive)
             {
                 positiveEventsPlanned+=amount;
             }
@@ -926,18 +926,18 @@ namespace CombatHelicopters.Common
         /// Positive events act for the player team and negative ones for the enemy team. Messages
         /// show locally at once and reach other clients after 0.3 seconds.
         /// </summary>
-        protected void LaunchEvents(bool positive, int amount)
+        protected void LaunchEvents(bool positiveEvents, int amount = 1)
         {
-            var events = this.RandomizeEvents(amount, positive, true);
-            Debug.Log("Randomized " + events.Count + " of " + (positive ? "positive" : "negative") + " events");
-            EnhancedNationTeam team = positive ? PlayerTeam : EnemyTeam;
+            var events = this.RandomizeEvents(amount, positiveEvents, true);
+            Debug.Log("Randomized " + events.Count + " of " + (positiveEvents ? "positive" : "negative") + " events");
+            EnhancedNationTeam team = positiveEvents ? PlayerTeam : EnemyTeam;
             foreach (var e in events)
             {
                 e.Execute(this, team);
                 if (e.HasMessage())
                 {
-                    IngameHUD.Ref.GameChat.AddMessage(CombatHelicopters.HUD.Localization.Get("Sandbox.Intel"), e.GetEventMessage(positive), true, false, false);
-                    StartCoroutine(WaitAndNetworkEvent(e.GetNetworkMessage(positive)));
+                    IngameHUD.Ref.GameChat.AddMessage(CombatHelicopters.HUD.Localization.Get("Sandbox.Intel"), e.GetEventMessage(positiveEvents), true, false, false);
+                    StartCoroutine(WaitAndNetworkEvent(e.GetNetworkMessage(positiveEvents)));
                 }
             }
         }
