@@ -14,7 +14,6 @@ using ExitGames.Client.Photon;
 using Gameplay.GameModes;
 using JEM.Unity.Common;
 using JetBrains.Annotations;
-using Localization.Phrases;
 using ServerCommon.DataClasses;
 using System;
 using System.Collections;

@@ -1,12 +1,10 @@
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityStandardAssets.Effects;
-using CombatHelicopters.Client.Audio;
 using CombatHelicopters.Common;
 
 using CombatHelicopters.Client;
 using CombatHelicopters.CommonClient;
-using CombatHelicopters.Client.Settings;
 using CombatHelicopters.HUD.Game;
 using CombatHelicopters.HeliborneCommon.Utils.Data;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;

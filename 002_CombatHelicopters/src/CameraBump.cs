@@ -1,7 +1,6 @@
 using UnityEngine;
 using CombatHelicopters.Client;
 using CombatHelicopters.CommonClient;
-using CombatHelicopters.Client.Settings;
 
 [Beebyte.Obfuscator.SkipRename]
 public class CameraBump : MonoBehaviour

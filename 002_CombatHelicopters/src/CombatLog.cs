@@ -12,7 +12,6 @@ using Beebyte.Obfuscator;
 using JEM.Unity.Common;
 using CombatHelicopters.Steam;
 using Steamworks;
-using CombatHelicopters.MireZa;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 //---------------------------------------------------------------------------------------------------------------------

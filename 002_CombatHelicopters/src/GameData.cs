@@ -9,7 +9,6 @@ using JEM.Unity.Common;
 using ServerCommon.DataClasses;
 using Beebyte.Obfuscator;
 using CombatHelicopters.Common;
-using CombatHelicopters.Localization;
 using CombatHelicopters.Photon;
 
 public class GameData : MonoBehaviour

@@ -8,7 +8,6 @@ using CombatHelicopters.Behaviours.HeliPartsBehaviours;
 using CombatHelicopters.Client;
 using CombatHelicopters.Common;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Localization;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Maps.Behaviours;
 using CombatHelicopters.Photon;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ExitGames.Client.Photon;
-using CombatHelicopters.Graphics;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Enums;
 using CombatHelicopters.Common;

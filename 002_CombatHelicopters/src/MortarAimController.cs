@@ -1,6 +1,5 @@
 using System.Collections;
 using CombatHelicopters;
-using CombatHelicopters.UI;
 using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
 using UnityEngine;
 /// <summary>

@@ -17,8 +17,6 @@ using JEM.Unity.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CombatHelicopters.HUD.Game.AfterAction;
-using CombatHelicopters.Localization;
 using JEM.Unity;
 using static CombatHelicopters.Enhanced.Experimental.LocalHelicopterGhost;
 using Rewired;

@@ -1,4 +1,3 @@
-using CombatHelicopters.Common.Localization;
 using CombatHelicopters.Photon;
 using ProtoBuf;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using CombatHelicopters.Common;
 using CombatHelicopters.Common.MapSystem;
 using CombatHelicopters.Common.Types;
-using CombatHelicopters.Common.UI;
 using CombatHelicopters.GameMechanics.BattleGrounds;
 using CombatHelicopters.GameMechanics.Cinema.Requests;
 using CombatHelicopters.GameMechanics.Constructor.Types;

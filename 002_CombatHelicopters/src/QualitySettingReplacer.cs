@@ -1,4 +1,5 @@
 using UnityEngine;
+using CombatHelicopters.HUD;
 
 [CreateAssetMenu(fileName = "MaterialPresets", menuName = "ScriptableObjects/MaterialPresets")]
 public class MaterialPresetsScriptableObject : ScriptableObject

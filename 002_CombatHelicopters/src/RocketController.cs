@@ -3,7 +3,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using CombatHelicopters;
 using CombatHelicopters.Enhanced.Audio;
 using CombatHelicopters.HeliborneCommon.Utils;
-using CombatHelicopters.UI;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

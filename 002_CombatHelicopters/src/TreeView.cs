@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CombatHelicopters;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using JetBrains.Annotations;

@@ -6,7 +6,6 @@ using CombatHelicopters.Common;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HeliborneCommon.WeaponStats;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Localization;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
-using Localization;
 using ExitGames.Client.Photon;
 
 /// <summary>

@@ -6,6 +6,7 @@ using System.Text;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.UI;
+using CombatHelicopters.GUI;
 
 /// <summary>
 /// Main menu login screen: version check, server list and connection status.

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
+using CombatHelicopters.GUI;
 
 /// <summary>
 /// Just attach this to button so this will localize it

@@ -1,10 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+namespace CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
+
 /// <summary>
 /// Cached RectTransform and Image lookups. The lookup repeats while the component is missing.
 /// </summary>
-public class GuiBehaviour : ModernBehaviour
+public class GUIBehaviour : ModernBehaviour
 {
 	private RectTransform _RectTransform;
 	public RectTransform RectTransform

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using CombatHelicopters.HeliborneCommon.Utils;
-using EnhancedSettings;
+using CombatHelicopters.EnhancedSettings;
 using JetBrains.Annotations;
 using Rewired;
 using Rewired.UI.ControlMapper;

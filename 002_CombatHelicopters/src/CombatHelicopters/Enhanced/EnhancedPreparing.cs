@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using CombatHelicopters.Aerodrome;
 using CombatHelicopters.Client;
 using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced.Aerodrome;

@@ -6,7 +6,6 @@ using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HUD;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.HUD.UI;
 using CombatHelicopters.Photon;
 using JEM.Unity.Common;
 using JEM.Unity.Extension;

@@ -10,7 +10,6 @@ using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.HUD;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Localization;
 using CombatHelicopters.Photon;
 using JEM.Unity.Common;
 using JetBrains.Annotations;

@@ -11,7 +11,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using SquadData;
+using static SquadData;
 
 namespace CombatHelicopters.Enhanced.GUI
 {

@@ -20,7 +20,7 @@ namespace CombatHelicopters.Enhanced.GUI
 
     using Lobby;
 
-    using global::SquadData;
+    using static global::SquadData;
 
     using ServerCommon.DataClasses;
 

@@ -12,7 +12,7 @@ using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
-using HelicopterWindow;
+using static CombatHelicopters.HelicopterWindow;
 using JEM.Unity.Common;
 using JEM.Unity.UI;
 using UnityEngine;

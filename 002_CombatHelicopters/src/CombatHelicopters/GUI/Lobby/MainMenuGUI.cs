@@ -1,12 +1,9 @@
 using CombatHelicopters.BattleCommon.Customization;
-using CombatHelicopters.Camera;
 using CombatHelicopters.Enhanced.Aerodrome;
 using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Enhanced.MainMenu;
 using CombatHelicopters.Enhanced.Track.Selection;
-using CombatHelicopters.GUI.Browsers;
-using CombatHelicopters.GUI.Browsers.Definitions;
 using CombatHelicopters.GUI.Lobby.Chat;
 using CombatHelicopters.GUI.Lobby.SteamFriends;
 using CombatHelicopters.HUD;

@@ -10,7 +10,6 @@ using CombatHelicopters.Photon;
 using CombatHelicopters.HeliborneCommon.Utils;
 using Photon.LoadBalancing.GameCommon.DataClasses;
 using JEM.Unity.Common;
-using CombatHelicopters.Localization;
 using JEM.Core.Attributes;
 
 namespace CombatHelicopters.GUI.Lobby

@@ -5,8 +5,6 @@ using UnityEngine.UI;
 using Rewired;
 
 using CombatHelicopters.Enhanced.Aerodrome;
-using CombatHelicopters.GUI.Helpers;
-using CombatHelicopters.GUI.Common;
 using CombatHelicopters.GUI.Squad;
 using CombatHelicopters.GUI.Lobby.Squadron;
 using CombatHelicopters.WorldCommon.Managers;

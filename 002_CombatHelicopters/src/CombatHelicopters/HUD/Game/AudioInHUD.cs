@@ -4,7 +4,7 @@ using JEM.Unity.Common;
 using UnityEngine;
 using UnityEngine.Audio;
 using System.Collections.Generic;
-using HelicopterModule;
+using static HelicopterModule;
 using CombatHelicopters.Enhanced.Audio;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.Photon;

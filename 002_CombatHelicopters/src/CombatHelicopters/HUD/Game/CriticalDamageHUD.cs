@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using HelicopterModule;
+using static HelicopterModule;
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 
 namespace CombatHelicopters.HUD.Game

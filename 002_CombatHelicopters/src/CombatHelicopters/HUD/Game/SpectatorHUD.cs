@@ -1,9 +1,4 @@
 using CombatHelicopters.Enhanced.Common.UI;
-using CombatHelicopters.HUD.Events.Completed;
-using CombatHelicopters.HUD.Events;
-using CombatHelicopters.Localization;
-using CombatHelicopters.Localization.Keywords;
-using CombatHelicopters.Localization.Methods;
 using CombatHelicopters.Photon;
 using UnityEngine;
 using UnityEngine.EventSystems;

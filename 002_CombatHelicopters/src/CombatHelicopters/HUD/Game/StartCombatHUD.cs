@@ -1,4 +1,3 @@
-using CombatHelicopters.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using CombatHelicopters.Enhanced.Common.UI;
-using CombatHelicopters.Localization;
-using CombatHelicopters.Localization.Structure;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

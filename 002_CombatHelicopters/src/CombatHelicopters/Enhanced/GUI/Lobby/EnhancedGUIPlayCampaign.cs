@@ -4,7 +4,6 @@ using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Photon.Interfaces;
-using CombatHelicopters.UI;
 using JEM.Unity.Common;
 using JEM.Unity.Extension;
 using JEM.Unity.UI.Animation;

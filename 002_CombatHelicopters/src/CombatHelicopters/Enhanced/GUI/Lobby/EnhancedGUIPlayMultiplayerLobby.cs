@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced.Common.UI;
-using CombatHelicopters.Enhanced.GUI.Navigation;
 using CombatHelicopters.Enhanced.Platform;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;

@@ -10,6 +10,7 @@ using UnityEngine.UI;
 using TMPro;
 using CombatHelicopters.Client;
 using CombatHelicopters.Enhanced.Common.UI;
+using CombatHelicopters.Enhanced.Data;
 
 using CombatHelicopters.Enhanced.Platform;
 using JEM.Unity.Application.UI;
@@ -227,12 +228,12 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
         private void LoadHelmets()
         {
-            Debug.Log("Loading ussr_helmet JSON: " + EnhancedSettings.GetString(EnhancedSettings.SettingsWorker, "ussr_helmet"));
-            Debug.Log("Loading usa_helmet JSON: " + EnhancedSettings.GetString(EnhancedSettings.SettingsWorker, "usa_helmet"));
+            Debug.Log("Loading ussr_helmet JSON: " + EnhancedSettings.SettingsWorker.GetString("ussr_helmet"));
+            Debug.Log("Loading usa_helmet JSON: " + EnhancedSettings.SettingsWorker.GetString("usa_helmet"));
             // JsonUtility.FromJson gives null when the stored string yields no object. The null
             // checks below then fall back to new HelmetData.
-            ussrData = JsonUtility.FromJson<HelmetData>(EnhancedSettings.GetString(EnhancedSettings.SettingsWorker, "ussr_helmet"));
-            usaData = JsonUtility.FromJson<HelmetData>(EnhancedSettings.GetString(EnhancedSettings.SettingsWorker, "usa_helmet"));
+            ussrData = JsonUtility.FromJson<HelmetData>(EnhancedSettings.SettingsWorker.GetString("ussr_helmet"));
+            usaData = JsonUtility.FromJson<HelmetData>(EnhancedSettings.SettingsWorker.GetString("usa_helmet"));
             if (ussrData == null)
             {
                 Debug.LogWarning("Loading ussr_helmet JSON failed, setting helmet data to NULL");

@@ -5,7 +5,7 @@ using ExitGames.Client.Photon.LoadBalancing;
 
 using Photon.LoadBalancing.GameCommon.DataClasses;
 
-using PlayerData;
+using static PlayerData;
 
 // ReSharper disable PossibleMultipleEnumeration
 

@@ -1,5 +1,4 @@
 using CombatHelicopters.HUD;
-using CombatHelicopters.Lobby.WorldCommon;
 using CombatHelicopters.WorldCommon.Managers;
 using JEM.Unity.Common;
 using UnityEngine;

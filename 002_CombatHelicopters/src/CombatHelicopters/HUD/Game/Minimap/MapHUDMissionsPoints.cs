@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CombatHelicopters.Common;
-using CombatHelicopters.HeliborneCommon.UI;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using UnityEngine;

@@ -3,7 +3,7 @@ using Acts.Helpers;
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
-using CombatStatistics;
+using static CombatStatistics;
 using JEM.Unity.Common;
 using UnityEngine;
 using UnityEngine.UI;
