@@ -3,6 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Helicopters;
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
+using CombatHelicopters.HeliborneCommon.Utils;
+using CombatHelicopters.HUD.Game;
 
 /// <summary>
 /// Shows flight meters read each frame from the local helicopter; each panel's transparency follows

@@ -9,8 +9,6 @@ using JEM.Unity.Common;
 using Discord.Json;
 using nStuff.RTxtTools;
 
-using TextField = Discord.Json.VoiceSettingsBase.VoiceSettingsMode.TextField;
-
 namespace CombatHelicopters.GUI.Audio
 {
     /// <summary>

@@ -13,7 +13,7 @@ using JEM.Unity.Common;
 using JEM.Unity.Extension;
 namespace CombatHelicopters.GUI.Squad
 {
-	public class BattleroomPanel : ModernBehaviour.GUIBehaviour 
+	public class BattleroomPanel : HeliborneCommon.Utils.ModernBehaviour.GUIBehaviour 
 	{
         [Space(10)] [SerializeField] private Image MapImage = null;
         [SerializeField] private Text MapNameText = null;

@@ -38,7 +38,7 @@ namespace CombatHelicopters.HUD.Game
         [SerializeField] public MapHUD MapHUD;
         [SerializeField] private HealthHUD HealthHUD;
         [SerializeField] private PointsHUD PointsHUD;
-        [SerializeField] private WeaponsHUD WeaponsHUD;
+        [SerializeField] private WeaponIndicators.WeaponsHUD WeaponsHUD;
         [SerializeField] private CargoHUD Cargo;
         [SerializeField] private MapBoundsHUD MapBoundsHUD;
         [SerializeField] private AimHUD AimHUD;

@@ -140,7 +140,7 @@ namespace CombatHelicopters.HUD.Game
         /// so each must be paired with RemoveListeners using the same holder, or the static
         /// InterfaceColor event keeps this object alive.
         /// </summary>
-        internal void SetListeners(in Beep<float> transparencyHolder)
+        internal void SetListeners(in Beep<float> transparencyHolder = null)
         {
             if (transparencyHolder != null)
             {
@@ -156,7 +156,7 @@ namespace CombatHelicopters.HUD.Game
             SetColor(GameSettings.InterfaceColor.Value);
         }
 
-        internal void RemoveListeners(in Beep<float> transparencyHolder)
+        internal void RemoveListeners(in Beep<float> transparencyHolder = null)
         {
             if (transparencyHolder != null)
             {
