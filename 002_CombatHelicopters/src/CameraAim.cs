@@ -1,12 +1,9 @@
 using JetBrains.Annotations;
 using UnityEngine;
-using UnityStandardAssets.Effects;
 using CombatHelicopters.Common;
 
 using CombatHelicopters.Client;
-using CombatHelicopters.CommonClient;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.HeliborneCommon.Utils.Data;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 
 [Beebyte.Obfuscator.SkipRename]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CombatHelicopters.Client;
-using CombatHelicopters.CommonClient;
 
 [Beebyte.Obfuscator.SkipRename]
 public class CameraBump : MonoBehaviour

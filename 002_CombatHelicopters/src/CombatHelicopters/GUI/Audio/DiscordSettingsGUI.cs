@@ -1,4 +1,3 @@
-using CombatHelicopters.Networking;
 using CombatHelicopters.HUD;
 using UnityEngine;
 
@@ -7,7 +6,6 @@ using CombatHelicopters.Photon;
 using JEM.Unity.Common;
 
 using Discord.Json;
-using nStuff.RTxtTools;
 
 namespace CombatHelicopters.GUI.Audio
 {
