@@ -1,4 +1,5 @@
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
+using CombatHelicopters.HUD.Game;
 using UnityEngine;
 
 /// <summary>
