@@ -7,7 +7,6 @@ using JEM.Unity.Common;
 
 using Discord.Json;
 
-
 namespace CombatHelicopters.GUI.Audio
 {
     /// <summary>
