@@ -5,7 +5,6 @@ using CombatHelicopters.Client;
 using CombatHelicopters.Common;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Localization;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;
@@ -435,7 +434,7 @@ public abstract class Vehicle : PossibleTarget
 	/// An empty path keeps the previous currentPath. The change is only broadcast after Start and
 	/// by the leader, so network-driven and pre-start calls do not echo.
 	/// </summary>
-	public void ResetPath(string p, int step)
+	public void ResetPath(string p, int step = 0)
 	{
 		path = p;
 		pathStep = step;

@@ -12,7 +12,7 @@ using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
-using HelicopterWindow;
+using static CombatHelicopters.HelicopterWindow;
 using JEM.Unity.Common;
 using JEM.Unity.UI;
 using UnityEngine;
@@ -712,7 +712,7 @@ namespace CombatHelicopters.GUI.Lobby
 				}
 				// When nations differ, only hA is checked. An hA with the default nation sorts
 				// first.
-				if (hA.Nation != default(EnhancedHelicopterNation))
+				if (hA.Nation != default(CombatHelicopters.Common.EnhancedNation))
 				{
 					return 1;
 				}

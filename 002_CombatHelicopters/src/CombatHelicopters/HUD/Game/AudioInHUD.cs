@@ -4,7 +4,7 @@ using JEM.Unity.Common;
 using UnityEngine;
 using UnityEngine.Audio;
 using System.Collections.Generic;
-using HelicopterModule;
+using static HelicopterModule;
 using CombatHelicopters.Enhanced.Audio;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.Photon;
@@ -409,7 +409,7 @@ namespace CombatHelicopters.HUD.Game
                 && JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter != null)
             {
                 language = JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter
-                    .GetHelicopterInfo().Nation == HelicopterNation.Russian
+                    .GetHelicopterInfo().Nation == CombatHelicopters.Common.EnhancedNation.USSR
                     ? "russian"
                     : "english";
             }
