@@ -46,6 +46,11 @@ namespace UnityEngine
             return request;
         }
 
+        /// <summary>The other files in the folder, by their path inside it, in lower case.</summary>
+        public string[] GetAllAssetNames() =>
+            Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".unity"))
+                .Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/').ToLowerInvariant()).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+
         /// <summary>A TextAsset read from the file of that name (with or without its extension) in the folder; null for any other asset.</summary>
         private Object LoadAsset(string name, Type type)
         {

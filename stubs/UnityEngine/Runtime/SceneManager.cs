@@ -21,6 +21,13 @@ namespace UnityEngine.SceneManagement
 
         public string name { get; }
         public int buildIndex { get; }
+
+        public GameObject[] GetRootGameObjects()
+        {
+            var self = this;
+            return GameObject.all.Where(g => g.transform.parent == null && g.scene == self).ToArray();
+        }
+
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => handle;

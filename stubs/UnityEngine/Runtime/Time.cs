@@ -16,7 +16,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; } = 0.02f;
         public static float realtimeSinceStartup => (float)realtime_;
         public static float timeScale { get; set; } = 1f;
-        internal static int frameCount { get; private set; }
+        public static int frameCount { get; private set; }
 
         internal static void BeginFrame(float frameTime)
         {
