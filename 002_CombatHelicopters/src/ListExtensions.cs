@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// List helpers: a random element, the first element, dropping the last one, and an emptiness test.
+/// List helpers: a random element, the first element, dropping the first or the last one, and an emptiness test.
 /// </summary>
 public static class ListExtensions
 {
@@ -13,6 +13,11 @@ public static class ListExtensions
 	public static T First<T>(this List<T> list)
 	{
 		return list[0];
+	}
+
+	public static void RemoveFirst<T>(this List<T> list)
+	{
+		list.RemoveAt(0);
 	}
 
 	public static void RemoveLast<T>(this List<T> list)

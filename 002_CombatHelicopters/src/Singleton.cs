@@ -18,4 +18,20 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 			return _Instance;
 		}
 	}
+
+	protected void Awake()
+	{
+		if (_Instance == null)
+		{
+			_Instance = this as T;
+		}
+	}
+
+	protected void OnDestroy()
+	{
+		if (_Instance == this)
+		{
+			_Instance = null;
+		}
+	}
 }

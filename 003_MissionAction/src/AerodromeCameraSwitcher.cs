@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using JEM.Unity.Extension;
+using CombatHelicopters.GUI;
+using CombatHelicopters.HUD;
 
 public class AerodromeCameraSwitcher : Singleton<AerodromeCameraSwitcher>
 {

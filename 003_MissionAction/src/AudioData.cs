@@ -3,6 +3,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using CombatHelicopters.HUD;
+using CombatHelicopters.HUD.Game;
 
 public class AudioData : MonoBehaviour
 {

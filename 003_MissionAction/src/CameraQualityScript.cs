@@ -1,5 +1,6 @@
 using UnityEngine;
 using Beebyte.Obfuscator;
+using CombatHelicopters.Client;
 
 [Skip]
 public class CameraQualityScript : MonoBehaviour

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using CombatHelicopters.HeliborneCommon.Utils;
 using UnityEngine;
 using UnityEngine.UI;
+using CombatHelicopters.HUD;
 
 public class ChatterHUD : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using CombatHelicopters.HeliborneCommon.Utils;
 
 /// <summary>
 /// Swaps a destroyed helicopter's model for its wreck and plays the ground or water impact effects.

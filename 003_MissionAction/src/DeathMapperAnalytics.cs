@@ -2,6 +2,9 @@ using System.Collections;
 using System.Net;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Maps;
+using CombatHelicopters.Photon;
 
 /// <summary>
 /// Reports where and why the local player died, at most once per MinRepeatPause seconds.

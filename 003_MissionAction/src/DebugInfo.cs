@@ -1,6 +1,10 @@
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
+using CombatHelicopters.Client;
+using CombatHelicopters.Photon;
+
+namespace CombatHelicopters.GUI;
 
 /// <summary>
 /// Display info like FPS and Ping
@@ -18,7 +22,7 @@ public class DebugInfo : MonoBehaviour
 
     void Refresh()
     {
-        PhotonLauncher launcher = PhotonLauncher.Ref;
+        PhotonLauncher launcher = PhotonLauncher.Instance;
         if (launcher == null)
         {
             // Before the launcher exists, the label says "Loading" and its enabled state is left
@@ -28,11 +32,11 @@ public class DebugInfo : MonoBehaviour
         }
 
         bool on = false;
-        if (GameSettings.ShowBuildAndFPSAlways)
+        if (GameSettings.ShowBuildAndFpsAlways)
         {
             on = true;
         }
-        else if (!launcher.IsInGame() && !launcher.IsLobbyJoined)
+        else if (!launcher.IsInGame() && !PhotonLauncher.IsLobbyJoined)
         {
             on = true;
         }

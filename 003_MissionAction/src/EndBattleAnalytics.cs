@@ -1,5 +1,6 @@
 using System;
 using UnityEngine.SceneManagement;
+using CombatHelicopters.HUD.Game;
 
 /// <summary>
 /// Only the room boss reports battle results, so each battle is sent once; everyone leaves the

@@ -5,6 +5,12 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
+using CombatHelicopters.GUI;
+using CombatHelicopters;
+using CombatHelicopters.Client;
+using CombatHelicopters.HUD;
+using CombatHelicopters.HeliborneCommon.Utils;
+using CombatHelicopters.Photon;
 
 /// <summary>
 /// Main menu login screen: version check, server list and connection status.

@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
+using CombatHelicopters.GUI;
+using CombatHelicopters.HUD;
 
 /// <summary>
 /// Just attach this to button so this will localize it

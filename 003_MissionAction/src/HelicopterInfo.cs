@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
+using CombatHelicopters.Common;
+using CombatHelicopters.WorldCommon.Managers;
 
 /// <summary>
 /// Per-helicopter data and stat queries. Armament groups can override the base health, timers,

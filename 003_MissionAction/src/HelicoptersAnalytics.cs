@@ -2,6 +2,7 @@ using Beebyte.Obfuscator;
 using UnityEngine.SceneManagement;
 
 using Scene = UnityEngine.SceneManagement.Scene;
+using CombatHelicopters.Photon;
 
 /// <summary>
 /// Send data about the time a player is playing with this helicopter.

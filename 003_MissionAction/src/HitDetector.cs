@@ -3,6 +3,12 @@ using System;
 using System.Collections.Generic;
 using Rewired;
 using CodeStage.AntiCheat.ObscuredTypes;
+using CombatHelicopters.Client;
+using CombatHelicopters.Common;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Maps;
+using CombatHelicopters.Photon;
+using UnityConstants;
 
 public class HitDetector : MonoBehaviour
 {

@@ -2,6 +2,11 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
+using CombatHelicopters.Client;
+using CombatHelicopters.Common;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Maps;
+using CombatHelicopters.Photon;
 
 public class HitDetectorTrick : MonoBehaviour 
 {

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
+using CombatHelicopters;
+using CombatHelicopters.GUI;
+using CombatHelicopters.Photon;
 
 /// <summary>
 /// Lobby chat and the live counts of online players and players in battles.

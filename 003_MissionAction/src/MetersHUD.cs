@@ -2,12 +2,16 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Helicopters;
+using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
+using CombatHelicopters.HeliborneCommon.Utils;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Client;
 
 /// <summary>
 /// Shows flight meters read each frame from the local helicopter; each panel's transparency follows
 /// a GameSettings value through listeners added in Awake and removed in OnDestroy.
 /// </summary>
-public class MetersHUD : GuiBehaviour
+public class MetersHUD : GUIBehaviour
 {
 	[Header("Спидометр")]
 	[SerializeField]

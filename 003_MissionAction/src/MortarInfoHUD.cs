@@ -5,6 +5,7 @@ using Time = UnityEngine.Time;
 using Object = UnityEngine.Object;
 using UnityEngine.UI;
 using System;
+using CombatHelicopters.HUD;
 
 public class MortarInfoHUD : ModernBehaviour {
     

@@ -1,6 +1,9 @@
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using UnityEngine;
 using System.Collections.Generic;
+using CombatHelicopters;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Pings;
 
 public class PingsMenuHUD : ModernBehaviour
 {

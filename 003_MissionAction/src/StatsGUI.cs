@@ -1,4 +1,5 @@
 using UnityEngine;
+using CombatHelicopters.GUI.Lobby.BattleReport;
 
 public class StatsGUI : MonoBehaviour
 {

@@ -1,5 +1,7 @@
 using Beebyte.Obfuscator;
 using UnityEngine;
+using CombatHelicopters.Client;
+using CombatHelicopters.Photon;
 
 /// <summary>
 /// This script sets the Terrain detail density, tree distance and tree cross-fade length from the graphic setting

@@ -2,6 +2,7 @@ using System;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
+using CombatHelicopters.HUD;
 
 [Beebyte.Obfuscator.Skip]
 public class TutorialsGUI : MonoBehaviour
