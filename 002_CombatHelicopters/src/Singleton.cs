@@ -19,6 +19,14 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// True for the instance that _Instance holds, false for a duplicate.
+	/// </summary>
+	protected bool IsItOriginal
+	{
+		get { return _Instance == this; }
+	}
+
 	protected void Awake()
 	{
 		if (_Instance == null)

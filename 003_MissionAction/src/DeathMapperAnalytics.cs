@@ -30,14 +30,14 @@ public class DeathMapperAnalytics : Singleton<DeathMapperAnalytics>
 
 	private void OnEnable()
 	{
-		BattlefieldNotificationCenter.Instance.PlayerWasKilled.AddListener(DeathHappened);
+		BattlefieldNotificationCenter.PlayerWasKilled += DeathHappened;
 	}
 
 	private void OnDisable()
 	{
 		if (BattlefieldNotificationCenter.Instance != null)
 		{
-			BattlefieldNotificationCenter.Instance.PlayerWasKilled.RemoveListener(DeathHappened);
+			BattlefieldNotificationCenter.PlayerWasKilled -= DeathHappened;
 		}
 	}
 
@@ -48,8 +48,8 @@ public class DeathMapperAnalytics : Singleton<DeathMapperAnalytics>
 		{
 			NextReportTime = Time.time + MinRepeatPause;
 			string name = SceneManager.GetActiveScene().name;
-			int currentTeam = PlayerData.CurrentTeam;
-			Vector3 position = PhotonLauncher.Ref.CurrentLocalHelicopter.transform.position;
+			int currentTeam = (int)PlayerData.CurrentTeam;
+			Vector3 position = PhotonLauncher.Instance.CurrentLocalHelicopter.transform.position;
 			Reason reason = Reason.Unknown;
 			if (killData.KilledByCollision)
 			{

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine.SceneManagement;
-using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Photon;
 
 /// <summary>
 /// Only the room boss reports battle results, so each battle is sent once; everyone leaves the
@@ -10,7 +10,7 @@ public class EndBattleAnalytics : Singleton<EndBattleAnalytics>
 {
 	public void OnBattleEnded()
 	{
-		if (IngameHUD.Ref.pl.IsRoomBoss())
+		if (PhotonLauncher.Instance.IsRoomBoss())
 		{
 			string name = SceneManager.GetActiveScene().name;
 			bool flag = Battlefield.IsTimerExpired();

@@ -25,15 +25,15 @@ public class HelicoptersAnalytics : AutocachedAnalytics<ScenesAnalytics>
     /// </summary>
     public void OnHelicopterWasChosen(CombatStatistics.PlayerRecord record)
     {
-        if (record.id == PhotonStarter.Ref.LocalPlayerId())
+        if (record.ID == PhotonStarter.Ref.LocalPlayerId())
         {
-            StartRecord(record.model);
+            StartRecord(record.Model);
         }
     }
 
     public void OnHelicopterWasLost(CombatStatistics.PlayerRecord record)
     {
-        if (record.id == PhotonStarter.Ref.LocalPlayerId())
+        if (record.ID == PhotonStarter.Ref.LocalPlayerId())
         {
             StopRecord();
         }

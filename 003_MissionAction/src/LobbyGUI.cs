@@ -81,7 +81,7 @@ public class LobbyGUI : MonoBehaviour
 
   public void ButtonLogoff()
   {
-    PhotonLauncher.Disconnect();
+    PhotonLauncher.Disconnect(true);
   }
 
   private void UpdateOnline()
@@ -96,7 +96,7 @@ public class LobbyGUI : MonoBehaviour
     // Blank or whitespace-only input is not sent, and the field keeps its text.
     if (chatString.Trim() != string.Empty)
     {
-      string message = "[" + PhotonLauncher.Ref.GetNickname() + "]: " + chatString.Trim();
+      string message = "[" + PhotonLauncher.Instance.GetNickname() + "]: " + chatString.Trim();
       PhotonLauncher.SubmitChat(message);
       chatField.text = string.Empty;
 

@@ -169,7 +169,7 @@ public class MetersHUD : GUIBehaviour
 		// общие действия
 		var HUD = IngameHUD.Ref;
 		// No HUD or no local helicopter yet means nothing to show, so the frame is skipped.
-		var helicopter = (HUD != null) ? HUD.plh : null;
+		var helicopter = (HUD != null) ? HUD.LocalHelicopter : null;
 		if (helicopter == null)
 			return;
 		var parameters = helicopter.GetHeliData();
@@ -248,7 +248,7 @@ public class MetersHUD : GUIBehaviour
 		CourseRoot.SetActiveWithTest(compassVisible);
 
 		var HUD = IngameHUD.Ref;
-		var helicopter = (HUD != null) ? HUD.plh : null;
+		var helicopter = (HUD != null) ? HUD.LocalHelicopter : null;
 
 		if (helicopter != null)
 		{

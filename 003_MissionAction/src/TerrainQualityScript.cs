@@ -46,7 +46,7 @@ public class TerrainQualityScript : MonoBehaviour
     {
         // The setting index picks an entry in each array, so all three arrays need at least that
         // many steps.
-        int idx = GameSettings.GetGraphicSetting(graphicSetting, PhotonLauncher.Ref.IsHangar);
+        int idx = GameSettings.GetGraphicSetting(graphicSetting, PhotonLauncher.Instance.IsHangar);
         Terrain terrain = GetComponent<Terrain>();
         if (terrain.detailObjectDensity != detailDensity[idx])
         {
