@@ -1,6 +1,9 @@
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using CombatHelicopters.HUD.Game;
 using UnityEngine;
+using CombatHelicopters.HUD;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.HeliborneCommon.Utils;
 
 /// <summary>
 /// Drives the mortar HUD: one info row per team mortar, a four-corner aim frame sized by damage
