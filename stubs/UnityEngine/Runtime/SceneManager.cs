@@ -141,9 +141,20 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 active = scene;
-                activeSceneChanged?.Invoke(old, scene);
+                Raise(activeSceneChanged, old, scene);
             }
-            sceneLoaded?.Invoke(scene, mode);
+            Raise(sceneLoaded, scene, mode);
+        }
+
+        /// <summary>Calls each handler; one that throws is logged, as the engine does, and the others still run.</summary>
+        private static void Raise<T1, T2>(Action<T1, T2> handlers, T1 a, T2 b)
+        {
+            if (handlers == null) return;
+            foreach (Action<T1, T2> h in handlers.GetInvocationList())
+            {
+                try { h(a, b); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         internal static void Reset()
