@@ -156,6 +156,8 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum BuiltinShaderType { DeferredShading, DeferredReflections, LegacyDeferredLighting, ScreenSpaceShadows, DepthNormals, MotionVectors }
     public enum BuiltinShaderMode { Disabled, UseBuiltin, UseCustom }
+    public enum BlendMode { One = 1, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
 
     public static class GraphicsSettings
     {
