@@ -2,6 +2,7 @@ using Beebyte.Obfuscator;
 using UnityEngine.SceneManagement;
 
 using Scene = UnityEngine.SceneManagement.Scene;
+using CombatHelicopters.Photon;
 
 /// <summary>
 /// Send data about the time a player is playing with this helicopter.
@@ -24,15 +25,15 @@ public class HelicoptersAnalytics : AutocachedAnalytics<ScenesAnalytics>
     /// </summary>
     public void OnHelicopterWasChosen(CombatStatistics.PlayerRecord record)
     {
-        if (record.id == PhotonStarter.Ref.LocalPlayerId())
+        if (record.ID == PhotonStarter.Ref.LocalPlayerId())
         {
-            StartRecord(record.model);
+            StartRecord(record.Model);
         }
     }
 
     public void OnHelicopterWasLost(CombatStatistics.PlayerRecord record)
     {
-        if (record.id == PhotonStarter.Ref.LocalPlayerId())
+        if (record.ID == PhotonStarter.Ref.LocalPlayerId())
         {
             StopRecord();
         }

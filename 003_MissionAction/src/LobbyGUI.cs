@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
+using CombatHelicopters;
+using CombatHelicopters.GUI;
+using CombatHelicopters.Photon;
 
 /// <summary>
 /// Lobby chat and the live counts of online players and players in battles.
@@ -78,7 +81,7 @@ public class LobbyGUI : MonoBehaviour
 
   public void ButtonLogoff()
   {
-    PhotonLauncher.Disconnect();
+    PhotonLauncher.Disconnect(true);
   }
 
   private void UpdateOnline()
@@ -93,7 +96,7 @@ public class LobbyGUI : MonoBehaviour
     // Blank or whitespace-only input is not sent, and the field keeps its text.
     if (chatString.Trim() != string.Empty)
     {
-      string message = "[" + PhotonLauncher.Ref.GetNickname() + "]: " + chatString.Trim();
+      string message = "[" + PhotonLauncher.Instance.GetNickname() + "]: " + chatString.Trim();
       PhotonLauncher.SubmitChat(message);
       chatField.text = string.Empty;
 

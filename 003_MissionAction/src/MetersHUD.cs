@@ -2,12 +2,16 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Helicopters;
+using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
+using CombatHelicopters.HeliborneCommon.Utils;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Client;
 
 /// <summary>
 /// Shows flight meters read each frame from the local helicopter; each panel's transparency follows
 /// a GameSettings value through listeners added in Awake and removed in OnDestroy.
 /// </summary>
-public class MetersHUD : GuiBehaviour
+public class MetersHUD : GUIBehaviour
 {
 	[Header("Спидометр")]
 	[SerializeField]
@@ -165,7 +169,7 @@ public class MetersHUD : GuiBehaviour
 		// общие действия
 		var HUD = IngameHUD.Ref;
 		// No HUD or no local helicopter yet means nothing to show, so the frame is skipped.
-		var helicopter = (HUD != null) ? HUD.plh : null;
+		var helicopter = (HUD != null) ? HUD.LocalHelicopter : null;
 		if (helicopter == null)
 			return;
 		var parameters = helicopter.GetHeliData();
@@ -244,7 +248,7 @@ public class MetersHUD : GuiBehaviour
 		CourseRoot.SetActiveWithTest(compassVisible);
 
 		var HUD = IngameHUD.Ref;
-		var helicopter = (HUD != null) ? HUD.plh : null;
+		var helicopter = (HUD != null) ? HUD.LocalHelicopter : null;
 
 		if (helicopter != null)
 		{

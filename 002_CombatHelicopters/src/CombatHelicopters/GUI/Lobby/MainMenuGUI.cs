@@ -1,9 +1,6 @@
-using CombatHelicopters.Camera;
 using CombatHelicopters.Enhanced.Aerodrome;
 using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
-using CombatHelicopters.GUI.Browsers;
-using CombatHelicopters.GUI.Browsers.Definitions;
 using CombatHelicopters.GUI.Lobby.Chat;
 using CombatHelicopters.GUI.Lobby.SteamFriends;
 using CombatHelicopters.HUD;
