@@ -123,10 +123,11 @@ namespace UnityEngine
         // World bounds of a local box, through the transform's rotation and scale.
         internal Bounds WorldBounds(Vector3 localCenter, Vector3 localSize)
         {
-            var b = new Bounds(transform.TransformPoint(localCenter), Vector3.zero);
+            var c = transform.TransformPoint(localCenter);
+            var b = new Bounds(c, Vector3.zero);
             var e = Vector3.Scale(localSize * 0.5f, transform.lossyScale);
             for (var i = 0; i < 8; i++)
-                b.Encapsulate(b.center + transform.rotation * new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z));
+                b.Encapsulate(c + transform.rotation * new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z));
             return b;
         }
     }
