@@ -78,3 +78,12 @@ namespace UnityEngine.UI
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
     }
 }
+
+namespace UnityEngine
+{
+    // A component that says whether a point on the screen may hit the graphics of its object; no raycast runs in the stand-in.
+    public interface ICanvasRaycastFilter
+    {
+        bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
+    }
+}
