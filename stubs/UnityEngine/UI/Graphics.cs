@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.UI graphics: Graphic, Image, RawImage, Text, Outline): values are held, nothing is drawn.
+// Stand-in for the Unity engine (UnityEngine.UI graphics: Graphic, Image, RawImage, Text, Outline, ICanvasRaycastFilter): values are held, nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
