@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.UI graphics: Graphic, Image, RawImage, Text, Outline): values are held, nothing is drawn.
+// Stand-in for the Unity engine (UnityEngine.UI graphics: Graphic, Image, RawImage, Text, Outline, ICanvasRaycastFilter): values are held, nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -76,5 +76,14 @@ namespace UnityEngine.UI
     public class Outline : UIBehaviour
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+    }
+}
+
+namespace UnityEngine
+{
+    // A component that says whether a point on the screen may hit the graphics of its object; no raycast runs in the stand-in.
+    public interface ICanvasRaycastFilter
+    {
+        bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
     }
 }
