@@ -228,7 +228,7 @@ public class TreeNode : MonoBehaviour
     /// Progress counts modifications from 1, while slots here count from 0, so slot 0 asks for
     /// modification 1.
     /// </summary>
-    private static bool IsModificationOpen([NonNegative] in int helicopterID, [NonNegative] in int modificationIndex)
+    private static bool IsModificationOpen([NonNegativeValue] in int helicopterID, [NonNegativeValue] in int modificationIndex)
     {
         return ProgressManager.GetInstance().IsModificationOpen(helicopterID, modificationIndex+1);
     }

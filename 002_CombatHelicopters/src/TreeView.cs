@@ -280,7 +280,7 @@ public class TreeView : MonoBehaviour
 	}
 
 	[CanBeNull]
-	private TechTreeHelicopter GetNodeByID([NonNegative]in int identity)
+	private TechTreeHelicopter GetNodeByID([NonNegativeValue]in int identity)
 	{
 		for (int i = 0, count = TreeData.Count; i < count; i++)
 		{
