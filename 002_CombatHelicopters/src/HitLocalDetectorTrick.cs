@@ -7,7 +7,6 @@ using CombatHelicopters.Behaviours.HeliPartsBehaviours;
 using CombatHelicopters.Client;
 using CombatHelicopters.Common;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Localization;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using CodeStage.AntiCheat.ObscuredTypes;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CombatHelicopters.Common;
-using CombatHelicopters.Common.UI;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using CombatHelicopters.Photon;

@@ -20,7 +20,7 @@ namespace CombatHelicopters.Enhanced.GUI
 
     using Lobby;
 
-    using global::SquadData;
+    using static global::SquadData;
 
     using ServerCommon.DataClasses;
 
@@ -29,7 +29,7 @@ namespace CombatHelicopters.Enhanced.GUI
     using UnityEngine;
     using UnityEngine.UI;
 
-    using WorldCommon.Data;
+    using CombatHelicopters.Common;
     using WorldCommon.Managers;
 
     public sealed class GUIInfoProviderHelicopterOptions : MonoBehaviour
