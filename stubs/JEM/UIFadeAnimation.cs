@@ -27,16 +27,16 @@ namespace JEM.Unity.UI.Animation
         }
 
         /// <summary>
-        /// Fades in or out. forced jumps to the end at once; deactivate turns the GameObject off once it
-        /// is hidden.
+        /// Fades in or out. forced (or instant) jumps to the end at once; deactivate (and enablePanel)
+        /// turn the GameObject off once it is hidden.
         /// </summary>
-        public void SetActive(bool activeState, bool forced = false, bool deactivate = true)
+        public void SetActive(bool activeState, bool forced = false, bool deactivate = true, bool instant = false, bool enablePanel = true)
         {
             isActive = activeState;
-            deactivateWhenHidden = deactivate;
+            deactivateWhenHidden = deactivate && enablePanel;
             if (activeState)
                 gameObject.SetActive(true);
-            if (forced)
+            if (forced || instant)
             {
                 Group.alpha = activeState ? 1f : 0f;
                 HideWhenFaded();
