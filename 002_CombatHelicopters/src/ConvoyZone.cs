@@ -401,7 +401,7 @@ public class ConvoyZone : LandingZone
 	{
 		// A route counts as taken while any team's vehicle is on it, so convoys never share a
 		// path.
-		return Battlefield.GetVehicleTeamOnPath(route, null) != EnhancedNationTeam.Unknown;
+		return (EnhancedNationTeam)Battlefield.GetVehicleTeamOnPath(route, null) != EnhancedNationTeam.Unknown;
 	}
 
     private bool AreTherePossibleAttackConvoyTargets()
@@ -477,7 +477,7 @@ public class ConvoyZone : LandingZone
 					string convoyRouteTo = ((ConvoyZone)landingZone).GetConvoyRouteTo(this, routeByAnyTeam);
 					// The inbound check looks for this team's vehicles on the other zone's route
 					// to here, not on this zone's own routes.
-					if (convoyRouteTo != "" && Battlefield.GetVehicleTeamOnPath(convoyRouteTo, null) == (EnhancedNationTeam)this.team)
+					if (convoyRouteTo != "" && (EnhancedNationTeam)Battlefield.GetVehicleTeamOnPath(convoyRouteTo, null) == (EnhancedNationTeam)this.team)
 					{
 						return true;
 					}
@@ -552,7 +552,7 @@ public class ConvoyZone : LandingZone
 				{
 					startZone = convoy.destinationRoute;
 				}
-				return Battlefield.GetVehicleTeamOnPath(startZone, null) == EnhancedNationTeam.Unknown;
+				return (EnhancedNationTeam)Battlefield.GetVehicleTeamOnPath(startZone, null) == EnhancedNationTeam.Unknown;
 			}
 		}
 		return false;

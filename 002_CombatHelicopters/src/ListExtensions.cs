@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// List helpers: a random element, the first and last elements, dropping the first or last one, the count,
+/// List helpers: a random element, the first and last elements, dropping the first or last one, taking the last one off, the count,
 /// and an emptiness test.
 /// </summary>
 public static class ListExtensions
@@ -29,6 +29,13 @@ public static class ListExtensions
 	public static void RemoveLast<T>(this List<T> list)
 	{
 		list.RemoveAt(list.Count - 1);
+	}
+
+	public static T Pop<T>(this List<T> list)
+	{
+		T last = list[list.Count - 1];
+		list.RemoveAt(list.Count - 1);
+		return last;
 	}
 
 	public static int Count<T>(this List<T> list)

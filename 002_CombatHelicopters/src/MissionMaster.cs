@@ -80,7 +80,7 @@ public abstract partial class MissionMaster : MonoBehaviour
         }
     }
 
-    protected virtual COINMissionMaster.VehicleComposition GetVehicleComposition(bool friendly)
+    protected virtual COINMissionMaster.VehicleComposition GetVehicleComposition(bool friendly = false)
     {
         return friendly ? GetVehicleComposition(PlayerTeam) : GetVehicleComposition(EnemyTeam);
     }

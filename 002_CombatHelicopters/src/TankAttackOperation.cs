@@ -49,7 +49,7 @@ public class TankAttackOperation : UnitSpawn
         // path is clear.
         foreach (string pathName in CounterAttackNames)
         {
-            EnhancedNationTeam vehicleTeam = Battlefield.GetVehicleTeamOnPath(pathName);
+            EnhancedNationTeam vehicleTeam = (EnhancedNationTeam)Battlefield.GetVehicleTeamOnPath(pathName);
             if (vehicleTeam != EnhancedNationTeam.Unknown)
             {
                 // something along counter attack path (-> it would mean that someone engaged enemies)
@@ -290,7 +290,7 @@ public class TankAttackOperation : UnitSpawn
     {
         foreach (string pathName in AllAttackPaths)
         {
-            EnhancedNationTeam vehicleTeam = Battlefield.GetVehicleTeamFromPath(pathName);
+            EnhancedNationTeam vehicleTeam = (EnhancedNationTeam)Battlefield.GetVehicleTeamFromPath(pathName);
             if (vehicleTeam != EnhancedNationTeam.Unknown)
             {
                 return false;

@@ -112,7 +112,7 @@ public class TreeNode : MonoBehaviour
                 : info.IconActive;
             // The combat class enum value indexes ClassIcons directly, so the array order must
             // match the enum.
-            TypeIcon.sprite = ClassIcons[(int)info.GetCombatClass()];
+            TypeIcon.sprite = ClassIcons[(int)info.CombatClass];
 
             var ammoTypesCount = info.ArmamentAmount;
             // ArmamentAmount must not exceed AmmoIcons length, or indexing throws.

@@ -424,7 +424,7 @@ public abstract class Vehicle : PossibleTarget
 	protected virtual void FindFortifyPosition()
 	{
 		// Searches within 50 units; a zero result means nothing was found and nothing is reported.
-		fortifyPosition = Battlefield.FindVehicleFortifyPosition(this, base.transform.position, 50f, (EnhancedNationTeam)team, loadBalance: false);
+		fortifyPosition = Battlefield.FindVehicleFortifyPosition(this, base.transform.position, 50f, (EnhancedNationTeam)team, false);
 		if (fortifyPosition != Vector3.zero)
 		{
 			ReportFortifyPosition();

@@ -74,7 +74,7 @@ public class VehicleOutpost : UnitSpawn
         {
             foreach (InfantryOutpost.AttackRoute route in attackRoutes)
             {
-                if (Battlefield.GetVehicleTeamOnPath(route.route.name) != EnhancedNationTeam.Unknown)
+                if ((EnhancedNationTeam)Battlefield.GetVehicleTeamOnPath(route.route.name) != EnhancedNationTeam.Unknown)
                     return true;
             }
         }
@@ -82,7 +82,7 @@ public class VehicleOutpost : UnitSpawn
         {
             foreach (InfantryOutpost.ConvoyRoute route in patrolRoutes)
             {
-                if (Battlefield.GetVehicleTeamOnPath(route.route.name) != EnhancedNationTeam.Unknown)
+                if ((EnhancedNationTeam)Battlefield.GetVehicleTeamOnPath(route.route.name) != EnhancedNationTeam.Unknown)
                     return true;
             }
         }

@@ -82,7 +82,7 @@ namespace MissionAction
             bool allCaptured = true;
             foreach (var point in Points)
             {
-                if (point.GetTeam() != Team)
+                if ((int)point.GetTeam() != Team)
                 {
                     allCaptured = false;
                 }
