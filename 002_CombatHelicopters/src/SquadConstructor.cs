@@ -501,7 +501,7 @@ public partial class SquadConstructor
     /// <param name="variant">Variant you want to check, can be 0 - standard 2 man crew, 1 - Ka-60 frag 5 gunner crew,
     /// 2 - deep strike 3 x 2man crew door gunners config, 3 - ground defense 3 x 3 man crew config.</param>
     /// <param name="changingModification">If false - it'll check affordability without price of previous variant subtracted.</param>
-    public bool IsDoorGunnerVariantAffordable(int variant, bool changingModification)
+    public bool IsDoorGunnerVariantAffordable(int variant, bool changingModification = true)
     {
         // This is the same rule as for modifications: with changingModification only the extra
         // cost of the gunner variant is compared with the free points.
@@ -574,7 +574,7 @@ public partial class SquadConstructor
     /// Check if tested helicopter can afford flares (if it exists).
     /// </summary>
     /// <param name="changingModification">If false - it'll check affordability without price without flares.</param>
-    public bool IsFlareStateAffordable( bool changingModification)
+    public bool IsFlareStateAffordable( bool changingModification = true)
     {
         int res;
         if (changingModification)
