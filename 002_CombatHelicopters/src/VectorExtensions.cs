@@ -11,6 +11,14 @@ public static class VectorExtensions
 		return new Vector2(v.x, v.z);
 	}
 
+	/// <summary>
+	/// The ground-plane vector (x, z) lifted to a 3D vector at height y.
+	/// </summary>
+	public static Vector3 FromXZ(this Vector2 v, float y)
+	{
+		return new Vector3(v.x, y, v.y);
+	}
+
 	public static float Distance2DXZ(this Vector3 a, Vector3 b)
 	{
 		return Mathf.Sqrt(a.SqrDistance2DXZ(b));

@@ -8,7 +8,7 @@ using UnityEngine;
 public class HangarDescriptor : JEMSingletonBehaviour<HangarDescriptor> {
     public static HangarDescriptor Instance;
 
-    public GameObject SquadCamera, SingleCamera, PlayCamera;
+    public GameObject SquadCamera, SingleCamera, PlayCamera, DefaultCamera;
     public Transform SinglePosition;
     public Transform[] SquadPosition;
     public Transform ShootingPosition;
