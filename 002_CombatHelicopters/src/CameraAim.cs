@@ -1,10 +1,8 @@
 using JetBrains.Annotations;
 using UnityEngine;
-using CombatHelicopters.Client.Audio;
 using CombatHelicopters.Common;
 
 using CombatHelicopters.Client;
-using CombatHelicopters.Client.Settings;
 using CombatHelicopters.HUD.Game;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 

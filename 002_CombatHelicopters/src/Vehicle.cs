@@ -5,7 +5,6 @@ using CombatHelicopters.Client;
 using CombatHelicopters.Common;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Localization;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using ExitGames.Client.Photon;
