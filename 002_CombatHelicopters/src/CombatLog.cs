@@ -6,6 +6,7 @@ using CombatHelicopters.WorldCommon.Managers;
 using CombatHelicopters.Common;
 using CombatHelicopters.Photon;
 using ServerCommon.DataClasses;
+using AwardsManager = CombatHelicopters.WorldCommon.Managers.AwardsManager;
 using System;
 using ExitGames.Client.Photon;
 using Beebyte.Obfuscator;

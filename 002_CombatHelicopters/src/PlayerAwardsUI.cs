@@ -6,6 +6,7 @@ using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.WorldCommon.Managers;
 using JEM.Unity.Common;
 using ServerCommon.DataClasses;
+using AwardsManager = CombatHelicopters.WorldCommon.Managers.AwardsManager;
 using UnityEngine;using UnityEngine.UI;
 
 public sealed class PlayerAwardsUI : MonoBehaviour

@@ -12,6 +12,7 @@ using CombatHelicopters.WorldCommon.Managers;
 using CombatHelicopters.WorldCommon.UI.Hats;
 using JEM.Unity.Common;
 using ServerCommon.DataClasses;
+using AwardsManager = CombatHelicopters.WorldCommon.Managers.AwardsManager;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

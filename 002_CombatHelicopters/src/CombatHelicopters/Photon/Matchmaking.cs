@@ -4,7 +4,6 @@ using CombatHelicopters.GUI.Lobby;
 using CombatHelicopters.GUI.Lobby.Matchmaking;
 using CombatHelicopters.Server;
 using ExitGames.Client.Photon;
-using EventCaching = ExitGames.Client.Photon.LoadBalancing.EventCaching;
 using JEM.Unity.Common;
 using JetBrains.Annotations;
 using Photon.LoadBalancing.GameCommon.DataClasses;

@@ -16,6 +16,7 @@ using CombatHelicopters.Enhanced.Platform;
 using JEM.Unity.Extension;
 using JetBrains.Annotations;
 using ServerCommon.DataClasses;
+using AwardsManager = CombatHelicopters.WorldCommon.Managers.AwardsManager;
 
 using JEM.Unity.UI.Animation;
 using CombatHelicopters.HUD;

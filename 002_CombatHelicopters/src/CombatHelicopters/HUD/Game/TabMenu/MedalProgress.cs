@@ -6,6 +6,7 @@ using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
 using JEM.Unity.Common;
 using ServerCommon.DataClasses;
+using AwardsManager = CombatHelicopters.WorldCommon.Managers.AwardsManager;
 using UnityEngine;
 using UnityEngine.UI;
 
