@@ -59,4 +59,9 @@ namespace Steamworks
     {
         public const int k_iCallback = 3;
     }
+
+    public struct FriendGameInfo_t
+    {
+        public CGameID m_gameID;
+    }
 }

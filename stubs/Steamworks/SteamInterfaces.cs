@@ -52,6 +52,16 @@ namespace Steamworks
         public static int GetMediumFriendAvatar(CSteamID steamIDFriend) => 0;
         public static bool SetRichPresence(string pchKey, string pchValue) => false;
         public static string GetFriendRichPresence(CSteamID steamIDFriend, string pchKey) => "";
+        public static int GetFriendCount(EFriendFlags iFriendFlags) => 0;
+        public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags) => default;
+        public static EPersonaState GetFriendPersonaState(CSteamID steamIDFriend) => EPersonaState.k_EPersonaStateOffline;
+        public static string GetFriendPersonaName(CSteamID steamIDFriend) => "";
+
+        public static bool GetFriendGamePlayed(CSteamID steamIDFriend, out FriendGameInfo_t pFriendGameInfo)
+        {
+            pFriendGameInfo = default;
+            return false;
+        }
     }
 
     public static class SteamMatchmaking

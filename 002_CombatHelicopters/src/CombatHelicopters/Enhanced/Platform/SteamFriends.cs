@@ -17,7 +17,7 @@ namespace CombatHelicopters.Enhanced.Platform
 	/// rich presence keys that SteamRPC publishes (h_server, h_state, h_battle, h_hname, h_harm,
 	/// h_mapname).
 	/// </summary>
-	public sealed class SteamFriends : IPlatformFriendsResolver
+	public sealed partial class SteamFriends : IPlatformFriendsResolver
 	{
 		private const string ColorHexInHeliborne = "94B732";
 		private const string ColorHexInGame = "627a1c";
