@@ -1,4 +1,5 @@
 using UnityEngine;
+using CombatHelicopters;
 using CombatHelicopters.Client;
 
 [Beebyte.Obfuscator.SkipRename]

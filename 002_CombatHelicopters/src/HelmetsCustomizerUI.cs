@@ -1,4 +1,5 @@
 using CombatHelicopters.Common;
+using CombatHelicopters.Client;
 using CombatHelicopters.HeliborneCommon.Utils;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using CombatHelicopters.Client;
 using CombatHelicopters.WorldCommon.Steamworks;
 using JetBrains.Annotations;
