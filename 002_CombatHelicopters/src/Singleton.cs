@@ -18,4 +18,28 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 			return _Instance;
 		}
 	}
+
+	/// <summary>
+	/// True for the instance that _Instance holds, false for a duplicate.
+	/// </summary>
+	protected bool IsItOriginal
+	{
+		get { return _Instance == this; }
+	}
+
+	protected void Awake()
+	{
+		if (_Instance == null)
+		{
+			_Instance = this as T;
+		}
+	}
+
+	protected void OnDestroy()
+	{
+		if (_Instance == this)
+		{
+			_Instance = null;
+		}
+	}
 }
