@@ -177,7 +177,7 @@ namespace CombatHelicopters.Enhanced.GUI
         /// Redraws every tab whose toggle is on. When none is on, the weapons toggle is switched
         /// on, and its listener draws that tab.
         /// </summary>
-        public void RefreshPanels(bool silent)
+        public void RefreshPanels(bool silent = false)
         {
             if (this.optionToggleWeapons.isOn)
             {

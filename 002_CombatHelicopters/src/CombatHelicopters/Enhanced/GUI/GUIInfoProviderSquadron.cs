@@ -136,8 +136,8 @@ namespace CombatHelicopters.Enhanced.GUI
         /// Set the squadron of this helper script.
         /// </summary>
         public void SetSquadron([NotNull] in SquadData squadronData, [CanBeNull] Action onSquadronSelected,
-            [CanBeNull] Action onSquadronEdit, [CanBeNull] Action onSquadronDelete, bool allowPrototypes,
-            [CanBeNull] Action<SquadData.HelicopterData> onHelicopterSelected)
+            [CanBeNull] Action onSquadronEdit = null, [CanBeNull] Action onSquadronDelete = null, bool allowPrototypes = true,
+            [CanBeNull] Action<SquadData.HelicopterData> onHelicopterSelected = null)
         {
             SquadronData = squadronData ?? throw new ArgumentNullException(nameof(squadronData));
             _squadronSelectionEvent = onSquadronSelected;

@@ -84,7 +84,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 			SetMultiText(a?.ToString(), b?.ToString(), c?.ToString(), d?.ToString());
 		}
 
-		public void SetMultiText(string a, string b, string c, string d)
+		public void SetMultiText(string a, string b, string c, string d = null)
 		{
 			Clear();
 

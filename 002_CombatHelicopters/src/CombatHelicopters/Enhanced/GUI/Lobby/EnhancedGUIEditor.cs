@@ -264,7 +264,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
             OnSquadronEditorQuitRequest(out bool canQuit, () => {
                 SetEditorWindow(activeState: false);
                 JEMSingletonBehaviour<EnhancedGUILobby>.GetInstance()
-                    .rootNavigation.InternalSelect(item, doIgnoreChecks: true);
+                    .rootNavigation.InternalSelect(item, requestedByUI: false);
             });
             if (GameSettings.DebugModeBool) {
                 Debug.Log($"OnNavigationLobbySelectionRequested returns={canQuit}");
@@ -308,10 +308,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
             if (adjustCamera) {
                 if (activeState) {
                     JEMSingletonBehaviour<EnhancedAerodromeCamera>.GetInstance()
-                        .SwitchToSquadronEdit(forced: true);
+                        .SwitchToSquadronEdit(withCurtain: true);
                 } else {
                     JEMSingletonBehaviour<EnhancedAerodromeCamera>.GetInstance()
-                        .SwitchToSquadron(forced: true);
+                        .SwitchToSquadron(withCurtain: true);
                 }
                 // The panel is shown only after the camera switch delay. Because this is a
                 // coroutine, the editor fields can change between this yield and the steps below.
@@ -1135,7 +1135,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
             RefreshSquadronInfo();
             RefreshHelicopterSelection();
 
-            squadronEditHelicopterOptions.RefreshPanels(forceCreation: false);
+            squadronEditHelicopterOptions.RefreshPanels(silent: false);
         }
 
         public void SetSquadronRename(in bool activeState) {

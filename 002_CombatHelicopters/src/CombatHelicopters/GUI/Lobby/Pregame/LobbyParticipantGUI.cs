@@ -47,7 +47,7 @@ namespace CombatHelicopters.GUI.Lobby.Pregame
         /// assigning it after AddListener still works.
         /// </summary>
         public void OnlyRegular(string name, int rankId, string steamId, List<string> heloModels,
-            CallbackWithSteamId profileCallback, CallbackWithSteamId kickCallback)
+            CallbackWithSteamId profileCallback, CallbackWithSteamId kickCallback = null)
         {
             playerName.text = name;
             rank.AwardID    = rankId;
