@@ -13,7 +13,7 @@ namespace CombatHelicopters.HUD.Game
     /// Mission task list: each task has a countdown, done/failed state, and is removed after its
     /// time plus failedTaskCooldown has passed.
     /// </summary>
-    public class TaskHUD : MonoBehaviour
+    public partial class TaskHUD : MonoBehaviour
     {
         private class TaskInfo
         {
