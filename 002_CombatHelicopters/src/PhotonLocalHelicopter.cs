@@ -10,7 +10,7 @@ using CombatHelicopters.Enhanced.Level;
 using CombatHelicopters.HeliborneCommon.Utils.Extensions;
 using CombatHelicopters.HUD;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.HUD.Game.WeaponIndicators;
+using WeaponsHUD = CombatHelicopters.HUD.Game.WeaponsHUD;
 using CombatHelicopters.Maps;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Pings;
