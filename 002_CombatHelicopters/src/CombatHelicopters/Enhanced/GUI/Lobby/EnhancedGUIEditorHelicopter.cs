@@ -308,5 +308,14 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             JEMSingletonBehaviour<EnhancedTrainingFlight>.GetInstance().LaunchTrainingFlight(false, squadHeli.Model,
                 squadHeli.Armament, squadHeli.DoorGunnerVariant, squadHeli.Flares, squadHeli.CamoNum);
         }
+
+        private void OnHelicopterRemove()
+        {
+            if (HelicopterInfo == null)
+                return;
+
+            // Remove the helicopter from the squadron being edited.
+            JEMSingletonBehaviour<EnhancedGUIEditor>.GetInstance().RemoveSelectedHelicopterFromSquadron(this);
+        }
     }
 }
