@@ -46,7 +46,7 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
                 createButton.onClick.AddListener(() => EditingDone());
                 // Confirming stays hidden until an era is chosen; GenerationClicked re-evaluates
                 // this after each pick.
-                createButton.gameObject.SetActive(squadConstructor.Generation != Generation.Undefined);
+                createButton.gameObject.SetActive((Generation)squadConstructor.Generation != Generation.Undefined);
 
                 notCreateButton.onClick.RemoveAllListeners();
                 notCreateButton.onClick.AddListener(() => CreationCanceled());
@@ -59,7 +59,7 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
 
                 doneButton.onClick.RemoveAllListeners();
                 doneButton.onClick.AddListener(() => EditingDone());
-                doneButton.gameObject.SetActive(squadConstructor.Generation != Generation.Undefined);
+                doneButton.gameObject.SetActive((Generation)squadConstructor.Generation != Generation.Undefined);
             }
 
 
@@ -97,13 +97,13 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
             GameObject USAImpossible = nationList.transform.Find("" + (int)Nation.USA).Find("Impossible").gameObject;
             // A nation shows as chosen only when the restriction holds exactly that one nation; an
             // empty or multi-nation restriction highlights neither.
-            USAChosen.SetActive(squadConstructor.NationRestriction.Count == 1 && squadConstructor.NationRestriction.Contains(Nation.USA));
+            USAChosen.SetActive(squadConstructor.NationRestriction.Count == 1 && squadConstructor.NationRestriction.Contains((int)Nation.USA));
             USAImpossible.SetActive(!isSquadEmpty);
             nationList.transform.Find("" + (int)Nation.USA).GetComponent<Button>().onClick.RemoveAllListeners();
 
             GameObject RUChosen = nationList.transform.Find("" + (int)Nation.RU).Find("Choosen").gameObject;
             GameObject RUImpossible = nationList.transform.Find("" + (int)Nation.RU).Find("Impossible").gameObject;
-            RUChosen.SetActive(squadConstructor.NationRestriction.Count == 1 && squadConstructor.NationRestriction.Contains(Nation.RU));
+            RUChosen.SetActive(squadConstructor.NationRestriction.Count == 1 && squadConstructor.NationRestriction.Contains((int)Nation.RU));
             RUImpossible.SetActive(!isSquadEmpty);
             nationList.transform.Find("" + (int)Nation.RU).GetComponent<Button>().onClick.RemoveAllListeners();
 
@@ -136,10 +136,10 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
             Debug.Log("NationClicked " + nation);
 
             // Clicking the current nation again toggles it off to Undefined.
-            if (squadConstructor.GetInitialNation() == nation) {
-                squadConstructor.SetInitialNation(Nation.Undefined);
+            if ((Nation)squadConstructor.GetInitialNation() == nation) {
+                squadConstructor.SetInitialNation((int)Nation.Undefined);
             } else {
-                squadConstructor.SetInitialNation(nation);
+                squadConstructor.SetInitialNation((int)nation);
             }
 
             SetupNations();
@@ -157,7 +157,7 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
             for (int gen = 1; gen <= 4; gen++) {
                 GameObject chosen = generationList.transform.Find("" + gen).Find("Choosen").gameObject;
                 GameObject impossible = generationList.transform.Find("" + gen).Find("Impossible").gameObject;
-                chosen.SetActive(squadConstructor.Generation == (Generation)gen);
+                chosen.SetActive((Generation)squadConstructor.Generation == (Generation)gen);
                 impossible.SetActive(!isSquadEmpty);
                 generationList.transform.Find("" + gen).GetComponent<Button>().onClick.RemoveAllListeners();
 
@@ -183,7 +183,7 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
             // Unlike nations, an era cannot be toggled off; re-clicking the chosen one just sets
             // it again.
             if ((Generation)gen != Generation.Undefined) {
-                squadConstructor.SetInitialGeneration((Generation)gen);
+                squadConstructor.SetInitialGeneration((int)(Generation)gen);
             } else {
                 Debug.LogError("trying to set gen == 0");
             }
@@ -191,9 +191,9 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
             // WhenCanceled being non-null marks create mode, so the matching confirm button is the
             // one updated.
             if (WhenCanceled != null) {
-                createButton.gameObject.SetActive(squadConstructor.Generation != Generation.Undefined);
+                createButton.gameObject.SetActive((Generation)squadConstructor.Generation != Generation.Undefined);
             } else {
-                doneButton.gameObject.SetActive(squadConstructor.Generation != Generation.Undefined);
+                doneButton.gameObject.SetActive((Generation)squadConstructor.Generation != Generation.Undefined);
             }
             
 
