@@ -70,8 +70,8 @@ namespace CombatHelicopters.HUD.Game.Chat
 
 					// The key and color have to stay in step: a neutral, own-team or other-team
 					// zone picks the matching entry in both.
-					string string_key = zone.team == EnhancedNationTeam.Neutral ? "Combat.Chat.Ping.Zone.Netural" : foe ? "Combat.Chat.Ping.Zone.Friend" : "Combat.Chat.Ping.Zone.Enemy";
-					Color color = zone.team == EnhancedNationTeam.Neutral ? NeturalColor : foe ? FriendlyColor : EnemyColor;
+					string string_key = zone.team == (int)EnhancedNationTeam.Neutral ? "Combat.Chat.Ping.Zone.Netural" : foe ? "Combat.Chat.Ping.Zone.Friend" : "Combat.Chat.Ping.Zone.Enemy";
+					Color color = zone.team == (int)EnhancedNationTeam.Neutral ? NeturalColor : foe ? FriendlyColor : EnemyColor;
 					AddMessage(string_key, ping.PlayerName, color.ToHexString(false, false), zone.Alias);
 					break;
 				}
