@@ -401,7 +401,7 @@ namespace CombatHelicopters.HUD.Game
 
         private IEnumerator IncomingMissileCoroutine(int oclock, bool playDirection)
         {
-            string language = CombatHelicopters.Localization.CurrentLanguage;
+            string language = CombatHelicopters.HUD.Localization.CurrentLanguage;
 
             // Use the player's own faction when photon data is available, otherwise default to the
             // current UI language.
