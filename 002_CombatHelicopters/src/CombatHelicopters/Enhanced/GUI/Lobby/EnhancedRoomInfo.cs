@@ -127,6 +127,31 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 			}
 		}
 
+		/// <summary>
+		/// A room still in pregame, read from the pregame list entry. It has no timer yet, and its
+		/// one generation stands as the only entry of Generations.
+		/// </summary>
+		public EnhancedRoomInfo([NotNull] in string roomName, [NotNull] in PregameRoom pregameInfo)
+		{
+			OriginalPregameInfo = pregameInfo ?? throw new ArgumentNullException(nameof(pregameInfo));
+			OriginalGameInfo = null;
+			RoomName = roomName ?? throw new ArgumentNullException(nameof(roomName));
+			IsPregame = true;
+			MapName = pregameInfo.Map;
+			ModeName = pregameInfo.Mode;
+			IsNight = MapName.ToLower().EndsWith("_night");
+			IsMission = pregameInfo.IsCoop();
+			OriginalSandboxMissionSettings = pregameInfo.GetCoopSettings();
+			OriginalPvPSettings = pregameInfo.GetPVPSettings();
+			MaxPlayers = pregameInfo.MaxSize;
+			Generations = new List<int> {pregameInfo.Generation};
+			TeamA = new List<string>(pregameInfo.Team1);
+			TeamB = new List<string>(pregameInfo.Team2);
+			SecondsLeft = -1;
+			AllowsPrototypes = pregameInfo.AllowPrototypes;
+			Hash = pregameInfo.Hash1 ?? string.Empty;
+		}
+
 		public string GetRawMapName()
 		{
 			return !IsNight ? MapName : MapName.Replace("_night", string.Empty);
