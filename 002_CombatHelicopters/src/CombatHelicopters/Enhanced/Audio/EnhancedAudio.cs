@@ -648,7 +648,7 @@ namespace CombatHelicopters.Enhanced.Audio
                     // Message names not listed in GetPingType map to the default branch there.
                     PingData.Type msgType = GetPingType(clipMessageName);
 
-                    if (msgType == PingData.Type.Pin)
+                    if (msgType == PingData.Type.Zone)
                     {
                         Debug.Log("audio message not recognized: '" + clipMessageName + "' assignment '" + clipAssignment + "' variant '" + clipVariant  + "' audioClipName: '" + audioClip.name + "' clip length = " + audioClip.length);
                     }
