@@ -998,7 +998,7 @@ public class GameData : MonoBehaviour
         return 6 * (doorGunnerVariant - 1);
     }
 
-    public static int PriceHelicopter(string model, int armament, int generation = 0, bool flares = false,
+    public static int PriceHelicopter(string model, int armament = 1, int generation = 0, bool flares = false,
         int doorGunnerVariant = 0)
     {
         int flaresPrice = flares ? PriceFlares(generation) : 0;

@@ -131,7 +131,7 @@ namespace CombatHelicopters
         /// Returns the first element bound to the action in the given direction, e.g. the positive
         /// end of an axis; maps are scanned in Rewired's order and the first match wins.
         /// </summary>
-        public static string GetButtonOnlyKey(string actionName, bool positive, bool onlyEnabledMaps = false)
+        public static string GetButtonOnlyKey(string actionName, bool positive = true, bool onlyEnabledMaps = false)
         {
 			Pole pole = positive ? Pole.Positive : Pole.Negative;
 

@@ -821,7 +821,7 @@ namespace CombatHelicopters.Common
 			return helicopter == null ? null : helicopter.GetComponent<EnhancedHelicopterInfo>();
 		}
 
-		public void PaintHelicopter(Transform rootToPaintFrom, EnhancedHelicopterInfo heliInfo, string name, int paintId, bool local, bool tryLoadExternal = false)
+		public void PaintHelicopter(Transform rootToPaintFrom, EnhancedHelicopterInfo heliInfo, string name, int paintId, bool local = true, bool tryLoadExternal = false)
 		{
 			// Missing renderer or base texture means nothing can be painted, so the helicopter
 			// keeps its prefab textures.
