@@ -211,7 +211,7 @@ public static class PlayerData
 			return found;
 		
 		var sd = ProduceFreshSquad(generation);
-		sd.Name = HUD.Localization.Get("Squad.SingleplayerOnly");
+		sd.Name = CombatHelicopters.HUD.Localization.Get("Squad.SingleplayerOnly");
 		sd.TemporarySquad = true;
 		var names = (nationTeam == EnhancedNationTeam.TeamA ? SovietOfflineModeRaw : USAOfflineModeRaw)[generation - 1];
 
@@ -779,7 +779,7 @@ public static class PlayerData
 
 	public static SquadData ProduceFreshSquad(int gen)
 	{
-		return new SquadData(gen, HUD.Localization.Get("Squad.FreshName"));
+		return new SquadData(gen, CombatHelicopters.HUD.Localization.Get("Squad.FreshName"));
 	}
 
 	/// <summary>
