@@ -2,7 +2,7 @@ using System.Text;
 using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
-using CombatStatistics;
+using static CombatStatistics;
 using JEM.Unity.Common;
 using UnityEngine;
 using UnityEngine.UI;
