@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using CombatHelicopters.HUD;
 using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Common;
+using CombatHelicopters.HeliborneCommon.Utils;
 
 public class AudioData : MonoBehaviour
 {
@@ -427,7 +429,7 @@ public class AudioData : MonoBehaviour
 		if (Instance.radioAudio.ContainsKey(ping.PingType))
 		{
 			// Only the Russian team hears "ru" clips; every other team uses "en".
-			string language = (ping.SenderHelicopter.GetTeam() == GameData.Team.RUSSIA) ? "ru" : "en";
+			string language = (ping.SenderHelicopter.GetTeam() == EnhancedNationTeam.TeamA) ? "ru" : "en";
 			return Instance.radioAudio[ping.PingType].GetClip(language);
 		}
 
@@ -806,7 +808,7 @@ public class AudioData : MonoBehaviour
 	private string GetCorrectWWWPath(string filepath)
 	{
 		// Paths are prefixed to build a URL for WWW; the prefix comes from Utils.FileServer.
-		return Utils.FileServer + filepath;
+		return CommonUtils.FileServer + filepath;
 	}
 
 	private PingData.Type GetPingType(string radioCode)

@@ -173,9 +173,9 @@ public class HelicopterInfo : MonoBehaviour
 	private void Update()
 	{
 		// Editor-only one-shot repaint: the texture is cleared after use so it applies once.
-		if (Application.isEditor && overrideTexture != null && HelicopterLoader.Ref != null)
+		if (Application.isEditor && overrideTexture != null && HelicopterLoader.Instance != null)
 		{
-			HelicopterLoader.Ref.PaintRenderersRecursive(base.transform, bodyRenderer.material.name, overrideTexture);
+			HelicopterLoader.Instance.PaintRenderersRecursive(base.transform, bodyRenderer.material.name, overrideTexture);
 			overrideTexture = null;
 		}
 	}
@@ -272,9 +272,9 @@ public class HelicopterInfo : MonoBehaviour
 		{
 			InitializeArmamentGroups();
 		}
-		if (armamentGroups.ContainsKey(armamentGroup) && armamentGroups[armamentGroup].combatClass != CombatClass.None)
+		if (armamentGroups.ContainsKey(armamentGroup) && (CombatClass)armamentGroups[armamentGroup].combatClass != CombatClass.None)
 		{
-			return armamentGroups[armamentGroup].combatClass;
+			return (CombatClass)armamentGroups[armamentGroup].combatClass;
 		}
 		return combatClass;
 	}

@@ -371,7 +371,7 @@ public class HitDetector : MonoBehaviour
             // Ground turrets are not reported as the shooter.
             if (PhotonStarter.Ref != null && !shotFromGround)
             {
-                PhotonStarter.Ref.SendShotBy(dealerId);
+                PhotonStarter.Ref.SendShotInfoToActor(dealerId);
             }
 
             if (swh != null)
@@ -606,7 +606,7 @@ public class HitDetector : MonoBehaviour
         // exceeds a quarter of max health. With hitsMax 40 that means more than 10.
         if (!dead && data.Damage > 0 && data.Damage > 0.25f * hitsMax)
         {
-            Singleton<RadioChatterSystem>.Instance.RequestLocalChatterChance(PhotonLauncher.Ref.CurrentLocalHelicopter.GetActorId(), RadioChatterSystem.ChatterType.HELO_HEAVY_HIT);
+            Singleton<RadioChatterSystem>.Instance.RequestLocalChatterChance(PhotonLauncher.Instance.CurrentLocalHelicopter.GetActorId(), RadioChatterSystem.ChatterType.HELO_HEAVY_HIT);
         }
     }
 
@@ -641,7 +641,7 @@ public class HitDetector : MonoBehaviour
             bool isRightDir = Vector3.Angle(Camera.main.transform.right, posCameraToProjectileDir) > Vector3.Angle(-Camera.main.transform.right, posCameraToProjectileDir);
 
             IngameHUD.Ref.ShowDamage(isRightDir);
-            BattlefieldNotificationCenter.Instance.PlayerWasDamaged(other.transform);
+            BattlefieldNotificationCenter.OnPlayerWasDamaged(other.transform);
 			
             float amount = WeaponDamage.GetDamage(other.name);
             // Sound and indicator feedback still play for weapons that deal no damage.
@@ -658,7 +658,7 @@ public class HitDetector : MonoBehaviour
 
             if (!dead && UnityEngine.Random.Range(0f, 1f) > 0.8f)
             {
-                Singleton<RadioChatterSystem>.Instance.RequestLocalChatterChance(PhotonLauncher.Ref.CurrentLocalHelicopter.GetActorId(), RadioChatterSystem.ChatterType.HELO_SMALL_ARMS);
+                Singleton<RadioChatterSystem>.Instance.RequestLocalChatterChance(PhotonLauncher.Instance.CurrentLocalHelicopter.GetActorId(), RadioChatterSystem.ChatterType.HELO_SMALL_ARMS);
             }
         }
     }

@@ -315,7 +315,7 @@ public class HitDetectorTrick : MonoBehaviour
 			}
 
 			if (PhotonStarter.Ref != null && !shotFromGround)
-				PhotonStarter.Ref.SendShotBy(dealerId);
+				PhotonStarter.Ref.SendShotInfoToActor(dealerId);
 
 			//smoke when hit
 			if(swh != null){
@@ -488,7 +488,7 @@ public class HitDetectorTrick : MonoBehaviour
 		// Heavy-hit chatter requires raw damage above a quarter of max, for example above 10 of
 		// 40, and the helicopter must survive the hit.
 		if (!dead && data.Damage > 0f && data.Damage > 0.25f * hitsMax) {
-			Singleton<RadioChatterSystem>.Instance.RequestLocalChatterChance(PhotonLauncher.Ref.CurrentLocalHelicopter.GetActorId(), RadioChatterSystem.ChatterType.HELO_HEAVY_HIT);
+			Singleton<RadioChatterSystem>.Instance.RequestLocalChatterChance(PhotonLauncher.Instance.CurrentLocalHelicopter.GetActorId(), RadioChatterSystem.ChatterType.HELO_HEAVY_HIT);
 		}
 	}
 
@@ -524,7 +524,7 @@ public class HitDetectorTrick : MonoBehaviour
 			
 			IngameHUD.Ref.ShowDamage(isRight);
 			
-			BattlefieldNotificationCenter.Instance.PlayerWasDamaged(other.transform);
+			BattlefieldNotificationCenter.OnPlayerWasDamaged(other.transform);
 			
 			float damage = WeaponDamage.GetDamage(other.name);
 			
@@ -543,7 +543,7 @@ public class HitDetectorTrick : MonoBehaviour
 			IngameHUD.Ref.SetHealthPercent(GetHealthPercent());
 
 			if (!dead) {
-				Singleton<RadioChatterSystem>.Instance.RequestLocalChatterChance(PhotonLauncher.Ref.CurrentLocalHelicopter.GetActorId(), RadioChatterSystem.ChatterType.HELO_SMALL_ARMS);
+				Singleton<RadioChatterSystem>.Instance.RequestLocalChatterChance(PhotonLauncher.Instance.CurrentLocalHelicopter.GetActorId(), RadioChatterSystem.ChatterType.HELO_SMALL_ARMS);
 			}
 		}
 	}
