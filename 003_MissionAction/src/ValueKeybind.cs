@@ -40,13 +40,13 @@ public class ValueKeybind : Keybind
 
         for (int i = 0; i < Keys.Count; ++i)
         {
-            KeyParameters kt = Keys[i];
+            KeybindParameters kt = Keys[i];
                 
             switch (kt.Type)
             {
-                case KeyParameters.KeyType.None:
+                case KeybindParameters.KeyType.None:
                     break;
-                case KeyParameters.KeyType.Key:
+                case KeybindParameters.KeyType.Key:
                     {
                         if (Input.GetKey(kt.KeyCode))
                         {
@@ -56,7 +56,7 @@ public class ValueKeybind : Keybind
                         }
                         break;
                     }
-                case KeyParameters.KeyType.Axis:
+                case KeybindParameters.KeyType.Axis:
                     {
                         float axis = Input.GetAxis(kt.AxisName);
                         // Only counts readings on the bound side; a reading of -0.2 with a
@@ -67,7 +67,7 @@ public class ValueKeybind : Keybind
                         }
                         break;
                     }
-                case KeyParameters.KeyType.Mouse:
+                case KeybindParameters.KeyType.Mouse:
                 {
                     if (Input.GetMouseButton(kt.MouseButton))
                     {
