@@ -1,6 +1,5 @@
 using UnityEngine;
 using Beebyte.Obfuscator;
-using CombatHelicopters.Client;
 
 [Skip]
 public class CameraQualityScript : MonoBehaviour

@@ -6,11 +6,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using CombatHelicopters.GUI;
-using CombatHelicopters;
-using CombatHelicopters.Client;
-using CombatHelicopters.HUD;
-using CombatHelicopters.HeliborneCommon.Utils;
-using CombatHelicopters.Photon;
 
 /// <summary>
 /// Main menu login screen: version check, server list and connection status.

@@ -1,11 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes; // make some variables hard to hack
-using CombatHelicopters;
-using CombatHelicopters.Common;
-using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Photon;
-using CombatHelicopters.WorldCommon.Managers;
 
 public class LandingBayController : MonoBehaviour {
     private List<Transform> airborne = new List<Transform>();

@@ -4,9 +4,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using CombatHelicopters.HUD;
-using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Photon;
 
 /// <summary>
 /// Loading screen showing the map briefing and progress; it waits for a key press once the battle

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using Steamworks;
 using CombatHelicopters.WorldCommon.Steamworks;
-using CombatHelicopters.WorldCommon.Managers;
 
 /// <summary>
 /// Maps the game's achievement and stat enums to the store's API names and copies the store's

@@ -6,9 +6,6 @@ using Rewired;
 using System.Text;
 using System.IO;
 using ExitGames.Client.Photon;
-using CombatHelicopters.GUI.Lobby.SteamFriends;
-using CombatHelicopters.HUD;
-using CombatHelicopters.Photon;
 
 /// <summary>
 /// Publishes this player's server, state, battle, helicopter and map to Steam rich presence and

@@ -1,7 +1,5 @@
 using Beebyte.Obfuscator;
 using UnityEngine;
-using CombatHelicopters.Client;
-using CombatHelicopters.Photon;
 
 /// <summary>
 /// This script sets the Terrain detail density, tree distance and tree cross-fade length from the graphic setting
@@ -46,7 +44,7 @@ public class TerrainQualityScript : MonoBehaviour
     {
         // The setting index picks an entry in each array, so all three arrays need at least that
         // many steps.
-        int idx = GameSettings.GetGraphicSetting(graphicSetting, PhotonLauncher.Instance.IsHangar);
+        int idx = GameSettings.GetGraphicSetting(graphicSetting, PhotonLauncher.Ref.IsHangar);
         Terrain terrain = GetComponent<Terrain>();
         if (terrain.detailObjectDensity != detailDensity[idx])
         {

@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
-using CombatHelicopters.HUD;
 
 [Beebyte.Obfuscator.Skip]
 public class TutorialsGUI : MonoBehaviour
