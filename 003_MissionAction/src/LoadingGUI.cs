@@ -4,6 +4,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
+using CombatHelicopters.HUD;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Photon;
+using CombatHelicopters.HeliborneCommon.Utils;
 
 /// <summary>
 /// Loading screen showing the map briefing and progress; it waits for a key press once the battle
@@ -43,7 +47,7 @@ public class LoadingGUI : Singleton<LoadingGUI>
 
     public void Activate()
     {
-        string mapName = PhotonLauncher.Ref.LoadedMapName;
+        string mapName = PhotonLauncher.Instance.LoadedMapName;
 
         BackImage.sprite = GetBackImage(mapName);
         ObjectivesLabel.text = Localization.Get("Lobby.Loading.Briefing.Objectives." + mapName);
@@ -55,7 +59,7 @@ public class LoadingGUI : Singleton<LoadingGUI>
         BackHolder.SetActiveWithTest(true);
 
         // Historical loads show no mission briefing.
-        MissionDetails.SetActiveWithTest(!PhotonLauncher.Ref.LoadingHistorical);
+        MissionDetails.SetActiveWithTest(!PhotonLauncher.Instance.LoadingHistorical);
 
         LoadingText.text = Localization.Get("Lobby.Loading");
     }
@@ -74,10 +78,10 @@ public class LoadingGUI : Singleton<LoadingGUI>
 
     public void OnContinue()
     {
-        PhotonLauncher.Ref.OnLoadingScreenClosed();
+        PhotonLauncher.Instance.OnLoadingScreenClosed();
 
         // If boss didn't press the start button we should press it for him
-        if (IngameHUD.Ref.pl.IsRoomWaiting() && IngameHUD.Ref.pl.IsRoomBoss())
+        if (PhotonLauncher.Instance.IsRoomWaiting() && PhotonLauncher.Instance.IsRoomBoss())
         {
             IngameHUD.Ref.OnStartCombat();
         }
@@ -89,7 +93,7 @@ public class LoadingGUI : Singleton<LoadingGUI>
 
     void Start()
     {
-        PhotonLauncher.Ref.BattleWasLoaded.AddListener(OnBattleWasLoaded);
+        PhotonLauncher.BattleWasLoaded.AddListener(OnBattleWasLoaded);
         SceneManager.activeSceneChanged += OnActiveSceneChanged;
     }
 
@@ -100,11 +104,11 @@ public class LoadingGUI : Singleton<LoadingGUI>
 
     void Update()
     {
-        bool loading = PhotonLauncher.Ref.levelIsLoading;
+        bool loading = PhotonLauncher.IsLevelLoading;
 
         // Once loading stops, the bar is forced to 100, so the slider's maximum is expected to be
         // 100.
-        float progress = loading ? PhotonLauncher.Ref.loadingProgress : 100f;
+        float progress = loading ? PhotonLauncher.Instance.loadingProgress : 100f;
 
         if (ProgressSlider.value != progress)
         {
@@ -128,7 +132,7 @@ public class LoadingGUI : Singleton<LoadingGUI>
 
     void OnDestroy()
     {
-        PhotonLauncher.Ref.BattleWasLoaded.RemoveListener(OnBattleWasLoaded);
+        PhotonLauncher.BattleWasLoaded.RemoveListener(OnBattleWasLoaded);
         SceneManager.activeSceneChanged -= OnActiveSceneChanged;
         base.OnDestroy();
     }
