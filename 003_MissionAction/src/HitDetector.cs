@@ -194,7 +194,7 @@ public class HitDetector : MonoBehaviour
         // This repairs hitsMax/17 per second of cooldown. With hitsMax 40 the rate is about 2.35.
         // Health is clamped so hits never goes below 0.
         repairRate = hitsMax / 17f;
-        float deltaHealth = repairRate * LandingBayController.REPAIR_COOLDOWN;
+        float deltaHealth = repairRate * CombatHelicopters.Behaviours.Landing.EnhancedLandingBayController.RepairCooldown;
         float clockedValue = hits - deltaHealth;
         hits = (clockedValue < 0) ?  0f : clockedValue;
 

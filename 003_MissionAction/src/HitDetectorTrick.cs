@@ -184,7 +184,7 @@ public class HitDetectorTrick : MonoBehaviour
 		// Repair speed scales with max health. With hitsMax 40 that is about 2.35 per unit of
 		// REPAIR_COOLDOWN. The result is clamped at 0 below.
 		repairRate = (hitsMax / 17f);
-		float reduction = (repairRate * LandingBayController.REPAIR_COOLDOWN);
+		float reduction = (repairRate * CombatHelicopters.Behaviours.Landing.EnhancedLandingBayController.RepairCooldown);
 		float newHits = hits - reduction;
 		hits = (newHits < 0) ? 0 : newHits;
 		
