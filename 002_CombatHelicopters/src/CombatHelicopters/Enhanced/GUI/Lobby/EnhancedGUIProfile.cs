@@ -16,6 +16,7 @@ using CombatHelicopters.Enhanced.Platform;
 using JEM.Unity.Extension;
 using JetBrains.Annotations;
 using ServerCommon.DataClasses;
+using AwardsManager = CombatHelicopters.WorldCommon.Managers.AwardsManager;
 
 using JEM.Unity.UI.Animation;
 using CombatHelicopters.HUD;
@@ -149,8 +150,8 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             EnhancedMaster.OnMasterStatusChanged += OnMasterStatusChanged;
             // The offline notice starts hidden and the content visible until AdjustOfflineMode
             // runs.
-            offlineModeInfo.SetActive(false, enablePanel: true);
-            rootContentPanel.SetActive(true, enablePanel: true);
+            offlineModeInfo.SetActive(false, forced: true);
+            rootContentPanel.SetActive(true, forced: true);
             // The prefabs stay inactive as templates, and each spawned copy is activated after
             // instantiation.
             medalPrefab.SetActive(false);
