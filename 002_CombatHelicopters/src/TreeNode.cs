@@ -112,7 +112,7 @@ public class TreeNode : MonoBehaviour
                 : info.IconActive;
             // The combat class enum value indexes ClassIcons directly, so the array order must
             // match the enum.
-            TypeIcon.sprite = ClassIcons[(int)info.GetCombatClass()];
+            TypeIcon.sprite = ClassIcons[(int)info.CombatClass];
 
             var ammoTypesCount = info.ArmamentAmount;
             // ArmamentAmount must not exceed AmmoIcons length, or indexing throws.
@@ -228,7 +228,7 @@ public class TreeNode : MonoBehaviour
     /// Progress counts modifications from 1, while slots here count from 0, so slot 0 asks for
     /// modification 1.
     /// </summary>
-    private static bool IsModificationOpen([NonNegative] in int helicopterID, [NonNegative] in int modificationIndex)
+    private static bool IsModificationOpen([NonNegativeValue] in int helicopterID, [NonNegativeValue] in int modificationIndex)
     {
         return ProgressManager.GetInstance().IsModificationOpen(helicopterID, modificationIndex+1);
     }

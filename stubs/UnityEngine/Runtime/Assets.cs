@@ -37,7 +37,7 @@ namespace UnityEngine
             Directory.EnumerateFiles(folder, "*.unity", SearchOption.AllDirectories)
                 .Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/')).OrderBy(f => f, StringComparer.Ordinal).ToArray();
 
-        public static AssetBundle LoadFromFile(string path) => Directory.Exists(path) ? new AssetBundle(path) : null;
+        internal static AssetBundle LoadFromFile(string path) => Directory.Exists(path) ? new AssetBundle(path) : null;
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
         {
@@ -46,8 +46,13 @@ namespace UnityEngine
             return request;
         }
 
+        /// <summary>The other files in the folder, by their path inside it, in lower case.</summary>
+        public string[] GetAllAssetNames() =>
+            Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".unity"))
+                .Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/').ToLowerInvariant()).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+
         /// <summary>A TextAsset read from the file of that name (with or without its extension) in the folder; null for any other asset.</summary>
-        public Object LoadAsset(string name, Type type)
+        private Object LoadAsset(string name, Type type)
         {
             if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
             var file = Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).FirstOrDefault(f =>
@@ -55,8 +60,6 @@ namespace UnityEngine
                 || string.Equals(Path.GetFileNameWithoutExtension(f), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase));
             return file == null ? null : new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
         }
-
-        public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
