@@ -24,7 +24,7 @@ namespace CombatHelicopters.GUI.Lobby.SteamFriends
     }
 
     [DisallowMultipleComponent]
-    public partial class SteamFriendsGUI : MonoBehaviour
+    public class SteamFriendsGUI : MonoBehaviour
     {
         public GameObject contentRoot;
         public Transform friendListRoot;
