@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
-using CombatHelicopters.GUI;
 
 /// <summary>
 /// Main menu login screen: version check, server list and connection status.
