@@ -174,8 +174,8 @@ namespace CombatHelicopters.HUD.Game
             SetPoints (FriendSlider, 0f);
             SetPoints (EnemySlider, 0f);
 
-            VictoryWindow.SetActive (false, forced: false);
-            DefeatWindow.SetActive (false, forced: false);
+            VictoryWindow.SetActive (false, instant: false);
+            DefeatWindow.SetActive (false, instant: false);
 
             CompletedTasksPanel.gameObject.SetActive(false);
             FailedTasksPanel.gameObject.SetActive(false);
@@ -210,19 +210,19 @@ namespace CombatHelicopters.HUD.Game
             {
                 if (Battlefield.IsGameWon())
                 {
-                    VictoryWindow.SetActive (true, forced: false);
-                    DefeatWindow.SetActive (false, forced: false);
+                    VictoryWindow.SetActive (true, instant: false);
+                    DefeatWindow.SetActive (false, instant: false);
                 }
                 else
                 {
-                    VictoryWindow.SetActive (false, forced: false);
-                    DefeatWindow.SetActive (true, forced: false);
+                    VictoryWindow.SetActive (false, instant: false);
+                    DefeatWindow.SetActive (true, instant: false);
                 }
             }
             else
             {
-                DefeatWindow.SetActive (false, forced: false);
-                VictoryWindow.SetActive (false, forced: false);
+                DefeatWindow.SetActive (false, instant: false);
+                VictoryWindow.SetActive (false, instant: false);
             }
         }
 

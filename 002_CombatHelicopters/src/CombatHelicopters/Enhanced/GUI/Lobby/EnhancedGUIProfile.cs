@@ -150,8 +150,8 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             EnhancedMaster.OnMasterStatusChanged += OnMasterStatusChanged;
             // The offline notice starts hidden and the content visible until AdjustOfflineMode
             // runs.
-            offlineModeInfo.SetActive(false, forced: true);
-            rootContentPanel.SetActive(true, forced: true);
+            offlineModeInfo.SetActive(false, enablePanel: true);
+            rootContentPanel.SetActive(true, enablePanel: true);
             // The prefabs stay inactive as templates, and each spawned copy is activated after
             // instantiation.
             medalPrefab.SetActive(false);
