@@ -131,7 +131,7 @@ namespace CombatHelicopters.Cameras
 				this.CopiedBehaviours = new List<Behaviour>(this.Behaviours.Count);
 				for (int i = 0; i < this.Behaviours.Count; i++)
 				{
-					Behaviour copiedBehaviour = this.Behaviours[i].CopyTo(destination);
+					Behaviour copiedBehaviour = this.Behaviours[i].CopyTo<Behaviour>(destination);
 					this.CopiedBehaviours.Add(copiedBehaviour);
 				}
 
