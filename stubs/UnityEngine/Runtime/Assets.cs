@@ -1,7 +1,9 @@
-// Stand-in for the Unity engine (TextAsset, AssetBundle, Resources): an asset bundle is a folder; a text asset is a file in it; there are no other assets.
+// Stand-in for the Unity engine (TextAsset, AssetBundle, Resources): a bundle is a text file listing its assets (or a folder of them); a text asset is a file, a ScriptableObject a JSON file.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -18,26 +20,41 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    /// <summary>A bundle is the folder at the path given (by the game, under Application.streamingAssetsPath).</summary>
+    /// <summary>
+    /// A bundle is the file at the path given (by the game, under Application.streamingAssetsPath) that lists its assets,
+    /// one "assetName=relative/path" a line, the paths relative to the file's folder; or a folder, whose files are its assets
+    /// by their path inside it. An asset ending in ".unity" is a scene. A ScriptableObject asset is JSON of its fields; a
+    /// field holding an engine object is written as the name of an asset in the same bundle.
+    /// </summary>
     public sealed class AssetBundle : Object
     {
-        private readonly string folder;
+        private readonly Dictionary<string, string> files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        private AssetBundle(string folder)
+        private AssetBundle(string path)
         {
-            this.folder = folder;
-            name = Path.GetFileName(folder);
+            name = Path.GetFileName(path);
+            if (Directory.Exists(path))
+                foreach (var f in Directory.EnumerateFiles(path, "*", SearchOption.AllDirectories))
+                    files[Path.GetRelativePath(path, f).Replace('\\', '/')] = f;
+            else
+                foreach (var line in File.ReadAllLines(path).Where(l => l.Contains('=')))
+                    files[line.Substring(0, line.IndexOf('=')).Trim()] =
+                        Path.Combine(Path.GetDirectoryName(path), line.Substring(line.IndexOf('=') + 1).Trim());
         }
 
-        /// <summary>True when the folder holds scenes: files ending in ".unity".</summary>
+        /// <summary>True when the bundle holds scenes.</summary>
         public bool isStreamedSceneAssetBundle => GetAllScenePaths().Length > 0;
 
-        /// <summary>The ".unity" files in the folder, by their path inside it (for example "Assets/Scenes/Lobby.unity").</summary>
-        public string[] GetAllScenePaths() =>
-            Directory.EnumerateFiles(folder, "*.unity", SearchOption.AllDirectories)
-                .Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/')).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+        /// <summary>The ".unity" assets, by their name in the bundle (for example "Assets/Scenes/Lobby.unity").</summary>
+        public string[] GetAllScenePaths() => Names(true);
 
-        internal static AssetBundle LoadFromFile(string path) => Directory.Exists(path) ? new AssetBundle(path) : null;
+        /// <summary>The other assets, by their name in the bundle, in lower case.</summary>
+        public string[] GetAllAssetNames() => Names(false).Select(n => n.ToLowerInvariant()).ToArray();
+
+        private string[] Names(bool scenes) =>
+            files.Keys.Where(k => k.EndsWith(".unity") == scenes).OrderBy(k => k, StringComparer.Ordinal).ToArray();
+
+        internal static AssetBundle LoadFromFile(string path) => File.Exists(path) || Directory.Exists(path) ? new AssetBundle(path) : null;
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
         {
@@ -46,19 +63,41 @@ namespace UnityEngine
             return request;
         }
 
-        /// <summary>The other files in the folder, by their path inside it, in lower case.</summary>
-        public string[] GetAllAssetNames() =>
-            Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".unity"))
-                .Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/').ToLowerInvariant()).OrderBy(f => f, StringComparer.Ordinal).ToArray();
-
-        /// <summary>A TextAsset read from the file of that name (with or without its extension) in the folder; null for any other asset.</summary>
+        /// <summary>
+        /// The asset of that name (or file name, with or without extension): a TextAsset of the file's bytes, or a
+        /// ScriptableObject of that type filled from the file's JSON; null for any other type.
+        /// </summary>
         private Object LoadAsset(string name, Type type)
         {
-            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
-            var file = Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).FirstOrDefault(f =>
-                string.Equals(Path.GetFileName(f), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase)
-                || string.Equals(Path.GetFileNameWithoutExtension(f), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase));
-            return file == null ? null : new TextAsset(Path.GetFileNameWithoutExtension(file), File.ReadAllBytes(file));
+            var key = files.Keys.FirstOrDefault(k => string.Equals(k, name, StringComparison.OrdinalIgnoreCase))
+                      ?? files.Keys.FirstOrDefault(k => string.Equals(Path.GetFileName(k), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase)
+                                                        || string.Equals(Path.GetFileNameWithoutExtension(k), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase));
+            if (key == null || !File.Exists(files[key])) return null;
+            if (type.IsAssignableFrom(typeof(TextAsset)))
+                return new TextAsset(Path.GetFileNameWithoutExtension(key), File.ReadAllBytes(files[key]));
+            if (!typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract) return null;
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            asset.name = Path.GetFileNameWithoutExtension(key);
+            var settings = new JsonSerializerSettings { Converters = { new AssetReference(this) } };
+            JsonConvert.PopulateObject(File.ReadAllText(files[key]), asset, settings);
+            EngineLoop.Call(asset, "Awake");
+            EngineLoop.Call(asset, "OnEnable");
+            return asset;
+        }
+
+        /// <summary>Reads a field holding an engine object from the name of an asset in the bundle.</summary>
+        private sealed class AssetReference : JsonConverter
+        {
+            private readonly AssetBundle bundle;
+
+            public AssetReference(AssetBundle bundle) => this.bundle = bundle;
+
+            public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) =>
+                reader.Value is string assetName ? bundle.LoadAsset(assetName, objectType) : null;
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
         }
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
