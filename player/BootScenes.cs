@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using CombatHelicopters.Common;
+using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.Aerodrome;
+using CombatHelicopters.Enhanced.Audio;
+using CombatHelicopters.Enhanced.GUI;
+using CombatHelicopters.Enhanced.Platform;
+using CombatHelicopters.Photon;
+using CombatHelicopters.WorldCommon.Managers;
+using JEM.Unity.UI.Animation;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace CombatHelicopters.Player
+{
+    /// <summary>
+    /// The host's part of the start: registers the scenes the boot loads (Entry, Lobby, Aerodrome), each built from the
+    /// game's own components with their inspector fields set to blank placeholders (empty objects, texts, buttons).
+    /// </summary>
+    public static class BootScenes
+    {
+        /// <summary>The loading and status texts of the boot screens, to show what a user would read.</summary>
+        public static readonly List<TMP_Text> StatusTexts = new List<TMP_Text>();
+
+        /// <summary>Points the engine at the game's data (002_CombatHelicopters, its StreamingAssets) and a temporary folder, and registers the scenes.</summary>
+        public static void Register()
+        {
+            var root = AppContext.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "002_CombatHelicopters", "StreamingAssets")))
+                root = Path.GetDirectoryName(root) ?? throw new DirectoryNotFoundException("002_CombatHelicopters/StreamingAssets");
+            Application.dataPath = Path.Combine(root, "002_CombatHelicopters");
+            // A fresh profile each start: the saved settings and squads of an earlier run are not read.
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "combat-helicopters-player");
+            if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+            StatusTexts.Clear();
+            SceneManager.RegisterSceneBuilder(EnhancedEntry.EntrySceneName, BuildEntry);
+            SceneManager.RegisterSceneBuilder(EnhancedEntry.SceneName, BuildLobby);
+            SceneManager.RegisterSceneBuilder("Aerodrome", BuildAerodrome);
+        }
+
+        private static void BuildEntry()
+        {
+            var entry = Node("Entry").AddComponent<EnhancedEntry>();
+            entry.loadingScreen = Panel("LoadingScreen", entry);
+            entry.loadingScreenText = Status("LoadingText", entry.loadingScreen);
+        }
+
+        private static void BuildLobby()
+        {
+            // The core lives on (DontDestroyOnLoad) with the systems; the lobby object is kept into the aerodrome with the menus.
+            var core = Node("Core").AddComponent<EnhancedPreparing>();
+            core.loadingPanel = Panel("Loading", core);
+            core.loadingStatus = Status("LoadingStatus", core.loadingPanel);
+            core.fatalQuitContinuePanel = Panel("FatalQuit", core);
+            core.fatalQuitButton = Button("Quit", core.fatalQuitContinuePanel);
+            core.photonRoot = Node("Photon", core.transform);
+            core.photonRoot.SetActive(false);
+            var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
+            launcher.hudPrefab = Node("HUD", launcher.transform);
+            launcher.CursorTipHUD = Node("CursorTip", launcher.transform);
+            core.photonRoot.AddComponent<RoundData>().enabled = false;
+
+            Node("AerodromeLoader", core.transform).AddComponent<EnhancedAerodromeLoader>();
+            Node("Progress", core.transform).AddComponent<ProgressManager>();
+            var loader = Node("HelicopterLoader", core.transform).AddComponent<HelicopterLoader>();
+            SetPrivate(loader, "TroopPrefabs", t => Blanks(t.GetElementType(), 4));
+            var audio = Node("Audio", core.transform).AddComponent<EnhancedAudio>();
+            audio.UIAudioSource = audio.gameObject.AddComponent<AudioSource>();
+            Node("BackgroundStreaming", core.transform).AddComponent<EnhancedBackgroundStreaming>();
+            Node("Highlights", core.transform).AddComponent<GeforceHighlightsManager>();
+
+            var platform = Node("Platform", core.transform).AddComponent<EnhancedPlatform>();
+            platform.authorizingPanel = Panel("Authorizing", platform);
+            platform.authorizingText = Status("AuthorizingText", platform.authorizingPanel);
+            platform.authorizationLoadingAnimation = Panel("Loading", platform.authorizingPanel);
+            platform.authorizationFailedPanel = Panel("Failed", platform.authorizingPanel);
+            platform.authorizationFailedButton = Button("Quit", platform.authorizationFailedPanel);
+
+            var lobby = Node("Lobby").AddComponent<EnhancedLobby>();
+            lobby.loginPanel = Panel("Login", lobby);
+            lobby.lobbyPanel = Panel("LobbyPanel", lobby);
+            lobby.disconnectedInfo = Panel("Disconnected", lobby);
+            lobby.disconnectedInfoContinue = Button("Continue", lobby.disconnectedInfo);
+            lobby.aerodromeMask = Panel("AerodromeMask", lobby);
+
+            var restoring = Node("Restoring", lobby.transform).AddComponent<EnhancedLobbyRestoring>();
+            restoring.lobbyRestoringScreen = Panel("RestoringScreen", restoring);
+            restoring.lobbyPostRestoringScreen = Panel("PostRestoringScreen", restoring);
+
+            var camera = Node("AerodromeCamera", lobby.transform).AddComponent<EnhancedAerodromeCamera>();
+            camera.lobbyCameraReference = Node("LobbyCamera", camera.transform).AddComponent<Camera>();
+            SetPrivate(camera, "curtain", _ => Node("Curtain", camera.transform).AddComponent<CanvasGroup>());
+
+            var menu = Node("MainMenu", lobby.transform).AddComponent<EnhancedGUIMainMenu>();
+            menu.rootPanel = Panel("Root", menu);
+            menu.gamePlayOffline = Button("PlayOffline", menu.rootPanel);
+            menu.gamePlayOnline = Button("PlayOnline", menu.rootPanel);
+            menu.gameSettingsButton = Button("Settings", menu.rootPanel);
+            menu.gameExitButton = Button("Exit", menu.rootPanel);
+            menu.serverServerRoot = Panel("Servers", menu.rootPanel);
+            menu.selectServerPanel = Panel("SelectServer", menu.serverServerRoot);
+            menu.selectServerContent = Node("Content", menu.selectServerPanel.transform).AddComponent<RectTransform>();
+            menu.selectServerPrefab = Node("Server", menu.selectServerPanel.transform);
+            menu.loadingServersPanel = Panel("LoadingServers", menu.serverServerRoot);
+            menu.loadingServersFailedPanel = Panel("LoadingServersFailed", menu.serverServerRoot);
+            menu.loadingServersRetryButton = Button("Retry", menu.loadingServersFailedPanel);
+            menu.socialLinksRoot = Node("SocialLinks", menu.rootPanel.transform);
+
+            var master = Node("Master", lobby.transform).AddComponent<EnhancedMaster>();
+            master.masterStartingPanel = Panel("Starting", master);
+            master.masterStartingText = Status("StartingText", master.masterStartingPanel);
+            master.masterStartingLoadingPanel = Panel("Loading", master.masterStartingPanel);
+            master.masterStartingFailedPanel = Panel("Failed", master.masterStartingPanel);
+            master.masterStartingFailedButton = Button("Retry", master.masterStartingFailedPanel);
+            master.finishingUpBackground = Panel("FinishingUpBackground", master);
+            master.finishingUpForeground = Panel("FinishingUpForeground", master);
+        }
+
+        private static void BuildAerodrome()
+        {
+            var hangar = Node("Hangar").AddComponent<HangarDescriptor>();
+            hangar.SquadCamera = Node("SquadCamera", hangar.transform);
+            hangar.SingleCamera = Node("SingleCamera", hangar.transform);
+            hangar.PlayCamera = Node("PlayCamera", hangar.transform);
+            hangar.DefaultCamera = Node("DefaultCamera", hangar.transform);
+        }
+
+        // ---- placeholders ----
+
+        private static GameObject Node(string name, Transform parent = null)
+        {
+            var go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        private static UIFadeAnimation Panel(string name, Component parent) =>
+            Node(name, parent.transform).AddComponent<UIFadeAnimation>();
+
+        private static TextMeshProUGUI Status(string name, Component parent)
+        {
+            var text = Node(name, parent.transform).AddComponent<TextMeshProUGUI>();
+            StatusTexts.Add(text);
+            return text;
+        }
+
+        /// <summary>Sets a private inspector field, as the scene file would.</summary>
+        private static void SetPrivate(Component target, string field, Func<Type, object> value)
+        {
+            var f = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
+            f.SetValue(target, value(f.FieldType));
+        }
+
+        /// <summary>An inspector array of blank entries.</summary>
+        private static Array Blanks(Type type, int count)
+        {
+            var array = Array.CreateInstance(type, count);
+            for (int i = 0; i < count; i++) array.SetValue(Activator.CreateInstance(type, true), i);
+            return array;
+        }
+
+        private static Button Button(string name, Component parent) => Node(name, parent.transform).AddComponent<Button>();
+    }
+}
