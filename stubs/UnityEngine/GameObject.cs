@@ -16,6 +16,8 @@ namespace UnityEngine
         internal bool isPrefab;
         internal Scene scene_;
 
+        public GameObject() : this("New Game Object") { }
+
         public GameObject(string name)
         {
             this.name = name;
