@@ -1,9 +1,10 @@
-// Stand-in for the Unity engine (TextAsset, AssetBundle, Resources): a bundle is a text file listing its assets (or a folder of them); a text asset is a file, a ScriptableObject a JSON file.
+// Stand-in for the Unity engine (TextAsset, AssetBundle, Resources): a bundle is a text file listing its assets (or a folder of them); a text asset is a file, a ScriptableObject or a prefab a JSON file.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
@@ -24,7 +25,9 @@ namespace UnityEngine
     /// A bundle is the file at the path given (by the game, under Application.streamingAssetsPath) that lists its assets,
     /// one "assetName=relative/path" a line, the paths relative to the file's folder; or a folder, whose files are its assets
     /// by their path inside it. An asset ending in ".unity" is a scene. A ScriptableObject asset is JSON of its fields; a
-    /// field holding an engine object is written as the name of an asset in the same bundle.
+    /// field holding an engine object is written as the name of an asset in the same bundle. A GameObject asset (a prefab,
+    /// named as the asset) is JSON of "components" (by type name, each JSON of its fields) and "children" (by name, each of
+    /// the same form).
     /// </summary>
     public sealed class AssetBundle : Object
     {
@@ -65,7 +68,7 @@ namespace UnityEngine
 
         /// <summary>
         /// The asset of that name (or file name, with or without extension): a TextAsset of the file's bytes, or a
-        /// ScriptableObject of that type filled from the file's JSON; null for any other type.
+        /// ScriptableObject of that type filled from the file's JSON, or a prefab; null for any other type.
         /// </summary>
         private Object LoadAsset(string name, Type type)
         {
@@ -75,6 +78,8 @@ namespace UnityEngine
             if (key == null || !File.Exists(files[key])) return null;
             if (type.IsAssignableFrom(typeof(TextAsset)))
                 return new TextAsset(Path.GetFileNameWithoutExtension(key), File.ReadAllBytes(files[key]));
+            if (type == typeof(GameObject))
+                return LoadGameObject(Path.GetFileNameWithoutExtension(key), JObject.Parse(File.ReadAllText(files[key])), null);
             if (!typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract) return null;
             var asset = (ScriptableObject)Activator.CreateInstance(type, true);
             asset.name = Path.GetFileNameWithoutExtension(key);
@@ -83,6 +88,24 @@ namespace UnityEngine
             EngineLoop.Call(asset, "Awake");
             EngineLoop.Call(asset, "OnEnable");
             return asset;
+        }
+
+        /// <summary>A GameObject of that name with the components and children the JSON gives.</summary>
+        private GameObject LoadGameObject(string name, JObject json, Transform parent)
+        {
+            var go = new GameObject(name);
+            if (parent == null) EngineLoop.MakePrefab(go);
+            else go.transform.SetParent(parent, false);
+            var serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new AssetReference(this) } });
+            foreach (var c in (json["components"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                var componentType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+                    .First(t => typeof(Component).IsAssignableFrom(t) && (t.Name == c.Name || t.FullName == c.Name));
+                serializer.Populate(c.Value.CreateReader(), go.AddComponent(componentType));
+            }
+            foreach (var child in (json["children"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+                LoadGameObject(child.Name, (JObject)child.Value, go.transform);
+            return go;
         }
 
         /// <summary>Reads a field holding an engine object from the name of an asset in the bundle.</summary>
