@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.Aerodrome;
 using CombatHelicopters.Enhanced.Audio;
+using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.GUI;
 using CombatHelicopters.Enhanced.Platform;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
@@ -58,7 +62,7 @@ namespace CombatHelicopters.Player
             core.loadingStatus = Status("LoadingStatus", core.loadingPanel);
             core.fatalQuitContinuePanel = Panel("FatalQuit", core);
             core.fatalQuitButton = Button("Quit", core.fatalQuitContinuePanel);
-            core.photonRoot = Node("Photon", core.transform);
+            core.photonRoot = Node("PhotonRoot", core.transform);
             core.photonRoot.SetActive(false);
             var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
             launcher.hudPrefab = Node("HUD", launcher.transform);
@@ -119,6 +123,69 @@ namespace CombatHelicopters.Player
             master.masterStartingFailedButton = Button("Retry", master.masterStartingFailedPanel);
             master.finishingUpBackground = Panel("FinishingUpBackground", master);
             master.finishingUpForeground = Panel("FinishingUpForeground", master);
+
+            BuildLobbyScreens(lobby, core.photonRoot);
+        }
+
+        /// <summary>
+        /// The lobby's screens (navigation, play, squadrons, settings menu), their inspector fields filled with blanks as
+        /// the scene file would hold them.
+        /// </summary>
+        private static void BuildLobbyScreens(EnhancedLobby lobby, GameObject photonRoot)
+        {
+            var screens = Node("Screens", lobby.transform);
+            Node("EventSystem", screens.transform).AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var gui = Screen<EnhancedGUILobby>(screens);
+            gui.rootNavigation = Node("Navigation", gui.transform).AddComponent<EnhancedUINavigation>();
+            gui.rootNavigation.Items = new[] { "start", "play", "squadrons", "profile", "factory" }.Select(name =>
+                new EnhancedUINavigationItem { Name = name, Button = Button(name, gui.rootNavigation), Panel = Panel(name + "Panel", gui) }).ToArray();
+            foreach (var type in new[]
+                     {
+                         typeof(EnhancedGUIPlay), typeof(EnhancedGUIPlayBrowser), typeof(EnhancedGUIPlayMultiplayerLobby), typeof(EnhancedGUIExpandBySocial),
+                         typeof(EnhancedGUISquadrons)
+                     })
+                Screen(type, screens);
+            // The settings menu starts with the Photon root, which it looks up by name.
+            Fill(Screen<MenuController>(photonRoot), 3, screens);
+            foreach (var screen in screens.GetComponentsInChildren<MonoBehaviour>(true)) Fill(screen, 3, screens);
+            // A settings picker holds one blank option.
+            foreach (var picker in photonRoot.GetComponentsInChildren<CombatHelicopters.GUI.Lobby.MultipleOptionElement>(true))
+            {
+                picker.intOptions.Add(0);
+                picker.optionCodes.Add("");
+            }
+        }
+
+        private static bool IsSingleton(Type type) =>
+            type != null && (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(JEM.Unity.Common.JEMSingletonBehaviour<>) || IsSingleton(type.BaseType));
+
+        private static T Screen<T>(GameObject parent) where T : Component => (T)Screen(typeof(T), parent);
+
+        private static Component Screen(Type type, GameObject parent) => Node(type.Name, parent.transform).AddComponent(type);
+
+        /// <summary>Gives each empty inspector field of the game's own component a blank: an object, a component on a child, an empty list.</summary>
+        private static void Fill(Component target, int depth, GameObject screens)
+        {
+            for (var type = target.GetType(); type != null && type.Assembly == typeof(EnhancedLobby).Assembly; type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.GetValue(target) != null) continue;
+                    var t = f.FieldType;
+                    object value = null;
+                    if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
+                    else if (t == typeof(GameObject)) value = Node(f.Name, target.transform);
+                    else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && depth > 0)
+                    {
+                        // A singleton screen is the one object of its kind; other fields get their own blank.
+                        var existing = screens.GetComponentsInChildren<Component>(true).FirstOrDefault(c => t.IsInstanceOfType(c) && IsSingleton(t));
+                        value = existing ?? Node(f.Name, target.transform).AddComponent(t);
+                        if (existing == null) Fill((Component)value, depth - 1, screens);
+                    }
+                    else if (typeof(UnityEngine.Object).IsAssignableFrom(t) && !t.IsAbstract && !typeof(Component).IsAssignableFrom(t))
+                        value = Activator.CreateInstance(t, true);
+                    if (value != null) f.SetValue(target, value);
+                }
         }
 
         private static void BuildAerodrome()

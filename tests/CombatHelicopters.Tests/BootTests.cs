@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using CombatHelicopters.Player;
 using UnityEngine;
@@ -7,31 +8,40 @@ using Xunit;
 [CollectionDefinition("Engine", DisableParallelization = true)]
 public class EngineCollection { }
 
+/// <summary>
+/// The offline start, run once for every test of the collection: the game prepares its core once a process
+/// (a second start is a fatal error by design), so the lobby's tests go on from the same start.
+/// </summary>
+public static class OfflineStart
+{
+    /// <summary>The errors and exceptions logged since the start began.</summary>
+    public static readonly List<string> Problems = new List<string>();
+
+    private static readonly Lazy<string> failure = new Lazy<string>(() =>
+    {
+        Debug.Logged += (text, type) =>
+        {
+            if (type == LogType.Exception || type == LogType.Error) Problems.Add(text);
+        };
+        EngineLoop.Reset();
+        Boot.Start();
+        if (!Boot.RunUntil(() => Boot.MainMenuShown)) return "the main menu was not shown: " + string.Join("; ", Problems);
+        Boot.PressOffline();
+        if (!Boot.RunUntil(() => Boot.LocalPlayStarted)) return "local play did not start: " + string.Join("; ", Problems);
+        return null;
+    });
+
+    /// <summary>Runs the start once; fails the calling test when it did not reach offline play.</summary>
+    public static void Ensure() => Assert.True(failure.Value == null, failure.Value);
+}
+
 [Collection("Engine")]
 public class BootTests
 {
     [Fact]
     public void TheBootReachesTheMainMenuAndOfflinePlayStarts()
     {
-        var problems = new List<string>();
-        void OnLog(string text, LogType type)
-        {
-            if (type == LogType.Exception || type == LogType.Error) problems.Add(text);
-        }
-        Debug.Logged += OnLog;
-        try
-        {
-            EngineLoop.Reset();
-            Boot.Start();
-            Assert.True(Boot.RunUntil(() => Boot.MainMenuShown), "the main menu was not shown: " + string.Join("; ", problems));
-            Boot.PressOffline();
-            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
-            Assert.Empty(problems);
-        }
-        finally
-        {
-            Debug.Logged -= OnLog;
-            EngineLoop.Reset();
-        }
+        OfflineStart.Ensure();
+        Assert.Empty(OfflineStart.Problems);
     }
 }
