@@ -146,14 +146,30 @@ namespace CombatHelicopters.Player
                      })
                 Screen(type, screens);
             // The settings menu starts with the Photon root, which it looks up by name.
-            Fill(Screen<MenuController>(photonRoot), 3, screens);
+            var settings = Screen<MenuController>(photonRoot);
+            Fill(settings, 3, screens);
             foreach (var screen in screens.GetComponentsInChildren<MonoBehaviour>(true)) Fill(screen, 3, screens);
-            // A settings picker holds one blank option.
+            // The settings page starts hidden; a settings picker holds one blank option, a squadron filter five.
+            settings.settingsMenu.SetActive(false);
             foreach (var picker in photonRoot.GetComponentsInChildren<CombatHelicopters.GUI.Lobby.MultipleOptionElement>(true))
             {
                 picker.intOptions.Add(0);
                 picker.optionCodes.Add("");
             }
+            var squadrons = screens.GetComponentInChildren<EnhancedGUISquadrons>(true);
+            foreach (var selection in squadrons.GetComponentsInChildren<EnhancedUITextSelection>(true))
+                selection.options = Enumerable.Repeat("", 5).ToArray();
+            // A squadron row and its helicopter cells are templates holding their info providers.
+            var row = Template<GUIInfoProviderSquadron>(squadrons.squadronInstancePrefab, screens);
+            Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
+        }
+
+        private static T Template<T>(GameObject prefab, GameObject screens) where T : Component
+        {
+            prefab.SetActive(false);
+            var component = prefab.AddComponent<T>();
+            Fill(component, 2, screens);
+            return component;
         }
 
         private static bool IsSingleton(Type type) =>

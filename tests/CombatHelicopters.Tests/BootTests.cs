@@ -28,10 +28,10 @@ public static class OfflineStart
         if (!Boot.RunUntil(() => Boot.MainMenuShown)) return "the main menu was not shown: " + string.Join("; ", Problems);
         Boot.PressOffline();
         if (!Boot.RunUntil(() => Boot.LocalPlayStarted)) return "local play did not start: " + string.Join("; ", Problems);
-        return null;
+        return Problems.Count == 0 ? null : "the start logged errors: " + string.Join("; ", Problems);
     });
 
-    /// <summary>Runs the start once; fails the calling test when it did not reach offline play.</summary>
+    /// <summary>Runs the start once; fails the calling test when it did not reach offline play or logged an error.</summary>
     public static void Ensure() => Assert.True(failure.Value == null, failure.Value);
 }
 
@@ -42,6 +42,5 @@ public class BootTests
     public void TheBootReachesTheMainMenuAndOfflinePlayStarts()
     {
         OfflineStart.Ensure();
-        Assert.Empty(OfflineStart.Problems);
     }
 }

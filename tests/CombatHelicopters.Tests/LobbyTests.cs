@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.EnhancedSettings;
+using CombatHelicopters.GUI;
 using CombatHelicopters.Player;
 using Xunit;
 
@@ -14,7 +17,7 @@ public class LobbyTests
         OfflineStart.Ensure();
         var before = OfflineStart.Problems.Count;
         job();
-        Assert.True(Boot.RunUntil(() => done() || OfflineStart.Problems.Count > before), "the job did not finish");
+        Assert.True(Boot.RunUntil(() => done() || OfflineStart.Problems.Count > before), "the job did not finish: " + string.Join("; ", OfflineStart.Problems.Skip(before)));
         Assert.Empty(OfflineStart.Problems.Skip(before));
     }
 
@@ -22,5 +25,29 @@ public class LobbyTests
     public void TheLobbyShowsOfflineMode()
     {
         InOfflineLobby(() => { }, () => EnhancedGUILobby.Instance.offlineModeInfo.activeSelf);
+    }
+
+    [Fact]
+    public void TheSettingsOpenFromTheMainMenuAndAreSavedOnClose()
+    {
+        var settings = (MenuController)null;
+        InOfflineLobby(() =>
+        {
+            EnhancedGUIMainMenu.Instance.gameSettingsButton.onClick.Invoke();
+            settings = MenuController.Ref;
+            Assert.True(settings.menuOpen && settings.settingsMenu.activeSelf, "the settings were not shown");
+            settings.MenuSensivity3DValueStep(0.25f);
+            // Closing, as the menu's close does: leave the page, then save.
+            settings.ToggleMenuAndMouseLock();
+            settings.MenuSettingsClosed();
+        }, () => !settings.menuOpen);
+        Assert.Equal(settings.sens3DSlider.value, SettingsWorker.GetFloat("Settings.Sensivity3D"));
+    }
+
+    [Fact]
+    public void TheSquadronsScreenListsTheDefaultSquads()
+    {
+        InOfflineLobby(() => EnhancedGUILobby.Instance.rootNavigation.Items.First(i => i.Name == "squadrons").Button.onClick.Invoke(),
+            () => EnhancedGUISquadrons.Instance.squadronInstanceContent.childCount == PlayerData.SquadList.Count);
     }
 }
