@@ -11,6 +11,7 @@ using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.GUI;
+using CombatHelicopters.HUD;
 using CombatHelicopters.Enhanced.Platform;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
@@ -73,6 +74,7 @@ namespace CombatHelicopters.Player
             Node("Progress", core.transform).AddComponent<ProgressManager>();
             var loader = Node("HelicopterLoader", core.transform).AddComponent<HelicopterLoader>();
             SetPrivate(loader, "TroopPrefabs", t => Blanks(t.GetElementType(), 4));
+            loader.gameObject.AddComponent<HangarHUD>();
             var audio = Node("Audio", core.transform).AddComponent<EnhancedAudio>();
             audio.UIAudioSource = audio.gameObject.AddComponent<AudioSource>();
             Node("BackgroundStreaming", core.transform).AddComponent<EnhancedBackgroundStreaming>();
@@ -159,6 +161,8 @@ namespace CombatHelicopters.Player
             var squadrons = screens.GetComponentInChildren<EnhancedGUISquadrons>(true);
             foreach (var selection in squadrons.GetComponentsInChildren<EnhancedUITextSelection>(true))
                 selection.options = Enumerable.Repeat("", 5).ToArray();
+            // The infantry counts are looked up by name, 0 to 3.
+            for (int i = 0; i < 4; i++) Node(i.ToString(), squadrons.infantryAmountRoot).AddComponent<TextMeshProUGUI>();
             // A squadron row and its helicopter cells are templates holding their info providers.
             var row = Template<GUIInfoProviderSquadron>(squadrons.squadronInstancePrefab, screens);
             Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
@@ -211,6 +215,9 @@ namespace CombatHelicopters.Player
             hangar.SingleCamera = Node("SingleCamera", hangar.transform);
             hangar.PlayCamera = Node("PlayCamera", hangar.transform);
             hangar.DefaultCamera = Node("DefaultCamera", hangar.transform);
+            hangar.SquadPosition = new[] { 1, 2, 3 }.Select(i => Node("SquadPosition" + i, hangar.transform).transform).ToArray();
+            hangar.EnableWhenSoviet = new GameObject[0];
+            hangar.EnableWhenUS = new GameObject[0];
         }
 
         // ---- placeholders ----

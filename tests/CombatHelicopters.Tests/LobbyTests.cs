@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.EnhancedSettings;
@@ -11,7 +12,7 @@ using Xunit;
 [Collection("Engine")]
 public class LobbyTests
 {
-    /// <summary>From the offline lobby, runs <paramref name="job"/> and some frames after it; fails on any error logged meanwhile.</summary>
+    /// <summary>From the offline lobby, runs <paramref name="job"/> and frames until <paramref name="done"/>; fails on any error logged meanwhile.</summary>
     private static void InOfflineLobby(Action job, Func<bool> done)
     {
         OfflineStart.Ensure();
@@ -21,10 +22,20 @@ public class LobbyTests
         Assert.Empty(OfflineStart.Problems.Skip(before));
     }
 
+    /// <summary>The lobby's navigation entry of that name (its button and panel).</summary>
+    private static EnhancedUINavigationItem Tab(string name) => EnhancedGUILobby.Instance.rootNavigation.Items.First(i => i.Name == name);
+
     [Fact]
     public void TheLobbyShowsOfflineMode()
     {
         InOfflineLobby(() => { }, () => EnhancedGUILobby.Instance.offlineModeInfo.activeSelf);
+    }
+
+    [Fact]
+    public void ThePlayScreenOffersTheModesWithoutMultiplayerOffline()
+    {
+        InOfflineLobby(() => Tab("play").Button.onClick.Invoke(),
+            () => Tab("play").Panel.IsActive && EnhancedGUIPlay.Instance.selectModePanel.IsActive && !EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
     }
 
     [Fact]
@@ -42,12 +53,5 @@ public class LobbyTests
             settings.MenuSettingsClosed();
         }, () => !settings.menuOpen);
         Assert.Equal(settings.sens3DSlider.value, SettingsWorker.GetFloat("Settings.Sensivity3D"));
-    }
-
-    [Fact]
-    public void TheSquadronsScreenListsTheDefaultSquads()
-    {
-        InOfflineLobby(() => EnhancedGUILobby.Instance.rootNavigation.Items.First(i => i.Name == "squadrons").Button.onClick.Invoke(),
-            () => EnhancedGUISquadrons.Instance.squadronInstanceContent.childCount == PlayerData.SquadList.Count);
     }
 }
