@@ -73,6 +73,7 @@ namespace CombatHelicopters.Player
             audio.UIAudioSource = audio.gameObject.AddComponent<AudioSource>();
             Node("BackgroundStreaming", core.transform).AddComponent<EnhancedBackgroundStreaming>();
             Node("Highlights", core.transform).AddComponent<GeforceHighlightsManager>();
+            Node("ServerList", core.transform).AddComponent<EnhancedServerList>();
 
             var platform = Node("Platform", core.transform).AddComponent<EnhancedPlatform>();
             platform.authorizingPanel = Panel("Authorizing", platform);

@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using CombatHelicopters.Player;
 using UnityEngine;
 using Xunit;
@@ -10,13 +14,16 @@ public class EngineCollection { }
 [Collection("Engine")]
 public class BootTests
 {
-    [Fact]
-    public void TheBootReachesTheMainMenuAndOfflinePlayStarts()
+    /// <summary>
+    /// Boots to the main menu and runs <paramref name="body"/> with the errors and exceptions logged so far. The server
+    /// list's download errors are left out: the list's fixed web address is never reached, as the stand-in sends nothing.
+    /// </summary>
+    internal static void FromMainMenu(Action<List<string>> body)
     {
         var problems = new List<string>();
         void OnLog(string text, LogType type)
         {
-            if (type == LogType.Exception || type == LogType.Error) problems.Add(text);
+            if ((type == LogType.Exception || type == LogType.Error) && !text.Contains("EnhancedServerList.DownloadServerList")) problems.Add(text);
         }
         Debug.Logged += OnLog;
         try
@@ -24,14 +31,43 @@ public class BootTests
             EngineLoop.Reset();
             Boot.Start();
             Assert.True(Boot.RunUntil(() => Boot.MainMenuShown), "the main menu was not shown: " + string.Join("; ", problems));
-            Boot.PressOffline();
-            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
-            Assert.Empty(problems);
+            body(problems);
         }
         finally
         {
             Debug.Logged -= OnLog;
             EngineLoop.Reset();
         }
+    }
+
+    /// <summary>
+    /// Runs a public static method of this test assembly in a fresh load context: the game's own static state (a start
+    /// that was made, the master's status) lasts after <see cref="EngineLoop.Reset"/>, so each further start runs in its own copy.
+    /// </summary>
+    internal static void Isolated(Type type, string method)
+    {
+        var copy = new FreshContext().LoadFromAssemblyPath(type.Assembly.Location).GetType(type.FullName);
+        try { copy.GetMethod(method).Invoke(null, null); }
+        catch (TargetInvocationException e) { throw new Exception(e.InnerException?.ToString()); }
+    }
+
+    private sealed class FreshContext : AssemblyLoadContext
+    {
+        protected override Assembly Load(AssemblyName name)
+        {
+            var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+            return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+        }
+    }
+
+    [Fact]
+    public void TheBootReachesTheMainMenuAndOfflinePlayStarts()
+    {
+        FromMainMenu(problems =>
+        {
+            Boot.PressOffline();
+            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
+            Assert.Empty(problems);
+        });
     }
 }

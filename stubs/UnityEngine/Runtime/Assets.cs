@@ -99,7 +99,7 @@ namespace UnityEngine
             var serializer = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new AssetReference(this) } });
             foreach (var c in (json["components"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
-                var componentType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+                var componentType = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Component).Assembly).Assemblies.SelectMany(a => a.GetTypes())
                     .First(t => typeof(Component).IsAssignableFrom(t) && (t.Name == c.Name || t.FullName == c.Name));
                 serializer.Populate(c.Value.CreateReader(), go.AddComponent(componentType));
             }
