@@ -105,17 +105,17 @@ public class NewFlightPerf : FlightPerformance
 
 
     /// <summary>
-    /// Cargo lowers the value by the cargo percent of itself, floored at 10. With base 56 and 20
+    /// Cargo lowers the value by cargoSpeedDropPercent of itself, floored at 10. With base 56 and 20
     /// percent: 56 - 11.2 = 44.8; with base 12 and 50 percent, 6 is raised to 10. Without cargo the
     /// base is only clamped to at least 10.
     /// </summary>
     public float GetSpeed( float baseValue , bool cargo )
     {
-        return Mathf.Max( baseValue - ( cargo ? cargoInertiaIncreasePercent * baseValue / 100 : 0 ) , 10);
+        return Mathf.Max( baseValue - ( cargo ? cargoSpeedDropPercent * baseValue / 100 : 0 ) , 10);
     }
 
     /// <summary>
-    /// Same cargo reduction as GetSpeed, but the floor is 0.5, so decay never drops below that.
+    /// Cargo lowers the value by cargoInertiaIncreasePercent of itself; the floor is 0.5, so decay never drops below that.
     /// With base 2 and 25 percent: 2 - 0.5 = 1.5.
     /// </summary>
     public float GetInertiaDecrease(float baseValue, bool cargo)
