@@ -190,11 +190,11 @@ public sealed class KeybindsManager : JEMRegenerableBehaviour<KeybindsManager> {
 		// for that slot.
 		Action index0 = null;
 		if (binds.Item1 != null)
-			index0 = delegate { kb.AddKey(binds.Item1); };
+			index0 = delegate { var key = new KeybindParameters(); key.Set(binds.Item1); kb.AddKey(key); };
 
 		Action index1 = null;
 		if (binds.Item2 != null)
-			index1 = delegate { kb.AddKey(binds.Item2); };
+			index1 = delegate { var key = new KeybindParameters(); key.Set(binds.Item2); kb.AddKey(key); };
 
 		LoadSavedKeybind(kb, index0, index1);
 	}
