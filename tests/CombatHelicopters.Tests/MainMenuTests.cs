@@ -31,6 +31,8 @@ public class MainMenuTests
             Assert.True(menu.loadingServersPanel.IsActive && !menu.loadingServersFailedPanel.IsActive);
             Assert.True(Boot.RunUntil(() => menu.loadingServersFailedPanel.IsActive), "the retry's failure was not shown");
             Assert.Equal(0, menu.selectServerContent.childCount);
+            menu.gamePlayOnline.onClick.Invoke();
+            Assert.False(menu.serverServerRoot.IsActive);
             Assert.Empty(problems);
         });
     }
