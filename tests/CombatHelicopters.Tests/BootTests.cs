@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using CombatHelicopters.Player;
 using UnityEngine;
 using Xunit;
@@ -8,39 +11,63 @@ using Xunit;
 [CollectionDefinition("Engine", DisableParallelization = true)]
 public class EngineCollection { }
 
-/// <summary>
-/// The offline start, run once for every test of the collection: the game prepares its core once a process
-/// (a second start is a fatal error by design), so the lobby's tests go on from the same start.
-/// </summary>
-public static class OfflineStart
-{
-    /// <summary>The errors and exceptions logged since the start began.</summary>
-    public static readonly List<string> Problems = new List<string>();
-
-    private static readonly Lazy<string> failure = new Lazy<string>(() =>
-    {
-        Debug.Logged += (text, type) =>
-        {
-            if (type == LogType.Exception || type == LogType.Error) Problems.Add(text);
-        };
-        EngineLoop.Reset();
-        Boot.Start();
-        if (!Boot.RunUntil(() => Boot.MainMenuShown)) return "the main menu was not shown: " + string.Join("; ", Problems);
-        Boot.PressOffline();
-        if (!Boot.RunUntil(() => Boot.LocalPlayStarted)) return "local play did not start: " + string.Join("; ", Problems);
-        return Problems.Count == 0 ? null : "the start logged errors: " + string.Join("; ", Problems);
-    });
-
-    /// <summary>Runs the start once; fails the calling test when it did not reach offline play or logged an error.</summary>
-    public static void Ensure() => Assert.True(failure.Value == null, failure.Value);
-}
-
 [Collection("Engine")]
 public class BootTests
 {
+    /// <summary>
+    /// Boots to the main menu and runs <paramref name="body"/> with the errors and exceptions logged so far. The server
+    /// list's download errors are left out: the list's fixed web address is never reached, as the stand-in sends nothing.
+    /// </summary>
+    internal static void FromMainMenu(Action<List<string>> body)
+    {
+        var problems = new List<string>();
+        void OnLog(string text, LogType type)
+        {
+            if ((type == LogType.Exception || type == LogType.Error) && !text.Contains("EnhancedServerList.DownloadServerList")) problems.Add(text);
+        }
+        Debug.Logged += OnLog;
+        try
+        {
+            EngineLoop.Reset();
+            Boot.Start();
+            Assert.True(Boot.RunUntil(() => Boot.MainMenuShown), "the main menu was not shown: " + string.Join("; ", problems));
+            body(problems);
+        }
+        finally
+        {
+            Debug.Logged -= OnLog;
+            EngineLoop.Reset();
+        }
+    }
+
+    /// <summary>
+    /// Runs a public static method of this test assembly in a fresh load context: the game's own static state (a start
+    /// that was made, the master's status) lasts after <see cref="EngineLoop.Reset"/>, so each further start runs in its own copy.
+    /// </summary>
+    internal static void Isolated(Type type, string method)
+    {
+        var copy = new FreshContext().LoadFromAssemblyPath(type.Assembly.Location).GetType(type.FullName);
+        try { copy.GetMethod(method).Invoke(null, null); }
+        catch (TargetInvocationException e) { throw new Exception(e.InnerException?.ToString()); }
+    }
+
+    private sealed class FreshContext : AssemblyLoadContext
+    {
+        protected override Assembly Load(AssemblyName name)
+        {
+            var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+            return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+        }
+    }
+
     [Fact]
     public void TheBootReachesTheMainMenuAndOfflinePlayStarts()
     {
-        OfflineStart.Ensure();
+        FromMainMenu(problems =>
+        {
+            Boot.PressOffline();
+            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
+            Assert.Empty(problems);
+        });
     }
 }

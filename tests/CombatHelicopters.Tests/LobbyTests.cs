@@ -12,34 +12,37 @@ using Xunit;
 [Collection("Engine")]
 public class LobbyTests
 {
-    /// <summary>From the offline lobby, runs <paramref name="job"/> and frames until <paramref name="done"/>; fails on any error logged meanwhile.</summary>
+    [Fact]
+    public void TheLobbyShowsOfflineMode() => BootTests.Isolated(GetType(), nameof(OfflineMode));
+
+    [Fact]
+    public void ThePlayTabOffersTheModesWithoutMultiplayerOffline() => BootTests.Isolated(GetType(), nameof(PlayTab));
+
+    [Fact]
+    public void TheSettingsOpenFromTheMainMenuAndAreSavedOnClose() => BootTests.Isolated(GetType(), nameof(Settings));
+
+    /// <summary>Starts offline play as BootTests does, runs <paramref name="job"/> and frames until <paramref name="done"/>; fails on any logged error.</summary>
     private static void InOfflineLobby(Action job, Func<bool> done)
     {
-        OfflineStart.Ensure();
-        var before = OfflineStart.Problems.Count;
-        job();
-        Assert.True(Boot.RunUntil(() => done() || OfflineStart.Problems.Count > before), "the job did not finish: " + string.Join("; ", OfflineStart.Problems.Skip(before)));
-        Assert.Empty(OfflineStart.Problems.Skip(before));
+        BootTests.FromMainMenu(problems =>
+        {
+            Boot.PressOffline();
+            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
+            job();
+            Assert.True(Boot.RunUntil(() => done() || problems.Count > 0), "the job did not finish");
+            Assert.Empty(problems);
+        });
     }
 
     /// <summary>The lobby's navigation entry of that name (its button and panel).</summary>
     private static EnhancedUINavigationItem Tab(string name) => EnhancedGUILobby.Instance.rootNavigation.Items.First(i => i.Name == name);
 
-    [Fact]
-    public void TheLobbyShowsOfflineMode()
-    {
-        InOfflineLobby(() => { }, () => EnhancedGUILobby.Instance.offlineModeInfo.activeSelf);
-    }
+    public static void OfflineMode() => InOfflineLobby(() => { }, () => EnhancedGUILobby.Instance.offlineModeInfo.activeSelf);
 
-    [Fact]
-    public void ThePlayScreenOffersTheModesWithoutMultiplayerOffline()
-    {
-        InOfflineLobby(() => Tab("play").Button.onClick.Invoke(),
-            () => Tab("play").Panel.IsActive && EnhancedGUIPlay.Instance.selectModePanel.IsActive && !EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
-    }
+    public static void PlayTab() => InOfflineLobby(() => Tab("play").Button.onClick.Invoke(),
+        () => Tab("play").Panel.IsActive && EnhancedGUIPlay.Instance.selectModePanel.IsActive && !EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
 
-    [Fact]
-    public void TheSettingsOpenFromTheMainMenuAndAreSavedOnClose()
+    public static void Settings()
     {
         var settings = (MenuController)null;
         InOfflineLobby(() =>
