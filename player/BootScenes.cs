@@ -72,6 +72,13 @@ namespace CombatHelicopters.Player
 
             Node("AerodromeLoader", core.transform).AddComponent<EnhancedAerodromeLoader>();
             Node("Progress", core.transform).AddComponent<ProgressManager>();
+            var awards = Node("Awards", core.transform).AddComponent<AwardsManager>();
+            // The award tables are blank (their entries are the scene's data).
+            awards.Ranks = ScriptableObject.CreateInstance<Awards>();
+            awards.Strips = ScriptableObject.CreateInstance<Awards>();
+            awards.Medals = ScriptableObject.CreateInstance<Awards>();
+            awards.LifetimeAchievements = ScriptableObject.CreateInstance<Awards>();
+            Node("PlayersProfiles", core.transform).AddComponent<PlayersProfilesManager>();
             var loader = Node("HelicopterLoader", core.transform).AddComponent<HelicopterLoader>();
             SetPrivate(loader, "TroopPrefabs", t => Blanks(t.GetElementType(), 4));
             loader.gameObject.AddComponent<HangarHUD>();
@@ -145,7 +152,7 @@ namespace CombatHelicopters.Player
             foreach (var type in new[]
                      {
                          typeof(EnhancedGUIPlay), typeof(EnhancedGUIPlayBrowser), typeof(EnhancedGUIPlayMultiplayerLobby), typeof(EnhancedGUIExpandBySocial),
-                         typeof(EnhancedGUISquadrons)
+                         typeof(EnhancedGUISquadrons), typeof(EnhancedGUIProfile), typeof(EnhancedGUIFactory)
                      })
                 Screen(type, screens);
             // The settings menu starts with the Photon root, which it looks up by name.

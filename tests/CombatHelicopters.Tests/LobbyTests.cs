@@ -19,6 +19,9 @@ public class LobbyTests
     public void ThePlayTabOffersTheModesWithoutMultiplayerOffline() => BootTests.Isolated(GetType(), nameof(PlayTab));
 
     [Fact]
+    public void TheFactoryTabShowsTheFactory() => BootTests.Isolated(GetType(), nameof(FactoryTab));
+
+    [Fact]
     public void TheSettingsOpenFromTheMainMenuAndAreSavedOnClose() => BootTests.Isolated(GetType(), nameof(Settings));
 
     /// <summary>Starts offline play as BootTests does, runs <paramref name="job"/> and frames until <paramref name="done"/>; fails on any logged error.</summary>
@@ -41,6 +44,8 @@ public class LobbyTests
 
     public static void PlayTab() => InOfflineLobby(() => Tab("play").Button.onClick.Invoke(),
         () => Tab("play").Panel.IsActive && EnhancedGUIPlay.Instance.selectModePanel.IsActive && !EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
+
+    public static void FactoryTab() => InOfflineLobby(() => Tab("factory").Button.onClick.Invoke(), () => Tab("factory").Panel.IsActive);
 
     public static void Settings()
     {
