@@ -152,7 +152,7 @@ namespace CombatHelicopters.Player
             foreach (var type in new[]
                      {
                          typeof(EnhancedGUIPlay), typeof(EnhancedGUIPlayBrowser), typeof(EnhancedGUIPlayMultiplayerLobby), typeof(EnhancedGUIExpandBySocial),
-                         typeof(EnhancedGUISquadrons), typeof(EnhancedGUIProfile), typeof(EnhancedGUIFactory)
+                         typeof(EnhancedGUISquadrons), typeof(EnhancedGUIProfile), typeof(EnhancedGUIFactory), typeof(EnhancedGUIQuitToMainMenu)
                      })
                 Screen(type, screens);
             // The settings menu starts with the Photon root, which it looks up by name.

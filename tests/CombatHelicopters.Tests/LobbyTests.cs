@@ -22,6 +22,9 @@ public class LobbyTests
     public void TheFactoryTabShowsTheFactory() => BootTests.Isolated(GetType(), nameof(FactoryTab));
 
     [Fact]
+    public void QuittingToTheMainMenuEndsLocalPlay() => BootTests.Isolated(GetType(), nameof(QuitToMainMenu));
+
+    [Fact]
     public void TheSettingsOpenFromTheMainMenuAndAreSavedOnClose() => BootTests.Isolated(GetType(), nameof(Settings));
 
     /// <summary>Starts offline play as BootTests does, runs <paramref name="job"/> and frames until <paramref name="done"/>; fails on any logged error.</summary>
@@ -46,6 +49,18 @@ public class LobbyTests
         () => Tab("play").Panel.IsActive && EnhancedGUIPlay.Instance.selectModePanel.IsActive && !EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
 
     public static void FactoryTab() => InOfflineLobby(() => Tab("factory").Button.onClick.Invoke(), () => Tab("factory").Panel.IsActive);
+
+    public static void QuitToMainMenu()
+    {
+        var quit = (EnhancedGUIQuitToMainMenu)null;
+        InOfflineLobby(() =>
+        {
+            quit = EnhancedGUIQuitToMainMenu.Instance;
+            quit.askToQuitButton.onClick.Invoke();
+            Assert.True(quit.askToQuitPanel.IsActive && !quit.serverDisconnectionWarning.activeSelf);
+            quit.continueButton.onClick.Invoke();
+        }, () => !Boot.LocalPlayStarted && !quit.askToQuitPanel.IsActive);
+    }
 
     public static void Settings()
     {
