@@ -10,9 +10,9 @@ using CombatHelicopters.Enhanced.Audio;
 using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.Enhanced.Platform;
 using CombatHelicopters.GUI;
 using CombatHelicopters.HUD;
-using CombatHelicopters.Enhanced.Platform;
 using CombatHelicopters.Photon;
 using CombatHelicopters.WorldCommon.Managers;
 using JEM.Unity.UI.Animation;
@@ -138,8 +138,8 @@ namespace CombatHelicopters.Player
         }
 
         /// <summary>
-        /// The lobby's screens (navigation, play, squadrons, settings menu), their inspector fields filled with blanks as
-        /// the scene file would hold them.
+        /// The lobby's screens (navigation, play, squadrons, profile, factory, quit to the main menu, and the settings menu),
+        /// their inspector fields filled with blanks as the scene file would hold them.
         /// </summary>
         private static void BuildLobbyScreens(EnhancedLobby lobby, GameObject photonRoot)
         {
