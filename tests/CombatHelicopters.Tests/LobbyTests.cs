@@ -16,7 +16,7 @@ public class LobbyTests
     public void TheLobbyShowsOfflineMode() => BootTests.Isolated(GetType(), nameof(OfflineMode));
 
     [Fact]
-    public void ThePlayTabOffersTheModesWithoutMultiplayerOffline() => BootTests.Isolated(GetType(), nameof(PlayTab));
+    public void ThePlayTabOffersTheModesWithoutMultiplayerOfflineAndLeadsBack() => BootTests.Isolated(GetType(), nameof(PlayTab));
 
     [Fact]
     public void TheFactoryTabShowsTheFactory() => BootTests.Isolated(GetType(), nameof(FactoryTab));
@@ -45,8 +45,13 @@ public class LobbyTests
 
     public static void OfflineMode() => InOfflineLobby(() => { }, () => EnhancedGUILobby.Instance.offlineModeInfo.activeSelf);
 
-    public static void PlayTab() => InOfflineLobby(() => Tab("play").Button.onClick.Invoke(),
-        () => Tab("play").Panel.IsActive && EnhancedGUIPlay.Instance.selectModePanel.IsActive && !EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
+    public static void PlayTab() => InOfflineLobby(() =>
+    {
+        Tab("play").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => Tab("play").Panel.IsActive && EnhancedGUIPlay.Instance.selectModePanel.IsActive), "the play tab was not shown");
+        Assert.False(EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
+        Tab("start").Button.onClick.Invoke();
+    }, () => Tab("start").Panel.IsActive && !Tab("play").Panel.IsActive && EnhancedGUILobby.Instance.mainBackground.IsActive);
 
     public static void FactoryTab() => InOfflineLobby(() => Tab("factory").Button.onClick.Invoke(), () => Tab("factory").Panel.IsActive);
 
