@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 using Xunit;
 
 public class CooldownTests
@@ -21,5 +22,25 @@ public class CooldownTests
 
         PlayerData.ModelRepair("test-mi24", "test-battle", 0);
         Assert.True(PlayerData.IsModelReadyForBattle("test-mi24", "test-battle"));
+    }
+
+    [Fact]
+    public void InHistoricCampaignsDifficultyDecidesBetweenLossAndAShortRepair()
+    {
+        EngineLoop.Reset();
+        new GameObject("historic").AddComponent<HistoricMissionMaster>();
+        PlayerData.HistoricSettings = new PlayerData.HistoricCampaignSettings(null, null, 2);
+        PlayerData.ModelDead("test-mi24", "test-battle", 60);
+        PlayerData.ModelRepair("test-mi8", "test-battle", 45);
+        Assert.False(PlayerData.IsModelReadyForBattle("test-mi24", "test-battle"));
+        Assert.Equal("--:--", PlayerData.GetModelRepairTimeString("test-mi24", "test-battle"));
+        Assert.Contains(PlayerData.GetModelRepairTimeString("test-mi8", "test-battle"), new[] {"00:30", "00:29"});
+
+        PlayerData.HistoricSettings = new PlayerData.HistoricCampaignSettings(null, null, 1);
+        PlayerData.ModelDead("test-mi24", "test-battle", 60);
+        Assert.False(PlayerData.IsModelReadyForBattle("test-mi24", "test-battle"));
+        Assert.Contains(PlayerData.GetModelRepairTimeString("test-mi24", "test-battle"), new[] {"00:10", "00:09"});
+        EngineLoop.Reset();
+        PlayerData.HistoricSettings = null;
     }
 }

@@ -43,6 +43,7 @@ public class SettingsTests
         GameSettings.LoadValues();
         Assert.Equal(2, GameSettings.DebugMode);
         PlayerPrefs.SetInt("Settings.DebugMode", 0);
+        GameSettings.DebugMode = 0;
     }
 
     [Fact]
