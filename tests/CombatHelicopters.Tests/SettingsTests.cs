@@ -6,7 +6,7 @@ using Xunit;
 public class SettingsTests
 {
     [Fact]
-    public void SavedSettingsComeBackOnLoad()
+    public void SavedSettingsComeBackAfterARestart()
     {
         var colour = new Color(0.25f, 0.5f, 0.75f, 1f);
         GameSettings.MasterAudio = 0.3f;
@@ -17,6 +17,7 @@ public class SettingsTests
         GameSettings.MasterAudio = 1f;
         GameSettings.SavePreferedCamo("test-mi24", 5);
         GameSettings.InterfaceColor.Value = Color.white;
+        EngineLoop.Reset();
         GameSettings.LoadValues();
 
         Assert.Equal(0.3f, GameSettings.MasterAudio);
