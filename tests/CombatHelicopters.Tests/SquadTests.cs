@@ -87,4 +87,20 @@ public class SquadTests
         Assert.Equal(40, squad.CurrentPoints);
         EngineLoop.Reset();
     }
+
+    [Fact]
+    public void ALoadedSquadIsRepairedAgainstTheCatalogue()
+    {
+        Generation1Squad();
+        var saved = new SquadData(0, "saved");
+        saved.AddHelicopter("mi24", 3, true);
+        saved.AddHelicopter("mi2", 1, true);
+        saved.AddHelicopter("gone", 1, true);
+        saved.AddHelicopter("ka50", 1, true);
+        saved.FixIfNeeded();
+        Assert.Equal(1, saved.Generation);
+        Assert.Equal(new[] {"mi24", "mi2"}, saved.Helicopters.ConvertAll(h => h.Model));
+        Assert.Equal(1, saved.Helicopters[0].Armament);
+        EngineLoop.Reset();
+    }
 }
