@@ -28,14 +28,15 @@ public class SquadTests
         return root;
     }
 
-    // A generation 1 squad has 150 points: mi24 costs 100, mi2 40 and mi8 60; ah1 is American, ka50 of generation 3.
+    // A generation 1 squad has 150 points: mi24 costs 100 (armament 2: 130), mi2 40 and mi8 60; ah1 is American, ka50 of generation 3.
     private static SquadConstructor Generation1Squad()
     {
         EngineLoop.Reset();
         Inactive<GameData>(data =>
         {
             data.priceArray = new[] {new GameData.HelicopterModificationPrice("mi24", 1, 100), new GameData.HelicopterModificationPrice("mi2", 1, 40),
-                new GameData.HelicopterModificationPrice("mi8", 1, 60), new GameData.HelicopterModificationPrice("ah1", 1, 40)};
+                new GameData.HelicopterModificationPrice("mi8", 1, 60), new GameData.HelicopterModificationPrice("ah1", 1, 40),
+                new GameData.HelicopterModificationPrice("mi24", 2, 130)};
             data.soldierPriceArray = new[] {0, 5, 8, 10};
             data.mapArray = new GameData.MapConditions[0];
         });
@@ -101,6 +102,22 @@ public class SquadTests
         Assert.Equal(1, saved.Generation);
         Assert.Equal(new[] {"mi24", "mi2"}, saved.Helicopters.ConvertAll(h => h.Model));
         Assert.Equal(1, saved.Helicopters[0].Armament);
+        EngineLoop.Reset();
+    }
+
+    [Fact]
+    public void AnArmamentUpgradeNeedsOnlyThePriceDifferenceToFit()
+    {
+        var squad = Generation1Squad();
+        squad.LetsTryHelicopter("mi2");
+        squad.AddHelicopterToSquad();
+        squad.LetsTryHelicopter("mi24");
+        squad.AddHelicopterToSquad();
+        Assert.False(squad.IsModificationAffordable(2, true));
+        squad.DeleteHelicopterFromSquad("mi2");
+        Assert.True(squad.IsModificationAffordable(2, true));
+        squad.LetsTryModification(2);
+        Assert.Equal(130, squad.CurrentPoints);
         EngineLoop.Reset();
     }
 }
