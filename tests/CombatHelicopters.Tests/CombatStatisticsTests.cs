@@ -1,8 +1,10 @@
 using CombatHelicopters.Common;
 using Xunit;
 
-public class CombatStatisticsTests
+public class CombatStatisticsTests : System.IDisposable
 {
+    public void Dispose() => CombatStatistics.Wipe();
+
     private static void ThreePlayersInTheAir()
     {
         CombatStatistics.Wipe();

@@ -120,4 +120,23 @@ public class SquadTests
         Assert.Equal(130, squad.CurrentPoints);
         EngineLoop.Reset();
     }
+
+    [Fact]
+    public void SquadsAreSavedAndLoadedBackWithoutTheEmptyOnes()
+    {
+        Generation1Squad();
+        PlayerData.NewSquad(new SquadData(1, "test-empty"));
+        var squad = new SquadData(1, "test-squad");
+        squad.AddHelicopter("mi24", 1);
+        PlayerData.NewSquad(squad);
+
+        PlayerData.Initialize();
+        Assert.Equal(("test-squad", "mi24"), (PlayerData.CurrentSquad.Name, PlayerData.CurrentSquad.Helicopters[0].Model));
+        Assert.NotSame(squad, PlayerData.CurrentSquad);
+        Assert.DoesNotContain(PlayerData.SquadList, s => s.Name == "test-empty");
+        EngineLoop.Reset();
+        // The player's squads are static: leave none of these for the other tests.
+        typeof(PlayerData).GetField("squads", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<SquadData>());
+        typeof(PlayerData).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
 }
