@@ -5,9 +5,9 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 {
     /// <summary>An int kept XOR-ed with a key; default(ObscuredInt) is 0.</summary>
     [Serializable]
-    public struct ObscuredInt : IEquatable<ObscuredInt>, IComparable<ObscuredInt>, IFormattable
+    public struct ObscuredInt : IEquatable<ObscuredInt>, IFormattable
     {
-        private static int cryptoKey = 444444;
+        private const int cryptoKey = 444444;
 
         private int currentCryptoKey;
         private int hiddenValue;
@@ -17,10 +17,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             currentCryptoKey = cryptoKey;
             hiddenValue = value ^ currentCryptoKey;
         }
-
-        /// <summary>The key new values are hidden with.</summary>
-        public static void SetNewCryptoKey(int newKey) => cryptoKey = newKey;
-
         public int GetDecrypted() => hiddenValue ^ currentCryptoKey;
 
         /// <summary>Hides the same value again under a new random key.</summary>
@@ -33,23 +29,19 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredInt(int value) => new ObscuredInt(value);
         public static implicit operator int(ObscuredInt value) => value.GetDecrypted();
-        public static ObscuredInt operator ++(ObscuredInt input) => input.GetDecrypted() + 1;
-        public static ObscuredInt operator --(ObscuredInt input) => input.GetDecrypted() - 1;
 
         public bool Equals(ObscuredInt other) => GetDecrypted() == other.GetDecrypted();
         public override bool Equals(object obj) => obj is ObscuredInt o && Equals(o);
         public override int GetHashCode() => GetDecrypted().GetHashCode();
-        public int CompareTo(ObscuredInt other) => GetDecrypted().CompareTo(other.GetDecrypted());
         public override string ToString() => GetDecrypted().ToString();
-        public string ToString(string format) => GetDecrypted().ToString(format);
         public string ToString(string format, IFormatProvider provider) => GetDecrypted().ToString(format, provider);
     }
 
     /// <summary>A float kept as its bits XOR-ed with a key; default(ObscuredFloat) is 0.</summary>
     [Serializable]
-    public struct ObscuredFloat : IEquatable<ObscuredFloat>, IComparable<ObscuredFloat>, IFormattable
+    public struct ObscuredFloat : IEquatable<ObscuredFloat>, IFormattable
     {
-        private static int cryptoKey = 230887;
+        private const int cryptoKey = 230887;
 
         private int currentCryptoKey;
         private int hiddenValue;
@@ -59,9 +51,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             currentCryptoKey = cryptoKey;
             hiddenValue = BitConverter.SingleToInt32Bits(value) ^ currentCryptoKey;
         }
-
-        public static void SetNewCryptoKey(int newKey) => cryptoKey = newKey;
-
         public float GetDecrypted() => BitConverter.Int32BitsToSingle(hiddenValue ^ currentCryptoKey);
 
         public void RandomizeCryptoKey()
@@ -73,15 +62,11 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredFloat(float value) => new ObscuredFloat(value);
         public static implicit operator float(ObscuredFloat value) => value.GetDecrypted();
-        public static ObscuredFloat operator ++(ObscuredFloat input) => input.GetDecrypted() + 1f;
-        public static ObscuredFloat operator --(ObscuredFloat input) => input.GetDecrypted() - 1f;
 
         public bool Equals(ObscuredFloat other) => GetDecrypted().Equals(other.GetDecrypted());
         public override bool Equals(object obj) => obj is ObscuredFloat o && Equals(o);
         public override int GetHashCode() => GetDecrypted().GetHashCode();
-        public int CompareTo(ObscuredFloat other) => GetDecrypted().CompareTo(other.GetDecrypted());
         public override string ToString() => GetDecrypted().ToString();
-        public string ToString(string format) => GetDecrypted().ToString(format);
         public string ToString(string format, IFormatProvider provider) => GetDecrypted().ToString(format, provider);
     }
 
@@ -89,7 +74,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
     [Serializable]
     public struct ObscuredBool : IEquatable<ObscuredBool>
     {
-        private static byte cryptoKey = 215;
+        private const byte cryptoKey = 215;
 
         private byte currentCryptoKey;
         private int hiddenValue;
@@ -99,9 +84,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             currentCryptoKey = cryptoKey;
             hiddenValue = (value ? 213 : 181) ^ currentCryptoKey;
         }
-
-        public static void SetNewCryptoKey(byte newKey) => cryptoKey = newKey;
-
         public bool GetDecrypted() => (hiddenValue ^ currentCryptoKey) == 213;
 
         public void RandomizeCryptoKey()

@@ -27,11 +27,11 @@ namespace Steamworks
 
     public struct NumberOfCurrentPlayers_t { public byte m_bSuccess; public int m_cPlayers; }
 
-    public struct GetAuthSessionTicketResponse_t { public HAuthTicket m_hAuthTicket; public EResult m_eResult; }
+    public struct GetAuthSessionTicketResponse_t { public HAuthTicket m_hAuthTicket; }
 
     public struct GameOverlayActivated_t { public byte m_bActive; }
 
-    public struct SteamUGCQueryCompleted_t { public UGCQueryHandle_t m_handle; public EResult m_eResult; public uint m_unNumResultsReturned; }
+    public struct SteamUGCQueryCompleted_t { public UGCQueryHandle_t m_handle; public uint m_unNumResultsReturned; }
 
     public struct CreateItemResult_t
     {

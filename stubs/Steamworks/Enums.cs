@@ -3,7 +3,7 @@ using System;
 
 namespace Steamworks
 {
-    public enum EResult { k_EResultOK = 1, k_EResultFail, k_EResultInvalidParam, k_EResultInvalidState }
+    public enum EResult { k_EResultOK = 1, k_EResultFail, k_EResultInvalidParam }
 
     public enum EPersonaState { k_EPersonaStateOffline, k_EPersonaStateOnline, k_EPersonaStateAway, k_EPersonaStateSnooze }
 
@@ -13,7 +13,7 @@ namespace Steamworks
     public enum ELobbyType { k_ELobbyTypePrivate }
 
     [Flags]
-    public enum EItemState { k_EItemStateNone = 0, k_EItemStateInstalled = 4 }
+    public enum EItemState { k_EItemStateInstalled = 4 }
 
     public enum EWorkshopFileType { k_EWorkshopFileTypeCommunity }
 

@@ -103,7 +103,6 @@ namespace Steamworks
 
         public static bool SetStat(string pchName, int nData) => false;
         public static bool SetStat(string pchName, float fData) => false;
-        public static bool UpdateAvgRateStat(string pchName, float flCountThisSession, double dSessionLength) => false;
         public static SteamAPICall_t GetNumberOfCurrentPlayers() => default;
     }
 
