@@ -6,13 +6,6 @@ namespace JEM.Unity.Attribute
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class JEMMinMaxRangeAttribute : System.Attribute
     {
-        public readonly float Min;
-        public readonly float Max;
-
-        public JEMMinMaxRangeAttribute(float min, float max)
-        {
-            Min = min;
-            Max = max;
-        }
+        public JEMMinMaxRangeAttribute(float min, float max) { }
     }
 }

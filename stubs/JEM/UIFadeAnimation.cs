@@ -7,7 +7,7 @@ namespace JEM.Unity.UI.Animation
     public class UIFadeAnimation : MonoBehaviour
     {
         /// <summary>Alpha change per second.</summary>
-        public float FadeSpeed = 6f;
+        private const float FadeSpeed = 6f;
 
         private CanvasGroup canvasGroup;
         private bool? isActive;

@@ -7,16 +7,10 @@ namespace NVIDIA
 
         public enum HighlightSignificance { None = 0, Neutral = 1, Good = 2, ExtremelyGood = 3 }
 
+        /// <summary>A name in one language; nothing reads it back, as nothing is shown.</summary>
         public class TranslationEntry
         {
-            public string Language;
-            public string Translation;
-
-            public TranslationEntry(string language, string translation)
-            {
-                Language = language;
-                Translation = translation;
-            }
+            public TranslationEntry(string language, string translation) { }
         }
 
         public class HighlightDefinition
