@@ -27,11 +27,8 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
     public class AuthenticationValues
     {
-        private readonly string userId;
-
         public AuthenticationValues(string userId)
         {
-            this.userId = userId;
         }
 
         public CustomAuthenticationType AuthType { get; set; } = CustomAuthenticationType.None;

@@ -27,11 +27,17 @@ namespace ExitGames.Client.Photon.LoadBalancing
         /// the server would pass them on to the others; no room is joined here.</summary>
         public void SetCustomProperties(Hashtable propertiesToSet)
         {
-            if (propertiesToSet == null) return;
-            foreach (var entry in propertiesToSet)
+            Merge(CustomProperties, propertiesToSet);
+        }
+
+        /// <summary>Merges the changes into the properties; a null value removes its key.</summary>
+        internal static void Merge(Hashtable properties, Hashtable changes)
+        {
+            if (changes == null) return;
+            foreach (var entry in changes)
             {
-                if (entry.Value == null) CustomProperties.Remove(entry.Key);
-                else CustomProperties[entry.Key] = entry.Value;
+                if (entry.Value == null) properties.Remove(entry.Key);
+                else properties[entry.Key] = entry.Value;
             }
         }
     }

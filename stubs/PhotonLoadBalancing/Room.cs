@@ -49,12 +49,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
         /// <summary>Merges the given properties into CustomProperties; a null value removes its key.</summary>
         public void SetCustomProperties(Hashtable propertiesToSet)
         {
-            if (propertiesToSet == null) return;
-            foreach (var entry in propertiesToSet)
-            {
-                if (entry.Value == null) CustomProperties.Remove(entry.Key);
-                else CustomProperties[entry.Key] = entry.Value;
-            }
+            Player.Merge(CustomProperties, propertiesToSet);
         }
     }
 }

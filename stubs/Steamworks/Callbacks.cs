@@ -1,4 +1,4 @@
-// Stands in for Steamworks.NET's Callback<T> and CallResult<T>: handlers are held and never called by the stand-in.
+// Stands in for Steamworks.NET's Callback<T> and CallResult<T>: no Steam client runs, so a handler is never called.
 using System;
 
 namespace Steamworks
@@ -7,30 +7,21 @@ namespace Steamworks
     {
         public delegate void DispatchDelegate(T param);
 
-        private DispatchDelegate _handler;
+        public static Callback<T> Create(DispatchDelegate handler) => new Callback<T>();
 
-        private Callback(DispatchDelegate handler) { _handler = handler; }
+        public void Unregister() { }
 
-        public static Callback<T> Create(DispatchDelegate handler) => new Callback<T>(handler);
-
-        public void Unregister() { _handler = null; }
-
-        public void Dispose() { _handler = null; }
+        public void Dispose() { }
     }
 
     public sealed class CallResult<T> : IDisposable
     {
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
-        private APIDispatchDelegate _handler;
-        private SteamAPICall_t _call;
+        public static CallResult<T> Create(APIDispatchDelegate handler) => new CallResult<T>();
 
-        private CallResult(APIDispatchDelegate handler) { _handler = handler; }
+        public void Set(SteamAPICall_t call) { }
 
-        public static CallResult<T> Create(APIDispatchDelegate handler) => new CallResult<T>(handler);
-
-        public void Set(SteamAPICall_t call) { _call = call; }
-
-        public void Dispose() { _handler = null; }
+        public void Dispose() { }
     }
 }
