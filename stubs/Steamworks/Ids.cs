@@ -35,33 +35,16 @@ namespace Steamworks
     public struct PublishedFileId_t
     {
         public ulong m_PublishedFileId;
-        public PublishedFileId_t(ulong value) { m_PublishedFileId = value; }
         public override string ToString() => m_PublishedFileId.ToString();
     }
 
-    public struct HAuthTicket
-    {
-        public uint m_HAuthTicket;
-        public HAuthTicket(uint value) { m_HAuthTicket = value; }
-    }
+    public struct HAuthTicket { }
 
-    public struct SteamAPICall_t
-    {
-        public ulong m_SteamAPICall;
-        public SteamAPICall_t(ulong value) { m_SteamAPICall = value; }
-    }
+    public struct SteamAPICall_t { }
 
-    public struct UGCQueryHandle_t
-    {
-        public ulong m_UGCQueryHandle;
-        public UGCQueryHandle_t(ulong value) { m_UGCQueryHandle = value; }
-    }
+    public struct UGCQueryHandle_t { }
 
-    public struct UGCUpdateHandle_t
-    {
-        public ulong m_UGCUpdateHandle;
-        public UGCUpdateHandle_t(ulong value) { m_UGCUpdateHandle = value; }
-    }
+    public struct UGCUpdateHandle_t { }
 
     public struct SteamInventoryResult_t
     {
