@@ -82,7 +82,7 @@ namespace Rewired
         public bool invert { get; set; }
     }
 
-    public enum ControllerType { Keyboard, Mouse, Joystick }
+    public enum ControllerType { Joystick }
 
     public enum ControllerElementType { Axis, Button }
 
