@@ -73,9 +73,5 @@ namespace Steamworks
         public ushort m_unFlags;
     }
 
-    public struct SteamUGCDetails_t
-    {
-        public PublishedFileId_t m_nPublishedFileId;
-        public EResult m_eResult;
-    }
+    public struct SteamUGCDetails_t { }
 }
