@@ -102,7 +102,6 @@ namespace Steamworks
         }
 
         public static bool SetStat(string pchName, int nData) => false;
-        public static bool SetStat(string pchName, float fData) => false;
         public static SteamAPICall_t GetNumberOfCurrentPlayers() => default;
     }
 
