@@ -57,8 +57,6 @@ namespace CombatHelicopters.HeliborneCommon.Utils
             return obj;
         }
 
-        public static T Spawn<T>(this T prefab) where T : Component => Spawn(prefab.gameObject).GetComponent<T>();
-
         public static T Spawn<T>(this T prefab, in Transform parent) where T : Component =>
             Spawn(prefab.gameObject, parent).GetComponent<T>();
 
