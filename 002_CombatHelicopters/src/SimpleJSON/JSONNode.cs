@@ -8,9 +8,7 @@ namespace SimpleJSON
 {
     public enum JSONBinaryTag
     {
-        Array = 1,
-        Class = 2,
-        Value = 3
+        Class = 2
     }
 
     /// <summary>
@@ -212,31 +210,19 @@ namespace SimpleJSON
                 return "null";
             return m_IsString ? "\"" + Escape(m_Data) + "\"" : m_Data;
         }
-
-        public override void Serialize(BinaryWriter aWriter)
-        {
-            aWriter.Write((byte)JSONBinaryTag.Value);
-            aWriter.Write(Value);
-        }
     }
 
     /// <summary>
-    /// Stands where a read found no node: it reads as empty and knows where it was asked for.
+    /// Stands where a read found no node: it reads as empty.
     /// </summary>
     public class JSONLazyCreator : JSONNode
     {
-        public readonly JSONNode Parent;
-        public readonly string Key;
-
         public JSONLazyCreator(JSONNode aParent)
         {
-            Parent = aParent;
         }
 
         public JSONLazyCreator(JSONNode aParent, string aKey)
         {
-            Parent = aParent;
-            Key = aKey;
         }
     }
 }
