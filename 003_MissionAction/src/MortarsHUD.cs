@@ -2,7 +2,6 @@ using CombatHelicopters.HeliborneCommon.Utils.ModernBehaviour;
 using CombatHelicopters.HUD.Game;
 using UnityEngine;
 using CombatHelicopters.HUD;
-using CombatHelicopters.HUD.Game;
 using CombatHelicopters.HeliborneCommon.Utils;
 
 /// <summary>
