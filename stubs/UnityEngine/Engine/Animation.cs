@@ -9,17 +9,12 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     [Serializable]
     public class AnimationCurve
     {
-        private Keyframe[] keys_;
-
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        private Keyframe[] keys_ = new Keyframe[0];
 
         public Keyframe[] keys
         {
@@ -28,13 +23,6 @@ namespace UnityEngine
         }
 
         public int length => keys_.Length;
-        public Keyframe this[int index] => keys_[index];
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            var s = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
-        }
 
         /// <summary>Clamped at the ends; cubic Hermite between keys, from each key's tangents.</summary>
         public float Evaluate(float time)
@@ -63,47 +51,27 @@ namespace UnityEngine
 
     public class AnimationState
     {
-        public string name { get; set; }
-        public AnimationClip clip { get; set; }
         public float speed { get; set; } = 1f;
-        public float time { get; set; }
-        public float normalizedTime { get; set; }
-        public float length => clip != null ? clip.length : 0f;
-        public bool enabled { get; set; }
-        public float weight { get; set; }
     }
 
-    /// <summary>The legacy animation component: it keeps which clip plays; poses are not computed.</summary>
+    /// <summary>The legacy animation component: it keeps a state for each clip played; poses are not computed.</summary>
     public class Animation : Behaviour, IEnumerable
     {
         private readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
-        private AnimationState playing;
 
         public AnimationClip clip { get; set; }
-        public bool isPlaying => playing != null;
 
         public AnimationState this[string name] => states.TryGetValue(name, out var s) ? s : null;
 
-        public void AddClip(AnimationClip c, string newName) => states[newName] = new AnimationState { name = newName, clip = c };
-
-        public bool Play() => clip != null ? Play(clip.name) : false;
-
+        // Only a state already known, or the own clip by its name, can play.
         public bool Play(string animation)
         {
-            if (!states.TryGetValue(animation ?? "", out var s))
-            {
-                if (clip == null || clip.name != animation) return false;
-                AddClip(clip, animation);
-                s = states[animation];
-            }
-            playing = s;
-            s.enabled = true;
-            s.time = 0f;
+            if (states.ContainsKey(animation ?? "")) return true;
+            if (clip == null || clip.name != animation) return false;
+            states[animation] = new AnimationState();
             return true;
         }
 
-        public void Stop() { if (playing != null) playing.enabled = false; playing = null; }
-        public bool IsPlaying(string name) => playing != null && playing.name == name;
         public IEnumerator GetEnumerator() => states.Values.GetEnumerator();
     }
 
@@ -118,7 +86,6 @@ namespace UnityEngine
         private readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         private int state;
 
-        public float speed { get; set; } = 1f;
         public bool isInitialized => gameObject != null && gameObject.activeInHierarchy;
 
         public static int StringToHash(string name)
@@ -132,25 +99,13 @@ namespace UnityEngine
         }
 
         public void Play(string stateName) => state = StringToHash(stateName);
-        public void Play(string stateName, int layer) => Play(stateName);
         public void Play(string stateName, int layer, float normalizedTime) => Play(stateName);
-        public void Play(int stateNameHash) => state = stateNameHash;
-        public void Play(int stateNameHash, int layer) => Play(stateNameHash);
-        public void Play(int stateNameHash, int layer, float normalizedTime) => Play(stateNameHash);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { nameHash = state };
 
-        private T Get<T>(int id) => parameters.TryGetValue(id, out var v) && v is T t ? t : default;
-        public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => parameters[id] = value;
-        public float GetFloat(string name) => Get<float>(StringToHash(name));
-        public float GetFloat(int id) => Get<float>(id);
-        public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
+        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => parameters[id] = value;
-        public bool GetBool(string name) => Get<bool>(StringToHash(name));
-        public bool GetBool(int id) => Get<bool>(id);
-        public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
         public void SetTrigger(int id) => parameters[id] = true;
-        public void ResetTrigger(string name) => parameters.Remove(StringToHash(name));
         public void ResetTrigger(int id) => parameters.Remove(id);
     }
 }

@@ -19,12 +19,11 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         private static readonly List<Rigidbody> all = new List<Rigidbody>();
-        private Vector3 force, torque;
+        private Vector3 force, torque, angularVelocity;
 
         public Rigidbody() { all.Add(this); }
 
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
@@ -49,7 +48,6 @@ namespace UnityEngine
             }
         }
 
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
         public void AddRelativeForce(Vector3 f, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(f), mode);
 
         public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force)
@@ -115,7 +113,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public PhysicMaterial material { get; set; }
-        public PhysicMaterial sharedMaterial { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
@@ -150,7 +147,6 @@ namespace UnityEngine
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
         public int direction { get; set; } = 1;
     }
 
@@ -159,22 +155,17 @@ namespace UnityEngine
         public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
         public float steerAngle { get; set; }
-        public float radius { get; set; } = 0.5f;
         public float rpm => 0f;
         public bool isGrounded => false;
     }
 
     public class CharacterController : Collider
     {
-        public bool isGrounded { get; private set; }
-        public Vector3 velocity { get; private set; }
-
-        // Moves at the given speed (plus gravity, as nothing holds it up) for this frame's time.
+        // Moves at the given speed (plus gravity, as nothing holds it up) for this frame's time; never grounded.
         public bool SimpleMove(Vector3 speed)
         {
-            velocity = speed + Physics.gravity;
-            transform.position += velocity * Time.deltaTime;
-            return isGrounded;
+            transform.position += (speed + Physics.gravity) * Time.deltaTime;
+            return false;
         }
     }
 
@@ -191,10 +182,7 @@ namespace UnityEngine
         public Collider collider { get; set; }
         public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
         public Vector3 relativeVelocity { get; set; }
-        public Vector3 impulse { get; set; }
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public struct RaycastHit
@@ -204,7 +192,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     /// <summary>The scene holds no collision geometry: every query finds nothing.</summary>
