@@ -15,7 +15,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         private readonly Dictionary<AudioSourceCurveType, AnimationCurve> curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
-        private bool playing, paused;
+        private bool playing;
         private float startTime;
 
         public AudioClip clip { get; set; }
@@ -40,20 +40,12 @@ namespace UnityEngine
 
         private float elapsed => (Time.time - startTime) * Mathf.Abs(pitch);
 
-        public bool isPlaying => playing && !paused && (loop || clip == null || elapsed < clip.length);
+        public bool isPlaying => playing && (loop || clip == null || elapsed < clip.length);
 
-        public float time
-        {
-            get => !playing || clip == null || clip.length <= 0f ? 0f : loop ? Mathf.Repeat(elapsed, clip.length) : Mathf.Min(elapsed, clip.length);
-            set => startTime = Time.time - value / Mathf.Max(Mathf.Abs(pitch), 1e-6f);
-        }
-
-        public void Play() { playing = true; paused = false; startTime = Time.time; }
-        public void Play(ulong delay) => Play();
+        public void Play() { playing = true; startTime = Time.time; }
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
-        public void Stop() { playing = false; paused = false; }
-        public void Pause() => paused = true;
+        public void Stop() => playing = false;
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => curves[type] = curve;
         public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => curves.TryGetValue(type, out var c) ? c : null;
     }
@@ -61,7 +53,6 @@ namespace UnityEngine
     public class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public class AudioLowPassFilter : Behaviour
@@ -78,7 +69,6 @@ namespace UnityEngine.Audio
     {
         private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         public bool SetFloat(string name, float value) { parameters[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
     }
 
     public class AudioMixerGroup : Object { }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public int cullingMask { get; set; } = -1;
         private static int pixelWidth => Screen.width;
         private static int pixelHeight => Screen.height;
         public float aspect { get => aspect_ ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => aspect_ = value; }

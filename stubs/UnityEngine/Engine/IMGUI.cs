@@ -12,7 +12,6 @@ namespace UnityEngine
         public int button { get; set; }
         public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
         public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseDrag;
-        public void Use() => type = EventType.Used;
     }
 
     public class GUIStyle { }

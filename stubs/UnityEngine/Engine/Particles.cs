@@ -8,7 +8,6 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        private bool playing, paused;
         private float rate = 10f, speed = 5f, lifetime = 5f;
         private bool emitting = true, shapeOn = true, forceOn;
         private float shapeAngle = 25f, forceY, forceZ;
@@ -18,25 +17,15 @@ namespace UnityEngine
         private float triggerRadiusScale = 1f;
         private readonly List<Component> triggerColliders = new List<Component>();
 
-        public bool isPlaying => playing && !paused;
         public int particleCount => 0;
-        public bool loop { get; set; } = true;
-        public bool playOnAwake { get; set; } = true;
         public bool enableEmission { get => emitting; set => emitting = value; }
         public float emissionRate { get => rate; set => rate = value; }
         public float startSpeed { get => speed; set => speed = value; }
-        public float startLifetime { get => lifetime; set => lifetime = value; }
 
-        public void Play() => Play(true);
-        public void Play(bool withChildren) { playing = true; paused = false; }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren) { playing = false; paused = false; }
-        public void Pause() => paused = true;
+        public void Play() { }
+        public void Pause() { }
         public void Clear() { }
-        public void Clear(bool withChildren) { }
         public void Emit(int count) { }
-        public bool IsAlive() => isPlaying;
-        public bool IsAlive(bool withChildren) => isPlaying;
         public int GetParticles(Particle[] particles) => 0;
 
         public MainModule main => new MainModule(this);
@@ -48,7 +37,6 @@ namespace UnityEngine
         public struct Particle
         {
             public Vector3 position { get; set; }
-            public Vector3 velocity { get; set; }
         }
 
         public struct MinMaxCurve
@@ -64,10 +52,7 @@ namespace UnityEngine
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
             public float startSpeedMultiplier { get => ps.speed; set => ps.speed = value; }
             public float startLifetimeMultiplier { get => ps.lifetime; set => ps.lifetime = value; }
-            public MinMaxCurve startSpeed { get => ps.speed; set => ps.speed = value.constant; }
             public MinMaxCurve startLifetime { get => ps.lifetime; set => ps.lifetime = value.constant; }
-            public bool loop { get => ps.loop; set => ps.loop = value; }
-            public bool playOnAwake { get => ps.playOnAwake; set => ps.playOnAwake = value; }
         }
 
         public struct EmissionModule
@@ -119,7 +104,6 @@ namespace UnityEngine
     {
         public Vector3 intersection { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Vector3 velocity { get; internal set; }
         public Component colliderComponent { get; internal set; }
     }
 
@@ -140,16 +124,7 @@ namespace UnityEngine
     // The legacy particle components.
     public class ParticleEmitter : Component
     {
-        public bool enabled { get; set; } = true;
         public bool emit { get; set; } = true;
-        public void Emit() { }
-        public void Emit(int count) { }
-        public void ClearParticles() { }
-    }
-
-    public class ParticleAnimator : Component
-    {
-        public bool autodestruct { get; set; }
     }
 
     public class ParticleRenderer : Renderer { }

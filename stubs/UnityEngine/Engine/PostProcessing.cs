@@ -6,15 +6,9 @@ namespace UnityEngine.Rendering.PostProcessing
     public class ParameterOverride<T>
     {
         public T value;
-        public bool overrideState;
-        public ParameterOverride() { }
-        public ParameterOverride(T value) { this.value = value; }
-        public void Override(T x) { overrideState = true; value = x; }
-        public static implicit operator T(ParameterOverride<T> prop) => prop.value;
     }
 
     public sealed class BoolParameter : ParameterOverride<bool> { }
-    public sealed class FloatParameter : ParameterOverride<float> { }
 
     public class PostProcessEffectSettings : ScriptableObject
     {
@@ -43,8 +37,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class PostProcessVolume : MonoBehaviour
     {
         public PostProcessProfile sharedProfile { get; set; } = ScriptableObject.CreateInstance<PostProcessProfile>();
-        public float weight { get; set; } = 1f;
-        public float priority { get; set; }
     }
 
     public sealed class SubpixelMorphologicalAntialiasing

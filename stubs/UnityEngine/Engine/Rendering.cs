@@ -15,37 +15,23 @@ namespace UnityEngine
             return id;
         }
         public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalFloat(int nameID, float value) { }
         public static void SetGlobalFloatArray(string name, float[] values) { }
-        public static void SetGlobalFloatArray(int nameID, float[] values) { }
         public static void SetGlobalVectorArray(string name, Vector4[] values) { }
-        public static void SetGlobalVectorArray(int nameID, Vector4[] values) { }
     }
 
     public class Material : Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; }
-
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
         public int renderQueue { get; set; } = -1;
 
-        private T Get<T>(string name) => values.TryGetValue(name, out var v) && v is T t ? t : default;
         public void SetFloat(string name, float value) => values[name] = value;
-        public void SetFloat(int nameID, float value) => values["#" + nameID] = value;
-        public float GetFloat(string name) => Get<float>(name);
         public void SetInt(string name, int value) => values[name] = value;
         public void SetOverrideTag(string tag, string val) => values["tag:" + tag] = val;
-        public float GetFloat(int nameID) => Get<float>("#" + nameID);
-        public void SetColor(string name, Color value) => values[name] = value;
-        public Color GetColor(string name) => Get<Color>(name);
-        public void SetTexture(string name, Texture value) => values[name] = value;
         public void SetTexture(int nameID, Texture value) => values["#" + nameID] = value;
-        public Texture GetTexture(string name) => Get<Texture>(name);
         public void EnableKeyword(string keyword) => values["keyword:" + keyword] = true;
         public void DisableKeyword(string keyword) => values.Remove("keyword:" + keyword);
     }
@@ -89,7 +75,6 @@ namespace UnityEngine
         }
 
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
 
         // No image decoder stands in: the bytes are not read, and the texture keeps its size.
         public bool LoadImage(byte[] data) => false;
@@ -117,14 +102,11 @@ namespace UnityEngine
     {
         private Material[] materials_ = new Material[0];
 
-        public bool enabled { get; set; } = true;
-        public bool isVisible => false;
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
         public Material sharedMaterial { get => materials_.Length > 0 ? materials_[0] : null; set => materials_ = new[] { value }; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Material[] materials { get => materials_; set => materials_ = value; }
     }
 
     public class MeshRenderer : Renderer { }
@@ -141,13 +123,9 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
         public int cullingMask { get; set; } = -1;
     }
-
-    public class Flare : Object { }
 
 }
 

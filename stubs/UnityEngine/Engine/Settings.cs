@@ -9,10 +9,7 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        private static int level;
-        public static void SetQualityLevel(int index) => level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
-        public static int antiAliasing { get; set; }
+        public static void SetQualityLevel(int index) { }
         public static float lodBias { get; set; } = 1f;
         public static int masterTextureLimit { get; set; }
         public static int pixelLightCount { get; set; } = 4;

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine (Terrain, TerrainData, WindZone): settings are held, no terrain is drawn.
-using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -11,19 +10,6 @@ namespace UnityEngine
 
     public class Terrain : Behaviour
     {
-        private static readonly List<Terrain> all = new List<Terrain>();
-
-        public Terrain() { all.Add(this); }
-
-        public static Terrain[] activeTerrains
-        {
-            get
-            {
-                all.RemoveAll(t => t.destroyed);
-                return all.FindAll(t => t.isActiveAndEnabled).ToArray();
-            }
-        }
-
         public TerrainData terrainData { get; set; }
         public float detailObjectDistance { get; set; } = 80f;
         public float detailObjectDensity { get; set; } = 1f;
