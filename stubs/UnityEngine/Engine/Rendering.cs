@@ -46,22 +46,16 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private Color[] pixels;
+        private readonly Color[] pixels;
+        private readonly TextureFormat format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear = false)
         {
-            Resize(width, height);
+            this.width = width;
+            this.height = height;
             this.format = format;
-        }
-
-        public TextureFormat format { get; private set; }
-
-        private void Resize(int w, int h)
-        {
-            width = w;
-            height = h;
-            pixels = new Color[w * h];
+            pixels = new Color[width * height];
         }
 
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
@@ -83,15 +77,15 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-        public Bounds bounds => new Bounds(
-            new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f),
-            new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
+        public Bounds bounds { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+        // The pivot is a fraction of the rect; bounds are in world units around it.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite
+        {
+            texture = texture,
+            bounds = new Bounds(new Vector3((0.5f - pivot.x) * rect.width / pixelsPerUnit, (0.5f - pivot.y) * rect.height / pixelsPerUnit, 0f),
+                new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f))
+        };
     }
 
     public class MeshFilter : Component { }
