@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (immediate-mode GUI: GUI, GUILayout, GUIStyle, GUISkin, Event): plain, nothing is drawn and no control is pressed.
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Layout = 8, Used = 12 }
 
     public class Event
     {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemOverlapAction { Ignore, Kill, Callback }
+    public enum ParticleSystemSimulationSpace { Local }
+    public enum ParticleSystemOverlapAction { Ignore, Kill }
 
     public class ParticleSystem : Component
     {

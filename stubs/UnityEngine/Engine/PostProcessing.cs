@@ -47,7 +47,7 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public sealed class PostProcessLayer : MonoBehaviour
     {
-        public enum Antialiasing { None, FastApproximateAntialiasing, SubpixelMorphologicalAntialiasing, TemporalAntialiasing }
+        public enum Antialiasing { None, FastApproximateAntialiasing, SubpixelMorphologicalAntialiasing }
         public Antialiasing antialiasingMode = Antialiasing.None;
         public SubpixelMorphologicalAntialiasing subpixelMorphologicalAntialiasing = new SubpixelMorphologicalAntialiasing();
     }

@@ -36,7 +36,7 @@ namespace UnityEngine
         public void DisableKeyword(string keyword) => values.Remove("keyword:" + keyword);
     }
 
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, DXT1 = 10 }
 
     public class Texture : Object
     {
@@ -90,7 +90,7 @@ namespace UnityEngine
 
     public class MeshFilter : Component { }
 
-    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
+    public enum MotionVectorGenerationMode { Camera }
 
     public class Renderer : Component
     {
@@ -111,8 +111,8 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Spot, Directional, Point }
+    public enum LightShadows { None }
 
     public class Light : Behaviour
     {
@@ -126,7 +126,7 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum BuiltinShaderType { DeferredShading, DeferredReflections, LegacyDeferredLighting, ScreenSpaceShadows, DepthNormals, MotionVectors }
+    public enum BuiltinShaderType { DepthNormals = 4 }
     public enum BuiltinShaderMode { Disabled, UseBuiltin, UseCustom }
     public enum BlendMode { One = 1, OneMinusSrcAlpha = 10 }
     public enum RenderQueue { Transparent = 3000 }

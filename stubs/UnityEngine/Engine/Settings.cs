@@ -5,7 +5,7 @@ namespace UnityEngine
     public enum ShadowResolution { Low, Medium, High, VeryHigh }
     public enum ShadowProjection { CloseFit, StableFit }
     public enum ShadowmaskMode { Shadowmask, DistanceShadowmask }
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
+    public enum FogMode { ExponentialSquared = 3 }
 
     public static class QualitySettings
     {
