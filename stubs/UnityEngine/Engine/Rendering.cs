@@ -15,42 +15,28 @@ namespace UnityEngine
             return id;
         }
         public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalFloat(int nameID, float value) { }
         public static void SetGlobalFloatArray(string name, float[] values) { }
-        public static void SetGlobalFloatArray(int nameID, float[] values) { }
         public static void SetGlobalVectorArray(string name, Vector4[] values) { }
-        public static void SetGlobalVectorArray(int nameID, Vector4[] values) { }
     }
 
     public class Material : Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; }
-
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
         public int renderQueue { get; set; } = -1;
 
-        private T Get<T>(string name) => values.TryGetValue(name, out var v) && v is T t ? t : default;
         public void SetFloat(string name, float value) => values[name] = value;
-        public void SetFloat(int nameID, float value) => values["#" + nameID] = value;
-        public float GetFloat(string name) => Get<float>(name);
         public void SetInt(string name, int value) => values[name] = value;
         public void SetOverrideTag(string tag, string val) => values["tag:" + tag] = val;
-        public float GetFloat(int nameID) => Get<float>("#" + nameID);
-        public void SetColor(string name, Color value) => values[name] = value;
-        public Color GetColor(string name) => Get<Color>(name);
-        public void SetTexture(string name, Texture value) => values[name] = value;
         public void SetTexture(int nameID, Texture value) => values["#" + nameID] = value;
-        public Texture GetTexture(string name) => Get<Texture>(name);
         public void EnableKeyword(string keyword) => values["keyword:" + keyword] = true;
         public void DisableKeyword(string keyword) => values.Remove("keyword:" + keyword);
     }
 
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, DXT1 = 10 }
 
     public class Texture : Object
     {
@@ -60,22 +46,16 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private Color[] pixels;
+        private readonly Color[] pixels;
+        private readonly TextureFormat format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear = false)
         {
-            Resize(width, height);
+            this.width = width;
+            this.height = height;
             this.format = format;
-        }
-
-        public TextureFormat format { get; private set; }
-
-        private void Resize(int w, int h)
-        {
-            width = w;
-            height = h;
-            pixels = new Color[w * h];
+            pixels = new Color[width * height];
         }
 
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
@@ -89,7 +69,6 @@ namespace UnityEngine
         }
 
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
 
         // No image decoder stands in: the bytes are not read, and the texture keeps its size.
         public bool LoadImage(byte[] data) => false;
@@ -98,33 +77,30 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-        public Bounds bounds => new Bounds(
-            new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f),
-            new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
+        public Bounds bounds { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+        // The pivot is a fraction of the rect; bounds are in world units around it.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite
+        {
+            texture = texture,
+            bounds = new Bounds(new Vector3((0.5f - pivot.x) * rect.width / pixelsPerUnit, (0.5f - pivot.y) * rect.height / pixelsPerUnit, 0f),
+                new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f))
+        };
     }
 
     public class MeshFilter : Component { }
 
-    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
+    public enum MotionVectorGenerationMode { Camera }
 
     public class Renderer : Component
     {
         private Material[] materials_ = new Material[0];
 
-        public bool enabled { get; set; } = true;
-        public bool isVisible => false;
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
         public Material sharedMaterial { get => materials_.Length > 0 ? materials_[0] : null; set => materials_ = new[] { value }; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Material[] materials { get => materials_; set => materials_ = value; }
     }
 
     public class MeshRenderer : Renderer { }
@@ -135,26 +111,22 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Spot, Directional, Point }
+    public enum LightShadows { None }
 
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
         public int cullingMask { get; set; } = -1;
     }
-
-    public class Flare : Object { }
 
 }
 
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum BuiltinShaderType { DeferredShading, DeferredReflections, LegacyDeferredLighting, ScreenSpaceShadows, DepthNormals, MotionVectors }
+    public enum BuiltinShaderType { DepthNormals = 4 }
     public enum BuiltinShaderMode { Disabled, UseBuiltin, UseCustom }
     public enum BlendMode { One = 1, OneMinusSrcAlpha = 10 }
     public enum RenderQueue { Transparent = 3000 }

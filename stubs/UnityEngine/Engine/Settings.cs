@@ -5,14 +5,11 @@ namespace UnityEngine
     public enum ShadowResolution { Low, Medium, High, VeryHigh }
     public enum ShadowProjection { CloseFit, StableFit }
     public enum ShadowmaskMode { Shadowmask, DistanceShadowmask }
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
+    public enum FogMode { ExponentialSquared = 3 }
 
     public static class QualitySettings
     {
-        private static int level;
-        public static void SetQualityLevel(int index) => level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
-        public static int antiAliasing { get; set; }
+        public static void SetQualityLevel(int index) { }
         public static float lodBias { get; set; } = 1f;
         public static int masterTextureLimit { get; set; }
         public static int pixelLightCount { get; set; } = 4;
