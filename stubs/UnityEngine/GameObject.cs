@@ -117,8 +117,6 @@ namespace UnityEngine
                     yield return go;
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         public static GameObject Find(string name)
         {
             if (name.Contains("/"))
@@ -145,22 +143,10 @@ namespace UnityEngine
             EngineLoop.SendMessage(new[] { this }, methodName, value, options);
 
         public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) =>
             EngineLoop.SendMessage(Hierarchy().ToArray(), methodName, parameter, options);
-
-        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            var chain = new List<GameObject>();
-            for (var t = transform; t != null; t = t.parent) chain.Add(t.gameObject);
-            EngineLoop.SendMessage(chain.ToArray(), methodName, value, options);
-        }
 
         internal override void DestroyNow() => EngineLoop.DestroyGameObject(this);
     }
@@ -176,30 +162,28 @@ namespace UnityEngine
         internal override void SetName(string value) => gameObject_.name = value;
 
         public T GetComponent<T>() => gameObject_.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject_.GetComponent(type);
-        public Component GetComponent(string type) => gameObject_.GetComponent(type);
         public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject_.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => gameObject_.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject_.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject_.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject_.GetComponentInParent<T>();
-        public bool CompareTag(string t) => gameObject_.CompareTag(t);
+        public bool CompareTag(string t) => gameObject_.tag == t;
 
-        public void SendMessage(string methodName) => gameObject_.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => gameObject_.SendMessage(methodName, value);
         public void SendMessage(string methodName, SendMessageOptions options) => gameObject_.SendMessage(methodName, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => gameObject_.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName) => gameObject_.BroadcastMessage(methodName);
-        public void BroadcastMessage(string methodName, object parameter) => gameObject_.BroadcastMessage(methodName, parameter);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => gameObject_.BroadcastMessage(methodName, options);
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) =>
             gameObject_.BroadcastMessage(methodName, parameter, options);
-        public void SendMessageUpwards(string methodName) => gameObject_.SendMessageUpwards(methodName);
-        public void SendMessageUpwards(string methodName, object value) => gameObject_.SendMessageUpwards(methodName, value);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => gameObject_.SendMessageUpwards(methodName, options);
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) =>
-            gameObject_.SendMessageUpwards(methodName, value, options);
+        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
+
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        {
+            var chain = new List<GameObject>();
+            for (var t = transform; t != null; t = t.parent) chain.Add(t.gameObject);
+            EngineLoop.SendMessage(chain.ToArray(), methodName, value, options);
+        }
 
         internal override void DestroyNow() => EngineLoop.DestroyComponent(this);
     }

@@ -51,8 +51,6 @@ namespace UnityEngine
             if (obj) obj.DestroyNow();
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
-
         internal virtual void DestroyNow() => destroyed = true;
 
         public static void DontDestroyOnLoad(Object target)
@@ -65,12 +63,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            Instantiate(original, position, rotation, null);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            var clone = Instantiate(original, parent, false);
+            var clone = Instantiate(original, null, false);
             var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
             if (t != null)
             {

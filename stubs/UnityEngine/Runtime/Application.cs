@@ -54,14 +54,10 @@ namespace UnityEngine
         /// <summary>True for the scenes the host registered with SceneManager.RegisterSceneBuilder.</summary>
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManager.IsRegistered(levelName);
 
-        public static void LoadLevel(int index) => SceneManager.LoadScene(index);
-
         /// <summary>Asks the frame loop to stop: OnApplicationQuit is sent at the end of this frame and no more frames run.</summary>
         public static void Quit() => EngineLoop.RequestQuit();
 
         public static void OpenURL(string url) { }
-
-        public static void CaptureScreenshot(string filename) { }
     }
 
     public static class ScreenCapture

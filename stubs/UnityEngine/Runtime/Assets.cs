@@ -12,12 +12,9 @@ namespace UnityEngine
     {
         private readonly byte[] bytes_;
 
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { bytes_ = System.Text.Encoding.UTF8.GetBytes(text); }
         internal TextAsset(string name, byte[] bytes) { this.name = name; bytes_ = bytes; }
 
         public string text => System.Text.Encoding.UTF8.GetString(bytes_);
-        public byte[] bytes => bytes_;
         public override string ToString() => text;
     }
 

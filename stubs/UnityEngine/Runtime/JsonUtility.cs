@@ -36,14 +36,8 @@ namespace UnityEngine
             ObjectCreationHandling = ObjectCreationHandling.Replace
         };
 
-        public static string ToJson(object obj) => ToJson(obj, false);
+        public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, Formatting.None, settings);
 
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
-
-        public static T FromJson<T>(string json) => FromJson(json, typeof(T)) is T t ? t : default;
-
-        public static object FromJson(string json, Type type) =>
-            string.IsNullOrWhiteSpace(json) ? null : JsonConvert.DeserializeObject(json, type, settings);
+        public static T FromJson<T>(string json) => string.IsNullOrWhiteSpace(json) ? default : JsonConvert.DeserializeObject<T>(json, settings);
     }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         internal bool awoken, enableCalled, started;
 
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
 
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutine(this, c => c.routine == routine);

@@ -5,7 +5,7 @@ namespace UnityEngine
     {
         private static System.Random generator = new System.Random(0);
 
-        public static void InitState(int seed) => generator = new System.Random(seed);
+        internal static void InitState(int seed) => generator = new System.Random(seed);
 
         /// <summary>A number from min up to max, both included.</summary>
         public static float Range(float min, float max) => min + (float)generator.NextDouble() * (max - min);
@@ -14,7 +14,6 @@ namespace UnityEngine
         public static int Range(int min, int max) => max <= min ? min : generator.Next(min, max);
 
         public static float RandomRange(float min, float max) => Range(min, max);
-        public static int RandomRange(int min, int max) => Range(min, max);
 
         public static float value => (float)generator.NextDouble();
     }

@@ -87,7 +87,6 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>Loads the scene (by name, scene path or build index) at the start of the next frame.</summary>
         public static void LoadScene(string sceneName) => Queue(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => Queue(sceneBuildIndex >= 0 && sceneBuildIndex < buildScenes.Count ? buildScenes[sceneBuildIndex] : "#" + sceneBuildIndex, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName) => Queue(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode);
 
