@@ -33,7 +33,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => activeSelf_;
-        public Scene scene => transform.root.gameObject.scene_;
+        internal Scene scene => transform.root.gameObject.scene_;
 
         public bool activeInHierarchy
         {

@@ -88,7 +88,7 @@ namespace UnityEngine
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 lossyScale => parent_ == null ? localScale : Vector3.Scale(parent_.lossyScale, localScale);
         public int childCount => children.Count;
-        public Transform root => parent_ == null ? this : parent_.root;
+        internal Transform root => parent_ == null ? this : parent_.root;
 
         public Transform GetChild(int index) => children[index];
 

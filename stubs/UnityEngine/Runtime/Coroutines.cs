@@ -1,13 +1,11 @@
-// Stand-in for the Unity engine (Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, CustomYieldInstruction, AsyncOperation): the frame loop reads them.
+// Stand-in for the Unity engine (Coroutine, WaitForSeconds, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, CustomYieldInstruction, AsyncOperation): the frame loop reads them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
@@ -26,15 +24,15 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForEndOfFrame { }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public sealed class WaitForFixedUpdate { }
 
     /// <summary>A yield the coroutine keeps waiting on, frame by frame, while keepWaiting is true.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
@@ -53,7 +51,7 @@ namespace UnityEngine
     }
 
     /// <summary>An operation that finishes in a later frame; a coroutine yielding it waits until isDone.</summary>
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         public bool isDone { get; private set; }
         public float progress { get; private set; }

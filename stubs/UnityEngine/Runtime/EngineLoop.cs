@@ -27,7 +27,7 @@ namespace UnityEngine
         private static bool quitRequested, quitDone;
 
         /// <summary>Seconds of unscaled time each frame lasts (Time.deltaTime is this times Time.timeScale).</summary>
-        public static float FrameDeltaTime { get; set; } = 0.02f;
+        private const float FrameDeltaTime = 0.02f;
 
         /// <summary>
         /// Runs <paramref name="frames"/> frames. Each frame: time advances; pending scene loads finish; Start runs for

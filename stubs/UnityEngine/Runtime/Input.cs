@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Input, KeyCode): no device is read; the host or a test sets the state with SetKey, SetMouseButton, SetAxis and mousePosition.
+// Stand-in for the Unity engine (Input, KeyCode): no device is read; the host or a test sets the state with SetKey, SetAxis and mousePosition; no mouse button is ever pressed.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -21,7 +21,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), heldLastFrame = new HashSet<KeyCode>(),
             down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        private static readonly bool[] mouse = new bool[3], mouseLastFrame = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         /// <summary>Where the mouse is, in pixels; the host or a test sets it.</summary>
@@ -34,19 +33,17 @@ namespace UnityEngine
             else held.Remove(key);
         }
 
-        public static void SetMouseButton(int button, bool pressed) => mouse[button] = pressed;
-
         /// <summary>Sets the value GetAxis gives for the axis (for example "Mouse X").</summary>
         public static void SetAxis(string axisName, float value) => axes[axisName] = value;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool anyKeyDown => down.Count > 0 || mouseDown.Any(b => b);
+        public static bool anyKeyDown => down.Count > 0;
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
-        public static bool GetMouseButton(int button) => mouse[button];
-        public static bool GetMouseButtonDown(int button) => mouseDown[button];
-        public static bool GetMouseButtonUp(int button) => mouseUp[button];
+        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
 
         internal static void BeginFrame()
         {
@@ -56,19 +53,12 @@ namespace UnityEngine
             up.UnionWith(heldLastFrame.Except(held));
             heldLastFrame.Clear();
             heldLastFrame.UnionWith(held);
-            for (int i = 0; i < mouse.Length; i++)
-            {
-                mouseDown[i] = mouse[i] && !mouseLastFrame[i];
-                mouseUp[i] = !mouse[i] && mouseLastFrame[i];
-                mouseLastFrame[i] = mouse[i];
-            }
         }
 
         internal static void Reset()
         {
             held.Clear();
             axes.Clear();
-            for (int i = 0; i < mouse.Length; i++) mouse[i] = false;
             BeginFrame();
             BeginFrame();
             mousePosition = Vector3.zero;

@@ -51,7 +51,7 @@ namespace UnityEngine
         public string error { get; }
         public bool isDone => true;
         public float progress => 1f;
-        public byte[] bytes { get; } = new byte[0];
+        private readonly byte[] bytes = new byte[0];
         public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public AssetBundle assetBundle => path == null ? null : AssetBundle.LoadFromFile(path);
 
@@ -60,12 +60,10 @@ namespace UnityEngine
             get
             {
                 var t = new Texture2D(2, 2);
-                LoadImageIntoTexture(t);
+                t.LoadImage(bytes);
                 return t;
             }
         }
-
-        public void LoadImageIntoTexture(Texture2D texture) => texture.LoadImage(bytes);
 
         /// <summary>No audio decoder stands in: null.</summary>
         public AudioClip GetAudioClip(bool threeD, bool stream) => null;

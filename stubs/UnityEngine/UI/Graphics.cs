@@ -7,7 +7,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public virtual Material material { get; set; }
 
         public RectTransform rectTransform => transform as RectTransform;
 

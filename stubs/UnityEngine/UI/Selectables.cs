@@ -15,7 +15,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
-        public Image image { get; set; }
         public bool interactable { get; set; } = true;
 
         public virtual void Select()
@@ -24,19 +23,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && interactable) onClick.Invoke();
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
@@ -53,11 +47,6 @@ namespace UnityEngine.UI
                 isOn_ = value;
                 onValueChanged.Invoke(value);
             }
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && interactable) isOn = !isOn;
         }
     }
 
@@ -109,7 +98,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
@@ -133,11 +122,10 @@ namespace UnityEngine.UI
         public float horizontalNormalizedPosition { get => normalizedPosition_.x; set => normalizedPosition = new Vector2(value, normalizedPosition_.y); }
         public float verticalNormalizedPosition { get => normalizedPosition_.y; set => normalizedPosition = new Vector2(normalizedPosition_.x, value); }
 
-        // Nothing is dragged or scrolled in the stand-in: no pointer input reaches it.
+        // Nothing is dragged in the stand-in: no pointer input reaches it.
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
-        public virtual void OnScroll(PointerEventData eventData) { }
     }
 
     public class Dropdown : Selectable
@@ -153,7 +141,6 @@ namespace UnityEngine.UI
 
         private int value_;
 
-        public Text captionText;
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
@@ -165,19 +152,16 @@ namespace UnityEngine.UI
                 var v = Math.Max(0, Math.Min(value, options.Count - 1));
                 if (value_ == v) return;
                 value_ = v;
-                RefreshShownValue();
                 onValueChanged.Invoke(v);
             }
         }
 
-        public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
-        public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); value_ = 0; RefreshShownValue(); }
+        public void AddOptions(List<OptionData> options) => this.options.AddRange(options);
+        public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); }
+        public void ClearOptions() { options.Clear(); value_ = 0; }
 
-        public void RefreshShownValue()
-        {
-            if (captionText != null) captionText.text = value_ < options.Count ? options[value_].text : "";
-        }
+        // No caption is drawn in the stand-in.
+        public void RefreshShownValue() { }
     }
 
     public class InputField : Selectable
