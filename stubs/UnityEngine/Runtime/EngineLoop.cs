@@ -318,7 +318,7 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + name + " has no receiver!");
         }
 
-        private static bool Accepts(Type type, object value) => value == null ? true : type.IsInstanceOfType(value);
+        private static bool Accepts(Type type, object value) => value == null || type.IsInstanceOfType(value);
 
         // ---- coroutines ----
 

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public static class Time
     {
-        private static double time_, fixedTime_, unscaledTime_, realtime_;
+        private static double time_, fixedTime_, unscaledTime_;
         private static float deltaTime_ = 0.02f;
         private static bool inFixedStep;
 
@@ -14,7 +14,7 @@ namespace UnityEngine
         public static float fixedTime => (float)fixedTime_;
         public static float unscaledTime => (float)unscaledTime_;
         public static float unscaledDeltaTime { get; private set; } = 0.02f;
-        public static float realtimeSinceStartup => (float)realtime_;
+        public static float realtimeSinceStartup => (float)unscaledTime_;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -25,7 +25,6 @@ namespace UnityEngine
             deltaTime_ = frameTime * timeScale;
             time_ += deltaTime_;
             unscaledTime_ += frameTime;
-            realtime_ += frameTime;
         }
 
         /// <summary>Enters the next fixed step due by now; false when the fixed time has caught up.</summary>
@@ -41,7 +40,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time_ = fixedTime_ = unscaledTime_ = realtime_ = 0;
+            time_ = fixedTime_ = unscaledTime_ = 0;
             deltaTime_ = unscaledDeltaTime = 0.02f;
             inFixedStep = false;
             frameCount = 0;

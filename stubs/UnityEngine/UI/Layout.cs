@@ -14,10 +14,8 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour
     {
-        protected void SetDirty()
-        {
-            if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
-        }
+        // No layout pass runs, so there is nothing to mark.
+        protected void SetDirty() { }
     }
 
     // No layout pass runs in the stand-in: sizes stay as the game's code sets them.
