@@ -9,11 +9,9 @@ namespace UnityEngine
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
         private static string dataPath_, persistentDataPath_, streamingAssetsPath_;
 
-        public static event LogCallback logMessageReceived;
+        public static event Action<string, string, LogType> logMessageReceived;
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
 
