@@ -100,23 +100,14 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-
         private Vector2 normalizedPosition_;
 
         public RectTransform content;
-        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         public Vector2 normalizedPosition
         {
             get => normalizedPosition_;
-            set
-            {
-                var v = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
-                if (v == normalizedPosition_) return;
-                normalizedPosition_ = v;
-                onValueChanged.Invoke(v);
-            }
+            set => normalizedPosition_ = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
         }
 
         public float horizontalNormalizedPosition { get => normalizedPosition_.x; set => normalizedPosition = new Vector2(value, normalizedPosition_.y); }
@@ -140,8 +131,8 @@ namespace UnityEngine.UI
         }
 
         private int value_;
+        private List<OptionData> options = new List<OptionData>();
 
-        public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         public int value

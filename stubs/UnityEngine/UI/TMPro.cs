@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (TMPro): labels hold their text, the input field and dropdown hold their values and raise their events; nothing is drawn.
+// Stand-in for TextMesh Pro (TMPro): labels and the input field hold their text, the dropdown holds its value and raises its event; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -31,24 +31,10 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-
         private string text_ = "";
         private bool focused;
 
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-
-        public string text
-        {
-            get => text_;
-            set
-            {
-                var v = value ?? "";
-                if (text_ == v) return;
-                text_ = v;
-                onValueChanged.Invoke(v);
-            }
-        }
+        public string text { get => text_; set => text_ = value ?? ""; }
 
         public bool isFocused => focused;
 
@@ -71,8 +57,8 @@ namespace TMPro
         }
 
         private int value_;
+        private List<OptionData> options = new List<OptionData>();
 
-        public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         public int value
