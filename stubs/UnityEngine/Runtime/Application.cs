@@ -9,11 +9,9 @@ namespace UnityEngine
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
         private static string dataPath_, persistentDataPath_, streamingAssetsPath_;
 
-        public static event LogCallback logMessageReceived;
+        public static event Action<string, string, LogType> logMessageReceived;
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
 
@@ -54,14 +52,10 @@ namespace UnityEngine
         /// <summary>True for the scenes the host registered with SceneManager.RegisterSceneBuilder.</summary>
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManager.IsRegistered(levelName);
 
-        public static void LoadLevel(int index) => SceneManager.LoadScene(index);
-
         /// <summary>Asks the frame loop to stop: OnApplicationQuit is sent at the end of this frame and no more frames run.</summary>
         public static void Quit() => EngineLoop.RequestQuit();
 
         public static void OpenURL(string url) { }
-
-        public static void CaptureScreenshot(string filename) { }
     }
 
     public static class ScreenCapture
