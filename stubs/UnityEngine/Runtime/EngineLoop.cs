@@ -27,7 +27,7 @@ namespace UnityEngine
         private static bool quitRequested, quitDone;
 
         /// <summary>Seconds of unscaled time each frame lasts (Time.deltaTime is this times Time.timeScale).</summary>
-        public static float FrameDeltaTime { get; set; } = 0.02f;
+        private const float FrameDeltaTime = 0.02f;
 
         /// <summary>
         /// Runs <paramref name="frames"/> frames. Each frame: time advances; pending scene loads finish; Start runs for
@@ -318,7 +318,7 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + name + " has no receiver!");
         }
 
-        private static bool Accepts(Type type, object value) => value == null ? true : type.IsInstanceOfType(value);
+        private static bool Accepts(Type type, object value) => value == null || type.IsInstanceOfType(value);
 
         // ---- coroutines ----
 

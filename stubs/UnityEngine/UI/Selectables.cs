@@ -15,7 +15,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
-        public Image image { get; set; }
         public bool interactable { get; set; } = true;
 
         public virtual void Select()
@@ -24,19 +23,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && interactable) onClick.Invoke();
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
@@ -53,11 +47,6 @@ namespace UnityEngine.UI
                 isOn_ = value;
                 onValueChanged.Invoke(value);
             }
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && interactable) isOn = !isOn;
         }
     }
 
@@ -109,35 +98,25 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-
         private Vector2 normalizedPosition_;
 
         public RectTransform content;
-        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         public Vector2 normalizedPosition
         {
             get => normalizedPosition_;
-            set
-            {
-                var v = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
-                if (v == normalizedPosition_) return;
-                normalizedPosition_ = v;
-                onValueChanged.Invoke(v);
-            }
+            set => normalizedPosition_ = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
         }
 
         public float horizontalNormalizedPosition { get => normalizedPosition_.x; set => normalizedPosition = new Vector2(value, normalizedPosition_.y); }
         public float verticalNormalizedPosition { get => normalizedPosition_.y; set => normalizedPosition = new Vector2(normalizedPosition_.x, value); }
 
-        // Nothing is dragged or scrolled in the stand-in: no pointer input reaches it.
+        // Nothing is dragged in the stand-in: no pointer input reaches it.
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
-        public virtual void OnScroll(PointerEventData eventData) { }
     }
 
     public class Dropdown : Selectable
@@ -152,9 +131,8 @@ namespace UnityEngine.UI
         }
 
         private int value_;
+        private List<OptionData> options = new List<OptionData>();
 
-        public Text captionText;
-        public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         public int value
@@ -165,19 +143,16 @@ namespace UnityEngine.UI
                 var v = Math.Max(0, Math.Min(value, options.Count - 1));
                 if (value_ == v) return;
                 value_ = v;
-                RefreshShownValue();
                 onValueChanged.Invoke(v);
             }
         }
 
-        public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
-        public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); value_ = 0; RefreshShownValue(); }
+        public void AddOptions(List<OptionData> options) => this.options.AddRange(options);
+        public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); }
+        public void ClearOptions() { options.Clear(); value_ = 0; }
 
-        public void RefreshShownValue()
-        {
-            if (captionText != null) captionText.text = value_ < options.Count ? options[value_].text : "";
-        }
+        // No caption is drawn in the stand-in.
+        public void RefreshShownValue() { }
     }
 
     public class InputField : Selectable
