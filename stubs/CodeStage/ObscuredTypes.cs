@@ -17,6 +17,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             currentCryptoKey = cryptoKey;
             hiddenValue = value ^ currentCryptoKey;
         }
+
         public int GetDecrypted() => hiddenValue ^ currentCryptoKey;
 
         /// <summary>Hides the same value again under a new random key.</summary>
@@ -51,6 +52,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             currentCryptoKey = cryptoKey;
             hiddenValue = BitConverter.SingleToInt32Bits(value) ^ currentCryptoKey;
         }
+
         public float GetDecrypted() => BitConverter.Int32BitsToSingle(hiddenValue ^ currentCryptoKey);
 
         public void RandomizeCryptoKey()
@@ -84,14 +86,8 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             currentCryptoKey = cryptoKey;
             hiddenValue = (value ? 213 : 181) ^ currentCryptoKey;
         }
-        public bool GetDecrypted() => (hiddenValue ^ currentCryptoKey) == 213;
 
-        public void RandomizeCryptoKey()
-        {
-            bool value = GetDecrypted();
-            currentCryptoKey = (byte)ObscuredKeys.Next();
-            hiddenValue = (value ? 213 : 181) ^ currentCryptoKey;
-        }
+        public bool GetDecrypted() => (hiddenValue ^ currentCryptoKey) == 213;
 
         public static implicit operator ObscuredBool(bool value) => new ObscuredBool(value);
         public static implicit operator bool(ObscuredBool value) => value.GetDecrypted();
