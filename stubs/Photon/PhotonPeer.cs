@@ -12,7 +12,7 @@ namespace ExitGames.Client.Photon
 
     public class PhotonPeer
     {
-        private enum PeerState { Disconnected, Connecting, Connected, Disconnecting }
+        private enum PeerState { Disconnected, Connecting, Disconnecting }
 
         private static readonly Dictionary<Type, (byte Code, SerializeMethod Serialize, DeserializeMethod Deserialize)> CustomTypes =
             new Dictionary<Type, (byte, SerializeMethod, DeserializeMethod)>();
@@ -104,10 +104,9 @@ namespace ExitGames.Client.Photon
             return CanSend("operation " + customOpCode);
         }
 
-        /// <summary>An operation goes out only on an established connection; otherwise it is refused and reported.</summary>
+        /// <summary>No connection is ever established, so an operation is refused and reported.</summary>
         protected bool CanSend(string what)
         {
-            if (state == PeerState.Connected) return true;
             Listener.DebugReturn(DebugLevel.ERROR, "Cannot send " + what + ": not connected. The peer is " + state + ".");
             return false;
         }
