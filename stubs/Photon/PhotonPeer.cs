@@ -14,6 +14,9 @@ namespace ExitGames.Client.Photon
     {
         private enum PeerState { Disconnected, Connecting, Disconnecting }
 
+        private static readonly Dictionary<Type, (byte Code, SerializeMethod Serialize, DeserializeMethod Deserialize)> CustomTypes =
+            new Dictionary<Type, (byte, SerializeMethod, DeserializeMethod)>();
+
         protected readonly IPhotonPeerListener Listener;
         private readonly Queue<StatusCode> incomingStatus = new Queue<StatusCode>();
         private PeerState state = PeerState.Disconnected;
@@ -42,8 +45,20 @@ namespace ExitGames.Client.Photon
 
         public int PacketLossByCrc { get; }
 
-        /// <summary>Nothing is ever sent or received, so no custom type needs its serializers kept: true.</summary>
-        public static bool RegisterType(Type customType, byte code, SerializeMethod serializeMethod, DeserializeMethod constructor) => true;
+        /// <summary>Keeps the custom type's code and serialize/deserialize pair; a type or code given twice is refused.</summary>
+        public static bool RegisterType(Type customType, byte code, SerializeMethod serializeMethod, DeserializeMethod constructor)
+        {
+            lock (CustomTypes)
+            {
+                if (CustomTypes.ContainsKey(customType)) return false;
+                foreach (var registered in CustomTypes.Values)
+                {
+                    if (registered.Code == code) return false;
+                }
+                CustomTypes.Add(customType, (code, serializeMethod, constructor));
+                return true;
+            }
+        }
 
         /// <summary>Starts connecting, as the library does, and returns true; the failure to reach the server
         /// comes with the next DispatchIncomingCommands. False while a connection is already up or under way.</summary>
