@@ -1,4 +1,4 @@
-// Stands in for Steamworks.NET's Callback<T> and CallResult<T>: no Steam client runs, so a handler is never called.
+// Stands in for Steamworks.NET's Callback<T> and CallResult<T>: handlers are held and never called by the stand-in.
 using System;
 
 namespace Steamworks
@@ -7,21 +7,30 @@ namespace Steamworks
     {
         public delegate void DispatchDelegate(T param);
 
-        public static Callback<T> Create(DispatchDelegate handler) => new Callback<T>();
+        private DispatchDelegate _handler;
 
-        public void Unregister() { }
+        private Callback(DispatchDelegate handler) { _handler = handler; }
 
-        public void Dispose() { }
+        public static Callback<T> Create(DispatchDelegate handler) => new Callback<T>(handler);
+
+        public void Unregister() { _handler = null; }
+
+        public void Dispose() { _handler = null; }
     }
 
     public sealed class CallResult<T> : IDisposable
     {
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
-        public static CallResult<T> Create(APIDispatchDelegate handler) => new CallResult<T>();
+        private APIDispatchDelegate _handler;
+        private SteamAPICall_t _call;
 
-        public void Set(SteamAPICall_t call) { }
+        private CallResult(APIDispatchDelegate handler) { _handler = handler; }
 
-        public void Dispose() { }
+        public static CallResult<T> Create(APIDispatchDelegate handler) => new CallResult<T>(handler);
+
+        public void Set(SteamAPICall_t call) { _call = call; }
+
+        public void Dispose() { _handler = null; }
     }
 }
