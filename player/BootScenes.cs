@@ -27,7 +27,7 @@ namespace CombatHelicopters.Player
     /// The host's part of the start: registers the scenes the boot loads (Entry, Lobby, Aerodrome), each built from the
     /// game's own components with their inspector fields set to blank placeholders (empty objects, texts, buttons).
     /// </summary>
-    public static class BootScenes
+    public static partial class BootScenes
     {
         /// <summary>The loading and status texts of the boot screens, to show what a user would read.</summary>
         public static readonly List<TMP_Text> StatusTexts = new List<TMP_Text>();
@@ -46,7 +46,16 @@ namespace CombatHelicopters.Player
             SceneManager.RegisterSceneBuilder(EnhancedEntry.EntrySceneName, BuildEntry);
             SceneManager.RegisterSceneBuilder(EnhancedEntry.SceneName, BuildLobby);
             SceneManager.RegisterSceneBuilder("Aerodrome", BuildAerodrome);
+            RegisterBattleScenes();
         }
+
+        // The parts of the scenes that each group of jobs needs, in their own files (BootScenes.*.cs).
+        static partial void RegisterBattleScenes();
+        static partial void AddHangarParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddSettingsParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddBattleParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddOnlineParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddAerodromeParts(HangarDescriptor hangar);
 
         private static void BuildEntry()
         {
@@ -134,14 +143,18 @@ namespace CombatHelicopters.Player
             master.finishingUpBackground = Panel("FinishingUpBackground", master);
             master.finishingUpForeground = Panel("FinishingUpForeground", master);
 
-            BuildLobbyScreens(lobby, core.photonRoot);
+            var screens = BuildLobbyScreens(lobby, core.photonRoot);
+            AddHangarParts(core, lobby, screens);
+            AddSettingsParts(core, lobby, screens);
+            AddBattleParts(core, lobby, screens);
+            AddOnlineParts(core, lobby, screens);
         }
 
         /// <summary>
         /// The lobby's screens (navigation, play, squadrons, profile, factory, quit to the main menu, and the settings menu),
         /// their inspector fields filled with blanks as the scene file would hold them.
         /// </summary>
-        private static void BuildLobbyScreens(EnhancedLobby lobby, GameObject photonRoot)
+        private static GameObject BuildLobbyScreens(EnhancedLobby lobby, GameObject photonRoot)
         {
             var screens = Node("Screens", lobby.transform);
             Node("EventSystem", screens.transform).AddComponent<UnityEngine.EventSystems.EventSystem>();
@@ -174,6 +187,7 @@ namespace CombatHelicopters.Player
             // A squadron row and its helicopter cells are templates holding their info providers.
             var row = Template<GUIInfoProviderSquadron>(squadrons.squadronInstancePrefab, screens);
             Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
+            return screens;
         }
 
         private static T Template<T>(GameObject prefab, GameObject screens) where T : Component
@@ -226,6 +240,7 @@ namespace CombatHelicopters.Player
             hangar.SquadPosition = new[] { 1, 2, 3 }.Select(i => Node("SquadPosition" + i, hangar.transform).transform).ToArray();
             hangar.EnableWhenSoviet = new GameObject[0];
             hangar.EnableWhenUS = new GameObject[0];
+            AddAerodromeParts(hangar);
         }
 
         // ---- placeholders ----

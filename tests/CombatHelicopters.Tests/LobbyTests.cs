@@ -28,7 +28,7 @@ public class LobbyTests
     public void TheSettingsOpenFromTheMainMenuAndAreSavedOnClose() => BootTests.Isolated(GetType(), nameof(Settings));
 
     /// <summary>Starts offline play as BootTests does, runs <paramref name="job"/> and frames until <paramref name="done"/>; fails on any logged error.</summary>
-    private static void InOfflineLobby(Action job, Func<bool> done)
+    internal static void InOfflineLobby(Action job, Func<bool> done)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -41,7 +41,7 @@ public class LobbyTests
     }
 
     /// <summary>The lobby's navigation entry of that name (its button and panel).</summary>
-    private static EnhancedUINavigationItem Tab(string name) => EnhancedGUILobby.Instance.rootNavigation.Items.First(i => i.Name == name);
+    internal static EnhancedUINavigationItem Tab(string name) => EnhancedGUILobby.Instance.rootNavigation.Items.First(i => i.Name == name);
 
     public static void OfflineMode() => InOfflineLobby(() => { }, () => EnhancedGUILobby.Instance.offlineModeInfo.activeSelf);
 
