@@ -55,6 +55,9 @@ namespace CombatHelicopters.Player
         static partial void AddSettingsParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddBattleParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddOnlineParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddCombatParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        /// <summary>The in-battle objects of a map scene (ground units, their targets), called by the map scene's builder.</summary>
+        static partial void AddMapCombatParts(GameObject map);
         static partial void AddAerodromeParts(HangarDescriptor hangar);
 
         private static void BuildEntry()
@@ -148,6 +151,7 @@ namespace CombatHelicopters.Player
             AddSettingsParts(core, lobby, screens);
             AddBattleParts(core, lobby, screens);
             AddOnlineParts(core, lobby, screens);
+            AddCombatParts(core, lobby, screens);
         }
 
         /// <summary>
