@@ -101,8 +101,9 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+        public static T[] FindObjectsOfType<T>() where T : Object => (T[])FindObjectsOfType(typeof(T));
 
+        /// <summary>The active objects and components of that type, in an array of that element type (so it can be cast to T[]).</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
             var list = new List<Object>();
@@ -113,7 +114,9 @@ namespace UnityEngine
                 foreach (var c in go.components)
                     if (type.IsInstanceOfType(c) && !c.destroyed) list.Add(c);
             }
-            return list.ToArray();
+            var found = (Object[])Array.CreateInstance(type, list.Count);
+            list.CopyTo(found);
+            return found;
         }
     }
 }
