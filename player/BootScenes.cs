@@ -78,7 +78,6 @@ namespace CombatHelicopters.Player
             core.photonRoot = Node("PhotonRoot", core.transform);
             core.photonRoot.SetActive(false);
             var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
-            launcher.hudPrefab = Node("HUD", launcher.transform);
             launcher.CursorTipHUD = Node("CursorTip", launcher.transform);
             core.photonRoot.AddComponent<RoundData>().enabled = false;
 

@@ -1,4 +1,4 @@
-// Stands in for Rewired's Player: action N's value is the engine stand-in's Input axis N (a button is held while it is not 0); no map is loaded.
+// Stands in for Rewired's Player: action N's value is the engine stand-in's Input axis N (a button is held while it is not 0); the one map is the keyboard's, binding action N to the element (axis) N; no joystick map is loaded.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -55,7 +55,9 @@ namespace Rewired
         {
             public IEnumerable<ControllerMap> GetAllMaps() => new ControllerMap[0];
 
-            public ActionElementMap GetFirstElementMapWithAction(string actionName, bool skipDisabledMaps) => null;
+            /// <summary>The keyboard's element of the action: the Input axis of the same name.</summary>
+            public ActionElementMap GetFirstElementMapWithAction(string actionName, bool skipDisabledMaps) =>
+                new ActionElementMap { elementType = ControllerElementType.Button, elementIdentifierName = actionName };
 
             public ActionElementMap GetFirstElementMapWithAction(ControllerType controllerType, string actionName, bool skipDisabledMaps) => null;
 

@@ -1,0 +1,150 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using CombatHelicopters.Common;
+using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.Common.UI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.HUD;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.HUD.Game.WeaponIndicators;
+using CombatHelicopters.HUD.Game.TabMenu;
+using CombatHelicopters.HUD.Game.WeaponsHUD;
+using CombatHelicopters.Maps;
+using CombatHelicopters.Photon;
+using UnityEngine;
+
+namespace CombatHelicopters.Player
+{
+    /// <summary>
+    /// The in-battle objects: PhotonLauncher's combat prefabs (match logic, aim axis, building damage table, HUD) and
+    /// the kept systems a battle reads (target icons, radio chatter, battlefield notifications), HelicopterLoader's
+    /// dust, smoke and troop prefabs, and the ground units of a map scene.
+    /// </summary>
+    public static partial class BootScenes
+    {
+        static partial void AddCombatParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
+        {
+            var launcher = core.photonRoot.GetComponent<PhotonLauncher>();
+
+            var match = Prefab("MatchLogic");
+            var logic = match.AddComponent<MatchLogic>();
+            var scanner = Node("SkyScanner", match.transform).AddComponent<SkyScanner>();
+            // Seen from farther by a heavier class (light, medium, heavy), in metres.
+            scanner.soldiersVisibilityDistances = new[] { 600f, 800f, 1000f };
+            scanner.helicoptersVisibilityDistances = new[] { 3000f, 3500f, 4000f };
+            scanner.antiaircraftsVisibilityDistances = new[] { 1500f, 2000f, 2500f };
+            scanner.vehiclesVisibilityDistances = new[] { 1500f, 2000f, 2500f };
+            scanner.landingsVisibilityDistances = new[] { 2000f, 2500f, 3000f };
+            scanner.cargoVisibilityDistance = 1500f;
+            scanner.landingZoneVisibilityDistance = 5000f;
+            scanner.helipadVisibilityDistance = 5000f;
+            scanner.friendlySoldierDistanceBonus = 500f;
+            scanner.aaDistanceByClass = new[] { 1500f, 2000f, 2500f };
+            scanner.vehicleDistanceByClass = new[] { 1500f, 2000f, 2500f };
+            scanner.soldierDistanceByClass = new[] { 600f, 800f, 1000f };
+            scanner.mortarDistanceByClass = new[] { 1000f, 1200f, 1500f };
+            scanner.specialViewVisibilityByClass = new[] { 3000f, 3500f, 4000f };
+            SetPrivate(logic, "SkyScannerInstance", _ => scanner);
+            SetPrivate(logic, "DynamicTurretsManagerInstance", _ => Node("DynamicTurrets", match.transform).AddComponent<DynamicTurretsManager>());
+            SetPrivate(logic, "MortarsControllerInstance", _ => Node("Mortars", match.transform).AddComponent<MortarsController>());
+            SetPrivate(logic, "SpectatorManagerInstance", _ => Node("Spectator", match.transform).AddComponent<SpectatorManager>());
+            SetPrivate(logic, "DeployTrooperPointerPrefab", _ => Prefab("DeployTrooperPointer"));
+            foreach (var part in match.GetComponentsInChildren<MonoBehaviour>(true)) Fill(part, 1, match);
+            launcher.matchLogicPrefab = match;
+
+            launcher.aimAxisPrefab = Prefab("AimAxis");
+
+            var damage = Prefab("WeaponBuildingDamage").AddComponent<WeaponBuildingDamage>();
+            damage.weapons = new WeaponBuildingDamage.WeaponNameAndDamage[0];
+            launcher.weaponBuildingDamagePrefab = damage.gameObject;
+
+            launcher.hudPrefab = BuildHud();
+            // The missile sight's filters, which each combat camera holds.
+            launcher.atgmPostProcessDayPrefab = SightFilter("ATGMPostProcessDay");
+            launcher.atgmPostProcessNightPrefab = SightFilter("ATGMPostProcessNight");
+
+            var systems = Node("CombatSystems", core.transform);
+            Fill(Node("TargetHUD", systems.transform).AddComponent<TargetHUD>(), 2, systems);
+            Fill(Node("RadioChatter", systems.transform).AddComponent<RadioChatterSystem>(), 2, systems);
+            Node("BattlefieldNotifications", systems.transform).AddComponent<BattlefieldNotificationCenter>();
+
+            var loader = core.GetComponentsInChildren<HelicopterLoader>(true).First();
+            loader.dustAndSplash = Prefab("DustAndSplash");
+        }
+
+        /// <summary>The HUD prefab: IngameHUD and the sub-HUDs it reads, blank art; row and meter templates as prefabs.</summary>
+        private static GameObject BuildHud()
+        {
+            var hud = Prefab("HUD");
+            var ingame = hud.AddComponent<IngameHUD>();
+            ingame.CanvasTransform = hud.AddComponent<RectTransform>();
+            var meters = Prefab("Meters");
+            meters.AddComponent<RectTransform>();
+            Fill(meters.AddComponent<MetersHUD>(), 2, meters);
+            SetPrivate(ingame, "MetersPrefab", _ => meters.GetComponent<MetersHUD>());
+            Fill(ingame, 3, hud);
+            // The aim and its marks, one a weapon slot (0 to 7); a mark holds its "Friendly" text.
+            var aim = hud.GetComponentsInChildren<AimHUD>(true).First();
+            SetPrivate(aim, "AimArray", _ => Enumerable.Range(0, 8).Select(i => Node("Aim" + i, aim.transform)).ToArray());
+            SetPrivate(aim, "MarksArray", _ => Enumerable.Range(0, 8).Select(i =>
+            {
+                var mark = Node("Mark" + i, aim.transform);
+                Node("Friendly", mark.transform);
+                return mark;
+            }).ToArray());
+            var players = hud.GetComponentsInChildren<PlayerListHUD>(true).First();
+            PrefabField<PlayerTabLine>(players, "FriendScorePrefab");
+            PrefabField<PlayerTabLine>(players, "EnemyScorePrefab");
+            SetPrivate(hud.GetComponentsInChildren<HealthHUD>(true).First(), "StagesColors", _ => new[] { Color.white, Color.yellow, Color.red });
+            PrefabField<FragObjectHUD>(hud.GetComponentsInChildren<FragsHUD>(true).First(), "FragPrefab").gameObject.AddComponent<CanvasGroup>();
+            var weapons = hud.GetComponentsInChildren<CombatHelicopters.HUD.Game.WeaponIndicators.WeaponsHUD>(true).First();
+            PrefabField<WeaponIndicator>(weapons, "IndicatorPrefab");
+            PrefabField<TroopIndicator>(weapons, "TroopIndicatorPrefab");
+            PrefabField<AirRefillableIndicator>(weapons, "AirRefillableIndicator");
+            PrefabField<DoorGunnerIndicator>(weapons, "DoorGunnerIndicatorPrefab");
+            PrefabField<RadioSpotterIndicator>(weapons, "RadioSpotterIndicatorPrefab");
+            // One indicator setting a weapon slot (0 to 7) and a trooper type.
+            SetPrivate(weapons, "Parameters", t => Serialized(t, 8));
+            // A localized label writes into the text beside it.
+            foreach (var label in hud.GetComponentsInChildren<EnhancedUILocalizedText>(true))
+                if (label.GetComponent<TMPro.TMP_Text>() == null) label.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            return hud;
+        }
+
+        /// <summary>An inspector value of a [Serializable] class: its object fields blank values, its arrays <paramref name="count"/> blanks.</summary>
+        private static object Serialized(Type type, int count)
+        {
+            var value = Activator.CreateInstance(type, true);
+            foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (f.FieldType.IsArray) f.SetValue(value, Blanks(f.FieldType.GetElementType(), count));
+                else if (f.FieldType.IsClass && f.FieldType != typeof(string) && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
+                    f.SetValue(value, Activator.CreateInstance(f.FieldType, true));
+            return value;
+        }
+
+        /// <summary>Sets an inspector field to a prefab holding <typeparamref name="T"/> (filled with blanks), as a row or icon template.</summary>
+        private static T PrefabField<T>(Component owner, string field) where T : Component
+        {
+            var prefab = Prefab(field);
+            prefab.AddComponent<RectTransform>();
+            var component = prefab.AddComponent<T>();
+            Fill(component, 2, prefab);
+            foreach (var label in prefab.GetComponentsInChildren<EnhancedUILocalizedText>(true))
+                if (label.GetComponent<TMPro.TMP_Text>() == null) label.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            SetPrivate(owner, field, t => t == typeof(GameObject) ? prefab : (object)component);
+            return component;
+        }
+
+        private static GameObject SightFilter(string name)
+        {
+            var filter = Prefab(name);
+            filter.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
+            filter.AddComponent<CombatHelicopters.Enhanced.Common.ATGMPostProcessHelper>();
+            return filter;
+        }
+
+        /// <summary>An object kept out of the scenes, that Instantiate copies (a prefab of the project).</summary>
+        private static GameObject Prefab(string name) => EngineLoop.MakePrefab(new GameObject(name));
+    }
+}
