@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine (physics): Rigidbody integrates velocity, forces and gravity each fixed step; queries find no collider.
+// Stand-in for the Unity engine (physics): Rigidbody integrates velocity, forces and gravity each fixed step; colliders are plain shapes
+// (box, sphere, capsule, a mesh as its bounds, terrain as a height) that the queries and the contact pass (Contacts.cs) find.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -19,7 +21,8 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         private static readonly List<Rigidbody> all = new List<Rigidbody>();
-        private Vector3 force, torque, angularVelocity;
+        private Vector3 force, torque;
+        internal Vector3 angularVelocity;
 
         public Rigidbody() { all.Add(this); }
 
@@ -108,14 +111,54 @@ namespace UnityEngine
 
     public class PhysicMaterial : Object { }
 
+    /// <summary>
+    /// A collider is a shape given by its signed distance: negative inside, with the outward normal of the nearest surface point.
+    /// Casts march along the ray by that distance; two shapes meet where a probe point of one (its corners, edge and face
+    /// midpoints and centre, or the spheres along a capsule) lies inside the other.
+    /// </summary>
     public class Collider : Component
     {
+        internal static readonly List<Collider> all = new List<Collider>();
+
+        public Collider() { all.Add(this); }
+
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public PhysicMaterial material { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
+
+        /// <summary>Enabled, on an active object of a scene (not a prefab).</summary>
+        internal bool Live => enabled && !destroyed && gameObject != null && gameObject.activeInHierarchy;
+
+        internal virtual float Distance(Vector3 p, out Vector3 normal)
+        {
+            normal = Vector3.up;
+            return float.PositiveInfinity;
+        }
+
+        internal virtual Vector3[] Probes() => new Vector3[0];
+        internal virtual float ProbeRadius => 0f;
+
+        /// <summary>Where a sphere of that radius moving along the ray first touches the shape; a ray starting inside meets nothing.</summary>
+        internal bool Cast(Vector3 origin, Vector3 direction, float maxDistance, float radius, out RaycastHit hit)
+        {
+            hit = default;
+            var t = 0f;
+            for (var i = 0; i < 64 && t <= maxDistance; i++)
+            {
+                var d = Distance(origin + direction * t, out var n) - radius;
+                if (i == 0 && d <= 0f) return false;
+                if (d < 1e-3f)
+                {
+                    hit = new RaycastHit { point = origin + direction * t - n * (d + radius), normal = n, distance = t, collider = this };
+                    return true;
+                }
+                t += d;
+            }
+            return false;
+        }
 
         // World bounds of a local box, through the transform's rotation and scale.
         internal Bounds WorldBounds(Vector3 localCenter, Vector3 localSize)
@@ -127,6 +170,21 @@ namespace UnityEngine
                 b.Encapsulate(c + transform.rotation * new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z));
             return b;
         }
+
+        internal Vector3 HalfExtents(Vector3 localSize) => Shapes.Abs(Vector3.Scale(localSize * 0.5f, transform.lossyScale));
+
+        /// <summary>The world segment and radius of a capsule along local axis <paramref name="direction"/> (0 x, 1 y, 2 z).</summary>
+        internal void Capsule(Vector3 center, float radius, float height, int direction, out Vector3 a, out Vector3 b, out float r)
+        {
+            var s = Shapes.Abs(transform.lossyScale);
+            var axis = direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
+            var along = direction == 0 ? s.x : direction == 2 ? s.z : s.y;
+            r = radius * (direction == 0 ? Math.Max(s.y, s.z) : direction == 2 ? Math.Max(s.x, s.y) : Math.Max(s.x, s.z));
+            var half = transform.rotation * axis * Math.Max(height * 0.5f * along - r, 0f);
+            var c = transform.TransformPoint(center);
+            a = c - half;
+            b = c + half;
+        }
     }
 
     public class BoxCollider : Collider
@@ -134,38 +192,122 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         public override Bounds bounds => WorldBounds(center, size);
+        internal override float Distance(Vector3 p, out Vector3 normal) =>
+            Shapes.Box(transform.TransformPoint(center), transform.rotation, HalfExtents(size), p, out normal);
+        internal override Vector3[] Probes() => Shapes.BoxProbes(transform.TransformPoint(center), transform.rotation, HalfExtents(size));
     }
 
     public class SphereCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        public override Bounds bounds => WorldBounds(center, Vector3.one * radius * 2f);
+        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * ProbeRadius * 2f);
+        internal override float ProbeRadius => radius * Shapes.Max(Shapes.Abs(transform.lossyScale));
+        internal override float Distance(Vector3 p, out Vector3 normal)
+        {
+            var c = transform.TransformPoint(center);
+            return Shapes.Segment(c, c, ProbeRadius, p, out normal);
+        }
+        internal override Vector3[] Probes() => new[] { transform.TransformPoint(center) };
     }
 
     public class CapsuleCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
         public int direction { get; set; } = 1;
-    }
-
-    public class WheelCollider : Collider
-    {
-        public float motorTorque { get; set; }
-        public float brakeTorque { get; set; }
-        public float steerAngle { get; set; }
-        public float rpm => 0f;
-        public bool isGrounded => false;
-    }
-
-    public class CharacterController : Collider
-    {
-        // Moves at the given speed (plus gravity, as nothing holds it up) for this frame's time; never grounded.
-        public bool SimpleMove(Vector3 speed)
+        public override Bounds bounds => WorldBounds(center, direction == 0 ? new Vector3(height, radius * 2f, radius * 2f)
+            : direction == 2 ? new Vector3(radius * 2f, radius * 2f, height) : new Vector3(radius * 2f, height, radius * 2f));
+        internal override float ProbeRadius { get { Capsule(center, radius, height, direction, out _, out _, out var r); return r; } }
+        internal override float Distance(Vector3 p, out Vector3 normal)
         {
-            transform.position += (speed + Physics.gravity) * Time.deltaTime;
-            return false;
+            Capsule(center, radius, height, direction, out var a, out var b, out var r);
+            return Shapes.Segment(a, b, r, p, out normal);
+        }
+        internal override Vector3[] Probes()
+        {
+            Capsule(center, radius, height, direction, out var a, out var b, out _);
+            return Shapes.SegmentProbes(a, b);
+        }
+    }
+
+    /// <summary>A mesh of which only the local bounds are kept.</summary>
+    public class Mesh : Object
+    {
+        public Bounds bounds { get; set; }
+    }
+
+    /// <summary>Collides as the box of its mesh's bounds.</summary>
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        private Bounds Local => sharedMesh != null ? sharedMesh.bounds : default;
+        public override Bounds bounds => WorldBounds(Local.center, Local.size);
+        internal override float Distance(Vector3 p, out Vector3 normal) =>
+            Shapes.Box(transform.TransformPoint(Local.center), transform.rotation, HalfExtents(Local.size), p, out normal);
+        internal override Vector3[] Probes() => Shapes.BoxProbes(transform.TransformPoint(Local.center), transform.rotation, HalfExtents(Local.size));
+    }
+
+    /// <summary>The ground as a height: everything below the object's height is inside.</summary>
+    public class TerrainCollider : Collider
+    {
+        public override Bounds bounds => new Bounds(transform.position, new Vector3(1e7f, 0f, 1e7f));
+        internal override float Distance(Vector3 p, out Vector3 normal)
+        {
+            normal = Vector3.up;
+            return p.y - transform.position.y;
+        }
+    }
+
+    /// <summary>Signed distances, normals and probe points of the plain shapes.</summary>
+    internal static class Shapes
+    {
+        internal static Vector3 Abs(Vector3 v) => new Vector3(Math.Abs(v.x), Math.Abs(v.y), Math.Abs(v.z));
+        internal static float Max(Vector3 v) => Math.Max(v.x, Math.Max(v.y, v.z));
+
+        internal static float Box(Vector3 c, Quaternion rotation, Vector3 h, Vector3 p, out Vector3 normal)
+        {
+            var q = Quaternion.Inverse(rotation) * (p - c);
+            var o = new Vector3(Math.Max(Math.Abs(q.x) - h.x, 0f), Math.Max(Math.Abs(q.y) - h.y, 0f), Math.Max(Math.Abs(q.z) - h.z, 0f));
+            if (o.sqrMagnitude > 0f)
+            {
+                normal = rotation * new Vector3(Math.Sign(q.x) * o.x, Math.Sign(q.y) * o.y, Math.Sign(q.z) * o.z).normalized;
+                return o.magnitude;
+            }
+            // Inside: the nearest face.
+            var dx = h.x - Math.Abs(q.x);
+            var dy = h.y - Math.Abs(q.y);
+            var dz = h.z - Math.Abs(q.z);
+            if (dy <= dx && dy <= dz) { normal = rotation * new Vector3(0f, q.y < 0f ? -1f : 1f, 0f); return -dy; }
+            if (dx <= dz) { normal = rotation * new Vector3(q.x < 0f ? -1f : 1f, 0f, 0f); return -dx; }
+            normal = rotation * new Vector3(0f, 0f, q.z < 0f ? -1f : 1f);
+            return -dz;
+        }
+
+        /// <summary>A capsule from a to b (a sphere when they are one point).</summary>
+        internal static float Segment(Vector3 a, Vector3 b, float r, Vector3 p, out Vector3 normal)
+        {
+            var ab = b - a;
+            var t = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(p - a, ab) / ab.sqrMagnitude) : 0f;
+            var d = p - (a + ab * t);
+            normal = d.sqrMagnitude > 0f ? d.normalized : Vector3.up;
+            return d.magnitude - r;
+        }
+
+        internal static Vector3[] BoxProbes(Vector3 c, Quaternion rotation, Vector3 h)
+        {
+            var points = new Vector3[27];
+            for (var i = 0; i < 27; i++)
+                points[i] = c + rotation * new Vector3((i % 3 - 1) * h.x, (i / 3 % 3 - 1) * h.y, (i / 9 - 1) * h.z);
+            return points;
+        }
+
+        internal static Vector3[] SegmentProbes(Vector3 a, Vector3 b)
+        {
+            var points = new Vector3[5];
+            for (var i = 0; i < 5; i++) points[i] = Vector3.Lerp(a, b, i / 4f);
+            return points;
         }
     }
 
@@ -182,7 +324,7 @@ namespace UnityEngine
         public Collider collider { get; set; }
         public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
         public Vector3 relativeVelocity { get; set; }
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public GameObject gameObject => collider == null ? null : collider.attachedRigidbody != null ? collider.attachedRigidbody.gameObject : collider.gameObject;
     }
 
     public struct RaycastHit
@@ -194,27 +336,101 @@ namespace UnityEngine
         public Transform transform => collider != null ? collider.transform : null;
     }
 
-    /// <summary>The scene holds no collision geometry: every query finds nothing.</summary>
-    public static class Physics
+    /// <summary>
+    /// Queries over the live colliders whose layer is in the mask; as the engine's default, they hit triggers too.
+    /// A sphere cast is exact; a capsule casts the spheres at its ends and middle, a box casts rays from its probe points.
+    /// </summary>
+    public static partial class Physics
     {
         public const int DefaultRaycastLayers = -5;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) => false;
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(origin, direction, out _, maxDistance, layerMask);
+
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-        { hitInfo = default; return false; }
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) => false;
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
-        { hitInfo = default; return false; }
+            int layerMask = DefaultRaycastLayers) => Nearest(Hits(origin, direction, maxDistance, 0f, layerMask), out hitInfo);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) => Linecast(start, end, out _, layerMask);
+
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) =>
+            Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask);
+
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers) => 0;
+            int layerMask = DefaultRaycastLayers)
+        {
+            var n = 0;
+            foreach (var hit in Hits(origin, direction, maxDistance, radius, layerMask))
+            {
+                if (n == results.Length) break;
+                results[n++] = hit;
+            }
+            return n;
+        }
+
         public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
+            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+            Nearest(new[] { point1, (point1 + point2) * 0.5f, point2 }.SelectMany(p => Hits(p, direction, maxDistance, radius, layerMask)), out hitInfo);
+
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers) => false;
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) => new Collider[0];
+            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
+            Nearest(Shapes.BoxProbes(center, orientation, halfExtents).SelectMany(p => Hits(p, direction, maxDistance, 0f, layerMask)), out hitInfo);
+
+        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers)
+        {
+            if (orientation.x == 0f && orientation.y == 0f && orientation.z == 0f && orientation.w == 0f) orientation = Quaternion.identity;
+            var probes = Shapes.BoxProbes(center, orientation, halfExtents);
+            return Live(layerMask).Any(c => probes.Any(p => c.Distance(p, out _) < 0f)
+                                             || c.Probes().Any(p => Shapes.Box(center, orientation, halfExtents, p, out _) < c.ProbeRadius));
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) =>
+            Live(layerMask).Where(c => c.Distance(position, out _) <= radius).ToArray();
+
+        private static IEnumerable<Collider> Live(int layerMask)
+        {
+            Collider.all.RemoveAll(c => c.destroyed);
+            return Collider.all.ToArray().Where(c => c.Live && (layerMask & (1 << c.gameObject.layer)) != 0);
+        }
+
+        private static IEnumerable<RaycastHit> Hits(Vector3 origin, Vector3 direction, float maxDistance, float radius, int layerMask)
+        {
+            direction = direction.normalized;
+            if (direction == Vector3.zero) yield break;
+            foreach (var c in Live(layerMask))
+                if (Crosses(c.bounds, origin, direction, maxDistance, radius + 0.01f) && c.Cast(origin, direction, maxDistance, radius, out var hit))
+                    yield return hit;
+        }
+
+        private static bool Nearest(IEnumerable<RaycastHit> hits, out RaycastHit nearest)
+        {
+            nearest = default;
+            var found = false;
+            foreach (var hit in hits)
+                if (!found || hit.distance < nearest.distance) { nearest = hit; found = true; }
+            return found;
+        }
+
+        /// <summary>Whether the ray meets the bounds grown by <paramref name="grow"/> within its length.</summary>
+        private static bool Crosses(Bounds b, Vector3 o, Vector3 d, float max, float grow)
+        {
+            float lo = 0f, hi = max;
+            var min = b.min - Vector3.one * grow;
+            var top = b.max + Vector3.one * grow;
+            return Slab(o.x, d.x, min.x, top.x, ref lo, ref hi) && Slab(o.y, d.y, min.y, top.y, ref lo, ref hi) && Slab(o.z, d.z, min.z, top.z, ref lo, ref hi);
+        }
+
+        private static bool Slab(float o, float d, float min, float max, ref float lo, ref float hi)
+        {
+            if (Math.Abs(d) < 1e-9f) return o >= min && o <= max;
+            var a = (min - o) / d;
+            var b = (max - o) / d;
+            lo = Math.Max(lo, Math.Min(a, b));
+            hi = Math.Min(hi, Math.Max(a, b));
+            return lo <= hi;
+        }
     }
 }
