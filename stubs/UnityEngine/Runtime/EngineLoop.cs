@@ -93,6 +93,7 @@ namespace UnityEngine
                 RunStarts();
                 Broadcast("FixedUpdate");
                 Rigidbody.StepAll(Time.fixedDeltaTime);
+                Physics.Step(Time.fixedDeltaTime);
                 Resume(Wait.FixedUpdate);
             }
             Time.EndFixedSteps();
