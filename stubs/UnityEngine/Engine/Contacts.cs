@@ -26,6 +26,7 @@ namespace UnityEngine
         {
             Collider.all.RemoveAll(c => c.destroyed);
             ContactPass(dt);
+            ParticleSystem.StepAll(dt);
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
-// Stand-in for the Unity engine (particle systems and the legacy particle components): settings are held, no particle is simulated.
+// Stand-in for the Unity engine (particle systems and the legacy particle components): particles are emitted at the system's position
+// and fly at their start speed along its forward (no spread, no shape), under the force over lifetime, for their lifetime, in world
+// space; with collision on they die on the first solid collider they meet, which gets OnParticleCollision.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -8,8 +11,12 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        private float rate = 10f, speed = 5f, lifetime = 5f;
-        private bool emitting = true, shapeOn = true, forceOn;
+        private const int MaxParticles = 1000;
+        private static readonly List<ParticleSystem> all = new List<ParticleSystem>();
+        private readonly List<Particle> particles = new List<Particle>();
+        internal readonly List<ParticleCollisionEvent> events = new List<ParticleCollisionEvent>();
+        private float rate = 10f, speed = 5f, lifetime = 5f, due;
+        private bool emitting = true, shapeOn = true, forceOn, playing = true;
         private float shapeAngle = 25f, forceY, forceZ;
         private ParticleSystemSimulationSpace forceSpace;
         private ParticleSystemOverlapAction inside, outside, enter, exit;
@@ -17,17 +24,90 @@ namespace UnityEngine
         private float triggerRadiusScale = 1f;
         private readonly List<Component> triggerColliders = new List<Component>();
 
-        public int particleCount => 0;
+        // The collision module, as a prefab sets it.
+        [SerializeField] private bool collides;
+        [SerializeField] private LayerMask collidesWith = -1;
+
+        public ParticleSystem() { all.Add(this); }
+
+        public int particleCount => particles.Count;
         public bool enableEmission { get => emitting; set => emitting = value; }
         public float emissionRate { get => rate; set => rate = value; }
         public float startSpeed { get => speed; set => speed = value; }
 
-        public void Play() { }
-        public void Pause() { }
-        public void Clear() { }
-        public void Emit(int count) { }
-        public int GetParticles(Particle[] particles) => 0;
+        /// <summary>A system plays from the start (as with play on awake) until paused.</summary>
+        public void Play() => playing = true;
+        public void Pause() => playing = false;
+        public void Clear() => particles.Clear();
 
+        public void Emit(int count)
+        {
+            for (var i = 0; i < count && particles.Count < MaxParticles; i++)
+                particles.Add(new Particle { position = transform.position, velocity = transform.forward * speed });
+        }
+
+        public int GetParticles(Particle[] buffer)
+        {
+            var n = System.Math.Min(buffer.Length, particles.Count);
+            particles.CopyTo(0, buffer, 0, n);
+            return n;
+        }
+
+        /// <summary>Run by the frame loop after each fixed step, for the systems of active objects that play.</summary>
+        internal static void StepAll(float dt)
+        {
+            all.RemoveAll(p => p.destroyed);
+            foreach (var ps in all.ToArray())
+                if (!ps.destroyed && ps.gameObject.activeInHierarchy && ps.playing) ps.Step(dt);
+        }
+
+        private void Step(float dt)
+        {
+            events.Clear();
+            if (emitting)
+            {
+                due += rate * dt;
+                var n = (int)due;
+                due -= n;
+                Emit(n);
+            }
+            var force = forceOn ? transform.rotation * new Vector3(0f, forceY, forceZ) : Vector3.zero;
+            var kept = new List<Particle>();
+            foreach (var p in particles)
+            {
+                var q = p;
+                q.age += dt;
+                if (q.age > lifetime) continue;
+                q.velocity += force * dt;
+                var next = q.position + q.velocity * dt;
+                if (collides && Physics.SolidLinecast(q.position, next, collidesWith, out var hit))
+                {
+                    events.Add(new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal, colliderComponent = hit.collider });
+                    continue;
+                }
+                q.position = next;
+                kept.Add(q);
+            }
+            particles.Clear();
+            particles.AddRange(kept);
+            // Each object hit (a collider's rigidbody's object, or the collider's) and the hit colliders' objects get the message
+            // with this system's object; this system's object gets it with each object hit.
+            foreach (var hit in events.Select(e => Target(e.colliderComponent)).Distinct().ToArray())
+            {
+                var receivers = events.Where(e => Target(e.colliderComponent) == hit).Select(e => e.colliderComponent.gameObject).Prepend(hit).Distinct();
+                foreach (var go in receivers.ToArray())
+                    if (go) go.SendMessage("OnParticleCollision", gameObject, SendMessageOptions.DontRequireReceiver);
+                if (!destroyed && hit) gameObject.SendMessage("OnParticleCollision", hit, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
+        internal static GameObject Target(Component collider)
+        {
+            var body = ((Collider)collider).attachedRigidbody;
+            return body != null ? body.gameObject : collider.gameObject;
+        }
+
+        public CollisionModule collision => new CollisionModule(this);
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
@@ -37,6 +117,8 @@ namespace UnityEngine
         public struct Particle
         {
             public Vector3 position { get; set; }
+            internal Vector3 velocity;
+            internal float age;
         }
 
         public struct MinMaxCurve
@@ -82,6 +164,14 @@ namespace UnityEngine
             public ParticleSystemSimulationSpace space { get => ps.forceSpace; set => ps.forceSpace = value; }
         }
 
+        public struct CollisionModule
+        {
+            private readonly ParticleSystem ps;
+            internal CollisionModule(ParticleSystem ps) { this.ps = ps; }
+            public bool enabled { get => ps.collides; set => ps.collides = value; }
+            public LayerMask collidesWith { get => ps.collidesWith; set => ps.collidesWith = value; }
+        }
+
         public struct TriggerModule
         {
             private readonly ParticleSystem ps;
@@ -107,16 +197,31 @@ namespace UnityEngine
         public Component colliderComponent { get; internal set; }
     }
 
-    /// <summary>No particle collides: there are never collision events.</summary>
+    /// <summary>The collision events of a system's last step.</summary>
     public static class ParticlePhysicsExtensions
     {
-        public static int GetSafeCollisionEventSize(this ParticleSystem ps) => 0;
+        public static int GetSafeCollisionEventSize(this ParticleSystem ps) => ps.events.Count;
+
         public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
         {
             collisionEvents.Clear();
-            return 0;
+            collisionEvents.AddRange(ps.events.Where(e => Hits(e, go)));
+            return collisionEvents.Count;
         }
-        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, ParticleCollisionEvent[] collisionEvents) => 0;
+
+        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, ParticleCollisionEvent[] collisionEvents)
+        {
+            var n = 0;
+            foreach (var e in ps.events.Where(e => Hits(e, go)))
+            {
+                if (n == collisionEvents.Length) break;
+                collisionEvents[n++] = e;
+            }
+            return n;
+        }
+
+        private static bool Hits(ParticleCollisionEvent e, GameObject go) =>
+            e.colliderComponent && (e.colliderComponent.gameObject == go || ParticleSystem.Target(e.colliderComponent) == go);
     }
 
     public class ParticleSystemRenderer : Renderer { }

@@ -390,6 +390,10 @@ namespace UnityEngine
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) =>
             Live(layerMask).Where(c => c.Distance(position, out _) <= radius).ToArray();
 
+        /// <summary>The nearest solid (not trigger) collider on the line.</summary>
+        internal static bool SolidLinecast(Vector3 start, Vector3 end, int layerMask, out RaycastHit hit) =>
+            Nearest(Hits(start, end - start, (end - start).magnitude, 0f, layerMask).Where(h => !h.collider.isTrigger), out hit);
+
         private static IEnumerable<Collider> Live(int layerMask)
         {
             Collider.all.RemoveAll(c => c.destroyed);
