@@ -1,17 +1,54 @@
-// Stand-in for the Unity engine (immediate-mode GUI: GUI, GUILayout, GUIStyle, GUISkin, Event): plain, nothing is drawn and no control is pressed.
+// Stand-in for the Unity engine (immediate-mode GUI: GUI, GUILayout, GUIStyle, GUISkin, Event): nothing is drawn; OnGUI sees the keys pressed through Input and the buttons the host or a test clicks by label.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Layout = 8, Used = 12 }
 
+    /// <summary>
+    /// The event OnGUI is handling. Each frame, after LateUpdate, the frame loop sends OnGUI once with a Layout event,
+    /// then once for each key that went down (KeyDown) or up (KeyUp) in that frame through <see cref="Input.SetKey"/>,
+    /// then once for each click the host or a test asked for with <see cref="GUI.Click"/> (MouseUp, button 0).
+    /// </summary>
     public class Event
     {
         public static Event current { get; set; } = new Event();
+
+        internal string clickedLabel;
+        internal int buttonsToSkip;
 
         public EventType type { get; set; } = EventType.Layout;
         public KeyCode keyCode { get; set; }
         public int button { get; set; }
         public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
         public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseDrag;
+
+        /// <summary>The frame's events, each made current while the loop sends OnGUI; afterwards a blank Layout event is current.</summary>
+        internal static IEnumerable<Event> Frame()
+        {
+            var events = new List<Event> { new Event() };
+            events.AddRange(Input.KeysDown().Select(k => new Event { type = EventType.KeyDown, keyCode = k }));
+            events.AddRange(Input.KeysUp().Select(k => new Event { type = EventType.KeyUp, keyCode = k }));
+            events.AddRange(GUI.clicks.Select(c => new Event { type = EventType.MouseUp, clickedLabel = c.Key, buttonsToSkip = c.Value }));
+            GUI.clicks.Clear();
+            foreach (var e in events)
+            {
+                current = e;
+                yield return e;
+            }
+            current = new Event();
+        }
+
+        /// <summary>True for the clicked button: the first one drawn with the clicked label, after the ones to skip; the click is then used.</summary>
+        internal static bool Clicked(string text)
+        {
+            var e = current;
+            if (e.type != EventType.MouseUp || e.clickedLabel != text) return false;
+            if (e.buttonsToSkip-- > 0) return false;
+            e.type = EventType.Used;
+            return true;
+        }
     }
 
     public class GUIStyle { }
@@ -23,9 +60,17 @@ namespace UnityEngine
 
     public static class GUI
     {
+        internal static readonly List<KeyValuePair<string, int>> clicks = new List<KeyValuePair<string, int>>();
+
         public static GUISkin skin { get; set; } = ScriptableObject.CreateInstance<GUISkin>();
         public static void Label(Rect position, string text) { }
-        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text) => Event.Clicked(text);
+
+        /// <summary>
+        /// For the host or a test: clicks, in the next frame's OnGUI, the GUI or GUILayout button drawn with that label;
+        /// <paramref name="skip"/> buttons of the same label drawn before it are passed over (1 clicks the second one).
+        /// </summary>
+        public static void Click(string label, int skip = 0) => clicks.Add(new KeyValuePair<string, int>(label, skip));
     }
 
     public static class GUILayout
@@ -33,7 +78,7 @@ namespace UnityEngine
         public static void BeginArea(Rect screenRect, GUIStyle style) { }
         public static void EndArea() { }
         public static void Label(string text) { }
-        public static bool Button(string text) => false;
+        public static bool Button(string text) => Event.Clicked(text);
         public static string TextField(string text) => text;
     }
 }

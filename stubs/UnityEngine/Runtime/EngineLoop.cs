@@ -33,6 +33,7 @@ namespace UnityEngine
         /// Runs <paramref name="frames"/> frames. Each frame: time advances; pending scene loads finish; Start runs for
         /// newly enabled scripts; per fixed step, FixedUpdate, the rigidbodies' step and WaitForFixedUpdate coroutines; Invoke calls;
         /// Update; coroutines waiting on null, WaitForSeconds, WaitUntil, another coroutine or an AsyncOperation; LateUpdate;
+        /// OnGUI, once for each of the frame's GUI events (see <see cref="Event"/>);
         /// WaitForEndOfFrame coroutines; then the objects given to Destroy are destroyed. After Application.Quit the
         /// loop sends OnApplicationQuit and runs no more frames.
         /// </summary>
@@ -43,7 +44,7 @@ namespace UnityEngine
 
         /// <summary>
         /// For tests: destroys every object (sending OnDisable/OnDestroy), and clears time, input, the registered scenes,
-        /// coroutines, Invoke calls, the quit state and unsaved PlayerPrefs; Random starts again from seed 0.
+        /// coroutines, Invoke calls, GUI clicks, the quit state and unsaved PlayerPrefs; Random starts again from seed 0.
         /// Handlers added to SceneManager's and Application's events stay.
         /// </summary>
         public static void Reset()
@@ -62,6 +63,7 @@ namespace UnityEngine
             Random.InitState(0);
             Time.Reset();
             Input.Reset();
+            GUI.clicks.Clear();
             SceneManager.Reset();
             PlayerPrefs.Reset();
         }
@@ -100,6 +102,7 @@ namespace UnityEngine
             Broadcast("Update");
             Resume(Wait.NextFrame);
             Broadcast("LateUpdate");
+            foreach (var _ in Event.Frame()) Broadcast("OnGUI");
             Resume(Wait.EndOfFrame);
             ProcessDestroyQueue();
             if (quitRequested && !quitDone)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Input, KeyCode): no device is read; the host or a test sets the state with SetKey, SetAxis and mousePosition; no mouse button is ever pressed.
+// Stand-in for the Unity engine (Input, KeyCode): no device is read; the host or a test sets the state with SetKey (OnGUI also sees its changes as key events), SetAxis and mousePosition; no mouse button is ever pressed.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -44,6 +44,9 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
+
+        internal static IEnumerable<KeyCode> KeysDown() => down.ToArray();
+        internal static IEnumerable<KeyCode> KeysUp() => up.ToArray();
 
         internal static void BeginFrame()
         {
