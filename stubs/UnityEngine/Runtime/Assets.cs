@@ -25,14 +25,15 @@ namespace UnityEngine
     /// A bundle is the file at the path given (by the game, under Application.streamingAssetsPath) that lists its assets,
     /// one "assetName=relative/path" a line, the paths relative to the file's folder; or a folder, whose files are its assets
     /// by their path inside it. An asset ending in ".unity" is a scene. A ScriptableObject asset is JSON of its fields; a
-    /// field holding an engine object is written as the name of an asset in the same bundle. A GameObject asset (a prefab,
-    /// named as the asset) is JSON of "components" (by type name, each JSON of its fields) and "children" (by name, each of
-    /// the same form); in a prefab, such a field may also name an object of the same prefab by its path from the prefab's
-    /// root: "." is the root, "./Body/Renderer" the object Renderer under Body; the field gets that object, or its
-    /// component of the field's type. The fields filled are the public ones and the [SerializeField] ones (also of base
-    /// classes); a value type that converts implicitly from a number or bool (the obscured types) is read from a plain
-    /// number or bool. Any other engine asset (texture, material, sprite, audio clip, ...) loads as a blank placeholder of
-    /// the asset's name; its file is not read and need not exist (a line "name=" will do). An asset loaded twice is the same object.
+    /// field holding an engine object is written as the name of an asset in the same bundle (a component-typed field
+    /// naming a prefab gets the prefab's component of that type). A GameObject asset (a prefab, named as the asset) is
+    /// JSON of "components" (by type name, each JSON of its fields) and "children" (by name, each of the same form). In a
+    /// prefab, such a field may also name an object of the same prefab by its path from the prefab's root: "." is the
+    /// root, "./Body/Renderer" the object Renderer under Body; the field gets that object, or its component of the
+    /// field's type. The fields filled are the public ones and the [SerializeField] ones (also of base classes); a value
+    /// type that converts implicitly from a number or bool (the obscured types) is read from a plain number or bool. Any
+    /// other engine asset (texture, material, sprite, audio clip, ...) loads as a blank placeholder of the asset's name;
+    /// its file is not read and need not exist (a line "name=" will do). An asset loaded twice is the same object.
     /// </summary>
     public sealed class AssetBundle : Object
     {
@@ -74,7 +75,8 @@ namespace UnityEngine
 
         /// <summary>
         /// The asset of that name (or file name, with or without extension): a TextAsset of the file's bytes, or a
-        /// ScriptableObject of that type filled from the file's JSON, or a prefab, or a blank placeholder of another engine asset type.
+        /// ScriptableObject of that type filled from the file's JSON, or a prefab (asked as a component type, the prefab's
+        /// component of that type), or a blank placeholder of another engine asset type.
         /// </summary>
         private Object LoadAsset(string name, Type type)
         {
@@ -83,14 +85,18 @@ namespace UnityEngine
                                                         || string.Equals(Path.GetFileNameWithoutExtension(k), Path.GetFileName(name), StringComparison.OrdinalIgnoreCase));
             if (key == null) return null;
             if (loaded.TryGetValue(key, out var known) && known && type.IsInstanceOfType(known)) return known;
+            if (known is GameObject loadedPrefab && loadedPrefab && typeof(Component).IsAssignableFrom(type)) return loadedPrefab.GetComponent(type);
             var assetName = Path.GetFileNameWithoutExtension(key);
             if (IsPlaceholder(type))
                 return loaded[key] = Placeholder(assetName, type);
             if (!File.Exists(files[key])) return null;
             if (type.IsAssignableFrom(typeof(TextAsset)))
                 return loaded[key] = new TextAsset(assetName, File.ReadAllBytes(files[key]));
-            if (type == typeof(GameObject))
-                return LoadGameObject(key, assetName, JObject.Parse(File.ReadAllText(files[key])));
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                var prefab = LoadGameObject(key, assetName, JObject.Parse(File.ReadAllText(files[key])));
+                return type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
+            }
             if (!typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract) return null;
             var asset = (ScriptableObject)Activator.CreateInstance(type, true);
             asset.name = assetName;
