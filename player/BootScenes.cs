@@ -176,13 +176,8 @@ namespace CombatHelicopters.Player
             var settings = Screen<MenuController>(photonRoot);
             Fill(settings, 3, screens);
             foreach (var screen in screens.GetComponentsInChildren<MonoBehaviour>(true)) Fill(screen, 3, screens);
-            // The settings page starts hidden; a settings picker holds one blank option, a squadron filter five.
+            // The settings page starts hidden (its pickers' options are in BootScenes.Settings.cs); a squadron filter holds five blank options.
             settings.settingsMenu.SetActive(false);
-            foreach (var picker in photonRoot.GetComponentsInChildren<CombatHelicopters.GUI.Lobby.MultipleOptionElement>(true))
-            {
-                picker.intOptions.Add(0);
-                picker.optionCodes.Add("");
-            }
             var squadrons = screens.GetComponentInChildren<EnhancedGUISquadrons>(true);
             foreach (var selection in squadrons.GetComponentsInChildren<EnhancedUITextSelection>(true))
                 selection.options = Enumerable.Repeat("", 5).ToArray();
@@ -228,7 +223,8 @@ namespace CombatHelicopters.Player
                         value = existing ?? Node(f.Name, target.transform).AddComponent(t);
                         if (existing == null) Fill((Component)value, depth - 1, screens);
                     }
-                    else if (typeof(UnityEngine.Object).IsAssignableFrom(t) && !t.IsAbstract && !typeof(Component).IsAssignableFrom(t))
+                    else if (typeof(UnityEngine.Object).IsAssignableFrom(t) && !t.IsAbstract && !typeof(Component).IsAssignableFrom(t)
+                             && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                         value = Activator.CreateInstance(t, true);
                     if (value != null) f.SetValue(target, value);
                 }

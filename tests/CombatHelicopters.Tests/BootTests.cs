@@ -16,20 +16,24 @@ public class BootTests
 {
     /// <summary>
     /// Boots to the main menu and runs <paramref name="body"/> with the errors and exceptions logged so far. The server
-    /// list's download errors are left out: the list's fixed web address is never reached, as the stand-in sends nothing.
+    /// list's and the login background's download errors are left out: their fixed web addresses are never reached, as
+    /// the stand-in sends nothing. <paramref name="started"/>, if given, runs once the scenes are registered, before the
+    /// first frame.
     /// </summary>
-    internal static void FromMainMenu(Action<List<string>> body)
+    internal static void FromMainMenu(Action<List<string>> body, Action started = null)
     {
         var problems = new List<string>();
         void OnLog(string text, LogType type)
         {
-            if ((type == LogType.Exception || type == LogType.Error) && !text.Contains("EnhancedServerList.DownloadServerList")) problems.Add(text);
+            if ((type == LogType.Exception || type == LogType.Error) && !text.Contains("EnhancedServerList.DownloadServerList")
+                && !text.Contains("LoginBackgroundEvent.CheckBackgroundEvents")) problems.Add(text);
         }
         Debug.Logged += OnLog;
         try
         {
             EngineLoop.Reset();
             Boot.Start();
+            started?.Invoke();
             Assert.True(Boot.RunUntil(() => Boot.MainMenuShown), "the main menu was not shown: " + string.Join("; ", problems));
             body(problems);
         }
@@ -43,10 +47,13 @@ public class BootTests
     /// <summary>
     /// Runs a public static method of this test assembly in a fresh load context: the game's own static state (a start
     /// that was made, the master's status) lasts after <see cref="EngineLoop.Reset"/>, so each further start runs in its own copy.
+    /// Types named by saved data (the squads' BinaryFormatter stream) are looked up in that copy too.
     /// </summary>
     internal static void Isolated(Type type, string method)
     {
-        var copy = new FreshContext().LoadFromAssemblyPath(type.Assembly.Location).GetType(type.FullName);
+        var context = new FreshContext();
+        var copy = context.LoadFromAssemblyPath(type.Assembly.Location).GetType(type.FullName);
+        using var reflection = context.EnterContextualReflection();
         try { copy.GetMethod(method).Invoke(null, null); }
         catch (TargetInvocationException e) { throw new Exception(e.InnerException?.ToString()); }
     }

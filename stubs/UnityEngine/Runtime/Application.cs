@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (Application, RuntimePlatform, ScreenCapture, Screen, Resolution, Cursor, SystemInfo, GraphicsDeviceType): plain values, settable folders; nothing is opened or shown.
+// Stand-in for the Unity engine (Application, RuntimePlatform, ScreenCapture, Screen, Resolution, Cursor, SystemInfo, GraphicsDeviceType): plain values, settable folders; nothing is opened or shown (an address to open is only recorded).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine.SceneManagement;
 
@@ -55,7 +56,10 @@ namespace UnityEngine
         /// <summary>Asks the frame loop to stop: OnApplicationQuit is sent at the end of this frame and no more frames run.</summary>
         public static void Quit() => EngineLoop.RequestQuit();
 
-        public static void OpenURL(string url) { }
+        /// <summary>The addresses the game asked to open, in order; nothing is opened.</summary>
+        public static List<string> OpenedURLs { get; } = new List<string>();
+
+        public static void OpenURL(string url) => OpenedURLs.Add(url);
     }
 
     public static class ScreenCapture

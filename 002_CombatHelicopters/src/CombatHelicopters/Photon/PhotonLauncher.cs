@@ -520,7 +520,7 @@ namespace CombatHelicopters.Photon
         {
             CombatHelicopters.HUD.Localization.SetLanguage(langCode);
 
-            EnhancedSettings.SettingsWorker.SetString("Localization.CurrentLanguage", langCode);
+            EnhancedSettings.SettingsWorker.SetString("Localization.CurrentLanguage", CombatHelicopters.HUD.Localization.CurrentLanguage);
         }
         #endregion
 
