@@ -31,14 +31,19 @@ namespace CombatHelicopters.Player
 
             var settings = core.photonRoot.GetComponentInChildren<MenuController>(true);
             Private<GameObject>(settings, "F1HelpHolder").SetActive(false);
-            // The pages belong to the settings page; a tab shows its page.
+            // The pages belong to the settings page; a tab shows its page and, as in a toggle group, turns the others off.
             var pages = new[] { settings.menuCommon, settings.menuGraphics, settings.menuControls, settings.menuInterface, settings.menuAudio };
             var tabs = Node("Tabs", settings.settingsMenu.transform);
-            foreach (var page in pages)
+            var toggles = pages.Select(page => Node(page.name, tabs.transform).AddComponent<Toggle>()).ToArray();
+            toggles[0].isOn = true;
+            foreach (var (page, tab) in pages.Zip(toggles))
             {
                 page.transform.SetParent(settings.settingsMenu.transform, false);
-                var tab = Node(page.name, tabs.transform).AddComponent<Toggle>();
-                tab.onValueChanged.AddListener(page.SetActive);
+                tab.onValueChanged.AddListener(on =>
+                {
+                    page.SetActive(on);
+                    foreach (var other in toggles.Where(t => on && t != tab)) other.isOn = false;
+                });
             }
             tabs.transform.Find(settings.menuGraphics.name).GetComponent<Toggle>().onValueChanged.AddListener(settings.OnGraphicsActiveChanged);
             tabs.transform.Find(settings.menuControls.name).GetComponent<Toggle>().onValueChanged.AddListener(settings.OnControlsActiveChanged);

@@ -100,6 +100,7 @@ public class SettingsJobsTests
             var shadows = settings.menuGraphics.transform.Find("GraphicsRows/shadows_quality");
             Find(shadows, "NextValue").onClick.Invoke();
             Assert.Equal("High", shadows.Find("ValueName/ValueName").GetComponent<Text>().text);
+            Assert.False(settings.menuCommon.activeSelf);
             Find(settings, "masterAudioSlider/Less").onClick.Invoke();
             Find(settings, "InterfaceTangageSlider/Less").onClick.Invoke();
             Find(settings, "networkCountAllowanceSlider/More").onClick.Invoke();
