@@ -95,7 +95,7 @@ namespace CombatHelicopters.Enhanced {
             // Connect.
 
             ServerReference = server;
-            PhotonLauncher.SetServerAddress(server.Address, server.Address);
+            PhotonLauncher.SetServerAddress(server.Address, server.Name);
 
             _timeoutRoutine = StartCoroutine(TimeoutWorker());
 

@@ -1,7 +1,8 @@
 namespace ServerCommon.Events
 {
     /// <summary>
-    /// Parameter keys of matchmaking events; each key's meaning depends on the event.
+    /// Parameter keys of matchmaking events; each key's meaning depends on the event. GameID and Response
+    /// travel in the match-found event beside the pregame room's own keys (1 to 14), so they follow them.
     /// </summary>
     public enum ByteParameterCode : byte
     {
@@ -10,7 +11,7 @@ namespace ServerCommon.Events
         OwnerId = 2,
         Map = 3,
         Mode = 4,
-        GameID = 5,
-        Response = 6
+        GameID = 15,
+        Response = 16
     }
 }

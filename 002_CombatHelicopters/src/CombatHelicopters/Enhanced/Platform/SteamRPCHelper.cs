@@ -34,9 +34,7 @@ namespace CombatHelicopters.Enhanced.Platform
 				return false;
 			}
 
-			// The check reads SteamRPC.LastBattle, not battleName, to decide whether the battle
-			// part is appended.
-			var lastComposed = String.IsNullOrEmpty(SteamRPC.LastBattle) 
+			var lastComposed = String.IsNullOrEmpty(battleName) 
 				? $"{masterName}:{state}" 
 				: $"{masterName}:{state}:{battleName}";
 			
