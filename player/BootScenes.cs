@@ -55,6 +55,7 @@ namespace CombatHelicopters.Player
         static partial void AddSettingsParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddBattleParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddOnlineParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddOnlinePlayParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddCombatParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         /// <summary>The in-battle objects of a map scene (ground units, their targets), called by the map scene's builder.</summary>
         static partial void AddMapCombatParts(GameObject map);
@@ -151,6 +152,7 @@ namespace CombatHelicopters.Player
             AddSettingsParts(core, lobby, screens);
             AddBattleParts(core, lobby, screens);
             AddOnlineParts(core, lobby, screens);
+            AddOnlinePlayParts(core, lobby, screens);
             AddCombatParts(core, lobby, screens);
         }
 

@@ -1,0 +1,61 @@
+using System.Linq;
+using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.Common.UI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.Enhanced.Platform;
+using CombatHelicopters.GUI.Lobby;
+using CombatHelicopters.GUI.Lobby.Matchmaking;
+using CombatHelicopters.Photon;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace CombatHelicopters.Player
+{
+    public static partial class BootScenes
+    {
+        /// <summary>
+        /// The lobby's parts for online play: the friends list (with the platform's friends system), the room browser's
+        /// rows and generation choice, the pregame lobby's team rows and option choices, the pregame and global chats,
+        /// and party matchmaking (Matchmaking under the Photon root, MatchmakingGUI with its player and ready-check slots).
+        /// </summary>
+        static partial void AddOnlinePlayParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
+        {
+            Node("Friends", core.transform).AddComponent<EnhancedFriends>();
+            var platformFriends = Node("PlatformFriends", core.transform).AddComponent<EnhancedPlatformFriends>();
+            Fill(platformFriends, 0, screens);
+            core.photonRoot.AddComponent<Matchmaking>();
+
+            var friends = Screen<EnhancedGUIFriends>(screens);
+            var globalChat = Screen<EnhancedGUIGlobalChat>(screens);
+            var pregameChat = Screen<EnhancedGUIPlayMultiplayerChat>(screens);
+            var matchmaking = Screen<MatchmakingGUI>(screens);
+            // Five party slots, each a row the scene would hold.
+            matchmaking.PartyLobbySlots = Enumerable.Range(0, 5).Select(i => Node("Slot" + i, matchmaking.transform).AddComponent<MMPlayerSlot>()).ToArray();
+            foreach (var part in new Component[] { friends, globalChat, pregameChat, matchmaking }.Concat(matchmaking.PartyLobbySlots)) Fill(part, 3, screens);
+
+            // Rows and chat lines are templates holding their components.
+            Template<EnhancedGUIFriendInstance>(friends.friendInstancePrefab, screens);
+            Template<TextMeshProUGUI>(globalChat.chatTextPrefab, screens);
+            Template<TextMeshProUGUI>(pregameChat.chatTextPrefab, screens);
+            Template<Text>(matchmaking.PartyChatPrefab, screens);
+            Template<MMReadyCheckSlot>(matchmaking.ReadyCheckSlot, screens);
+            var browser = screens.GetComponentInChildren<EnhancedGUIPlayBrowser>(true);
+            Template<EnhancedGUIPlayBrowserRoom>(browser.roomPrefab, screens);
+            var room = screens.GetComponentInChildren<EnhancedGUIPlayMultiplayerLobby>(true);
+            Template<EnhancedGUIPlayMultiplayerLobbyTeamMember>(room.teamA.memberPrefab, screens);
+            Template<EnhancedGUIPlayMultiplayerLobbyTeamMember>(room.teamB.memberPrefab, screens);
+
+            // The browser's generation choice (all, then generations 1 to 4), the room's team choice and its game settings
+            // hold blank options; the room's map choice gets its options from the maps. The room's settings take their
+            // selection from the room, not on Awake.
+            browser.generationSelection.options = Enumerable.Repeat("", 5).ToArray();
+            room.optionSelectionTeam.options = new[] { "", "" };
+            foreach (var selection in room.gameSettings.GetComponentsInChildren<EnhancedUITextSelection>(true))
+            {
+                selection.options = Enumerable.Repeat("", 5).ToArray();
+                SetPrivate(selection, "_autoSelectOnAwake", _ => false);
+            }
+        }
+    }
+}
