@@ -69,6 +69,17 @@ namespace CombatHelicopters.Player
             Fill(Node("RadioChatter", systems.transform).AddComponent<RadioChatterSystem>(), 2, systems);
             Node("BattlefieldNotifications", systems.transform).AddComponent<BattlefieldNotificationCenter>();
 
+            // The missile sight's camera behaviours, in a plain and a grayscale set (none copied: blank art).
+            var effects = Node("PostEffects", systems.transform).AddComponent<CombatHelicopters.Cameras.HelicopterPostEffects>();
+            SetPrivate(effects, "BasicATGM", t => Components(t, "basic"));
+            SetPrivate(effects, "GrayscaleATGM", t => Components(t, "grayscale"));
+            SetPrivate(effects, "ATGMBehaviours", t => new[] { "basic", "grayscale" }.Select(tag =>
+            {
+                var list = (CombatHelicopters.Cameras.HelicopterPostEffects.BehavioursList)Serialized(typeof(CombatHelicopters.Cameras.HelicopterPostEffects.BehavioursList), 0);
+                list.Tag = tag;
+                return list;
+            }).ToList());
+
             var loader = core.GetComponentsInChildren<HelicopterLoader>(true).First();
             loader.dustAndSplash = Prefab("DustAndSplash");
         }
@@ -84,6 +95,9 @@ namespace CombatHelicopters.Player
             Fill(meters.AddComponent<MetersHUD>(), 2, meters);
             SetPrivate(ingame, "MetersPrefab", _ => meters.GetComponent<MetersHUD>());
             Fill(ingame, 3, hud);
+            var audio = Node("Audio", hud.transform);
+            audio.AddComponent<AudioSource>();
+            Fill(audio.AddComponent<AudioInHUD>(), 1, hud);
             // The aim and its marks, one a weapon slot (0 to 7); a mark holds its "Friendly" text.
             var aim = hud.GetComponentsInChildren<AimHUD>(true).First();
             SetPrivate(aim, "AimArray", _ => Enumerable.Range(0, 8).Select(i => Node("Aim" + i, aim.transform)).ToArray());
@@ -118,9 +132,18 @@ namespace CombatHelicopters.Player
             var value = Activator.CreateInstance(type, true);
             foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 if (f.FieldType.IsArray) f.SetValue(value, Blanks(f.FieldType.GetElementType(), count));
+                else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+                    f.SetValue(value, Activator.CreateInstance(f.FieldType));
                 else if (f.FieldType.IsClass && f.FieldType != typeof(string) && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
                     f.SetValue(value, Activator.CreateInstance(f.FieldType, true));
             return value;
+        }
+
+        private static object Components(Type type, string tag)
+        {
+            var components = Activator.CreateInstance(type, true);
+            type.GetField("BehavioursTag").SetValue(components, tag);
+            return components;
         }
 
         /// <summary>Sets an inspector field to a prefab holding <typeparamref name="T"/> (filled with blanks), as a row or icon template.</summary>

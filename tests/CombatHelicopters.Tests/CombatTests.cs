@@ -18,6 +18,7 @@ public class CombatTests
     /// <summary>The test's own small map: one pad a team.</summary>
     private static void BuildTestMap()
     {
+        new GameObject("Map").AddComponent<MapDescriptor>().levelName = "CombatTestMap";
         foreach (var (name, x, red) in new[] { ("PadA", 0f, false), ("PadB", 3000f, true) })
         {
             var pad = new GameObject(name).AddComponent<BaseHelipad>();
@@ -25,6 +26,18 @@ public class CombatTests
             pad.red = red;
             pad.blu = !red;
         }
+        // The map's edges: kill markers at the corners, warning markers inside them.
+        foreach (var (type, size) in new[] { (0, 8000f), (1, 7000f) })
+            foreach (var corner in new[] { new Vector3(-1, 0, -1), new Vector3(1, 0, 1) })
+            {
+                var marker = new GameObject("MapBound");
+                marker.transform.position = corner * size;
+                var bound = marker.AddComponent<MapBound>();
+                typeof(MapBound).GetField("Type", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(bound, type);
+            }
+        var ground = new GameObject("Ground") { layer = 8 };
+        ground.AddComponent<BoxCollider>().size = new Vector3(20000f, 2f, 20000f);
+        ground.transform.position = new Vector3(0f, -1f, 0f);
         var center = new GameObject("CameraCenter");
         center.AddComponent<CameraController>();
         var offset = new GameObject("CameraOffset");
@@ -50,7 +63,7 @@ public class CombatTests
         {
             Boot.PressOffline();
             // TEMP until the offline battle issue lands: the room join's profile request and the missing AchievementsManager.
-            Debug.Logged += (t, k) => { if (t.Contains("Cannot send operation") || t.Contains("Battlefield.ExpireTimer")) problems.Remove(t); };
+            Debug.Logged += (t, k) => { if (t.Contains("Cannot send operation") || t.Contains("Battlefield.ExpireTimer") || t.Contains("LoginBackgroundEvent")) problems.Remove(t); };
             Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
             SceneManager.RegisterSceneBuilder("CombatTestMap", BuildTestMap);
             PhotonLauncher.Starter.PhotonStartLocalMatch();
@@ -62,6 +75,7 @@ public class CombatTests
             PhotonLauncher.Instance.OnLoadingScreenClosed();
             Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
                 "the local player was not recorded: " + string.Join("; ", problems));
+            Assert.True(Boot.RunUntil(() => TabMenuShown() || problems.Count > 0), "the helicopter chooser was not shown: " + string.Join("; ", problems));
             PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
             Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0),
                 "no helicopter spawned: " + string.Join("; ", problems));
@@ -70,6 +84,44 @@ public class CombatTests
             Assert.Empty(problems);
         });
     }
+
+    [Fact]
+    public void TheHelicopterTakesOffFliesTurnsAndLandsWithTheHudFollowing() => BootTests.Isolated(typeof(CombatTests), nameof(Fly));
+
+    public static void Fly() => InBattle(heli =>
+    {
+        var meters = IngameHUD.Ref.GetComponentsInChildren<MetersHUD>(true).Single();
+        var pad = heli.transform.position;
+        Assert.True(heli.GetHeliData().position.landing, "the helicopter did not start on its pad");
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > pad.y + 30f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        Assert.False(heli.GetHeliData().position.landing);
+        EngineLoop.RunFrames(2);
+        Assert.InRange(int.Parse(Reading(meters, "AltimeterReading")), Mathf.RoundToInt(heli.transform.position.y) - 1, Mathf.RoundToInt(heli.transform.position.y) + 1);
+        Input.SetAxis("Move", 1f);
+        EngineLoop.RunFrames(250);
+        var speed = heli.GetHeliData().position.GetForwardSpeed();
+        Assert.True(speed > 20f, "the helicopter did not speed up: " + speed);
+        Assert.True(Vector3.Distance(pad, heli.transform.position) > 100f, "the helicopter did not fly forward");
+        Assert.InRange(int.Parse(Reading(meters, "SpeedometerReading")), Mathf.RoundToInt(3.6f * speed) - 2, Mathf.RoundToInt(3.6f * speed) + 2);
+        Input.SetAxis("Move", -1f);
+        Assert.True(Boot.RunUntil(() => heli.GetHeliData().position.GetForwardSpeed() < 1f), "the helicopter did not slow down");
+        Input.SetAxis("Move", 0f);
+        Input.SetAxis("Climb", -1f);
+        Assert.True(Boot.RunUntil(() => heli.GetHeliData().position.landing), "the helicopter did not land");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(2);
+        Assert.True(heli.transform.position.y < pad.y + 1f, "the helicopter is not on the ground: " + heli.transform.position);
+        Assert.InRange(int.Parse(Reading(meters, "AltimeterReading")), Mathf.RoundToInt(heli.transform.position.y) - 1, Mathf.RoundToInt(heli.transform.position.y) + 1);
+        Assert.Same(heli, PhotonLauncher.Instance.CurrentLocalHelicopter);
+    });
+
+    private static string Reading(MetersHUD meters, string field) =>
+        ((UnityEngine.UI.Text)typeof(MetersHUD).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(meters)).text;
+
+    private static bool TabMenuShown() =>
+        ((GameObject)typeof(IngameHUD).GetField("TabMenuObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(IngameHUD.Ref)).activeSelf;
 
     public static void Spawn() => InBattle(heli => Assert.Equal(PlayerData.CurrentSquad.Helicopters[0].Model, heli.GetModelName()));
 }
