@@ -27,7 +27,8 @@ namespace UnityEngine
     /// by their path inside it. An asset ending in ".unity" is a scene. A ScriptableObject asset is JSON of its fields; a
     /// field holding an engine object is written as the name of an asset in the same bundle (a component-typed field
     /// naming a prefab gets the prefab's component of that type). A GameObject asset (a prefab, named as the asset) is
-    /// JSON of "components" (by type name, each JSON of its fields) and "children" (by name, each of the same form). In a
+    /// JSON of "components" (by type name, each JSON of its fields), "children" (by name, each of the same form) and, where
+    /// they are not the defaults, the object's "tag", "layer" (by name) and "active" (false). In a
     /// prefab, such a field may also name an object of the same prefab by its path from the prefab's root: "." is the
     /// root, "./Body/Renderer" the object Renderer under Body; the field gets that object, or its component of the
     /// field's type. The fields filled are the public ones and the [SerializeField] ones (also of base classes); a value
@@ -136,6 +137,9 @@ namespace UnityEngine
 
         private static void AddComponentsAndChildren(GameObject go, JObject json, List<KeyValuePair<Component, JToken>> fields)
         {
+            if (json["tag"] != null) go.tag = (string)json["tag"];
+            if (json["layer"] != null) go.layer = LayerMask.NameToLayer((string)json["layer"]);
+            if (json["active"] != null) go.SetActive((bool)json["active"]);
             foreach (var c in (json["components"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
             {
                 var componentType = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Component).Assembly).Assemblies.SelectMany(a => a.GetTypes())
