@@ -95,6 +95,7 @@ namespace UnityEngine
                 RunStarts();
                 Broadcast("FixedUpdate");
                 Rigidbody.StepAll(Time.fixedDeltaTime);
+                Physics.Step(Time.fixedDeltaTime);
                 Resume(Wait.FixedUpdate);
             }
             Time.EndFixedSteps();
