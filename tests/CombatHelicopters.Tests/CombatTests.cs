@@ -117,11 +117,42 @@ public class CombatTests
         Assert.Same(heli, PhotonLauncher.Instance.CurrentLocalHelicopter);
     });
 
-    private static string Reading(MetersHUD meters, string field) =>
-        ((UnityEngine.UI.Text)typeof(MetersHUD).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(meters)).text;
+    [Fact]
+    public void ACrashDamagesAndKillsTheHelicopterItsWreckFallsItCoolsDownAndTheChooserReturns() => BootTests.Isolated(typeof(CombatTests), nameof(Crash));
+
+    public static void Crash() => InBattle(heli =>
+    {
+        var health = IngameHUD.Ref.GetComponentsInChildren<HealthHUD>(true).Single();
+        var model = heli.GetModelName();
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        Input.SetAxis("Move", 1f);
+        EngineLoop.RunFrames(250);
+        // Diving at full speed into the ground: the first impact damages, the next kills.
+        Input.SetAxis("Climb", -1f);
+        var detector = heli.GetComponent<HitLocalDetector>();
+        Assert.True(Boot.RunUntil(() => detector.HealthPercent < 100f), "the impact did no damage");
+        Assert.Equal(Mathf.CeilToInt(Mathf.Clamp(detector.HealthPercent, 0f, 100f)) + "%", Private<TMPro.TMP_Text>(health, "HealthText").text);
+        Assert.True(Boot.RunUntil(() => heli.IsDead()), "the helicopter did not die");
+        Input.SetAxis("Climb", 0f);
+        Input.SetAxis("Move", 0f);
+        Assert.Null(PhotonLauncher.Instance.CurrentLocalHelicopter);
+        var wreck = heli.GetComponent<Rigidbody>();
+        Assert.True(wreck.useGravity, "the wreck is not left to fall");
+        Assert.True(Boot.RunUntil(() => wreck.transform.position.y < 3f && wreck.velocity.magnitude < 1f), "the wreck did not come to rest on the ground");
+        Assert.False(PlayerData.IsModelReadyForBattle(model, PhotonLauncher.GetRoomName()), "the lost helicopter is not on cooldown");
+        Assert.True(Boot.RunUntil(TabMenuShown), "the helicopter chooser did not come back");
+    });
+
+    private static string Reading(MetersHUD meters, string field) => Private<UnityEngine.UI.Text>(meters, field).text;
+
+    /// <summary>A private inspector field of a HUD component: what the player sees on it.</summary>
+    private static T Private<T>(object owner, string field) =>
+        (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 
     private static bool TabMenuShown() =>
-        ((GameObject)typeof(IngameHUD).GetField("TabMenuObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(IngameHUD.Ref)).activeSelf;
+        Private<GameObject>(IngameHUD.Ref, "TabMenuObject").activeSelf;
 
     public static void Spawn() => InBattle(heli => Assert.Equal(PlayerData.CurrentSquad.Helicopters[0].Model, heli.GetModelName()));
 }
