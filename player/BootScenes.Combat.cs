@@ -51,12 +51,22 @@ namespace CombatHelicopters.Player
             SetPrivate(logic, "SpectatorManagerInstance", _ => Node("Spectator", match.transform).AddComponent<SpectatorManager>());
             SetPrivate(logic, "DeployTrooperPointerPrefab", _ => Prefab("DeployTrooperPointer"));
             foreach (var part in match.GetComponentsInChildren<MonoBehaviour>(true)) Fill(part, 1, match);
+            // The damage and caliber of each weapon's rounds, by the name of the object that fires them.
+            Node("WeaponDamage", match.transform).AddComponent<WeaponDamage>().data = new[]
+            {
+                new WeaponDamage.WeaponDamageData { name = "MG_12.7", damage = 1f, caliber = 12.7f },
+                new WeaponDamage.WeaponDamageData { name = "S-5", damage = 30f, caliber = 57f }
+            };
             launcher.matchLogicPrefab = match;
 
             launcher.aimAxisPrefab = Prefab("AimAxis");
 
             var damage = Prefab("WeaponBuildingDamage").AddComponent<WeaponBuildingDamage>();
-            damage.weapons = new WeaponBuildingDamage.WeaponNameAndDamage[0];
+            damage.weapons = new[]
+            {
+                new WeaponBuildingDamage.WeaponNameAndDamage { name = "MG_12.7", damage = 1 },
+                new WeaponBuildingDamage.WeaponNameAndDamage { name = "S-5", damage = 10 }
+            };
             launcher.weaponBuildingDamagePrefab = damage.gameObject;
 
             launcher.hudPrefab = BuildHud();

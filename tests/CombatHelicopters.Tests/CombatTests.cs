@@ -35,6 +35,21 @@ public class CombatTests
                 var bound = marker.AddComponent<MapBound>();
                 typeof(MapBound).GetField("Type", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(bound, type);
             }
+        // A bunker ahead of each pad, as a target.
+        foreach (var x in new[] { 0f, 3000f })
+        {
+            var bunker = new GameObject("Bunker");
+            bunker.SetActive(false);
+            bunker.transform.position = new Vector3(x, 0f, -750f);
+            var box = bunker.AddComponent<BoxCollider>();
+            box.size = new Vector3(80f, 60f, 10f);
+            box.center = new Vector3(0f, 30f, 0f);
+            var target = bunker.AddComponent<DamagableObject>();
+            var ruin = new GameObject("Ruin");
+            ruin.transform.position = bunker.transform.position;
+            typeof(DamagableObject).GetField("DeadObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, ruin);
+            bunker.SetActive(true);
+        }
         var ground = new GameObject("Ground") { layer = 8 };
         ground.AddComponent<BoxCollider>().size = new Vector3(20000f, 2f, 20000f);
         ground.transform.position = new Vector3(0f, -1f, 0f);
@@ -50,6 +65,7 @@ public class CombatTests
         mode.CameraOffset = offset.transform;
         mode.HUDComponents = new MonoBehaviour[0];
         camera.AddComponent<AudioListener>();
+        camera.AddComponent<CameraAim>();
     }
 
     /// <summary>
@@ -94,7 +110,7 @@ public class CombatTests
         var pad = heli.transform.position;
         Assert.True(heli.GetHeliData().position.landing, "the helicopter did not start on its pad");
         Input.SetAxis("Climb", 1f);
-        Assert.True(Boot.RunUntil(() => heli.transform.position.y > pad.y + 30f), "the helicopter did not climb");
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > pad.y + 80f), "the helicopter did not climb");
         Input.SetAxis("Climb", 0f);
         Assert.False(heli.GetHeliData().position.landing);
         EngineLoop.RunFrames(2);
@@ -105,6 +121,10 @@ public class CombatTests
         Assert.True(speed > 20f, "the helicopter did not speed up: " + speed);
         Assert.True(Vector3.Distance(pad, heli.transform.position) > 100f, "the helicopter did not fly forward");
         Assert.InRange(int.Parse(Reading(meters, "SpeedometerReading")), Mathf.RoundToInt(3.6f * speed) - 2, Mathf.RoundToInt(3.6f * speed) + 2);
+        var heading = heli.transform.eulerAngles.y;
+        Hold("Move Aim Horizontal", 50);
+        EngineLoop.RunFrames(100);
+        Assert.True(Mathf.Abs(Mathf.DeltaAngle(heading, heli.transform.eulerAngles.y)) > 20f, "the helicopter did not turn: " + heading + " -> " + heli.transform.eulerAngles.y);
         Input.SetAxis("Move", -1f);
         Assert.True(Boot.RunUntil(() => heli.GetHeliData().position.GetForwardSpeed() < 1f), "the helicopter did not slow down");
         Input.SetAxis("Move", 0f);
@@ -125,7 +145,7 @@ public class CombatTests
         var health = IngameHUD.Ref.GetComponentsInChildren<HealthHUD>(true).Single();
         var model = heli.GetModelName();
         Input.SetAxis("Climb", 1f);
-        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 80f), "the helicopter did not climb");
         Input.SetAxis("Climb", 0f);
         Input.SetAxis("Move", 1f);
         EngineLoop.RunFrames(250);
@@ -144,6 +164,48 @@ public class CombatTests
         Assert.False(PlayerData.IsModelReadyForBattle(model, PhotonLauncher.GetRoomName()), "the lost helicopter is not on cooldown");
         Assert.True(Boot.RunUntil(TabMenuShown), "the helicopter chooser did not come back");
     });
+
+    [Fact]
+    public void GunsAndRocketsSwitchFireSpendAmmunitionAndHitATarget() => BootTests.Isolated(typeof(CombatTests), nameof(GunsAndRockets));
+
+    public static void GunsAndRockets() => InBattle(heli =>
+    {
+        var target = UnityEngine.Object.FindObjectsOfType<DamagableObject>().OrderBy(d => Vector3.Distance(d.transform.position, heli.transform.position)).First();
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 20f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(50);
+        Assert.Equal(1, heli.GetCurrentWeapon());
+        var weapons = heli.GetWeapons();
+        Press("Select Rockets");
+        Assert.Equal(2, heli.GetCurrentWeapon());
+        var rockets = weapons[2].Amount();
+        Hold("Fire", 60);
+        Assert.True(weapons[2].Amount() < rockets, "no rocket was fired: " + weapons[2].Amount());
+        Press("Select Gun");
+        Assert.Equal(1, heli.GetCurrentWeapon());
+        var rounds = weapons[1].Amount();
+        Hold("Fire", 100);
+        EngineLoop.RunFrames(50);
+        Assert.True(weapons[1].Amount() < rounds, "no round was fired: " + weapons[1].Amount());
+        Assert.True(target.Health < target.MaxHealth, "the target was not hit: " + target.Health);
+    });
+
+    /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
+    private static void Press(string action)
+    {
+        Input.SetAxis(action, 1f);
+        EngineLoop.RunFrames(2);
+        Input.SetAxis(action, 0f);
+        EngineLoop.RunFrames(2);
+    }
+
+    private static void Hold(string action, int frames)
+    {
+        Input.SetAxis(action, 1f);
+        EngineLoop.RunFrames(frames);
+        Input.SetAxis(action, 0f);
+    }
 
     private static string Reading(MetersHUD meters, string field) => Private<UnityEngine.UI.Text>(meters, field).text;
 
