@@ -25,6 +25,7 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             Collider.all.RemoveAll(c => c.destroyed);
+            WheelCollider.DriveAll(dt);
             ContactPass(dt);
             ParticleSystem.StepAll(dt);
         }
@@ -79,6 +80,21 @@ namespace UnityEngine
                 if (!now.ContainsKey(kv.Key) && kv.Value.a.Live && kv.Value.b.Live) Send(kv.Value, "Exit", false);
             foreach (var kv in now)
                 Send(kv.Value, before.TryGetValue(kv.Key, out var was) && was.trigger == kv.Value.trigger ? "Stay" : "Enter", true);
+        }
+
+        /// <summary>Pushes a collider's object out of the solid colliders it entered; true when one of them holds it up.</summary>
+        internal static bool PushOut(Collider self)
+        {
+            var grounded = false;
+            var own = self.attachedRigidbody;
+            foreach (var other in Collider.all.ToArray())
+            {
+                if (ReferenceEquals(other, self) || !other.Live || other.isTrigger || own != null && ReferenceEquals(other.attachedRigidbody, own)
+                    || !Near(self.bounds, other.bounds) || !Depth(self, other, Vector3.zero, out var depth, out var normal, out _)) continue;
+                self.transform.position += normal * Math.Max(depth, 0f);
+                grounded |= normal.y > 0.7f;
+            }
+            return grounded;
         }
 
         private static bool Near(Bounds a, Bounds b) =>

@@ -80,7 +80,7 @@ namespace UnityEngine
                 if (q.age > lifetime) continue;
                 q.velocity += force * dt;
                 var next = q.position + q.velocity * dt;
-                if (collides && Physics.SolidLinecast(q.position, next, collidesWith, out var hit))
+                if (collides && Physics.SolidCast(q.position, q.velocity, (next - q.position).magnitude, collidesWith, null, out var hit))
                 {
                     events.Add(new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal, colliderComponent = hit.collider });
                     continue;

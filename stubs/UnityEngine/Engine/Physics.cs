@@ -390,9 +390,10 @@ namespace UnityEngine
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) =>
             Live(layerMask).Where(c => c.Distance(position, out _) <= radius).ToArray();
 
-        /// <summary>The nearest solid (not trigger) collider on the line.</summary>
-        internal static bool SolidLinecast(Vector3 start, Vector3 end, int layerMask, out RaycastHit hit) =>
-            Nearest(Hits(start, end - start, (end - start).magnitude, 0f, layerMask).Where(h => !h.collider.isTrigger), out hit);
+        /// <summary>The nearest solid (not trigger) collider along the ray, not one of <paramref name="own"/>'s.</summary>
+        internal static bool SolidCast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, Rigidbody own, out RaycastHit hit) =>
+            Nearest(Hits(origin, direction, maxDistance, 0f, layerMask)
+                .Where(h => !h.collider.isTrigger && (own == null || !ReferenceEquals(h.collider.attachedRigidbody, own))), out hit);
 
         private static IEnumerable<Collider> Live(int layerMask)
         {
