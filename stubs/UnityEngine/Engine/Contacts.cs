@@ -11,6 +11,9 @@ namespace UnityEngine
         /// <summary>Shapes this close count as touching, so that a body resting on the ground stays in contact.</summary>
         private const float Slop = 0.01f;
 
+        /// <summary>A longer move between two passes is taken as a teleport (as when the game places an object), not swept.</summary>
+        private const float MaxSweep = 100f;
+
         private sealed class Contact
         {
             public Collider a, b;
@@ -32,7 +35,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Every collider moved by a Rigidbody or a CharacterController (a mover) is checked against the other live colliders,
-        /// where it is now and, when it is not touching now, along its move since the last pass. A pair with a trigger
+        /// where it is now and, when it is not touching now, along its move since the last pass (up to MaxSweep). A pair with a trigger
         /// touches; a solid pair collides when one side has a non-kinematic Rigidbody, which is pushed out and loses the velocity
         /// into the other (with friction along it). Then Enter/Stay/Exit go to both sides' objects and their rigidbodies' objects.
         /// </summary>
@@ -40,6 +43,7 @@ namespace UnityEngine
         {
             var live = Collider.all.Where(c => c.Live && !(c is WheelCollider)).ToArray();
             var body = live.ToDictionary(c => c.GetInstanceID(), c => c.attachedRigidbody);
+            var box = live.ToDictionary(c => c.GetInstanceID(), c => c.bounds);
             var movers = live.Where(c => body[c.GetInstanceID()] != null || c is CharacterController).ToArray();
             var shift = movers.ToDictionary(c => c.GetInstanceID(),
                 c => lastCenter.TryGetValue(c.GetInstanceID(), out var last) ? last - c.bounds.center : Vector3.zero);
@@ -56,13 +60,13 @@ namespace UnityEngine
                 swept.Encapsulate(swept.max + back);
                 foreach (var b in live)
                 {
-                    if (done.Contains(b.GetInstanceID()) || !a.Live || !b.Live) continue;
+                    if (done.Contains(b.GetInstanceID())) continue;
                     var rb = body[b.GetInstanceID()];
                     if (ra != null && ReferenceEquals(ra, rb) || ra != null && !ra.detectCollisions || rb != null && !rb.detectCollisions) continue;
                     var trigger = a.isTrigger || b.isTrigger;
                     var dynA = ra != null && !ra.isKinematic;
                     var dynB = rb != null && !rb.isKinematic;
-                    if (!trigger && !dynA && !dynB || !Near(swept, b.bounds)) continue;
+                    if (!trigger && !dynA && !dynB || !Near(swept, box[b.GetInstanceID()])) continue;
                     if (!Meet(a, b, back, out var at, out var depth, out var normal, out var point)) continue;
                     var va = dynA ? ra.velocity : -back / dt;
                     var vb = dynB ? rb.velocity : shift.TryGetValue(b.GetInstanceID(), out var bb) ? -bb / dt : Vector3.zero;
@@ -111,7 +115,7 @@ namespace UnityEngine
             at = Vector3.zero;
             if (Depth(a, b, at, out depth, out normal, out point)) return true;
             var length = back.magnitude;
-            if (length < 1e-4f) return false;
+            if (length < 1e-4f || length > MaxSweep) return false;
             var first = float.MaxValue;
             foreach (var p in a.Probes())
                 if (b.Cast(p + back, -back / length, length, a.ProbeRadius, out var hit) && hit.distance < first && Vector3.Dot(back, hit.normal) > 0f)

@@ -62,7 +62,9 @@ namespace UnityEngine
         /// <summary>Run by the frame loop after each fixed step, body by body.</summary>
         internal static void DriveAll(float dt)
         {
-            foreach (var wheels in Collider.all.OfType<WheelCollider>().Where(w => w.Live).GroupBy(w => w.attachedRigidbody).ToArray())
+            var bodies = Collider.all.OfType<WheelCollider>().Where(w => w.Live).GroupBy(w => w.attachedRigidbody).ToArray();
+            var solids = bodies.Length > 0 ? Physics.Solids(Physics.DefaultRaycastLayers) : null;
+            foreach (var wheels in bodies)
             {
                 var body = wheels.Key;
                 float lift = float.MinValue, yaw = 0f, twist = 0f, twists = 0f;
@@ -71,7 +73,7 @@ namespace UnityEngine
                 {
                     var hit = default(RaycastHit);
                     w.isGrounded = body != null && !body.isKinematic
-                        && Physics.SolidCast(w.transform.TransformPoint(w.center), -w.transform.up, w.suspensionDistance + w.radius, Physics.DefaultRaycastLayers, body, out hit);
+                        && Physics.SolidCast(solids, w.transform.TransformPoint(w.center), -w.transform.up, w.suspensionDistance + w.radius, body, out hit);
                     if (!w.isGrounded) { w.rpm = 0f; continue; }
                     lift = Math.Max(lift, w.suspensionDistance * 0.5f + w.radius - hit.distance);
                     var heading = Quaternion.AngleAxis(w.steerAngle, w.transform.up) * w.transform.forward;

@@ -72,6 +72,7 @@ namespace UnityEngine
                 Emit(n);
             }
             var force = forceOn ? transform.rotation * new Vector3(0f, forceY, forceZ) : Vector3.zero;
+            var solids = collides && particles.Count > 0 ? Physics.Solids(collidesWith) : null;
             var kept = new List<Particle>();
             foreach (var p in particles)
             {
@@ -80,7 +81,7 @@ namespace UnityEngine
                 if (q.age > lifetime) continue;
                 q.velocity += force * dt;
                 var next = q.position + q.velocity * dt;
-                if (collides && Physics.SolidCast(q.position, q.velocity, (next - q.position).magnitude, collidesWith, null, out var hit))
+                if (collides && Physics.SolidCast(solids, q.position, q.velocity, (next - q.position).magnitude, null, out var hit))
                 {
                     events.Add(new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal, colliderComponent = hit.collider });
                     continue;

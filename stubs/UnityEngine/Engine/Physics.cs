@@ -349,7 +349,7 @@ namespace UnityEngine
             Raycast(origin, direction, out _, maxDistance, layerMask);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers) => Nearest(Hits(origin, direction, maxDistance, 0f, layerMask), out hitInfo);
+            int layerMask = DefaultRaycastLayers) => Nearest(Hits(Live(layerMask), origin, direction, maxDistance, 0f), out hitInfo);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
@@ -363,7 +363,7 @@ namespace UnityEngine
             int layerMask = DefaultRaycastLayers)
         {
             var n = 0;
-            foreach (var hit in Hits(origin, direction, maxDistance, radius, layerMask))
+            foreach (var hit in Hits(Live(layerMask), origin, direction, maxDistance, radius))
             {
                 if (n == results.Length) break;
                 results[n++] = hit;
@@ -372,41 +372,50 @@ namespace UnityEngine
         }
 
         public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Nearest(new[] { point1, (point1 + point2) * 0.5f, point2 }.SelectMany(p => Hits(p, direction, maxDistance, radius, layerMask)), out hitInfo);
+            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            var live = Live(layerMask);
+            return Nearest(new[] { point1, (point1 + point2) * 0.5f, point2 }.SelectMany(p => Hits(live, p, direction, maxDistance, radius)), out hitInfo);
+        }
 
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Nearest(Shapes.BoxProbes(center, orientation, halfExtents).SelectMany(p => Hits(p, direction, maxDistance, 0f, layerMask)), out hitInfo);
+            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        {
+            var live = Live(layerMask);
+            return Nearest(Shapes.BoxProbes(center, orientation, halfExtents).SelectMany(p => Hits(live, p, direction, maxDistance, 0f)), out hitInfo);
+        }
 
         public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers)
         {
             if (orientation.x == 0f && orientation.y == 0f && orientation.z == 0f && orientation.w == 0f) orientation = Quaternion.identity;
             var probes = Shapes.BoxProbes(center, orientation, halfExtents);
-            return Live(layerMask).Any(c => probes.Any(p => c.Distance(p, out _) < 0f)
-                                             || c.Probes().Any(p => Shapes.Box(center, orientation, halfExtents, p, out _) < c.ProbeRadius));
+            return Live(layerMask).Select(s => s.collider).Any(c => probes.Any(p => c.Distance(p, out _) < 0f)
+                || c.Probes().Any(p => Shapes.Box(center, orientation, halfExtents, p, out _) < c.ProbeRadius));
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) =>
-            Live(layerMask).Where(c => c.Distance(position, out _) <= radius).ToArray();
+            Live(layerMask).Select(s => s.collider).Where(c => c.Distance(position, out _) <= radius).ToArray();
 
-        /// <summary>The nearest solid (not trigger) collider along the ray, not one of <paramref name="own"/>'s.</summary>
-        internal static bool SolidCast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, Rigidbody own, out RaycastHit hit) =>
-            Nearest(Hits(origin, direction, maxDistance, 0f, layerMask)
-                .Where(h => !h.collider.isTrigger && (own == null || !ReferenceEquals(h.collider.attachedRigidbody, own))), out hit);
+        /// <summary>The live solid (not trigger) colliders of the mask with their bounds, for many casts at one moment.</summary>
+        internal static (Collider collider, Bounds bounds)[] Solids(int layerMask) => Live(layerMask).Where(s => !s.collider.isTrigger).ToArray();
 
-        private static IEnumerable<Collider> Live(int layerMask)
+        /// <summary>The nearest of those solids along the ray, not one of <paramref name="own"/>'s.</summary>
+        internal static bool SolidCast((Collider collider, Bounds bounds)[] solids, Vector3 origin, Vector3 direction, float maxDistance, Rigidbody own,
+            out RaycastHit hit) =>
+            Nearest(Hits(solids, origin, direction, maxDistance, 0f).Where(h => own == null || !ReferenceEquals(h.collider.attachedRigidbody, own)), out hit);
+
+        private static (Collider collider, Bounds bounds)[] Live(int layerMask)
         {
             Collider.all.RemoveAll(c => c.destroyed);
-            return Collider.all.ToArray().Where(c => c.Live && (layerMask & (1 << c.gameObject.layer)) != 0);
+            return Collider.all.Where(c => c.Live && (layerMask & (1 << c.gameObject.layer)) != 0).Select(c => (c, c.bounds)).ToArray();
         }
 
-        private static IEnumerable<RaycastHit> Hits(Vector3 origin, Vector3 direction, float maxDistance, float radius, int layerMask)
+        private static IEnumerable<RaycastHit> Hits((Collider collider, Bounds bounds)[] colliders, Vector3 origin, Vector3 direction, float maxDistance, float radius)
         {
             direction = direction.normalized;
             if (direction == Vector3.zero) yield break;
-            foreach (var c in Live(layerMask))
-                if (Crosses(c.bounds, origin, direction, maxDistance, radius + 0.01f) && c.Cast(origin, direction, maxDistance, radius, out var hit))
+            foreach (var (c, bounds) in colliders)
+                if (Crosses(bounds, origin, direction, maxDistance, radius + 0.01f) && c.Cast(origin, direction, maxDistance, radius, out var hit))
                     yield return hit;
         }
 
