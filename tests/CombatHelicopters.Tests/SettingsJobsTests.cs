@@ -157,6 +157,7 @@ public class SettingsJobsTests
         var report = Assert.Single(Directory.GetFiles(folder).Except(before));
         Assert.Contains("Performance Report", File.ReadAllText(report));
         Assert.Contains("Settings:", File.ReadAllText(report));
+        File.Delete(report);
     }
 
     public static void FreeCamera() => LobbyTests.InOfflineLobby(() =>
