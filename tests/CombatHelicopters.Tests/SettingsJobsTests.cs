@@ -34,6 +34,9 @@ public class SettingsJobsTests
     public void GraphicsAudioInterfaceAndNetworkSettingsChangeAndAreSaved() => BootTests.Isolated(GetType(), nameof(ChangeSettings));
 
     [Fact]
+    public void AKeyRebindFreesTheOldKeysAndTheNewKeyOpensTheMenu() => BootTests.Isolated(GetType(), nameof(RebindMenuKey));
+
+    [Fact]
     public void TheEventsAndPatchNotesStayHiddenAndASocialLinkIsAskedBeforeOpening() => BootTests.Isolated(GetType(), nameof(NewsAndLinks));
 
     [Fact]
@@ -116,6 +119,26 @@ public class SettingsJobsTests
         Assert.Equal(8, (int)saved["Settings.NetworkCountAllowance"]);
         Assert.Equal(1, (int)saved["Settings.SpeedometerUnits"]);
     }
+
+    public static void RebindMenuKey() => LobbyTests.InOfflineLobby(() =>
+    {
+        var settings = MenuController.Ref;
+        Press(KeyCode.Escape);
+        settings.MainMenuButtonGoToSettings.onClick.Invoke();
+        settings.settingsMenu.transform.Find("Tabs/" + settings.menuControls.name).GetComponent<Toggle>().isOn = true;
+        Find(settings.menuControls.transform, "menu_open/0").onClick.Invoke();
+        Press(KeyCode.Q);
+        Assert.Equal(KeyCode.Q, KeybindsManager.GetKeybind("menu_open").GetKeyParameter(0).KeyCode);
+        Assert.Equal(KeybindParameters.KeyType.None, KeybindsManager.GetKeybind("deploy_ircm").GetKeyParameter(0).Type);
+        settings.SettingsCloseButton.GetComponent<Button>().onClick.Invoke();
+        settings.MainMenuButtonContinue.onClick.Invoke();
+        Press(KeyCode.Escape);
+        Assert.False(settings.menuOpen, "the old key still opens the menu");
+        // The capture also set the stop meant for an Escape that cancels it: the next menu key is used up.
+        Press(KeyCode.Q);
+        Assert.False(settings.menuOpen);
+        Press(KeyCode.Q);
+    }, () => MenuController.IsMenuOpen());
 
     public static void NewsAndLinks() => BootTests.FromMainMenu(problems =>
     {
