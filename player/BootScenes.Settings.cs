@@ -54,8 +54,8 @@ namespace CombatHelicopters.Player
                     foreach (var other in toggles.Where(t => on && t != tab)) other.isOn = false;
                 });
             }
-            tabs.transform.Find(settings.menuGraphics.name).GetComponent<Toggle>().onValueChanged.AddListener(settings.OnGraphicsActiveChanged);
-            tabs.transform.Find(settings.menuControls.name).GetComponent<Toggle>().onValueChanged.AddListener(settings.OnControlsActiveChanged);
+            toggles[1].onValueChanged.AddListener(settings.OnGraphicsActiveChanged);
+            toggles[2].onValueChanged.AddListener(settings.OnControlsActiveChanged);
             Clicks(Button("RestoreDefaults", settings.settingsMenu.transform), settings.ButtonRestoreDefaultKeybindsPressed);
             // The close button leaves the page and saves, as the menu's close does.
             Clicks(settings.SettingsCloseButton.AddComponent<Button>(), () =>
