@@ -24,6 +24,15 @@ namespace CombatHelicopters.Player
     {
         static partial void AddSettingsParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
         {
+            AddSettingsMenu(core);
+            var proxy = Screen<EnhancedGUISettingsProxy>(screens);
+            proxy.askForSettings = Button("AskForSettings", proxy);
+            AddNewsAndLinks(lobby, screens);
+        }
+
+        /// <summary>The kept core's part: the keybinds, the settings menu's pages and the debugging tools.</summary>
+        private static void AddSettingsMenu(EnhancedPreparing core)
+        {
             // The keybinds live with the kept core: a manager made on demand in the lobby scene would unload with the
             // aerodrome's load, leaving GameKey's cached keybinds unread.
             Node("Keybinds", core.transform).AddComponent<KeybindsManager>();
@@ -45,8 +54,8 @@ namespace CombatHelicopters.Player
                     foreach (var other in toggles.Where(t => on && t != tab)) other.isOn = false;
                 });
             }
-            tabs.transform.Find(settings.menuGraphics.name).GetComponent<Toggle>().onValueChanged.AddListener(settings.OnGraphicsActiveChanged);
-            tabs.transform.Find(settings.menuControls.name).GetComponent<Toggle>().onValueChanged.AddListener(settings.OnControlsActiveChanged);
+            toggles[1].onValueChanged.AddListener(settings.OnGraphicsActiveChanged);
+            toggles[2].onValueChanged.AddListener(settings.OnControlsActiveChanged);
             Clicks(Button("RestoreDefaults", settings.settingsMenu.transform), settings.ButtonRestoreDefaultKeybindsPressed);
             // The close button leaves the page and saves, as the menu's close does.
             Clicks(settings.SettingsCloseButton.AddComponent<Button>(), () =>
@@ -87,10 +96,6 @@ namespace CombatHelicopters.Player
             listener.OnMousePressed.AddListener(settings.SomeMousePressed);
             listener.OnAxisPressed = new KeyPressListener.AxisClickedEvent();
             listener.OnAxisPressed.AddListener(settings.SomeAxisPressed);
-
-            var proxy = Screen<EnhancedGUISettingsProxy>(screens);
-            proxy.askForSettings = Button("AskForSettings", proxy);
-            AddNewsAndLinks(lobby, screens);
         }
 
         /// <summary>One row a graphics group, named after it, with its title, value and arrows, as the menu reads them.</summary>
