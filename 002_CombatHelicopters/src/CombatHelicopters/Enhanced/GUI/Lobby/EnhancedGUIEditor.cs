@@ -948,7 +948,8 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
         public void SaveSquadron() {
             // Everything's saved anyway, so we will need to replace the referenced squad, if any.
             ResetSaveState();
-            SquadData editedSquadron = _editingSquadronConstructor.GetSquad();
+            SquadData editedSquadron = SquadData.CreateCopy(_editingSquadronConstructor.GetSquad());
+            editedSquadron.RecalculateRestrictions();
             // An empty squadron is never stored, but the save state has already been reset above,
             // so the asterisk disappears anyway.
             if (editedSquadron.Helicopters.Count == 0) {
