@@ -21,13 +21,19 @@ namespace CombatHelicopters.Player
     {
         static partial void AddHangarParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
         {
-            // The helmet data (options and Steam item tables) is the scene's data, shipped in the "hats" bundle.
+            // The helmet options and Steam item tables, and the award tables, are the scene's data, shipped in the "profile" bundle.
+            var profileData = AssetBundle.LoadFromFileAsync(Path.Combine(Application.streamingAssetsPath, "profile")).assetBundle;
+            T Load<T>(string name) where T : Object => (T)profileData.LoadAssetAsync<T>(name).asset;
             var hats = Node("Hats", core.transform).AddComponent<HatsManager>();
-            var bundle = AssetBundle.LoadFromFileAsync(Path.Combine(Application.streamingAssetsPath, "hats")).assetBundle;
-            hats.Options = (HelmetsCustomizationOptions)bundle.LoadAssetAsync<HelmetsCustomizationOptions>("HelmetsCustomizationOptions").asset;
-            hats.SteamItemToHelmet = (SteamItemToHelmet)bundle.LoadAssetAsync<SteamItemToHelmet>("SteamItemToHelmet").asset;
-            hats.SteamItemToSticker = (SteamItemToSticker)bundle.LoadAssetAsync<SteamItemToSticker>("SteamItemToSticker").asset;
-            hats.DBItemToFlag = (DBItemToFlag)bundle.LoadAssetAsync<DBItemToFlag>("DBItemToFlag").asset;
+            hats.Options = Load<HelmetsCustomizationOptions>("HelmetsCustomizationOptions");
+            hats.SteamItemToHelmet = Load<SteamItemToHelmet>("SteamItemToHelmet");
+            hats.SteamItemToSticker = Load<SteamItemToSticker>("SteamItemToSticker");
+            hats.DBItemToFlag = Load<DBItemToFlag>("DBItemToFlag");
+            var awards = core.GetComponentInChildren<AwardsManager>();
+            awards.Ranks = Load<Awards>("Ranks");
+            awards.Strips = Load<Awards>("Strips");
+            awards.Medals = Load<Awards>("Medals");
+            awards.LifetimeAchievements = Load<Awards>("LifetimeAchievements");
             Node("Inventory", core.transform).AddComponent<InventoryManager>();
             Node("SteamInventory", core.transform).AddComponent<SteamInventoryManager>();
 

@@ -1,7 +1,9 @@
 using System.Linq;
 using CombatHelicopters;
+using CombatHelicopters.Enhanced.Data;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.EnhancedSettings;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Player;
 using UnityEngine.UI;
@@ -72,6 +74,70 @@ public class HangarTests
             EnhancedGUISquadronsDelete.Instance.deleteSquadronContinueButton.onClick.Invoke();
         }, () => PlayerData.SquadList.All(s => s.Name != "Hawks"));
     }
+
+    [Fact]
+    public void APaintChosenInTheEditorIsAppliedToTheHangarModel() => BootTests.Isolated(GetType(), nameof(Paint));
+
+    /// <summary>Editing the current squad's first helicopter, the camo list offers the data's paint; choosing it paints the model in the hangar.</summary>
+    public static void Paint()
+    {
+        var model = (string)null;
+        LobbyTests.InOfflineLobby(() =>
+        {
+            var editor = EnhancedGUIEditor.Instance;
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            Row(PlayerData.CurrentSquad.Name).editButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+            var card = editor.squadronHelicopterContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().First();
+            model = card.HelicopterInfo.name;
+            card.modifyEditButton.onClick.Invoke();
+            var options = editor.squadronEditHelicopterOptions;
+            options.optionToggleCamo.isOn = true;
+            Assert.Equal(2, options.camoContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>(true).Length);
+            options.horizontalContentCamo.buttonForward.onClick.Invoke();
+        }, () => HullTexture(HangarDescriptor.Instance.SinglePosition) == model + "_1" && EnhancedGUIEditor.GetConstructor().GetCurrentCamo() == 1);
+    }
+
+    [Fact]
+    public void TheProfileShowsEachSidesHelmetAndSavesTheChoice() => BootTests.Isolated(GetType(), nameof(Helmet));
+
+    /// <summary>
+    /// The profile shows the Soviet side's helmet; switching to the US side saves the Soviet choice and shows the US
+    /// helmet, leaving the tab saves the US choice, and the profile opened again loads both.
+    /// </summary>
+    public static void Helmet() => LobbyTests.InOfflineLobby(() =>
+    {
+        var profile = EnhancedGUIProfile.Instance;
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        Assert.Equal("HelmetRUPrefab", profile.helmetView.CurrentPrefab.name);
+        profile.usaToggle.onClick.Invoke();
+        Assert.Equal("HelmetUSPrefab", profile.helmetView.CurrentPrefab.name);
+        Assert.Equal(Saved(profile.ussrData), SettingsWorker.GetString("ussr_helmet"));
+        LobbyTests.Tab("start").Button.onClick.Invoke();
+        Assert.Equal(Saved(profile.usaData), SettingsWorker.GetString("usa_helmet"));
+        profile.usaData = profile.ussrData = null;
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+    }, () => Saved(EnhancedGUIProfile.Instance.usaData) == SettingsWorker.GetString("usa_helmet")
+             && Saved(EnhancedGUIProfile.Instance.ussrData) == SettingsWorker.GetString("ussr_helmet"));
+
+    private static string Saved(HelmetData data) => data == null ? null : UnityEngine.JsonUtility.ToJson(data);
+
+    [Fact]
+    public void TheProfileListsTheAwardsAndShowsItIsOffline() => BootTests.Isolated(GetType(), nameof(Awards));
+
+    /// <summary>Offline the profile's statistics give way to the offline notice; its medals and strips (two to a group) are listed from the award tables.</summary>
+    public static void Awards() => LobbyTests.InOfflineLobby(() => LobbyTests.Tab("profile").Button.onClick.Invoke(), () =>
+    {
+        var profile = EnhancedGUIProfile.Instance;
+        var medals = profile.medalContent.GetComponentsInChildren<EnhancedGUIProfileAward>().Select(a => a.awardName.text);
+        var strips = profile.stripContent.GetComponentsInChildren<EnhancedGUIProfileAwardGroup>();
+        return profile.offlineModeInfo.IsActive && !profile.rootContentPanel.gameObject.activeSelf
+               && medals.OrderBy(n => n).SequenceEqual(new[] { "First flight", "Marksman", "Rescuer" }) && strips.Length == 2;
+    });
+
+    /// <summary>The texture on the body of the helicopter shown at that position.</summary>
+    private static string HullTexture(UnityEngine.Transform position) =>
+        position.GetComponentInChildren<EnhancedHelicopterInfo>()?.BodyRenderer.material.mainTexture?.name;
 
     private static GUIInfoProviderSquadron Row(string squadron) =>
         EnhancedGUISquadrons.Instance.squadronInstanceContent.GetComponentsInChildren<GUIInfoProviderSquadron>().Single(r => r.SquadronData.Name == squadron);

@@ -543,7 +543,7 @@ namespace CombatHelicopters.Enhanced.GUI
             this.defensePanel.SetActive(false, false);
             this.camoPanel.SetActive(true, false);
 
-            this.horizontalContentWeapons.ClearEvents();
+            this.horizontalContentCamo.ClearEvents();
 
             var constructor = EnhancedGUIEditor.GetConstructor();
             var helicopter = constructor.GetCurrentHelicopter();

@@ -539,7 +539,9 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             {
                 BuildHelmetStickers(textures, side);
             }
-            helmetStickers.SetOptions(textures.ToArray(), false);
+            // With no sticker owned there is nothing to offer; the selector keeps no option.
+            if (textures.Count > 0)
+                helmetStickers.SetOptions(textures.ToArray(), false);
         }
         private void BuildHelmetStickers(List<Sprite> list, HelmetsCustomizationOptions.Side side)
         {

@@ -62,7 +62,7 @@ namespace CombatHelicopters.WorldCommon.UI.Hats
 			PlayersProfilesManager.ResetIsComing.RemoveListener(OnResetIsComing);
 		}
 
-		private IEnumerable Load()
+		private IEnumerator Load()
 		{
 			// An empty or absent saved string leaves _isLoaded false, which makes Save a no-op for
 			// the session.
