@@ -1,0 +1,144 @@
+using System.Linq;
+using CombatHelicopters;
+using CombatHelicopters.Enhanced.Data;
+using CombatHelicopters.Enhanced.GUI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.EnhancedSettings;
+using CombatHelicopters.HUD;
+using CombatHelicopters.Player;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The lobby's hangar, squadrons, editor, factory, paints and profile, from the offline start.</summary>
+[Collection("Engine")]
+public class HangarTests
+{
+    [Fact]
+    public void TheSquadronsTabShowsTheSquadInTheHangar() => BootTests.Isolated(GetType(), nameof(SquadronsTab));
+
+    [Fact]
+    public void TheFactoryTabBuildsTheTechTree() => BootTests.Isolated(GetType(), nameof(Factory));
+
+    /// <summary>The factory tab draws the tree of the side last viewed (USSR at first); a node opens its helicopter, which offline cannot be bought.</summary>
+    public static void Factory()
+    {
+        TreeNode[] nodes = null;
+        LobbyTests.InOfflineLobby(() =>
+        {
+            LobbyTests.Tab("factory").Button.onClick.Invoke();
+            // The research window hides itself once it has started.
+            Assert.True(Boot.RunUntil(() => (nodes = Nodes()).Length > 0 && Window() == null), "the tree was not drawn");
+            nodes[0].transform.Find("Button").GetComponent<Button>().onClick.Invoke();
+        }, () => Window() != null);
+        Assert.Equal(new[] { "Node '1'", "Node '2'", "Node '3'", "Node '7'" }, nodes.Select(n => n.name).OrderBy(n => n));
+    }
+
+    private static HelicopterWindow Window() => UnityEngine.Object.FindObjectOfType<HelicopterWindow>();
+
+    private static TreeNode[] Nodes() => UnityEngine.Object.FindObjectsOfType<TreeNode>();
+
+    /// <summary>The squadrons tab shows the current squad's helicopters in the hangar, one at each squad position.</summary>
+    public static void SquadronsTab() => LobbyTests.InOfflineLobby(() => LobbyTests.Tab("squadrons").Button.onClick.Invoke(),
+        () => HangarDescriptor.Instance.SquadPosition.Select(p => p.GetComponentInChildren<EnhancedHelicopterInfo>()?.name)
+            .SequenceEqual(PlayerData.CurrentSquad.Helicopters.Select(h => h.Model)));
+
+    [Fact]
+    public void ASquadronIsCreatedEditedSavedRenamedAndDeleted() => BootTests.Isolated(GetType(), nameof(Editor));
+
+    /// <summary>
+    /// A new squadron gets a helicopter through the editor's first free slot, a new name and is saved; closing the editor
+    /// lists it, and its row's delete button removes it again.
+    /// </summary>
+    public static void Editor()
+    {
+        var squadrons = (EnhancedGUISquadrons)null;
+        LobbyTests.InOfflineLobby(() =>
+        {
+            squadrons = EnhancedGUISquadrons.Instance;
+            var editor = EnhancedGUIEditor.Instance;
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            squadrons.squadronNewButton.onClick.Invoke();
+            squadrons.squadronAddNewContinueButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+            editor.squadronHelicopterAddAsNew0.GetComponentInChildren<Button>().onClick.Invoke();
+            editor.squadronAddContinueButton.onClick.Invoke();
+            editor.squadronRenameButton.onClick.Invoke();
+            editor.squadronRenameInput.text = "Hawks";
+            editor.squadronRenameContinue.onClick.Invoke();
+            editor.squadronSaveButton.onClick.Invoke();
+            var saved = PlayerData.SquadList.Single(s => s.Name == "Hawks");
+            Assert.Equal(new[] { "Mi-1MU" }, saved.Helicopters.Select(h => h.Model));
+            editor.squadronEditorQuitButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => squadrons.squadronsPanel.IsActive && !editor.IsActive), "the editor did not close");
+            Row("Hawks").deleteButton.onClick.Invoke();
+            EnhancedGUISquadronsDelete.Instance.deleteSquadronContinueButton.onClick.Invoke();
+        }, () => PlayerData.SquadList.All(s => s.Name != "Hawks"));
+    }
+
+    [Fact]
+    public void APaintChosenInTheEditorIsAppliedToTheHangarModel() => BootTests.Isolated(GetType(), nameof(Paint));
+
+    /// <summary>Editing the current squad's first helicopter, the camo list offers the data's paint; choosing it paints the model in the hangar.</summary>
+    public static void Paint()
+    {
+        var model = (string)null;
+        LobbyTests.InOfflineLobby(() =>
+        {
+            var editor = EnhancedGUIEditor.Instance;
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            Row(PlayerData.CurrentSquad.Name).editButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+            var card = editor.squadronHelicopterContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().First();
+            model = card.HelicopterInfo.name;
+            card.modifyEditButton.onClick.Invoke();
+            var options = editor.squadronEditHelicopterOptions;
+            options.optionToggleCamo.isOn = true;
+            Assert.Equal(2, options.camoContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>(true).Length);
+            options.horizontalContentCamo.buttonForward.onClick.Invoke();
+        }, () => HullTexture(HangarDescriptor.Instance.SinglePosition) == model + "_1" && EnhancedGUIEditor.GetConstructor().GetCurrentCamo() == 1);
+    }
+
+    [Fact]
+    public void TheProfileShowsEachSidesHelmetAndSavesTheChoice() => BootTests.Isolated(GetType(), nameof(Helmet));
+
+    /// <summary>
+    /// The profile shows the Soviet side's helmet; switching to the US side saves the Soviet choice and shows the US
+    /// helmet, leaving the tab saves the US choice, and the profile opened again loads both.
+    /// </summary>
+    public static void Helmet() => LobbyTests.InOfflineLobby(() =>
+    {
+        var profile = EnhancedGUIProfile.Instance;
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        Assert.Equal("HelmetRUPrefab", profile.helmetView.CurrentPrefab.name);
+        profile.usaToggle.onClick.Invoke();
+        Assert.Equal("HelmetUSPrefab", profile.helmetView.CurrentPrefab.name);
+        Assert.Equal(Saved(profile.ussrData), SettingsWorker.GetString("ussr_helmet"));
+        LobbyTests.Tab("start").Button.onClick.Invoke();
+        Assert.Equal(Saved(profile.usaData), SettingsWorker.GetString("usa_helmet"));
+        profile.usaData = profile.ussrData = null;
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+    }, () => Saved(EnhancedGUIProfile.Instance.usaData) == SettingsWorker.GetString("usa_helmet")
+             && Saved(EnhancedGUIProfile.Instance.ussrData) == SettingsWorker.GetString("ussr_helmet"));
+
+    private static string Saved(HelmetData data) => data == null ? null : UnityEngine.JsonUtility.ToJson(data);
+
+    [Fact]
+    public void TheProfileListsTheAwardsAndShowsItIsOffline() => BootTests.Isolated(GetType(), nameof(Awards));
+
+    /// <summary>Offline the profile's statistics give way to the offline notice; its medals and strips (two to a group) are listed from the award tables.</summary>
+    public static void Awards() => LobbyTests.InOfflineLobby(() => LobbyTests.Tab("profile").Button.onClick.Invoke(), () =>
+    {
+        var profile = EnhancedGUIProfile.Instance;
+        var medals = profile.medalContent.GetComponentsInChildren<EnhancedGUIProfileAward>().Select(a => a.awardName.text);
+        var strips = profile.stripContent.GetComponentsInChildren<EnhancedGUIProfileAwardGroup>();
+        return profile.offlineModeInfo.IsActive && !profile.rootContentPanel.gameObject.activeSelf
+               && medals.OrderBy(n => n).SequenceEqual(new[] { "First flight", "Marksman", "Rescuer" }) && strips.Length == 2;
+    });
+
+    /// <summary>The texture on the body of the helicopter shown at that position.</summary>
+    private static string HullTexture(UnityEngine.Transform position) =>
+        position.GetComponentInChildren<EnhancedHelicopterInfo>()?.BodyRenderer.material.mainTexture?.name;
+
+    private static GUIInfoProviderSquadron Row(string squadron) =>
+        EnhancedGUISquadrons.Instance.squadronInstanceContent.GetComponentsInChildren<GUIInfoProviderSquadron>().Single(r => r.SquadronData.Name == squadron);
+}
