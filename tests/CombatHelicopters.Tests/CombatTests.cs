@@ -191,6 +191,48 @@ public class CombatTests
         Assert.True(target.Health < target.MaxHealth, "the target was not hit: " + target.Health);
     });
 
+    [Fact]
+    public void LandedOnTheBasePadTheHelicopterIsRepairedAndRearmed() => BootTests.Isolated(typeof(CombatTests), nameof(RepairAndRearm));
+
+    public static void RepairAndRearm() => InBattle(heli =>
+    {
+        var detector = heli.GetComponent<HitLocalDetector>();
+        var rockets = heli.GetWeapons()[2];
+        var pad = heli.transform.position;
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > pad.y + 8f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(20);
+        Press("Select Rockets");
+        Hold("Fire", 60);
+        var fired = rockets.Amount();
+        Assert.True(fired < rockets.MaxAmount(), "no rocket was fired");
+        // A rough touchdown, sliding forward: the skids strike the ground.
+        Input.SetAxis("Move", 1f);
+        Input.SetAxis("Climb", -1f);
+        Assert.True(Boot.RunUntil(() => detector.HealthPercent < 100f || heli.IsDead()), "the touchdown did no damage");
+        Input.SetAxis("Move", 0f);
+        Input.SetAxis("Climb", 0f);
+        Assert.False(heli.IsDead(), "the touchdown killed the helicopter");
+        EngineLoop.RunFrames(100);
+        // Back to the pad, flying backwards.
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > pad.y + 8f), "the helicopter did not take off again");
+        Input.SetAxis("Climb", 0f);
+        Input.SetAxis("Move", -1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.z < pad.z + 20f), "the helicopter did not fly back");
+        Input.SetAxis("Move", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.InverseTransformVector(heli.GetHeliData().position.forwardMovement).z > -0.5f), "the helicopter did not stop");
+        Input.SetAxis("Move", 0f);
+        Input.SetAxis("Climb", -1f);
+        Assert.True(Boot.RunUntil(() => heli.IsLanded()), "the helicopter did not land");
+        Input.SetAxis("Climb", 0f);
+        Assert.True(heli.IsLandedOnBase(), "the helicopter is not on its pad");
+        Assert.True(Boot.RunUntil(() => detector.HealthPercent >= 100f && rockets.Amount() == rockets.MaxAmount()),
+            "not repaired and rearmed: " + detector.HealthPercent + "%, " + rockets.Amount() + " rockets");
+        Assert.Equal("100%", Private<TMPro.TMP_Text>(IngameHUD.Ref.GetComponentsInChildren<HealthHUD>(true).Single(), "HealthText").text);
+    });
+
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
     private static void Press(string action)
     {
@@ -218,3 +260,4 @@ public class CombatTests
 
     public static void Spawn() => InBattle(heli => Assert.Equal(PlayerData.CurrentSquad.Helicopters[0].Model, heli.GetModelName()));
 }
+
