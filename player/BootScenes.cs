@@ -39,8 +39,8 @@ namespace CombatHelicopters.Player
             while (!Directory.Exists(Path.Combine(root, "002_CombatHelicopters", "StreamingAssets")))
                 root = Path.GetDirectoryName(root) ?? throw new DirectoryNotFoundException("002_CombatHelicopters/StreamingAssets");
             Application.dataPath = Path.Combine(root, "002_CombatHelicopters");
-            // A fresh profile each start: the saved settings and squads of an earlier run are not read.
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "combat-helicopters-player");
+            // A fresh profile each start (one folder a process): the saved settings and squads of an earlier run are not read.
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "combat-helicopters-player-" + Environment.ProcessId);
             if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
             StatusTexts.Clear();
             SceneManager.RegisterSceneBuilder(EnhancedEntry.EntrySceneName, BuildEntry);
