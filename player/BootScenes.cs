@@ -67,56 +67,21 @@ namespace CombatHelicopters.Player
             entry.loadingScreenText = Status("LoadingText", entry.loadingScreen);
         }
 
+        /// <summary>True while a lobby reloaded after a battle is built around the kept core: a hook adds only its lobby part then.</summary>
+        private static bool KeptCore;
+
         private static void BuildLobby()
         {
             // The core lives on (DontDestroyOnLoad) with the systems; the lobby object is kept into the aerodrome with the menus.
-            var core = Node("Core").AddComponent<EnhancedPreparing>();
-            core.loadingPanel = Panel("Loading", core);
-            core.loadingStatus = Status("LoadingStatus", core.loadingPanel);
-            core.fatalQuitContinuePanel = Panel("FatalQuit", core);
-            core.fatalQuitButton = Button("Quit", core.fatalQuitContinuePanel);
-            core.photonRoot = Node("PhotonRoot", core.transform);
-            core.photonRoot.SetActive(false);
-            var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
-            launcher.hudPrefab = Node("HUD", launcher.transform);
-            launcher.CursorTipHUD = Node("CursorTip", launcher.transform);
-            core.photonRoot.AddComponent<RoundData>().enabled = false;
-
-            Node("AerodromeLoader", core.transform).AddComponent<EnhancedAerodromeLoader>();
-            Node("Progress", core.transform).AddComponent<ProgressManager>();
-            var awards = Node("Awards", core.transform).AddComponent<AwardsManager>();
-            // The award tables are blank (their entries are the scene's data).
-            awards.Ranks = ScriptableObject.CreateInstance<Awards>();
-            awards.Strips = ScriptableObject.CreateInstance<Awards>();
-            awards.Medals = ScriptableObject.CreateInstance<Awards>();
-            awards.LifetimeAchievements = ScriptableObject.CreateInstance<Awards>();
-            Node("PlayersProfiles", core.transform).AddComponent<PlayersProfilesManager>();
-            var loader = Node("HelicopterLoader", core.transform).AddComponent<HelicopterLoader>();
-            SetPrivate(loader, "TroopPrefabs", t => Blanks(t.GetElementType(), 4));
-            loader.gameObject.AddComponent<HangarHUD>();
-            var audio = Node("Audio", core.transform).AddComponent<EnhancedAudio>();
-            audio.UIAudioSource = audio.gameObject.AddComponent<AudioSource>();
-            Node("BackgroundStreaming", core.transform).AddComponent<EnhancedBackgroundStreaming>();
-            Node("Highlights", core.transform).AddComponent<GeforceHighlightsManager>();
-            Node("ServerList", core.transform).AddComponent<EnhancedServerList>();
-
-            var platform = Node("Platform", core.transform).AddComponent<EnhancedPlatform>();
-            platform.authorizingPanel = Panel("Authorizing", platform);
-            platform.authorizingText = Status("AuthorizingText", platform.authorizingPanel);
-            platform.authorizationLoadingAnimation = Panel("Loading", platform.authorizingPanel);
-            platform.authorizationFailedPanel = Panel("Failed", platform.authorizingPanel);
-            platform.authorizationFailedButton = Button("Quit", platform.authorizationFailedPanel);
-
+            // A lobby reloaded after a battle builds only the lobby's part around the kept core.
+            KeptCore = EnhancedPreparing.Instance != null;
+            var core = KeptCore ? EnhancedPreparing.Instance : BuildCore();
             var lobby = Node("Lobby").AddComponent<EnhancedLobby>();
             lobby.loginPanel = Panel("Login", lobby);
             lobby.lobbyPanel = Panel("LobbyPanel", lobby);
             lobby.disconnectedInfo = Panel("Disconnected", lobby);
             lobby.disconnectedInfoContinue = Button("Continue", lobby.disconnectedInfo);
             lobby.aerodromeMask = Panel("AerodromeMask", lobby);
-
-            var restoring = Node("Restoring", lobby.transform).AddComponent<EnhancedLobbyRestoring>();
-            restoring.lobbyRestoringScreen = Panel("RestoringScreen", restoring);
-            restoring.lobbyPostRestoringScreen = Panel("PostRestoringScreen", restoring);
 
             var camera = Node("AerodromeCamera", lobby.transform).AddComponent<EnhancedAerodromeCamera>();
             camera.lobbyCameraReference = Node("LobbyCamera", camera.transform).AddComponent<Camera>();
@@ -154,6 +119,52 @@ namespace CombatHelicopters.Player
             AddCombatParts(core, lobby, screens);
         }
 
+        private static EnhancedPreparing BuildCore()
+        {
+            var core = Node("Core").AddComponent<EnhancedPreparing>();
+            core.loadingPanel = Panel("Loading", core);
+            core.loadingStatus = Status("LoadingStatus", core.loadingPanel);
+            core.fatalQuitContinuePanel = Panel("FatalQuit", core);
+            core.fatalQuitButton = Button("Quit", core.fatalQuitContinuePanel);
+            core.photonRoot = Node("PhotonRoot", core.transform);
+            core.photonRoot.SetActive(false);
+            var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
+            launcher.hudPrefab = Node("HUD", launcher.transform);
+            launcher.CursorTipHUD = Node("CursorTip", launcher.transform);
+            core.photonRoot.AddComponent<RoundData>().enabled = false;
+
+            Node("AerodromeLoader", core.transform).AddComponent<EnhancedAerodromeLoader>();
+            Node("Progress", core.transform).AddComponent<ProgressManager>();
+            var awards = Node("Awards", core.transform).AddComponent<AwardsManager>();
+            // The award tables are blank (their entries are the scene's data).
+            awards.Ranks = ScriptableObject.CreateInstance<Awards>();
+            awards.Strips = ScriptableObject.CreateInstance<Awards>();
+            awards.Medals = ScriptableObject.CreateInstance<Awards>();
+            awards.LifetimeAchievements = ScriptableObject.CreateInstance<Awards>();
+            Node("PlayersProfiles", core.transform).AddComponent<PlayersProfilesManager>();
+            var loader = Node("HelicopterLoader", core.transform).AddComponent<HelicopterLoader>();
+            SetPrivate(loader, "TroopPrefabs", t => Blanks(t.GetElementType(), 4));
+            loader.gameObject.AddComponent<HangarHUD>();
+            var audio = Node("Audio", core.transform).AddComponent<EnhancedAudio>();
+            audio.UIAudioSource = audio.gameObject.AddComponent<AudioSource>();
+            Node("BackgroundStreaming", core.transform).AddComponent<EnhancedBackgroundStreaming>();
+            Node("Highlights", core.transform).AddComponent<GeforceHighlightsManager>();
+            Node("ServerList", core.transform).AddComponent<EnhancedServerList>();
+
+            var platform = Node("Platform", core.transform).AddComponent<EnhancedPlatform>();
+            platform.authorizingPanel = Panel("Authorizing", platform);
+            platform.authorizingText = Status("AuthorizingText", platform.authorizingPanel);
+            platform.authorizationLoadingAnimation = Panel("Loading", platform.authorizingPanel);
+            platform.authorizationFailedPanel = Panel("Failed", platform.authorizingPanel);
+            platform.authorizationFailedButton = Button("Quit", platform.authorizationFailedPanel);
+
+            // Leaving a battle restores the lobby from the core, as the lobby itself unloads with the map.
+            var restoring = Node("Restoring", core.transform).AddComponent<EnhancedLobbyRestoring>();
+            restoring.lobbyRestoringScreen = Panel("RestoringScreen", restoring);
+            restoring.lobbyPostRestoringScreen = Panel("PostRestoringScreen", restoring);
+            return core;
+        }
+
         /// <summary>
         /// The lobby's screens (navigation, play, squadrons, profile, factory, quit to the main menu, and the settings menu),
         /// their inspector fields filled with blanks as the scene file would hold them.
@@ -172,17 +183,20 @@ namespace CombatHelicopters.Player
                          typeof(EnhancedGUISquadrons), typeof(EnhancedGUIProfile), typeof(EnhancedGUIFactory), typeof(EnhancedGUIQuitToMainMenu)
                      })
                 Screen(type, screens);
-            // The settings menu starts with the Photon root, which it looks up by name.
-            var settings = Screen<MenuController>(photonRoot);
-            Fill(settings, 3, screens);
-            foreach (var screen in screens.GetComponentsInChildren<MonoBehaviour>(true)) Fill(screen, 3, screens);
-            // The settings page starts hidden; a settings picker holds one blank option, a squadron filter five.
-            settings.settingsMenu.SetActive(false);
-            foreach (var picker in photonRoot.GetComponentsInChildren<CombatHelicopters.GUI.Lobby.MultipleOptionElement>(true))
+            // The settings menu starts with the Photon root, which it looks up by name (a kept core has it already).
+            if (!KeptCore)
             {
-                picker.intOptions.Add(0);
-                picker.optionCodes.Add("");
+                var settings = Screen<MenuController>(photonRoot);
+                Fill(settings, 3, screens);
+                // The settings page starts hidden; a settings picker holds one blank option, a squadron filter five.
+                settings.settingsMenu.SetActive(false);
+                foreach (var picker in photonRoot.GetComponentsInChildren<CombatHelicopters.GUI.Lobby.MultipleOptionElement>(true))
+                {
+                    picker.intOptions.Add(0);
+                    picker.optionCodes.Add("");
+                }
             }
+            foreach (var screen in screens.GetComponentsInChildren<MonoBehaviour>(true)) Fill(screen, 3, screens);
             var squadrons = screens.GetComponentInChildren<EnhancedGUISquadrons>(true);
             foreach (var selection in squadrons.GetComponentsInChildren<EnhancedUITextSelection>(true))
                 selection.options = Enumerable.Repeat("", 5).ToArray();

@@ -93,7 +93,7 @@ namespace CombatHelicopters.Common
             get
             {
                 var difficultySetting = (int)PlayerData.SandboxSettings.Difficulty;
-                if (!DifficultySettingsDict.ContainsKey(difficultySetting))
+                if (!DifficultySettingsDict.ContainsKey(difficultySetting) || DifficultySettingsDict[difficultySetting] == null)
                 {
                     return mediumDifficultySetting;
                 }
@@ -197,7 +197,7 @@ namespace CombatHelicopters.Common
             DifficultySettingsDict.Clear();
 
             // Find returns null when a difficulty is missing, so a key may map to null; the
-            // Setting getter would then return null rather than the medium fallback.
+            // Setting getter then falls back to the medium setting.
             DifficultySettingsDict.Add(1, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Easy; }));
             DifficultySettingsDict.Add(2, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Medium; }));
             DifficultySettingsDict.Add(3, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Hard; }));

@@ -1316,7 +1316,7 @@ namespace CombatHelicopters.Photon
             IngameHUD.Ref.GameChat.AddMessage(nickname, message, isAlly, isTeam, devmessage);
         }
 
-        public string CurrentPregameName { get; set; }
+        public string CurrentPregameName { get; set; } = "";
         public PregameRoomDetails PregameDetails { get; set; }
         public PregameRoom PregamePublic { get; set; }
 

@@ -1026,7 +1026,7 @@ namespace CombatHelicopters.Photon
         
         public PhotonHelicopterBase GetHelicopterByID(int helicopterID)
         {
-            if (LocalPlayer.ID == helicopterID)
+            if (LocalPlayerId() == helicopterID)
             {
                 return _localHelicopter;
             }
@@ -1045,7 +1045,7 @@ namespace CombatHelicopters.Photon
             {
                 return PlayerData.CurrentTeam == heli.GetTeam();
             }
-            if (actorId == LocalPlayer.ID)
+            if (actorId == LocalPlayerId())
                 return false;
             
             Debug.LogWarning("Couldn't find remote helicopter with id " + actorId);
@@ -1058,7 +1058,7 @@ namespace CombatHelicopters.Photon
             {
                 return PlayerData.CurrentTeam == heli.GetTeam();
             }
-            if (actorId == LocalPlayer.ID)
+            if (actorId == LocalPlayerId())
                 return true;
             
             Debug.LogWarning("Couldn't find remote helicopter with id " + actorId);

@@ -228,9 +228,9 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             var campaign = GetSelectedCampaign();
             GameData.HistoricMission historicMission = null;
 
-            for (int i = 0; i < campaign.missions.Count; i++)
+            for (int i = 0, option = 0; i < campaign.missions.Count; i++)
             {
-                if (campaign.missions[i].active && campaign.missions[i].num == campaignMission.Selection + 1)
+                if (campaign.missions[i].active && option++ == campaignMission.Selection)
                 {
                     historicMission = campaign.missions[i];
                     break;

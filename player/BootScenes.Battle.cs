@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CombatHelicopters.Common;
+using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.GUI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.Photon;
+using CombatHelicopters.Pings;
+using CombatHelicopters.WorldCommon.Managers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace CombatHelicopters.Player
+{
+    /// <summary>
+    /// The offline battles' part of the scenes: GameData and the battle systems on the kept core, the lobby's single-player,
+    /// campaign and battle-report screens, and the map and mode scenes that the map bundles list (StreamingAssets/MapBundles,
+    /// MapBundles_Missions).
+    /// </summary>
+    public static partial class BootScenes
+    {
+        /// <summary>The map scenes the bundles list, by scene name, and whether each is the night variant.</summary>
+        private static readonly Dictionary<string, bool> MapScenes = new Dictionary<string, bool> { ["map_tonkin"] = false, ["map_tonkin_night"] = true };
+
+        static partial void RegisterBattleScenes()
+        {
+            foreach (var map in MapScenes)
+                SceneManager.RegisterSceneBuilder(map.Key, () => BuildMap(map.Key, map.Value));
+            SceneManager.RegisterSceneBuilder("map_tonkin_sandbox", () => BuildSandboxMode<SandboxMissionMaster>("SandboxMissionMaster"));
+            SceneManager.RegisterSceneBuilder("map_tonkin_coin", BuildCoinMode);
+            SceneManager.RegisterSceneBuilder("map_tonkin_night_coin", BuildCoinMode);
+            SceneManager.RegisterSceneBuilder("map_tonkin_nguyen", () => BuildHistoricMode<MissionOneScript>());
+            SceneManager.RegisterSceneBuilder("map_tonkin_khost", () => BuildHistoricMode<MagistralOneScript>());
+        }
+
+        static partial void AddBattleParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
+        {
+            foreach (var type in new[] { typeof(EnhancedGUIPlaySingleplayer), typeof(EnhancedGUIPlayCampaign), typeof(EnhancedGUIBattleReport) })
+                Fill(Screen(type, screens), 3, screens);
+            var singleplayer = screens.GetComponentInChildren<EnhancedGUIPlaySingleplayer>(true);
+            Template<GUIInfoProviderMap>(singleplayer.mapInstancePrefab, screens);
+            var row = Template<GUIInfoProviderSquadron>(singleplayer.squadrons.squadronInstancePrefab, screens);
+            Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
+            var campaign = screens.GetComponentInChildren<EnhancedGUIPlayCampaign>(true);
+            campaign.campaignDifficulty.options = new[] { "", "", "" };
+            if (KeptCore) return;
+
+            // GameData's inspector data is the bundle "scenedata"'s GameData prefab; its Awake runs before the start's systems read it.
+            var data = AssetBundle.LoadFromFileAsync(Path.Combine(Application.streamingAssetsPath, "scenedata")).assetBundle;
+            var gameData = Object.Instantiate((GameObject)data.LoadAssetAsync<GameObject>("GameData").asset, core.transform);
+            gameData.name = "GameData";
+            foreach (var type in new[] { typeof(EnhancedGUILoading), typeof(ErrorMessage), typeof(AchievementsManager), typeof(PingsManager) })
+                Fill(Node(type.Name, core.transform).AddComponent(type), 2, screens);
+            Node("Battlefield", core.photonRoot.transform).AddComponent<global::Battlefield>();
+            // The map camera's missile-sight effects, blank.
+            var launcher = core.photonRoot.GetComponent<PhotonLauncher>();
+            launcher.atgmPostProcessDayPrefab = Node("ATGMPostProcessDay", launcher.transform);
+            launcher.atgmPostProcessNightPrefab = Node("ATGMPostProcessNight", launcher.transform);
+            launcher.atgmPostProcessDayPrefab.SetActive(false);
+            launcher.atgmPostProcessNightPrefab.SetActive(false);
+        }
+
+        // ---- map and mode scenes ----
+
+        /// <summary>A map scene: its descriptor and timer, each team's helipads, the bounds, landing zones, cargo places, a vehicle respawn and its path, the camera and the ground.</summary>
+        private static void BuildMap(string name, bool night)
+        {
+            var map = Node(name);
+            var descriptor = map.AddComponent<MapDescriptor>();
+            descriptor.levelName = name;
+            descriptor.nightMap = night;
+            descriptor.timer = 30;
+            descriptor.vehiclePrefabs = new GameObject[0];
+            descriptor.firstLine = new[] { "LZ_1" };
+            descriptor.secondLine = new[] { "LZ_2" };
+            descriptor.thirdLine = new[] { "LZ_3" };
+            descriptor.fourthLine = new[] { "LZ_4" };
+            var enabler = map.AddComponent<MissionMasterEnabler>();
+            enabler.enableIfHistoric = new List<GameObject>();
+            enabler.enableIfNonhistoric = new List<GameObject>();
+
+            // Team A's base lies south, team B's north, the landing zones between them.
+            for (int i = 0; i < 2; i++)
+            {
+                var red = At(Node("RedHelipad" + i, map.transform), new Vector3(-20 + 40 * i, 0, -800)).AddComponent<BaseHelipad>();
+                red.red = true;
+                red.blu = false;
+                At(Node("BluHelipad" + i, map.transform), new Vector3(-20 + 40 * i, 0, 800)).AddComponent<BaseHelipad>();
+            }
+            foreach (var corner in new[] { new Vector3(-1500, 0, -1500), new Vector3(1500, 0, 1500) })
+            {
+                SetPrivate(At(Node("KillBound", map.transform), corner).AddComponent<MapBound>(), "Type", _ => MapBound.PointType.Kill);
+                SetPrivate(At(Node("WarningBound", map.transform), corner * 0.9f).AddComponent<MapBound>(), "Type", _ => MapBound.PointType.Warning);
+            }
+            for (int i = 1; i <= 4; i++)
+                At(Node("LZ_" + i, map.transform), new Vector3(0, 0, -600 + 240 * i)).AddComponent<LandingZone>().team = 0;
+            At(Node("CargoPlaceA", map.transform), new Vector3(60, 0, -800)).AddComponent<CargoPlace>().team = 1;
+            At(Node("CargoPlaceB", map.transform), new Vector3(60, 0, 800)).AddComponent<CargoPlace>().team = 2;
+            var respawn = At(Node("VehicleRespawn", map.transform), new Vector3(100, 0, -700)).AddComponent<VehicleRespawn>();
+            respawn.team = 1;
+            respawn.respawnees = new VehicleRespawn.Respawnee[0];
+            var path = Node("Route_1", map.transform);
+            for (int i = 0; i < 3; i++) At(Node("Point" + i, path.transform), new Vector3(100, 0, -700 + 200 * i));
+
+            var center = Node(global::CameraController.CameraBaseObjectName, map.transform);
+            center.AddComponent<global::CameraController>();
+            var offset = Node("CameraOffset", center.transform);
+            offset.transform.localPosition = new Vector3(0, 3, -12);
+            offset.AddComponent<CameraBump>();
+            var camera = Node("Camera", offset.transform);
+            camera.AddComponent<Camera>();
+            camera.AddComponent<AudioListener>();
+            camera.AddComponent<CameraMode>();
+            Node("Ground", map.transform);
+            AddMapCombatParts(map);
+        }
+
+        private static T BuildSandboxMode<T>(string name) where T : SandboxMissionMaster
+        {
+            var mode = Node(name);
+            var master = mode.AddComponent<T>();
+            master.mapDescriptor = Object.FindObjectOfType<MapDescriptor>();
+            master.unitSpawnRoot = Node("UnitSpawns", mode.transform).transform;
+            master.difficultySettings = new[] { MissionMaster.SandboxMissionDifficulty.Easy, MissionMaster.SandboxMissionDifficulty.Medium, MissionMaster.SandboxMissionDifficulty.Hard }
+                .Select(d => new MissionMaster.DifficultySetting
+                {
+                    difficulty = d,
+                    playerSide = new MissionMaster.SideLZStartSetting { specificallyCaptured = new List<string>() },
+                    enemySide = new MissionMaster.SideLZStartSetting { specificallyCaptured = new List<string>() },
+                    units = new List<MissionMaster.SideUnitSetting>(),
+                    simpleSides = new MissionMaster.SimpleStartSetting
+                        { specificallyFriendlyLZs = new List<string> { "LZ_1" }, specificallyEnemyLZs = new List<string> { "LZ_4" }, friendlyCaptured = 1, enemyCaptured = 1 }
+                }).ToArray();
+            master.TankAttackCompositionForTeam1 = new SandboxMissionMaster.TankAttackComposition();
+            master.TankAttackCompositionForTeam2 = new SandboxMissionMaster.TankAttackComposition();
+            master.EnemyArtilleryWhenTeam1 = new List<GameObject>();
+            master.EnemyArtilleryWhenTeam2 = new List<GameObject>();
+            return master;
+        }
+
+        private static void BuildCoinMode()
+        {
+            var master = BuildSandboxMode<COINMissionMaster>("COINMissionMaster");
+            COINMissionMaster.SideComposition Side() => new COINMissionMaster.SideComposition
+            {
+                downedHeloEntities = new List<GameObject>(), destroyedPatrolEntities = new List<GameObject>(),
+                enemyVehicles = new COINMissionMaster.VehicleComposition(), friendlyVehicles = new COINMissionMaster.VehicleComposition()
+            };
+            master.missionSettings = new COINMissionMaster.COINMissionSettings { whenTeam1 = Side(), whenTeam2 = Side() };
+        }
+
+        /// <summary>A campaign's mode scene: its historic mission master and the mission's script, each mission under its own object.</summary>
+        private static void BuildHistoricMode<T>() where T : CampaignMission
+        {
+            var mode = Node("HistoricMissionMaster");
+            var master = mode.AddComponent<HistoricMissionMaster>();
+            master.mapDescriptor = Object.FindObjectOfType<MapDescriptor>();
+            master.unitSpawnRoot = Node("UnitSpawns", mode.transform).transform;
+            master.standardInfantry = new List<MissionMaster.InfantryGroup>();
+            master.standardVehicles = new List<MissionMaster.PostSetup>();
+            var mission = Node("Mission1", mode.transform).AddComponent<T>();
+            mission.controlAreaRoot = Node("ControlAreas", mission.transform).transform;
+            mission.additionalSpawns = new List<GameObject>();
+            Fill(mission, 1, mode);
+            master.missions = new List<CampaignMission> { mission };
+        }
+
+        private static GameObject At(GameObject go, Vector3 position)
+        {
+            go.transform.position = position;
+            return go;
+        }
+    }
+}
