@@ -5,7 +5,6 @@ using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
-using CombatHelicopters.Photon;
 using CombatHelicopters.Pings;
 using CombatHelicopters.WorldCommon.Managers;
 using UnityEngine;
@@ -53,12 +52,6 @@ namespace CombatHelicopters.Player
             foreach (var type in new[] { typeof(EnhancedGUILoading), typeof(ErrorMessage), typeof(AchievementsManager), typeof(PingsManager) })
                 Fill(Node(type.Name, core.transform).AddComponent(type), 2, screens);
             Node("Battlefield", core.photonRoot.transform).AddComponent<global::Battlefield>();
-            // The map camera's missile-sight effects, blank.
-            var launcher = core.photonRoot.GetComponent<PhotonLauncher>();
-            launcher.atgmPostProcessDayPrefab = Node("ATGMPostProcessDay", launcher.transform);
-            launcher.atgmPostProcessNightPrefab = Node("ATGMPostProcessNight", launcher.transform);
-            launcher.atgmPostProcessDayPrefab.SetActive(false);
-            launcher.atgmPostProcessNightPrefab.SetActive(false);
         }
 
         // ---- map and mode scenes ----
@@ -93,8 +86,13 @@ namespace CombatHelicopters.Player
                 SetPrivate(At(Node("KillBound", map.transform), corner).AddComponent<MapBound>(), "Type", _ => MapBound.PointType.Kill);
                 SetPrivate(At(Node("WarningBound", map.transform), corner * 0.9f).AddComponent<MapBound>(), "Type", _ => MapBound.PointType.Warning);
             }
+            // Each landing zone holds a capture point that soldiers take.
             for (int i = 1; i <= 4; i++)
-                At(Node("LZ_" + i, map.transform), new Vector3(0, 0, -600 + 240 * i)).AddComponent<LandingZone>().team = 0;
+            {
+                var zone = At(Node("LZ_" + i, map.transform), new Vector3(0, 0, -600 + 240 * i));
+                zone.AddComponent<LandingZone>();
+                At(Node("CapturePoint", zone.transform), zone.transform.position).AddComponent<CapturePoint>();
+            }
             At(Node("CargoPlaceA", map.transform), new Vector3(60, 0, -800)).AddComponent<CargoPlace>().team = 1;
             At(Node("CargoPlaceB", map.transform), new Vector3(60, 0, 800)).AddComponent<CargoPlace>().team = 2;
             var respawn = At(Node("VehicleRespawn", map.transform), new Vector3(100, 0, -700)).AddComponent<VehicleRespawn>();
@@ -109,9 +107,12 @@ namespace CombatHelicopters.Player
             offset.transform.localPosition = new Vector3(0, 3, -12);
             offset.AddComponent<CameraBump>();
             var camera = Node("Camera", offset.transform);
+            camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
             camera.AddComponent<AudioListener>();
-            camera.AddComponent<CameraMode>();
+            var mode = camera.AddComponent<CameraMode>();
+            mode.CameraOffset = offset.transform;
+            mode.HUDComponents = new MonoBehaviour[0];
             Node("Ground", map.transform);
             AddMapCombatParts(map);
         }
@@ -128,7 +129,7 @@ namespace CombatHelicopters.Player
                     difficulty = d,
                     playerSide = new MissionMaster.SideLZStartSetting { specificallyCaptured = new List<string>() },
                     enemySide = new MissionMaster.SideLZStartSetting { specificallyCaptured = new List<string>() },
-                    units = new List<MissionMaster.SideUnitSetting>(),
+                    units = new[] { 1, 2 }.Select(side => new MissionMaster.SideUnitSetting { side = side, smallPost = Post(), bigPost = Post(), boatPost = Post() }).ToList(),
                     simpleSides = new MissionMaster.SimpleStartSetting
                         { specificallyFriendlyLZs = new List<string> { "LZ_1" }, specificallyEnemyLZs = new List<string> { "LZ_4" }, friendlyCaptured = 1, enemyCaptured = 1 }
                 }).ToArray();
@@ -138,6 +139,9 @@ namespace CombatHelicopters.Player
             master.EnemyArtilleryWhenTeam2 = new List<GameObject>();
             return master;
         }
+
+        /// <summary>A post of no units: the map holds no unit spawns.</summary>
+        private static MissionMaster.PostSetup Post() => new MissionMaster.PostSetup { choices = new List<MissionMaster.UnitChoice>() };
 
         private static void BuildCoinMode()
         {

@@ -507,6 +507,7 @@ namespace CombatHelicopters.Photon
 
         private void CallCustomOperatorData(byte opCode, object data, bool reliable = true)
         {
+            if (_localMode) return;
             loadBalancingPeer.OpCustom(opCode, new Dictionary<byte, object> {{(byte) 245, data}}, reliable);
         }
         
