@@ -115,6 +115,7 @@ namespace CombatHelicopters.Player
             mode.HUDComponents = new MonoBehaviour[0];
             Node("Ground", map.transform);
             AddMapCombatParts(map);
+            AddMapMissionParts(map);
         }
 
         private static T BuildSandboxMode<T>(string name) where T : SandboxMissionMaster

@@ -59,6 +59,9 @@ namespace CombatHelicopters.Player
         static partial void AddCombatParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         /// <summary>The in-battle objects of a map scene (ground units, their targets), called by the map scene's builder.</summary>
         static partial void AddMapCombatParts(GameObject map);
+        /// <summary>The mission's own objects of a map scene (troops, cargo, mortars, vehicles, fly-bys), after its combat parts.</summary>
+        static partial void AddMapMissionParts(GameObject map);
+        static partial void AddMissionParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddAerodromeParts(HangarDescriptor hangar);
 
         private static void BuildEntry()
@@ -119,6 +122,7 @@ namespace CombatHelicopters.Player
             AddOnlineParts(core, lobby, screens);
             AddOnlinePlayParts(core, lobby, screens);
             AddCombatParts(core, lobby, screens);
+            AddMissionParts(core, lobby, screens);
         }
 
         private static EnhancedPreparing BuildCore()
