@@ -39,8 +39,8 @@ namespace CombatHelicopters.Player
             while (!Directory.Exists(Path.Combine(root, "002_CombatHelicopters", "StreamingAssets")))
                 root = Path.GetDirectoryName(root) ?? throw new DirectoryNotFoundException("002_CombatHelicopters/StreamingAssets");
             Application.dataPath = Path.Combine(root, "002_CombatHelicopters");
-            // A fresh profile each start: the saved settings and squads of an earlier run are not read.
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "combat-helicopters-player");
+            // A fresh profile each start (one folder a process): the saved settings and squads of an earlier run are not read.
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "combat-helicopters-player-" + Environment.ProcessId);
             if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
             StatusTexts.Clear();
             SceneManager.RegisterSceneBuilder(EnhancedEntry.EntrySceneName, BuildEntry);
@@ -59,6 +59,9 @@ namespace CombatHelicopters.Player
         static partial void AddCombatParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         /// <summary>The in-battle objects of a map scene (ground units, their targets), called by the map scene's builder.</summary>
         static partial void AddMapCombatParts(GameObject map);
+        /// <summary>The mission's own objects of a map scene (troops, cargo, mortars, vehicles, fly-bys), after its combat parts.</summary>
+        static partial void AddMapMissionParts(GameObject map);
+        static partial void AddMissionParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddAerodromeParts(HangarDescriptor hangar);
 
         private static void BuildEntry()
@@ -68,55 +71,21 @@ namespace CombatHelicopters.Player
             entry.loadingScreenText = Status("LoadingText", entry.loadingScreen);
         }
 
+        /// <summary>True while a lobby reloaded after a battle is built around the kept core: a hook adds only its lobby part then.</summary>
+        private static bool KeptCore;
+
         private static void BuildLobby()
         {
             // The core lives on (DontDestroyOnLoad) with the systems; the lobby object is kept into the aerodrome with the menus.
-            var core = Node("Core").AddComponent<EnhancedPreparing>();
-            core.loadingPanel = Panel("Loading", core);
-            core.loadingStatus = Status("LoadingStatus", core.loadingPanel);
-            core.fatalQuitContinuePanel = Panel("FatalQuit", core);
-            core.fatalQuitButton = Button("Quit", core.fatalQuitContinuePanel);
-            core.photonRoot = Node("PhotonRoot", core.transform);
-            core.photonRoot.SetActive(false);
-            var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
-            launcher.CursorTipHUD = Node("CursorTip", launcher.transform);
-            core.photonRoot.AddComponent<RoundData>().enabled = false;
-
-            Node("AerodromeLoader", core.transform).AddComponent<EnhancedAerodromeLoader>();
-            Node("Progress", core.transform).AddComponent<ProgressManager>();
-            var awards = Node("Awards", core.transform).AddComponent<AwardsManager>();
-            // The award tables are blank (their entries are the scene's data).
-            awards.Ranks = ScriptableObject.CreateInstance<Awards>();
-            awards.Strips = ScriptableObject.CreateInstance<Awards>();
-            awards.Medals = ScriptableObject.CreateInstance<Awards>();
-            awards.LifetimeAchievements = ScriptableObject.CreateInstance<Awards>();
-            Node("PlayersProfiles", core.transform).AddComponent<PlayersProfilesManager>();
-            var loader = Node("HelicopterLoader", core.transform).AddComponent<HelicopterLoader>();
-            SetPrivate(loader, "TroopPrefabs", t => Blanks(t.GetElementType(), 4));
-            loader.gameObject.AddComponent<HangarHUD>();
-            var audio = Node("Audio", core.transform).AddComponent<EnhancedAudio>();
-            audio.UIAudioSource = audio.gameObject.AddComponent<AudioSource>();
-            Node("BackgroundStreaming", core.transform).AddComponent<EnhancedBackgroundStreaming>();
-            Node("Highlights", core.transform).AddComponent<GeforceHighlightsManager>();
-            Node("ServerList", core.transform).AddComponent<EnhancedServerList>();
-
-            var platform = Node("Platform", core.transform).AddComponent<EnhancedPlatform>();
-            platform.authorizingPanel = Panel("Authorizing", platform);
-            platform.authorizingText = Status("AuthorizingText", platform.authorizingPanel);
-            platform.authorizationLoadingAnimation = Panel("Loading", platform.authorizingPanel);
-            platform.authorizationFailedPanel = Panel("Failed", platform.authorizingPanel);
-            platform.authorizationFailedButton = Button("Quit", platform.authorizationFailedPanel);
-
+            // A lobby reloaded after a battle builds only the lobby's part around the kept core.
+            KeptCore = EnhancedPreparing.Instance != null;
+            var core = KeptCore ? EnhancedPreparing.Instance : BuildCore();
             var lobby = Node("Lobby").AddComponent<EnhancedLobby>();
             lobby.loginPanel = Panel("Login", lobby);
             lobby.lobbyPanel = Panel("LobbyPanel", lobby);
             lobby.disconnectedInfo = Panel("Disconnected", lobby);
             lobby.disconnectedInfoContinue = Button("Continue", lobby.disconnectedInfo);
             lobby.aerodromeMask = Panel("AerodromeMask", lobby);
-
-            var restoring = Node("Restoring", lobby.transform).AddComponent<EnhancedLobbyRestoring>();
-            restoring.lobbyRestoringScreen = Panel("RestoringScreen", restoring);
-            restoring.lobbyPostRestoringScreen = Panel("PostRestoringScreen", restoring);
 
             var camera = Node("AerodromeCamera", lobby.transform).AddComponent<EnhancedAerodromeCamera>();
             camera.lobbyCameraReference = Node("LobbyCamera", camera.transform).AddComponent<Camera>();
@@ -153,6 +122,52 @@ namespace CombatHelicopters.Player
             AddOnlineParts(core, lobby, screens);
             AddOnlinePlayParts(core, lobby, screens);
             AddCombatParts(core, lobby, screens);
+            AddMissionParts(core, lobby, screens);
+        }
+
+        private static EnhancedPreparing BuildCore()
+        {
+            var core = Node("Core").AddComponent<EnhancedPreparing>();
+            core.loadingPanel = Panel("Loading", core);
+            core.loadingStatus = Status("LoadingStatus", core.loadingPanel);
+            core.fatalQuitContinuePanel = Panel("FatalQuit", core);
+            core.fatalQuitButton = Button("Quit", core.fatalQuitContinuePanel);
+            core.photonRoot = Node("PhotonRoot", core.transform);
+            core.photonRoot.SetActive(false);
+            var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
+            launcher.CursorTipHUD = Node("CursorTip", launcher.transform);
+            core.photonRoot.AddComponent<RoundData>().enabled = false;
+
+            Node("AerodromeLoader", core.transform).AddComponent<EnhancedAerodromeLoader>();
+            Node("Progress", core.transform).AddComponent<ProgressManager>();
+            var awards = Node("Awards", core.transform).AddComponent<AwardsManager>();
+            // The award tables are blank (their entries are the scene's data).
+            awards.Ranks = ScriptableObject.CreateInstance<Awards>();
+            awards.Strips = ScriptableObject.CreateInstance<Awards>();
+            awards.Medals = ScriptableObject.CreateInstance<Awards>();
+            awards.LifetimeAchievements = ScriptableObject.CreateInstance<Awards>();
+            Node("PlayersProfiles", core.transform).AddComponent<PlayersProfilesManager>();
+            var loader = Node("HelicopterLoader", core.transform).AddComponent<HelicopterLoader>();
+            SetPrivate(loader, "TroopPrefabs", t => Blanks(t.GetElementType(), 4));
+            loader.gameObject.AddComponent<HangarHUD>();
+            var audio = Node("Audio", core.transform).AddComponent<EnhancedAudio>();
+            audio.UIAudioSource = audio.gameObject.AddComponent<AudioSource>();
+            Node("BackgroundStreaming", core.transform).AddComponent<EnhancedBackgroundStreaming>();
+            Node("Highlights", core.transform).AddComponent<GeforceHighlightsManager>();
+            Node("ServerList", core.transform).AddComponent<EnhancedServerList>();
+
+            var platform = Node("Platform", core.transform).AddComponent<EnhancedPlatform>();
+            platform.authorizingPanel = Panel("Authorizing", platform);
+            platform.authorizingText = Status("AuthorizingText", platform.authorizingPanel);
+            platform.authorizationLoadingAnimation = Panel("Loading", platform.authorizingPanel);
+            platform.authorizationFailedPanel = Panel("Failed", platform.authorizingPanel);
+            platform.authorizationFailedButton = Button("Quit", platform.authorizationFailedPanel);
+
+            // Leaving a battle restores the lobby from the core, as the lobby itself unloads with the map.
+            var restoring = Node("Restoring", core.transform).AddComponent<EnhancedLobbyRestoring>();
+            restoring.lobbyRestoringScreen = Panel("RestoringScreen", restoring);
+            restoring.lobbyPostRestoringScreen = Panel("PostRestoringScreen", restoring);
+            return core;
         }
 
         /// <summary>
@@ -173,12 +188,16 @@ namespace CombatHelicopters.Player
                          typeof(EnhancedGUISquadrons), typeof(EnhancedGUIProfile), typeof(EnhancedGUIFactory), typeof(EnhancedGUIQuitToMainMenu)
                      })
                 Screen(type, screens);
-            // The settings menu starts with the Photon root, which it looks up by name.
-            var settings = Screen<MenuController>(photonRoot);
-            Fill(settings, 3, screens);
+            // The settings menu starts with the Photon root, which it looks up by name (a kept core has it already).
+            if (!KeptCore)
+            {
+                var settings = Screen<MenuController>(photonRoot);
+                Fill(settings, 3, screens);
+                // The settings page starts hidden (its pickers' options are in BootScenes.Settings.cs).
+                settings.settingsMenu.SetActive(false);
+            }
             foreach (var screen in screens.GetComponentsInChildren<MonoBehaviour>(true)) Fill(screen, 3, screens);
-            // The settings page starts hidden (its pickers' options are in BootScenes.Settings.cs); a squadron filter holds five blank options.
-            settings.settingsMenu.SetActive(false);
+            // A squadron filter holds five blank options.
             var squadrons = screens.GetComponentInChildren<EnhancedGUISquadrons>(true);
             foreach (var selection in squadrons.GetComponentsInChildren<EnhancedUITextSelection>(true))
                 selection.options = Enumerable.Repeat("", 5).ToArray();
