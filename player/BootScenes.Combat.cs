@@ -92,6 +92,44 @@ namespace CombatHelicopters.Player
 
             var loader = core.GetComponentsInChildren<HelicopterLoader>(true).First();
             loader.dustAndSplash = Prefab("DustAndSplash");
+            // The soldiers a mission or a helicopter puts down, one prefab a warrior type (regular, MANPADS, RPG, mortar, rifleman, heavy MG).
+            SetPrivate(loader, "TroopPrefabs", t =>
+            {
+                var troops = Blanks(t.GetElementType(), 6);
+                for (int i = 0; i < troops.Length; i++)
+                {
+                    var data = troops.GetValue(i);
+                    data.GetType().GetField("Prefab").SetValue(data, Warrior("Warrior" + i));
+                    data.GetType().GetField("Variants").SetValue(data, new System.Collections.Generic.List<WarriorController>());
+                }
+                return troops;
+            });
+        }
+
+        static partial void AddMapCombatParts(GameObject map)
+        {
+            // The ground the helicopters land on and their rounds strike, and the camera's aim, which steers them.
+            var ground = map.transform.Find("Ground").gameObject;
+            ground.layer = 8;
+            var box = ground.AddComponent<BoxCollider>();
+            box.size = new Vector3(4000f, 2f, 4000f);
+            box.center = new Vector3(0f, -1f, 0f);
+            map.GetComponentsInChildren<Camera>(true).First().gameObject.AddComponent<CameraAim>();
+            // A bunker ahead of each base, a target that guns and rockets damage.
+            foreach (var z in new[] { -550f, 550f })
+            {
+                var bunker = Node("Bunker", map.transform);
+                bunker.SetActive(false);
+                bunker.transform.position = new Vector3(0f, 0f, z);
+                var wall = bunker.AddComponent<BoxCollider>();
+                wall.size = new Vector3(80f, 60f, 10f);
+                wall.center = new Vector3(0f, 30f, 0f);
+                var target = bunker.AddComponent<DamagableObject>();
+                var ruin = Node("BunkerRuin", map.transform);
+                ruin.transform.position = bunker.transform.position;
+                SetPrivate(target, "DeadObject", _ => ruin);
+                bunker.SetActive(true);
+            }
         }
 
         /// <summary>The HUD prefab: IngameHUD and the sub-HUDs it reads, blank art; row and meter templates as prefabs.</summary>
@@ -120,6 +158,27 @@ namespace CombatHelicopters.Player
             var players = hud.GetComponentsInChildren<PlayerListHUD>(true).First();
             PrefabField<PlayerTabLine>(players, "FriendScorePrefab");
             PrefabField<PlayerTabLine>(players, "EnemyScorePrefab");
+            // The helicopter chooser: the squad's rows in the tab menu, each with its take button.
+            var tabMenu = (GameObject)typeof(IngameHUD).GetField("TabMenuObject", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ingame);
+            var squadMenu = (GameObject)typeof(IngameHUD).GetField("SquadMenuObject", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ingame);
+            squadMenu.transform.SetParent(tabMenu.transform, false);
+            var squad = squadMenu.AddComponent<SquadHUD>();
+            squad.squadList = Node("List", squadMenu.transform).transform;
+            squad.heliPrefab = SquadRow();
+            SetPrivate(squad, "HelicopterDetailsRoot", _ => Node("Details", squadMenu.transform));
+            PrefabField<CombatHelicopters.GUI.Squad.HelicopterDetailsScript>(squad, "HelicopterDetailsPrefab");
+            // A task row: its title and timer, and its text.
+            var tasks = hud.GetComponentsInChildren<TaskHUD>(true).First();
+            var taskRow = Prefab("Task");
+            taskRow.AddComponent<RectTransform>();
+            var taskBar = Node("Task", taskRow.transform);
+            var title = Node("Title", taskBar.transform);
+            title.AddComponent<TMPro.TextMeshProUGUI>();
+            title.AddComponent<EnhancedUILocalizedText>();
+            Node("Time", Node("TimePanel", taskBar.transform).transform).AddComponent<TMPro.TextMeshProUGUI>();
+            Node("Text", taskRow.transform).AddComponent<TMPro.TextMeshProUGUI>();
+            tasks.taskPrefab = taskRow;
+            tasks.taskRoot.parent.gameObject.AddComponent<RectTransform>();
             SetPrivate(hud.GetComponentsInChildren<HealthHUD>(true).First(), "StagesColors", _ => new[] { Color.white, Color.yellow, Color.red });
             PrefabField<FragObjectHUD>(hud.GetComponentsInChildren<FragsHUD>(true).First(), "FragPrefab").gameObject.AddComponent<CanvasGroup>();
             var weapons = hud.GetComponentsInChildren<CombatHelicopters.HUD.Game.WeaponIndicators.WeaponsHUD>(true).First();
@@ -167,6 +226,51 @@ namespace CombatHelicopters.Player
                 if (label.GetComponent<TMPro.TMP_Text>() == null) label.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
             SetPrivate(owner, field, t => t == typeof(GameObject) ? prefab : (object)component);
             return component;
+        }
+
+        /// <summary>A row of the chooser: name, take button with class marks and armament slots, and the repair, combat and ready states.</summary>
+        private static GameObject SquadRow()
+        {
+            var row = Prefab("SquadHelicopter");
+            var pointer = row.AddComponent<PointerEvents>();
+            pointer.PointerEnter = new PointerDataEvent();
+            pointer.PointerClick = new PointerDataEvent();
+            pointer.PointerExit = new PointerDataEvent();
+            var bar = Node("Base", row.transform);
+            Node("Name", bar.transform).AddComponent<UnityEngine.UI.Text>();
+            var button = Node("Button", bar.transform);
+            button.AddComponent<UnityEngine.UI.Button>();
+            var icon = Node("Icon", button.transform);
+            icon.AddComponent<UnityEngine.UI.Image>();
+            icon.AddComponent<CombatHelicopters.GUI.Small.ChangeHelicopterIcon>();
+            foreach (var mark in new[] { "Recon", "Attack", "Transport" }) Node(mark, button.transform);
+            var slots = Node("Modification", button.transform);
+            for (int i = 1; i <= 4; i++)
+            {
+                var slot = Node(i.ToString(), slots.transform);
+                Node("Enabled", slot.transform);
+                Node("Disabled", slot.transform);
+            }
+            Node("Vremya", Node("Remont", Node("Repair", row.transform).transform).transform).AddComponent<UnityEngine.UI.Text>();
+            Node("Combat", row.transform);
+            Node("Ready", row.transform);
+            return row;
+        }
+
+        private static WarriorController Warrior(string name)
+        {
+            var prefab = Prefab(name);
+            prefab.layer = 14;
+            prefab.AddComponent<CharacterController>();
+            var model = Node("Model", prefab.transform);
+            model.AddComponent<Animator>();
+            var warrior = prefab.AddComponent<WarriorController>();
+            SetPrivate(warrior, "ModelSubtypes", _ => new[] { model });
+            warrior.sovietEquipment = new Transform[0];
+            warrior.americanEquipment = new Transform[0];
+            warrior.renderers = new Renderer[0];
+            Fill(warrior, 1, prefab);
+            return warrior;
         }
 
         private static GameObject SightFilter(string name)

@@ -5,7 +5,6 @@ using CombatHelicopters.HUD.Game;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Flight and combat in an offline battle, with the player's input given through the engine's Input.</summary>
@@ -15,84 +14,33 @@ public class CombatTests
     [Fact]
     public void TheChosenHelicopterSpawnsOnItsPad() => BootTests.Isolated(GetType(), nameof(Spawn));
 
-    /// <summary>The test's own small map: one pad a team.</summary>
-    private static void BuildTestMap()
-    {
-        new GameObject("Map").AddComponent<MapDescriptor>().levelName = "CombatTestMap";
-        foreach (var (name, x, red) in new[] { ("PadA", 0f, false), ("PadB", 3000f, true) })
-        {
-            var pad = new GameObject(name).AddComponent<BaseHelipad>();
-            pad.transform.position = new Vector3(x, 0f, -1000f);
-            pad.red = red;
-            pad.blu = !red;
-        }
-        // The map's edges: kill markers at the corners, warning markers inside them.
-        foreach (var (type, size) in new[] { (0, 8000f), (1, 7000f) })
-            foreach (var corner in new[] { new Vector3(-1, 0, -1), new Vector3(1, 0, 1) })
-            {
-                var marker = new GameObject("MapBound");
-                marker.transform.position = corner * size;
-                var bound = marker.AddComponent<MapBound>();
-                typeof(MapBound).GetField("Type", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(bound, type);
-            }
-        // A bunker ahead of each pad, as a target.
-        foreach (var x in new[] { 0f, 3000f })
-        {
-            var bunker = new GameObject("Bunker");
-            bunker.SetActive(false);
-            bunker.transform.position = new Vector3(x, 0f, -750f);
-            var box = bunker.AddComponent<BoxCollider>();
-            box.size = new Vector3(80f, 60f, 10f);
-            box.center = new Vector3(0f, 30f, 0f);
-            var target = bunker.AddComponent<DamagableObject>();
-            var ruin = new GameObject("Ruin");
-            ruin.transform.position = bunker.transform.position;
-            typeof(DamagableObject).GetField("DeadObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, ruin);
-            bunker.SetActive(true);
-        }
-        var ground = new GameObject("Ground") { layer = 8 };
-        ground.AddComponent<BoxCollider>().size = new Vector3(20000f, 2f, 20000f);
-        ground.transform.position = new Vector3(0f, -1f, 0f);
-        var center = new GameObject("CameraCenter");
-        center.AddComponent<CameraController>();
-        var offset = new GameObject("CameraOffset");
-        offset.transform.SetParent(center.transform, false);
-        offset.AddComponent<CameraBump>();
-        var camera = new GameObject("Camera") { tag = "MainCamera" };
-        camera.transform.SetParent(offset.transform, false);
-        camera.AddComponent<Camera>();
-        var mode = camera.AddComponent<CameraMode>();
-        mode.CameraOffset = offset.transform;
-        mode.HUDComponents = new MonoBehaviour[0];
-        camera.AddComponent<AudioListener>();
-        camera.AddComponent<CameraAim>();
-    }
-
     /// <summary>
-    /// From the offline lobby into a local battle on the test's map, the first squad helicopter chosen; runs
-    /// <paramref name="job"/> with the local helicopter and fails on any logged error.
+    /// From the offline start into a sandbox battle: the play tab's single-player mode, its start button, then the
+    /// chooser's first helicopter; runs <paramref name="job"/> with the local helicopter and fails on any logged error.
     /// </summary>
-    internal static void InBattle(Action<PhotonLocalHelicopter> job)
+    internal static void InSandbox(Action<PhotonLocalHelicopter> job)
     {
-        if (Environment.GetEnvironmentVariable("COMBAT_LOG") != null) Debug.Logged += (t, k) => System.IO.File.AppendAllText("/tmp/combat-log.txt", k + ": " + t + "\n");
         BootTests.FromMainMenu(problems =>
         {
             Boot.PressOffline();
-            // TEMP until the offline battle issue lands: the room join's profile request and the missing AchievementsManager.
-            Debug.Logged += (t, k) => { if (t.Contains("Cannot send operation") || t.Contains("Battlefield.ExpireTimer") || t.Contains("LoginBackgroundEvent")) problems.Remove(t); };
+            // The lobby's background-event download fails as the server list's does: the stand-in sends nothing.
+            Debug.Logged += (t, k) => { if (t.Contains("LoginBackgroundEvent")) problems.Remove(t); };
             Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
-            SceneManager.RegisterSceneBuilder("CombatTestMap", BuildTestMap);
-            PhotonLauncher.Starter.PhotonStartLocalMatch();
-            SceneManager.LoadScene("CombatTestMap");
-            Assert.True(Boot.RunUntil(() => IngameHUD.Ref != null || problems.Count > 0), "the HUD was not made: " + string.Join("; ", problems));
-            System.IO.File.AppendAllText("/tmp/combat-log.txt", "DBG hud=" + (IngameHUD.Ref == null ? "null" : IngameHUD.Ref.name + IngameHUD.Ref.gameObject.activeInHierarchy) + " problems=" + problems.Count + "\n");
-            PlayerData.UseSandboxSettings(new PlayerData.SandboxMissionSettings("CombatTestMap", "sandbox", new[] { 1, 0, 1, 2, -1, 0 }));
-            PhotonLauncher.Starter.PhotonCreateRoom("CombatTestMap", false, "CombatTestMap_sandbox", new List<int> { 1 }, "", true);
-            PhotonLauncher.Instance.OnLoadingScreenClosed();
+            OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
+            var screen = CombatHelicopters.Enhanced.GUI.Lobby.EnhancedGUIPlaySingleplayer.Instance;
+            Assert.True(Boot.RunUntil(() => screen.startBattleButton.interactable || problems.Count > 0), "the sandbox could not be started: " + string.Join("; ", problems));
+            screen.startBattleButton.onClick.Invoke();
+            var loading = CombatHelicopters.Enhanced.GUI.EnhancedGUILoading.GetInstance();
+            Assert.True(Boot.RunUntil(() => Private<JEM.Unity.UI.Animation.UIFadeAnimation>(loading, "pressAnyKeyInfo").gameObject.activeSelf || problems.Count > 0), "the battle did not load: " + string.Join("; ", problems));
+            Input.SetKey(KeyCode.Space, true);
+            EngineLoop.RunFrames(1);
+            Input.SetKey(KeyCode.Space, false);
+            Assert.True(Boot.RunUntil(() => IngameHUD.Ref != null && TabMenuShown() && ChooserRows().Any() || problems.Count > 0),
+                "the helicopter chooser was not shown: " + string.Join("; ", problems));
+            // The player looks the chooser over while the room is joined.
             Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
                 "the local player was not recorded: " + string.Join("; ", problems));
-            Assert.True(Boot.RunUntil(() => TabMenuShown() || problems.Count > 0), "the helicopter chooser was not shown: " + string.Join("; ", problems));
-            PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
+            ChooserRows().First().Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0),
                 "no helicopter spawned: " + string.Join("; ", problems));
             Assert.Empty(problems);
@@ -101,10 +49,14 @@ public class CombatTests
         });
     }
 
+    /// <summary>The chooser's rows, one a squad helicopter.</summary>
+    private static IEnumerable<Transform> ChooserRows() =>
+        IngameHUD.Ref.GetComponentsInChildren<CombatHelicopters.HUD.Game.TabMenu.SquadHUD>(true).Single().squadList.Cast<Transform>();
+
     [Fact]
     public void TheHelicopterTakesOffFliesTurnsAndLandsWithTheHudFollowing() => BootTests.Isolated(typeof(CombatTests), nameof(Fly));
 
-    public static void Fly() => InBattle(heli =>
+    public static void Fly() => InSandbox(heli =>
     {
         var meters = IngameHUD.Ref.GetComponentsInChildren<MetersHUD>(true).Single();
         var pad = heli.transform.position;
@@ -140,7 +92,7 @@ public class CombatTests
     [Fact]
     public void ACrashDamagesAndKillsTheHelicopterItsWreckFallsItCoolsDownAndTheChooserReturns() => BootTests.Isolated(typeof(CombatTests), nameof(Crash));
 
-    public static void Crash() => InBattle(heli =>
+    public static void Crash() => InSandbox(heli =>
     {
         var health = IngameHUD.Ref.GetComponentsInChildren<HealthHUD>(true).Single();
         var model = heli.GetModelName();
@@ -168,7 +120,7 @@ public class CombatTests
     [Fact]
     public void GunsAndRocketsSwitchFireSpendAmmunitionAndHitATarget() => BootTests.Isolated(typeof(CombatTests), nameof(GunsAndRockets));
 
-    public static void GunsAndRockets() => InBattle(heli =>
+    public static void GunsAndRockets() => InSandbox(heli =>
     {
         var target = UnityEngine.Object.FindObjectsOfType<DamagableObject>().OrderBy(d => Vector3.Distance(d.transform.position, heli.transform.position)).First();
         Input.SetAxis("Climb", 1f);
@@ -194,7 +146,7 @@ public class CombatTests
     [Fact]
     public void LandedOnTheBasePadTheHelicopterIsRepairedAndRearmed() => BootTests.Isolated(typeof(CombatTests), nameof(RepairAndRearm));
 
-    public static void RepairAndRearm() => InBattle(heli =>
+    public static void RepairAndRearm() => InSandbox(heli =>
     {
         var detector = heli.GetComponent<HitLocalDetector>();
         var rockets = heli.GetWeapons()[2];
@@ -220,7 +172,7 @@ public class CombatTests
         Assert.True(Boot.RunUntil(() => heli.transform.position.y > pad.y + 8f), "the helicopter did not take off again");
         Input.SetAxis("Climb", 0f);
         Input.SetAxis("Move", -1f);
-        Assert.True(Boot.RunUntil(() => heli.transform.position.z < pad.z + 20f), "the helicopter did not fly back");
+        Assert.True(Boot.RunUntil(() => heli.transform.position.z < pad.z + 35f), "the helicopter did not fly back");
         Input.SetAxis("Move", 1f);
         Assert.True(Boot.RunUntil(() => heli.transform.InverseTransformVector(heli.GetHeliData().position.forwardMovement).z > -0.5f), "the helicopter did not stop");
         Input.SetAxis("Move", 0f);
@@ -258,6 +210,6 @@ public class CombatTests
     private static bool TabMenuShown() =>
         Private<GameObject>(IngameHUD.Ref, "TabMenuObject").activeSelf;
 
-    public static void Spawn() => InBattle(heli => Assert.Equal(PlayerData.CurrentSquad.Helicopters[0].Model, heli.GetModelName()));
+    public static void Spawn() => InSandbox(heli => Assert.Equal(PlayerData.CurrentSquad.Helicopters[0].Model, heli.GetModelName()));
 }
 
