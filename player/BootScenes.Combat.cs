@@ -115,6 +115,8 @@ namespace CombatHelicopters.Player
             box.size = new Vector3(4000f, 2f, 4000f);
             box.center = new Vector3(0f, -1f, 0f);
             map.GetComponentsInChildren<Camera>(true).First().gameObject.AddComponent<CameraAim>();
+            // The minimap's picture (blank).
+            map.AddComponent<MinimapInfo>().minimapTex = new Texture2D(256, 256);
             // A bunker ahead of each base, a target that guns and rockets damage.
             foreach (var z in new[] { -550f, 550f })
             {
@@ -167,6 +169,23 @@ namespace CombatHelicopters.Player
             squad.heliPrefab = SquadRow();
             SetPrivate(squad, "HelicopterDetailsRoot", _ => Node("Details", squadMenu.transform));
             PrefabField<CombatHelicopters.GUI.Squad.HelicopterDetailsScript>(squad, "HelicopterDetailsPrefab");
+            // The helicopters' marks on the minimap and the tactical map.
+            var map = hud.GetComponentsInChildren<CombatHelicopters.HUD.Game.Minimap.MapHUD>(true).First();
+            var marks = map.gameObject.AddComponent<CombatHelicopters.HUD.Game.Minimap.MapHUDHelicopters>();
+            var icon = Prefab("HelicopterIcon");
+            icon.AddComponent<RectTransform>();
+            icon.AddComponent<UnityEngine.UI.Image>();
+            SetPrivate(marks, "IconPrefab", _ => icon);
+            SetPrivate(marks, "IconsParent", _ => Node("Icons", map.transform).AddComponent<RectTransform>());
+            var bigIcon = Prefab("HelicopterBigIcon");
+            bigIcon.AddComponent<RectTransform>();
+            var image = Node("Image", bigIcon.transform);
+            image.AddComponent<RectTransform>();
+            image.AddComponent<UnityEngine.UI.Image>();
+            Node("Name", bigIcon.transform).AddComponent<TMPro.TextMeshProUGUI>();
+            Node("OwnCross", bigIcon.transform);
+            SetPrivate(marks, "BigIconPrefab", _ => bigIcon);
+            SetPrivate(marks, "BigIconsParent", _ => Node("BigIcons", map.transform).AddComponent<RectTransform>());
             // A task row: its title and timer, and its text.
             var tasks = hud.GetComponentsInChildren<TaskHUD>(true).First();
             var taskRow = Prefab("Task");

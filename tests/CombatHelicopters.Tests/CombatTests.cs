@@ -185,6 +185,40 @@ public class CombatTests
         Assert.Equal("100%", Private<TMPro.TMP_Text>(IngameHUD.Ref.GetComponentsInChildren<HealthHUD>(true).Single(), "HealthText").text);
     });
 
+    [Fact]
+    public void TheHudShowsTheMinimapMarkTheScoreboardWithTheLocalRecordTheTasksAndTheKillFeed() => BootTests.Isolated(typeof(CombatTests), nameof(Hud));
+
+    public static void Hud() => InSandbox(heli =>
+    {
+        EngineLoop.RunFrames(5);
+        // Kill feed: the sortie's line.
+        var feed = IngameHUD.Ref.GetComponentsInChildren<FragsHUD>(true).Single();
+        var line = Private<RectTransform>(feed, "RootObject").GetComponentsInChildren<FragObjectHUD>().Single();
+        Assert.Contains("You [" + heli.GetModelName() + "]", Private<TMPro.TMP_Text>(line, "Text").text);
+        Assert.Contains("took off", Private<TMPro.TMP_Text>(line, "Text").text);
+        // Minimap: the helicopter's mark, placed by its position on the map.
+        var marks = IngameHUD.Ref.GetComponentsInChildren<CombatHelicopters.HUD.Game.Minimap.MapHUDHelicopters>(true).Single();
+        var mark = Private<RectTransform>(marks, "IconsParent").Cast<Transform>().Single(t => t.gameObject.activeSelf).GetComponent<RectTransform>();
+        var map = IngameHUD.Ref.GetComponentsInChildren<CombatHelicopters.HUD.Game.Minimap.MapHUD>(true).Single();
+        Assert.Equal(map.TransformToUI(heli.transform.position), mark.anchoredPosition);
+        // Tasks: the mission's task in its row.
+        var tasks = IngameHUD.Ref.GetComponentsInChildren<TaskHUD>(true).Single();
+        Assert.True(Boot.RunUntil(() => tasks.taskRoot.Cast<Transform>().Any(t => t.gameObject.activeSelf)), "no task was shown");
+        var task = tasks.taskRoot.Cast<Transform>().First(t => t.gameObject.activeSelf);
+        Assert.False(string.IsNullOrEmpty(task.Find("Text").GetComponent<TMPro.TMP_Text>().text), "the task row is empty");
+        // Tab: the scoreboard with the local player's record.
+        Input.SetAxis("Show Teams", 1f);
+        EngineLoop.RunFrames(60);
+        Assert.True(TabMenuShown(), "the scoreboard was not shown");
+        var board = IngameHUD.Ref.GetComponentsInChildren<CombatHelicopters.HUD.Game.TabMenu.PlayerListHUD>(true).Single();
+        var row = Private<List<CombatHelicopters.HUD.Game.TabMenu.PlayerTabLine>>(board, "Friends")[0];
+        Assert.Equal("[" + heli.GetModelName() + "] " + PhotonLauncher.Instance.GetNickname(), Private<UnityEngine.UI.Text>(row, "Nickname").text);
+        Assert.Equal("1", Private<UnityEngine.UI.Text>(row, "Sorties").text);
+        Input.SetAxis("Show Teams", 0f);
+        EngineLoop.RunFrames(2);
+        Assert.False(TabMenuShown(), "the scoreboard stayed open");
+    });
+
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
     private static void Press(string action)
     {
