@@ -24,7 +24,7 @@ namespace CombatHelicopters.Player
     {
         static partial void AddSettingsParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
         {
-            AddSettingsMenu(core);
+            if (!KeptCore) AddSettingsMenu(core);
             var proxy = Screen<EnhancedGUISettingsProxy>(screens);
             proxy.askForSettings = Button("AskForSettings", proxy);
             AddNewsAndLinks(lobby, screens);
