@@ -39,8 +39,8 @@ namespace CombatHelicopters.Player
             while (!Directory.Exists(Path.Combine(root, "002_CombatHelicopters", "StreamingAssets")))
                 root = Path.GetDirectoryName(root) ?? throw new DirectoryNotFoundException("002_CombatHelicopters/StreamingAssets");
             Application.dataPath = Path.Combine(root, "002_CombatHelicopters");
-            // A fresh profile each start: the saved settings and squads of an earlier run are not read.
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "combat-helicopters-player");
+            // A fresh profile each start (one folder a process): the saved settings and squads of an earlier run are not read.
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "combat-helicopters-player-" + Environment.ProcessId);
             if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
             StatusTexts.Clear();
             SceneManager.RegisterSceneBuilder(EnhancedEntry.EntrySceneName, BuildEntry);
@@ -131,7 +131,6 @@ namespace CombatHelicopters.Player
             core.photonRoot = Node("PhotonRoot", core.transform);
             core.photonRoot.SetActive(false);
             var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
-            launcher.hudPrefab = Node("HUD", launcher.transform);
             launcher.CursorTipHUD = Node("CursorTip", launcher.transform);
             core.photonRoot.AddComponent<RoundData>().enabled = false;
 
