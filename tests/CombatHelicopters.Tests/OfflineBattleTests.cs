@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CombatHelicopters.Common;
+using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.HUD.Game;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
 using UnityEngine;
@@ -13,6 +16,12 @@ public class OfflineBattleTests
 {
     [Fact]
     public void TheSingleplayerScreenOffersTheDayMapWithAnOfflineSquadron() => BootTests.Isolated(GetType(), nameof(SingleplayerScreen));
+
+    [Fact]
+    public void TheFirstNguyenMissionLoadsAndItsScriptStarts() => BootTests.Isolated(GetType(), nameof(NguyenMissionOne));
+
+    [Fact]
+    public void LeavingABattleFromTheMenuRestoresTheLobby() => BootTests.Isolated(GetType(), nameof(LeaveBattle));
 
     [Fact]
     public void TheCampaignScreenStartsTheMissionOfTheChosenOptionPastAnInactiveOne() => BootTests.Isolated(GetType(), nameof(CampaignMissionChoice));
@@ -40,4 +49,60 @@ public class OfflineBattleTests
         screen.campaignMission.SetSelection(1);
         screen.startButton.onClick.Invoke();
     }, () => PlayerData.HistoricSettings?.mission.num == 3 && PhotonLauncher.Instance.LoadedMapName == "map_tonkin");
+
+    /// <summary>
+    /// From the offline lobby: starts a battle with <paramref name="start"/>, closes the loading screen with a key once the
+    /// battle has loaded, takes the squad's first helicopter in the chooser, and runs <paramref name="job"/>; fails on any
+    /// logged error.
+    /// </summary>
+    internal static void InBattle(Action start, Action<List<string>> job)
+    {
+        BootTests.FromMainMenu(problems =>
+        {
+            bool Until(Func<bool> done) => Boot.RunUntil(() => done() || problems.Count > 0) && problems.Count == 0;
+            Boot.PressOffline();
+            Assert.True(Until(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
+            start();
+            var frame = 0;
+            Assert.True(Until(() =>
+            {
+                Input.SetKey(KeyCode.Space, frame++ % 2 == 0);
+                return IngameHUD.Ref != null && !IngameHUD.Ref.CanScrollWeapons();
+            }), "the helicopter chooser did not open: " + string.Join("; ", problems));
+            Input.SetKey(KeyCode.Space, false);
+            // The chooser's helicopter button hands its helicopter to the launcher.
+            PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
+            Assert.True(Until(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null), "no helicopter spawned: " + string.Join("; ", problems));
+            job(problems);
+            Assert.Empty(problems);
+        });
+    }
+
+    /// <summary>Starts the single-player screen's battle, by day or by night.</summary>
+    internal static void StartSingleplayer(bool night)
+    {
+        OpenMode(p => p.singlePlayerButton);
+        if (night) EnhancedGUIPlaySingleplayer.Instance.gameSettings.optionTimeOfDay.SetSelection(1);
+        EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
+    }
+
+    public static void NguyenMissionOne() => InBattle(() =>
+    {
+        OpenMode(p => p.campaignButton);
+        EnhancedGUIPlayCampaign.Instance.startButton.onClick.Invoke();
+    }, problems =>
+    {
+        Assert.Equal(1, PlayerData.HistoricSettings.mission.num);
+        Assert.IsType<MissionOneScript>(HistoricMissionMaster.Instance.missions[0]);
+        // The mission's clock starts with the local helicopter, and its script runs from then on.
+        Assert.True(Boot.RunUntil(() => HistoricMissionMaster.Instance.MissionStartTime > 0 || problems.Count > 0), "the mission did not start");
+    });
+
+    public static void LeaveBattle() => InBattle(() => StartSingleplayer(false), problems =>
+    {
+        // The in-battle menu's quit button.
+        CombatHelicopters.GUI.MenuController.Ref.ButtonQuitGame();
+        Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.IsHangar && EnhancedLobby.Instance != null && EnhancedLobby.Instance.lobbyPanel.IsActive
+                                        || problems.Count > 0), "the lobby was not restored");
+    });
 }
