@@ -102,7 +102,8 @@ public class OfflineBattleTests
     {
         // The in-battle menu's quit button.
         CombatHelicopters.GUI.MenuController.Ref.ButtonQuitGame();
-        Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.IsHangar && EnhancedLobby.Instance != null && EnhancedLobby.Instance.lobbyPanel.IsActive
-                                        || problems.Count > 0), "the lobby was not restored");
+        Assert.True(Boot.RunUntil(() => EnhancedLobby.Instance != null && EnhancedLobby.IsHangarLoaded && EnhancedLobby.Instance.lobbyPanel.IsActive
+                                        && !EnhancedPreparing.Instance.loadingPanel.IsActive || problems.Count > 0), "the lobby was not restored");
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<EnhancedPreparing>());
     });
 }
