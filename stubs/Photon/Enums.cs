@@ -4,6 +4,7 @@ namespace ExitGames.Client.Photon
     public enum StatusCode
     {
         ExceptionOnConnect,
+        Connect,
         Disconnect
     }
 

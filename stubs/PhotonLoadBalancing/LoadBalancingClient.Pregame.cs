@@ -7,7 +7,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
 {
     public partial class LoadBalancingClient
     {
-        /// <summary>The lobby's pre-match rooms by name, as the game's server lists them; empty here.</summary>
+        /// <summary>The lobby's pre-match rooms by name, as the server's pregame list events give them.</summary>
         public Dictionary<string, PregameRoom> PregameDict { get; } = new Dictionary<string, PregameRoom>();
     }
 }

@@ -29,7 +29,11 @@ namespace ExitGames.Client.Photon.LoadBalancing
     {
         public AuthenticationValues(string userId)
         {
+            UserId = userId;
         }
+
+        /// <summary>The identity the client signs in as.</summary>
+        public string UserId { get; }
 
         public CustomAuthenticationType AuthType { get; set; } = CustomAuthenticationType.None;
 

@@ -5,14 +5,24 @@ namespace ExitGames.Client.Photon.LoadBalancing
 {
     public class RoomInfo
     {
-        /// <summary>The room's name and a copy of its properties as the lobby lists them.</summary>
+        /// <summary>The room's name and its properties as the lobby lists them: the library's byte keys (255 maximum
+        /// players, 254 visible, 253 open, 252 player count, 251 removed from the list) set the room's fields, the
+        /// others are its custom properties.</summary>
         public RoomInfo(string roomName, Hashtable roomProperties)
         {
             Name = roomName;
             if (roomProperties == null) return;
             foreach (var entry in roomProperties)
             {
-                CustomProperties[entry.Key] = entry.Value;
+                switch (entry.Key)
+                {
+                    case (byte)255: MaxPlayers = (byte)entry.Value; break;
+                    case (byte)254: IsVisible = (bool)entry.Value; break;
+                    case (byte)253: IsOpen = (bool)entry.Value; break;
+                    case (byte)252: PlayerCount = (int)entry.Value; break;
+                    case (byte)251: RemovedFromList = (bool)entry.Value; break;
+                    default: CustomProperties[entry.Key] = entry.Value; break;
+                }
             }
         }
 
@@ -21,6 +31,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
         public byte MaxPlayers { get; }
 
         public int PlayerCount { get; }
+
+        /// <summary>A room list change that takes this room off the list.</summary>
+        public bool RemovedFromList { get; }
 
         public bool IsOpen { get; set; } = true;
 
