@@ -19,22 +19,27 @@ using Xunit;
 [Collection("Engine")]
 public class OnlineLobbyTests
 {
-    private const string Identity = "76561198000000042";
-
     [Fact]
     public void ASignInTheServerWasNotToldToAdmitIsRefused() => BootTests.Isolated(GetType(), nameof(RefusedSignIn));
 
     [Fact]
     public void SignedInTheLobbyComesUpOnlineWithTheProfile() => BootTests.Isolated(GetType(), nameof(OnlineLobby));
 
-    /// <summary>Boots to the main menu, starts the server, signs in as Steam would have, and starts the master; runs <paramref name="body"/>.</summary>
-    internal static void Online(bool admitted, Action<PhotonServer, List<string>> body)
+    /// <summary>The platform's own user id, which a Steam authorization certifies.</summary>
+    internal static string Identity => EnhancedPlatform.GetController().GetUserID();
+
+    /// <summary>
+    /// Boots to the main menu, starts the server (<paramref name="prepare"/> may set the account it will hold), signs in
+    /// as Steam would have, and starts the master as a server row does; runs <paramref name="body"/>.
+    /// </summary>
+    internal static void Online(bool admitted, Action<PhotonServer, List<string>> body, Action<Account> prepare = null)
     {
         BootTests.FromMainMenu(problems =>
         {
             var techTree = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "content4.assets", "tech_tree.json"));
             using var server = PhotonServer.Listen(GameSettings.SpecialServer, techTree);
             if (admitted) PhotonServer.Admit(Identity);
+            prepare?.Invoke(server.AccountOf(Identity));
             var platform = EnhancedPlatform.GetInstance();
             typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.PlatformStatus)).SetValue(platform, EnhancedPlatformStatus.IsAuthorized);
             typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.AuthorizationCertificate)).SetValue(platform, new EnhancedAuthorizationCertificate("ticket", Identity, "steam"));
