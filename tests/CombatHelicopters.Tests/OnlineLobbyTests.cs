@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using CombatHelicopters;
 using CombatHelicopters.Client;
 using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI.Lobby;
@@ -10,6 +13,7 @@ using CombatHelicopters.Player;
 using CombatHelicopters.WorldCommon.Managers;
 using GameServer;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -24,6 +28,9 @@ public class OnlineLobbyTests
 
     [Fact]
     public void SignedInTheLobbyComesUpOnlineWithTheProfile() => BootTests.Isolated(GetType(), nameof(OnlineLobby));
+
+    [Fact]
+    public void ResearchInTheFactoryIsRecordedByTheServerAndOpensTheHelicopterInTheEditor() => BootTests.Isolated(GetType(), nameof(Research));
 
     /// <summary>The platform's own user id, which a Steam authorization certifies.</summary>
     internal static string Identity => EnhancedPlatform.GetController().GetUserID();
@@ -48,6 +55,16 @@ public class OnlineLobbyTests
         });
     }
 
+    /// <summary>Signs in (the server's account set by <paramref name="prepare"/>), waits for the online lobby, runs <paramref name="job"/>; fails on any logged error.</summary>
+    internal static void InOnlineLobby(Action<Account> prepare, Action<PhotonServer, Account> job) => Online(true, (server, problems) =>
+    {
+        var lobby = EnhancedLobby.GetInstance();
+        Assert.True(Boot.RunUntil(() => EnhancedMaster.IsConnected && EnhancedPlatform.WasPlatformPreparingPerformed && lobby.lobbyPanel.IsActive && PlayersProfilesManager.GetInstance().GetPlayerProfile() != null || problems.Count > 0),
+            "the online lobby did not come up: " + string.Join("; ", problems));
+        job(server, server.Accounts[Identity]);
+        Assert.Empty(problems);
+    }, prepare);
+
     public static void RefusedSignIn() => Online(false, (server, problems) =>
     {
         var master = EnhancedMaster.GetInstance();
@@ -60,17 +77,60 @@ public class OnlineLobbyTests
         Assert.Contains(problems, p => p.Contains("Authentication failed: CustomAuthenticationFailed"));
     });
 
-    public static void OnlineLobby() => Online(true, (server, problems) =>
+    public static void OnlineLobby() => InOnlineLobby(null, (server, account) =>
     {
-        var lobby = EnhancedLobby.GetInstance();
-        Assert.True(Boot.RunUntil(() => EnhancedMaster.IsConnected && lobby.lobbyPanel.IsActive && PlayersProfilesManager.GetInstance().GetPlayerProfile() != null || problems.Count > 0),
-            "the online lobby did not come up: " + string.Join("; ", problems));
         Assert.Equal(EnhancedMasterStatus.IsConnected, EnhancedMaster.MasterStatus);
         Assert.True(EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
         Assert.False(EnhancedGUILobby.Instance.offlineModeInfo.activeSelf);
         Assert.Equal(Identity, PlayersProfilesManager.GetInstance().GetPlayerProfile().SteamID);
-        Assert.Contains(server.Peers, p => p.Account == server.Accounts[Identity] && server.Lobby.Members.Contains(p));
+        Assert.Contains(server.Peers, p => p.Account == account && server.Lobby.Members.Contains(p));
         Assert.Equal(1, PhotonLauncher.Starter.GetLobbyOnlineAmount());
-        Assert.Empty(problems);
     });
+
+    /// <summary>
+    /// With 1000 points on the server: the factory's Mi-4AV (500), its second modification (200), its flares (100) and
+    /// its door gunner (100) are researched through the research window's popup; the server records each, and the
+    /// squadron editor then offers the Mi-4AV.
+    /// </summary>
+    public static void Research() => InOnlineLobby(account => account.Points = 1000, (server, account) =>
+    {
+        LobbyTests.Tab("factory").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => Node("7") != null && Window() == null), "the tree was not drawn");
+        Node("7").transform.Find("Button").GetComponent<Button>().onClick.Invoke();
+        var window = Window();
+        Buy(window, account, null, 7);
+        Buy(window, account, Cells(window, "ModificationsCells")[1], 17);
+        Buy(window, account, Cells(window, "FlareCell")[0], 37);
+        Buy(window, account, Cells(window, "DoorGunnerCells")[0], 47);
+        Assert.Equal(100, account.Points);
+        Assert.Equal(100, ProgressManager.GetInstance().CurrentPointsCount);
+        Assert.All(Cells(window, "ModificationsCells").Take(2).Concat(Cells(window, "FlareCell")).Concat(Cells(window, "DoorGunnerCells").Take(1)),
+            c => Assert.True(c.researchedFront.activeSelf));
+
+        LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+        EnhancedGUISquadrons.Instance.squadronNewButton.onClick.Invoke();
+        EnhancedGUISquadrons.Instance.squadronAddNewContinueButton.onClick.Invoke();
+        var editor = EnhancedGUIEditor.Instance;
+        Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+        Assert.Contains("Mi-4AV", editor.helicopterListContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().Select(h => h.HelicopterInfo.name));
+    });
+
+    /// <summary>Opens the cell's research popup (or takes the one the window opened with) and confirms; waits for the server's answer.</summary>
+    private static void Buy(HelicopterWindow window, Account account, EnhancedGUIModificationCell cell, int item)
+    {
+        cell?.button.onClick.Invoke();
+        var popup = (HelicopterWindow.Popup)Private(window, "PopupConfirmation");
+        Assert.True(popup.Root.activeSelf, "no research popup for " + item);
+        popup.ButtonYes.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => account.ProgressItems.Contains(item) && ProgressManager.GetInstance().CurrentPointsCount == account.Points), item + " was not bought");
+    }
+
+    private static EnhancedGUIModificationCell[] Cells(HelicopterWindow window, string field) =>
+        Private(window, field) as EnhancedGUIModificationCell[] ?? new[] { (EnhancedGUIModificationCell)Private(window, field) };
+
+    private static object Private(object target, string field) => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+    private static TreeNode Node(string id) => UnityEngine.Object.FindObjectsOfType<TreeNode>().FirstOrDefault(n => n.name == "Node '" + id + "'");
+
+    private static HelicopterWindow Window() => UnityEngine.Object.FindObjectOfType<HelicopterWindow>();
 }
