@@ -6,6 +6,7 @@ using System.Reflection;
 using CombatHelicopters;
 using CombatHelicopters.Client;
 using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Enhanced.Platform;
 using CombatHelicopters.Photon;
@@ -31,6 +32,9 @@ public class OnlineLobbyTests
 
     [Fact]
     public void ResearchInTheFactoryIsRecordedByTheServerAndOpensTheHelicopterInTheEditor() => BootTests.Isolated(GetType(), nameof(Research));
+
+    [Fact]
+    public void APaidPaintIsBoughtInTheEditorFromTheServer() => BootTests.Isolated(GetType(), nameof(PaidPaint));
 
     /// <summary>The platform's own user id, which a Steam authorization certifies.</summary>
     internal static string Identity => EnhancedPlatform.GetController().GetUserID();
@@ -113,6 +117,35 @@ public class OnlineLobbyTests
         var editor = EnhancedGUIEditor.Instance;
         Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
         Assert.Contains("Mi-4AV", editor.helicopterListContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().Select(h => h.HelicopterInfo.name));
+    });
+
+    /// <summary>
+    /// With the Mi-4AV researched and 200 points: a new squadron's Mi-4AV offers its second paint (150 points) for
+    /// research in the editor's camouflage list; confirming its popup buys it on the server, and the list then shows it open.
+    /// </summary>
+    public static void PaidPaint() => InOnlineLobby(account => { account.Points = 200; account.ProgressItems.Add(7); }, (server, account) =>
+    {
+        LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+        EnhancedGUISquadrons.Instance.squadronNewButton.onClick.Invoke();
+        EnhancedGUISquadrons.Instance.squadronAddNewContinueButton.onClick.Invoke();
+        var editor = EnhancedGUIEditor.Instance;
+        Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+        editor.squadronHelicopterAddAsNew0.GetComponentInChildren<Button>().onClick.Invoke();
+        editor.helicopterListContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().Single(h => h.HelicopterInfo.name == "Mi-4AV").selectButton.onClick.Invoke();
+        editor.squadronAddContinueButton.onClick.Invoke();
+        var options = editor.squadronEditHelicopterOptions;
+        Assert.True(Boot.RunUntil(() => options.isActiveAndEnabled), "the helicopter's options were not shown");
+        options.optionToggleCamo.isOn = true;
+        var paint = options.camoContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.ItemId == 57);
+        Assert.True(paint.canBeResearchedPanel.activeSelf);
+        paint.selectButton.onClick.Invoke();
+        var research = EnhancedGUIEditorModifications.Instance;
+        Assert.True(research.researchPanel.IsActive, "the research popup was not shown");
+        research.researchContinueButton.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => account.ProgressItems.Contains(57) && ProgressManager.GetInstance().IsPaintOpen(57)), "the paint was not bought");
+        Assert.Equal(50, account.Points);
+        Assert.True(Boot.RunUntil(() => options.camoContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.ItemId == 57).availablePanel.activeSelf),
+            "the paint was not shown open");
     });
 
     /// <summary>Opens the cell's research popup (or takes the one the window opened with) and confirms; waits for the server's answer.</summary>
