@@ -507,6 +507,7 @@ namespace CombatHelicopters.Photon
 
         private void CallCustomOperatorData(byte opCode, object data, bool reliable = true)
         {
+            if (_localMode) return;
             loadBalancingPeer.OpCustom(opCode, new Dictionary<byte, object> {{(byte) 245, data}}, reliable);
         }
         
@@ -1026,7 +1027,7 @@ namespace CombatHelicopters.Photon
         
         public PhotonHelicopterBase GetHelicopterByID(int helicopterID)
         {
-            if (LocalPlayer.ID == helicopterID)
+            if (LocalPlayerId() == helicopterID)
             {
                 return _localHelicopter;
             }
@@ -1045,7 +1046,7 @@ namespace CombatHelicopters.Photon
             {
                 return PlayerData.CurrentTeam == heli.GetTeam();
             }
-            if (actorId == LocalPlayer.ID)
+            if (actorId == LocalPlayerId())
                 return false;
             
             Debug.LogWarning("Couldn't find remote helicopter with id " + actorId);
@@ -1058,7 +1059,7 @@ namespace CombatHelicopters.Photon
             {
                 return PlayerData.CurrentTeam == heli.GetTeam();
             }
-            if (actorId == LocalPlayer.ID)
+            if (actorId == LocalPlayerId())
                 return true;
             
             Debug.LogWarning("Couldn't find remote helicopter with id " + actorId);
