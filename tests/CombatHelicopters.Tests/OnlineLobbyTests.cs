@@ -78,7 +78,10 @@ public class OnlineLobbyTests
         Assert.Equal(ExitGames.Client.Photon.LoadBalancing.DisconnectCause.CustomAuthenticationFailed, PhotonLauncher.Starter.DisconnectedCause);
         Assert.Empty(server.Accounts);
         Assert.Empty(server.Peers);
-        Assert.Contains(problems, p => p.Contains("Authentication failed: CustomAuthenticationFailed"));
+        Assert.StartsWith("<color=red>", master.masterStartingText.text);
+        // The client library reports the refusal (logged, and echoed by the log dump); nothing else fails.
+        Assert.NotEmpty(problems);
+        Assert.All(problems, p => Assert.Contains("Authentication failed: CustomAuthenticationFailed", p));
     });
 
     public static void OnlineLobby() => InOnlineLobby(null, (server, account) =>
