@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.WorldCommon.Managers;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace CombatHelicopters.Player
 {
@@ -11,7 +14,8 @@ namespace CombatHelicopters.Player
     {
         /// <summary>
         /// The lobby's parts that only the online path reaches: the research window's flares cell (research is offered
-        /// only online) gets its labels and roots, and the achievements' research lineups, which online progress checks,
+        /// only online) gets its labels and roots; the profile tab holds the award lists whose toggles choose the favourite
+        /// awards (saved when the tab closes); and the achievements' research lineups, which online progress checks,
         /// name the data's helicopters: none of the Cobras, Mi-24s or the Ka-60 are in it.
         /// </summary>
         static partial void AddOnlineParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
@@ -19,11 +23,44 @@ namespace CombatHelicopters.Player
             var window = screens.GetComponentInChildren<HelicopterWindow>(true);
             if (window != null)
                 Fill((EnhancedGUIModificationCell)typeof(HelicopterWindow).GetField("FlareCell", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window), 1, screens);
+            BuildFavouriteAwards(core, screens);
             var achievements = core.gameObject.GetComponentInChildren<AchievementsManager>(true);
             if (achievements == null) return;
             achievements.USCobraLineup = new List<string>();
             achievements.USSRMi24Lineup = new List<string>();
             achievements.USSRKa60 = new List<string>();
+        }
+
+        /// <summary>The award lists (medals, strips, lifetime achievements): a cell shows an owned award with its public toggle and tooltip.</summary>
+        private static void BuildFavouriteAwards(EnhancedPreparing core, GameObject screens)
+        {
+            var awards = core.gameObject.GetComponentInChildren<AwardsManager>(true);
+            var panel = screens.GetComponentInChildren<EnhancedGUILobby>(true).rootNavigation.Items.First(i => i.Name == "profile").Panel;
+            var root = Node("FavouriteAwards", panel.transform);
+            root.SetActive(false);
+            var tooltip = Node("Tooltip", root.transform);
+            tooltip.SetActive(false);
+            tooltip.AddComponent<Texts>().Elements = Enumerable.Range(0, 3).Select(i => Node("Text" + i, tooltip.transform).AddComponent<Text>()).ToArray();
+            var list = root.AddComponent<PlayerAwardsUI>();
+            SetPrivate(list, "Tables", _ => new[] { awards.Medals, awards.Strips, awards.LifetimeAchievements }.Select((data, i) =>
+            {
+                var table = Node("Table" + i, root.transform);
+                var cell = Node("Cell", table.transform);
+                cell.SetActive(false);
+                cell.AddComponent<EventTrigger>();
+                SetPrivate(cell.AddComponent<Tooltip>(), "TooltipPrefab", _ => tooltip);
+                var view = cell.AddComponent<AwardView>();
+                SetPrivate(view, "awards", _ => data);
+                SetPrivate(view, "headerID", _ => "Award.Name.{0}");
+                SetPrivate(view, "descriptionID", _ => "Award.Description.{0}");
+                SetPrivate(view, "image", _ => Node("Image", cell.transform).AddComponent<Image>());
+                SetPrivate(view, "publicToggle", _ => Node("Public", cell.transform).AddComponent<Toggle>());
+                view.toggleSwitched = new UnityEventExtensions.IntBool();
+                return new PlayerAwardsUI.Table { Root = table.transform, TooltipRoot = table.transform, CellPrefab = cell, EmptyLabel = Node("Empty", table.transform) };
+            }).ToArray());
+            SetPrivate(list, "HiddenMedalsToggle", _ => Node("HiddenMedals", root.transform).AddComponent<Toggle>());
+            SetPrivate(list, "HiddenRibbonsToggle", _ => Node("HiddenRibbons", root.transform).AddComponent<Toggle>());
+            root.SetActive(true);
         }
     }
 }

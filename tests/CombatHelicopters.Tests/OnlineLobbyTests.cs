@@ -13,6 +13,7 @@ using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
 using CombatHelicopters.WorldCommon.Managers;
 using GameServer;
+using ServerCommon.DataClasses;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -35,6 +36,9 @@ public class OnlineLobbyTests
 
     [Fact]
     public void APaidPaintIsBoughtInTheEditorFromTheServer() => BootTests.Isolated(GetType(), nameof(PaidPaint));
+
+    [Fact]
+    public void TheProfileShowsTheServersStatisticsAndSavesTheFavouriteAwards() => BootTests.Isolated(GetType(), nameof(Profile));
 
     /// <summary>The platform's own user id, which a Steam authorization certifies.</summary>
     internal static string Identity => EnhancedPlatform.GetController().GetUserID();
@@ -149,6 +153,32 @@ public class OnlineLobbyTests
         Assert.Equal(50, account.Points);
         Assert.True(Boot.RunUntil(() => options.camoContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.ItemId == 57).availablePanel.activeSelf),
             "the paint was not shown open");
+    });
+
+    /// <summary>
+    /// The server holds 12 battles, 5 wins, rank 2 and two medals: the profile tab shows them; a medal marked as a
+    /// favourite is saved on the server when the profile closes.
+    /// </summary>
+    public static void Profile() => InOnlineLobby(account =>
+    {
+        account.GamesPlayed = 12;
+        account.GamesWon = 5;
+        account.Rank = 2;
+        account.Awards.Add(new GameUserAward(101));
+        account.Awards.Add(new GameUserAward(102));
+    }, (server, account) =>
+    {
+        var profile = EnhancedGUIProfile.Instance;
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        Assert.True(profile.rootContentPanel.IsActive && !profile.offlineModeInfo.IsActive);
+        Assert.Equal(("12", "5", "Corporal"), (profile.battlesLabel.text, profile.winsLabel.text, profile.rankLabel.text));
+        var medal = LobbyTests.Tab("profile").Panel.GetComponentsInChildren<AwardView>().Single(v => v.AwardID == 102);
+        var toggle = (Toggle)Private(medal, "publicToggle");
+        Assert.True(toggle.interactable && !toggle.isOn);
+        toggle.isOn = true;
+        LobbyTests.Tab("start").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => account.FavouriteAwards.SequenceEqual(new[] { 102 })), "the favourite award was not saved");
+        Assert.True(Boot.RunUntil(() => CombatHelicopters.WorldCommon.Managers.AwardsManager.Instance.IsPublicAward(102)));
     });
 
     /// <summary>Opens the cell's research popup (or takes the one the window opened with) and confirms; waits for the server's answer.</summary>
