@@ -1,10 +1,12 @@
 using System.Linq;
 using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.Common.UI;
+using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Enhanced.Platform;
 using CombatHelicopters.GUI.Lobby;
 using CombatHelicopters.GUI.Lobby.Matchmaking;
+using CombatHelicopters.HUD.Game.Chat;
 using CombatHelicopters.Photon;
 using TMPro;
 using UnityEngine;
@@ -17,14 +19,20 @@ namespace CombatHelicopters.Player
         /// <summary>
         /// The lobby's parts for online play: the friends list (with the platform's friends system), the room browser's
         /// rows and generation choice, the pregame lobby's team rows and option choices, the pregame and global chats,
-        /// and party matchmaking (Matchmaking under the Photon root, MatchmakingGUI with its player and ready-check slots).
+        /// party matchmaking (Matchmaking under the Photon root, MatchmakingGUI with its player and ready-check slots), and the
+        /// battle chat's line template in the HUD.
         /// </summary>
         static partial void AddOnlinePlayParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
         {
-            Node("Friends", core.transform).AddComponent<EnhancedFriends>();
-            var platformFriends = Node("PlatformFriends", core.transform).AddComponent<EnhancedPlatformFriends>();
-            Fill(platformFriends, 0, screens);
-            core.photonRoot.AddComponent<Matchmaking>();
+            if (!KeptCore)
+            {
+                Node("Friends", core.transform).AddComponent<EnhancedFriends>();
+                var platformFriends = Node("PlatformFriends", core.transform).AddComponent<EnhancedPlatformFriends>();
+                Fill(platformFriends, 0, screens);
+                core.photonRoot.AddComponent<Matchmaking>();
+                // The battle chat's lines are templates holding their text.
+                PrefabField<TextMeshProUGUI>(core.photonRoot.GetComponent<PhotonLauncher>().hudPrefab.GetComponentsInChildren<ChatHUD>(true).First(), "ChatMessagePrefab");
+            }
 
             var friends = Screen<EnhancedGUIFriends>(screens);
             var globalChat = Screen<EnhancedGUIGlobalChat>(screens);
@@ -43,8 +51,10 @@ namespace CombatHelicopters.Player
             var browser = screens.GetComponentInChildren<EnhancedGUIPlayBrowser>(true);
             Template<EnhancedGUIPlayBrowserRoom>(browser.roomPrefab, screens);
             var room = screens.GetComponentInChildren<EnhancedGUIPlayMultiplayerLobby>(true);
-            Template<EnhancedGUIPlayMultiplayerLobbyTeamMember>(room.teamA.memberPrefab, screens);
-            Template<EnhancedGUIPlayMultiplayerLobbyTeamMember>(room.teamB.memberPrefab, screens);
+            foreach (var team in new[] { room.teamA, room.teamB })
+                Template<GUIInfoProviderSquadronHelicopter>(Template<EnhancedGUIPlayMultiplayerLobbyTeamMember>(team.memberPrefab, screens).squadronProvider.helicopterInstancePrefab, screens);
+            var squadron = Template<GUIInfoProviderSquadron>(room.squadronsToSelect.squadronInstancePrefab, screens);
+            Template<GUIInfoProviderSquadronHelicopter>(squadron.helicopterInstancePrefab, screens);
 
             // The browser's generation choice (all, then generations 1 to 4), the room's team choice and its game settings
             // hold blank options; the room's map choice gets its options from the maps. The room's settings take their

@@ -120,8 +120,8 @@ namespace CombatHelicopters.Player
             AddSettingsParts(core, lobby, screens);
             AddBattleParts(core, lobby, screens);
             AddOnlineParts(core, lobby, screens);
-            AddOnlinePlayParts(core, lobby, screens);
             AddCombatParts(core, lobby, screens);
+            AddOnlinePlayParts(core, lobby, screens);
             AddMissionParts(core, lobby, screens);
         }
 
