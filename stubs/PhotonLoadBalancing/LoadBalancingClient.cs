@@ -213,6 +213,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
         /// </summary>
         public virtual void OnOperationResponse(OperationResponse operationResponse)
         {
+            OnRoomResponse(operationResponse);
             switch ((GameOperationCode)operationResponse.OperationCode)
             {
                 case GameOperationCode.Authenticate:
@@ -270,6 +271,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
         /// fill RoomInfoList and PregameDict; a room or pregame marked removed leaves them.</summary>
         public virtual void OnEvent(EventData eventData)
         {
+            OnRoomEvent(eventData);
             switch ((GameEventCode)eventData.Code)
             {
                 case GameEventCode.AppStats:

@@ -10,7 +10,10 @@ namespace ExitGames.Client.Photon.LoadBalancing
         }
 
         /// <summary>The actor number in the room; -1 until a room is joined.</summary>
-        public int ID { get; }
+        public int ID { get; internal set; }
+
+        /// <summary>The client, while the local player is in a room: it sends the property changes to the server.</summary>
+        internal LoadBalancingClient Client;
 
         public string Name { get; set; }
 
@@ -24,10 +27,11 @@ namespace ExitGames.Client.Photon.LoadBalancing
         public Hashtable CustomProperties { get; } = new Hashtable();
 
         /// <summary>Merges the given properties into CustomProperties; a null value removes its key. In a room
-        /// the server would pass them on to the others; no room is joined here.</summary>
+        /// they go to the server, which passes them on to the others.</summary>
         public void SetCustomProperties(Hashtable propertiesToSet)
         {
             Merge(CustomProperties, propertiesToSet);
+            Client?.OpSetProperties(ID, propertiesToSet);
         }
 
         /// <summary>Merges the changes into the properties; a null value removes its key.</summary>

@@ -44,25 +44,40 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
     public class Room : RoomInfo
     {
+        /// <summary>The room joined, with its properties as the server gives them (250: those the lobby lists).</summary>
         internal Room(string roomName, Hashtable roomProperties) : base(roomName, roomProperties)
         {
+            PropsListedInLobby = CustomProperties[(byte)250] as string[];
+            CustomProperties.Remove((byte)250);
         }
 
+        /// <summary>The client in the room, which sends its property changes to the server.</summary>
+        internal LoadBalancingClient Client;
+
+        /// <summary>The players, the local one included, by actor number.</summary>
         public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
 
         public string[] PropsListedInLobby { get; }
 
-        public int MasterClientId { get; }
+        /// <summary>The actor number of the lowest player, or the one the server names after a leave.</summary>
+        public int MasterClientId { get; internal set; }
+
+        internal void Add(Player player)
+        {
+            Players[player.ID] = player;
+            if (MasterClientId == 0 || player.ID < MasterClientId) MasterClientId = player.ID;
+        }
 
         public Player GetPlayer(int id)
         {
             return Players.TryGetValue(id, out var player) ? player : null;
         }
 
-        /// <summary>Merges the given properties into CustomProperties; a null value removes its key.</summary>
+        /// <summary>Merges the given properties into CustomProperties (a null value removes its key) and sends them to the server.</summary>
         public void SetCustomProperties(Hashtable propertiesToSet)
         {
             Player.Merge(CustomProperties, propertiesToSet);
+            Client?.OpSetProperties(0, propertiesToSet);
         }
     }
 }

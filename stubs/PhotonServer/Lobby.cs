@@ -30,7 +30,7 @@ namespace GameServer
         }
     }
 
-    public sealed class ServerRoom
+    public sealed partial class ServerRoom
     {
         public ServerRoom(string name)
         {

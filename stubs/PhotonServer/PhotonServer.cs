@@ -111,6 +111,10 @@ namespace GameServer
         internal void Leave(ServerPeer peer)
         {
             Peers.Remove(peer);
+            LeaveRoom(peer);
+            LeavePregame(peer);
+            LeaveParty(peer);
+            ChatChannels.Remove(peer);
             if (Lobby.Members.Remove(peer)) SendAppStats();
         }
 

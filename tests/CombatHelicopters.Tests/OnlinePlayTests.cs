@@ -1,10 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using CombatHelicopters.Client;
+using CombatHelicopters.Common;
+using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.GUI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Enhanced.Platform;
+using CombatHelicopters.GUI.Lobby;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.Photon;
+using CombatHelicopters.Player;
+using CombatHelicopters.Server;
+using CombatHelicopters.WorldCommon.Managers;
+using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.LoadBalancing;
+using GameServer;
+using ServerCommon.Events;
+using ServerCommon.Operations;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using EventCode = ServerCommon.Events.EventCode;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-/// <summary>Online play against the server stand-in: rooms, pregames, parties, friends, chat and battles.</summary>
+/// <summary>
+/// Online play against the server stand-in: rooms, pregames, parties, friends, chat and battles. Each job begins behind
+/// the Steam check, as OnlineLobbyTests do, signed in as the user Steam reports (no Steam running: its nil identity);
+/// other players are the test's own connections to the server stand-in.
+/// </summary>
 [Collection("Engine")]
 public class OnlinePlayTests
 {
+    [Fact]
+    public void TheFriendsListShowsNoFriendsAsSteamIsNotRunning() => BootTests.Isolated(GetType(), nameof(Friends));
+
+    [Fact]
+    public void APartyWithASecondMemberChatsQueuesAcceptsTheReadyCheckAndLoadsTheMatchFound() => BootTests.Isolated(GetType(), nameof(PartyMatchmaking));
+
+    [Fact]
+    public void ChatReachesTheOtherMemberInTheLobbyAndThePregame() => BootTests.Isolated(GetType(), nameof(Chat));
+
+    [Fact]
+    public void TheRoomBrowserListsPregamesAndRoomsCreatesAPregameWithPasswordAndCoopSettingsAndJoinsAnother() => BootTests.Isolated(GetType(), nameof(RoomBrowser));
+
+    [Fact]
+    public void InThePregameTheBossChangesTeamKicksASecondMemberAndStartsTheBattle() => BootTests.Isolated(GetType(), nameof(Pregame));
+
+    [Fact]
+    public void ASteamJoinRequestJoinsTheFriendsPregameOnTheSameServer() => BootTests.Isolated(GetType(), nameof(JoinFriend));
+
     [Fact]
     public void AJoinSecretCarriesTheServerNameTheStateAndTheBattleOnlyWhenThereIsOne()
     {
@@ -17,5 +64,312 @@ public class OnlinePlayTests
         Assert.False(SteamRPCHelper.BuildConnectString("", "lobby", "PG1_2", out secret));
         // A name holding the address's ':' splits into too many parts.
         Assert.False(SteamRPCHelper.DecodeConnectSecret(SteamRPCHelper.Base64Encode("127.0.0.1:5055:lobby:PG1_2"), out server, out _, out _));
+    }
+
+    /// <summary>Signs in behind the Steam check as OnlineLobbyTests do and waits for the online lobby; runs the job and frames until done.</summary>
+    internal static void Online(Action<PhotonServer> job, Func<bool> done)
+    {
+        OnlineLobbyTests.Online(true, (server, problems) =>
+        {
+            Assert.True(Boot.RunUntil(() => EnhancedMaster.MasterStatus == EnhancedMasterStatus.IsConnected && PlayersProfilesManager.GetInstance().GetPlayerProfile() != null || problems.Count > 0),
+                "the online lobby did not come up: " + string.Join("; ", problems));
+            job(server);
+            Assert.True(Boot.RunUntil(() => Member.PumpAll() && done() || SteamAnswers(problems) > 0), "the job did not finish");
+            Assert.True(SteamAnswers(problems) == 0, string.Join("\n", problems));
+        });
+    }
+
+    /// <summary>
+    /// The errors logged so far, leaving out the game's own answer to Steam not running: joining a battle resolves the
+    /// join secret from the rich presence, which only a running Steam sets.
+    /// </summary>
+    private static int SteamAnswers(List<string> problems)
+    {
+        problems.RemoveAll(p => p.Contains("SteamRichPresence failed to build connect secret"));
+        return problems.Count;
+    }
+
+    /// <summary>Frames (the test's members pumped with each) until <paramref name="done"/> holds.</summary>
+    internal static void RunUntil(Func<bool> done, string what) => Assert.True(Boot.RunUntil(() => Member.PumpAll() && done()), what);
+
+    public static void Friends()
+    {
+        var friends = (EnhancedGUIFriends)null;
+        var refreshed = 0;
+        EnhancedFriends.OnRefreshingFriendsEnd += () => refreshed++;
+        Online(_ => friends = EnhancedGUIFriends.Instance, () => refreshed > 0 && friends.noFriendsActivePanel.IsActive);
+        Assert.Empty(EnhancedFriends.Friends);
+        Assert.Empty(friends.friendInstanceContent.GetComponentsInChildren<EnhancedGUIFriendInstance>(true));
+    }
+
+    public static void PartyMatchmaking()
+    {
+        var gui = (MatchmakingGUI)null;
+        Online(server =>
+        {
+            // The queue plays a co-op match for two on the map the game's data holds.
+            server.MatchMaps.Add(new Hashtable
+            {
+                [(short)1] = "map_tonkin", [(short)2] = "sandbox", [(short)3] = 1, [(short)8] = 2, [(short)9] = new[] { 1, 2, 2, 2, 12, 0, 0, 2 }
+            });
+            gui = MatchmakingGUI.Instance;
+            gui.ResolveCreatePartyButton.onClick.Invoke();
+            RunUntil(() => gui.PartyLobby.activeSelf && Matchmaking.Instance.IsPartyOwner, "the party was not created");
+
+            var second = new Member("76561198000000101");
+            second.Send((byte)EventCode.MatchMakingJoinParty, new Dictionary<byte, object> { { (byte)ByteParameterCode.PartyIdentity, server.Parties[0].Id } });
+            RunUntil(() => second.Last((byte)EventCode.MatchMakingReceiveParty) != null, "the second member did not join");
+            Matchmaking.Instance.SendPartyChatMessage("ready?");
+            second.Send((byte)EventCode.MatchMakingPartyChatMessage, new Dictionary<byte, object> { { (byte)ByteParameterCode.String, "[Pilot101]: ready" } });
+            RunUntil(() => gui.PartyChatContent.GetComponentsInChildren<Text>().Any(t => t.text == "[Pilot101]: ready"), "the party chat did not arrive");
+            Assert.Contains(second.Events, e => e.Code == (byte)EventCode.MatchMakingPartyChatMessage && ((string)e.Parameters[(byte)ByteParameterCode.String]).EndsWith("]: ready?"));
+
+            gui.PartyLobbyStartButton.onClick.Invoke();
+            RunUntil(() => gui.ReadyCheck.IsActive, "no ready check");
+            gui.ReadyCheckAccept.onClick.Invoke();
+            second.Send((byte)EventCode.MatchMakingReadyCheckPeerAction, new Dictionary<byte, object> { { (byte)ByteParameterCode.String, true } });
+        }, () => PhotonLauncher.GetInstance().IsInGame() && PhotonLauncher.Starter.GetCurrentRoomName() == "MM1");
+        // The match found: its map and its room, a co-op one for two.
+        Assert.Equal("map_tonkin", Matchmaking.StartingGameMap);
+        Assert.True(PlayerData.IsMission && PlayerData.SandboxSettings.PlayerAmount == 2);
+    }
+
+    /// <summary>A PvP pregame for four on the day map (side size 2), created by a member on side A.</summary>
+    internal static string CreatePregame(Member member)
+    {
+        var name = "PG_" + member.Identity.Substring(member.Identity.Length - 3);
+        var settings = new Hashtable { [(short)1] = "map_tonkin", [(short)2] = "mode_1", [(short)3] = 1, [(short)8] = 4, [(short)10] = new[] { 2, 0, 0 } };
+        member.Send((byte)ServerCommon.Operations.OperationCode.CreatePregame, new Dictionary<byte, object> { { 1, name }, { 2, settings }, { 3, 1 }, { 4, member.NickName } });
+        return name;
+    }
+
+    public static void RoomBrowser()
+    {
+        var browser = (EnhancedGUIPlayBrowser)null;
+        var pregame = "";
+        Online(server =>
+        {
+            var host = new Member("76561198000000103");
+            pregame = CreatePregame(host);
+            var running = new Member("76561198000000104");
+            running.OpCreateRoom("Battle_1", new RoomOptions
+            {
+                MaxPlayers = 4,
+                CustomRoomProperties = new Hashtable { ["ma"] = "map_tonkin", ["mo"] = "mode_1", ["g"] = new[] { 1 }, ["p"] = new[] { 2, 0, 0 }, ["t1"] = new[] { running.NickName } },
+                CustomRoomPropertiesForLobby = new[] { "ma", "mo", "g", "p", "t1", "t2" }
+            }, null);
+            RunUntil(() => running.State == ClientState.Joined && server.Pregames.ContainsKey(pregame), "the members' pregame and room were not made");
+
+            LobbyTests.Tab("play").Button.onClick.Invoke();
+            EnhancedGUIPlay.Instance.multiPlayerButton.onClick.Invoke();
+            browser = EnhancedGUIPlayBrowser.Instance;
+            RunUntil(() => Rows(browser).Count == 2 && !browser.refreshingInfo.IsActive, "the browser did not list the pregame and the room");
+            Assert.Equal(new[] { "Battle_1", pregame }, Rows(browser).Select(r => r.RoomInfo.RoomName).OrderBy(n => n));
+
+            // A new pregame, then its password and co-op settings from the wait room.
+            browser.createNewRoomButton.onClick.Invoke();
+            var room = EnhancedGUIPlayMultiplayerLobby.Instance;
+            RunUntil(() => room.rootPanel.IsActive && room.IsRoomBoss(), "the new pregame's wait room was not shown");
+            var created = PhotonLauncher.GetInstance().CurrentPregameName;
+            room.gamePassword.text = "secret";
+            room.gamemodeButtonPvE.selectionButton.onClick.Invoke();
+            RunUntil(() => server.Pregames[created].IsCoop && (string)server.Pregames[created].Settings[(short)4] == "secret", "the pregame's settings did not reach the server");
+            Assert.Equal(1, (int)server.Pregames[created].Settings[(short)3]);
+
+            // Left, and the host's pregame joined from its row.
+            room.leaveRoomButton.onClick.Invoke();
+            RunUntil(() => !server.Pregames.ContainsKey(created) && browser.rootPanel.IsActive && Rows(browser).Any(r => r.RoomInfo.RoomName == pregame), "the pregame was not left");
+            Rows(browser).First(r => r.RoomInfo.RoomName == pregame).selectionButton.onClick.Invoke();
+        }, () => EnhancedGUIPlayMultiplayerLobby.Instance.rootPanel.IsActive && EnhancedGUIPlayMultiplayerLobby.Instance.RoomInfo.RoomName == pregame
+                 && EnhancedGUIPlayMultiplayerLobby.PregameRoomDetails?.CurrentSize == 2);
+    }
+
+    /// <summary>Opens the room browser from the play tab and creates a pregame there, as a user would; waits for its wait room.</summary>
+    internal static EnhancedGUIPlayMultiplayerLobby CreatePregameFromBrowser()
+    {
+        LobbyTests.Tab("play").Button.onClick.Invoke();
+        EnhancedGUIPlay.Instance.multiPlayerButton.onClick.Invoke();
+        EnhancedGUIPlayBrowser.Instance.createNewRoomButton.onClick.Invoke();
+        var room = EnhancedGUIPlayMultiplayerLobby.Instance;
+        RunUntil(() => room.rootPanel.IsActive && room.IsRoomBoss(), "the new pregame's wait room was not shown");
+        return room;
+    }
+
+    public static void Pregame()
+    {
+        var second = (Member)null;
+        var pregame = (GameServer.Pregame)null;
+        var squadron = (SquadData)null;
+        Online(server =>
+        {
+            var room = CreatePregameFromBrowser();
+            pregame = server.Pregames[room.RoomInfo.RoomName];
+            room.optionSelectionNext.onClick.Invoke();
+            RunUntil(() => pregame.Team2.Count == 1 && pregame.Team1.Count == 0 && room.SelectedTeam == EnhancedNationTeam.TeamB, "the team did not change");
+            // A co-op battle for two, and a squadron of side B chosen for it.
+            room.gamemodeButtonPvE.selectionButton.onClick.Invoke();
+            RunUntil(() => pregame.IsCoop && pregame.MaxSize == 2, "the co-op settings did not reach the server");
+            room.squadronsToSelect.squadronInstanceContent.GetComponentsInChildren<GUIInfoProviderSquadron>()[0].selectButton.onClick.Invoke();
+            squadron = room.BroadcastedSquadron;
+            RunUntil(() => pregame.Helicopters.Values.Any(models => models.SequenceEqual(squadron.Helicopters.Select(h => h.Model))), "the squadron's helicopters did not reach the server");
+
+            second = new Member("76561198000000105");
+            second.Send((byte)ServerCommon.Operations.OperationCode.JoinPregame, new Dictionary<byte, object> { { 1, pregame.Name }, { 2, 2 }, { 3, second.NickName } });
+            RunUntil(() => EnhancedGUIPlayMultiplayerLobby.PregameRoomDetails.team2.Count == 2 && room.teamB.GetComponentsInChildren<EnhancedGUIPlayMultiplayerLobbyTeamMember>().Length == 2,
+                "the second member was not shown");
+            PhotonLauncher.GetInstance().PregameRequestKick(second.Identity);
+            RunUntil(() => EnhancedGUIPlayMultiplayerLobby.PregameRoomDetails.team2.Count == 1 && second.Last((byte)EventCode.PregameKick) != null, "the second member was not kicked");
+            Assert.Equal(second.Identity, second.Last((byte)EventCode.PregameKick).Parameters[195]);
+            Assert.True(pregame.KickList.Count == 1 && pregame.Team2.Count == 1);
+
+            room.startBattleButton.onClick.Invoke();
+        }, () => PhotonLauncher.GetInstance().IsInGame() && PhotonLauncher.Starter.GetCurrentRoomName() == pregame.Name && PhotonLauncher.GetInstance().LoadedMapName == "map_tonkin");
+        // The battle's room, with the squadron chosen in the pregame; the kicked member was not started.
+        Assert.Same(squadron, PlayerData.CurrentSquad);
+        Assert.Null(second.Last((byte)EventCode.PregameStart));
+    }
+
+    public static void JoinFriend()
+    {
+        var server = (PhotonServer)null;
+        var pregame = "";
+        Online(s =>
+        {
+            server = s;
+            var friend = new Member("76561198000000106");
+            pregame = CreatePregame(friend);
+            RunUntil(() => PhotonLauncher.Starter.PregameDict.ContainsKey(pregame), "the friend's pregame was not listed");
+            // The friend's rich presence connect string, handed to the handler SteamRPC registered as Steam would hand it.
+            Assert.True(SteamRPCHelper.BuildConnectString("Local", "lobby", pregame, out var secret));
+            var rpc = EnhancedPlatform.GetController().RPCResolver;
+            var callback = rpc.GetType().GetField("_steamConnectRequested", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rpc);
+            var handler = (Delegate)callback.GetType().GetField("_handler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(callback);
+            handler.DynamicInvoke(new GameRichPresenceJoinRequested_t { m_steamIDFriend = new CSteamID(76561198000000106), m_rgchConnect = "+connect" + secret });
+        }, () => server.Pregames[pregame].Members.Count() == 2 && EnhancedGUIPlayMultiplayerLobby.Instance.rootPanel.IsActive
+                 && EnhancedGUIPlayMultiplayerLobby.Instance.RoomInfo.RoomName == pregame && EnhancedGUIPlayMultiplayerLobby.PregameRoomDetails?.CurrentSize == 2);
+    }
+
+    /// <summary>
+    /// Into a co-op battle for two with another member: the member's pregame is joined from the browser, the member starts
+    /// it, and both join its room (the member as its game would, with the room's properties).
+    /// </summary>
+    internal static Member IntoBattle(string identity)
+    {
+        var host = new Member(identity);
+        var name = "PG_" + identity.Substring(identity.Length - 3);
+        var coop = new[] { 1, 2, 2, 2, 12, 0, 0, 2 };
+        var settings = new Hashtable { [(short)1] = "map_tonkin", [(short)2] = "sandbox", [(short)3] = 1, [(short)8] = 2, [(short)9] = coop };
+        host.Send((byte)ServerCommon.Operations.OperationCode.CreatePregame, new Dictionary<byte, object> { { 1, name }, { 2, settings }, { 3, 1 }, { 4, host.NickName } });
+        LobbyTests.Tab("play").Button.onClick.Invoke();
+        EnhancedGUIPlay.Instance.multiPlayerButton.onClick.Invoke();
+        var browser = EnhancedGUIPlayBrowser.Instance;
+        browser.gamemodeButtonPvE.selectionButton.onClick.Invoke();
+        RunUntil(() => Rows(browser).Any(r => r.RoomInfo.RoomName == name) && !browser.refreshingInfo.IsActive, "the member's pregame was not listed");
+        Rows(browser).First(r => r.RoomInfo.RoomName == name).selectionButton.onClick.Invoke();
+        RunUntil(() => EnhancedGUIPlayMultiplayerLobby.PregameRoomDetails?.CurrentSize == 2, "the member's pregame was not joined");
+        host.Send((byte)ServerCommon.Operations.OperationCode.PregameAction, new Dictionary<byte, object>
+        {
+            { 1, new Hashtable { [(short)PregameMutatedSetting.OperationCode] = (short)PregameOperationCode.StartGame } }
+        });
+        host.LocalPlayer.SetCustomProperties(new Hashtable { ["t"] = 1, ["a"] = host.NickName, ["s"] = host.Identity });
+        host.OpJoinOrCreateRoom(name, new RoomOptions
+        {
+            MaxPlayers = 2,
+            CustomRoomProperties = new Hashtable { ["ma"] = "map_tonkin", ["mo"] = "map_tonkin_sandbox", ["g"] = new[] { 1 }, ["c"] = coop, ["s"] = "wait", ["t1"] = new[] { host.NickName } },
+            CustomRoomPropertiesForLobby = new[] { "ma", "mo", "g", "t1", "t2", "c" }
+        }, null);
+        RunUntil(() => PhotonLauncher.GetInstance().IsInGame() && PhotonLauncher.Starter.CurrentRoom.Players.Count == 2 && host.State == ClientState.Joined, "the battle's room was not joined");
+        return host;
+    }
+
+    private static List<EnhancedGUIPlayBrowserRoom> Rows(EnhancedGUIPlayBrowser browser) =>
+        browser.roomContent.GetComponentsInChildren<EnhancedGUIPlayBrowserRoom>().ToList();
+
+    public static void Chat()
+    {
+        var chat = (EnhancedGUIGlobalChat)null;
+        var pregameChat = (EnhancedGUIPlayMultiplayerChat)null;
+        var other = (Member)null;
+        Online(_ =>
+        {
+            other = new Member("76561198000000102");
+            chat = EnhancedGUIGlobalChat.Instance;
+            // Typed into the global chat and sent with the chat key, as the input field's end of editing does.
+            chat.chatInputField.text = "hello";
+            Input.SetAxis("Send Chat", 1);
+            chat.chatInputField.onEndEdit.Invoke(chat.chatInputField.text);
+            Input.SetAxis("Send Chat", 0);
+            other.Send((byte)ServerCommon.Operations.OperationCode.LobbyChatMessage, new Dictionary<byte, object> { { 1, "[Pilot102]: hi" } });
+            RunUntil(() => Texts(chat.chatContent).Contains("[Pilot102]: hi") && other.Chat().Any(t => t.EndsWith("]: hello")), "the lobby chat did not arrive");
+
+            // The pregame's own channel, which the other member follows.
+            var room = CreatePregameFromBrowser();
+            var channel = room.RoomInfo.RoomName + "_chat";
+            other.Send((byte)ServerCommon.Operations.OperationCode.LobbyChatSubscribe, new Dictionary<byte, object> { { 1, channel } });
+            pregameChat = EnhancedGUIPlayMultiplayerChat.Instance;
+            RunUntil(() => !chat.chatRoot.activeSelf && pregameChat.chatRoot.activeSelf, "the pregame chat was not shown");
+            pregameChat.SendText("Pilot: in the pregame");
+            other.Send((byte)ServerCommon.Operations.OperationCode.LobbyChatMessage, new Dictionary<byte, object> { { 1, "[Pilot102]: me too" }, { 2, channel } });
+        }, () => Texts(pregameChat.chatContent).Contains("[Pilot102]: me too") && other.Chat().Contains("Pilot: in the pregame"));
+    }
+
+    private static List<string> Texts(Component content) => content.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
+
+    [Fact]
+    public void BattleChatToAllAndToTheTeamReachesTheOtherMember() => BootTests.Isolated(GetType(), nameof(BattleChat));
+
+    public static void BattleChat()
+    {
+        var other = (Member)null;
+        Online(_ =>
+        {
+            other = IntoBattle("76561198000000107");
+            PhotonLauncher.GetInstance().SubmitCombatChat(PhotonLauncher.GetInstance().GetNickname(), "to all", false);
+            other.OpRaiseEvent(17, new Hashtable { [0] = other.NickName, [1] = "to the team", [2] = true, [3] = 1 }, true, null);
+        }, () => other.Events.Any(e => e.Code == 17 && (string)((Hashtable)e.Parameters[245])[1] == "to all")
+                 && IngameHUD.Ref.GameChat.ChatMessageRoot.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text.Contains("to the team")));
+    }
+
+    /// <summary>Another player: the test's own connection to the server stand-in, signed in as its own identity.</summary>
+    internal sealed class Member : LoadBalancingClient
+    {
+        private static readonly List<Member> All = new List<Member>();
+
+        public readonly List<EventData> Events = new List<EventData>();
+
+        public Member(string identity) : base(GameSettings.SpecialServer, "combat-helicopters", "1")
+        {
+            PhotonServer.Admit(identity);
+            Identity = identity;
+            All.Add(this);
+            Connect(GameSettings.SpecialServer, AppId, AppVersion, "Pilot" + identity.Substring(identity.Length - 3), new AuthenticationValues(identity));
+            RunUntil(() => State == ClientState.JoinedLobby, identity + " did not reach the lobby");
+        }
+
+        public string Identity { get; }
+
+        public override void OnEvent(EventData eventData)
+        {
+            base.OnEvent(eventData);
+            Events.Add(eventData);
+        }
+
+        public void Send(byte code, Dictionary<byte, object> parameters) => loadBalancingPeer.OpCustom(code, parameters, true);
+
+        public EventData Last(byte code) => Events.LastOrDefault(e => e.Code == code);
+
+        /// <summary>The lobby chat's messages received.</summary>
+        public IEnumerable<string> Chat() => Events.Where(e => e.Code == (byte)EventCode.LobbyChatMessage).Select(e => (string)e.Parameters[200]);
+
+        /// <summary>Takes each member's responses and events and sends its operations; true, to be used inside a frame's check.</summary>
+        public static bool PumpAll()
+        {
+            foreach (var member in All)
+            {
+                while (member.loadBalancingPeer.DispatchIncomingCommands()) { }
+                member.loadBalancingPeer.SendOutgoingCommands();
+            }
+            return true;
+        }
     }
 }

@@ -370,33 +370,33 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
         private IEnumerator ExternalJoinGameWorker(bool inLobby, string roomName)
         {
-            // When no refresh is running, one is started and the worker waits for it to finish, so
-            // the target room is in the browser list before the lookup. The 0.1 s pause gives the
+            // When no refresh is running, one is started; the worker waits for the refresh to finish,
+            // so the target room is in the browser list before the lookup. The 0.1 s pause gives the
             // refresh time to mark itself active.
             if (!EnhancedGUIPlayBrowser.GetInstance().refreshingInfo.IsActive)
             {
                 EnhancedGUIPlayBrowser.GetInstance().RebuildRoomList(false);
                 yield return new WaitForSeconds(0.1f);
+            }
             
-                while (EnhancedGUIPlayBrowser.GetInstance().refreshingInfo.IsActive)
-                {
-                    yield return new WaitForEndOfFrame();
-                }
+            while (EnhancedGUIPlayBrowser.GetInstance().refreshingInfo.IsActive)
+            {
+                yield return new WaitForEndOfFrame();
+            }
+
+            var browserInstance = EnhancedGUIPlayBrowser.GetInstance().GetRoomInstance(roomName);
+            if (browserInstance == null)
+            {
+                Debug.LogError($"room of name '{roomName}' not exist");
+                yield break;
             }
 
             if (inLobby)
             {
-                WaitForInternalGameJoin(roomName, false);
+                browserInstance.Join();
             }
             else
             {
-                var browserInstance = EnhancedGUIPlayBrowser.GetInstance().GetRoomInstance(roomName);
-                if (browserInstance == null)
-                {
-                    Debug.LogError($"room of name '{roomName}' not exist");
-                    yield break;
-                }
-                
                 PeekRunningGame(browserInstance);
             }
 
