@@ -41,6 +41,16 @@ namespace CombatHelicopters.Player
             Template<GUIInfoProviderMap>(singleplayer.mapInstancePrefab, screens);
             var row = Template<GUIInfoProviderSquadron>(singleplayer.squadrons.squadronInstancePrefab, screens);
             Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
+            // The game settings' pickers hold their (blank) options: difficulty, tasks, timer, hardcore, offline or online,
+            // concurrent tasks, day or night, players, prototypes.
+            var settings = singleplayer.gameSettings;
+            foreach (var (picker, count) in new[]
+                     {
+                         (settings.optionDifficulty, 4), (settings.optionTotalTasks, 5), (settings.optionObjectiveTimer, 4), (settings.optionHardcore, 2),
+                         (settings.optionSingleplayerMode, 2), (settings.optionConcurrentTasks, 3), (settings.optionTimeOfDay, 2),
+                         (settings.optionPVEPlayers, 2), (settings.optionPVPPlayers, 3), (settings.optionAllowPrototypes, 2)
+                     })
+                picker.options = Enumerable.Repeat("", count).ToArray();
             var campaign = screens.GetComponentInChildren<EnhancedGUIPlayCampaign>(true);
             campaign.campaignDifficulty.options = new[] { "", "", "" };
             if (KeptCore) return;
@@ -63,7 +73,7 @@ namespace CombatHelicopters.Player
             var descriptor = map.AddComponent<MapDescriptor>();
             descriptor.levelName = name;
             descriptor.nightMap = night;
-            descriptor.timer = 30;
+            descriptor.timer = 2;
             descriptor.vehiclePrefabs = new GameObject[0];
             descriptor.firstLine = new[] { "LZ_1" };
             descriptor.secondLine = new[] { "LZ_2" };
