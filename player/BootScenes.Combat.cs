@@ -145,6 +145,8 @@ namespace CombatHelicopters.Player
             Fill(meters.AddComponent<MetersHUD>(), 2, meters);
             SetPrivate(ingame, "MetersPrefab", _ => meters.GetComponent<MetersHUD>());
             Fill(ingame, 3, hud);
+            // The battle's UI events (the lobby's event system leaves with the lobby).
+            Node("EventSystem", hud.transform).AddComponent<UnityEngine.EventSystems.EventSystem>();
             var audio = Node("Audio", hud.transform);
             audio.AddComponent<AudioSource>();
             Fill(audio.AddComponent<AudioInHUD>(), 1, hud);

@@ -148,8 +148,8 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 
         GatherAllRenderers();
 
-        // guns must already be filled at this point, because GetLowestWeaponId reads it without
-        // checking for null.
+        // The HUD fills guns only when it is shown, so they are taken from the model here.
+        guns = modelBeh.GetGunDict();
         curWeaponId = GetLowestWeaponId();
         PreviousWeaponID = 0;
 

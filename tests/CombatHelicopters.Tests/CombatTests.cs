@@ -18,7 +18,7 @@ public class CombatTests
     /// From the offline start into a sandbox battle: the play tab's single-player mode, its start button, then the
     /// chooser's first helicopter; runs <paramref name="job"/> with the local helicopter and fails on any logged error.
     /// </summary>
-    internal static void InSandbox(Action<PhotonLocalHelicopter> job)
+    internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -40,6 +40,7 @@ public class CombatTests
             // The player looks the chooser over while the room is joined.
             Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
                 "the local player was not recorded: " + string.Join("; ", problems));
+            beforeChoosing?.Invoke();
             ChooserRows().First().Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0),
                 "no helicopter spawned: " + string.Join("; ", problems));
@@ -218,6 +219,19 @@ public class CombatTests
         EngineLoop.RunFrames(2);
         Assert.False(TabMenuShown(), "the scoreboard stayed open");
     });
+
+    [Fact]
+    public void WithTheHudHiddenTheHelicopterSpawnsArmed() => BootTests.Isolated(typeof(CombatTests), nameof(HiddenHud));
+
+    public static void HiddenHud() => InSandbox(heli =>
+    {
+        Assert.False(IngameHUD.Ref.ShowHUD);
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 20f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(20);
+        Assert.Equal(1, heli.GetCurrentWeapon());
+    }, () => Press("Hide HUD"));
 
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
     private static void Press(string action)
