@@ -18,7 +18,7 @@ public class CombatTests
     /// From the offline start into a sandbox battle: the play tab's single-player mode, its start button, then the
     /// chooser's first helicopter; runs <paramref name="job"/> with the local helicopter and fails on any logged error.
     /// </summary>
-    internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null)
+    internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null, int row = 0)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -41,7 +41,7 @@ public class CombatTests
             Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
                 "the local player was not recorded: " + string.Join("; ", problems));
             beforeChoosing?.Invoke();
-            ChooserRows().First().Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            ChooserRows().ElementAt(row).Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0),
                 "no helicopter spawned: " + string.Join("; ", problems));
             Assert.Empty(problems);
@@ -232,6 +232,34 @@ public class CombatTests
         EngineLoop.RunFrames(20);
         Assert.Equal(1, heli.GetCurrentWeapon());
     }, () => Press("Hide HUD"));
+
+    [Fact]
+    public void AnAchievementTheBattleRaisesGoesToSteamWhichIsNotRunning() => BootTests.Isolated(typeof(CombatTests), nameof(Achievement));
+
+    public static void Achievement() => InSandbox(heli =>
+    {
+        var achievements = CombatHelicopters.WorldCommon.Managers.AchievementsManager.Instance;
+        var spent = CombatHelicopters.WorldCommon.Managers.AchievementsManager.Achievement.SPEND_ALL_AMMO;
+        Assert.Equal(CombatHelicopters.HUD.EnhancedHelicopterCombatClass.Attack, heli.GetHelicopterInfo().CombatClass);
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(20);
+        var weapons = heli.GetWeapons();
+        // Every rocket, then every round: the attack helicopter has spent all its ammunition.
+        Press("Select Rockets");
+        Input.SetAxis("Fire", 1f);
+        Assert.True(Boot.RunUntil(() => weapons[2].Amount() == 0), "the rockets were not all fired");
+        Input.SetAxis("Fire", 0f);
+        Press("Select Gun");
+        Input.SetAxis("Fire", 1f);
+        Assert.True(Boot.RunUntil(() => weapons[1].Amount() == 0), "the rounds were not all fired");
+        Assert.True(Boot.RunUntil(() => achievements.IsInvoking("SaveImmediately")), "the achievement was not raised");
+        Input.SetAxis("Fire", 0f);
+        // Steam is not running: the unlock and the save are refused and nothing is marked achieved.
+        Assert.True(Boot.RunUntil(() => !achievements.IsInvoking("SaveImmediately")), "the achievements were not saved");
+        Assert.False(achievements.IsAchieved(spent));
+    }, row: 1);
 
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
     private static void Press(string action)
