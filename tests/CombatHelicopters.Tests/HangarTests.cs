@@ -1,11 +1,13 @@
 using System.Linq;
 using CombatHelicopters;
+using CombatHelicopters.Enhanced.Aerodrome;
 using CombatHelicopters.Enhanced.Data;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.EnhancedSettings;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Player;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,31 +18,24 @@ public class HangarTests
     [Fact]
     public void TheSquadronsTabShowsTheSquadInTheHangar() => BootTests.Isolated(GetType(), nameof(SquadronsTab));
 
-    [Fact]
-    public void TheFactoryTabBuildsTheTechTree() => BootTests.Isolated(GetType(), nameof(Factory));
-
-    /// <summary>The factory tab draws the tree of the side last viewed (USSR at first); a node opens its helicopter, which offline cannot be bought.</summary>
-    public static void Factory()
+    /// <summary>
+    /// The squadrons tab shows the current squad's helicopters in the hangar, one at each squad position, under the
+    /// squad camera; dragging over the hangar view turns the camera around them.
+    /// </summary>
+    public static void SquadronsTab()
     {
-        TreeNode[] nodes = null;
+        var camera = (UnityEngine.Transform)null;
         LobbyTests.InOfflineLobby(() =>
         {
-            LobbyTests.Tab("factory").Button.onClick.Invoke();
-            // The research window hides itself once it has started.
-            Assert.True(Boot.RunUntil(() => (nodes = Nodes()).Length > 0 && Window() == null), "the tree was not drawn");
-            nodes[0].transform.Find("Button").GetComponent<Button>().onClick.Invoke();
-        }, () => Window() != null);
-        Assert.Equal(new[] { "Node '1'", "Node '2'", "Node '3'", "Node '7'" }, nodes.Select(n => n.name).OrderBy(n => n));
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => EnhancedAerodromeCamera.Instance.CurrentCamera == AerodromeCameraName.CameraSquad), "the squad camera was not shown");
+            Assert.Equal(PlayerData.CurrentSquad.Helicopters.Select(h => h.Model),
+                HangarDescriptor.Instance.SquadPosition.Select(p => p.GetComponentInChildren<EnhancedHelicopterInfo>()?.name));
+            camera = HangarDescriptor.Instance.SquadCamera.transform;
+            IDragHandler movement = UnityEngine.Object.FindObjectOfType<EnhancedGUICameraMovement>();
+            movement.OnDrag(new PointerEventData { delta = new UnityEngine.Vector2(40, 0) });
+        }, () => camera.rotation.eulerAngles.y > 1);
     }
-
-    private static HelicopterWindow Window() => UnityEngine.Object.FindObjectOfType<HelicopterWindow>();
-
-    private static TreeNode[] Nodes() => UnityEngine.Object.FindObjectsOfType<TreeNode>();
-
-    /// <summary>The squadrons tab shows the current squad's helicopters in the hangar, one at each squad position.</summary>
-    public static void SquadronsTab() => LobbyTests.InOfflineLobby(() => LobbyTests.Tab("squadrons").Button.onClick.Invoke(),
-        () => HangarDescriptor.Instance.SquadPosition.Select(p => p.GetComponentInChildren<EnhancedHelicopterInfo>()?.name)
-            .SequenceEqual(PlayerData.CurrentSquad.Helicopters.Select(h => h.Model)));
 
     [Fact]
     public void ASquadronIsCreatedEditedSavedRenamedAndDeleted() => BootTests.Isolated(GetType(), nameof(Editor));
@@ -73,6 +68,49 @@ public class HangarTests
             Row("Hawks").deleteButton.onClick.Invoke();
             EnhancedGUISquadronsDelete.Instance.deleteSquadronContinueButton.onClick.Invoke();
         }, () => PlayerData.SquadList.All(s => s.Name != "Hawks"));
+    }
+
+    [Fact]
+    public void ChangesDiscardedAfterASaveLeaveTheSavedSquadron() => BootTests.Isolated(GetType(), nameof(DiscardAfterSave));
+
+    /// <summary>The editor stores a copy of the squadron it edits: a rename after the save, discarded on quitting, leaves the saved one as it was.</summary>
+    public static void DiscardAfterSave()
+    {
+        var editor = (EnhancedGUIEditor)null;
+        var name = (string)null;
+        LobbyTests.InOfflineLobby(() =>
+        {
+            editor = EnhancedGUIEditor.Instance;
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            name = PlayerData.CurrentSquad.Name;
+            Row(name).editButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+            editor.squadronSaveButton.onClick.Invoke();
+            editor.squadronRenameButton.onClick.Invoke();
+            editor.squadronRenameInput.text = "Eagles";
+            editor.squadronRenameContinue.onClick.Invoke();
+            editor.squadronEditorQuitButton.onClick.Invoke();
+            editor.saveSquadronInfoDiscardButton.onClick.Invoke();
+        }, () => !editor.IsActive && EnhancedGUISquadrons.Instance.squadronsPanel.IsActive);
+        Assert.Contains(PlayerData.SquadList, s => s.Name == name);
+        Assert.DoesNotContain(PlayerData.SquadList, s => s.Name == "Eagles");
+    }
+
+    [Fact]
+    public void TheFactoryTabBuildsTheTechTree() => BootTests.Isolated(GetType(), nameof(Factory));
+
+    /// <summary>The factory tab draws the tree of the side last viewed (USSR at first); a node opens its helicopter in the research window.</summary>
+    public static void Factory()
+    {
+        TreeNode[] nodes = null;
+        LobbyTests.InOfflineLobby(() =>
+        {
+            LobbyTests.Tab("factory").Button.onClick.Invoke();
+            // The research window hides itself once it has started.
+            Assert.True(Boot.RunUntil(() => (nodes = Nodes()).Length > 0 && Window() == null), "the tree was not drawn");
+            nodes[0].transform.Find("Button").GetComponent<Button>().onClick.Invoke();
+        }, () => Window() != null);
+        Assert.Equal(new[] { "Node '1'", "Node '2'", "Node '3'", "Node '7'" }, nodes.Select(n => n.name).OrderBy(n => n));
     }
 
     [Fact]
@@ -134,6 +172,10 @@ public class HangarTests
         return profile.offlineModeInfo.IsActive && !profile.rootContentPanel.gameObject.activeSelf
                && medals.OrderBy(n => n).SequenceEqual(new[] { "First flight", "Marksman", "Rescuer" }) && strips.Length == 2;
     });
+
+    private static HelicopterWindow Window() => UnityEngine.Object.FindObjectOfType<HelicopterWindow>();
+
+    private static TreeNode[] Nodes() => UnityEngine.Object.FindObjectsOfType<TreeNode>();
 
     /// <summary>The texture on the body of the helicopter shown at that position.</summary>
     private static string HullTexture(UnityEngine.Transform position) =>
