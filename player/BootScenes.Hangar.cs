@@ -1,9 +1,9 @@
 using System.IO;
 using System.Linq;
 using CombatHelicopters.Enhanced;
-using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.HUD;
 using CombatHelicopters.WorldCommon.Managers;
 using CombatHelicopters.WorldCommon.UI.Hats;
 using JEM.Unity.UI.Animation;
@@ -97,7 +97,7 @@ namespace CombatHelicopters.Player
         private static void BuildFactoryTree(GameObject screens)
         {
             // The factory tab starts hidden, as in the scene: the tree is drawn when the tab is shown, once the tech tree is loaded.
-            var panel = EnhancedGUILobbyTab(screens, "factory");
+            var panel = TabPanel(screens, "factory");
             panel.gameObject.SetActive(false);
             var tree = Node("HelicoptersTree", panel.transform).AddComponent<HelicoptersTree>();
             SetPrivate(tree, "GenerationHeadPrefab", _ => ColumnTemplate("GenerationHead", tree.transform, typeof(Text)));
@@ -111,7 +111,7 @@ namespace CombatHelicopters.Player
             node.AddComponent<RectTransform>();
             var treeNode = Template<TreeNode>(node, screens);
             SetPrivate(treeNode, "AmmoIcons", _ => Enumerable.Range(0, 4).Select(i => Node("Ammo" + i, node.transform).AddComponent<Image>()).ToArray());
-            SetPrivate(treeNode, "ClassIcons", t => Blanks(t.GetElementType(), System.Enum.GetValues(typeof(CombatHelicopters.HUD.EnhancedHelicopterCombatClass)).Length));
+            SetPrivate(treeNode, "ClassIcons", t => Blanks(t.GetElementType(), System.Enum.GetValues(typeof(EnhancedHelicopterCombatClass)).Length));
             SetPrivate(view, "NodePrefab", _ => treeNode);
             // The research window: its confirmation popup is a plain serialized block of the window.
             var window = Node("HelicopterWindow", view.transform).AddComponent<HelicopterWindow>();
@@ -123,6 +123,7 @@ namespace CombatHelicopters.Player
             SetPrivate(window, "PopupConfirmation", _ => popup);
             SetPrivate(window, "SpecificationsSlider", _ => Enumerable.Range(0, 4).Select(i => Node("Specification" + i, window.transform).AddComponent<Slider>()).ToArray());
             SetPrivate(window, "ModificationsCells", _ => Cells("Modification", 4, window, screens));
+            SetPrivate(window, "FlareCell", _ => Cells("Flare", 1, window, screens)[0]);
             SetPrivate(window, "DoorGunnerCells", _ => Cells("DoorGunner", 2, window, screens));
             Fill(window, 1, screens);
             SetPrivate(view, "HelicopterWindow", _ => window);
@@ -151,7 +152,7 @@ namespace CombatHelicopters.Player
         }
 
         /// <summary>The panel of the lobby's navigation entry of that name.</summary>
-        private static UIFadeAnimation EnhancedGUILobbyTab(GameObject screens, string name) =>
+        private static UIFadeAnimation TabPanel(GameObject screens, string name) =>
             screens.GetComponentInChildren<EnhancedGUILobby>(true).rootNavigation.Items.First(i => i.Name == name).Panel;
 
         static partial void AddAerodromeParts(HangarDescriptor hangar)

@@ -99,18 +99,26 @@ public class HangarTests
     [Fact]
     public void TheFactoryTabBuildsTheTechTree() => BootTests.Isolated(GetType(), nameof(Factory));
 
-    /// <summary>The factory tab draws the tree of the side last viewed (USSR at first); a node opens its helicopter in the research window.</summary>
+    /// <summary>
+    /// The factory tab, with its offline notice, draws the tree of the side last viewed (USSR at first) and the other
+    /// side's on the side switch; a node opens its helicopter in the research window.
+    /// </summary>
     public static void Factory()
     {
-        TreeNode[] nodes = null;
+        string[] ussr = null, usa = null;
         LobbyTests.InOfflineLobby(() =>
         {
             LobbyTests.Tab("factory").Button.onClick.Invoke();
             // The research window hides itself once it has started.
-            Assert.True(Boot.RunUntil(() => (nodes = Nodes()).Length > 0 && Window() == null), "the tree was not drawn");
-            nodes[0].transform.Find("Button").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => NodeNames().Length > 0 && Window() == null), "the tree was not drawn");
+            Assert.True(EnhancedGUIFactory.Instance.offlineModeInfo.IsActive);
+            ussr = NodeNames();
+            UnityEngine.Object.FindObjectOfType<HelicoptersTree>().sideNext.onClick.Invoke();
+            usa = NodeNames();
+            UnityEngine.Object.FindObjectOfType<TreeNode>().transform.Find("Button").GetComponent<Button>().onClick.Invoke();
         }, () => Window() != null);
-        Assert.Equal(new[] { "Node '1'", "Node '2'", "Node '3'", "Node '7'" }, nodes.Select(n => n.name).OrderBy(n => n));
+        Assert.Equal(new[] { "Node '1'", "Node '2'", "Node '3'", "Node '7'" }, ussr);
+        Assert.Equal(new[] { "Node '4'", "Node '5'", "Node '6'", "Node '8'" }, usa);
     }
 
     [Fact]
@@ -175,7 +183,7 @@ public class HangarTests
 
     private static HelicopterWindow Window() => UnityEngine.Object.FindObjectOfType<HelicopterWindow>();
 
-    private static TreeNode[] Nodes() => UnityEngine.Object.FindObjectsOfType<TreeNode>();
+    private static string[] NodeNames() => UnityEngine.Object.FindObjectsOfType<TreeNode>().Select(n => n.name).OrderBy(n => n).ToArray();
 
     /// <summary>The texture on the body of the helicopter shown at that position.</summary>
     private static string HullTexture(UnityEngine.Transform position) =>
