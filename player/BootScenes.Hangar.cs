@@ -125,7 +125,6 @@ namespace CombatHelicopters.Player
             SetPrivate(window, "ModificationsCells", _ => Cells("Modification", 4, window, screens));
             SetPrivate(window, "FlareCell", _ => Cells("Flare", 1, window, screens)[0]);
             SetPrivate(window, "DoorGunnerCells", _ => Cells("DoorGunner", 2, window, screens));
-            SetPrivate(window, "FlareCell", _ => Cells("Flare", 1, window, screens)[0]);
             Fill(window, 1, screens);
             SetPrivate(view, "HelicopterWindow", _ => window);
             var connection = Node("Connection", view.transform).AddComponent<RectTransform>();

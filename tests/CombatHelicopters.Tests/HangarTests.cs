@@ -57,6 +57,7 @@ public class HangarTests
             Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
             editor.squadronHelicopterAddAsNew0.GetComponentInChildren<Button>().onClick.Invoke();
             editor.squadronAddContinueButton.onClick.Invoke();
+            Assert.Equal("Mi-1MU", editor.helicopterInfoName.text);
             editor.squadronRenameButton.onClick.Invoke();
             editor.squadronRenameInput.text = "Hawks";
             editor.squadronRenameContinue.onClick.Invoke();
