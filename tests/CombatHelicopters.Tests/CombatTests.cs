@@ -261,6 +261,25 @@ public class CombatTests
         Assert.False(achievements.IsAchieved(spent));
     }, row: 1);
 
+    [Fact]
+    public void LeavingTheBaseTheRadioChatterPlaysItsLineAndTheMusicPlaysTheMapTheme() => BootTests.Isolated(typeof(CombatTests), nameof(ChatterAndMusic));
+
+    public static void ChatterAndMusic() => InSandbox(heli =>
+    {
+        var audio = IngameHUD.Ref.GetComponentsInChildren<AudioInHUD>(true).Single();
+        var chatter = RadioChatterSystem.Instance;
+        var spawned = Time.time;
+        Assert.True(chatter.Initialized, "the callsigns were not loaded");
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => chatter.LastLocalRequestTime > spawned), "no chatter was asked for on leaving the base");
+        Input.SetAxis("Climb", 0f);
+        // The line went out over the radio: its background loops under the callsign and the message.
+        Assert.True(Boot.RunUntil(() => audio.radioChatterBackground.loop), "the chatter line was not played");
+        // The map's theme (Nguyen): its prime melody first.
+        Assert.True(Boot.RunUntil(() => audio.soundtrackPlayer.clip != null), "no music was played");
+        Assert.Equal("nguyen.prime.var1", audio.soundtrackPlayer.clip.name);
+    });
+
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
     private static void Press(string action)
     {
