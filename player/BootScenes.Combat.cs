@@ -92,6 +92,11 @@ namespace CombatHelicopters.Player
 
             var loader = core.GetComponentsInChildren<HelicopterLoader>(true).First();
             loader.dustAndSplash = Prefab("DustAndSplash");
+            // The signal smokes a mission drops at a rescue and at a landing place.
+            loader.rescueSignalSmoke = Prefab("RescueSignalSmoke");
+            loader.rescueSignalSmoke.AddComponent<SignalSmokeEntity>();
+            loader.landingSignalSmoke = Prefab("LandingSignalSmoke");
+            loader.landingSignalSmoke.AddComponent<SignalSmokeEntity>();
             // The soldiers a mission or a helicopter puts down, one prefab a warrior type (regular, MANPADS, RPG, mortar, rifleman, heavy MG).
             SetPrivate(loader, "TroopPrefabs", t =>
             {
