@@ -92,6 +92,17 @@ namespace CombatHelicopters.Player
 
             var loader = core.GetComponentsInChildren<HelicopterLoader>(true).First();
             loader.dustAndSplash = Prefab("DustAndSplash");
+            // The ground SAMs' missile.
+            var missile = Prefab("Strela");
+            var missileBody = missile.AddComponent<Rigidbody>();
+            missileBody.useGravity = false;
+            missile.AddComponent<SphereCollider>().radius = 0.5f;
+            var sam = missile.AddComponent<SAMBehaviour>();
+            sam.body = Node("Body", missile.transform);
+            sam.shuriken = new ParticleSystem[0];
+            sam.explosionPrefab = Prefab("MissileExplosion");
+            sam.waterExplosionPrefab = Prefab("MissileWaterSplash");
+            loader.samArray = new UnityEngine.Object[] { missile };
             // The signal smokes a mission drops at a rescue and at a landing place.
             loader.rescueSignalSmoke = Prefab("RescueSignalSmoke");
             loader.rescueSignalSmoke.AddComponent<SignalSmokeEntity>();
@@ -122,6 +133,24 @@ namespace CombatHelicopters.Player
             map.GetComponentsInChildren<Camera>(true).First().gameObject.AddComponent<CameraAim>();
             // The minimap's picture (blank).
             map.AddComponent<MinimapInfo>().minimapTex = new Texture2D(256, 256);
+            // A SAM site of each team beyond the middle of the map, on the enemy's side: it fires at helicopters over its own half.
+            foreach (var (team, z) in new[] { (1, -400f), (2, 400f) })
+            {
+                var site = Node("SAMSite" + team, map.transform);
+                site.SetActive(false);
+                site.transform.position = new Vector3(200f, 0f, z);
+                var launcher = site.AddComponent<MissileTurretEntity>();
+                launcher.Team = team;
+                launcher.RotationalLaunch = false;
+                launcher.DirectionLaunch = true;
+                launcher.DirectionStart = Node("Launch", site.transform).transform;
+                launcher.DirectionStart.localPosition = new Vector3(0f, 3f, 0f);
+                var zone = site.AddComponent<MissileTurretKillzone>();
+                zone.VectorCenter = new System.Collections.Generic.List<Vector3> { site.transform.position };
+                zone.Radius = new System.Collections.Generic.List<float> { 500f };
+                zone.TransformCenter = new System.Collections.Generic.List<Transform>();
+                site.SetActive(true);
+            }
             // A bunker ahead of each base, a target that guns and rockets damage.
             foreach (var z in new[] { -550f, 550f })
             {

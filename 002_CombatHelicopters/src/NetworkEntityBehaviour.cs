@@ -85,6 +85,8 @@ public abstract class NetworkEntityBehaviour : MonoBehaviour
         if (entityId >= 0)
         {
             RemoveEntity(entityId);
+            entityId = -1;
+            created = false;
         }
         else
         {

@@ -280,6 +280,23 @@ public class CombatTests
         Assert.Equal("nguyen.prime.var1", audio.soundtrackPlayer.clip.name);
     });
 
+    [Fact]
+    public void AnEnemySamSiteLaunchesAtTheHelicopterAndDamagesIt() => BootTests.Isolated(typeof(CombatTests), nameof(Sam));
+
+    public static void Sam() => InSandbox(heli =>
+    {
+        var detector = heli.GetComponent<HitLocalDetector>();
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        // Over the enemy's half, into the SAM site's reach.
+        Input.SetAxis("Move", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.z > 0f), "the helicopter did not fly north");
+        Input.SetAxis("Move", 0f);
+        Assert.True(Boot.RunUntil(() => UnityEngine.Object.FindObjectsOfType<SAMBehaviour>().Any() || detector.HealthPercent < 100f), "no missile was launched");
+        Assert.True(Boot.RunUntil(() => detector.HealthPercent < 100f), "the missile did not damage the helicopter");
+    });
+
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
     private static void Press(string action)
     {
