@@ -4,6 +4,7 @@ using System.Reflection;
 using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.WorldCommon.Managers;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -15,7 +16,7 @@ namespace CombatHelicopters.Player
         /// <summary>
         /// The lobby's parts that only the online path reaches: the research window's flares cell (research is offered
         /// only online) gets its labels and roots; the profile tab holds the award lists whose toggles choose the favourite
-        /// awards (saved when the tab closes); and the achievements' research lineups, which online progress checks,
+        /// awards and the helmet customizer whose choice the server equips (both saved when the tab closes); and the achievements' research lineups, which online progress checks,
         /// name the data's helicopters: none of the Cobras, Mi-24s or the Ka-60 are in it.
         /// </summary>
         static partial void AddOnlineParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
@@ -23,7 +24,10 @@ namespace CombatHelicopters.Player
             var window = screens.GetComponentInChildren<HelicopterWindow>(true);
             if (window != null)
                 Fill((EnhancedGUIModificationCell)typeof(HelicopterWindow).GetField("FlareCell", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window), 1, screens);
+            // The profile tab starts hidden, as in the scene: its lists fill when the tab is shown, once the systems are prepared.
+            ProfileTab(screens).gameObject.SetActive(false);
             BuildFavouriteAwards(core, screens);
+            BuildHelmetsCustomizer(screens);
             var achievements = core.gameObject.GetComponentInChildren<AchievementsManager>(true);
             if (achievements == null) return;
             achievements.USCobraLineup = new List<string>();
@@ -35,8 +39,7 @@ namespace CombatHelicopters.Player
         private static void BuildFavouriteAwards(EnhancedPreparing core, GameObject screens)
         {
             var awards = core.gameObject.GetComponentInChildren<AwardsManager>(true);
-            var panel = screens.GetComponentInChildren<EnhancedGUILobby>(true).rootNavigation.Items.First(i => i.Name == "profile").Panel;
-            var root = Node("FavouriteAwards", panel.transform);
+            var root = Node("FavouriteAwards", ProfileTab(screens));
             root.SetActive(false);
             var tooltip = Node("Tooltip", root.transform);
             tooltip.SetActive(false);
@@ -62,5 +65,34 @@ namespace CombatHelicopters.Player
             SetPrivate(list, "HiddenRibbonsToggle", _ => Node("HiddenRibbons", root.transform).AddComponent<Toggle>());
             root.SetActive(true);
         }
+    
+
+        /// <summary>The helmet customizer: side toggles and the lists of models, paints, stickers and flags, each cell a toggle with its image and label.</summary>
+        private static void BuildHelmetsCustomizer(GameObject screens)
+        {
+            var root = Node("HelmetsCustomizer", ProfileTab(screens));
+            root.SetActive(false);
+            var customizer = root.AddComponent<HelmetsCustomizerUI>();
+            SetPrivate(customizer, "RUToggle", _ => Node("RU", root.transform).AddComponent<Toggle>());
+            SetPrivate(customizer, "USAToggle", _ => Node("US", root.transform).AddComponent<Toggle>());
+            foreach (var part in new[] { "Model", "Paint", "Sticker", "Flag" })
+            {
+                var list = Node(part + "s", root.transform);
+                var cell = Node(part + "Cell", list.transform);
+                cell.SetActive(false);
+                cell.AddComponent<Toggle>();
+                var toggle = cell.AddComponent<ToggleWithImage>();
+                toggle.OnValueChangedInverted = new UnityEventExtensions.Bool();
+                SetPrivate(toggle, "Image", _ => Node("Image", cell.transform).AddComponent<Image>());
+                Node("Label", cell.transform).AddComponent<TextMeshProUGUI>();
+                SetPrivate(customizer, part + "Cell", _ => cell);
+                SetPrivate(customizer, part + "sRoot", _ => list.transform);
+                SetPrivate(customizer, part + "sEmptyLabel", _ => Node("Empty", list.transform));
+            }
+            root.SetActive(true);
+        }
+
+        private static Transform ProfileTab(GameObject screens) =>
+            screens.GetComponentInChildren<EnhancedGUILobby>(true).rootNavigation.Items.First(i => i.Name == "profile").Panel.transform;
     }
 }

@@ -9,6 +9,7 @@ using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Enhanced.Platform;
+using CombatHelicopters.EnhancedSettings;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
 using CombatHelicopters.WorldCommon.Managers;
@@ -40,6 +41,9 @@ public class OnlineLobbyTests
     [Fact]
     public void TheProfileShowsTheServersStatisticsAndSavesTheFavouriteAwards() => BootTests.Isolated(GetType(), nameof(Profile));
 
+    [Fact]
+    public void TheHelmetChosenInTheProfileIsEquippedOnTheServer() => BootTests.Isolated(GetType(), nameof(Helmet));
+
     /// <summary>The platform's own user id, which a Steam authorization certifies.</summary>
     internal static string Identity => EnhancedPlatform.GetController().GetUserID();
 
@@ -47,7 +51,7 @@ public class OnlineLobbyTests
     /// Boots to the main menu, starts the server (<paramref name="prepare"/> may set the account it will hold), signs in
     /// as Steam would have, and starts the master as a server row does; runs <paramref name="body"/>.
     /// </summary>
-    internal static void Online(bool admitted, Action<PhotonServer, List<string>> body, Action<Account> prepare = null)
+    internal static void Online(bool admitted, Action<PhotonServer, List<string>> body, Action<Account> prepare = null, Action started = null)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -60,18 +64,18 @@ public class OnlineLobbyTests
             typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.AuthorizationCertificate)).SetValue(platform, new EnhancedAuthorizationCertificate("ticket", Identity, "steam"));
             EnhancedMaster.GetInstance().StartWithMaster(new EnhancedServerReference { Name = "Local", Region = "Local", Address = GameSettings.SpecialServer });
             body(server, problems);
-        });
+        }, started);
     }
 
     /// <summary>Signs in (the server's account set by <paramref name="prepare"/>), waits for the online lobby, runs <paramref name="job"/>; fails on any logged error.</summary>
-    internal static void InOnlineLobby(Action<Account> prepare, Action<PhotonServer, Account> job) => Online(true, (server, problems) =>
+    internal static void InOnlineLobby(Action<Account> prepare, Action<PhotonServer, Account> job, Action started = null) => Online(true, (server, problems) =>
     {
         var lobby = EnhancedLobby.GetInstance();
         Assert.True(Boot.RunUntil(() => EnhancedMaster.IsConnected && EnhancedPlatform.WasPlatformPreparingPerformed && lobby.lobbyPanel.IsActive && PlayersProfilesManager.GetInstance().GetPlayerProfile() != null || problems.Count > 0),
             "the online lobby did not come up: " + string.Join("; ", problems));
         job(server, server.Accounts[Identity]);
         Assert.Empty(problems);
-    }, prepare);
+    }, prepare, started);
 
     public static void RefusedSignIn() => Online(false, (server, problems) =>
     {
@@ -172,7 +176,9 @@ public class OnlineLobbyTests
         LobbyTests.Tab("profile").Button.onClick.Invoke();
         Assert.True(profile.rootContentPanel.IsActive && !profile.offlineModeInfo.IsActive);
         Assert.Equal(("12", "5", "Corporal"), (profile.battlesLabel.text, profile.winsLabel.text, profile.rankLabel.text));
-        var medal = LobbyTests.Tab("profile").Panel.GetComponentsInChildren<AwardView>().Single(v => v.AwardID == 102);
+        var medal = (AwardView)null;
+        Assert.True(Boot.RunUntil(() => (medal = LobbyTests.Tab("profile").Panel.GetComponentsInChildren<AwardView>().SingleOrDefault(v => v.AwardID == 102)) != null),
+            "the medals were not listed");
         var toggle = (Toggle)Private(medal, "publicToggle");
         Assert.True(toggle.interactable && !toggle.isOn);
         toggle.isOn = true;
@@ -180,6 +186,22 @@ public class OnlineLobbyTests
         Assert.True(Boot.RunUntil(() => account.FavouriteAwards.SequenceEqual(new[] { 102 })), "the favourite award was not saved");
         Assert.True(Boot.RunUntil(() => CombatHelicopters.WorldCommon.Managers.AwardsManager.Instance.IsPublicAward(102)));
     });
+
+    /// <summary>
+    /// A player whose helmets were saved in an earlier session (HatsManager saves only once it has loaded a saved
+    /// choice) picks the Soviet flag for the Soviet side in the profile tab; closing the tab equips it on the server.
+    /// </summary>
+    public static void Helmet() => InOnlineLobby(null, (server, account) =>
+    {
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        var flags = new ToggleWithImage[0];
+        Assert.True(Boot.RunUntil(() => (flags = LobbyTests.Tab("profile").Panel.transform.Find("HelmetsCustomizer/Flags").GetComponentsInChildren<ToggleWithImage>()).Length == 2),
+            "the flags were not listed");
+        flags[0].Toggle.isOn = true;
+        LobbyTests.Tab("start").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => account.Helmets.Any(h => h.Team == 0 && h.FlagID == "1")), "the helmet was not equipped on the server");
+        Assert.True(Boot.RunUntil(() => PlayersProfilesManager.GetInstance().GetPlayerProfile().Helmets.Any(h => h.Team == 0 && h.FlagID == "1")));
+    }, started: () => SettingsWorker.SetString("HelmetsCustomizationSaver", "{}"));
 
     /// <summary>Opens the cell's research popup (or takes the one the window opened with) and confirms; waits for the server's answer.</summary>
     private static void Buy(HelicopterWindow window, Account account, EnhancedGUIModificationCell cell, int item)
