@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.WorldCommon.Managers;
@@ -14,16 +13,13 @@ namespace CombatHelicopters.Player
     public static partial class BootScenes
     {
         /// <summary>
-        /// The lobby's parts that only the online path reaches: the research window's flares cell (research is offered
-        /// only online) gets its labels and roots; the profile tab holds the award lists whose toggles choose the favourite
-        /// awards and the helmet customizer whose choice the server equips (both saved when the tab closes); and the achievements' research lineups, which online progress checks,
-        /// name the data's helicopters: none of the Cobras, Mi-24s or the Ka-60 are in it.
+        /// The lobby's parts that only the online path reaches: the profile tab holds the award lists whose toggles choose
+        /// the favourite awards and the helmet customizer whose choice the server equips (both saved when the tab closes);
+        /// and the achievements' research lineups, which online progress checks, name the data's helicopters: none of the
+        /// Cobras, Mi-24s or the Ka-60 are in it.
         /// </summary>
         static partial void AddOnlineParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
         {
-            var window = screens.GetComponentInChildren<HelicopterWindow>(true);
-            if (window != null)
-                Fill((EnhancedGUIModificationCell)typeof(HelicopterWindow).GetField("FlareCell", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window), 1, screens);
             // The profile tab starts hidden, as in the scene: its lists fill when the tab is shown, once the systems are prepared.
             ProfileTab(screens).gameObject.SetActive(false);
             BuildFavouriteAwards(core, screens);
