@@ -30,10 +30,16 @@ public class OnlineLobbyTests
     public void ASignInTheServerWasNotToldToAdmitIsRefused() => BootTests.Isolated(GetType(), nameof(RefusedSignIn));
 
     [Fact]
+    public void WithNoServerAtTheAddressTheMasterCannotBeReached() => BootTests.Isolated(GetType(), nameof(NoServer));
+
+    [Fact]
     public void SignedInTheLobbyComesUpOnlineWithTheProfile() => BootTests.Isolated(GetType(), nameof(OnlineLobby));
 
     [Fact]
     public void ResearchInTheFactoryIsRecordedByTheServerAndOpensTheHelicopterInTheEditor() => BootTests.Isolated(GetType(), nameof(Research));
+
+    [Fact]
+    public void ResearchCostingMoreThanTheServersPointsIsNotOffered() => BootTests.Isolated(GetType(), nameof(TooFewPoints));
 
     [Fact]
     public void APaidPaintIsBoughtInTheEditorFromTheServer() => BootTests.Isolated(GetType(), nameof(PaidPaint));
@@ -59,12 +65,18 @@ public class OnlineLobbyTests
             using var server = PhotonServer.Listen(GameSettings.SpecialServer, techTree);
             if (admitted) PhotonServer.Admit(Identity);
             prepare?.Invoke(server.AccountOf(Identity));
-            var platform = EnhancedPlatform.GetInstance();
-            typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.PlatformStatus)).SetValue(platform, EnhancedPlatformStatus.IsAuthorized);
-            typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.AuthorizationCertificate)).SetValue(platform, new EnhancedAuthorizationCertificate("ticket", Identity, "steam"));
-            EnhancedMaster.GetInstance().StartWithMaster(new EnhancedServerReference { Name = "Local", Region = "Local", Address = GameSettings.SpecialServer });
+            StartMasterBehindSteam();
             body(server, problems);
         }, started);
+    }
+
+    /// <summary>Sets what a successful Steam authorization leaves (the platform's status and certificate) and starts the master as a server row does.</summary>
+    private static void StartMasterBehindSteam()
+    {
+        var platform = EnhancedPlatform.GetInstance();
+        typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.PlatformStatus)).SetValue(platform, EnhancedPlatformStatus.IsAuthorized);
+        typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.AuthorizationCertificate)).SetValue(platform, new EnhancedAuthorizationCertificate("ticket", Identity, "steam"));
+        EnhancedMaster.GetInstance().StartWithMaster(new EnhancedServerReference { Name = "Local", Region = "Local", Address = GameSettings.SpecialServer });
     }
 
     /// <summary>Signs in (the server's account set by <paramref name="prepare"/>), waits for the online lobby, runs <paramref name="job"/>; fails on any logged error.</summary>
@@ -90,6 +102,17 @@ public class OnlineLobbyTests
         // The client library reports the refusal (logged, and echoed by the log dump); nothing else fails.
         Assert.NotEmpty(problems);
         Assert.All(problems, p => Assert.Contains("Authentication failed: CustomAuthenticationFailed", p));
+    });
+
+    public static void NoServer() => BootTests.FromMainMenu(problems =>
+    {
+        StartMasterBehindSteam();
+        var master = EnhancedMaster.GetInstance();
+        Assert.True(Boot.RunUntil(() => master.masterStartingFailedPanel.IsActive && PhotonLauncher.IsDisconnected), "the failure was not shown");
+        Assert.Equal("<color=red>Connection failed: the server cannot be reached</color>", master.masterStartingText.text);
+        Assert.Equal(ExitGames.Client.Photon.LoadBalancing.DisconnectCause.ExceptionOnConnect, PhotonLauncher.Starter.DisconnectedCause);
+        Assert.Equal(EnhancedMasterStatus.IsWaiting, EnhancedMaster.MasterStatus);
+        Assert.Empty(problems);
     });
 
     public static void OnlineLobby() => InOnlineLobby(null, (server, account) =>
@@ -202,6 +225,20 @@ public class OnlineLobbyTests
         Assert.True(Boot.RunUntil(() => account.Helmets.Any(h => h.Team == 0 && h.FlagID == "1")), "the helmet was not equipped on the server");
         Assert.True(Boot.RunUntil(() => PlayersProfilesManager.GetInstance().GetPlayerProfile().Helmets.Any(h => h.Team == 0 && h.FlagID == "1")));
     }, started: () => SettingsWorker.SetString("HelmetsCustomizationSaver", "{}"));
+
+    /// <summary>With 300 points the Mi-4AV (500) opens without its research popup, its parts stay blocked, and nothing is bought.</summary>
+    public static void TooFewPoints() => InOnlineLobby(account => account.Points = 300, (server, account) =>
+    {
+        LobbyTests.Tab("factory").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => Node("7") != null && Window() == null), "the tree was not drawn");
+        Node("7").transform.Find("Button").GetComponent<Button>().onClick.Invoke();
+        var window = Window();
+        Assert.False(((HelicopterWindow.Popup)Private(window, "PopupConfirmation")).Root.activeSelf);
+        Assert.All(Cells(window, "ModificationsCells").Skip(1).Take(1).Concat(Cells(window, "FlareCell")).Concat(Cells(window, "DoorGunnerCells").Take(1)),
+            c => Assert.False(c.button.interactable));
+        Assert.Empty(account.ProgressItems);
+        Assert.Equal(300, ProgressManager.GetInstance().CurrentPointsCount);
+    });
 
     /// <summary>Opens the cell's research popup (or takes the one the window opened with) and confirms; waits for the server's answer.</summary>
     private static void Buy(HelicopterWindow window, Account account, EnhancedGUIModificationCell cell, int item)
