@@ -42,6 +42,9 @@ public class OnlineLobbyTests
     public void ResearchCostingMoreThanTheServersPointsIsNotOffered() => BootTests.Isolated(GetType(), nameof(TooFewPoints));
 
     [Fact]
+    public void ABattlesResultsCountOnTheServerAndInTheProfile() => BootTests.Isolated(GetType(), nameof(MatchResults));
+
+    [Fact]
     public void APaidPaintIsBoughtInTheEditorFromTheServer() => BootTests.Isolated(GetType(), nameof(PaidPaint));
 
     [Fact]
@@ -49,6 +52,7 @@ public class OnlineLobbyTests
 
     [Fact]
     public void TheHelmetChosenInTheProfileIsEquippedOnTheServer() => BootTests.Isolated(GetType(), nameof(Helmet));
+
 
     /// <summary>The platform's own user id, which a Steam authorization certifies.</summary>
     internal static string Identity => EnhancedPlatform.GetController().GetUserID();
@@ -239,6 +243,23 @@ public class OnlineLobbyTests
         Assert.Empty(account.ProgressItems);
         Assert.Equal(300, ProgressManager.GetInstance().CurrentPointsCount);
     });
+
+    /// <summary>
+    /// In a co-op battle with another member, the player (the room's boss) ends the battle: the server counts a battle for
+    /// both, a win for the player if its team won, and back in the lobby the profile tab shows the battle.
+    /// </summary>
+    public static void MatchResults() => OnlinePlayTests.Online(server =>
+    {
+        var host = OnlinePlayTests.IntoBattle("76561198000000109");
+        var won = global::Battlefield.GetTeam1Percent() > global::Battlefield.GetTeam2Percent();
+        PhotonLauncher.GetInstance().EndBattle();
+        OnlinePlayTests.RunUntil(() => server.Accounts.Values.All(a => a.GamesPlayed == 1), "the results were not recorded");
+        Assert.Equal(won ? 1 : 0, server.Accounts[Identity].GamesWon);
+        Assert.Equal(0, server.Accounts[host.Identity].GamesWon);
+        OnlinePlayTests.RunUntil(() => PhotonLauncher.IsLobbyJoined && PlayersProfilesManager.GetInstance().GetPlayerProfile().GamesPlayed == 1, "the lobby did not get the new profile");
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        Assert.Equal(("1", won ? "1" : "0"), (EnhancedGUIProfile.Instance.battlesLabel.text, EnhancedGUIProfile.Instance.winsLabel.text));
+    }, () => true);
 
     /// <summary>Opens the cell's research popup (or takes the one the window opened with) and confirms; waits for the server's answer.</summary>
     private static void Buy(HelicopterWindow window, Account account, EnhancedGUIModificationCell cell, int item)
