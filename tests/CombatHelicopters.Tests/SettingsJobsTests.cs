@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using CombatHelicopters.Enhanced.Aerodrome;
 using CombatHelicopters.Enhanced.Common;
 using CombatHelicopters.Enhanced.Debugging;
 using CombatHelicopters.Enhanced.GUI;
@@ -52,7 +51,7 @@ public class SettingsJobsTests
     public void ALanguageThatIsNotLoadedFallsBackToEnglishAndEnglishIsSaved() => BootTests.Isolated(GetType(), nameof(UnknownLanguage));
 
     [Fact]
-    public void TheMenuKeyOpensTheMenuAfterTheAerodromeHasLoaded() => BootTests.Isolated(GetType(), nameof(MenuKey));
+    public void TheMenuKeyOpensTheMenuInABattleMap() => BootTests.Isolated(GetType(), nameof(MenuKeyInBattle));
 
     [Fact]
     public void ACancelledLinkWaitsAndOpensWithTheNextContinue() => BootTests.Isolated(GetType(), nameof(CancelledLink));
@@ -123,7 +122,9 @@ public class SettingsJobsTests
     public static void RebindMenuKey() => LobbyTests.InOfflineLobby(() =>
     {
         var settings = MenuController.Ref;
+        // The aerodrome has loaded before the lobby shows; the menu key still opens the menu.
         Press(KeyCode.Escape);
+        Assert.True(settings.menuOpen);
         settings.MainMenuButtonGoToSettings.onClick.Invoke();
         settings.settingsMenu.transform.Find("Tabs/" + settings.menuControls.name).GetComponent<Toggle>().isOn = true;
         Find(settings.menuControls.transform, "menu_open/0").onClick.Invoke();
@@ -198,11 +199,11 @@ public class SettingsJobsTests
         Assert.Contains("NO LOCALIZATION LANGUAGE klingon", Assert.Single(problems.Where(p => !p.StartsWith("[UNITY]"))));
     });
 
-    public static void MenuKey() => LobbyTests.InOfflineLobby(() =>
+    public static void MenuKeyInBattle() => OfflineBattleTests.InBattle(() => OfflineBattleTests.StartSingleplayer(false), problems =>
     {
-        Assert.Equal(EnhancedAerodromeState.Loaded, EnhancedAerodromeLoader.CurrentState);
         Press(KeyCode.Escape);
-    }, () => MenuController.IsMenuOpen());
+        Assert.True(MenuController.IsMenuOpen() && MenuController.Ref.MainMenuButtonQuitCombat.gameObject.activeSelf, "the menu key did not open the battle's menu");
+    });
 
     public static void CancelledLink() => BootTests.FromMainMenu(problems =>
     {
