@@ -10,7 +10,6 @@ using CombatHelicopters.GUI;
 using CombatHelicopters.HUD;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -30,7 +29,11 @@ public class SettingsJobsTests
     }
 
     [Fact]
-    public void GraphicsAudioInterfaceAndNetworkSettingsChangeAndAreSaved() => BootTests.Isolated(GetType(), nameof(ChangeSettings));
+    public void GraphicsAudioInterfaceAndNetworkSettingsChangeAndTheNextStartReadsThem()
+    {
+        BootTests.Isolated(GetType(), nameof(ChangeSettings));
+        BootTests.Isolated(GetType(), nameof(ReadSettingsBack));
+    }
 
     [Fact]
     public void AKeyRebindFreesTheOldKeysAndTheNewKeyOpensTheMenu() => BootTests.Isolated(GetType(), nameof(RebindMenuKey));
@@ -80,15 +83,18 @@ public class SettingsJobsTests
         File.Copy(SavedProfileFile, SavedProfile, true);
     }, () => !MenuController.IsMenuOpen());
 
-    public static void RestartInLanguage() => BootTests.FromMainMenu(problems =>
+    /// <summary>Starts again with the profile an earlier start saved, and runs <paramref name="body"/> from the main menu.</summary>
+    private static void Restarted(Action<System.Collections.Generic.List<string>> body) => BootTests.FromMainMenu(body, () =>
+    {
+        Directory.CreateDirectory(Application.persistentDataPath);
+        File.Copy(SavedProfile, SavedProfileFile, true);
+    });
+
+    public static void RestartInLanguage() => Restarted(problems =>
     {
         Assert.Equal("russian", Localization.CurrentLanguage);
         Assert.Contains(BootScenes.StatusTexts, t => t.name == "LoadingStatus" && t.text == "ГОТОВО");
         Assert.Empty(problems);
-    }, () =>
-    {
-        Directory.CreateDirectory(Application.persistentDataPath);
-        File.Copy(SavedProfile, SavedProfileFile, true);
     });
 
     public static void ChangeSettings()
@@ -111,13 +117,20 @@ public class SettingsJobsTests
             // Opened straight from the lobby, the close shuts the whole menu.
             settings.SettingsCloseButton.GetComponent<Button>().onClick.Invoke();
         }, () => !MenuController.IsMenuOpen());
-        var saved = JObject.Parse(File.ReadAllText(SavedProfileFile));
-        Assert.Equal(3, (int)saved["Settings.Graphics.shadows_quality"]);
-        Assert.Equal(0.9f, (float)saved["Settings.MasterAudio"], 4);
-        Assert.Equal(0.9f, (float)saved["Settings.InterfaceTangageTransparency"], 4);
-        Assert.Equal(8, (int)saved["Settings.NetworkCountAllowance"]);
-        Assert.Equal(1, (int)saved["Settings.SpeedometerUnits"]);
+        File.Copy(SavedProfileFile, SavedProfile, true);
     }
+
+    public static void ReadSettingsBack() => Restarted(problems =>
+    {
+        EnhancedGUIMainMenu.Instance.gameSettingsButton.onClick.Invoke();
+        var settings = MenuController.Ref;
+        Assert.Equal("High", settings.menuGraphics.transform.Find("GraphicsRows/shadows_quality/ValueName/ValueName").GetComponent<Text>().text);
+        Assert.Equal(0.9f, settings.masterAudioSlider.value, 4);
+        Assert.Equal(0.9f, settings.transform.Find("InterfaceTangageSlider").GetComponent<Slider>().value, 4);
+        Assert.Equal(8f, settings.networkCountAllowanceSlider.value);
+        Assert.Equal("knots", settings.speedometerType.label.text);
+        Assert.Empty(problems);
+    });
 
     public static void RebindMenuKey() => LobbyTests.InOfflineLobby(() =>
     {
