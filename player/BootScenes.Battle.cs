@@ -111,7 +111,16 @@ namespace CombatHelicopters.Player
             var path = Node("Route_1", map.transform);
             for (int i = 0; i < 3; i++) At(Node("Point" + i, path.transform), new Vector3(100, 0, -700 + 200 * i));
 
-            var center = Node(global::CameraController.CameraBaseObjectName, map.transform);
+            CameraRig(map.transform);
+            Node("Ground", map.transform);
+            AddMapCombatParts(map);
+            AddMapMissionParts(map);
+        }
+
+        /// <summary>The battle camera: CameraCenter with its controller, the offset that follows the helicopter, and the camera with its view modes.</summary>
+        private static void CameraRig(Transform parent)
+        {
+            var center = Node(global::CameraController.CameraBaseObjectName, parent);
             center.AddComponent<global::CameraController>();
             var offset = Node("CameraOffset", center.transform);
             offset.transform.localPosition = new Vector3(0, 3, -12);
@@ -123,10 +132,10 @@ namespace CombatHelicopters.Player
             var mode = camera.AddComponent<CameraMode>();
             mode.CameraOffset = offset.transform;
             mode.HUDComponents = new MonoBehaviour[0];
-            Node("Ground", map.transform);
-            AddMapCombatParts(map);
-            AddMapMissionParts(map);
         }
+
+        /// <summary>A training flight from the hangar flies under the aerodrome's own battle camera.</summary>
+        static partial void AddAerodromeBattleParts(HangarDescriptor hangar) => CameraRig(hangar.transform);
 
         private static T BuildSandboxMode<T>(string name) where T : SandboxMissionMaster
         {

@@ -63,6 +63,8 @@ namespace CombatHelicopters.Player
         static partial void AddMapMissionParts(GameObject map);
         static partial void AddMissionParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddAerodromeParts(HangarDescriptor hangar);
+        /// <summary>The aerodrome's objects that a training flight reads (its camera).</summary>
+        static partial void AddAerodromeBattleParts(HangarDescriptor hangar);
 
         private static void BuildEntry()
         {
@@ -261,6 +263,7 @@ namespace CombatHelicopters.Player
             hangar.EnableWhenSoviet = new GameObject[0];
             hangar.EnableWhenUS = new GameObject[0];
             AddAerodromeParts(hangar);
+            AddAerodromeBattleParts(hangar);
         }
 
         // ---- placeholders ----

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.HUD.Game;
 using CombatHelicopters.Photon;
@@ -19,6 +20,9 @@ public class OfflineBattleTests
 
     [Fact]
     public void TheFirstNguyenMissionLoadsAndItsScriptStarts() => BootTests.Isolated(GetType(), nameof(NguyenMissionOne));
+
+    [Fact]
+    public void TheEditorsTestFlightSpawnsTheHelicopterAndItsQuitReturnsToTheEditor() => BootTests.Isolated(GetType(), nameof(TestFlight));
 
     [Fact]
     public void LeavingABattleFromTheMenuRestoresTheLobby() => BootTests.Isolated(GetType(), nameof(LeaveBattle));
@@ -106,4 +110,34 @@ public class OfflineBattleTests
                                         && !EnhancedPreparing.Instance.loadingPanel.IsActive || problems.Count > 0), "the lobby was not restored");
         Assert.Single(UnityEngine.Object.FindObjectsOfType<EnhancedPreparing>());
     });
+
+    /// <summary>
+    /// The squadron editor's test flight of the current squad's first helicopter, and the menu's quit. The game keeps
+    /// statistics only for a room's players, and a training flight joins no room: its sortie and its end are logged
+    /// as errors by the game itself, and are the only errors let through.
+    /// </summary>
+    public static void TestFlight()
+    {
+        var editor = (EnhancedGUIEditor)null;
+        BootTests.FromMainMenu(problems =>
+        {
+            Debug.Logged += (text, type) => { if (text.Contains("CombatStatistics.PlayerSortie(id=1") || text.Contains("CombatStatistics.PlayerDead(id=1)")) problems.Remove(text); };
+            Boot.PressOffline();
+            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start");
+            editor = EnhancedGUIEditor.Instance;
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            EnhancedGUISquadrons.Instance.squadronInstanceContent.GetComponentsInChildren<GUIInfoProviderSquadron>()
+                .Single(r => r.SquadronData.Name == PlayerData.CurrentSquad.Name).editButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+            var card = editor.squadronHelicopterContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().First();
+            card.modifyTestFlightButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null && IngameHUD.Ref.LocalHelicopter == PhotonLauncher.Instance.CurrentLocalHelicopter
+                                            || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
+            Assert.Equal(card.HelicopterInfo.name, PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
+            CombatHelicopters.GUI.MenuController.Ref.ButtonQuitTrainingFlight();
+            Assert.True(Boot.RunUntil(() => !PhotonLauncher.Instance.IsTrainingFlight() && PhotonLauncher.Instance.CurrentLocalHelicopter == null && editor.editorPanel.IsActive
+                                            && EnhancedGUILobby.Instance.lobbyRoot.IsActive || problems.Count > 0), "the test flight did not end");
+            Assert.Empty(problems);
+        });
+    }
 }
