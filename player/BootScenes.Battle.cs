@@ -67,7 +67,7 @@ namespace CombatHelicopters.Player
         // ---- map and mode scenes ----
 
         /// <summary>A map scene: its descriptor and timer, each team's helipads, the bounds, landing zones, cargo places, a vehicle respawn and its path, the camera and the ground.</summary>
-        private static void BuildMap(string name, bool night)
+        private static GameObject BuildMap(string name, bool night)
         {
             var map = Node(name);
             var descriptor = map.AddComponent<MapDescriptor>();
@@ -115,6 +115,7 @@ namespace CombatHelicopters.Player
             Node("Ground", map.transform);
             AddMapCombatParts(map);
             AddMapMissionParts(map);
+            return map;
         }
 
         /// <summary>The battle camera: CameraCenter with its controller, the offset that follows the helicopter, and the camera with its view modes.</summary>

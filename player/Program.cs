@@ -54,8 +54,39 @@ namespace CombatHelicopters.Player
             EnhancedGUIMainMenu.Instance.gamePlayOffline.onClick.Invoke();
         }
 
+        /// <summary>
+        /// The developer's map test: once the start has prepared the systems, opens the map scene directly and clicks the LocalLauncher picker's button of
+        /// <paramref name="helicopter"/> (the current squad's first, if none is given) for team A.
+        /// </summary>
+        public static int MapTest(string map, string helicopter)
+        {
+            Start();
+            if (!RunUntil(() => MainMenuShown))
+            {
+                Console.WriteLine("[player] the main menu was not shown");
+                return 1;
+            }
+            BootScenes.OpenMapTest(map);
+            if (!RunUntil(() => LocalLauncher.Ref != null))
+            {
+                Console.WriteLine("[player] the map test did not start");
+                return 1;
+            }
+            helicopter ??= PlayerData.CurrentSquad.Helicopters[0].Model;
+            Console.WriteLine("[player] picking " + helicopter);
+            UnityEngine.GUI.Click(helicopter);
+            if (!RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null))
+            {
+                Console.WriteLine("[player] no helicopter spawned");
+                return 1;
+            }
+            Console.WriteLine("[player] " + helicopter + " spawned at " + PhotonLauncher.Instance.CurrentLocalHelicopter.transform.position);
+            return 0;
+        }
+
         public static int Main(string[] args)
         {
+            if (args.Length > 1 && args[0] == "map") return MapTest(args[1], args.Length > 2 ? args[2] : null);
             bool offline = args.Contains("offline");
             Start();
             if (!RunUntil(() => MainMenuShown))

@@ -25,6 +25,9 @@ public class OfflineBattleTests
     public void TheEditorsTestFlightSpawnsTheHelicopterAndItsQuitReturnsToTheEditor() => BootTests.Isolated(GetType(), nameof(TestFlight));
 
     [Fact]
+    public void TheMapTestOpensTheMapAndItsPickerSpawnsTheChosenHelicopter() => BootTests.Isolated(GetType(), nameof(MapTest));
+
+    [Fact]
     public void LeavingABattleFromTheMenuRestoresTheLobby() => BootTests.Isolated(GetType(), nameof(LeaveBattle));
 
     [Fact]
@@ -140,4 +143,21 @@ public class OfflineBattleTests
             Assert.Empty(problems);
         });
     }
+
+    /// <summary>
+    /// The developer's map test, as `player -- map map_tonkin` runs it: the map scene opened directly, its LocalLauncher's
+    /// picker clicked for team A. As in a test flight, no room is joined, so the sortie's statistics error is let through.
+    /// </summary>
+    public static void MapTest() => BootTests.FromMainMenu(problems =>
+    {
+        Debug.Logged += (text, type) => { if (text.Contains("CombatStatistics.PlayerSortie(id=1")) problems.Remove(text); };
+        BootScenes.OpenMapTest("map_tonkin");
+        Assert.True(Boot.RunUntil(() => LocalLauncher.Ref != null || problems.Count > 0), "the map test did not start: " + string.Join("; ", problems));
+        GUI.Click("Ka-15");
+        Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
+        var heli = PhotonLauncher.Instance.CurrentLocalHelicopter;
+        Assert.Equal("Ka-15", heli.GetModelName());
+        Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.transform.position.y, pad.z), heli.transform.position) < 1f);
+        Assert.Empty(problems);
+    });
 }

@@ -151,6 +151,7 @@ namespace CombatHelicopters.Photon
         public static void LocalMode()
         {
             Ref = new PhotonStarter("local", "local", "1");
+            Ref.SetLauncher(PhotonLauncher.Instance);
             Ref.EnableLocalMode();
         }
 
