@@ -6,6 +6,7 @@ using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.HUD.Game;
+using CombatHelicopters.HUD.Game.TabMenu;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
 using UnityEngine;
@@ -17,6 +18,15 @@ public class OfflineBattleTests
 {
     [Fact]
     public void TheSingleplayerScreenOffersTheDayMapWithAnOfflineSquadron() => BootTests.Isolated(GetType(), nameof(SingleplayerScreen));
+
+    [Fact]
+    public void TheSandboxMissionLoadsItsMapAndTheChosenHelicopterSpawnsOnItsTeamsPad() => BootTests.Isolated(GetType(), nameof(SandboxMission));
+
+    [Fact]
+    public void TheCoinModeLoadsTheNightMap() => BootTests.Isolated(GetType(), nameof(CoinMode));
+
+    [Fact]
+    public void ABattleEndsByItsTimerAndTheLobbyShowsTheBattleReport() => BootTests.Isolated(GetType(), nameof(BattleEndsByTimer));
 
     [Fact]
     public void TheFirstNguyenMissionLoadsAndItsScriptStarts() => BootTests.Isolated(GetType(), nameof(NguyenMissionOne));
@@ -59,7 +69,7 @@ public class OfflineBattleTests
 
     /// <summary>
     /// From the offline lobby: starts a battle with <paramref name="start"/>, closes the loading screen with a key once the
-    /// battle has loaded, takes the squad's first helicopter in the chooser, and runs <paramref name="job"/>; fails on any
+    /// battle has loaded, presses the chooser's first helicopter, and runs <paramref name="job"/>; fails on any
     /// logged error.
     /// </summary>
     internal static void InBattle(Action start, Action<List<string>> job)
@@ -71,14 +81,14 @@ public class OfflineBattleTests
             Assert.True(Until(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
             start();
             var frame = 0;
+            IEnumerable<Transform> Rows() => IngameHUD.Ref.GetComponentsInChildren<SquadHUD>(true).Single().squadList.Cast<Transform>();
             Assert.True(Until(() =>
             {
                 Input.SetKey(KeyCode.Space, frame++ % 2 == 0);
-                return IngameHUD.Ref != null && !IngameHUD.Ref.CanScrollWeapons();
+                return IngameHUD.Ref != null && !IngameHUD.Ref.CanScrollWeapons() && Rows().Any();
             }), "the helicopter chooser did not open: " + string.Join("; ", problems));
             Input.SetKey(KeyCode.Space, false);
-            // The chooser's helicopter button hands its helicopter to the launcher.
-            PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
+            Rows().First().Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Until(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null), "no helicopter spawned: " + string.Join("; ", problems));
             job(problems);
             Assert.Empty(problems);
@@ -92,6 +102,32 @@ public class OfflineBattleTests
         if (night) EnhancedGUIPlaySingleplayer.Instance.gameSettings.optionTimeOfDay.SetSelection(1);
         EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
     }
+
+    public static void SandboxMission() => InBattle(() =>
+    {
+        OpenMode(p => p.singlePlayerButton);
+        EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
+    }, problems =>
+    {
+        Assert.Equal("map_tonkin", PhotonLauncher.Instance.LoadedMapName);
+        Assert.True(Boot.RunUntil(() => SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count > 0 || problems.Count > 0), "no task was generated");
+        var heli = PhotonLauncher.Instance.CurrentLocalHelicopter.transform.position;
+        Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.y, pad.z), heli) < 1f);
+    });
+
+    public static void CoinMode() => InBattle(() => StartSingleplayer(true), problems =>
+    {
+        Assert.Equal("map_tonkin_night", PhotonLauncher.Instance.LoadedMapName);
+        Assert.IsType<COINMissionMaster>(SandboxMissionMaster.Instance);
+        Assert.True(Boot.RunUntil(() => SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count > 0 || problems.Count > 0), "no task was generated");
+    });
+
+    public static void BattleEndsByTimer() => InBattle(() => StartSingleplayer(false), problems =>
+    {
+        bool ReportShown() => EnhancedGUIBattleReport.Instance != null && EnhancedGUIBattleReport.Instance.reportPanel.IsActive;
+        for (int i = 0; i < 5 && !ReportShown() && problems.Count == 0; i++) Boot.RunUntil(() => ReportShown() || problems.Count > 0);
+        Assert.True(ReportShown(), "the battle report was not shown: " + string.Join("; ", problems));
+    });
 
     public static void NguyenMissionOne() => InBattle(() =>
     {
