@@ -25,6 +25,8 @@ namespace CombatHelicopters.Player
     {
         static partial void AddCombatParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
         {
+            // All of it is the core's: a lobby reloaded around the kept core has it already.
+            if (KeptCore) return;
             var launcher = core.photonRoot.GetComponent<PhotonLauncher>();
 
             var match = Prefab("MatchLogic");

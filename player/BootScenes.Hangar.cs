@@ -21,21 +21,25 @@ namespace CombatHelicopters.Player
     {
         static partial void AddHangarParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)
         {
-            // The helmet options and Steam item tables, and the award tables, are the scene's data, shipped in the "profile" bundle.
-            var profileData = AssetBundle.LoadFromFileAsync(Path.Combine(Application.streamingAssetsPath, "profile")).assetBundle;
-            T Load<T>(string name) where T : Object => (T)profileData.LoadAssetAsync<T>(name).asset;
-            var hats = Node("Hats", core.transform).AddComponent<HatsManager>();
-            hats.Options = Load<HelmetsCustomizationOptions>("HelmetsCustomizationOptions");
-            hats.SteamItemToHelmet = Load<SteamItemToHelmet>("SteamItemToHelmet");
-            hats.SteamItemToSticker = Load<SteamItemToSticker>("SteamItemToSticker");
-            hats.DBItemToFlag = Load<DBItemToFlag>("DBItemToFlag");
-            var awards = core.GetComponentInChildren<AwardsManager>();
-            awards.Ranks = Load<Awards>("Ranks");
-            awards.Strips = Load<Awards>("Strips");
-            awards.Medals = Load<Awards>("Medals");
-            awards.LifetimeAchievements = Load<Awards>("LifetimeAchievements");
-            Node("Inventory", core.transform).AddComponent<InventoryManager>();
-            Node("SteamInventory", core.transform).AddComponent<SteamInventoryManager>();
+            // The core's parts; a lobby reloaded around the kept core has them already.
+            if (!KeptCore)
+            {
+                // The helmet options and Steam item tables, and the award tables, are the scene's data, shipped in the "profile" bundle.
+                var profileData = AssetBundle.LoadFromFileAsync(Path.Combine(Application.streamingAssetsPath, "profile")).assetBundle;
+                T Load<T>(string name) where T : Object => (T)profileData.LoadAssetAsync<T>(name).asset;
+                var hats = Node("Hats", core.transform).AddComponent<HatsManager>();
+                hats.Options = Load<HelmetsCustomizationOptions>("HelmetsCustomizationOptions");
+                hats.SteamItemToHelmet = Load<SteamItemToHelmet>("SteamItemToHelmet");
+                hats.SteamItemToSticker = Load<SteamItemToSticker>("SteamItemToSticker");
+                hats.DBItemToFlag = Load<DBItemToFlag>("DBItemToFlag");
+                var awards = core.GetComponentInChildren<AwardsManager>();
+                awards.Ranks = Load<Awards>("Ranks");
+                awards.Strips = Load<Awards>("Strips");
+                awards.Medals = Load<Awards>("Medals");
+                awards.LifetimeAchievements = Load<Awards>("LifetimeAchievements");
+                Node("Inventory", core.transform).AddComponent<InventoryManager>();
+                Node("SteamInventory", core.transform).AddComponent<SteamInventoryManager>();
+            }
 
             BuildEditor(screens);
             foreach (var type in new[] { typeof(EnhancedGUIEditorViewModel), typeof(EnhancedGUISquadronsDelete), typeof(EnhancedTrainingFlight), typeof(EnhancedGUIEditorModifications) })

@@ -35,6 +35,9 @@ public class OfflineBattleTests
     public void TheEditorsTestFlightSpawnsTheHelicopterAndItsQuitReturnsToTheEditor() => BootTests.Isolated(GetType(), nameof(TestFlight));
 
     [Fact]
+    public void AMapWhoseBundlesAreMissingShowsTheErrorMessage() => BootTests.Isolated(GetType(), nameof(MissingMap));
+
+    [Fact]
     public void TheMapTestOpensTheMapAndItsPickerSpawnsTheChosenHelicopter() => BootTests.Isolated(GetType(), nameof(MapTest));
 
     [Fact]
@@ -111,8 +114,12 @@ public class OfflineBattleTests
     {
         Assert.Equal("map_tonkin", PhotonLauncher.Instance.LoadedMapName);
         Assert.True(Boot.RunUntil(() => SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count > 0 || problems.Count > 0), "no task was generated");
-        var heli = PhotonLauncher.Instance.CurrentLocalHelicopter.transform.position;
-        Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.y, pad.z), heli) < 1f);
+        var heli = PhotonLauncher.Instance.CurrentLocalHelicopter;
+        Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.transform.position.y, pad.z), heli.transform.position) < 1f);
+        // In local mode the local player's actor is the starter's local id.
+        var starter = PhotonLauncher.Starter;
+        Assert.Same(heli, starter.GetHelicopterByID(starter.LocalPlayerId()));
+        Assert.True(starter.IsInOurTeam(starter.LocalPlayerId()));
     });
 
     public static void CoinMode() => InBattle(() => StartSingleplayer(true), problems =>
@@ -143,11 +150,14 @@ public class OfflineBattleTests
 
     public static void LeaveBattle() => InBattle(() => StartSingleplayer(false), problems =>
     {
+        var coreParts = EnhancedPreparing.Instance.transform.childCount;
         // The in-battle menu's quit button.
         CombatHelicopters.GUI.MenuController.Ref.ButtonQuitGame();
         Assert.True(Boot.RunUntil(() => EnhancedLobby.Instance != null && EnhancedLobby.IsHangarLoaded && EnhancedLobby.Instance.lobbyPanel.IsActive
                                         && !EnhancedPreparing.Instance.loadingPanel.IsActive || problems.Count > 0), "the lobby was not restored");
+        // The reloaded lobby scene built only its own part: one core, with the parts it had.
         Assert.Single(UnityEngine.Object.FindObjectsOfType<EnhancedPreparing>());
+        Assert.Equal(coreParts, EnhancedPreparing.Instance.transform.childCount);
     });
 
     /// <summary>
@@ -195,5 +205,20 @@ public class OfflineBattleTests
         Assert.Equal("Ka-15", heli.GetModelName());
         Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.transform.position.y, pad.z), heli.transform.position) < 1f);
         Assert.Empty(problems);
+    });
+
+    /// <summary>A map with no bundles: LoadMap logs its error and the error message shows it.</summary>
+    public static void MissingMap() => BootTests.FromMainMenu(problems =>
+    {
+        Boot.PressOffline();
+        Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start");
+        // As the single-player screen starts a battle, on a map no bundle holds.
+        PlayerData.UseSandboxSettings(new PlayerData.SandboxMissionSettings { Map = "map_missing", Mission = "sandbox", NationTeam = EnhancedNationTeam.TeamA, Difficulty = 2 });
+        PhotonLauncher.Instance.LoadSinglePlayerMap("map_missing", "sandbox", new List<int> { 1 }, true);
+        Assert.True(Boot.RunUntil(() => ErrorMessage.Instance.gameObject.activeSelf), "the error message was not shown");
+        // The load goes on to the room and completes, the error message still shown.
+        Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.IsInRoom()), "the load did not go on to the room");
+        Assert.Contains("Game was unable to load asset bundles for target map.", ErrorMessage.Instance.GetComponentsInChildren<UnityEngine.UI.Text>(true).Single().text);
+        Assert.All(problems, p => Assert.Contains("Game was unable to load asset bundles for target map.", p));
     });
 }
