@@ -330,6 +330,54 @@ public class OnlinePlayTests
                  && IngameHUD.Ref.GameChat.ChatMessageRoot.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text.Contains("to the team")));
     }
 
+    [Fact]
+    public void InABattleTheHelicoptersControlsAndPositionsReachTheOtherMemberAndItsHelicopterAppearsAndMoves() => BootTests.Isolated(GetType(), nameof(HelicopterSync));
+
+    public static void HelicopterSync()
+    {
+        var other = (Member)null;
+        var remote = (PhotonRemoteHelicopter)null;
+        var local = (PhotonLocalHelicopter)null;
+        var start = new Vector3(40, 50, -800);
+        var step = 0;
+        var localPosition = Vector3.zero;
+        var localActor = 0;
+        Online(server =>
+        {
+            other = IntoBattle("76561198000000108");
+            // A key, pressed until the loading screen takes it, closes it, and the room's boss starts the combat.
+            RunUntil(() =>
+            {
+                Input.SetKey(KeyCode.Space, Time.frameCount % 2 == 0);
+                return !PhotonLauncher.Starter.IsRoomWaiting();
+            }, "the combat did not start");
+            Input.SetKey(KeyCode.Space, false);
+            PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
+            RunUntil(() => (local = PhotonLauncher.Instance.CurrentLocalHelicopter) != null, "no local helicopter spawned");
+            // The other member's helicopter, as its game announces it.
+            var announced = new PhotonInitialData("Mi-1MU", start, 0f, EnhancedNationTeam.TeamA, 1, 0, false, 0);
+            announced.SetName(other.NickName);
+            other.OpRaiseEvent(0, announced.ToHashtable(), true, new RaiseEventOptions { CachingOption = ExitGames.Client.Photon.LoadBalancing.EventCaching.ReplaceCache });
+            RunUntil(() => (remote = PhotonLauncher.Starter.GetRemoteHelicopter(other.LocalPlayer.ID)) != null, "the other member's helicopter did not appear");
+        }, () =>
+        {
+            // Each frame the other member's game sends its helicopter's controls and its position, a metre further on.
+            var position = new HeliPosition { position = start + new Vector3(0, 0, ++step), direction = Vector3.zero };
+            position.ToFloat();
+            other.OpRaiseEvent(23, PhotonSerializer.EncodeControl(new HeliControl { forward = true }), false, null);
+            other.OpRaiseEvent(21, PhotonSerializer.EncodePosition(position), true, null);
+            localPosition = local.GetHeliTransform().position;
+            localActor = PhotonLauncher.Starter.LocalPlayer.ID;
+            return remote.GetHeliTransform().position.z > start.z + 20 && other.Events.Any(e => e.Code == 22) && other.Events.Any(e => e.Code == 24);
+        });
+        // The local helicopter's position, as the other member received it from the server under the local actor number.
+        var received = PhotonSerializer.DecodePosition((byte[])((Hashtable)other.Last(22).Parameters[ParameterCode.Data])[localActor]);
+        received.FromFloat();
+        Assert.Equal(localPosition.x, received.position.x, 1);
+        // The server's frame number came with the positions.
+        Assert.True(PhotonStarter.ReceivedServerFrame > 0);
+    }
+
     /// <summary>Another player: the test's own connection to the server stand-in, signed in as its own identity.</summary>
     internal sealed class Member : LoadBalancingClient
     {
