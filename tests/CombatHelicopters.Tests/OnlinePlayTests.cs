@@ -345,20 +345,7 @@ public class OnlinePlayTests
         Online(server =>
         {
             other = IntoBattle("76561198000000108");
-            // A key, pressed until the loading screen takes it, closes it, and the room's boss starts the combat.
-            RunUntil(() =>
-            {
-                Input.SetKey(KeyCode.Space, Time.frameCount % 2 == 0);
-                return !PhotonLauncher.Starter.IsRoomWaiting();
-            }, "the combat did not start");
-            Input.SetKey(KeyCode.Space, false);
-            PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
-            RunUntil(() => (local = PhotonLauncher.Instance.CurrentLocalHelicopter) != null, "no local helicopter spawned");
-            // The other member's helicopter, as its game announces it.
-            var announced = new PhotonInitialData("Mi-1MU", start, 0f, EnhancedNationTeam.TeamA, 1, 0, false, 0);
-            announced.SetName(other.NickName);
-            other.OpRaiseEvent(0, announced.ToHashtable(), true, new RaiseEventOptions { CachingOption = ExitGames.Client.Photon.LoadBalancing.EventCaching.ReplaceCache });
-            RunUntil(() => (remote = PhotonLauncher.Starter.GetRemoteHelicopter(other.LocalPlayer.ID)) != null, "the other member's helicopter did not appear");
+            (local, remote) = BothHelicopters(other, start);
         }, () =>
         {
             // Each frame the other member's game sends its helicopter's controls and its position, a metre further on.
@@ -377,6 +364,59 @@ public class OnlinePlayTests
         // The server's frame number came with the positions.
         Assert.True(PhotonStarter.ReceivedServerFrame > 0);
     }
+
+    /// <summary>
+    /// In the battle: a key closes the loading screen and the boss starts the combat, the local player's first squad
+    /// helicopter spawns, and the other member's helicopter, as its game announces it, appears as a remote one.
+    /// </summary>
+    internal static (PhotonLocalHelicopter, PhotonRemoteHelicopter) BothHelicopters(Member other, Vector3 start)
+    {
+        RunUntil(() =>
+        {
+            Input.SetKey(KeyCode.Space, Time.frameCount % 2 == 0);
+            return !PhotonLauncher.Starter.IsRoomWaiting();
+        }, "the combat did not start");
+        Input.SetKey(KeyCode.Space, false);
+        PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
+        RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null, "no local helicopter spawned");
+        var announced = new PhotonInitialData("Mi-1MU", start, 0f, EnhancedNationTeam.TeamA, 1, 0, false, 0);
+        announced.SetName(other.NickName);
+        other.OpRaiseEvent(0, announced.ToHashtable(), true, new RaiseEventOptions { CachingOption = ExitGames.Client.Photon.LoadBalancing.EventCaching.ReplaceCache });
+        RunUntil(() => PhotonLauncher.Starter.GetRemoteHelicopter(other.LocalPlayer.ID) != null, "the other member's helicopter did not appear");
+        return (PhotonLauncher.Instance.CurrentLocalHelicopter, PhotonLauncher.Starter.GetRemoteHelicopter(other.LocalPlayer.ID));
+    }
+
+    [Fact]
+    public void AfterItsDeathThePlayerSpectatesTheOtherMembersHelicopter() => BootTests.Isolated(GetType(), nameof(Spectate));
+
+    public static void Spectate()
+    {
+        var remote = (PhotonRemoteHelicopter)null;
+        var spectator = (SpectatorHUD)null;
+        Online(server =>
+        {
+            var other = IntoBattle("76561198000000109");
+            var (local, r) = BothHelicopters(other, new Vector3(40, 50, -800));
+            remote = r;
+            // Up, ahead, then diving into the ground: the local helicopter dies.
+            Input.SetAxis("Climb", 1f);
+            RunUntil(() => local.transform.position.y > 80f, "the helicopter did not climb");
+            Input.SetAxis("Climb", 0f);
+            Input.SetAxis("Move", 1f);
+            EngineLoop.RunFrames(250);
+            Input.SetAxis("Climb", -1f);
+            RunUntil(() => local.IsDead(), "the helicopter did not die");
+            Input.SetAxis("Climb", 0f);
+            Input.SetAxis("Move", 0f);
+            spectator = IngameHUD.Ref.GetComponentsInChildren<SpectatorHUD>(true).Single();
+            RunUntil(() => spectator.isActiveAndEnabled, "the spectator's screen was not shown");
+            spectator.SpectateButtonPressed();
+        }, () => MatchLogic.Instance.SpectatorManager.IsSpectating && Following(MatchLogic.Instance.SpectatorManager.CameraController)?.IsRemote() == true);
+    }
+
+    /// <summary>The helicopter model the camera follows.</summary>
+    private static ModelBehaviour Following(CameraController camera) =>
+        (ModelBehaviour)typeof(CameraController).GetField("modelBeh", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(camera);
 
     /// <summary>Another player: the test's own connection to the server stand-in, signed in as its own identity.</summary>
     internal sealed class Member : LoadBalancingClient
