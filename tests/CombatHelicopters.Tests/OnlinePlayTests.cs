@@ -331,7 +331,7 @@ public class OnlinePlayTests
     }
 
     [Fact]
-    public void InABattleTheHelicoptersControlsAndPositionsReachTheOtherMemberAndItsHelicopterAppearsAndMoves() => BootTests.Isolated(GetType(), nameof(HelicopterSync));
+    public void InABattleTheHelicoptersSyncThroughTheServerAndTheGhostingRecorderTakesTheServersFrames() => BootTests.Isolated(GetType(), nameof(HelicopterSync));
 
     public static void HelicopterSync()
     {
@@ -342,9 +342,12 @@ public class OnlinePlayTests
         var step = 0;
         var localPosition = Vector3.zero;
         var localActor = 0;
+        var frames = new List<uint>();
         Online(server =>
         {
             other = IntoBattle("76561198000000108");
+            // As <local_hitbox_ghosting>true</local_hitbox_ghosting> in the special settings sets it.
+            GameSettings.LocalHitboxGhosting = true;
             (local, remote) = BothHelicopters(other, start);
         }, () =>
         {
@@ -355,14 +358,15 @@ public class OnlinePlayTests
             other.OpRaiseEvent(21, PhotonSerializer.EncodePosition(position), true, null);
             localPosition = local.GetHeliTransform().position;
             localActor = PhotonLauncher.Starter.LocalPlayer.ID;
+            frames = local.StateRecorder.Snapshots.Where(snapshot => snapshot.IsValid).Select(snapshot => snapshot.Frame).ToList();
             return remote.GetHeliTransform().position.z > start.z + 20 && other.Events.Any(e => e.Code == 22) && other.Events.Any(e => e.Code == 24);
         });
         // The local helicopter's position, as the other member received it from the server under the local actor number.
         var received = PhotonSerializer.DecodePosition((byte[])((Hashtable)other.Last(22).Parameters[ParameterCode.Data])[localActor]);
         received.FromFloat();
         Assert.Equal(localPosition.x, received.position.x, 1);
-        // The server's frame number came with the positions.
-        Assert.True(PhotonStarter.ReceivedServerFrame > 0);
+        // The server's frame numbers came with the positions, and the ghosting state recorder took its snapshots at them.
+        Assert.True(PhotonStarter.ReceivedServerFrame > 0 && frames.Count > 1 && frames.Last() > frames.First());
     }
 
     /// <summary>
