@@ -391,6 +391,31 @@ public class OnlinePlayTests
     }
 
     [Fact]
+    public void ALeftBattlesRunningRoomIsRejoinedFromTheBrowserThroughAReservedSlot() => BootTests.Isolated(GetType(), nameof(RejoinRunningRoom));
+
+    public static void RejoinRunningRoom()
+    {
+        var room = "";
+        Online(server =>
+        {
+            var other = IntoBattle("76561198000000110");
+            room = PhotonLauncher.Starter.GetCurrentRoomName();
+            // The combat menu's quit leaves the battle; the lobby comes back while the other member stays.
+            CombatHelicopters.GUI.MenuController.Ref.ButtonQuitGame();
+            RunUntil(() => !PhotonLauncher.GetInstance().IsInGame() && EnhancedGUILobby.Instance != null && PhotonLauncher.IsLobbyJoined
+                           && server.Lobby.Rooms[room].Players.Count == 1, "the battle was not left");
+            // The other member's game, now the room's master client, lists the teams anew.
+            other.CurrentRoom.SetCustomProperties(new Hashtable { ["t1"] = new[] { other.NickName }, ["t2"] = new string[0] });
+            LobbyTests.Tab("play").Button.onClick.Invoke();
+            EnhancedGUIPlay.Instance.multiPlayerButton.onClick.Invoke();
+            var browser = EnhancedGUIPlayBrowser.Instance;
+            browser.gamemodeButtonPvE.selectionButton.onClick.Invoke();
+            RunUntil(() => Rows(browser).Any(r => r.RoomInfo.RoomName == room) && !browser.refreshingInfo.IsActive, "the running room was not listed");
+            Rows(browser).First(r => r.RoomInfo.RoomName == room).selectionButton.onClick.Invoke();
+        }, () => PhotonLauncher.GetInstance().IsInGame() && PhotonLauncher.Starter.GetCurrentRoomName() == room && PhotonLauncher.Starter.CurrentRoom.Players.Count == 2);
+    }
+
+    [Fact]
     public void AfterItsDeathThePlayerSpectatesTheOtherMembersHelicopter() => BootTests.Isolated(GetType(), nameof(Spectate));
 
     public static void Spectate()
