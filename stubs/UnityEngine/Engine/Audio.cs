@@ -17,6 +17,8 @@ namespace UnityEngine
         private readonly Dictionary<AudioSourceCurveType, AnimationCurve> curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
         private bool playing;
         private float startTime;
+        /// <summary>The clips played over the main clip (PlayOneShot), in order: what the source has been given to sound.</summary>
+        private readonly List<AudioClip> oneShots = new List<AudioClip>();
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
@@ -43,8 +45,8 @@ namespace UnityEngine
         public bool isPlaying => playing && (loop || clip == null || elapsed < clip.length);
 
         public void Play() { playing = true; startTime = Time.time; }
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
+        public void PlayOneShot(AudioClip c) => oneShots.Add(c);
+        public void PlayOneShot(AudioClip c, float volumeScale) => oneShots.Add(c);
         public void Stop() => playing = false;
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => curves[type] = curve;
         public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => curves.TryGetValue(type, out var c) ? c : null;
