@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using CombatHelicopters;
+using CombatHelicopters.Client;
+using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.GUI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.Enhanced.Platform;
+using CombatHelicopters.Photon;
+using CombatHelicopters.Player;
+using CombatHelicopters.WorldCommon.Managers;
+using GameServer;
+using ServerCommon.DataClasses;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The online lobby's jobs. Each begins behind the Steam check: the test sets the state a successful Steam authorization
+/// leaves, starts the server stand-in at the special settings' address, and starts the master as a server row does.
+/// </summary>
+[Collection("Engine")]
+public class OnlineLobbyTests
+{
+    [Fact]
+    public void ASignInTheServerWasNotToldToAdmitIsRefused() => BootTests.Isolated(GetType(), nameof(RefusedSignIn));
+
+    [Fact]
+    public void SignedInTheLobbyComesUpOnlineWithTheProfile() => BootTests.Isolated(GetType(), nameof(OnlineLobby));
+
+    [Fact]
+    public void ResearchInTheFactoryIsRecordedByTheServerAndOpensTheHelicopterInTheEditor() => BootTests.Isolated(GetType(), nameof(Research));
+
+    [Fact]
+    public void APaidPaintIsBoughtInTheEditorFromTheServer() => BootTests.Isolated(GetType(), nameof(PaidPaint));
+
+    [Fact]
+    public void TheProfileShowsTheServersStatisticsAndSavesTheFavouriteAwards() => BootTests.Isolated(GetType(), nameof(Profile));
+
+    /// <summary>The platform's own user id, which a Steam authorization certifies.</summary>
+    internal static string Identity => EnhancedPlatform.GetController().GetUserID();
+
+    /// <summary>
+    /// Boots to the main menu, starts the server (<paramref name="prepare"/> may set the account it will hold), signs in
+    /// as Steam would have, and starts the master as a server row does; runs <paramref name="body"/>.
+    /// </summary>
+    internal static void Online(bool admitted, Action<PhotonServer, List<string>> body, Action<Account> prepare = null)
+    {
+        BootTests.FromMainMenu(problems =>
+        {
+            var techTree = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "content4.assets", "tech_tree.json"));
+            using var server = PhotonServer.Listen(GameSettings.SpecialServer, techTree);
+            if (admitted) PhotonServer.Admit(Identity);
+            prepare?.Invoke(server.AccountOf(Identity));
+            var platform = EnhancedPlatform.GetInstance();
+            typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.PlatformStatus)).SetValue(platform, EnhancedPlatformStatus.IsAuthorized);
+            typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.AuthorizationCertificate)).SetValue(platform, new EnhancedAuthorizationCertificate("ticket", Identity, "steam"));
+            EnhancedMaster.GetInstance().StartWithMaster(new EnhancedServerReference { Name = "Local", Region = "Local", Address = GameSettings.SpecialServer });
+            body(server, problems);
+        });
+    }
+
+    /// <summary>Signs in (the server's account set by <paramref name="prepare"/>), waits for the online lobby, runs <paramref name="job"/>; fails on any logged error.</summary>
+    internal static void InOnlineLobby(Action<Account> prepare, Action<PhotonServer, Account> job) => Online(true, (server, problems) =>
+    {
+        var lobby = EnhancedLobby.GetInstance();
+        Assert.True(Boot.RunUntil(() => EnhancedMaster.IsConnected && EnhancedPlatform.WasPlatformPreparingPerformed && lobby.lobbyPanel.IsActive && PlayersProfilesManager.GetInstance().GetPlayerProfile() != null || problems.Count > 0),
+            "the online lobby did not come up: " + string.Join("; ", problems));
+        job(server, server.Accounts[Identity]);
+        Assert.Empty(problems);
+    }, prepare);
+
+    public static void RefusedSignIn() => Online(false, (server, problems) =>
+    {
+        var master = EnhancedMaster.GetInstance();
+        Assert.True(Boot.RunUntil(() => master.masterStartingFailedPanel.IsActive && PhotonLauncher.IsDisconnected), "the refusal was not shown");
+        Assert.Equal(EnhancedMasterStatus.IsWaiting, EnhancedMaster.MasterStatus);
+        Assert.Equal(EnhancedPlatformStatus.UnAuthorized, EnhancedPlatform.GetInstance().PlatformStatus);
+        Assert.Equal(ExitGames.Client.Photon.LoadBalancing.DisconnectCause.CustomAuthenticationFailed, PhotonLauncher.Starter.DisconnectedCause);
+        Assert.Empty(server.Accounts);
+        Assert.Empty(server.Peers);
+        Assert.StartsWith("<color=red>", master.masterStartingText.text);
+        // The client library reports the refusal (logged, and echoed by the log dump); nothing else fails.
+        Assert.NotEmpty(problems);
+        Assert.All(problems, p => Assert.Contains("Authentication failed: CustomAuthenticationFailed", p));
+    });
+
+    public static void OnlineLobby() => InOnlineLobby(null, (server, account) =>
+    {
+        Assert.Equal(EnhancedMasterStatus.IsConnected, EnhancedMaster.MasterStatus);
+        Assert.True(EnhancedGUIPlay.Instance.multiPlayerRoot.activeSelf);
+        Assert.False(EnhancedGUILobby.Instance.offlineModeInfo.activeSelf);
+        Assert.Equal(Identity, PlayersProfilesManager.GetInstance().GetPlayerProfile().SteamID);
+        Assert.Contains(server.Peers, p => p.Account == account && server.Lobby.Members.Contains(p));
+        Assert.Equal(1, PhotonLauncher.Starter.GetLobbyOnlineAmount());
+    });
+
+    /// <summary>
+    /// With 1000 points on the server: the factory's Mi-4AV (500), its second modification (200), its flares (100) and
+    /// its door gunner (100) are researched through the research window's popup; the server records each, and the
+    /// squadron editor then offers the Mi-4AV.
+    /// </summary>
+    public static void Research() => InOnlineLobby(account => account.Points = 1000, (server, account) =>
+    {
+        LobbyTests.Tab("factory").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => Node("7") != null && Window() == null), "the tree was not drawn");
+        Node("7").transform.Find("Button").GetComponent<Button>().onClick.Invoke();
+        var window = Window();
+        Buy(window, account, null, 7);
+        Buy(window, account, Cells(window, "ModificationsCells")[1], 17);
+        Buy(window, account, Cells(window, "FlareCell")[0], 37);
+        Buy(window, account, Cells(window, "DoorGunnerCells")[0], 47);
+        Assert.Equal(100, account.Points);
+        Assert.Equal(100, ProgressManager.GetInstance().CurrentPointsCount);
+        Assert.All(Cells(window, "ModificationsCells").Take(2).Concat(Cells(window, "FlareCell")).Concat(Cells(window, "DoorGunnerCells").Take(1)),
+            c => Assert.True(c.researchedFront.activeSelf));
+
+        LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+        EnhancedGUISquadrons.Instance.squadronNewButton.onClick.Invoke();
+        EnhancedGUISquadrons.Instance.squadronAddNewContinueButton.onClick.Invoke();
+        var editor = EnhancedGUIEditor.Instance;
+        Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+        Assert.Contains("Mi-4AV", editor.helicopterListContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().Select(h => h.HelicopterInfo.name));
+    });
+
+    /// <summary>
+    /// With the Mi-4AV researched and 200 points: a new squadron's Mi-4AV offers its second paint (150 points) for
+    /// research in the editor's camouflage list; confirming its popup buys it on the server, and the list then shows it open.
+    /// </summary>
+    public static void PaidPaint() => InOnlineLobby(account => { account.Points = 200; account.ProgressItems.Add(7); }, (server, account) =>
+    {
+        LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+        EnhancedGUISquadrons.Instance.squadronNewButton.onClick.Invoke();
+        EnhancedGUISquadrons.Instance.squadronAddNewContinueButton.onClick.Invoke();
+        var editor = EnhancedGUIEditor.Instance;
+        Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+        editor.squadronHelicopterAddAsNew0.GetComponentInChildren<Button>().onClick.Invoke();
+        editor.helicopterListContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().Single(h => h.HelicopterInfo.name == "Mi-4AV").selectButton.onClick.Invoke();
+        editor.squadronAddContinueButton.onClick.Invoke();
+        var options = editor.squadronEditHelicopterOptions;
+        Assert.True(Boot.RunUntil(() => options.isActiveAndEnabled), "the helicopter's options were not shown");
+        options.optionToggleCamo.isOn = true;
+        var paint = options.camoContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.ItemId == 57);
+        Assert.True(paint.canBeResearchedPanel.activeSelf);
+        paint.selectButton.onClick.Invoke();
+        var research = EnhancedGUIEditorModifications.Instance;
+        Assert.True(research.researchPanel.IsActive, "the research popup was not shown");
+        research.researchContinueButton.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => account.ProgressItems.Contains(57) && ProgressManager.GetInstance().IsPaintOpen(57)), "the paint was not bought");
+        Assert.Equal(50, account.Points);
+        Assert.True(Boot.RunUntil(() => options.camoContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.ItemId == 57).availablePanel.activeSelf),
+            "the paint was not shown open");
+    });
+
+    /// <summary>
+    /// The server holds 12 battles, 5 wins, rank 2 and two medals: the profile tab shows them; a medal marked as a
+    /// favourite is saved on the server when the profile closes.
+    /// </summary>
+    public static void Profile() => InOnlineLobby(account =>
+    {
+        account.GamesPlayed = 12;
+        account.GamesWon = 5;
+        account.Rank = 2;
+        account.Awards.Add(new GameUserAward(101));
+        account.Awards.Add(new GameUserAward(102));
+    }, (server, account) =>
+    {
+        var profile = EnhancedGUIProfile.Instance;
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        Assert.True(profile.rootContentPanel.IsActive && !profile.offlineModeInfo.IsActive);
+        Assert.Equal(("12", "5", "Corporal"), (profile.battlesLabel.text, profile.winsLabel.text, profile.rankLabel.text));
+        var medal = LobbyTests.Tab("profile").Panel.GetComponentsInChildren<AwardView>().Single(v => v.AwardID == 102);
+        var toggle = (Toggle)Private(medal, "publicToggle");
+        Assert.True(toggle.interactable && !toggle.isOn);
+        toggle.isOn = true;
+        LobbyTests.Tab("start").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => account.FavouriteAwards.SequenceEqual(new[] { 102 })), "the favourite award was not saved");
+        Assert.True(Boot.RunUntil(() => CombatHelicopters.WorldCommon.Managers.AwardsManager.Instance.IsPublicAward(102)));
+    });
+
+    /// <summary>Opens the cell's research popup (or takes the one the window opened with) and confirms; waits for the server's answer.</summary>
+    private static void Buy(HelicopterWindow window, Account account, EnhancedGUIModificationCell cell, int item)
+    {
+        cell?.button.onClick.Invoke();
+        var popup = (HelicopterWindow.Popup)Private(window, "PopupConfirmation");
+        Assert.True(popup.Root.activeSelf, "no research popup for " + item);
+        popup.ButtonYes.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => account.ProgressItems.Contains(item) && ProgressManager.GetInstance().CurrentPointsCount == account.Points), item + " was not bought");
+    }
+
+    private static EnhancedGUIModificationCell[] Cells(HelicopterWindow window, string field) =>
+        Private(window, field) as EnhancedGUIModificationCell[] ?? new[] { (EnhancedGUIModificationCell)Private(window, field) };
+
+    private static object Private(object target, string field) => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+    private static TreeNode Node(string id) => UnityEngine.Object.FindObjectsOfType<TreeNode>().FirstOrDefault(n => n.name == "Node '" + id + "'");
+
+    private static HelicopterWindow Window() => UnityEngine.Object.FindObjectOfType<HelicopterWindow>();
+}
