@@ -1,55 +1,20 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using CombatHelicopters.Enhanced.GUI;
-using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
+using CombatHelicopters.Mobs.Air;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A mission's own jobs in an offline battle (radio chatter and music, achievements, fly-bys and airdrops, AI vehicles, mortars, cargo, troops).</summary>
+/// <summary>A mission's own jobs in an offline battle (radio chatter and music, airdrops), with the player's input given through the engine's Input.</summary>
 [Collection("Engine")]
 public class MissionTests
 {
     [Fact]
     public void RadioChatterPlaysItsLinesAndTheMusicItsMapTheme() => BootTests.Isolated(GetType(), nameof(ChatterAndMusic));
 
-    /// <summary>
-    /// From the offline lobby into a battle opened with <paramref name="open"/> (the single-player screen's battle by
-    /// default), the first squad helicopter chosen in the chooser; runs <paramref name="job"/> with it and fails on any logged error.
-    /// </summary>
-    internal static void InBattle(Action<PhotonLocalHelicopter> job, Action open = null)
-    {
-        BootTests.FromMainMenu(problems =>
-        {
-            Boot.PressOffline();
-            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
-            (open ?? (() =>
-            {
-                OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
-                Assert.True(Boot.RunUntil(() => EnhancedGUIPlaySingleplayer.Instance.startBattleButton.interactable), "the battle could not be started");
-                EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
-            }))();
-            // The loading screen waits for a key once the battle is loaded.
-            Assert.True(Boot.RunUntil(() => Private<bool>(EnhancedGUILoading.Instance, "_waitForInput") || problems.Count > 0), "the battle did not load: " + string.Join("; ", problems));
-            Input.SetKey(KeyCode.Space, true);
-            EngineLoop.RunFrames(2);
-            Input.SetKey(KeyCode.Space, false);
-            Assert.True(Boot.RunUntil(() => IngameHUD.Ref != null && Private<GameObject>(IngameHUD.Ref, "TabMenuObject").activeSelf || problems.Count > 0),
-                "the helicopter chooser was not shown: " + string.Join("; ", problems));
-            PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
-            Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0),
-                "no helicopter spawned: " + string.Join("; ", problems));
-            Assert.Empty(problems);
-            job(PhotonLauncher.Instance.CurrentLocalHelicopter);
-            Assert.Empty(problems);
-        });
-    }
-
-    public static void ChatterAndMusic() => InBattle(heli =>
+    public static void ChatterAndMusic() => CombatTests.InSandbox(heli =>
     {
         var audio = IngameHUD.Ref.GetComponentsInChildren<AudioInHUD>(true).Single();
         Assert.True(Boot.RunUntil(() => audio.soundtrackPlayer.clip != null), "no music was played");
@@ -61,9 +26,27 @@ public class MissionTests
         Assert.Equal(new[] { "english.hawk.Hawk.1", "english.hawk.10.1" }, OneShots(audio.radioChatterVoice).Select(c => c.name));
     });
 
-    /// <summary>The clips an audio source was given to play over its own (nothing is heard).</summary>
-    private static List<AudioClip> OneShots(AudioSource source) => Private<List<AudioClip>>(source, "oneShots");
+    [Fact]
+    public void AnAirdropStillFallingAtItsLandingTimeStaysOverItsLandingPoint()
+    {
+        EngineLoop.Reset();
+        try
+        {
+            var crate = new GameObject("Crate");
+            crate.transform.position = new Vector3(0f, 100f, 0f);
+            var drop = crate.AddComponent<Airdrop>();
+            drop.SetDropObject(crate.AddComponent<AirdropObject>());
+            // A slow fall: still in the air when its second of flight is over.
+            drop.SetDropRoute(new AirDropRoute { Altitude = 100f, LandPosition2D = new Vector2(30f, -40f), AirtimeSeconds = 1f, DropSpeed = 10f });
+            EngineLoop.RunFrames(150);
+            Assert.InRange(crate.transform.position.x, 29.9f, 30.1f);
+            Assert.InRange(crate.transform.position.z, -40.1f, -39.9f);
+            Assert.InRange(crate.transform.position.y, 60f, 75f);
+        }
+        finally { EngineLoop.Reset(); }
+    }
 
-    private static T Private<T>(object owner, string field) =>
-        (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+    /// <summary>The clips an audio source was given to play over its own (nothing is heard).</summary>
+    private static List<AudioClip> OneShots(AudioSource source) =>
+        (List<AudioClip>)typeof(AudioSource).GetField("oneShots", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(source);
 }

@@ -93,7 +93,7 @@ namespace CombatHelicopters.Mobs.Air
         private void Descend()
         {
             var dropSpeed = _route.DropSpeed;
-            var remaining = _route.LandingTime - Time.time;
+            var remaining = Mathf.Max(_route.LandingTime - Time.time, Time.deltaTime);
             var position = transform.position;
             // Remaining offset over remaining time, so the crate reaches LandPosition2D at
             // LandingTime: 150 m off with 10 s left gives 15 m/s.
