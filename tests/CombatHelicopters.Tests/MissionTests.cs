@@ -1,7 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using CombatHelicopters.Common;
+using CombatHelicopters.Enhanced.GUI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.HUD.Game;
+using CombatHelicopters.HUD.Game.TabMenu;
+using CombatHelicopters.Photon;
+using JEM.Unity.UI.Animation;
 using CombatHelicopters.Player;
 using CombatHelicopters.Mobs.Air;
 using UnityEngine;
@@ -44,6 +51,104 @@ public class MissionTests
             Assert.InRange(crate.transform.position.y, 60f, 75f);
         }
         finally { EngineLoop.Reset(); }
+    }
+
+    [Fact]
+    public void TroopsDeployAtALandingZoneAndCaptureIt() => BootTests.Isolated(GetType(), nameof(Troops));
+
+    public static void Troops() => InSandbox("Yak-24", heli =>
+    {
+        var aboard = heli.GetCurrentSoldierAmount();
+        Assert.True(aboard > 0, "the helicopter carries no troops");
+        var zone = UnityEngine.Object.FindObjectsOfType<LandingZone>().First(z => z.GetTeam() == EnhancedNationTeam.Unknown);
+        FlyTo(heli, zone.transform.position);
+        // Landed in the zone, the troops get off one by one and run to its capture point.
+        var point = zone.GetComponentsInChildren<CapturePoint>().Single();
+        Assert.True(Boot.RunUntil(() => point.GetSoldiersInside() > 0), "no soldier reached the capture point");
+        Assert.True(heli.GetCurrentSoldierAmount() < aboard);
+        Assert.Equal(heli.GetTeam(), point.GetTeam());
+        Assert.Equal(heli.GetTeam(), zone.GetTeam());
+    });
+
+    /// <summary>
+    /// From the offline start into a sandbox battle as <see cref="CombatTests.InSandbox"/> goes, the squad helicopter
+    /// <paramref name="model"/> chosen in the chooser; runs <paramref name="job"/> with it and fails on any logged error.
+    /// </summary>
+    internal static void InSandbox(string model, Action<PhotonLocalHelicopter> job)
+    {
+        BootTests.FromMainMenu(problems =>
+        {
+            Boot.PressOffline();
+            Debug.Logged += (t, k) => { if (t.Contains("LoginBackgroundEvent")) problems.Remove(t); };
+            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
+            OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
+            var screen = EnhancedGUIPlaySingleplayer.Instance;
+            Assert.True(Boot.RunUntil(() => screen.startBattleButton.interactable || problems.Count > 0), "the sandbox could not be started: " + string.Join("; ", problems));
+            screen.startBattleButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => Private<UIFadeAnimation>(EnhancedGUILoading.GetInstance(), "pressAnyKeyInfo").gameObject.activeSelf || problems.Count > 0),
+                "the battle did not load: " + string.Join("; ", problems));
+            Input.SetKey(KeyCode.Space, true);
+            EngineLoop.RunFrames(1);
+            Input.SetKey(KeyCode.Space, false);
+            var rows = (Func<Transform[]>)(() => IngameHUD.Ref.GetComponentsInChildren<SquadHUD>(true).Single().squadList.Cast<Transform>().ToArray());
+            Assert.True(Boot.RunUntil(() => IngameHUD.Ref != null && Private<GameObject>(IngameHUD.Ref, "TabMenuObject").activeSelf && rows().Any() || problems.Count > 0),
+                "the helicopter chooser was not shown: " + string.Join("; ", problems));
+            Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
+                "the local player was not recorded: " + string.Join("; ", problems));
+            rows()[PlayerData.CurrentSquad.Helicopters.FindIndex(h => h.Model == model)].Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
+            Assert.Equal(model, PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
+            Assert.Empty(problems);
+            job(PhotonLauncher.Instance.CurrentLocalHelicopter);
+            Assert.Empty(problems);
+        });
+    }
+
+    private static T Private<T>(object owner, string field) =>
+        (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+    /// <summary>
+    /// Flies the helicopter with the player's axes to <paramref name="target"/> and lands there: up to 70-90 m (over the
+    /// map's bunkers), turned toward it with the aim, forward at 20 m/s, braked 35 m short, then down holding the spot.
+    /// </summary>
+    internal static void FlyTo(PhotonLocalHelicopter heli, Vector3 target)
+    {
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 70f), "the helicopter did not take off");
+        Input.SetAxis("Climb", 0f);
+        float Bearing() => Mathf.DeltaAngle(heli.transform.eulerAngles.y, Mathf.Atan2(target.x - heli.transform.position.x, target.z - heli.transform.position.z) * Mathf.Rad2Deg);
+        float Distance() => Vector2.Distance(new Vector2(heli.transform.position.x, heli.transform.position.z), new Vector2(target.x, target.z));
+        float Speed() => heli.GetHeliData().position.GetForwardSpeed();
+        for (int i = 0; i < 500 && Mathf.Abs(Bearing()) > 2f; i++)
+        {
+            Input.SetAxis("Move Aim Horizontal", Mathf.Clamp(Bearing() / 30f, -1f, 1f));
+            EngineLoop.RunFrames(1);
+        }
+        Input.SetAxis("Move Aim Horizontal", 0f);
+        for (int i = 0; i < 5000 && Distance() > 35f; i++)
+        {
+            Input.SetAxis("Move", Speed() < 20f ? 1f : 0f);
+            Input.SetAxis("Climb", heli.transform.position.y > 90f ? -1f : heli.transform.position.y < 70f ? 1f : 0f);
+            EngineLoop.RunFrames(1);
+        }
+        Input.SetAxis("Climb", 0f);
+        Input.SetAxis("Move", -1f);
+        Assert.True(Boot.RunUntil(() => Speed() < 1f), "the helicopter did not slow down");
+        Input.SetAxis("Move", 0f);
+        // Down, holding the spot: the speed along the heading (from the last frame's move) steered toward the target.
+        Input.SetAxis("Climb", -1f);
+        var last = heli.transform.position;
+        for (int i = 0; i < 3000 && !heli.IsLanded(); i++)
+        {
+            EngineLoop.RunFrames(1);
+            var position = heli.transform.position;
+            var along = Vector3.Dot(position - last, heli.transform.forward) / Time.deltaTime;
+            var wanted = Mathf.Clamp(Vector3.Dot(target - position, heli.transform.forward) / 5f, -5f, 5f);
+            Input.SetAxis("Move", along < wanted - 0.3f ? 1f : along > wanted + 0.3f ? -1f : 0f);
+            last = position;
+        }
+        foreach (var axis in new[] { "Move", "Climb", "Move Aim Horizontal" }) Input.SetAxis(axis, 0f);
+        Assert.True(heli.IsLanded(), "the helicopter did not land");
     }
 
     /// <summary>The clips an audio source was given to play over its own (nothing is heard).</summary>
