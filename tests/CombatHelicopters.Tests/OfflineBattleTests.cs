@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using CombatHelicopters.Common;
 using CombatHelicopters.Enhanced;
+using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.HUD.Game;
+using CombatHelicopters.HUD.Game.TabMenu;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
 using UnityEngine;
@@ -18,7 +20,25 @@ public class OfflineBattleTests
     public void TheSingleplayerScreenOffersTheDayMapWithAnOfflineSquadron() => BootTests.Isolated(GetType(), nameof(SingleplayerScreen));
 
     [Fact]
+    public void TheSandboxMissionLoadsItsMapAndTheChosenHelicopterSpawnsOnItsTeamsPad() => BootTests.Isolated(GetType(), nameof(SandboxMission));
+
+    [Fact]
+    public void TheCoinModeLoadsTheNightMap() => BootTests.Isolated(GetType(), nameof(CoinMode));
+
+    [Fact]
+    public void ABattleEndsByItsTimerAndTheLobbyShowsTheBattleReport() => BootTests.Isolated(GetType(), nameof(BattleEndsByTimer));
+
+    [Fact]
     public void TheFirstNguyenMissionLoadsAndItsScriptStarts() => BootTests.Isolated(GetType(), nameof(NguyenMissionOne));
+
+    [Fact]
+    public void TheEditorsTestFlightSpawnsTheHelicopterAndItsQuitReturnsToTheEditor() => BootTests.Isolated(GetType(), nameof(TestFlight));
+
+    [Fact]
+    public void AMapWhoseBundlesAreMissingShowsTheErrorMessage() => BootTests.Isolated(GetType(), nameof(MissingMap));
+
+    [Fact]
+    public void TheMapTestOpensTheMapAndItsPickerSpawnsTheChosenHelicopter() => BootTests.Isolated(GetType(), nameof(MapTest));
 
     [Fact]
     public void LeavingABattleFromTheMenuRestoresTheLobby() => BootTests.Isolated(GetType(), nameof(LeaveBattle));
@@ -52,7 +72,7 @@ public class OfflineBattleTests
 
     /// <summary>
     /// From the offline lobby: starts a battle with <paramref name="start"/>, closes the loading screen with a key once the
-    /// battle has loaded, takes the squad's first helicopter in the chooser, and runs <paramref name="job"/>; fails on any
+    /// battle has loaded, presses the chooser's first helicopter, and runs <paramref name="job"/>; fails on any
     /// logged error.
     /// </summary>
     internal static void InBattle(Action start, Action<List<string>> job)
@@ -64,14 +84,14 @@ public class OfflineBattleTests
             Assert.True(Until(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
             start();
             var frame = 0;
+            IEnumerable<Transform> Rows() => IngameHUD.Ref.GetComponentsInChildren<SquadHUD>(true).Single().squadList.Cast<Transform>();
             Assert.True(Until(() =>
             {
                 Input.SetKey(KeyCode.Space, frame++ % 2 == 0);
-                return IngameHUD.Ref != null && !IngameHUD.Ref.CanScrollWeapons();
+                return IngameHUD.Ref != null && !IngameHUD.Ref.CanScrollWeapons() && Rows().Any();
             }), "the helicopter chooser did not open: " + string.Join("; ", problems));
             Input.SetKey(KeyCode.Space, false);
-            // The chooser's helicopter button hands its helicopter to the launcher.
-            PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
+            Rows().First().Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Until(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null), "no helicopter spawned: " + string.Join("; ", problems));
             job(problems);
             Assert.Empty(problems);
@@ -85,6 +105,36 @@ public class OfflineBattleTests
         if (night) EnhancedGUIPlaySingleplayer.Instance.gameSettings.optionTimeOfDay.SetSelection(1);
         EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
     }
+
+    public static void SandboxMission() => InBattle(() =>
+    {
+        OpenMode(p => p.singlePlayerButton);
+        EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
+    }, problems =>
+    {
+        Assert.Equal("map_tonkin", PhotonLauncher.Instance.LoadedMapName);
+        Assert.True(Boot.RunUntil(() => SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count > 0 || problems.Count > 0), "no task was generated");
+        var heli = PhotonLauncher.Instance.CurrentLocalHelicopter;
+        Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.transform.position.y, pad.z), heli.transform.position) < 1f);
+        // In local mode the local player's actor is the starter's local id.
+        var starter = PhotonLauncher.Starter;
+        Assert.Same(heli, starter.GetHelicopterByID(starter.LocalPlayerId()));
+        Assert.True(starter.IsInOurTeam(starter.LocalPlayerId()));
+    });
+
+    public static void CoinMode() => InBattle(() => StartSingleplayer(true), problems =>
+    {
+        Assert.Equal("map_tonkin_night", PhotonLauncher.Instance.LoadedMapName);
+        Assert.IsType<COINMissionMaster>(SandboxMissionMaster.Instance);
+        Assert.True(Boot.RunUntil(() => SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count > 0 || problems.Count > 0), "no task was generated");
+    });
+
+    public static void BattleEndsByTimer() => InBattle(() => StartSingleplayer(false), problems =>
+    {
+        bool ReportShown() => EnhancedGUIBattleReport.Instance != null && EnhancedGUIBattleReport.Instance.reportPanel.IsActive;
+        for (int i = 0; i < 5 && !ReportShown() && problems.Count == 0; i++) Boot.RunUntil(() => ReportShown() || problems.Count > 0);
+        Assert.True(ReportShown(), "the battle report was not shown: " + string.Join("; ", problems));
+    });
 
     public static void NguyenMissionOne() => InBattle(() =>
     {
@@ -100,10 +150,75 @@ public class OfflineBattleTests
 
     public static void LeaveBattle() => InBattle(() => StartSingleplayer(false), problems =>
     {
+        var coreParts = EnhancedPreparing.Instance.transform.childCount;
         // The in-battle menu's quit button.
         CombatHelicopters.GUI.MenuController.Ref.ButtonQuitGame();
         Assert.True(Boot.RunUntil(() => EnhancedLobby.Instance != null && EnhancedLobby.IsHangarLoaded && EnhancedLobby.Instance.lobbyPanel.IsActive
                                         && !EnhancedPreparing.Instance.loadingPanel.IsActive || problems.Count > 0), "the lobby was not restored");
+        // The reloaded lobby scene built only its own part: one core, with the parts it had.
         Assert.Single(UnityEngine.Object.FindObjectsOfType<EnhancedPreparing>());
+        Assert.Equal(coreParts, EnhancedPreparing.Instance.transform.childCount);
+    });
+
+    /// <summary>
+    /// The squadron editor's test flight of the current squad's first helicopter, and the menu's quit. The game keeps
+    /// statistics only for a room's players, and a training flight joins no room: its sortie and its end are logged
+    /// as errors by the game itself, and are the only errors let through.
+    /// </summary>
+    public static void TestFlight()
+    {
+        var editor = (EnhancedGUIEditor)null;
+        BootTests.FromMainMenu(problems =>
+        {
+            Debug.Logged += (text, type) => { if (text.Contains("CombatStatistics.PlayerSortie(id=1") || text.Contains("CombatStatistics.PlayerDead(id=1)")) problems.Remove(text); };
+            Boot.PressOffline();
+            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start");
+            editor = EnhancedGUIEditor.Instance;
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            EnhancedGUISquadrons.Instance.squadronInstanceContent.GetComponentsInChildren<GUIInfoProviderSquadron>()
+                .Single(r => r.SquadronData.Name == PlayerData.CurrentSquad.Name).editButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+            var card = editor.squadronHelicopterContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().First();
+            card.modifyTestFlightButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null && IngameHUD.Ref.LocalHelicopter == PhotonLauncher.Instance.CurrentLocalHelicopter
+                                            || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
+            Assert.Equal(card.HelicopterInfo.name, PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
+            CombatHelicopters.GUI.MenuController.Ref.ButtonQuitTrainingFlight();
+            Assert.True(Boot.RunUntil(() => !PhotonLauncher.Instance.IsTrainingFlight() && PhotonLauncher.Instance.CurrentLocalHelicopter == null && editor.editorPanel.IsActive
+                                            && EnhancedGUILobby.Instance.lobbyRoot.IsActive || problems.Count > 0), "the test flight did not end");
+            Assert.Empty(problems);
+        });
+    }
+
+    /// <summary>
+    /// The developer's map test, as `player -- map map_tonkin` runs it: the map scene opened directly, its LocalLauncher's
+    /// picker clicked for team A. As in a test flight, no room is joined, so the sortie's statistics error is let through.
+    /// </summary>
+    public static void MapTest() => BootTests.FromMainMenu(problems =>
+    {
+        Debug.Logged += (text, type) => { if (text.Contains("CombatStatistics.PlayerSortie(id=1")) problems.Remove(text); };
+        BootScenes.OpenMapTest("map_tonkin");
+        Assert.True(Boot.RunUntil(() => LocalLauncher.Ref != null || problems.Count > 0), "the map test did not start: " + string.Join("; ", problems));
+        GUI.Click("Ka-15");
+        Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
+        var heli = PhotonLauncher.Instance.CurrentLocalHelicopter;
+        Assert.Equal("Ka-15", heli.GetModelName());
+        Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.transform.position.y, pad.z), heli.transform.position) < 1f);
+        Assert.Empty(problems);
+    });
+
+    /// <summary>A map with no bundles: LoadMap logs its error and the error message shows it.</summary>
+    public static void MissingMap() => BootTests.FromMainMenu(problems =>
+    {
+        Boot.PressOffline();
+        Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start");
+        // As the single-player screen starts a battle, on a map no bundle holds.
+        PlayerData.UseSandboxSettings(new PlayerData.SandboxMissionSettings { Map = "map_missing", Mission = "sandbox", NationTeam = EnhancedNationTeam.TeamA, Difficulty = 2 });
+        PhotonLauncher.Instance.LoadSinglePlayerMap("map_missing", "sandbox", new List<int> { 1 }, true);
+        Assert.True(Boot.RunUntil(() => ErrorMessage.Instance.gameObject.activeSelf), "the error message was not shown");
+        // The load goes on to the room and completes, the error message still shown.
+        Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.IsInRoom()), "the load did not go on to the room");
+        Assert.Contains("Game was unable to load asset bundles for target map.", ErrorMessage.Instance.GetComponentsInChildren<UnityEngine.UI.Text>(true).Single().text);
+        Assert.All(problems, p => Assert.Contains("Game was unable to load asset bundles for target map.", p));
     });
 }

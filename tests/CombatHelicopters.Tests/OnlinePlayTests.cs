@@ -330,6 +330,123 @@ public class OnlinePlayTests
                  && IngameHUD.Ref.GameChat.ChatMessageRoot.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text.Contains("to the team")));
     }
 
+    [Fact]
+    public void InABattleTheHelicoptersSyncThroughTheServerAndTheGhostingRecorderTakesTheServersFrames() => BootTests.Isolated(GetType(), nameof(HelicopterSync));
+
+    public static void HelicopterSync()
+    {
+        var other = (Member)null;
+        var remote = (PhotonRemoteHelicopter)null;
+        var local = (PhotonLocalHelicopter)null;
+        var start = new Vector3(40, 50, -800);
+        var step = 0;
+        var localPosition = Vector3.zero;
+        var localActor = 0;
+        var frames = new List<uint>();
+        Online(server =>
+        {
+            other = IntoBattle("76561198000000108");
+            // As <local_hitbox_ghosting>true</local_hitbox_ghosting> in the special settings sets it.
+            GameSettings.LocalHitboxGhosting = true;
+            (local, remote) = BothHelicopters(other, start);
+        }, () =>
+        {
+            // Each frame the other member's game sends its helicopter's controls and its position, a metre further on.
+            var position = new HeliPosition { position = start + new Vector3(0, 0, ++step), direction = Vector3.zero };
+            position.ToFloat();
+            other.OpRaiseEvent(23, PhotonSerializer.EncodeControl(new HeliControl { forward = true }), false, null);
+            other.OpRaiseEvent(21, PhotonSerializer.EncodePosition(position), true, null);
+            localPosition = local.GetHeliTransform().position;
+            localActor = PhotonLauncher.Starter.LocalPlayer.ID;
+            frames = local.StateRecorder.Snapshots.Where(snapshot => snapshot.IsValid).Select(snapshot => snapshot.Frame).ToList();
+            return remote.GetHeliTransform().position.z > start.z + 20 && other.Events.Any(e => e.Code == 22) && other.Events.Any(e => e.Code == 24);
+        });
+        // The local helicopter's position, as the other member received it from the server under the local actor number.
+        var received = PhotonSerializer.DecodePosition((byte[])((Hashtable)other.Last(22).Parameters[ParameterCode.Data])[localActor]);
+        received.FromFloat();
+        Assert.Equal(localPosition.x, received.position.x, 1);
+        // The server's frame numbers came with the positions, and the ghosting state recorder took its snapshots at them.
+        Assert.True(PhotonStarter.ReceivedServerFrame > 0 && frames.Count > 1 && frames.Last() > frames.First());
+    }
+
+    /// <summary>
+    /// In the battle: a key closes the loading screen and the boss starts the combat, the local player's first squad
+    /// helicopter spawns, and the other member's helicopter, as its game announces it, appears as a remote one.
+    /// </summary>
+    internal static (PhotonLocalHelicopter, PhotonRemoteHelicopter) BothHelicopters(Member other, Vector3 start)
+    {
+        RunUntil(() =>
+        {
+            Input.SetKey(KeyCode.Space, Time.frameCount % 2 == 0);
+            return !PhotonLauncher.Starter.IsRoomWaiting();
+        }, "the combat did not start");
+        Input.SetKey(KeyCode.Space, false);
+        PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
+        RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null, "no local helicopter spawned");
+        var announced = new PhotonInitialData("Mi-1MU", start, 0f, EnhancedNationTeam.TeamA, 1, 0, false, 0);
+        announced.SetName(other.NickName);
+        other.OpRaiseEvent(0, announced.ToHashtable(), true, new RaiseEventOptions { CachingOption = ExitGames.Client.Photon.LoadBalancing.EventCaching.ReplaceCache });
+        RunUntil(() => PhotonLauncher.Starter.GetRemoteHelicopter(other.LocalPlayer.ID) != null, "the other member's helicopter did not appear");
+        return (PhotonLauncher.Instance.CurrentLocalHelicopter, PhotonLauncher.Starter.GetRemoteHelicopter(other.LocalPlayer.ID));
+    }
+
+    [Fact]
+    public void ALeftBattlesRunningRoomIsRejoinedFromTheBrowserThroughAReservedSlot() => BootTests.Isolated(GetType(), nameof(RejoinRunningRoom));
+
+    public static void RejoinRunningRoom()
+    {
+        var room = "";
+        Online(server =>
+        {
+            var other = IntoBattle("76561198000000110");
+            room = PhotonLauncher.Starter.GetCurrentRoomName();
+            // The combat menu's quit leaves the battle; the lobby comes back while the other member stays.
+            CombatHelicopters.GUI.MenuController.Ref.ButtonQuitGame();
+            RunUntil(() => !PhotonLauncher.GetInstance().IsInGame() && EnhancedGUILobby.Instance != null && PhotonLauncher.IsLobbyJoined
+                           && server.Lobby.Rooms[room].Players.Count == 1, "the battle was not left");
+            // The other member's game, now the room's master client, lists the teams anew.
+            other.CurrentRoom.SetCustomProperties(new Hashtable { ["t1"] = new[] { other.NickName }, ["t2"] = new string[0] });
+            LobbyTests.Tab("play").Button.onClick.Invoke();
+            EnhancedGUIPlay.Instance.multiPlayerButton.onClick.Invoke();
+            var browser = EnhancedGUIPlayBrowser.Instance;
+            browser.gamemodeButtonPvE.selectionButton.onClick.Invoke();
+            RunUntil(() => Rows(browser).Any(r => r.RoomInfo.RoomName == room) && !browser.refreshingInfo.IsActive, "the running room was not listed");
+            Rows(browser).First(r => r.RoomInfo.RoomName == room).selectionButton.onClick.Invoke();
+        }, () => PhotonLauncher.GetInstance().IsInGame() && PhotonLauncher.Starter.GetCurrentRoomName() == room && PhotonLauncher.Starter.CurrentRoom.Players.Count == 2);
+    }
+
+    [Fact]
+    public void AfterItsDeathThePlayerSpectatesTheOtherMembersHelicopter() => BootTests.Isolated(GetType(), nameof(Spectate));
+
+    public static void Spectate()
+    {
+        var remote = (PhotonRemoteHelicopter)null;
+        var spectator = (SpectatorHUD)null;
+        Online(server =>
+        {
+            var other = IntoBattle("76561198000000109");
+            var (local, r) = BothHelicopters(other, new Vector3(40, 50, -800));
+            remote = r;
+            // Up, ahead, then diving into the ground: the local helicopter dies.
+            Input.SetAxis("Climb", 1f);
+            RunUntil(() => local.transform.position.y > 80f, "the helicopter did not climb");
+            Input.SetAxis("Climb", 0f);
+            Input.SetAxis("Move", 1f);
+            EngineLoop.RunFrames(250);
+            Input.SetAxis("Climb", -1f);
+            RunUntil(() => local.IsDead(), "the helicopter did not die");
+            Input.SetAxis("Climb", 0f);
+            Input.SetAxis("Move", 0f);
+            spectator = IngameHUD.Ref.GetComponentsInChildren<SpectatorHUD>(true).Single();
+            RunUntil(() => spectator.isActiveAndEnabled, "the spectator's screen was not shown");
+            spectator.SpectateButtonPressed();
+        }, () => MatchLogic.Instance.SpectatorManager.IsSpectating && Following(MatchLogic.Instance.SpectatorManager.CameraController)?.IsRemote() == true);
+    }
+
+    /// <summary>The helicopter model the camera follows.</summary>
+    private static ModelBehaviour Following(CameraController camera) =>
+        (ModelBehaviour)typeof(CameraController).GetField("modelBeh", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(camera);
+
     /// <summary>Another player: the test's own connection to the server stand-in, signed in as its own identity.</summary>
     internal sealed class Member : LoadBalancingClient
     {
