@@ -135,24 +135,6 @@ namespace CombatHelicopters.Player
             map.GetComponentsInChildren<Camera>(true).First().gameObject.AddComponent<CameraAim>();
             // The minimap's picture (blank).
             map.AddComponent<MinimapInfo>().minimapTex = new Texture2D(256, 256);
-            // A SAM site of each team beyond the middle of the map, on the enemy's side: it fires at helicopters over its own half.
-            foreach (var (team, z) in new[] { (1, -400f), (2, 400f) })
-            {
-                var site = Node("SAMSite" + team, map.transform);
-                site.SetActive(false);
-                site.transform.position = new Vector3(200f, 0f, z);
-                var launcher = site.AddComponent<MissileTurretEntity>();
-                launcher.Team = team;
-                launcher.RotationalLaunch = false;
-                launcher.DirectionLaunch = true;
-                launcher.DirectionStart = Node("Launch", site.transform).transform;
-                launcher.DirectionStart.localPosition = new Vector3(0f, 3f, 0f);
-                var zone = site.AddComponent<MissileTurretKillzone>();
-                zone.VectorCenter = new System.Collections.Generic.List<Vector3> { site.transform.position };
-                zone.Radius = new System.Collections.Generic.List<float> { 500f };
-                zone.TransformCenter = new System.Collections.Generic.List<Transform>();
-                site.SetActive(true);
-            }
             // A bunker ahead of each base, a target that guns and rockets damage.
             foreach (var z in new[] { -550f, 550f })
             {
