@@ -34,8 +34,7 @@ namespace CombatHelicopters.HUD.Game.Minimap
 
         private void OnDestroy()
         {
-            if (PhotonLauncher.LevelIsLoading)
-                PhotonLauncher.LoadingWasCompleted.RemoveListener(InitializeMap);
+            PhotonLauncher.LoadingWasCompleted.RemoveListener(InitializeMap);
         }
 
         public Vector2 GetMapSize()
