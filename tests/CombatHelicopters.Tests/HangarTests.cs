@@ -190,6 +190,6 @@ public class HangarTests
     private static string HullTexture(UnityEngine.Transform position) =>
         position.GetComponentInChildren<EnhancedHelicopterInfo>()?.BodyRenderer.material.mainTexture?.name;
 
-    private static GUIInfoProviderSquadron Row(string squadron) =>
+    internal static GUIInfoProviderSquadron Row(string squadron) =>
         EnhancedGUISquadrons.Instance.squadronInstanceContent.GetComponentsInChildren<GUIInfoProviderSquadron>().Single(r => r.SquadronData.Name == squadron);
 }

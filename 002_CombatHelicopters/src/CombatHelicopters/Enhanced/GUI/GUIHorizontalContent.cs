@@ -87,8 +87,6 @@ namespace CombatHelicopters.Enhanced.GUI
         
         public void SelectAny()
         {
-            _lastPosition = -1;
-            
             if (Position < 0 || Position >= contentCollection.Count)
                 Position = 0;
             

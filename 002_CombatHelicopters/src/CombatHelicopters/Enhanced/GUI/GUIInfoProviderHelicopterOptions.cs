@@ -443,6 +443,8 @@ namespace CombatHelicopters.Enhanced.GUI
             this.defensePanel.SetActive(true, false);
             this.camoPanel.SetActive(false, false);
 
+            this.horizontalContentDefense.ClearEvents();
+
             // Defense rows are rebuilt on the same reference check as weapons. Flare first, then
             // one row per door-gunner option.
             if (this._lastHelicopterDefense != this.HelicopterInfo)
@@ -526,7 +528,7 @@ namespace CombatHelicopters.Enhanced.GUI
                     {
                         this._spawnedDefense[this.horizontalContentDefense.Position].OnOptionSelected();
                     });
-            // Defense has no stored selection either, so any entry is chosen.
+            // Defense has no stored selection either: the scroller keeps its entry in view without choosing it.
             this.horizontalContentDefense.SelectAny();
         }
 
