@@ -8,6 +8,7 @@ using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.HUD.Game;
 using CombatHelicopters.HUD.Game.TabMenu;
 using CombatHelicopters.Photon;
+using CombatHelicopters.WorldCommon.Managers;
 using JEM.Unity.UI.Animation;
 using CombatHelicopters.Player;
 using CombatHelicopters.Mobs.Air;
@@ -52,6 +53,23 @@ public class MissionTests
         }
         finally { EngineLoop.Reset(); }
     }
+
+    [Fact]
+    public void AnAchievementTheBattleRaisesReachesSteamWhichIsNotRunning() => BootTests.Isolated(GetType(), nameof(Achievement));
+
+    public static void Achievement() => CombatTests.InSandbox(heli =>
+    {
+        // The settings' debug mode has the platform bridge log each answer it gets.
+        CombatHelicopters.Client.GameSettings.DebugMode = 1;
+        var logged = new List<string>();
+        Debug.Logged += (text, type) => logged.Add(text);
+        // The battle ends by its timer with the player's side ahead: a won co-op mission.
+        for (int i = 0; i < 3 && !Battlefield.BattleEnded; i++) Boot.RunUntil(() => Battlefield.BattleEnded);
+        Assert.Contains("EnhancedPlatformAchievements.UnlockAchievement(WIN_COOP) achievementNameString=pve_win, status=False", logged);
+        // Steam is not running: the unlock is refused and its save a second later stores nothing.
+        EngineLoop.RunFrames(60);
+        Assert.False(AchievementsManager.Instance.IsAchieved(AchievementsManager.Achievement.WIN_COOP));
+    });
 
     [Fact]
     public void TroopsDeployAtALandingZoneAndCaptureIt() => BootTests.Isolated(GetType(), nameof(Troops));
