@@ -18,7 +18,7 @@ public class CombatTests
     /// From the offline start into a sandbox battle: the play tab's single-player mode, its start button, then the
     /// chooser's first helicopter; runs <paramref name="job"/> with the local helicopter and fails on any logged error.
     /// </summary>
-    internal static void InSandbox(Action<PhotonLocalHelicopter> job)
+    internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null, int row = 0)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -40,7 +40,8 @@ public class CombatTests
             // The player looks the chooser over while the room is joined.
             Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
                 "the local player was not recorded: " + string.Join("; ", problems));
-            ChooserRows().First().Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            beforeChoosing?.Invoke();
+            ChooserRows().ElementAt(row).Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0),
                 "no helicopter spawned: " + string.Join("; ", problems));
             Assert.Empty(problems);
@@ -183,6 +184,100 @@ public class CombatTests
         Assert.True(Boot.RunUntil(() => detector.HealthPercent >= 100f && rockets.Amount() == rockets.MaxAmount()),
             "not repaired and rearmed: " + detector.HealthPercent + "%, " + rockets.Amount() + " rockets");
         Assert.Equal("100%", Private<TMPro.TMP_Text>(IngameHUD.Ref.GetComponentsInChildren<HealthHUD>(true).Single(), "HealthText").text);
+    });
+
+    [Fact]
+    public void TheHudShowsTheMinimapMarkTheScoreboardWithTheLocalRecordTheTasksAndTheKillFeed() => BootTests.Isolated(typeof(CombatTests), nameof(Hud));
+
+    public static void Hud() => InSandbox(heli =>
+    {
+        EngineLoop.RunFrames(5);
+        // Kill feed: the sortie's line.
+        var feed = IngameHUD.Ref.GetComponentsInChildren<FragsHUD>(true).Single();
+        var line = Private<RectTransform>(feed, "RootObject").GetComponentsInChildren<FragObjectHUD>().Single();
+        Assert.Contains("You [" + heli.GetModelName() + "]", Private<TMPro.TMP_Text>(line, "Text").text);
+        Assert.Contains("took off", Private<TMPro.TMP_Text>(line, "Text").text);
+        // Minimap: the helicopter's mark, placed by its position on the map.
+        var marks = IngameHUD.Ref.GetComponentsInChildren<CombatHelicopters.HUD.Game.Minimap.MapHUDHelicopters>(true).Single();
+        var mark = Private<RectTransform>(marks, "IconsParent").Cast<Transform>().Single(t => t.gameObject.activeSelf).GetComponent<RectTransform>();
+        var map = IngameHUD.Ref.GetComponentsInChildren<CombatHelicopters.HUD.Game.Minimap.MapHUD>(true).Single();
+        Assert.Equal(map.TransformToUI(heli.transform.position), mark.anchoredPosition);
+        // Tasks: the mission's task in its row.
+        var tasks = IngameHUD.Ref.GetComponentsInChildren<TaskHUD>(true).Single();
+        Assert.True(Boot.RunUntil(() => tasks.taskRoot.Cast<Transform>().Any(t => t.gameObject.activeSelf)), "no task was shown");
+        var task = tasks.taskRoot.Cast<Transform>().First(t => t.gameObject.activeSelf);
+        Assert.False(string.IsNullOrEmpty(task.Find("Text").GetComponent<TMPro.TMP_Text>().text), "the task row is empty");
+        // Tab: the scoreboard with the local player's record.
+        Input.SetAxis("Show Teams", 1f);
+        EngineLoop.RunFrames(60);
+        Assert.True(TabMenuShown(), "the scoreboard was not shown");
+        var board = IngameHUD.Ref.GetComponentsInChildren<CombatHelicopters.HUD.Game.TabMenu.PlayerListHUD>(true).Single();
+        var row = Private<List<CombatHelicopters.HUD.Game.TabMenu.PlayerTabLine>>(board, "Friends")[0];
+        Assert.Equal("[" + heli.GetModelName() + "] " + PhotonLauncher.Instance.GetNickname(), Private<UnityEngine.UI.Text>(row, "Nickname").text);
+        Assert.Equal("1", Private<UnityEngine.UI.Text>(row, "Sorties").text);
+        Input.SetAxis("Show Teams", 0f);
+        EngineLoop.RunFrames(2);
+        Assert.False(TabMenuShown(), "the scoreboard stayed open");
+    });
+
+    [Fact]
+    public void WithTheHudHiddenTheHelicopterSpawnsArmed() => BootTests.Isolated(typeof(CombatTests), nameof(HiddenHud));
+
+    public static void HiddenHud() => InSandbox(heli =>
+    {
+        Assert.False(IngameHUD.Ref.ShowHUD);
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 20f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(20);
+        Assert.Equal(1, heli.GetCurrentWeapon());
+    }, () => Press("Hide HUD"));
+
+    [Fact]
+    public void AnAchievementTheBattleRaisesGoesToSteamWhichIsNotRunning() => BootTests.Isolated(typeof(CombatTests), nameof(Achievement));
+
+    public static void Achievement() => InSandbox(heli =>
+    {
+        var achievements = CombatHelicopters.WorldCommon.Managers.AchievementsManager.Instance;
+        var spent = CombatHelicopters.WorldCommon.Managers.AchievementsManager.Achievement.SPEND_ALL_AMMO;
+        Assert.Equal(CombatHelicopters.HUD.EnhancedHelicopterCombatClass.Attack, heli.GetHelicopterInfo().CombatClass);
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(20);
+        var weapons = heli.GetWeapons();
+        // Every rocket, then every round: the attack helicopter has spent all its ammunition.
+        Press("Select Rockets");
+        Input.SetAxis("Fire", 1f);
+        Assert.True(Boot.RunUntil(() => weapons[2].Amount() == 0), "the rockets were not all fired");
+        Input.SetAxis("Fire", 0f);
+        Press("Select Gun");
+        Input.SetAxis("Fire", 1f);
+        Assert.True(Boot.RunUntil(() => weapons[1].Amount() == 0), "the rounds were not all fired");
+        Assert.True(Boot.RunUntil(() => achievements.IsInvoking("SaveImmediately")), "the achievement was not raised");
+        Input.SetAxis("Fire", 0f);
+        // Steam is not running: the unlock and the save are refused and nothing is marked achieved.
+        Assert.True(Boot.RunUntil(() => !achievements.IsInvoking("SaveImmediately")), "the achievements were not saved");
+        Assert.False(achievements.IsAchieved(spent));
+    }, row: 1);
+
+    [Fact]
+    public void LeavingTheBaseTheRadioChatterPlaysItsLineAndTheMusicPlaysTheMapTheme() => BootTests.Isolated(typeof(CombatTests), nameof(ChatterAndMusic));
+
+    public static void ChatterAndMusic() => InSandbox(heli =>
+    {
+        var audio = IngameHUD.Ref.GetComponentsInChildren<AudioInHUD>(true).Single();
+        var chatter = RadioChatterSystem.Instance;
+        var spawned = Time.time;
+        Assert.True(chatter.Initialized, "the callsigns were not loaded");
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => chatter.LastLocalRequestTime > spawned), "no chatter was asked for on leaving the base");
+        Input.SetAxis("Climb", 0f);
+        // The line went out over the radio: its background loops under the callsign and the message.
+        Assert.True(Boot.RunUntil(() => audio.radioChatterBackground.loop), "the chatter line was not played");
+        // The map's theme (Nguyen): its prime melody first.
+        Assert.True(Boot.RunUntil(() => audio.soundtrackPlayer.clip != null), "no music was played");
+        Assert.Equal("nguyen.prime.var1", audio.soundtrackPlayer.clip.name);
     });
 
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>

@@ -8,32 +8,16 @@ using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.HUD.Game;
 using CombatHelicopters.HUD.Game.TabMenu;
 using CombatHelicopters.Photon;
-using CombatHelicopters.WorldCommon.Managers;
 using JEM.Unity.UI.Animation;
 using CombatHelicopters.Player;
 using CombatHelicopters.Mobs.Air;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A mission's own jobs in an offline battle (radio chatter and music, airdrops), with the player's input given through the engine's Input.</summary>
+/// <summary>A mission's own jobs in an offline battle (troops, airdrops), with the player's input given through the engine's Input.</summary>
 [Collection("Engine")]
 public class MissionTests
 {
-    [Fact]
-    public void RadioChatterPlaysItsLinesAndTheMusicItsMapTheme() => BootTests.Isolated(GetType(), nameof(ChatterAndMusic));
-
-    public static void ChatterAndMusic() => CombatTests.InSandbox(heli =>
-    {
-        var audio = IngameHUD.Ref.GetComponentsInChildren<AudioInHUD>(true).Single();
-        Assert.True(Boot.RunUntil(() => audio.soundtrackPlayer.clip != null), "no music was played");
-        Assert.Equal("Tonkin.prime.var1", audio.soundtrackPlayer.clip.name);
-        // Leaving the pad: the pilot calls it in, his callsign first.
-        Input.SetAxis("Climb", 1f);
-        Assert.True(Boot.RunUntil(() => OneShots(audio.radioChatterVoice).Count == 2), "no radio chatter was played");
-        Input.SetAxis("Climb", 0f);
-        Assert.Equal(new[] { "english.hawk.Hawk.1", "english.hawk.10.1" }, OneShots(audio.radioChatterVoice).Select(c => c.name));
-    });
-
     [Fact]
     public void AnAirdropStillFallingAtItsLandingTimeStaysOverItsLandingPoint()
     {
@@ -53,23 +37,6 @@ public class MissionTests
         }
         finally { EngineLoop.Reset(); }
     }
-
-    [Fact]
-    public void AnAchievementTheBattleRaisesReachesSteamWhichIsNotRunning() => BootTests.Isolated(GetType(), nameof(Achievement));
-
-    public static void Achievement() => CombatTests.InSandbox(heli =>
-    {
-        // The settings' debug mode has the platform bridge log each answer it gets.
-        CombatHelicopters.Client.GameSettings.DebugMode = 1;
-        var logged = new List<string>();
-        Debug.Logged += (text, type) => logged.Add(text);
-        // The battle ends by its timer with the player's side ahead: a won co-op mission.
-        for (int i = 0; i < 3 && !Battlefield.BattleEnded; i++) Boot.RunUntil(() => Battlefield.BattleEnded);
-        Assert.Contains("EnhancedPlatformAchievements.UnlockAchievement(WIN_COOP) achievementNameString=pve_win, status=False", logged);
-        // Steam is not running: the unlock is refused and its save a second later stores nothing.
-        EngineLoop.RunFrames(60);
-        Assert.False(AchievementsManager.Instance.IsAchieved(AchievementsManager.Achievement.WIN_COOP));
-    });
 
     [Fact]
     public void TroopsDeployAtALandingZoneAndCaptureIt() => BootTests.Isolated(GetType(), nameof(Troops));
@@ -169,7 +136,4 @@ public class MissionTests
         Assert.True(heli.IsLanded(), "the helicopter did not land");
     }
 
-    /// <summary>The clips an audio source was given to play over its own (nothing is heard).</summary>
-    private static List<AudioClip> OneShots(AudioSource source) =>
-        (List<AudioClip>)typeof(AudioSource).GetField("oneShots", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(source);
 }

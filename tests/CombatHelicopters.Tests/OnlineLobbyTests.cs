@@ -9,6 +9,7 @@ using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Enhanced.Platform;
+using CombatHelicopters.EnhancedSettings;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
 using CombatHelicopters.WorldCommon.Managers;
@@ -29,16 +30,29 @@ public class OnlineLobbyTests
     public void ASignInTheServerWasNotToldToAdmitIsRefused() => BootTests.Isolated(GetType(), nameof(RefusedSignIn));
 
     [Fact]
+    public void WithNoServerAtTheAddressTheMasterCannotBeReached() => BootTests.Isolated(GetType(), nameof(NoServer));
+
+    [Fact]
     public void SignedInTheLobbyComesUpOnlineWithTheProfile() => BootTests.Isolated(GetType(), nameof(OnlineLobby));
 
     [Fact]
     public void ResearchInTheFactoryIsRecordedByTheServerAndOpensTheHelicopterInTheEditor() => BootTests.Isolated(GetType(), nameof(Research));
 
     [Fact]
+    public void ResearchCostingMoreThanTheServersPointsIsNotOffered() => BootTests.Isolated(GetType(), nameof(TooFewPoints));
+
+    [Fact]
+    public void ABattlesResultsCountOnTheServerAndInTheProfile() => BootTests.Isolated(GetType(), nameof(MatchResults));
+
+    [Fact]
     public void APaidPaintIsBoughtInTheEditorFromTheServer() => BootTests.Isolated(GetType(), nameof(PaidPaint));
 
     [Fact]
     public void TheProfileShowsTheServersStatisticsAndSavesTheFavouriteAwards() => BootTests.Isolated(GetType(), nameof(Profile));
+
+    [Fact]
+    public void TheHelmetChosenInTheProfileIsEquippedOnTheServer() => BootTests.Isolated(GetType(), nameof(Helmet));
+
 
     /// <summary>The platform's own user id, which a Steam authorization certifies.</summary>
     internal static string Identity => EnhancedPlatform.GetController().GetUserID();
@@ -47,7 +61,7 @@ public class OnlineLobbyTests
     /// Boots to the main menu, starts the server (<paramref name="prepare"/> may set the account it will hold), signs in
     /// as Steam would have, and starts the master as a server row does; runs <paramref name="body"/>.
     /// </summary>
-    internal static void Online(bool admitted, Action<PhotonServer, List<string>> body, Action<Account> prepare = null)
+    internal static void Online(bool admitted, Action<PhotonServer, List<string>> body, Action<Account> prepare = null, Action started = null)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -55,23 +69,29 @@ public class OnlineLobbyTests
             using var server = PhotonServer.Listen(GameSettings.SpecialServer, techTree);
             if (admitted) PhotonServer.Admit(Identity);
             prepare?.Invoke(server.AccountOf(Identity));
-            var platform = EnhancedPlatform.GetInstance();
-            typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.PlatformStatus)).SetValue(platform, EnhancedPlatformStatus.IsAuthorized);
-            typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.AuthorizationCertificate)).SetValue(platform, new EnhancedAuthorizationCertificate("ticket", Identity, "steam"));
-            EnhancedMaster.GetInstance().StartWithMaster(new EnhancedServerReference { Name = "Local", Region = "Local", Address = GameSettings.SpecialServer });
+            StartMasterBehindSteam();
             body(server, problems);
-        });
+        }, started);
+    }
+
+    /// <summary>Sets what a successful Steam authorization leaves (the platform's status and certificate) and starts the master as a server row does.</summary>
+    private static void StartMasterBehindSteam()
+    {
+        var platform = EnhancedPlatform.GetInstance();
+        typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.PlatformStatus)).SetValue(platform, EnhancedPlatformStatus.IsAuthorized);
+        typeof(EnhancedPlatform).GetProperty(nameof(EnhancedPlatform.AuthorizationCertificate)).SetValue(platform, new EnhancedAuthorizationCertificate("ticket", Identity, "steam"));
+        EnhancedMaster.GetInstance().StartWithMaster(new EnhancedServerReference { Name = "Local", Region = "Local", Address = GameSettings.SpecialServer });
     }
 
     /// <summary>Signs in (the server's account set by <paramref name="prepare"/>), waits for the online lobby, runs <paramref name="job"/>; fails on any logged error.</summary>
-    internal static void InOnlineLobby(Action<Account> prepare, Action<PhotonServer, Account> job) => Online(true, (server, problems) =>
+    internal static void InOnlineLobby(Action<Account> prepare, Action<PhotonServer, Account> job, Action started = null) => Online(true, (server, problems) =>
     {
         var lobby = EnhancedLobby.GetInstance();
         Assert.True(Boot.RunUntil(() => EnhancedMaster.IsConnected && EnhancedPlatform.WasPlatformPreparingPerformed && lobby.lobbyPanel.IsActive && PlayersProfilesManager.GetInstance().GetPlayerProfile() != null || problems.Count > 0),
             "the online lobby did not come up: " + string.Join("; ", problems));
         job(server, server.Accounts[Identity]);
         Assert.Empty(problems);
-    }, prepare);
+    }, prepare, started);
 
     public static void RefusedSignIn() => Online(false, (server, problems) =>
     {
@@ -86,6 +106,17 @@ public class OnlineLobbyTests
         // The client library reports the refusal (logged, and echoed by the log dump); nothing else fails.
         Assert.NotEmpty(problems);
         Assert.All(problems, p => Assert.Contains("Authentication failed: CustomAuthenticationFailed", p));
+    });
+
+    public static void NoServer() => BootTests.FromMainMenu(problems =>
+    {
+        StartMasterBehindSteam();
+        var master = EnhancedMaster.GetInstance();
+        Assert.True(Boot.RunUntil(() => master.masterStartingFailedPanel.IsActive && PhotonLauncher.IsDisconnected), "the failure was not shown");
+        Assert.Equal("<color=red>Connection failed: the server cannot be reached</color>", master.masterStartingText.text);
+        Assert.Equal(ExitGames.Client.Photon.LoadBalancing.DisconnectCause.ExceptionOnConnect, PhotonLauncher.Starter.DisconnectedCause);
+        Assert.Equal(EnhancedMasterStatus.IsWaiting, EnhancedMaster.MasterStatus);
+        Assert.Empty(problems);
     });
 
     public static void OnlineLobby() => InOnlineLobby(null, (server, account) =>
@@ -172,7 +203,9 @@ public class OnlineLobbyTests
         LobbyTests.Tab("profile").Button.onClick.Invoke();
         Assert.True(profile.rootContentPanel.IsActive && !profile.offlineModeInfo.IsActive);
         Assert.Equal(("12", "5", "Corporal"), (profile.battlesLabel.text, profile.winsLabel.text, profile.rankLabel.text));
-        var medal = LobbyTests.Tab("profile").Panel.GetComponentsInChildren<AwardView>().Single(v => v.AwardID == 102);
+        var medal = (AwardView)null;
+        Assert.True(Boot.RunUntil(() => (medal = LobbyTests.Tab("profile").Panel.GetComponentsInChildren<AwardView>().SingleOrDefault(v => v.AwardID == 102)) != null),
+            "the medals were not listed");
         var toggle = (Toggle)Private(medal, "publicToggle");
         Assert.True(toggle.interactable && !toggle.isOn);
         toggle.isOn = true;
@@ -180,6 +213,53 @@ public class OnlineLobbyTests
         Assert.True(Boot.RunUntil(() => account.FavouriteAwards.SequenceEqual(new[] { 102 })), "the favourite award was not saved");
         Assert.True(Boot.RunUntil(() => CombatHelicopters.WorldCommon.Managers.AwardsManager.Instance.IsPublicAward(102)));
     });
+
+    /// <summary>
+    /// A player whose helmets were saved in an earlier session (HatsManager saves only once it has loaded a saved
+    /// choice) picks the Soviet flag for the Soviet side in the profile tab; closing the tab equips it on the server.
+    /// </summary>
+    public static void Helmet() => InOnlineLobby(null, (server, account) =>
+    {
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        var flags = new ToggleWithImage[0];
+        Assert.True(Boot.RunUntil(() => (flags = LobbyTests.Tab("profile").Panel.transform.Find("HelmetsCustomizer/Flags").GetComponentsInChildren<ToggleWithImage>()).Length == 2),
+            "the flags were not listed");
+        flags[0].Toggle.isOn = true;
+        LobbyTests.Tab("start").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => account.Helmets.Any(h => h.Team == 0 && h.FlagID == "1")), "the helmet was not equipped on the server");
+        Assert.True(Boot.RunUntil(() => PlayersProfilesManager.GetInstance().GetPlayerProfile().Helmets.Any(h => h.Team == 0 && h.FlagID == "1")));
+    }, started: () => SettingsWorker.SetString("HelmetsCustomizationSaver", "{}"));
+
+    /// <summary>With 300 points the Mi-4AV (500) opens without its research popup, its parts stay blocked, and nothing is bought.</summary>
+    public static void TooFewPoints() => InOnlineLobby(account => account.Points = 300, (server, account) =>
+    {
+        LobbyTests.Tab("factory").Button.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => Node("7") != null && Window() == null), "the tree was not drawn");
+        Node("7").transform.Find("Button").GetComponent<Button>().onClick.Invoke();
+        var window = Window();
+        Assert.False(((HelicopterWindow.Popup)Private(window, "PopupConfirmation")).Root.activeSelf);
+        Assert.All(Cells(window, "ModificationsCells").Skip(1).Take(1).Concat(Cells(window, "FlareCell")).Concat(Cells(window, "DoorGunnerCells").Take(1)),
+            c => Assert.False(c.button.interactable));
+        Assert.Empty(account.ProgressItems);
+        Assert.Equal(300, ProgressManager.GetInstance().CurrentPointsCount);
+    });
+
+    /// <summary>
+    /// In a co-op battle with another member, the player (the room's boss) ends the battle: the server counts a battle for
+    /// both, a win for the player if its team won, and back in the lobby the profile tab shows the battle.
+    /// </summary>
+    public static void MatchResults() => OnlinePlayTests.Online(server =>
+    {
+        var host = OnlinePlayTests.IntoBattle("76561198000000109");
+        var won = global::Battlefield.GetTeam1Percent() > global::Battlefield.GetTeam2Percent();
+        PhotonLauncher.GetInstance().EndBattle();
+        OnlinePlayTests.RunUntil(() => server.Accounts.Values.All(a => a.GamesPlayed == 1), "the results were not recorded");
+        Assert.Equal(won ? 1 : 0, server.Accounts[Identity].GamesWon);
+        Assert.Equal(0, server.Accounts[host.Identity].GamesWon);
+        OnlinePlayTests.RunUntil(() => PhotonLauncher.IsLobbyJoined && PlayersProfilesManager.GetInstance().GetPlayerProfile().GamesPlayed == 1, "the lobby did not get the new profile");
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        Assert.Equal(("1", won ? "1" : "0"), (EnhancedGUIProfile.Instance.battlesLabel.text, EnhancedGUIProfile.Instance.winsLabel.text));
+    }, () => true);
 
     /// <summary>Opens the cell's research popup (or takes the one the window opened with) and confirms; waits for the server's answer.</summary>
     private static void Buy(HelicopterWindow window, Account account, EnhancedGUIModificationCell cell, int item)
