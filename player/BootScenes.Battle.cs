@@ -30,7 +30,7 @@ namespace CombatHelicopters.Player
             SceneManager.RegisterSceneBuilder("map_tonkin_coin", BuildCoinMode);
             SceneManager.RegisterSceneBuilder("map_tonkin_night_coin", BuildCoinMode);
             SceneManager.RegisterSceneBuilder("map_tonkin_nguyen", () => BuildHistoricMode<MissionOneScript>());
-            SceneManager.RegisterSceneBuilder("map_tonkin_khost", () => BuildHistoricMode<MagistralOneScript>());
+            SceneManager.RegisterSceneBuilder("map_tonkin_khost", BuildKhostMode);
         }
 
         static partial void AddBattleParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens)

@@ -39,6 +39,43 @@ public class MissionTests
     }
 
     [Fact]
+    public void KhostsParatrooperMissionFliesItsAn12OverTheDropPointsAndItsAirdropsLand() => BootTests.Isolated(GetType(), nameof(FlyByAndAirdrop));
+
+    public static void FlyByAndAirdrop() => OfflineBattleTests.InBattle(() =>
+    {
+        OfflineBattleTests.OpenMode(p => p.campaignButton);
+        var screen = EnhancedGUIPlayCampaign.Instance;
+        screen.khostCampaign.selectionButton.onClick.Invoke();
+        // Khost's mission 2 is inactive: its third mission is the second option.
+        screen.campaignMission.SetSelection(1);
+        screen.startButton.onClick.Invoke();
+    }, problems =>
+    {
+        Assert.IsType<MagistralThreeScript>(HistoricMissionMaster.Instance.missions[PlayerData.HistoricSettings.mission.num - 1]);
+        // Half a minute in, the An-12 takes off on its route.
+        AirplaneFlyBy flyBy = null;
+        Assert.True(RunLong(() => (flyBy = UnityEngine.Object.FindObjectOfType<AirplaneFlyBy>()) != null || problems.Count > 0), "no fly-by started");
+        // Over each of the three drop points it drops a stick of ten paratroopers, then flies on to its route's end.
+        var drops = new HashSet<Airdrop>();
+        Assert.True(RunLong(() =>
+        {
+            foreach (var drop in UnityEngine.Object.FindObjectsOfType<Airdrop>()) drops.Add(drop);
+            return flyBy == null || problems.Count > 0;
+        }), "the fly-by did not end");
+        Assert.Equal(30, drops.Count);
+        // Each stick comes down and lands (and is cleared a few seconds later).
+        Assert.True(RunLong(() => drops.All(d => d == null || d.IsDead()) || problems.Count > 0), "the airdrops did not all land");
+    });
+
+    /// <summary>Runs frames for up to ten of the loop's spans (ten minutes of game time) until <paramref name="done"/>.</summary>
+    private static bool RunLong(Func<bool> done)
+    {
+        for (int i = 0; i < 10; i++)
+            if (Boot.RunUntil(done)) return true;
+        return false;
+    }
+
+    [Fact]
     public void TroopsDeployAtALandingZoneAndCaptureIt() => BootTests.Isolated(GetType(), nameof(Troops));
 
     public static void Troops() => InSandbox("Yak-24", heli =>
