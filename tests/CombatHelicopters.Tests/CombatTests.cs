@@ -11,9 +11,6 @@ using Xunit;
 [Collection("Engine")]
 public class CombatTests
 {
-    [Fact]
-    public void TheChosenHelicopterSpawnsOnItsPad() => BootTests.Isolated(GetType(), nameof(Spawn));
-
     /// <summary>
     /// From the offline start into a sandbox battle: the play tab's single-player mode, its start button, then the
     /// chooser's first helicopter; runs <paramref name="job"/> with the local helicopter and fails on any logged error.
@@ -61,6 +58,8 @@ public class CombatTests
     {
         var meters = IngameHUD.Ref.GetComponentsInChildren<MetersHUD>(true).Single();
         var pad = heli.transform.position;
+        Assert.Equal(PlayerData.CurrentSquad.Helicopters[0].Model, heli.GetModelName());
+        Assert.Contains(BaseHelipad.redHelipads, p => Vector3.Distance(new Vector3(p.x, pad.y, p.z), pad) < 1f);
         Assert.True(heli.GetHeliData().position.landing, "the helicopter did not start on its pad");
         Input.SetAxis("Climb", 1f);
         Assert.True(Boot.RunUntil(() => heli.transform.position.y > pad.y + 80f), "the helicopter did not climb");
@@ -337,7 +336,5 @@ public class CombatTests
 
     private static bool TabMenuShown() =>
         Private<GameObject>(IngameHUD.Ref, "TabMenuObject").activeSelf;
-
-    public static void Spawn() => InSandbox(heli => Assert.Equal(PlayerData.CurrentSquad.Helicopters[0].Model, heli.GetModelName()));
 }
 
