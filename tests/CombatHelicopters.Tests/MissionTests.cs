@@ -14,30 +14,10 @@ using CombatHelicopters.Mobs.Air;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A mission's own jobs in an offline battle (troops, airdrops), with the player's input given through the engine's Input.</summary>
+/// <summary>A mission's own jobs in an offline battle (a campaign's fly-by and airdrops, troops), with the player's input given through the engine's Input.</summary>
 [Collection("Engine")]
 public class MissionTests
 {
-    [Fact]
-    public void AnAirdropStillFallingAtItsLandingTimeStaysOverItsLandingPoint()
-    {
-        EngineLoop.Reset();
-        try
-        {
-            var crate = new GameObject("Crate");
-            crate.transform.position = new Vector3(0f, 100f, 0f);
-            var drop = crate.AddComponent<Airdrop>();
-            drop.SetDropObject(crate.AddComponent<AirdropObject>());
-            // A slow fall: still in the air when its second of flight is over.
-            drop.SetDropRoute(new AirDropRoute { Altitude = 100f, LandPosition2D = new Vector2(30f, -40f), AirtimeSeconds = 1f, DropSpeed = 10f });
-            EngineLoop.RunFrames(150);
-            Assert.InRange(crate.transform.position.x, 29.9f, 30.1f);
-            Assert.InRange(crate.transform.position.z, -40.1f, -39.9f);
-            Assert.InRange(crate.transform.position.y, 60f, 75f);
-        }
-        finally { EngineLoop.Reset(); }
-    }
-
     [Fact]
     public void KhostsParatrooperMissionFliesItsAn12OverTheDropPointsAndItsAirdropsLand() => BootTests.Isolated(GetType(), nameof(FlyByAndAirdrop));
 
@@ -92,6 +72,28 @@ public class MissionTests
         Assert.Equal(heli.GetTeam(), zone.GetTeam());
     });
 
+    // ---- the rules the jobs rest on ----
+
+    [Fact]
+    public void AnAirdropStillFallingAtItsLandingTimeStaysOverItsLandingPoint()
+    {
+        EngineLoop.Reset();
+        try
+        {
+            var crate = new GameObject("Crate");
+            crate.transform.position = new Vector3(0f, 100f, 0f);
+            var drop = crate.AddComponent<Airdrop>();
+            drop.SetDropObject(crate.AddComponent<AirdropObject>());
+            // A slow fall: still in the air when its second of flight is over.
+            drop.SetDropRoute(new AirDropRoute { Altitude = 100f, LandPosition2D = new Vector2(30f, -40f), AirtimeSeconds = 1f, DropSpeed = 10f });
+            EngineLoop.RunFrames(150);
+            Assert.InRange(crate.transform.position.x, 29.9f, 30.1f);
+            Assert.InRange(crate.transform.position.z, -40.1f, -39.9f);
+            Assert.InRange(crate.transform.position.y, 60f, 75f);
+        }
+        finally { EngineLoop.Reset(); }
+    }
+
     /// <summary>
     /// From the offline start into a sandbox battle as <see cref="CombatTests.InSandbox"/> goes, the squad helicopter
     /// <paramref name="model"/> chosen in the chooser; runs <paramref name="job"/> with it and fails on any logged error.
@@ -130,8 +132,8 @@ public class MissionTests
         (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
     /// <summary>
-    /// Flies the helicopter with the player's axes to <paramref name="target"/> and lands there: up to 70-90 m (over the
-    /// map's bunkers), turned toward it with the aim, forward at 20 m/s, braked 35 m short, then down holding the spot.
+    /// Flies the helicopter with the player's axes to <paramref name="target"/> and lands there: up, turned and kept
+    /// toward it with the aim, forward at 20 m/s, braked 35 m short, then down holding the spot.
     /// </summary>
     internal static void FlyTo(PhotonLocalHelicopter heli, Vector3 target)
     {
@@ -150,11 +152,14 @@ public class MissionTests
         for (int i = 0; i < 5000 && Distance() > 35f; i++)
         {
             Input.SetAxis("Move", Speed() < 20f ? 1f : 0f);
+            Input.SetAxis("Move Aim Horizontal", Distance() > 60f ? Mathf.Clamp(Bearing() / 30f, -1f, 1f) : 0f);
+            // Over the map's bunkers, at 70 to 90 m.
             Input.SetAxis("Climb", heli.transform.position.y > 90f ? -1f : heli.transform.position.y < 70f ? 1f : 0f);
             EngineLoop.RunFrames(1);
         }
-        Input.SetAxis("Climb", 0f);
+        Input.SetAxis("Move Aim Horizontal", 0f);
         Input.SetAxis("Move", -1f);
+        Input.SetAxis("Climb", 0f);
         Assert.True(Boot.RunUntil(() => Speed() < 1f), "the helicopter did not slow down");
         Input.SetAxis("Move", 0f);
         // Down, holding the spot: the speed along the heading (from the last frame's move) steered toward the target.
