@@ -238,6 +238,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                     if (string.Equals(lastBattleName, RoomInfo.OriginalGameInfo.Name))
                     {
                         PlayerData.SetCurrentSquad(PlayerData.GetLastBattleSquad());
+                        if (RoomInfo.IsMission)
+                        {
+                            PlayerData.UseSandboxSettings(RoomInfo.OriginalSandboxMissionSettings);
+                        }
                         PhotonLauncher.GetInstance().LoadMapThenJoinRoom(RoomInfo.MapName, RoomInfo.ModeName, RoomInfo.RoomName, RoomInfo.IsMission);
 
                     }
