@@ -115,6 +115,8 @@ namespace CombatHelicopters.Player
             Node("Ground", map.transform);
             AddMapCombatParts(map);
             AddMapMissionParts(map);
+            AddMapCargoParts(map);
+            AddMapMortarParts(map);
             return map;
         }
 

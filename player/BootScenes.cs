@@ -62,6 +62,10 @@ namespace CombatHelicopters.Player
         /// <summary>The mission's own objects of a map scene (troops, cargo, mortars, vehicles, fly-bys), after its combat parts.</summary>
         static partial void AddMapMissionParts(GameObject map);
         static partial void AddMissionParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddCargoParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddMortarParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
+        static partial void AddMapCargoParts(GameObject map);
+        static partial void AddMapMortarParts(GameObject map);
         static partial void AddAerodromeParts(HangarDescriptor hangar);
         /// <summary>The aerodrome's objects that a training flight reads (its camera).</summary>
         static partial void AddAerodromeBattleParts(HangarDescriptor hangar);
@@ -125,6 +129,8 @@ namespace CombatHelicopters.Player
             AddCombatParts(core, lobby, screens);
             AddOnlinePlayParts(core, lobby, screens);
             AddMissionParts(core, lobby, screens);
+            AddCargoParts(core, lobby, screens);
+            AddMortarParts(core, lobby, screens);
         }
 
         private static EnhancedPreparing BuildCore()
