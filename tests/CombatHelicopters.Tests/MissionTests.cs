@@ -98,7 +98,7 @@ public class MissionTests
     /// From the offline start into a sandbox battle as <see cref="CombatTests.InSandbox"/> goes, the squad helicopter
     /// <paramref name="model"/> chosen in the chooser; runs <paramref name="job"/> with it and fails on any logged error.
     /// </summary>
-    internal static void InSandbox(string model, Action<PhotonLocalHelicopter> job)
+    internal static void InSandbox(string model, Action<PhotonLocalHelicopter> job, Action beforeChoosing = null)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -119,6 +119,7 @@ public class MissionTests
                 "the helicopter chooser was not shown: " + string.Join("; ", problems));
             Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
                 "the local player was not recorded: " + string.Join("; ", problems));
+            beforeChoosing?.Invoke();
             rows()[PlayerData.CurrentSquad.Helicopters.FindIndex(h => h.Model == model)].Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
             Assert.Equal(model, PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());

@@ -80,11 +80,21 @@ namespace UnityEngine
         public int nameHash { get; internal set; }
     }
 
-    /// <summary>Parameters are held and the state asked for is kept; no state machine runs.</summary>
+    /// <summary>An animator controller asset, as far as it is run here: a state's exit transition (the state that follows, after its seconds).</summary>
+    public class RuntimeAnimatorController : Object
+    {
+        public readonly Dictionary<string, (string next, float seconds)> exits = new Dictionary<string, (string next, float seconds)>();
+    }
+
+    /// <summary>Parameters are held and the state asked for is kept; of the controller's state machine only its exit transitions run.</summary>
     public class Animator : Behaviour
     {
         private readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         private int state;
+        private string stateName;
+        private float stateStart;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public bool isInitialized => gameObject != null && gameObject.activeInHierarchy;
 
@@ -98,9 +108,26 @@ namespace UnityEngine
             }
         }
 
-        public void Play(string stateName) => state = StringToHash(stateName);
+        public void Play(string stateName)
+        {
+            this.stateName = stateName;
+            state = StringToHash(stateName);
+            stateStart = Time.time;
+        }
+
         public void Play(string stateName, int layer, float normalizedTime) => Play(stateName);
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { nameHash = state };
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            while (stateName != null && runtimeAnimatorController != null && runtimeAnimatorController.exits.TryGetValue(stateName, out var exit)
+                   && Time.time - stateStart >= exit.seconds)
+            {
+                stateStart += exit.seconds;
+                stateName = exit.next;
+                state = StringToHash(stateName);
+            }
+            return new AnimatorStateInfo { nameHash = state };
+        }
 
         public void SetFloat(int id, float value) => parameters[id] = value;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);

@@ -99,6 +99,9 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     bool standIn = t.Assembly == typeof(Object).Assembly;
+                    // Of the generic collections the engine serializes only List<T>: a dictionary keeps the copy's own.
+                    if (!standIn && f.FieldType.IsGenericType && f.FieldType.Namespace == "System.Collections.Generic"
+                        && f.FieldType.GetGenericTypeDefinition() != typeof(List<>)) continue;
                     if (standIn || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) list.Add(f);
                 }
             }
