@@ -53,7 +53,8 @@ namespace Rewired
 
         public sealed class MapSet
         {
-            public IEnumerable<ControllerMap> GetAllMaps() => new ControllerMap[0];
+            /// <summary>The keyboard's map, the one map loaded.</summary>
+            public IEnumerable<ControllerMap> GetAllMaps() => new[] { new ControllerMap { enabled = true } };
 
             /// <summary>The keyboard's element of the action: the Input axis of the same name.</summary>
             public ActionElementMap GetFirstElementMapWithAction(string actionName, bool skipDisabledMaps) =>
@@ -73,7 +74,9 @@ namespace Rewired
     {
         public bool enabled { get; set; }
 
-        public IEnumerable<ActionElementMap> ButtonMapsWithAction(string actionName, bool skipDisabledMaps) => new ActionElementMap[0];
+        /// <summary>The action's element: the Input axis of the same name, read as a button's positive end.</summary>
+        public IEnumerable<ActionElementMap> ButtonMapsWithAction(string actionName, bool skipDisabledMaps) =>
+            new[] { new ActionElementMap { elementType = ControllerElementType.Button, axisContribution = Pole.Positive, elementIdentifierName = actionName } };
     }
 
     public sealed class ActionElementMap

@@ -14,8 +14,10 @@ public class CombatTests
     /// <summary>
     /// From the offline start into a sandbox battle: the play tab's single-player mode, its start button, then the
     /// chooser's first helicopter; runs <paramref name="job"/> with the local helicopter and fails on any logged error.
+    /// <paramref name="settings"/>, if given, picks the screen's game settings first.
     /// </summary>
-    internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null, int row = 0)
+    internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null, int row = 0,
+        Action<CombatHelicopters.Enhanced.GUI.Lobby.EnhancedGUIGameSettings> settings = null)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -26,6 +28,7 @@ public class CombatTests
             OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
             var screen = CombatHelicopters.Enhanced.GUI.Lobby.EnhancedGUIPlaySingleplayer.Instance;
             Assert.True(Boot.RunUntil(() => screen.startBattleButton.interactable || problems.Count > 0), "the sandbox could not be started: " + string.Join("; ", problems));
+            settings?.Invoke(screen.gameSettings);
             screen.startBattleButton.onClick.Invoke();
             var loading = CombatHelicopters.Enhanced.GUI.EnhancedGUILoading.GetInstance();
             Assert.True(Boot.RunUntil(() => Private<JEM.Unity.UI.Animation.UIFadeAnimation>(loading, "pressAnyKeyInfo").gameObject.activeSelf || problems.Count > 0), "the battle did not load: " + string.Join("; ", problems));

@@ -133,10 +133,12 @@ public class MissionTests
 
     /// <summary>
     /// Flies the helicopter with the player's axes to <paramref name="target"/> and lands there: up, turned and kept
-    /// toward it with the aim, forward at 20 m/s, braked 35 m short, then down holding the spot.
+    /// toward it with the aim, forward at 20 m/s, braked 35 m short, then down holding the spot (until
+    /// <paramref name="down"/>, if given, instead of the landing).
     /// </summary>
-    internal static void FlyTo(PhotonLocalHelicopter heli, Vector3 target)
+    internal static void FlyTo(PhotonLocalHelicopter heli, Vector3 target, Func<bool> down = null)
     {
+        down ??= heli.IsLanded;
         Input.SetAxis("Climb", 1f);
         Assert.True(Boot.RunUntil(() => heli.transform.position.y > 70f), "the helicopter did not take off");
         Input.SetAxis("Climb", 0f);
@@ -165,7 +167,7 @@ public class MissionTests
         // Down, holding the spot: the speed along the heading (from the last frame's move) steered toward the target.
         Input.SetAxis("Climb", -1f);
         var last = heli.transform.position;
-        for (int i = 0; i < 3000 && !heli.IsLanded(); i++)
+        for (int i = 0; i < 3000 && !down(); i++)
         {
             EngineLoop.RunFrames(1);
             var position = heli.transform.position;
@@ -175,7 +177,7 @@ public class MissionTests
             last = position;
         }
         foreach (var axis in new[] { "Move", "Climb", "Move Aim Horizontal" }) Input.SetAxis(axis, 0f);
-        Assert.True(heli.IsLanded(), "the helicopter did not land");
+        Assert.True(down(), "the helicopter did not come down");
     }
 
 }
