@@ -15,7 +15,7 @@ public class CombatTests
     /// From the offline start into a sandbox battle: the play tab's single-player mode, its start button, then the
     /// chooser's first helicopter; runs <paramref name="job"/> with the local helicopter and fails on any logged error.
     /// </summary>
-    internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null, int row = 0)
+    internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null, int row = 0, Action inLobby = null)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -23,6 +23,7 @@ public class CombatTests
             // The lobby's background-event download fails as the server list's does: the stand-in sends nothing.
             Debug.Logged += (t, k) => { if (t.Contains("LoginBackgroundEvent")) problems.Remove(t); };
             Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
+            inLobby?.Invoke();
             OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
             var screen = CombatHelicopters.Enhanced.GUI.Lobby.EnhancedGUIPlaySingleplayer.Instance;
             Assert.True(Boot.RunUntil(() => screen.startBattleButton.interactable || problems.Count > 0), "the sandbox could not be started: " + string.Join("; ", problems));
@@ -313,7 +314,7 @@ public class CombatTests
     });
 
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
-    private static void Press(string action)
+    internal static void Press(string action)
     {
         Input.SetAxis(action, 1f);
         EngineLoop.RunFrames(2);
@@ -331,7 +332,7 @@ public class CombatTests
     private static string Reading(MetersHUD meters, string field) => Private<UnityEngine.UI.Text>(meters, field).text;
 
     /// <summary>A private inspector field of a HUD component: what the player sees on it.</summary>
-    private static T Private<T>(object owner, string field) =>
+    internal static T Private<T>(object owner, string field) =>
         (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 
     private static bool TabMenuShown() =>

@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using System.Linq;
+using CombatHelicopters.Enhanced.GUI;
+using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.Photon;
+using CombatHelicopters.Player;
+using UnityEngine;
+using Xunit;
+
+/// <summary>More combat jobs in an offline battle, with the player's input given through the engine's Input.</summary>
+[Collection("Engine")]
+public class CombatMoreTests
+{
+    [Fact]
+    public void FlaresDroppedUnderASamMissileDecoyIt() => BootTests.Isolated(typeof(CombatMoreTests), nameof(Flares));
+
+    /// <summary>
+    /// The squad's first helicopter gets its flares in the squadron editor's defense tab and the squad is saved; in the
+    /// battle an enemy SAM site launches at it, and flares dropped as the missile closes in draw the missile away.
+    /// </summary>
+    public static void Flares() => CombatTests.InSandbox(heli =>
+    {
+        var detector = heli.GetComponent<HitLocalDetector>();
+        var flares = heli.GetIRCM();
+        Assert.NotNull(flares);
+        PlaceSamSite(new Vector3(200f, 0f, 400f));
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        Input.SetAxis("Move", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.z > 0f), "the helicopter did not fly north");
+        Input.SetAxis("Move", 0f);
+        SAMBehaviour missile = null;
+        Assert.True(Boot.RunUntil(() => (missile = Object.FindObjectsOfType<SAMBehaviour>().FirstOrDefault()) != null && Vector3.Distance(missile.transform.position, heli.transform.position) < 250f),
+            "no missile closed in");
+        var full = flares.CurrentAmount;
+        Assert.True(Boot.RunUntil(() =>
+        {
+            if (flares.CanDrop) CombatTests.Press("Drop IRCM");
+            return CombatTests.Private<bool>(missile, "ircmSpooked") || missile == null;
+        }), "the missile was not decoyed");
+        Assert.True(flares.CurrentAmount < full, "no flare was dropped");
+        Assert.True(Boot.RunUntil(() => missile == null || Vector3.Distance(missile.transform.position, heli.transform.position) > 600f), "the missile did not fly away");
+        Assert.Equal(100f, detector.HealthPercent);
+    }, inLobby: () =>
+    {
+        var editor = EnhancedGUIEditor.Instance;
+        var squad = PlayerData.CurrentSquad.Name;
+        LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+        HangarTests.Row(squad).editButton.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+        editor.squadronHelicopterContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().First().modifyEditButton.onClick.Invoke();
+        var options = editor.squadronEditHelicopterOptions;
+        options.optionToggleDefense.isOn = true;
+        options.defenseContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.IsFlare).selectButton.onClick.Invoke();
+        editor.squadronSaveButton.onClick.Invoke();
+        editor.squadronEditorQuitButton.onClick.Invoke();
+        Assert.True(Boot.RunUntil(() => !editor.IsActive), "the editor did not close");
+        Assert.True(PlayerData.SquadList.Single(s => s.Name == squad).Helicopters[0].Flares, "the flares were not saved");
+        // The saved squad taken for the battle on the single-player screen.
+        OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
+        EnhancedGUIPlaySingleplayer.Instance.squadrons.squadronInstanceContent.GetComponentsInChildren<GUIInfoProviderSquadron>()
+            .Single(r => r.SquadronData.Name == squad).selectButton.onClick.Invoke();
+        Assert.True(PlayerData.CurrentSquad.Helicopters[0].Flares, "the squad with flares was not taken");
+    });
+
+    /// <summary>An enemy SAM site, as a mission places one: a launcher and its kill zone of 500 m.</summary>
+    private static void PlaceSamSite(Vector3 position)
+    {
+        var site = new GameObject("SAMSite");
+        site.SetActive(false);
+        site.transform.position = position;
+        var launcher = site.AddComponent<MissileTurretEntity>();
+        launcher.Team = 2;
+        launcher.RotationalLaunch = false;
+        launcher.DirectionLaunch = true;
+        launcher.DirectionStart = new GameObject("Launch").transform;
+        launcher.DirectionStart.SetParent(site.transform, false);
+        launcher.DirectionStart.localPosition = new Vector3(0f, 3f, 0f);
+        var zone = site.AddComponent<MissileTurretKillzone>();
+        zone.VectorCenter = new List<Vector3> { position };
+        zone.Radius = new List<float> { 500f };
+        zone.TransformCenter = new List<Transform>();
+        site.SetActive(true);
+    }
+}
