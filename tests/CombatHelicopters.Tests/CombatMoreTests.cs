@@ -12,6 +12,23 @@ using Xunit;
 public class CombatMoreTests
 {
     [Fact]
+    public void TheDoorGunnersShootAnEnemySoldierInRange() => BootTests.Isolated(typeof(CombatMoreTests), nameof(DoorGunners));
+
+    /// <summary>Hovering in the Yak-24 beside an enemy soldier that a mission drops, its door gunner shoots and hits him.</summary>
+    public static void DoorGunners() => CombatTests.InSandbox(heli =>
+    {
+        Assert.Equal("Yak-24", heli.GetModelName());
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 15f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(20);
+        var ground = heli.transform.position + heli.transform.right * 40f;
+        ground.y = 0f;
+        var soldier = Battlefield.LocalSoldierImmediateDrop(ground, ground, Quaternion.identity, CombatHelicopters.Common.EnhancedNationTeam.TeamB, 0, 0);
+        Assert.True(Boot.RunUntil(() => CombatTests.Private<float>(soldier, "hits") > 0f), "the soldier was not hit");
+    }, row: 2);
+
+    [Fact]
     public void FlaresDroppedUnderASamMissileDecoyIt() => BootTests.Isolated(typeof(CombatMoreTests), nameof(Flares));
 
     /// <summary>
