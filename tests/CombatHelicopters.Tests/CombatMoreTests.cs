@@ -59,27 +59,61 @@ public class CombatMoreTests
         Assert.True(flares.CurrentAmount < full, "no flare was dropped");
         Assert.True(Boot.RunUntil(() => missile == null || Vector3.Distance(missile.transform.position, heli.transform.position) > 600f), "the missile did not fly away");
         Assert.Equal(100f, detector.HealthPercent);
-    }, inLobby: () =>
+    }, inLobby: () => EditAndTake(0, options =>
+    {
+        options.optionToggleDefense.isOn = true;
+        return options.defenseContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.IsFlare);
+    }, h => h.Flares));
+
+    [Fact]
+    public void AnAtgmLaunchedIsGuidedToTheAimAndHitsTheTarget() => BootTests.Isolated(typeof(CombatMoreTests), nameof(Atgm));
+
+    /// <summary>
+    /// The squad's second helicopter takes its second weapon variant, with an ATGM, in the editor's weapons tab; in the
+    /// battle the ATGM is selected and fired, flies where the sight aims and its blast damages the bunker ahead.
+    /// </summary>
+    public static void Atgm() => CombatTests.InSandbox(heli =>
+    {
+        var target = Object.FindObjectsOfType<DamagableObject>().OrderBy(d => Vector3.Distance(d.transform.position, heli.transform.position)).First();
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 20f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(50);
+        var launcher = heli.GetWeapons()[4];
+        CombatTests.Press("Select ATGM");
+        Assert.Equal(4, heli.GetCurrentWeapon());
+        CombatTests.Press("Fire");
+        Assert.Equal(launcher.MaxAmount() - 1, launcher.Amount());
+        var missile = Object.FindObjectsOfType<ATGMBehaviour>().Single();
+        Assert.True(Boot.RunUntil(() => Vector3.Distance(missile.GetLastTargetCoordinates(), CameraAim.FarAim) < 1f), "the missile was not guided to the aim");
+        Assert.True(Boot.RunUntil(() => target.Health < target.MaxHealth), "the missile did not hit the target");
+    }, row: 1, inLobby: () => EditAndTake(1, options =>
+    {
+        options.optionToggleWeapons.isOn = true;
+        return options.weaponsContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.IsArmament && m.ItemId == 2);
+    }, h => h.Armament == 2));
+
+    /// <summary>
+    /// In the squadron editor, the current squad's helicopter <paramref name="index"/> gets the option card that
+    /// <paramref name="card"/> finds; the squad is saved and taken for the battle on the single-player screen.
+    /// </summary>
+    private static void EditAndTake(int index, System.Func<GUIInfoProviderHelicopterOptions, GUIInfoProviderHelicopterOptionsMod> card, System.Func<SquadData.HelicopterData, bool> edited)
     {
         var editor = EnhancedGUIEditor.Instance;
         var squad = PlayerData.CurrentSquad.Name;
         LobbyTests.Tab("squadrons").Button.onClick.Invoke();
         HangarTests.Row(squad).editButton.onClick.Invoke();
         Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
-        editor.squadronHelicopterContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().First().modifyEditButton.onClick.Invoke();
-        var options = editor.squadronEditHelicopterOptions;
-        options.optionToggleDefense.isOn = true;
-        options.defenseContent.GetComponentsInChildren<GUIInfoProviderHelicopterOptionsMod>().Single(m => m.IsFlare).selectButton.onClick.Invoke();
+        editor.squadronHelicopterContent.GetComponentsInChildren<EnhancedGUIEditorHelicopter>().ElementAt(index).modifyEditButton.onClick.Invoke();
+        card(editor.squadronEditHelicopterOptions).selectButton.onClick.Invoke();
         editor.squadronSaveButton.onClick.Invoke();
         editor.squadronEditorQuitButton.onClick.Invoke();
         Assert.True(Boot.RunUntil(() => !editor.IsActive), "the editor did not close");
-        Assert.True(PlayerData.SquadList.Single(s => s.Name == squad).Helicopters[0].Flares, "the flares were not saved");
-        // The saved squad taken for the battle on the single-player screen.
         OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
         EnhancedGUIPlaySingleplayer.Instance.squadrons.squadronInstanceContent.GetComponentsInChildren<GUIInfoProviderSquadron>()
             .Single(r => r.SquadronData.Name == squad).selectButton.onClick.Invoke();
-        Assert.True(PlayerData.CurrentSquad.Helicopters[0].Flares, "the squad with flares was not taken");
-    });
+        Assert.True(edited(PlayerData.CurrentSquad.Helicopters[index]), "the edited squad was not taken");
+    }
 
     /// <summary>An enemy SAM site, as a mission places one: a launcher and its kill zone of 500 m.</summary>
     private static void PlaceSamSite(Vector3 position)
