@@ -117,6 +117,7 @@ namespace CombatHelicopters.Player
             AddMapMissionParts(map);
             AddMapCargoParts(map);
             AddMapMortarParts(map);
+            AddMapVehicleParts(map);
             return map;
         }
 

@@ -66,6 +66,7 @@ namespace CombatHelicopters.Player
         static partial void AddMortarParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddMapCargoParts(GameObject map);
         static partial void AddMapMortarParts(GameObject map);
+        static partial void AddMapVehicleParts(GameObject map);
         static partial void AddAerodromeParts(HangarDescriptor hangar);
         /// <summary>The aerodrome's objects that a training flight reads (its camera).</summary>
         static partial void AddAerodromeBattleParts(HangarDescriptor hangar);
