@@ -47,10 +47,12 @@ namespace CombatHelicopters.Player
             SceneManager.RegisterSceneBuilder(EnhancedEntry.SceneName, BuildLobby);
             SceneManager.RegisterSceneBuilder("Aerodrome", BuildAerodrome);
             RegisterBattleScenes();
+            RegisterPvpScenes();
         }
 
         // The parts of the scenes that each group of jobs needs, in their own files (BootScenes.*.cs).
         static partial void RegisterBattleScenes();
+        static partial void RegisterPvpScenes();
         static partial void AddHangarParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddSettingsParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
         static partial void AddBattleParts(EnhancedPreparing core, EnhancedLobby lobby, GameObject screens);
