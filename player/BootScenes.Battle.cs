@@ -176,6 +176,7 @@ namespace CombatHelicopters.Player
                 enemyVehicles = new COINMissionMaster.VehicleComposition(), friendlyVehicles = new COINMissionMaster.VehicleComposition()
             };
             master.missionSettings = new COINMissionMaster.COINMissionSettings { whenTeam1 = Side(), whenTeam2 = Side() };
+            AddCoinSmokeParts(master);
         }
 
         /// <summary>A campaign's mode scene: its historic mission master and the mission's script, each mission under its own object.</summary>

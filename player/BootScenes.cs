@@ -69,6 +69,8 @@ namespace CombatHelicopters.Player
         static partial void AddMapCargoParts(GameObject map);
         static partial void AddMapMortarParts(GameObject map);
         static partial void AddMapVehicleParts(GameObject map);
+        /// <summary>The unit spawns of the counter-insurgency mode, under its master's spawn root.</summary>
+        static partial void AddCoinSmokeParts(COINMissionMaster master);
         static partial void AddAerodromeParts(HangarDescriptor hangar);
         /// <summary>The aerodrome's objects that a training flight reads (its camera).</summary>
         static partial void AddAerodromeBattleParts(HangarDescriptor hangar);
