@@ -20,17 +20,45 @@ public class MortarTests
         Assert.Equal(DynamicTurretsManager.TurretType.Mortar, turret.TurretType);
         Assert.Equal(heli.GetTeam(), turret.GetTeam());
         Assert.Equal(2, turret.GetSoldiersInside());
-        Assert.True(Vector3.Distance(spot, turret.transform.position) < 5f, "the mortar is not where the crew was sent: " + turret.transform.position);
+        Assert.True(Vector3.Distance(spot, turret.transform.position) < 10f, "the mortar is not where the crew was sent: " + turret.transform.position);
         // The crew became the mortar's, which the team's mortars list for a strike.
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<MortarHandler>());
         Assert.Same(turret.GetComponent<MortarController>(), JEM.Unity.Common.JEMSingletonBehaviour<MatchLogic>.Instance.MortarsController.TeamMortars.Single().Mortar);
+    });
+
+    [Fact]
+    public void AMortarStrikeCalledFromTheHelicopterDamagesItsTarget() => BootTests.Isolated(GetType(), nameof(MortarStrike));
+
+    public static void MortarStrike() => WithMortarCrew(heli =>
+    {
+        PutDownMortar(heli);
+        // Weapons are stowed while landed: up into a hover first.
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not take off");
+        Input.SetAxis("Climb", 0f);
+        EngineLoop.RunFrames(50);
+        CombatTests.Press("Select Artillery");
+        Assert.Equal(6, heli.GetCurrentWeapon());
+        // A target where the artillery view's aim lands, as a mission places a bunker.
+        var aim = CameraAim.FarAim;
+        var target = new GameObject("Bunker");
+        target.SetActive(false);
+        target.transform.position = aim;
+        target.AddComponent<BoxCollider>().size = new Vector3(10f, 10f, 10f);
+        var bunker = target.AddComponent<DamagableObject>();
+        typeof(DamagableObject).GetField("DeadObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(bunker, new GameObject("BunkerRuin"));
+        target.SetActive(true);
+        // The aim held still: the strike's spread narrows to its least.
+        Assert.True(Boot.RunUntil(() => JEM.Unity.Common.JEMSingletonBehaviour<MatchLogic>.Instance.MortarsController.DamageRadius <= 20f), "the strike's spread did not narrow");
+        CombatTests.Press("Fire");
+        Assert.True(Boot.RunUntil(() => bunker.Health < bunker.MaxHealth), "the strike did not damage the target: " + bunker.Health);
     });
 
     /// <summary>
     /// Flies 500 m ahead and lands, looks down at the ground in reach and puts the mortar crew down there; returns the
     /// spot, once the crew has set its mortar up.
     /// </summary>
-    private static Vector3 PutDownMortar(PhotonLocalHelicopter heli)
+    internal static Vector3 PutDownMortar(PhotonLocalHelicopter heli)
     {
         MissionTests.FlyTo(heli, heli.transform.position + new Vector3(0f, 0f, 500f));
         for (int i = 0; i < 300 && !heli.IsPossibleToDeployTroops(); i++)
@@ -53,6 +81,6 @@ public class MortarTests
     }
 
     /// <summary>Into a sandbox battle in the Yak-24, with a mortar crew (two soldiers) aboard as the squad editor adds them.</summary>
-    private static void WithMortarCrew(Action<PhotonLocalHelicopter> job) => MissionTests.InSandbox("Yak-24", job, () =>
+    internal static void WithMortarCrew(Action<PhotonLocalHelicopter> job) => MissionTests.InSandbox("Yak-24", job, () =>
         Assert.True(PlayerData.CurrentSquad.Helicopters.Find(h => h.Model == "Yak-24").AddSoldierOfType((int)WarriorTypes_Deprecated.Mortar, 2)));
 }

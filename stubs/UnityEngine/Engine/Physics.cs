@@ -146,7 +146,7 @@ namespace UnityEngine
         {
             hit = default;
             var t = 0f;
-            for (var i = 0; i < 64 && t <= maxDistance; i++)
+            for (var i = 0; i < 256 && t <= maxDistance; i++)
             {
                 var d = Distance(origin + direction * t, out var n) - radius;
                 if (i == 0 && d <= 0f) return false;
