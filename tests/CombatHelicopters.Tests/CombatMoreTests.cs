@@ -116,7 +116,7 @@ public class CombatMoreTests
     }
 
     /// <summary>An enemy SAM site, as a mission places one: a launcher and its kill zone of 500 m.</summary>
-    private static void PlaceSamSite(Vector3 position)
+    internal static void PlaceSamSite(Vector3 position)
     {
         var site = new GameObject("SAMSite");
         site.SetActive(false);

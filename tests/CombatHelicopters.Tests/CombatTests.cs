@@ -290,21 +290,7 @@ public class CombatTests
     {
         var detector = heli.GetComponent<HitLocalDetector>();
         // An enemy SAM site on the far half of the map, as a mission places one.
-        var site = new GameObject("SAMSite");
-        site.SetActive(false);
-        site.transform.position = new Vector3(200f, 0f, 400f);
-        var launcher = site.AddComponent<MissileTurretEntity>();
-        launcher.Team = 2;
-        launcher.RotationalLaunch = false;
-        launcher.DirectionLaunch = true;
-        launcher.DirectionStart = new GameObject("Launch").transform;
-        launcher.DirectionStart.SetParent(site.transform, false);
-        launcher.DirectionStart.localPosition = new Vector3(0f, 3f, 0f);
-        var zone = site.AddComponent<MissileTurretKillzone>();
-        zone.VectorCenter = new List<Vector3> { site.transform.position };
-        zone.Radius = new List<float> { 500f };
-        zone.TransformCenter = new List<Transform>();
-        site.SetActive(true);
+        CombatMoreTests.PlaceSamSite(new Vector3(200f, 0f, 400f));
         Input.SetAxis("Climb", 1f);
         Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
         Input.SetAxis("Climb", 0f);
