@@ -2,7 +2,7 @@
 // operations under the matchmaking event codes, and the server answers with events under the same codes, keyed as the
 // game's Matchmaking reads them (ByteParameterCode). A party has an owner and up to five members and a chat; its owner
 // queues it; once the queued parties hold a match's players (the first map of MatchMaps, by its maximum size), they get a
-// ready check, and when all accept, the match's map, mode and room name.
+// ready check, and when all accept, the match's map, mode and room name. Each member gets each member's slot (PartyIdentity).
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
@@ -62,10 +62,11 @@ namespace GameServer
             Parties.Add(party);
             PartyEvent(peer, EventCode.MatchMakingCreateParty, Error, (byte)0);
             SendParty(peer, party);
+            peer.Send((byte)EventCode.MatchMakingPartyPlayerReceived, new Dictionary<byte, object> { { UserId, peer.Account.Identity }, { Error, 0 }, { Text, true } });
             return Ok();
         }
 
-        /// <summary>Joins the party (PartyIdentity): the joiner gets the party and its members, the members the joiner.</summary>
+        /// <summary>Joins the party (PartyIdentity): the joiner gets the party and its members, itself included, the members the joiner.</summary>
         [Operation((byte)EventCode.MatchMakingJoinParty)]
         private OperationResponse JoinParty(ServerPeer peer, Dictionary<byte, object> parameters)
         {
@@ -79,7 +80,7 @@ namespace GameServer
             {
                 var member = party.Members[slot];
                 var about = new Dictionary<byte, object> { { UserId, member.Account.Identity }, { Error, slot }, { Text, true } };
-                if (member == peer) foreach (var other in party.Members.Where(m => m != peer)) other.Send((byte)EventCode.MatchMakingPartyPlayerReceived, about);
+                if (member == peer) foreach (var other in party.Members) other.Send((byte)EventCode.MatchMakingPartyPlayerReceived, about);
                 else peer.Send((byte)EventCode.MatchMakingPartyPlayerReceived, about);
             }
             return Ok();

@@ -118,7 +118,10 @@ public class OnlinePlayTests
 
             var second = new Member("76561198000000101");
             second.Send((byte)EventCode.MatchMakingJoinParty, new Dictionary<byte, object> { { (byte)ByteParameterCode.PartyIdentity, server.Parties[0].Id } });
-            RunUntil(() => second.Last((byte)EventCode.MatchMakingReceiveParty) != null, "the second member did not join");
+            RunUntil(() => second.Last((byte)EventCode.MatchMakingReceiveParty) != null && gui.PartyLobbySlots[1].PlayerId.ToString() == second.Identity, "the second member did not join");
+            // Both members in their slots and the owner's name in the header, as the platform names them (no Steam running: blank).
+            Assert.Equal(new[] { "", "", "EMPTY", "EMPTY", "EMPTY" }, gui.PartyLobbySlots.Select(slot => slot.NameText.text));
+            Assert.Equal("'s ROOM", gui.PartyHeaderText.text);
             Matchmaking.Instance.SendPartyChatMessage("ready?");
             second.Send((byte)EventCode.MatchMakingPartyChatMessage, new Dictionary<byte, object> { { (byte)ByteParameterCode.String, "[Pilot101]: ready" } });
             RunUntil(() => gui.PartyChatContent.GetComponentsInChildren<Text>().Any(t => t.text == "[Pilot101]: ready"), "the party chat did not arrive");
@@ -133,6 +136,26 @@ public class OnlinePlayTests
         Assert.Equal("map_tonkin", Matchmaking.StartingGameMap);
         Assert.True(PlayerData.IsMission && PlayerData.SandboxSettings.PlayerAmount == 2);
     }
+
+    [Fact]
+    public void TheSecondPlayerJoinsAMembersPartyByTypingItsIdIntoTheJoinDialog() => BootTests.Isolated(GetType(), nameof(JoinPartyById));
+
+    public static void JoinPartyById() => Online(server =>
+    {
+        var owner = new Member("76561198000000111");
+        owner.Send((byte)EventCode.MatchMakingCreateParty, new Dictionary<byte, object>());
+        RunUntil(() => server.Parties.Count == 1, "the member's party was not made");
+        var gui = MatchmakingGUI.Instance;
+        gui.ResolveJoinPartyButton.onClick.Invoke();
+        GUI.Type(server.Parties[0].Id.ToString());
+        GUI.Click("Join");
+        RunUntil(() => gui.PartyLobby.activeSelf && gui.PartyLobbySlots[0].PlayerId.ToString() == owner.Identity, "the party was not joined");
+        // The member owns the party, in its first slot and its header; the game is in the second slot, as the member learnt.
+        Assert.False(Matchmaking.Instance.IsPartyOwner);
+        Assert.Equal(new[] { "", "", "EMPTY", "EMPTY", "EMPTY" }, gui.PartyLobbySlots.Select(slot => slot.NameText.text));
+        Assert.Equal("'s ROOM", gui.PartyHeaderText.text);
+        Assert.Equal(OnlineLobbyTests.Identity, (string)owner.Last((byte)EventCode.MatchMakingPartyPlayerReceived).Parameters[(byte)ByteParameterCode.OwnerId]);
+    }, () => true);
 
     /// <summary>A PvP pregame for four on the day map (side size 2), created by a member on side A.</summary>
     internal static string CreatePregame(Member member)

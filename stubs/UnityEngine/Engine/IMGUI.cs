@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (immediate-mode GUI: GUI, GUILayout, GUIStyle, GUISkin, Event): nothing is drawn; OnGUI sees the keys pressed through Input and the buttons the host or a test clicks by label.
+// Stand-in for the Unity engine (immediate-mode GUI: GUI, GUILayout, GUIStyle, GUISkin, Event): nothing is drawn; OnGUI sees the keys pressed through Input, the buttons the host or a test clicks by label and the text it types into a text field.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,14 +9,15 @@ namespace UnityEngine
     /// <summary>
     /// The event OnGUI is handling. Each frame, after LateUpdate, the frame loop sends OnGUI once with a Layout event,
     /// then once for each key that went down (KeyDown) or up (KeyUp) in that frame through <see cref="Input.SetKey"/>,
-    /// then once for each click the host or a test asked for with <see cref="GUI.Click"/> (MouseUp, button 0).
+    /// then once for each click (MouseUp, button 0) or typing (KeyDown) the host or a test asked for with <see cref="GUI.Click"/>
+    /// or <see cref="GUI.Type"/>, in the order asked.
     /// </summary>
     public class Event
     {
         public static Event current { get; set; } = new Event();
 
-        internal string clickedLabel;
-        internal int buttonsToSkip;
+        internal string clickedLabel, typedText;
+        internal int buttonsToSkip, fieldsToSkip;
 
         public EventType type { get; set; } = EventType.Layout;
         public KeyCode keyCode { get; set; }
@@ -30,8 +31,8 @@ namespace UnityEngine
             var events = new List<Event> { new Event() };
             events.AddRange(Input.KeysDown().Select(k => new Event { type = EventType.KeyDown, keyCode = k }));
             events.AddRange(Input.KeysUp().Select(k => new Event { type = EventType.KeyUp, keyCode = k }));
-            events.AddRange(GUI.clicks.Select(c => new Event { type = EventType.MouseUp, clickedLabel = c.Key, buttonsToSkip = c.Value }));
-            GUI.clicks.Clear();
+            events.AddRange(GUI.pending);
+            GUI.pending.Clear();
             foreach (var e in events)
             {
                 current = e;
@@ -49,6 +50,15 @@ namespace UnityEngine
             e.type = EventType.Used;
             return true;
         }
+
+        /// <summary>The field's text, and the typed text after it for the first field drawn after the ones to skip; the typing is then used.</summary>
+        internal static string Typed(string text)
+        {
+            var e = current;
+            if (e.type != EventType.KeyDown || e.typedText == null || e.fieldsToSkip-- > 0) return text;
+            e.type = EventType.Used;
+            return text + e.typedText;
+        }
     }
 
     public class GUIStyle { }
@@ -60,7 +70,7 @@ namespace UnityEngine
 
     public static class GUI
     {
-        internal static readonly List<KeyValuePair<string, int>> clicks = new List<KeyValuePair<string, int>>();
+        internal static readonly List<Event> pending = new List<Event>();
 
         public static GUISkin skin { get; set; } = ScriptableObject.CreateInstance<GUISkin>();
         public static void Label(Rect position, string text) { }
@@ -70,7 +80,10 @@ namespace UnityEngine
         /// For the host or a test: clicks, in the next frame's OnGUI, the GUI or GUILayout button drawn with that label;
         /// <paramref name="skip"/> buttons of the same label drawn before it are passed over (1 clicks the second one).
         /// </summary>
-        public static void Click(string label, int skip = 0) => clicks.Add(new KeyValuePair<string, int>(label, skip));
+        public static void Click(string label, int skip = 0) => pending.Add(new Event { type = EventType.MouseUp, clickedLabel = label, buttonsToSkip = skip });
+
+        /// <summary>For the host or a test: types the text, in the next frame's OnGUI, into the first text field drawn after <paramref name="skip"/> others.</summary>
+        public static void Type(string text, int skip = 0) => pending.Add(new Event { type = EventType.KeyDown, typedText = text, fieldsToSkip = skip });
     }
 
     public static class GUILayout
@@ -79,6 +92,6 @@ namespace UnityEngine
         public static void EndArea() { }
         public static void Label(string text) { }
         public static bool Button(string text) => Event.Clicked(text);
-        public static string TextField(string text) => text;
+        public static string TextField(string text) => Event.Typed(text);
     }
 }

@@ -63,7 +63,7 @@ namespace UnityEngine
             Random.InitState(0);
             Time.Reset();
             Input.Reset();
-            GUI.clicks.Clear();
+            GUI.pending.Clear();
             SceneManager.Reset();
             PlayerPrefs.Reset();
         }

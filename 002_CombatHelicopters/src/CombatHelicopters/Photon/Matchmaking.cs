@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CombatHelicopters.Enhanced.Platform;
 using CombatHelicopters.GUI.Lobby;
 using CombatHelicopters.GUI.Lobby.Matchmaking;
 using CombatHelicopters.Server;
@@ -220,11 +221,15 @@ namespace CombatHelicopters.Photon
 			Debug.Log($"Party player received UserID={userId}, SlotIndex={slotIndex}, Ghost={ghost}");
 			
 			// Ensure our UserID can be parsed.
-			if(ulong.TryParse(userId, out _) == false)
+			if(ulong.TryParse(userId, out ulong steamId) == false)
 			{
 				// IDs must be SteamID64 numbers; anything else throws.
 				throw new InvalidCastException($"We failed to parse {userId} in to uint64.");
 			}
+
+			// The slot shows the name and avatar the platform gives for the id.
+			Sprite avatar = EnhancedPlatform.GetController().GetUserAvatar(userId, out Texture2D texture) ? Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f)) : null;
+			MatchmakingGUI.Instance.SetPlayer(slotIndex, steamId, avatar, Steamworks.SteamFriends.GetFriendPersonaName(new Steamworks.CSteamID(steamId)), ghost);
 		}
 		
 		internal void HandleMatchmakingPartyPlayerLost(EventData eventData)
