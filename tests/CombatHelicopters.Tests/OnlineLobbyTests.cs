@@ -187,8 +187,8 @@ public class OnlineLobbyTests
     });
 
     /// <summary>
-    /// The server holds 12 battles, 5 wins, rank 2 and two medals: the profile tab shows them; a medal marked as a
-    /// favourite is saved on the server when the profile closes.
+    /// The server holds 12 battles, 5 wins, rank 2 and two medals: the profile tab shows them, and the hidden medals; a
+    /// medal marked as a favourite is saved on the server when the profile closes.
     /// </summary>
     public static void Profile() => InOnlineLobby(account =>
     {
@@ -203,10 +203,17 @@ public class OnlineLobbyTests
         LobbyTests.Tab("profile").Button.onClick.Invoke();
         Assert.True(profile.rootContentPanel.IsActive && !profile.offlineModeInfo.IsActive);
         Assert.Equal(("12", "5", "Corporal"), (profile.battlesLabel.text, profile.winsLabel.text, profile.rankLabel.text));
-        var medal = (AwardView)null;
-        Assert.True(Boot.RunUntil(() => (medal = LobbyTests.Tab("profile").Panel.GetComponentsInChildren<AwardView>().SingleOrDefault(v => v.AwardID == 102)) != null),
-            "the medals were not listed");
-        var toggle = (Toggle)Private(medal, "publicToggle");
+        var medals = LobbyTests.Tab("profile").Panel.transform.Find("FavouriteAwards/Table0");
+        AwardView Medal(int id) => medals.GetComponentsInChildren<AwardView>().Single(v => v.AwardID == id);
+        int[] Listed() => medals.GetComponentsInChildren<AwardView>().Select(v => v.AwardID).OrderBy(id => id).ToArray();
+        Assert.True(Boot.RunUntil(() => Listed().SequenceEqual(new[] { 101, 102 })), "the medals were not listed");
+        // Once the lists have started (their toggles off), shown hidden, the active medal the player lacks joins the list,
+        // and can't be made a favourite.
+        EngineLoop.RunFrames(1);
+        medals.parent.Find("HiddenMedals").GetComponent<Toggle>().isOn = true;
+        Assert.True(Boot.RunUntil(() => Listed().SequenceEqual(new[] { 101, 102, 103 })), "the hidden medals were not listed");
+        Assert.False(((Toggle)Private(Medal(103), "publicToggle")).interactable);
+        var toggle = (Toggle)Private(Medal(102), "publicToggle");
         Assert.True(toggle.interactable && !toggle.isOn);
         toggle.isOn = true;
         LobbyTests.Tab("start").Button.onClick.Invoke();
