@@ -45,16 +45,16 @@ public class BootTests
     }
 
     /// <summary>
-    /// Runs a public static method of this test assembly in a fresh load context: the game's own static state (a start
+    /// Runs a public static method of this test assembly (with <paramref name="args"/>) in a fresh load context: the game's own static state (a start
     /// that was made, the master's status) lasts after <see cref="EngineLoop.Reset"/>, so each further start runs in its own copy.
     /// Types named by saved data (the squads' BinaryFormatter stream) are looked up in that copy too.
     /// </summary>
-    internal static void Isolated(Type type, string method)
+    internal static void Isolated(Type type, string method, params object[] args)
     {
         var context = new FreshContext();
         var copy = context.LoadFromAssemblyPath(type.Assembly.Location).GetType(type.FullName);
         using var reflection = context.EnterContextualReflection();
-        try { copy.GetMethod(method).Invoke(null, null); }
+        try { copy.GetMethod(method).Invoke(null, args); }
         catch (TargetInvocationException e) { throw new Exception(e.InnerException?.ToString()); }
     }
 

@@ -11,22 +11,24 @@ using Xunit;
 [Collection("Engine")]
 public class CombatMoreTests
 {
-    [Fact]
-    public void TheDoorGunnersShootAnEnemySoldierInRange() => BootTests.Isolated(typeof(CombatMoreTests), nameof(DoorGunners));
+    [Theory]
+    [InlineData("Yak-24")]
+    [InlineData("H-19")]
+    public void TheDoorGunnersShootAnEnemySoldierInRange(string model) => BootTests.Isolated(typeof(CombatMoreTests), nameof(DoorGunners), model);
 
-    /// <summary>Hovering in the Yak-24 beside an enemy soldier that a mission drops, its door gunner shoots and hits him.</summary>
-    public static void DoorGunners() => CombatTests.InSandbox(heli =>
+    /// <summary>Hovering in the helicopter beside an enemy soldier that a mission drops, its door gunner shoots and hits him.</summary>
+    public static void DoorGunners(string model) => MissionTests.InSandbox(model, heli =>
     {
-        Assert.Equal("Yak-24", heli.GetModelName());
         Input.SetAxis("Climb", 1f);
         Assert.True(Boot.RunUntil(() => heli.transform.position.y > 15f), "the helicopter did not climb");
         Input.SetAxis("Climb", 0f);
         EngineLoop.RunFrames(20);
         var ground = heli.transform.position + heli.transform.right * 40f;
         ground.y = 0f;
-        var soldier = Battlefield.LocalSoldierImmediateDrop(ground, ground, Quaternion.identity, CombatHelicopters.Common.EnhancedNationTeam.TeamB, 0, 0);
+        var enemy = heli.GetTeam() == CombatHelicopters.Common.EnhancedNationTeam.TeamA ? CombatHelicopters.Common.EnhancedNationTeam.TeamB : CombatHelicopters.Common.EnhancedNationTeam.TeamA;
+        var soldier = Battlefield.LocalSoldierImmediateDrop(ground, ground, Quaternion.identity, enemy, 0, 0);
         Assert.True(Boot.RunUntil(() => CombatTests.Private<float>(soldier, "hits") > 0f), "the soldier was not hit");
-    }, row: 2);
+    });
 
     [Fact]
     public void FlaresDroppedUnderASamMissileDecoyIt() => BootTests.Isolated(typeof(CombatMoreTests), nameof(Flares));

@@ -55,10 +55,12 @@ public class MissionTests
         return false;
     }
 
-    [Fact]
-    public void TroopsDeployAtALandingZoneAndCaptureIt() => BootTests.Isolated(GetType(), nameof(Troops));
+    [Theory]
+    [InlineData("Yak-24")]
+    [InlineData("H-19")]
+    public void TroopsDeployAtALandingZoneAndCaptureIt(string model) => BootTests.Isolated(GetType(), nameof(Troops), model);
 
-    public static void Troops() => InSandbox("Yak-24", heli =>
+    public static void Troops(string model) => InSandbox(model, heli =>
     {
         var aboard = heli.GetCurrentSoldierAmount();
         Assert.True(aboard > 0, "the helicopter carries no troops");
@@ -96,7 +98,8 @@ public class MissionTests
 
     /// <summary>
     /// From the offline start into a sandbox battle as <see cref="CombatTests.InSandbox"/> goes, the squad helicopter
-    /// <paramref name="model"/> chosen in the chooser; runs <paramref name="job"/> with it and fails on any logged error.
+    /// <paramref name="model"/> chosen in the chooser (a model the squad lacks: the US side's squad that holds it picked
+    /// first); runs <paramref name="job"/> with it and fails on any logged error.
     /// </summary>
     internal static void InSandbox(string model, Action<PhotonLocalHelicopter> job, Action beforeChoosing = null)
     {
@@ -108,6 +111,11 @@ public class MissionTests
             OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
             var screen = EnhancedGUIPlaySingleplayer.Instance;
             Assert.True(Boot.RunUntil(() => screen.startBattleButton.interactable || problems.Count > 0), "the sandbox could not be started: " + string.Join("; ", problems));
+            if (!PlayerData.CurrentSquad.Helicopters.Exists(h => h.Model == model))
+            {
+                screen.squadronNationUSA.isOn = true;
+                screen.squadrons.GetComponentsInChildren<GUIInfoProviderSquadron>().First(s => s.SquadronData.Helicopters.Exists(h => h.Model == model)).selectButton.onClick.Invoke();
+            }
             screen.startBattleButton.onClick.Invoke();
             Assert.True(Boot.RunUntil(() => Private<UIFadeAnimation>(EnhancedGUILoading.GetInstance(), "pressAnyKeyInfo").gameObject.activeSelf || problems.Count > 0),
                 "the battle did not load: " + string.Join("; ", problems));

@@ -10,10 +10,12 @@ using Xunit;
 [Collection("Engine")]
 public class MortarTests
 {
-    [Fact]
-    public void AMortarCrewPutDownFromTheHelicopterSetsUpItsMortar() => BootTests.Isolated(GetType(), nameof(DeployMortar));
+    [Theory]
+    [InlineData("Yak-24")]
+    [InlineData("H-19")]
+    public void AMortarCrewPutDownFromTheHelicopterSetsUpItsMortar(string model) => BootTests.Isolated(GetType(), nameof(DeployMortar), model);
 
-    public static void DeployMortar() => WithMortarCrew(heli =>
+    public static void DeployMortar(string model) => WithMortarCrew(heli =>
     {
         var spot = PutDownMortar(heli);
         var turret = JEM.Unity.Common.JEMSingletonBehaviour<MatchLogic>.Instance.DynamicTurretsManager.Turrets.Single();
@@ -24,7 +26,7 @@ public class MortarTests
         // The crew became the mortar's, which the team's mortars list for a strike.
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<MortarHandler>());
         Assert.Same(turret.GetComponent<MortarController>(), JEM.Unity.Common.JEMSingletonBehaviour<MatchLogic>.Instance.MortarsController.TeamMortars.Single().Mortar);
-    });
+    }, model);
 
     [Fact]
     public void AMortarStrikeCalledFromTheHelicopterDamagesItsTarget() => BootTests.Isolated(GetType(), nameof(MortarStrike));
@@ -80,7 +82,7 @@ public class MortarTests
         return spot;
     }
 
-    /// <summary>Into a sandbox battle in the Yak-24, with a mortar crew (two soldiers) aboard as the squad editor adds them.</summary>
-    internal static void WithMortarCrew(Action<PhotonLocalHelicopter> job) => MissionTests.InSandbox("Yak-24", job, () =>
-        Assert.True(PlayerData.CurrentSquad.Helicopters.Find(h => h.Model == "Yak-24").AddSoldierOfType((int)WarriorTypes_Deprecated.Mortar, 2)));
+    /// <summary>Into a sandbox battle in the Yak-24 (or <paramref name="model"/>), with a mortar crew (two soldiers) aboard as the squad editor adds them.</summary>
+    internal static void WithMortarCrew(Action<PhotonLocalHelicopter> job, string model = "Yak-24") => MissionTests.InSandbox(model, job, () =>
+        Assert.True(PlayerData.CurrentSquad.Helicopters.Find(h => h.Model == model).AddSoldierOfType((int)WarriorTypes_Deprecated.Mortar, 2)));
 }
