@@ -41,16 +41,7 @@ namespace CombatHelicopters.Player
             Template<GUIInfoProviderMap>(singleplayer.mapInstancePrefab, screens);
             var row = Template<GUIInfoProviderSquadron>(singleplayer.squadrons.squadronInstancePrefab, screens);
             Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
-            // The game settings' pickers hold their (blank) options: difficulty, tasks, timer, hardcore, offline or online,
-            // concurrent tasks, day or night, players, prototypes.
-            var settings = singleplayer.gameSettings;
-            foreach (var (picker, count) in new[]
-                     {
-                         (settings.optionDifficulty, 4), (settings.optionTotalTasks, 5), (settings.optionObjectiveTimer, 4), (settings.optionHardcore, 2),
-                         (settings.optionSingleplayerMode, 2), (settings.optionConcurrentTasks, 3), (settings.optionTimeOfDay, 2),
-                         (settings.optionPVEPlayers, 2), (settings.optionPVPPlayers, 3), (settings.optionAllowPrototypes, 2)
-                     })
-                picker.options = Enumerable.Repeat("", count).ToArray();
+            GameSettingsPickers(singleplayer.gameSettings);
             var campaign = screens.GetComponentInChildren<EnhancedGUIPlayCampaign>(true);
             campaign.campaignDifficulty.options = new[] { "", "", "" };
             if (KeptCore) return;
@@ -62,6 +53,26 @@ namespace CombatHelicopters.Player
             foreach (var type in new[] { typeof(EnhancedGUILoading), typeof(ErrorMessage), typeof(AchievementsManager), typeof(PingsManager) })
                 Fill(Node(type.Name, core.transform).AddComponent(type), 2, screens);
             Node("Battlefield", core.photonRoot.transform).AddComponent<global::Battlefield>();
+        }
+
+        /// <summary>
+        /// A game settings panel's pickers, each in its own row (the panel shows a mode's rows), holding their blank options:
+        /// difficulty, tasks, timer, hardcore, offline or online, concurrent tasks, day or night, players, prototypes. They
+        /// keep the selection the panel gives them (its defaults, a room's settings) rather than take the first on Awake.
+        /// </summary>
+        private static void GameSettingsPickers(EnhancedGUIGameSettings settings)
+        {
+            foreach (var (picker, count) in new[]
+                     {
+                         (settings.optionDifficulty, 4), (settings.optionTotalTasks, 5), (settings.optionObjectiveTimer, 4), (settings.optionHardcore, 2),
+                         (settings.optionSingleplayerMode, 2), (settings.optionConcurrentTasks, 3), (settings.optionTimeOfDay, 2),
+                         (settings.optionPVEPlayers, 2), (settings.optionPVPPlayers, 3), (settings.optionAllowPrototypes, 2)
+                     })
+            {
+                picker.transform.SetParent(Node(picker.name + "Row", settings.transform).transform, false);
+                picker.options = Enumerable.Repeat("", count).ToArray();
+                SetPrivate(picker, "_autoSelectOnAwake", _ => false);
+            }
         }
 
         // ---- map and mode scenes ----

@@ -1,6 +1,5 @@
 using System.Linq;
 using CombatHelicopters.Enhanced;
-using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Enhanced.Platform;
@@ -56,16 +55,11 @@ namespace CombatHelicopters.Player
             var squadron = Template<GUIInfoProviderSquadron>(room.squadronsToSelect.squadronInstancePrefab, screens);
             Template<GUIInfoProviderSquadronHelicopter>(squadron.helicopterInstancePrefab, screens);
 
-            // The browser's generation choice (all, then generations 1 to 4), the room's team choice and its game settings
-            // hold blank options; the room's map choice gets its options from the maps. The room's settings take their
-            // selection from the room, not on Awake.
+            // The browser's generation choice (all, then generations 1 to 4) and the room's team choice hold blank options;
+            // the room's map choice gets its options from the maps, its game settings take their selection from the room.
             browser.generationSelection.options = Enumerable.Repeat("", 5).ToArray();
             room.optionSelectionTeam.options = new[] { "", "" };
-            foreach (var selection in room.gameSettings.GetComponentsInChildren<EnhancedUITextSelection>(true))
-            {
-                selection.options = Enumerable.Repeat("", 5).ToArray();
-                SetPrivate(selection, "_autoSelectOnAwake", _ => false);
-            }
+            GameSettingsPickers(room.gameSettings);
         }
     }
 }

@@ -8,6 +8,7 @@ using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.Aerodrome;
 using CombatHelicopters.Enhanced.Audio;
 using CombatHelicopters.Enhanced.Common.UI;
+using CombatHelicopters.Enhanced.Common.UI.Selection;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.Enhanced.Platform;
@@ -210,10 +211,10 @@ namespace CombatHelicopters.Player
                 settings.settingsMenu.SetActive(false);
             }
             foreach (var screen in screens.GetComponentsInChildren<MonoBehaviour>(true)) Fill(screen, 3, screens);
-            // A squadron filter holds five blank options.
+            // The squadron filters (all, then each nation or generation) and the new squadron's nation and generation hold blank options.
             var squadrons = screens.GetComponentInChildren<EnhancedGUISquadrons>(true);
-            foreach (var selection in squadrons.GetComponentsInChildren<EnhancedUITextSelection>(true))
-                selection.options = Enumerable.Repeat("", 5).ToArray();
+            foreach (var (selection, count) in new[] { (squadrons.squadronNationFilter, 3), (squadrons.squadronGenerationFilter, 5), (squadrons.squadronAddNewNation, 2), (squadrons.squadronAddNewGeneration, 4) })
+                selection.options = Enumerable.Repeat("", count).ToArray();
             // The infantry counts are looked up by name, 0 to 3.
             for (int i = 0; i < 4; i++) Node(i.ToString(), squadrons.infantryAmountRoot).AddComponent<TextMeshProUGUI>();
             // A squadron row and its helicopter cells are templates holding their info providers.
@@ -255,6 +256,8 @@ namespace CombatHelicopters.Player
                         var existing = screens.GetComponentsInChildren<Component>(true).FirstOrDefault(c => t.IsInstanceOfType(c) && IsSingleton(t));
                         value = existing ?? Node(f.Name, target.transform).AddComponent(t);
                         if (existing == null) Fill((Component)value, depth - 1, screens);
+                        // A picker's switch, added with it, holds its arrow buttons and their animators.
+                        if (existing == null && ((Component)value).GetComponent<EnhancedUISwitch>() is EnhancedUISwitch arrows) Fill(arrows, 1, screens);
                     }
                     else if (typeof(UnityEngine.Object).IsAssignableFrom(t) && !t.IsAbstract && !typeof(Component).IsAssignableFrom(t)
                              && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)

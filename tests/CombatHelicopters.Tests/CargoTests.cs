@@ -35,7 +35,7 @@ public class CargoTests
         Assert.False(crate.IsAttachedTo(heli));
         Assert.True(Vector2.Distance(crate.GetXZ(), zone.transform.position.GetXZ()) < 100f, "the crate stands away from the zone: " + crate.transform.position);
         Assert.True(task.IsCompleted(CombatHelicopters.Common.SandboxMissionMaster.Instance), "the zone's cargo task is not done");
-    }, settings: s => s.optionTimeOfDay.SetSelection(1));
+    }, settings: s => OfflineBattleTests.Next(s.optionTimeOfDay));
 
     private static void Press(string action)
     {

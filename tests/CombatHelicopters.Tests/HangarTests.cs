@@ -72,6 +72,32 @@ public class HangarTests
     }
 
     [Fact]
+    public void TheNewSquadronsNationArrowCreatesAUsaSquadron() => BootTests.Isolated(GetType(), nameof(UsaSquadron));
+
+    /// <summary>The new-squadron dialog's nation arrow turns USSR into USA: the editor's first free slot gives an American helicopter, saved in a USA squadron.</summary>
+    public static void UsaSquadron()
+    {
+        var name = (string)null;
+        LobbyTests.InOfflineLobby(() =>
+        {
+            var squadrons = EnhancedGUISquadrons.Instance;
+            var editor = EnhancedGUIEditor.Instance;
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            squadrons.squadronNewButton.onClick.Invoke();
+            OfflineBattleTests.Next(squadrons.squadronAddNewNation);
+            name = squadrons.squadronAddNewInput.text;
+            squadrons.squadronAddNewContinueButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+            editor.squadronHelicopterAddAsNew0.GetComponentInChildren<Button>().onClick.Invoke();
+            editor.squadronAddContinueButton.onClick.Invoke();
+            editor.squadronSaveButton.onClick.Invoke();
+        }, () => PlayerData.SquadList.Any(s => s.Name == name));
+        var saved = PlayerData.SquadList.Single(s => s.Name == name);
+        Assert.Equal((int)CombatHelicopters.Common.EnhancedNation.USA, saved.Nation);
+        Assert.Equal((int)CombatHelicopters.Common.EnhancedNation.USA, saved.Helicopters.Single().GetNationRestrictions());
+    }
+
+    [Fact]
     public void ChangesDiscardedAfterASaveLeaveTheSavedSquadron() => BootTests.Isolated(GetType(), nameof(DiscardAfterSave));
 
     /// <summary>The editor stores a copy of the squadron it edits: a rename after the save, discarded on quitting, leaves the saved one as it was.</summary>

@@ -27,7 +27,7 @@ public class MissionTests
         var screen = EnhancedGUIPlayCampaign.Instance;
         screen.khostCampaign.selectionButton.onClick.Invoke();
         // Khost's mission 2 is inactive: its third mission is the second option.
-        screen.campaignMission.SetSelection(1);
+        OfflineBattleTests.Next(screen.campaignMission);
         screen.startButton.onClick.Invoke();
     }, problems =>
     {

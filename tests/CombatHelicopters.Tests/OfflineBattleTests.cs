@@ -46,6 +46,10 @@ public class OfflineBattleTests
     [Fact]
     public void TheCampaignScreenStartsTheMissionOfTheChosenOptionPastAnInactiveOne() => BootTests.Isolated(GetType(), nameof(CampaignMissionChoice));
 
+    /// <summary>Presses a picker's right arrow: its next option.</summary>
+    internal static void Next(CombatHelicopters.Enhanced.Common.UI.EnhancedUITextSelection picker) =>
+        picker.GetComponent<CombatHelicopters.Enhanced.Common.UI.Selection.EnhancedUISwitch>().rightButton.onClick.Invoke();
+
     /// <summary>Opens the play tab and one of its mode buttons, as a user would.</summary>
     internal static void OpenMode(Func<EnhancedGUIPlay, UnityEngine.UI.Button> button)
     {
@@ -66,7 +70,7 @@ public class OfflineBattleTests
         Assert.True(screen.rootPanel.IsActive && screen.SelectedCampaign == CampaignType.Nguyen, "the campaign screen was not shown");
         // Nguyen's mission 2 is inactive: the options are missions 1 and 3.
         Assert.Equal(2, screen.campaignMission.options.Length);
-        screen.campaignMission.SetSelection(1);
+        Next(screen.campaignMission);
         screen.startButton.onClick.Invoke();
     }, () => PlayerData.HistoricSettings?.mission.num == 3 && PhotonLauncher.Instance.LoadedMapName == "map_tonkin");
 
@@ -102,17 +106,25 @@ public class OfflineBattleTests
     internal static void StartSingleplayer(bool night)
     {
         OpenMode(p => p.singlePlayerButton);
-        if (night) EnhancedGUIPlaySingleplayer.Instance.gameSettings.optionTimeOfDay.SetSelection(1);
+        if (night) Next(EnhancedGUIPlaySingleplayer.Instance.gameSettings.optionTimeOfDay);
         EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
     }
 
+    /// <summary>The screen opens on difficulty 2 and 2 concurrent tasks; one press of each right arrow makes them 3.</summary>
     public static void SandboxMission() => InBattle(() =>
     {
         OpenMode(p => p.singlePlayerButton);
+        var settings = EnhancedGUIPlaySingleplayer.Instance.gameSettings;
+        Next(settings.optionDifficulty);
+        Next(settings.optionConcurrentTasks);
         EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
     }, problems =>
     {
         Assert.Equal("map_tonkin", PhotonLauncher.Instance.LoadedMapName);
+        // Difficulty 3 loses after five failed tasks; three tasks run at once.
+        Assert.Equal(5, SandboxMissionMaster.Instance.MissionsToLose);
+        Assert.True(Boot.RunUntil(() => SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count >= 3 || problems.Count > 0), "three tasks were not given");
+        Assert.Equal(3, SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count);
         Assert.True(Boot.RunUntil(() => SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count > 0 || problems.Count > 0), "no task was generated");
         var heli = PhotonLauncher.Instance.CurrentLocalHelicopter;
         Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.transform.position.y, pad.z), heli.transform.position) < 1f);

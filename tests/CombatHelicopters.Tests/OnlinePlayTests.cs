@@ -175,6 +175,11 @@ public class OnlinePlayTests
             room.gamemodeButtonPvE.selectionButton.onClick.Invoke();
             RunUntil(() => server.Pregames[created].IsCoop && (string)server.Pregames[created].Settings[(short)4] == "secret", "the pregame's settings did not reach the server");
             Assert.Equal(1, (int)server.Pregames[created].Settings[(short)3]);
+            // The wait room's difficulty arrow raises the co-op difficulty the server holds (third value).
+            int Difficulty() => ((int[])server.Pregames[created].Settings[(short)9])[2];
+            var difficulty = Difficulty();
+            OfflineBattleTests.Next(room.gameSettings.optionDifficulty);
+            RunUntil(() => Difficulty() == difficulty + 1, "the wait room's difficulty did not reach the server");
 
             // Left, and the host's pregame joined from its row.
             room.leaveRoomButton.onClick.Invoke();

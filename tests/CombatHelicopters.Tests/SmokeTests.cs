@@ -32,5 +32,5 @@ public class SmokeTests
         task.PrepareAfterNetwork(master);
         EngineLoop.RunFrames(2);
         Assert.Single(Object.FindObjectsOfType<SignalSmokeEntity>());
-    }, settings: s => s.optionTimeOfDay.SetSelection(1));
+    }, settings: s => OfflineBattleTests.Next(s.optionTimeOfDay));
 }
