@@ -149,6 +149,8 @@ namespace CombatHelicopters.Player
             core.photonRoot.SetActive(false);
             var launcher = core.photonRoot.AddComponent<PhotonLauncher>();
             launcher.CursorTipHUD = Node("CursorTip", launcher.transform);
+            // The build/ping/FPS label that F9 shows and hides (its Text comes with it).
+            launcher.DebugInfo = Node("DebugInfo", launcher.transform).AddComponent<DebugInfo>();
             core.photonRoot.AddComponent<RoundData>().enabled = false;
 
             Node("AerodromeLoader", core.transform).AddComponent<EnhancedAerodromeLoader>();

@@ -57,6 +57,9 @@ public class SettingsJobsTests
     public void TheMenuKeyOpensTheMenuInABattleMap() => BootTests.Isolated(GetType(), nameof(MenuKeyInBattle));
 
     [Fact]
+    public void F9HidesAndShowsTheDebugInfoInTheLobbyAndInABattle() => BootTests.Isolated(GetType(), nameof(DebugInfoKey));
+
+    [Fact]
     public void ACancelledLinkWaitsAndOpensWithTheNextContinue() => BootTests.Isolated(GetType(), nameof(CancelledLink));
 
     /// <summary>Presses and releases a key, a frame each.</summary>
@@ -217,6 +220,24 @@ public class SettingsJobsTests
         Press(KeyCode.Escape);
         Assert.True(MenuController.IsMenuOpen() && MenuController.Ref.MainMenuButtonQuitCombat.gameObject.activeSelf, "the menu key did not open the battle's menu");
     });
+
+    /// <summary>F9 twice in the lobby, then twice in a battle: the launcher's debug info goes and comes back.</summary>
+    public static void DebugInfoKey() => OfflineBattleTests.InBattle(() =>
+    {
+        TogglesDebugInfo();
+        Assert.StartsWith("Build: ", PhotonLauncher.Instance.DebugInfo.GetComponent<Text>().text);
+        OfflineBattleTests.StartSingleplayer(false);
+    }, problems => TogglesDebugInfo());
+
+    private static void TogglesDebugInfo()
+    {
+        var info = PhotonLauncher.Instance.DebugInfo.gameObject;
+        Assert.True(info.activeSelf);
+        Press(KeyCode.F9);
+        Assert.False(info.activeSelf);
+        Press(KeyCode.F9);
+        Assert.True(info.activeSelf);
+    }
 
     public static void CancelledLink() => BootTests.FromMainMenu(problems =>
     {
