@@ -91,11 +91,7 @@ namespace CombatHelicopters.Player
                 red.blu = false;
                 At(Node("BluHelipad" + i, map.transform), new Vector3(-20 + 40 * i, 0, 800)).AddComponent<BaseHelipad>();
             }
-            foreach (var corner in new[] { new Vector3(-1500, 0, -1500), new Vector3(1500, 0, 1500) })
-            {
-                SetPrivate(At(Node("KillBound", map.transform), corner).AddComponent<MapBound>(), "Type", _ => MapBound.PointType.Kill);
-                SetPrivate(At(Node("WarningBound", map.transform), corner * 0.9f).AddComponent<MapBound>(), "Type", _ => MapBound.PointType.Warning);
-            }
+            Bounds(map.transform);
             // Each landing zone holds a capture point that soldiers take.
             for (int i = 1; i <= 4; i++)
             {
@@ -121,8 +117,18 @@ namespace CombatHelicopters.Player
             return map;
         }
 
+        /// <summary>The kill and warning bounds' corners, 1500 m and 1350 m around the scene's centre.</summary>
+        private static void Bounds(Transform parent)
+        {
+            foreach (var corner in new[] { new Vector3(-1500, 0, -1500), new Vector3(1500, 0, 1500) })
+            {
+                SetPrivate(At(Node("KillBound", parent), corner).AddComponent<MapBound>(), "Type", _ => MapBound.PointType.Kill);
+                SetPrivate(At(Node("WarningBound", parent), corner * 0.9f).AddComponent<MapBound>(), "Type", _ => MapBound.PointType.Warning);
+            }
+        }
+
         /// <summary>The battle camera: CameraCenter with its controller, the offset that follows the helicopter, and the camera with its view modes.</summary>
-        private static void CameraRig(Transform parent)
+        private static GameObject CameraRig(Transform parent)
         {
             var center = Node(global::CameraController.CameraBaseObjectName, parent);
             center.AddComponent<global::CameraController>();
@@ -136,10 +142,18 @@ namespace CombatHelicopters.Player
             var mode = camera.AddComponent<CameraMode>();
             mode.CameraOffset = offset.transform;
             mode.HUDComponents = new MonoBehaviour[0];
+            return camera;
         }
 
         /// <summary>A training flight from the hangar flies under the aerodrome's own battle camera.</summary>
-        static partial void AddAerodromeBattleParts(HangarDescriptor hangar) => CameraRig(hangar.transform);
+        static partial void AddAerodromeBattleParts(HangarDescriptor hangar)
+        {
+            // The camera's aim steers the helicopter, as on a map.
+            CameraRig(hangar.transform).AddComponent<CameraAim>();
+            // The airfield under the test flight's start positions, solid as a map's ground, and its bounds.
+            SolidGround(Node("Ground", hangar.transform));
+            Bounds(hangar.transform);
+        }
 
         private static T BuildSandboxMode<T>(string name) where T : SandboxMissionMaster
         {

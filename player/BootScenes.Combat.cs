@@ -124,14 +124,19 @@ namespace CombatHelicopters.Player
             });
         }
 
-        static partial void AddMapCombatParts(GameObject map)
+        /// <summary>A map's ground, or the aerodrome's: the solid layer the helicopters stand on, its top at the object's height.</summary>
+        private static void SolidGround(GameObject ground)
         {
-            // The ground the helicopters land on and their rounds strike, and the camera's aim, which steers them.
-            var ground = map.transform.Find("Ground").gameObject;
             ground.layer = 8;
             var box = ground.AddComponent<BoxCollider>();
             box.size = new Vector3(4000f, 2f, 4000f);
             box.center = new Vector3(0f, -1f, 0f);
+        }
+
+        static partial void AddMapCombatParts(GameObject map)
+        {
+            // The ground the helicopters land on and their rounds strike, and the camera's aim, which steers them.
+            SolidGround(map.transform.Find("Ground").gameObject);
             map.GetComponentsInChildren<Camera>(true).First().gameObject.AddComponent<CameraAim>();
             // The minimap's picture (blank).
             map.AddComponent<MinimapInfo>().minimapTex = new Texture2D(256, 256);

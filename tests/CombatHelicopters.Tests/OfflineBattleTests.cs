@@ -182,8 +182,26 @@ public class OfflineBattleTests
             card.modifyTestFlightButton.onClick.Invoke();
             Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null && IngameHUD.Ref.LocalHelicopter == PhotonLauncher.Instance.CurrentLocalHelicopter
                                             || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
-            Assert.Equal(card.HelicopterInfo.name, PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
-            CombatHelicopters.GUI.MenuController.Ref.ButtonQuitTrainingFlight();
+            var heli = PhotonLauncher.Instance.CurrentLocalHelicopter;
+            Assert.Equal(card.HelicopterInfo.name, heli.GetModelName());
+            // It stands on the aerodrome's ground, climbs and flies forward under the user's axes.
+            var start = heli.transform.position;
+            EngineLoop.RunFrames(100);
+            Assert.True(heli.transform.position.y > start.y - 1f, "the helicopter fell from its start: " + heli.transform.position);
+            Input.SetAxis("Climb", 1f);
+            Assert.True(Boot.RunUntil(() => heli.transform.position.y > start.y + 50f || problems.Count > 0), "the helicopter did not climb: " + string.Join("; ", problems));
+            Input.SetAxis("Climb", 0f);
+            Input.SetAxis("Move", 1f);
+            Assert.True(Boot.RunUntil(() => Vector3.Dot(heli.transform.position - start, heli.transform.forward) > 100f || problems.Count > 0), "the helicopter did not fly forward");
+            Assert.True(heli.GetHeliData().position.GetForwardSpeed() > 20f && !heli.IsDead());
+            Input.SetAxis("Move", 0f);
+            // The menu key opens the menu, and its quit button ends the flight.
+            Input.SetKey(KeyCode.Escape, true);
+            EngineLoop.RunFrames(1);
+            Input.SetKey(KeyCode.Escape, false);
+            var quit = CombatHelicopters.GUI.MenuController.Ref.MainMenuButtonQuitTraining;
+            Assert.True(Boot.RunUntil(() => quit.gameObject.activeInHierarchy), "the menu did not offer to quit the test flight");
+            quit.onClick.Invoke();
             Assert.True(Boot.RunUntil(() => !PhotonLauncher.Instance.IsTrainingFlight() && PhotonLauncher.Instance.CurrentLocalHelicopter == null && editor.editorPanel.IsActive
                                             && EnhancedGUILobby.Instance.lobbyRoot.IsActive || problems.Count > 0), "the test flight did not end");
             Assert.Empty(problems);
