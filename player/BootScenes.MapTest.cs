@@ -14,12 +14,14 @@ namespace CombatHelicopters.Player
     /// </summary>
     public static partial class BootScenes
     {
-        /// <summary>Hides the prepared core's PhotonRoot and opens the map <paramref name="map"/> with the map test's parts.</summary>
-        public static void OpenMapTest(string map)
+        /// <summary>Hides the prepared core's PhotonRoot and opens the map <paramref name="map"/> with the map test's parts; false if no such map scene is built.</summary>
+        public static bool OpenMapTest(string map)
         {
-            SceneManager.RegisterSceneBuilder(map, () => AddMapTestParts(BuildMap(map, MapScenes[map])));
+            if (!MapScenes.TryGetValue(map, out var night)) return false;
+            SceneManager.RegisterSceneBuilder(map, () => AddMapTestParts(BuildMap(map, night)));
             EnhancedPreparing.Instance.photonRoot.SetActive(false);
             SceneManager.LoadScene(map);
+            return true;
         }
 
         /// <summary>

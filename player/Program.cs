@@ -66,7 +66,11 @@ namespace CombatHelicopters.Player
                 Console.WriteLine("[player] the main menu was not shown");
                 return 1;
             }
-            BootScenes.OpenMapTest(map);
+            if (!BootScenes.OpenMapTest(map))
+            {
+                Console.WriteLine("[player] there is no map " + map);
+                return 1;
+            }
             if (!RunUntil(() => LocalLauncher.Ref != null))
             {
                 Console.WriteLine("[player] the map test did not start");
