@@ -278,6 +278,9 @@ public class CombatTests
         Input.SetAxis("Climb", 0f);
         // The line went out over the radio: its background loops under the callsign and the message.
         Assert.True(Boot.RunUntil(() => audio.radioChatterBackground.loop), "the chatter line was not played");
+        // The radio's voice gives the helicopter's callsign, then the message.
+        Assert.True(Boot.RunUntil(() => audio.radioChatterVoice.oneShotClips.Count == 2), "the callsign and the message were not played");
+        Assert.Equal(new[] { "russian.v1.berkut", "russian.v1.10" }, audio.radioChatterVoice.oneShotClips.Select(c => c.name));
         // The map's theme (Nguyen): its prime melody first.
         Assert.True(Boot.RunUntil(() => audio.soundtrackPlayer.clip != null), "no music was played");
         Assert.Equal("nguyen.prime.var1", audio.soundtrackPlayer.clip.name);

@@ -43,8 +43,11 @@ namespace UnityEngine
         public bool isPlaying => playing && (loop || clip == null || elapsed < clip.length);
 
         public void Play() { playing = true; startTime = Time.time; }
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
+        /// <summary>The clips PlayOneShot was given, oldest first.</summary>
+        public List<AudioClip> oneShotClips { get; } = new List<AudioClip>();
+
+        public void PlayOneShot(AudioClip c) => oneShotClips.Add(c);
+        public void PlayOneShot(AudioClip c, float volumeScale) => oneShotClips.Add(c);
         public void Stop() => playing = false;
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => curves[type] = curve;
         public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => curves.TryGetValue(type, out var c) ? c : null;
