@@ -3,8 +3,10 @@ namespace ExitGames.Client.Photon.LoadBalancing
 {
     public enum ClientState
     {
-        Uninitialized,
+        /// <summary>Created and never connected: a new client's state.</summary>
         PeerCreated,
+        /// <summary>PeerCreated's older name, the same state (the game's files use both).</summary>
+        Uninitialized = PeerCreated,
         ConnectingToMasterserver,
         Authenticating,
         ConnectedToMasterserver,

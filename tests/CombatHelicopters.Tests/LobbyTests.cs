@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CombatHelicopters.Enhanced;
 using CombatHelicopters.Enhanced.Common.UI;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
@@ -22,7 +23,7 @@ public class LobbyTests
     public void TheFactoryTabShowsTheFactory() => BootTests.Isolated(GetType(), nameof(FactoryTab));
 
     [Fact]
-    public void QuittingToTheMainMenuEndsLocalPlay() => BootTests.Isolated(GetType(), nameof(QuitToMainMenu));
+    public void QuittingToTheMainMenuAndPressingOfflineBringsTheLobbyBack() => BootTests.Isolated(GetType(), nameof(QuitToMainMenu));
 
     [Fact]
     public void TheSettingsOpenFromTheMainMenuAndAreSavedOnClose() => BootTests.Isolated(GetType(), nameof(Settings));
@@ -55,17 +56,20 @@ public class LobbyTests
 
     public static void FactoryTab() => InOfflineLobby(() => Tab("factory").Button.onClick.Invoke(), () => Tab("factory").Panel.IsActive);
 
-    public static void QuitToMainMenu()
+    /// <summary>Quits to the main menu and presses offline again, twice over: the lobby comes back each time.</summary>
+    public static void QuitToMainMenu() => InOfflineLobby(() =>
     {
-        var quit = (EnhancedGUIQuitToMainMenu)null;
-        InOfflineLobby(() =>
+        var quit = EnhancedGUIQuitToMainMenu.Instance;
+        for (int i = 0; i < 2; i++)
         {
-            quit = EnhancedGUIQuitToMainMenu.Instance;
             quit.askToQuitButton.onClick.Invoke();
             Assert.True(quit.askToQuitPanel.IsActive && !quit.serverDisconnectionWarning.activeSelf);
             quit.continueButton.onClick.Invoke();
-        }, () => !Boot.LocalPlayStarted && !quit.askToQuitPanel.IsActive);
-    }
+            Assert.True(Boot.RunUntil(() => Boot.MainMenuShown && !Boot.LocalPlayStarted && !quit.askToQuitPanel.IsActive), "the main menu did not come back");
+            Boot.PressOffline();
+            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted && EnhancedLobby.Instance.lobbyPanel.IsActive), "the lobby did not come back");
+        }
+    }, () => true);
 
     public static void Settings()
     {
