@@ -206,6 +206,19 @@ namespace CombatHelicopters.Player
             Node("OwnCross", bigIcon.transform);
             SetPrivate(marks, "BigIconPrefab", _ => bigIcon);
             SetPrivate(marks, "BigIconsParent", _ => Node("BigIcons", map.transform).AddComponent<RectTransform>());
+            // The spectator's controls: the spectate toggle holding its label, the previous/next buttons and the screen's click area.
+            var spectator = hud.GetComponentsInChildren<SpectatorHUD>(true).First();
+            var spectate = Button("SpectateButton", spectator.transform);
+            Private<EnhancedUILocalizedText>(spectator, "SpectateButtonText").transform.SetParent(spectate.transform, false);
+            spectate.onClick.AddListener(spectator.SpectateButtonPressed);
+            var switches = Private<GameObject>(spectator, "SwitchHelicopterButtonsRoot").transform;
+            Button("Previous", switches).onClick.AddListener(spectator.PreviousHeliButtonPressed);
+            Button("Next", switches).onClick.AddListener(spectator.NextHeliButtonPressed);
+            var screenClick = Private<GameObject>(spectator, "ScreenButton").AddComponent<PointerEvents>();
+            screenClick.PointerEnter = new PointerDataEvent();
+            screenClick.PointerClick = new PointerDataEvent();
+            screenClick.PointerExit = new PointerDataEvent();
+            screenClick.PointerClick.AddListener(spectator.ScreenClicked);
             // A task row: its title and timer, and its text.
             var tasks = hud.GetComponentsInChildren<TaskHUD>(true).First();
             var taskRow = Prefab("Task");

@@ -439,7 +439,13 @@ public class OnlinePlayTests
             Input.SetAxis("Move", 0f);
             spectator = IngameHUD.Ref.GetComponentsInChildren<SpectatorHUD>(true).Single();
             RunUntil(() => spectator.isActiveAndEnabled, "the spectator's screen was not shown");
-            spectator.SpectateButtonPressed();
+            var next = spectator.GetComponentsInChildren<Button>(true).Single(b => b.name == "Next");
+            Assert.False(next.gameObject.activeInHierarchy, "the switch buttons show before spectating");
+            spectator.GetComponentsInChildren<Button>(true).Single(b => b.name == "SpectateButton").onClick.Invoke();
+            Assert.True(next.gameObject.activeInHierarchy, "the switch buttons were not shown");
+            next.onClick.Invoke();
+            // A right click on the screen picks the previous helicopter: the one teammate again.
+            spectator.GetComponentsInChildren<PointerEvents>(true).Single().OnPointerClick(new UnityEngine.EventSystems.PointerEventData { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right });
         }, () => MatchLogic.Instance.SpectatorManager.IsSpectating && Following(MatchLogic.Instance.SpectatorManager.CameraController)?.IsRemote() == true);
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (the copying behind Object.Instantiate): field values are copied, references into the copied hierarchy are remapped.
+// Stand-in for the Unity engine (the copying behind Object.Instantiate): field values are copied, references into the copied hierarchy are remapped; a prefab's event calls set on objects (as the inspector sets them) go to their counterparts in the copy.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,12 +11,14 @@ namespace UnityEngine
     {
         private static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
         internal static bool active;
+        private static bool fromPrefab;
 
         /// <summary>Copies a GameObject, its children and their components; no message is sent yet.</summary>
         internal static GameObject CloneHierarchy(GameObject original, Dictionary<Object, Object> map)
         {
             EngineLoop.suspend++;
             active = true;
+            fromPrefab = original.transform.root.gameObject.isPrefab;
             try
             {
                 var root = CreateCopies(original, null, map);
@@ -84,6 +86,7 @@ namespace UnityEngine
                 ? Activator.CreateInstance(type, true)
                 : RuntimeHelpers.GetUninitializedObject(type);
             CopyFields(value, clone, map, depth + 1);
+            if (fromPrefab && value is Events.UnityEventBase calls) ((Events.UnityEventBase)clone).CopyCalls(calls, o => map.TryGetValue(o, out var m) ? m : o);
             return clone;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Events): UnityEvent keeps its listeners and calls them on Invoke.
+// Stand-in for the Unity engine (UnityEngine.Events): UnityEvent keeps its listeners and calls them on Invoke; a prefab's copy takes its calls set on objects.
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +20,13 @@ namespace UnityEngine.Events
         protected Delegate[] Calls => listeners.ToArray();
 
         public void RemoveAllListeners() => listeners.Clear();
+
+        /// <summary>A prefab's copy takes the calls set on an object, each to that object's counterpart in the copy.</summary>
+        internal void CopyCalls(UnityEventBase from, Func<Object, Object> counterpart)
+        {
+            foreach (var call in from.listeners)
+                if (call.Target is Object target) listeners.Add(Delegate.CreateDelegate(call.GetType(), counterpart(target), call.Method));
+        }
     }
 
     [Serializable]
