@@ -206,6 +206,26 @@ namespace CombatHelicopters.Player
             Node("OwnCross", bigIcon.transform);
             SetPrivate(marks, "BigIconPrefab", _ => bigIcon);
             SetPrivate(marks, "BigIconsParent", _ => Node("BigIcons", map.transform).AddComponent<RectTransform>());
+            // The pings on the map: the landing zones' icons (small and big map) that a zone ping lights, and the mark a
+            // spot or callout leaves, its animation (blank, 3 s) alike for each ping type.
+            var pings = map.gameObject.AddComponent<CombatHelicopters.HUD.Game.Minimap.MapHUDPings>();
+            var zones = map.GetComponent<CombatHelicopters.HUD.Game.Minimap.MapHUDZones>();
+            foreach (var field in new[] { "ZonePrefab", "BigZonePrefab" })
+            {
+                PrefabField<CombatHelicopters.HUD.Game.Minimap.MapZoneHUD>(zones, field).gameObject.AddComponent<AudioSource>();
+                SetPrivate(zones, field.Replace("Prefab", "sParent"), _ => Node(field, map.transform).AddComponent<RectTransform>());
+            }
+            var ping = PrefabField<CombatHelicopters.HUD.Game.Minimap.MapPingHUD>(pings, "MapPingHUD");
+            SetPrivate(ping, "PingTypes", t => Enum.GetValues(typeof(PingData.Type)).Cast<object>().Aggregate((System.Collections.IList)Activator.CreateInstance(t), (list, type) =>
+            {
+                var entry = Serialized(t.GetGenericArguments()[0], 0);
+                entry.GetType().GetField("Type").SetValue(entry, type);
+                var data = entry.GetType().GetField("Data").GetValue(entry);
+                data.GetType().GetField("Clip").SetValue(data, new AnimationClip { name = "Ping", length = 3f });
+                list.Add(entry);
+                return list;
+            }));
+            SetPrivate(pings, "PingsRoot", _ => Node("Pings", map.transform).AddComponent<RectTransform>());
             // The spectator's controls: the spectate toggle holding its label, the previous/next buttons and the screen's click area.
             var spectator = hud.GetComponentsInChildren<SpectatorHUD>(true).First();
             var spectate = Button("SpectateButton", spectator.transform);

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
+using CombatHelicopters.HUD.Game;
+using CombatHelicopters.HUD.Game.Minimap;
 using CombatHelicopters.Photon;
 using CombatHelicopters.Player;
 using UnityEngine;
@@ -27,6 +29,31 @@ public class CombatMoreTests
         var soldier = Battlefield.LocalSoldierImmediateDrop(ground, ground, Quaternion.identity, CombatHelicopters.Common.EnhancedNationTeam.TeamB, 0, 0);
         Assert.True(Boot.RunUntil(() => CombatTests.Private<float>(soldier, "hits") > 0f), "the soldier was not hit");
     }, row: 2);
+
+    [Fact]
+    public void ARadioSpotOfEnemySoldiersPutsItsMarkOnTheMinimap() => BootTests.Isolated(typeof(CombatMoreTests), nameof(RadioSpot));
+
+    /// <summary>In the Mi-1MU, a reconnaissance helicopter, the radio spot pressed with enemy soldiers where the aim meets the ground puts a ping's mark at their place on the minimap.</summary>
+    public static void RadioSpot() => CombatTests.InSandbox(heli =>
+    {
+        Assert.Equal("Mi-1MU", heli.GetModelName());
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 30f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        // The aim tilted down until it meets the ground ahead.
+        Input.SetAxis("Move Aim Vertical", -1f);
+        var hit = new RaycastHit();
+        Assert.True(Boot.RunUntil(() => Physics.Raycast(CameraAim.ViewerRay, out hit, 500f) && hit.collider.gameObject.layer == 8), "the aim does not meet the ground");
+        Input.SetAxis("Move Aim Vertical", 0f);
+        EngineLoop.RunFrames(2);
+        Assert.True(Physics.Raycast(CameraAim.ViewerRay, out hit, 500f));
+        Battlefield.LocalSoldierImmediateDrop(hit.point, hit.point, Quaternion.identity, CombatHelicopters.Common.EnhancedNationTeam.TeamB, 0, 0);
+        var map = IngameHUD.Ref.GetComponentsInChildren<MapHUD>(true).Single();
+        var marks = CombatTests.Private<RectTransform>(map.GetComponent<MapHUDPings>(), "PingsRoot");
+        CombatTests.Press("Radio Spot");
+        var mark = marks.GetComponentsInChildren<MapPingHUD>().Single();
+        Assert.True(Vector2.Distance(map.TransformToUI(hit.point), mark.transform.localPosition) < 1f, "the mark is not at the soldiers' place");
+    });
 
     [Fact]
     public void FlaresDroppedUnderASamMissileDecoyIt() => BootTests.Isolated(typeof(CombatMoreTests), nameof(Flares));
