@@ -41,18 +41,11 @@ namespace CombatHelicopters.Player
             Template<GUIInfoProviderMap>(singleplayer.mapInstancePrefab, screens);
             var row = Template<GUIInfoProviderSquadron>(singleplayer.squadrons.squadronInstancePrefab, screens);
             Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
-            // The game settings' pickers hold their (blank) options: difficulty, tasks, timer, hardcore, offline or online,
-            // concurrent tasks, day or night, players, prototypes.
-            var settings = singleplayer.gameSettings;
-            foreach (var (picker, count) in new[]
-                     {
-                         (settings.optionDifficulty, 4), (settings.optionTotalTasks, 5), (settings.optionObjectiveTimer, 4), (settings.optionHardcore, 2),
-                         (settings.optionSingleplayerMode, 2), (settings.optionConcurrentTasks, 3), (settings.optionTimeOfDay, 2),
-                         (settings.optionPVEPlayers, 2), (settings.optionPVPPlayers, 3), (settings.optionAllowPrototypes, 2)
-                     })
-                picker.options = Enumerable.Repeat("", count).ToArray();
+            GameSettingsOptions(singleplayer.gameSettings);
+            // The campaign's difficulty takes the first three difficulties; its mission list gets the missions' texts.
             var campaign = screens.GetComponentInChildren<EnhancedGUIPlayCampaign>(true);
-            campaign.campaignDifficulty.options = new[] { "", "", "" };
+            campaign.campaignDifficulty.options = Keys("Lobby.GameSettings.Difficulty.", 3);
+            campaign.campaignMission.forceNoLocalization = true;
             if (KeptCore) return;
 
             // GameData's inspector data is the bundle "scenedata"'s GameData prefab; its Awake runs before the start's systems read it.
@@ -62,6 +55,22 @@ namespace CombatHelicopters.Player
             foreach (var type in new[] { typeof(EnhancedGUILoading), typeof(ErrorMessage), typeof(AchievementsManager), typeof(PingsManager) })
                 Fill(Node(type.Name, core.transform).AddComponent(type), 2, screens);
             Node("Battlefield", core.photonRoot.transform).AddComponent<global::Battlefield>();
+        }
+
+        /// <summary>
+        /// The game settings' pickers hold their options' localization keys: difficulty, tasks, timer, hardcore, offline or
+        /// online, concurrent tasks, day or night, players, prototypes.
+        /// </summary>
+        internal static void GameSettingsOptions(EnhancedGUIGameSettings settings)
+        {
+            foreach (var (picker, name, count) in new[]
+                     {
+                         (settings.optionDifficulty, "Difficulty", 4), (settings.optionTotalTasks, "TotalTasks", 5), (settings.optionObjectiveTimer, "ObjectiveTimer", 4),
+                         (settings.optionHardcore, "Hardcore", 2), (settings.optionSingleplayerMode, "SingleplayerMode", 2), (settings.optionConcurrentTasks, "ConcurrentTasks", 3),
+                         (settings.optionTimeOfDay, "TimeOfDay", 2), (settings.optionPVEPlayers, "PVEPlayers", 2), (settings.optionPVPPlayers, "PVPPlayers", 3),
+                         (settings.optionAllowPrototypes, "AllowPrototypes", 2)
+                     })
+                picker.options = Keys($"Lobby.GameSettings.{name}.", count);
         }
 
         // ---- map and mode scenes ----

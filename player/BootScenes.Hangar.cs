@@ -50,6 +50,8 @@ namespace CombatHelicopters.Player
             BuildFactoryTree(screens);
 
             var profile = screens.GetComponentInChildren<EnhancedGUIProfile>(true);
+            // The helmet model choice gets the models' names.
+            profile.helmetModel.forceNoLocalization = true;
             ListTemplate<EnhancedGUIProfileAward>(profile.medalPrefab, screens);
             var strip = ListTemplate<EnhancedGUIProfileAwardGroup>(profile.stripPrefab, screens);
             Fill(strip.award1, 1, screens);

@@ -57,15 +57,14 @@ namespace CombatHelicopters.Player
             Template<GUIInfoProviderSquadronHelicopter>(squadron.helicopterInstancePrefab, screens);
 
             // The browser's generation choice (all, then generations 1 to 4), the room's team choice and its game settings
-            // hold blank options; the room's map choice gets its options from the maps. The room's settings take their
-            // selection from the room, not on Awake.
-            browser.generationSelection.options = Enumerable.Repeat("", 5).ToArray();
-            room.optionSelectionTeam.options = new[] { "", "" };
+            // hold their options' keys; the room's map choice gets its options' texts from the maps. The room's settings take
+            // their selection from the room, not on Awake.
+            browser.generationSelection.options = GenerationFilterOptions;
+            room.optionSelectionTeam.options = new[] { "Lobby.Squad.NationFilter.1", "Lobby.Squad.NationFilter.2" };
+            room.optionSelectionMap.forceNoLocalization = true;
+            GameSettingsOptions(room.gameSettings);
             foreach (var selection in room.gameSettings.GetComponentsInChildren<EnhancedUITextSelection>(true))
-            {
-                selection.options = Enumerable.Repeat("", 5).ToArray();
                 SetPrivate(selection, "_autoSelectOnAwake", _ => false);
-            }
         }
     }
 }

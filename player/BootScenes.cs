@@ -210,10 +210,13 @@ namespace CombatHelicopters.Player
                 settings.settingsMenu.SetActive(false);
             }
             foreach (var screen in screens.GetComponentsInChildren<MonoBehaviour>(true)) Fill(screen, 3, screens);
-            // A squadron filter holds five blank options.
+            // The squadron filters (all, then each nation or generation) and the new squadron's nation and generation hold
+            // their options' localization keys.
             var squadrons = screens.GetComponentInChildren<EnhancedGUISquadrons>(true);
-            foreach (var selection in squadrons.GetComponentsInChildren<EnhancedUITextSelection>(true))
-                selection.options = Enumerable.Repeat("", 5).ToArray();
+            squadrons.squadronNationFilter.options = Keys("Lobby.Squad.NationFilter.", 3);
+            squadrons.squadronGenerationFilter.options = GenerationFilterOptions;
+            squadrons.squadronAddNewNation.options = new[] { "Lobby.Squad.NationFilter.1", "Lobby.Squad.NationFilter.2" };
+            squadrons.squadronAddNewGeneration.options = GenerationFilterOptions.Skip(1).ToArray();
             // The infantry counts are looked up by name, 0 to 3.
             for (int i = 0; i < 4; i++) Node(i.ToString(), squadrons.infantryAmountRoot).AddComponent<TextMeshProUGUI>();
             // A squadron row and its helicopter cells are templates holding their info providers.
@@ -221,6 +224,12 @@ namespace CombatHelicopters.Player
             Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
             return screens;
         }
+
+        /// <summary>The localization keys <paramref name="prefix"/>0 to <paramref name="prefix"/>(count - 1), a picker's options.</summary>
+        private static string[] Keys(string prefix, int count) => Enumerable.Range(0, count).Select(i => prefix + i).ToArray();
+
+        /// <summary>A generation filter's options: all generations, then generations 1 to 4.</summary>
+        private static string[] GenerationFilterOptions => new[] { "Lobby.Squad.GenerationFilter.All" }.Concat(Keys("Generation.", 5).Skip(1)).ToArray();
 
         private static T Template<T>(GameObject prefab, GameObject screens) where T : Component
         {

@@ -1,8 +1,11 @@
+using System;
 using System.IO;
+using System.Linq;
 using CombatHelicopters.HUD;
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class LocalizationTests
 {
     private static void Write(string folder, string file, string text) => File.WriteAllText(Path.Combine(folder, file), text);
@@ -44,5 +47,18 @@ public class LocalizationTests
             Application.streamingAssetsPath = null;
             Directory.Delete(folder, true);
         }
+    }
+
+    [Fact]
+    public void TheEnglishAndRussianFilesHoldTheSameKeys() => BootTests.Isolated(GetType(), nameof(SameKeys));
+
+    public static void SameKeys()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(root, "002_CombatHelicopters", "StreamingAssets"))) root = Path.GetDirectoryName(root);
+        Application.streamingAssetsPath = Path.Combine(root, "002_CombatHelicopters", "StreamingAssets");
+        var loading = Localization.LoadAllAsync();
+        while (loading.MoveNext()) { }
+        Assert.Equal(Localization.GetAvailableCodes("english").Order(), Localization.GetAvailableCodes("russian").Order());
     }
 }

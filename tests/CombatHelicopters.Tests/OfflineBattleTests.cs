@@ -129,12 +129,25 @@ public class OfflineBattleTests
         Assert.True(Boot.RunUntil(() => SandboxMissionMaster.Instance.GetAllMissionsForNetwork().Count > 0 || problems.Count > 0), "no task was generated");
     });
 
-    public static void BattleEndsByTimer() => InBattle(() => StartSingleplayer(false), problems =>
+    /// <summary>The battle's screens show no missing localization key: the single-player screen, the HUD's task rows and the report.</summary>
+    public static void BattleEndsByTimer() => InBattle(() =>
     {
+        OpenMode(p => p.singlePlayerButton);
+        ShowsNoMissingKey(EnhancedGUIPlaySingleplayer.Instance);
+        EnhancedGUIPlaySingleplayer.Instance.startBattleButton.onClick.Invoke();
+    }, problems =>
+    {
+        Assert.True(Boot.RunUntil(() => TaskHUD.Instance.taskRoot.childCount > 0 || problems.Count > 0), "no task row was shown");
+        ShowsNoMissingKey(IngameHUD.Ref);
         bool ReportShown() => EnhancedGUIBattleReport.Instance != null && EnhancedGUIBattleReport.Instance.reportPanel.IsActive;
         for (int i = 0; i < 5 && !ReportShown() && problems.Count == 0; i++) Boot.RunUntil(() => ReportShown() || problems.Count > 0);
         Assert.True(ReportShown(), "the battle report was not shown: " + string.Join("; ", problems));
+        ShowsNoMissingKey(EnhancedGUIBattleReport.Instance);
     });
+
+    private static void ShowsNoMissingKey(Component screen) => Assert.DoesNotContain(
+        screen.GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text).Concat(screen.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text)),
+        text => text != null && text.Contains("tr_err", StringComparison.OrdinalIgnoreCase));
 
     public static void NguyenMissionOne() => InBattle(() =>
     {
