@@ -42,8 +42,10 @@ namespace CombatHelicopters.Player
             var row = Template<GUIInfoProviderSquadron>(singleplayer.squadrons.squadronInstancePrefab, screens);
             Template<GUIInfoProviderSquadronHelicopter>(row.helicopterInstancePrefab, screens);
             GameSettingsPickers(singleplayer.gameSettings);
+            // The campaign's difficulty takes the first three difficulties; its mission list gets the missions' texts.
             var campaign = screens.GetComponentInChildren<EnhancedGUIPlayCampaign>(true);
-            campaign.campaignDifficulty.options = new[] { "", "", "" };
+            campaign.campaignDifficulty.options = Keys("Lobby.GameSettings.Difficulty.", 3);
+            campaign.campaignMission.forceNoLocalization = true;
             if (KeptCore) return;
 
             // GameData's inspector data is the bundle "scenedata"'s GameData prefab; its Awake runs before the start's systems read it.
@@ -56,21 +58,23 @@ namespace CombatHelicopters.Player
         }
 
         /// <summary>
-        /// A game settings panel's pickers, each in its own row (the panel shows a mode's rows), holding their blank options:
-        /// difficulty, tasks, timer, hardcore, offline or online, concurrent tasks, day or night, players, prototypes. They
-        /// keep the selection the panel gives them (its defaults, a room's settings) rather than take the first on Awake.
+        /// A game settings panel's pickers, each in its own row (the panel shows a mode's rows), holding their options'
+        /// localization keys: difficulty, tasks, timer, hardcore, offline or online, concurrent tasks, day or night, players,
+        /// prototypes. They keep the selection the panel gives them (its defaults, a room's settings) rather than take the
+        /// first on Awake.
         /// </summary>
         private static void GameSettingsPickers(EnhancedGUIGameSettings settings)
         {
-            foreach (var (picker, count) in new[]
+            foreach (var (picker, name, count) in new[]
                      {
-                         (settings.optionDifficulty, 4), (settings.optionTotalTasks, 5), (settings.optionObjectiveTimer, 4), (settings.optionHardcore, 2),
-                         (settings.optionSingleplayerMode, 2), (settings.optionConcurrentTasks, 3), (settings.optionTimeOfDay, 2),
-                         (settings.optionPVEPlayers, 2), (settings.optionPVPPlayers, 3), (settings.optionAllowPrototypes, 2)
+                         (settings.optionDifficulty, "Difficulty", 4), (settings.optionTotalTasks, "TotalTasks", 5), (settings.optionObjectiveTimer, "ObjectiveTimer", 4),
+                         (settings.optionHardcore, "Hardcore", 2), (settings.optionSingleplayerMode, "SingleplayerMode", 2), (settings.optionConcurrentTasks, "ConcurrentTasks", 3),
+                         (settings.optionTimeOfDay, "TimeOfDay", 2), (settings.optionPVEPlayers, "PVEPlayers", 2), (settings.optionPVPPlayers, "PVPPlayers", 3),
+                         (settings.optionAllowPrototypes, "AllowPrototypes", 2)
                      })
             {
                 picker.transform.SetParent(Node(picker.name + "Row", settings.transform).transform, false);
-                picker.options = Enumerable.Repeat("", count).ToArray();
+                picker.options = Keys($"Lobby.GameSettings.{name}.", count);
                 SetPrivate(picker, "_autoSelectOnAwake", _ => false);
             }
         }

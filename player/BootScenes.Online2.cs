@@ -55,10 +55,12 @@ namespace CombatHelicopters.Player
             var squadron = Template<GUIInfoProviderSquadron>(room.squadronsToSelect.squadronInstancePrefab, screens);
             Template<GUIInfoProviderSquadronHelicopter>(squadron.helicopterInstancePrefab, screens);
 
-            // The browser's generation choice (all, then generations 1 to 4) and the room's team choice hold blank options;
-            // the room's map choice gets its options from the maps, its game settings take their selection from the room.
-            browser.generationSelection.options = Enumerable.Repeat("", 5).ToArray();
-            room.optionSelectionTeam.options = new[] { "", "" };
+            // The browser's generation choice (all, then generations 1 to 4), the room's team choice and its game settings
+            // hold their options' keys; the room's map choice gets its options' texts from the maps, its game settings take
+            // their selection from the room.
+            browser.generationSelection.options = GenerationFilterOptions;
+            room.optionSelectionTeam.options = new[] { "Lobby.Squad.NationFilter.1", "Lobby.Squad.NationFilter.2" };
+            room.optionSelectionMap.forceNoLocalization = true;
             GameSettingsPickers(room.gameSettings);
         }
     }
