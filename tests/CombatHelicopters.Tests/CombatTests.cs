@@ -52,7 +52,7 @@ public class CombatTests
     }
 
     /// <summary>The chooser's rows, one a squad helicopter.</summary>
-    private static IEnumerable<Transform> ChooserRows() =>
+    internal static IEnumerable<Transform> ChooserRows() =>
         IngameHUD.Ref.GetComponentsInChildren<CombatHelicopters.HUD.Game.TabMenu.SquadHUD>(true).Single().squadList.Cast<Transform>();
 
     [Fact]

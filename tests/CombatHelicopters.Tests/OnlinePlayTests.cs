@@ -409,7 +409,8 @@ public class OnlinePlayTests
             return !PhotonLauncher.Starter.IsRoomWaiting();
         }, "the combat did not start");
         Input.SetKey(KeyCode.Space, false);
-        PhotonLauncher.Instance.HUDHelicopterChoosen(PlayerData.CurrentSquad.Helicopters[0]);
+        RunUntil(() => IngameHUD.Ref != null && CombatTests.ChooserRows().Any(), "the helicopter chooser was not shown");
+        CombatTests.ChooserRows().First().Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null, "no local helicopter spawned");
         var announced = new PhotonInitialData("Mi-1MU", start, 0f, EnhancedNationTeam.TeamA, 1, 0, false, 0);
         announced.SetName(other.NickName);
