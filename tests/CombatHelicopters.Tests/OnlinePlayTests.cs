@@ -120,9 +120,15 @@ public class OnlinePlayTests
             second.Send((byte)EventCode.MatchMakingJoinParty, new Dictionary<byte, object> { { (byte)ByteParameterCode.PartyIdentity, server.Parties[0].Id } });
             RunUntil(() => second.Last((byte)EventCode.MatchMakingReceiveParty) != null && gui.PartyLobbySlots[1].PlayerId.ToString() == second.Identity, "the second member did not join");
             // Both members in their slots and the owner's name in the header, as the platform names them (no Steam running: blank).
+            Assert.Equal(new[] { OnlineLobbyTests.Identity, second.Identity }, gui.PartyLobbySlots.Take(2).Select(slot => slot.PlayerId.ToString()));
             Assert.Equal(new[] { "", "", "EMPTY", "EMPTY", "EMPTY" }, gui.PartyLobbySlots.Select(slot => slot.NameText.text));
             Assert.Equal("'s ROOM", gui.PartyHeaderText.text);
-            Matchmaking.Instance.SendPartyChatMessage("ready?");
+            // Typed into the party's chat field and sent with Enter.
+            gui.PartyChatInput.Select();
+            gui.PartyChatInput.text = "ready?";
+            Input.SetKey(KeyCode.Return, true);
+            RunUntil(() => gui.PartyChatInput.text == "", "the party chat was not sent");
+            Input.SetKey(KeyCode.Return, false);
             second.Send((byte)EventCode.MatchMakingPartyChatMessage, new Dictionary<byte, object> { { (byte)ByteParameterCode.String, "[Pilot101]: ready" } });
             RunUntil(() => gui.PartyChatContent.GetComponentsInChildren<Text>().Any(t => t.text == "[Pilot101]: ready"), "the party chat did not arrive");
             Assert.Contains(second.Events, e => e.Code == (byte)EventCode.MatchMakingPartyChatMessage && ((string)e.Parameters[(byte)ByteParameterCode.String]).EndsWith("]: ready?"));
