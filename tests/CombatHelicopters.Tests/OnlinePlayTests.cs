@@ -342,9 +342,14 @@ public class OnlinePlayTests
             other.Send((byte)ServerCommon.Operations.OperationCode.LobbyChatSubscribe, new Dictionary<byte, object> { { 1, channel } });
             pregameChat = EnhancedGUIPlayMultiplayerChat.Instance;
             RunUntil(() => !chat.chatRoot.activeSelf && pregameChat.chatRoot.activeSelf, "the pregame chat was not shown");
-            pregameChat.SendText("Pilot: in the pregame");
+            // Typed into the pregame chat's field and sent with Enter.
+            pregameChat.chatInput.Select();
+            pregameChat.chatInput.text = "in the pregame";
+            Input.SetKey(KeyCode.Return, true);
+            RunUntil(() => pregameChat.chatInput.text == "", "the pregame chat was not sent");
+            Input.SetKey(KeyCode.Return, false);
             other.Send((byte)ServerCommon.Operations.OperationCode.LobbyChatMessage, new Dictionary<byte, object> { { 1, "[Pilot102]: me too" }, { 2, channel } });
-        }, () => Texts(pregameChat.chatContent).Contains("[Pilot102]: me too") && other.Chat().Contains("Pilot: in the pregame"));
+        }, () => Texts(pregameChat.chatContent).Contains("[Pilot102]: me too") && other.Chat().Any(t => t.EndsWith(": in the pregame")));
     }
 
     private static List<string> Texts(Component content) => content.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
