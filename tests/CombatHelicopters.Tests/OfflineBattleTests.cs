@@ -173,11 +173,21 @@ public class OfflineBattleTests
         Assert.True(Boot.RunUntil(() => HistoricMissionMaster.Instance.MissionStartTime > 0 || problems.Count > 0), "the mission did not start");
     });
 
+    /// <summary>The menu key opens the in-battle menu, and its quit button leaves the battle.</summary>
+    internal static void QuitBattleFromMenu()
+    {
+        Input.SetKey(KeyCode.Escape, true);
+        EngineLoop.RunFrames(1);
+        Input.SetKey(KeyCode.Escape, false);
+        var quit = CombatHelicopters.GUI.MenuController.Ref.MainMenuButtonQuitCombat;
+        Assert.True(Boot.RunUntil(() => quit.gameObject.activeInHierarchy), "the menu did not offer to quit the battle");
+        quit.onClick.Invoke();
+    }
+
     public static void LeaveBattle() => InBattle(() => StartSingleplayer(false), problems =>
     {
         var coreParts = EnhancedPreparing.Instance.transform.childCount;
-        // The in-battle menu's quit button.
-        CombatHelicopters.GUI.MenuController.Ref.ButtonQuitGame();
+        QuitBattleFromMenu();
         Assert.True(Boot.RunUntil(() => EnhancedLobby.Instance != null && EnhancedLobby.IsHangarLoaded && EnhancedLobby.Instance.lobbyPanel.IsActive
                                         && !EnhancedPreparing.Instance.loadingPanel.IsActive || problems.Count > 0), "the lobby was not restored");
         // The reloaded lobby scene built only its own part: one core, with the parts it had.

@@ -441,7 +441,7 @@ public class OnlinePlayTests
             var other = IntoBattle("76561198000000110");
             room = PhotonLauncher.Starter.GetCurrentRoomName();
             // The combat menu's quit leaves the battle; the lobby comes back while the other member stays.
-            CombatHelicopters.GUI.MenuController.Ref.ButtonQuitGame();
+            OfflineBattleTests.QuitBattleFromMenu();
             RunUntil(() => !PhotonLauncher.GetInstance().IsInGame() && EnhancedGUILobby.Instance != null && PhotonLauncher.IsLobbyJoined
                            && server.Lobby.Rooms[room].Players.Count == 1, "the battle was not left");
             // The other member's game, now the room's master client, lists the teams anew.
