@@ -173,14 +173,15 @@ public class OfflineBattleTests
         Assert.True(Boot.RunUntil(() => HistoricMissionMaster.Instance.MissionStartTime > 0 || problems.Count > 0), "the mission did not start");
     });
 
-    /// <summary>The menu key opens the in-battle menu, and its quit button leaves the battle.</summary>
-    internal static void QuitBattleFromMenu()
+    /// <summary>The menu key opens the in-battle menu, and its quit button (the battle's, or the test flight's) leaves.</summary>
+    internal static void QuitBattleFromMenu(bool testFlight = false)
     {
         Input.SetKey(KeyCode.Escape, true);
         EngineLoop.RunFrames(1);
         Input.SetKey(KeyCode.Escape, false);
-        var quit = CombatHelicopters.GUI.MenuController.Ref.MainMenuButtonQuitCombat;
-        Assert.True(Boot.RunUntil(() => quit.gameObject.activeInHierarchy), "the menu did not offer to quit the battle");
+        var menu = CombatHelicopters.GUI.MenuController.Ref;
+        var quit = testFlight ? menu.MainMenuButtonQuitTraining : menu.MainMenuButtonQuitCombat;
+        Assert.True(Boot.RunUntil(() => quit.gameObject.activeInHierarchy), "the menu did not offer to quit");
         quit.onClick.Invoke();
     }
 
@@ -231,12 +232,7 @@ public class OfflineBattleTests
             Assert.True(heli.GetHeliData().position.GetForwardSpeed() > 20f && !heli.IsDead());
             Input.SetAxis("Move", 0f);
             // The menu key opens the menu, and its quit button ends the flight.
-            Input.SetKey(KeyCode.Escape, true);
-            EngineLoop.RunFrames(1);
-            Input.SetKey(KeyCode.Escape, false);
-            var quit = CombatHelicopters.GUI.MenuController.Ref.MainMenuButtonQuitTraining;
-            Assert.True(Boot.RunUntil(() => quit.gameObject.activeInHierarchy), "the menu did not offer to quit the test flight");
-            quit.onClick.Invoke();
+            QuitBattleFromMenu(testFlight: true);
             Assert.True(Boot.RunUntil(() => !PhotonLauncher.Instance.IsTrainingFlight() && PhotonLauncher.Instance.CurrentLocalHelicopter == null && editor.editorPanel.IsActive
                                             && EnhancedGUILobby.Instance.lobbyRoot.IsActive || problems.Count > 0), "the test flight did not end");
             Assert.Empty(problems);
