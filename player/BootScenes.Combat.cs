@@ -239,11 +239,7 @@ namespace CombatHelicopters.Player
             var switches = Private<GameObject>(spectator, "SwitchHelicopterButtonsRoot").transform;
             Button("Previous", switches).onClick.AddListener(spectator.PreviousHeliButtonPressed);
             Button("Next", switches).onClick.AddListener(spectator.NextHeliButtonPressed);
-            var screenClick = Private<GameObject>(spectator, "ScreenButton").AddComponent<PointerEvents>();
-            screenClick.PointerEnter = new PointerDataEvent();
-            screenClick.PointerClick = new PointerDataEvent();
-            screenClick.PointerExit = new PointerDataEvent();
-            screenClick.PointerClick.AddListener(spectator.ScreenClicked);
+            PointerArea(Private<GameObject>(spectator, "ScreenButton")).PointerClick.AddListener(spectator.ScreenClicked);
             // A task row: its title and timer, and its text.
             var tasks = hud.GetComponentsInChildren<TaskHUD>(true).First();
             var taskRow = Prefab("Task");
@@ -305,14 +301,21 @@ namespace CombatHelicopters.Player
             return component;
         }
 
+        /// <summary>The object's pointer events (enter, click, exit), as a scene's area that answers the pointer.</summary>
+        private static PointerEvents PointerArea(GameObject area)
+        {
+            var pointer = area.AddComponent<PointerEvents>();
+            pointer.PointerEnter = new PointerDataEvent();
+            pointer.PointerClick = new PointerDataEvent();
+            pointer.PointerExit = new PointerDataEvent();
+            return pointer;
+        }
+
         /// <summary>A row of the chooser: name, take button with class marks and armament slots, and the repair, combat and ready states.</summary>
         private static GameObject SquadRow()
         {
             var row = Prefab("SquadHelicopter");
-            var pointer = row.AddComponent<PointerEvents>();
-            pointer.PointerEnter = new PointerDataEvent();
-            pointer.PointerClick = new PointerDataEvent();
-            pointer.PointerExit = new PointerDataEvent();
+            PointerArea(row);
             var bar = Node("Base", row.transform);
             Node("Name", bar.transform).AddComponent<UnityEngine.UI.Text>();
             var button = Node("Button", bar.transform);
