@@ -11,7 +11,7 @@ namespace CombatHelicopters.Player
 {
     /// <summary>
     /// A mission's own objects: a fifth landing zone of the map scene, off the front lines, for troops to take; and
-    /// Khost's further missions in its mode scene, the third with its An-12 fly-by and paratrooper airdrops (blank art).
+    /// Nguyen's and Khost's further missions in their mode scenes, Khost's third with its An-12 fly-by and paratrooper airdrops (blank art).
     /// </summary>
     public static partial class BootScenes
     {
@@ -32,6 +32,15 @@ namespace CombatHelicopters.Player
             var zone = At(Node("LZ_5", map.transform), new Vector3(300, 0, -300));
             zone.AddComponent<LandingZone>();
             At(Node("CapturePoint", zone.transform), zone.transform.position).AddComponent<CapturePoint>();
+        }
+
+        /// <summary>Nguyen's mode scene: its first mission as every campaign's, then the second and the third.</summary>
+        private static void BuildNguyenMode()
+        {
+            BuildHistoricMode<MissionOneScript>();
+            var master = Object.FindObjectOfType<HistoricMissionMaster>();
+            Mission<MissionTwoScript>(master, "Mission2");
+            Mission<TetThreeScript>(master, "Mission3");
         }
 
         /// <summary>Khost's mode scene: its first mission as every campaign's, then the second and the third.</summary>

@@ -63,7 +63,11 @@ public class OfflineBattleTests
         return screen.rootPanel.IsActive && screen.SelectedMap.MapName == "map_tonkin" && screen.squadrons.HasSquadronSelected() && screen.startBattleButton.interactable;
     });
 
-    public static void CampaignMissionChoice() => LobbyTests.InOfflineLobby(() =>
+    /// <summary>
+    /// Nguyen's second option is its third mission: the briefing names it, its script is the mode scene's one active
+    /// mission, the chooser offers its H-19 and OH-13S, and a minute of it runs without an error.
+    /// </summary>
+    public static void CampaignMissionChoice() => InBattle(() =>
     {
         OpenMode(p => p.campaignButton);
         var screen = EnhancedGUIPlayCampaign.Instance;
@@ -71,8 +75,20 @@ public class OfflineBattleTests
         // Nguyen's mission 2 is inactive: the options are missions 1 and 3.
         Assert.Equal(2, screen.campaignMission.options.Length);
         Next(screen.campaignMission);
+        Assert.EndsWith("No3 Hold the valley", screen.campaignBriefingHeader.text);
+        Assert.Equal("Land troops and hold the landing zones.", screen.campaignBriefingDescription.text);
         screen.startButton.onClick.Invoke();
-    }, () => PlayerData.HistoricSettings?.mission.num == 3 && PhotonLauncher.Instance.LoadedMapName == "map_tonkin");
+    }, problems =>
+    {
+        Assert.Equal(3, PlayerData.HistoricSettings.mission.num);
+        Assert.Equal("map_tonkin", PhotonLauncher.Instance.LoadedMapName);
+        var active = Assert.Single(HistoricMissionMaster.Instance.missions, m => m.gameObject.activeSelf);
+        Assert.IsType<TetThreeScript>(active);
+        Assert.Equal(new[] { "H-19", "OH-13S" }, CombatTests.ChooserRows().Select(r => r.name));
+        Assert.Equal("H-19", PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
+        Assert.True(Boot.RunUntil(() => HistoricMissionMaster.Instance.MissionStartTime > 0 || problems.Count > 0), "the mission did not start");
+        Boot.RunUntil(() => problems.Count > 0);
+    });
 
     /// <summary>
     /// From the offline lobby: starts a battle with <paramref name="start"/>, closes the loading screen with a key once the

@@ -213,9 +213,24 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             }
 
             var campaign = GetSelectedCampaign();
+            var num = GetSelectedMission(campaign).num;
 
-            campaignBriefingHeader.text = $"{Localization.Get("Lobby.Play.Mode.Singleplayer.Objectives")} No{campaignMission.Selection + 1} " + Localization.Get($"{campaign.codename}.Scenario.Mission.{(campaignMission.Selection + 1)}.Title");
-            campaignBriefingDescription.text = Localization.Get($"{campaign.codename}.Scenario.Mission.{(campaignMission.Selection + 1)}.Briefing");
+            campaignBriefingHeader.text = $"{Localization.Get("Lobby.Play.Mode.Singleplayer.Objectives")} No{num} " + Localization.Get($"{campaign.codename}.Scenario.Mission.{num}.Title");
+            campaignBriefingDescription.text = Localization.Get($"{campaign.codename}.Scenario.Mission.{num}.Briefing");
+        }
+
+        /// <summary>The mission of the chosen option: the options list the campaign's active missions only.</summary>
+        private GameData.HistoricMission GetSelectedMission(GameData.HistoricCampaign campaign)
+        {
+            for (int i = 0, option = 0; i < campaign.missions.Count; i++)
+            {
+                if (campaign.missions[i].active && option++ == campaignMission.Selection)
+                {
+                    return campaign.missions[i];
+                }
+            }
+
+            return null;
         }
 
         private void OnStartCampaign()
@@ -226,16 +241,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             }
 
             var campaign = GetSelectedCampaign();
-            GameData.HistoricMission historicMission = null;
-
-            for (int i = 0, option = 0; i < campaign.missions.Count; i++)
-            {
-                if (campaign.missions[i].active && option++ == campaignMission.Selection)
-                {
-                    historicMission = campaign.missions[i];
-                    break;
-                }
-            }
+            GameData.HistoricMission historicMission = GetSelectedMission(campaign);
 
             if (historicMission == null)
             {
