@@ -29,7 +29,7 @@ namespace CombatHelicopters.Player
             SceneManager.RegisterSceneBuilder("map_tonkin_sandbox", () => BuildSandboxMode<SandboxMissionMaster>("SandboxMissionMaster"));
             SceneManager.RegisterSceneBuilder("map_tonkin_coin", BuildCoinMode);
             SceneManager.RegisterSceneBuilder("map_tonkin_night_coin", BuildCoinMode);
-            SceneManager.RegisterSceneBuilder("map_tonkin_nguyen", BuildNguyenMode);
+            SceneManager.RegisterSceneBuilder("map_tonkin_nguyen", () => BuildCampaignMode<MissionOneScript, MissionTwoScript, TetThreeScript>());
             SceneManager.RegisterSceneBuilder("map_tonkin_khost", BuildKhostMode);
         }
 

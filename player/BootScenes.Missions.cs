@@ -34,22 +34,19 @@ namespace CombatHelicopters.Player
             At(Node("CapturePoint", zone.transform), zone.transform.position).AddComponent<CapturePoint>();
         }
 
-        /// <summary>Nguyen's mode scene: its first mission as every campaign's, then the second and the third.</summary>
-        private static void BuildNguyenMode()
+        /// <summary>A campaign's mode scene: its first mission as every campaign's, then the second and the third (handed back).</summary>
+        private static T3 BuildCampaignMode<T1, T2, T3>() where T1 : CampaignMission where T2 : CampaignMission where T3 : CampaignMission
         {
-            BuildHistoricMode<MissionOneScript>();
+            BuildHistoricMode<T1>();
             var master = Object.FindObjectOfType<HistoricMissionMaster>();
-            Mission<MissionTwoScript>(master, "Mission2");
-            Mission<TetThreeScript>(master, "Mission3");
+            Mission<T2>(master, "Mission2");
+            return Mission<T3>(master, "Mission3");
         }
 
-        /// <summary>Khost's mode scene: its first mission as every campaign's, then the second and the third.</summary>
+        /// <summary>Khost's mode scene: its three missions, the third's airplanes, route and spawns.</summary>
         private static void BuildKhostMode()
         {
-            BuildHistoricMode<MagistralOneScript>();
-            var master = Object.FindObjectOfType<HistoricMissionMaster>();
-            Mission<MagistralTwoScript>(master, "Mission2");
-            var drop = Mission<MagistralThreeScript>(master, "Mission3");
+            var drop = BuildCampaignMode<MagistralOneScript, MagistralTwoScript, MagistralThreeScript>();
             drop.An12Prefab = Airplane("An-12");
             drop.Su25Prefab = Airplane("Su-25");
             drop.Su24Prefab = Airplane("Su-24");

@@ -19,7 +19,7 @@ public class CombatMoreTests
     public void TheDoorGunnersShootAnEnemySoldierInRange(string model) => BootTests.Isolated(typeof(CombatMoreTests), nameof(DoorGunners), model);
 
     /// <summary>Hovering in the helicopter beside an enemy soldier that a mission drops, its door gunner shoots and hits him.</summary>
-    public static void DoorGunners(string model) => MissionTests.InSandbox(model, heli =>
+    public static void DoorGunners(string model) => CombatTests.InSandbox(heli =>
     {
         Input.SetAxis("Climb", 1f);
         Assert.True(Boot.RunUntil(() => heli.transform.position.y > 15f), "the helicopter did not climb");
@@ -30,7 +30,7 @@ public class CombatMoreTests
         var enemy = heli.GetTeam() == CombatHelicopters.Common.EnhancedNationTeam.TeamA ? CombatHelicopters.Common.EnhancedNationTeam.TeamB : CombatHelicopters.Common.EnhancedNationTeam.TeamA;
         var soldier = Battlefield.LocalSoldierImmediateDrop(ground, ground, Quaternion.identity, enemy, 0, 0);
         Assert.True(Boot.RunUntil(() => CombatTests.Private<float>(soldier, "hits") > 0f), "the soldier was not hit");
-    });
+    }, model: model);
 
     [Fact]
     public void ARadioSpotOfEnemySoldiersPutsItsMarkOnTheMinimap() => BootTests.Isolated(typeof(CombatMoreTests), nameof(RadioSpot));
@@ -69,13 +69,7 @@ public class CombatMoreTests
         var detector = heli.GetComponent<HitLocalDetector>();
         var flares = heli.GetIRCM();
         Assert.NotNull(flares);
-        PlaceSamSite(new Vector3(200f, 0f, 400f));
-        Input.SetAxis("Climb", 1f);
-        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
-        Input.SetAxis("Climb", 0f);
-        Input.SetAxis("Move", 1f);
-        Assert.True(Boot.RunUntil(() => heli.transform.position.z > 0f), "the helicopter did not fly north");
-        Input.SetAxis("Move", 0f);
+        FlyIntoSamSiteReach(heli);
         SAMBehaviour missile = null;
         Assert.True(Boot.RunUntil(() => (missile = Object.FindObjectsOfType<SAMBehaviour>().FirstOrDefault()) != null && Vector3.Distance(missile.transform.position, heli.transform.position) < 250f),
             "no missile closed in");
@@ -144,9 +138,13 @@ public class CombatMoreTests
         Assert.True(edited(PlayerData.CurrentSquad.Helicopters[index]), "the edited squad was not taken");
     }
 
-    /// <summary>An enemy SAM site, as a mission places one: a launcher and its kill zone of 500 m.</summary>
-    internal static void PlaceSamSite(Vector3 position)
+    /// <summary>
+    /// An enemy SAM site on the far half of the map, as a mission places one (a launcher and its kill zone of 500 m),
+    /// and the helicopter flown into its reach with the player's axes: up, then north over the enemy's half.
+    /// </summary>
+    internal static void FlyIntoSamSiteReach(PhotonLocalHelicopter heli)
     {
+        var position = new Vector3(200f, 0f, 400f);
         var site = new GameObject("SAMSite");
         site.SetActive(false);
         site.transform.position = position;
@@ -162,5 +160,11 @@ public class CombatMoreTests
         zone.Radius = new List<float> { 500f };
         zone.TransformCenter = new List<Transform>();
         site.SetActive(true);
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        Input.SetAxis("Move", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.z > 0f), "the helicopter did not fly north");
+        Input.SetAxis("Move", 0f);
     }
 }

@@ -14,10 +14,11 @@ public class CombatTests
     /// <summary>
     /// From the offline start into a sandbox battle: the play tab's single-player mode, its start button, then the
     /// chooser's first helicopter; runs <paramref name="job"/> with the local helicopter and fails on any logged error.
-    /// <paramref name="settings"/>, if given, picks the screen's game settings first.
+    /// <paramref name="settings"/>, if given, picks the screen's game settings first. With <paramref name="model"/>, the
+    /// chooser's row of that model is taken (a model the squad lacks: the US side's squad that holds it picked first).
     /// </summary>
     internal static void InSandbox(Action<PhotonLocalHelicopter> job, Action beforeChoosing = null, int row = 0,
-        Action<CombatHelicopters.Enhanced.GUI.Lobby.EnhancedGUIGameSettings> settings = null, Action inLobby = null)
+        Action<CombatHelicopters.Enhanced.GUI.Lobby.EnhancedGUIGameSettings> settings = null, Action inLobby = null, string model = null)
     {
         BootTests.FromMainMenu(problems =>
         {
@@ -30,6 +31,11 @@ public class CombatTests
             var screen = CombatHelicopters.Enhanced.GUI.Lobby.EnhancedGUIPlaySingleplayer.Instance;
             Assert.True(Boot.RunUntil(() => screen.startBattleButton.interactable || problems.Count > 0), "the sandbox could not be started: " + string.Join("; ", problems));
             settings?.Invoke(screen.gameSettings);
+            if (model != null && !PlayerData.CurrentSquad.Helicopters.Exists(h => h.Model == model))
+            {
+                screen.squadronNationUSA.isOn = true;
+                screen.squadrons.GetComponentsInChildren<CombatHelicopters.Enhanced.GUI.GUIInfoProviderSquadron>().First(s => s.SquadronData.Helicopters.Exists(h => h.Model == model)).selectButton.onClick.Invoke();
+            }
             screen.startBattleButton.onClick.Invoke();
             var loading = CombatHelicopters.Enhanced.GUI.EnhancedGUILoading.GetInstance();
             Assert.True(Boot.RunUntil(() => Private<JEM.Unity.UI.Animation.UIFadeAnimation>(loading, "pressAnyKeyInfo").gameObject.activeSelf || problems.Count > 0), "the battle did not load: " + string.Join("; ", problems));
@@ -42,9 +48,10 @@ public class CombatTests
             Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
                 "the local player was not recorded: " + string.Join("; ", problems));
             beforeChoosing?.Invoke();
-            ChooserRows().ElementAt(row).Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            ChooserRows().ElementAt(model == null ? row : PlayerData.CurrentSquad.Helicopters.FindIndex(h => h.Model == model)).Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0),
                 "no helicopter spawned: " + string.Join("; ", problems));
+            if (model != null) Assert.Equal(model, PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
             Assert.Empty(problems);
             job(PhotonLauncher.Instance.CurrentLocalHelicopter);
             Assert.Empty(problems);
@@ -292,15 +299,7 @@ public class CombatTests
     public static void Sam() => InSandbox(heli =>
     {
         var detector = heli.GetComponent<HitLocalDetector>();
-        // An enemy SAM site on the far half of the map, as a mission places one.
-        CombatMoreTests.PlaceSamSite(new Vector3(200f, 0f, 400f));
-        Input.SetAxis("Climb", 1f);
-        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
-        Input.SetAxis("Climb", 0f);
-        // Over the enemy's half, into the SAM site's reach.
-        Input.SetAxis("Move", 1f);
-        Assert.True(Boot.RunUntil(() => heli.transform.position.z > 0f), "the helicopter did not fly north");
-        Input.SetAxis("Move", 0f);
+        CombatMoreTests.FlyIntoSamSiteReach(heli);
         Assert.True(Boot.RunUntil(() => UnityEngine.Object.FindObjectsOfType<SAMBehaviour>().Any() || detector.HealthPercent < 100f), "no missile was launched");
         Assert.True(Boot.RunUntil(() => detector.HealthPercent < 100f), "the missile did not damage the helicopter");
     });

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using CombatHelicopters.Common;
-using CombatHelicopters.Enhanced.GUI;
 using CombatHelicopters.Enhanced.GUI.Lobby;
 using CombatHelicopters.HUD.Game;
-using CombatHelicopters.HUD.Game.TabMenu;
 using CombatHelicopters.Photon;
-using JEM.Unity.UI.Animation;
 using CombatHelicopters.Player;
 using CombatHelicopters.Mobs.Air;
 using UnityEngine;
@@ -60,7 +56,7 @@ public class MissionTests
     [InlineData("H-19")]
     public void TroopsDeployAtALandingZoneAndCaptureIt(string model) => BootTests.Isolated(GetType(), nameof(Troops), model);
 
-    public static void Troops(string model) => InSandbox(model, heli =>
+    public static void Troops(string model) => CombatTests.InSandbox(heli =>
     {
         var aboard = heli.GetCurrentSoldierAmount();
         Assert.True(aboard > 0, "the helicopter carries no troops");
@@ -72,7 +68,7 @@ public class MissionTests
         Assert.True(heli.GetCurrentSoldierAmount() < aboard);
         Assert.Equal(heli.GetTeam(), point.GetTeam());
         Assert.Equal(heli.GetTeam(), zone.GetTeam());
-    });
+    }, model: model);
 
     // ---- the rules the jobs rest on ----
 
@@ -95,50 +91,6 @@ public class MissionTests
         }
         finally { EngineLoop.Reset(); }
     }
-
-    /// <summary>
-    /// From the offline start into a sandbox battle as <see cref="CombatTests.InSandbox"/> goes, the squad helicopter
-    /// <paramref name="model"/> chosen in the chooser (a model the squad lacks: the US side's squad that holds it picked
-    /// first); runs <paramref name="job"/> with it and fails on any logged error.
-    /// </summary>
-    internal static void InSandbox(string model, Action<PhotonLocalHelicopter> job, Action beforeChoosing = null)
-    {
-        BootTests.FromMainMenu(problems =>
-        {
-            Boot.PressOffline();
-            Debug.Logged += (t, k) => { if (t.Contains("LoginBackgroundEvent")) problems.Remove(t); };
-            Assert.True(Boot.RunUntil(() => Boot.LocalPlayStarted), "local play did not start: " + string.Join("; ", problems));
-            OfflineBattleTests.OpenMode(p => p.singlePlayerButton);
-            var screen = EnhancedGUIPlaySingleplayer.Instance;
-            Assert.True(Boot.RunUntil(() => screen.startBattleButton.interactable || problems.Count > 0), "the sandbox could not be started: " + string.Join("; ", problems));
-            if (!PlayerData.CurrentSquad.Helicopters.Exists(h => h.Model == model))
-            {
-                screen.squadronNationUSA.isOn = true;
-                screen.squadrons.GetComponentsInChildren<GUIInfoProviderSquadron>().First(s => s.SquadronData.Helicopters.Exists(h => h.Model == model)).selectButton.onClick.Invoke();
-            }
-            screen.startBattleButton.onClick.Invoke();
-            Assert.True(Boot.RunUntil(() => Private<UIFadeAnimation>(EnhancedGUILoading.GetInstance(), "pressAnyKeyInfo").gameObject.activeSelf || problems.Count > 0),
-                "the battle did not load: " + string.Join("; ", problems));
-            Input.SetKey(KeyCode.Space, true);
-            EngineLoop.RunFrames(1);
-            Input.SetKey(KeyCode.Space, false);
-            var rows = (Func<Transform[]>)(() => IngameHUD.Ref.GetComponentsInChildren<SquadHUD>(true).Single().squadList.Cast<Transform>().ToArray());
-            Assert.True(Boot.RunUntil(() => IngameHUD.Ref != null && Private<GameObject>(IngameHUD.Ref, "TabMenuObject").activeSelf && rows().Any() || problems.Count > 0),
-                "the helicopter chooser was not shown: " + string.Join("; ", problems));
-            Assert.True(Boot.RunUntil(() => CombatStatistics.CombatRecords.ContainsKey(PhotonLauncher.Starter.LocalPlayerId()) || problems.Count > 0),
-                "the local player was not recorded: " + string.Join("; ", problems));
-            beforeChoosing?.Invoke();
-            rows()[PlayerData.CurrentSquad.Helicopters.FindIndex(h => h.Model == model)].Find("Base/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
-            Assert.Equal(model, PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
-            Assert.Empty(problems);
-            job(PhotonLauncher.Instance.CurrentLocalHelicopter);
-            Assert.Empty(problems);
-        });
-    }
-
-    private static T Private<T>(object owner, string field) =>
-        (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
     /// <summary>
     /// Flies the helicopter with the player's axes to <paramref name="target"/> and lands there: up, turned and kept

@@ -83,6 +83,6 @@ public class MortarTests
     }
 
     /// <summary>Into a sandbox battle in the Yak-24 (or <paramref name="model"/>), with a mortar crew (two soldiers) aboard as the squad editor adds them.</summary>
-    internal static void WithMortarCrew(Action<PhotonLocalHelicopter> job, string model = "Yak-24") => MissionTests.InSandbox(model, job, () =>
-        Assert.True(PlayerData.CurrentSquad.Helicopters.Find(h => h.Model == model).AddSoldierOfType((int)WarriorTypes_Deprecated.Mortar, 2)));
+    internal static void WithMortarCrew(Action<PhotonLocalHelicopter> job, string model = "Yak-24") => CombatTests.InSandbox(job, () =>
+        Assert.True(PlayerData.CurrentSquad.Helicopters.Find(h => h.Model == model).AddSoldierOfType((int)WarriorTypes_Deprecated.Mortar, 2)), model: model);
 }
