@@ -29,7 +29,7 @@ namespace CombatHelicopters.Player
             SceneManager.RegisterSceneBuilder("map_tonkin_sandbox", () => BuildSandboxMode<SandboxMissionMaster>("SandboxMissionMaster"));
             SceneManager.RegisterSceneBuilder("map_tonkin_coin", BuildCoinMode);
             SceneManager.RegisterSceneBuilder("map_tonkin_night_coin", BuildCoinMode);
-            SceneManager.RegisterSceneBuilder("map_tonkin_nguyen", () => BuildCampaignMode<MissionOneScript, MissionTwoScript, TetThreeScript>());
+            SceneManager.RegisterSceneBuilder("map_tonkin_nguyen", BuildNguyenMode);
             SceneManager.RegisterSceneBuilder("map_tonkin_khost", BuildKhostMode);
         }
 
@@ -208,20 +208,23 @@ namespace CombatHelicopters.Player
             AddCoinSmokeParts(master);
         }
 
-        /// <summary>A campaign's mode scene: its historic mission master and the mission's script, each mission under its own object.</summary>
-        private static void BuildHistoricMode<T>() where T : CampaignMission
+        /// <summary>
+        /// A campaign's mode scene: its historic mission master with each team's standard infantry and vehicles (the map's APC),
+        /// and the root that the missions' unit spawns stand under.
+        /// </summary>
+        private static HistoricMissionMaster BuildHistoricMaster()
         {
             var mode = Node("HistoricMissionMaster");
             var master = mode.AddComponent<HistoricMissionMaster>();
             master.mapDescriptor = Object.FindObjectOfType<MapDescriptor>();
             master.unitSpawnRoot = Node("UnitSpawns", mode.transform).transform;
-            master.standardInfantry = new List<MissionMaster.InfantryGroup>();
-            master.standardVehicles = new List<MissionMaster.PostSetup>();
-            var mission = Node("Mission1", mode.transform).AddComponent<T>();
-            mission.controlAreaRoot = Node("ControlAreas", mission.transform).transform;
-            mission.additionalSpawns = new List<GameObject>();
-            Fill(mission, 1, mode);
-            master.missions = new List<CampaignMission> { mission };
+            var infantry = new MissionMaster.InfantryGroup { rifles = new Vector2(3, 5), mg = new Vector2(0, 1) };
+            master.standardInfantry = new List<MissionMaster.InfantryGroup> { infantry, infantry };
+            var apc = new MissionMaster.UnitChoice { prefab = master.mapDescriptor.vehiclePrefabs[0], chance = 1f };
+            var vehicles = new MissionMaster.PostSetup { unitAmount = new Vector2(1, 2), choices = new List<MissionMaster.UnitChoice> { apc } };
+            master.standardVehicles = new List<MissionMaster.PostSetup> { vehicles, vehicles };
+            master.missions = new List<CampaignMission>();
+            return master;
         }
 
         private static GameObject At(GameObject go, Vector3 position)

@@ -34,39 +34,76 @@ namespace CombatHelicopters.Player
             At(Node("CapturePoint", zone.transform), zone.transform.position).AddComponent<CapturePoint>();
         }
 
-        /// <summary>A campaign's mode scene: its first mission as every campaign's, then the second and the third (handed back).</summary>
-        private static T3 BuildCampaignMode<T1, T2, T3>() where T1 : CampaignMission where T2 : CampaignMission where T3 : CampaignMission
+        // Each mission's scene (its control areas, unit spawns, routes and objects) is built in BootScenes.Nguyen.cs and BootScenes.Khost.cs.
+
+        /// <summary>Nguyen's mode scene: its five missions, each under its own object.</summary>
+        private static void BuildNguyenMode()
         {
-            BuildHistoricMode<T1>();
-            var master = Object.FindObjectOfType<HistoricMissionMaster>();
-            Mission<T2>(master, "Mission2");
-            return Mission<T3>(master, "Mission3");
+            var master = BuildHistoricMaster();
+            NguyenOne(Mission<MissionOneScript>(master, "Mission1"));
+            NguyenTwo(Mission<MissionTwoScript>(master, "Mission2"));
+            NguyenThree(Mission<TetThreeScript>(master, "Mission3"));
+            NguyenFour(Mission<TetFourScript>(master, "Mission4"));
+            NguyenFive(Mission<TetFiveScript>(master, "Mission5"));
         }
 
-        /// <summary>Khost's mode scene: its three missions, the third's airplanes, route and spawns.</summary>
+        /// <summary>Khost's mode scene: its five missions, each under its own object.</summary>
         private static void BuildKhostMode()
         {
-            var drop = BuildCampaignMode<MagistralOneScript, MagistralTwoScript, MagistralThreeScript>();
-            drop.An12Prefab = Airplane("An-12");
-            drop.Su25Prefab = Airplane("Su-25");
-            drop.Su24Prefab = Airplane("Su-24");
-            var paratrooper = Prefab("Paratrooper");
-            paratrooper.AddComponent<BoxCollider>();
-            drop.ParatrooperPrefab = paratrooper.AddComponent<AirdropObject>();
-            // The An-12 crosses the map from west to east over the three drop points.
-            drop.AN12RouteRoot = Node("AN12Route", drop.transform).transform;
-            foreach (var x in new[] { -1400, -600, 0, 600, 1400 }) At(Node("Point", drop.AN12RouteRoot), new Vector3(x, 0, -200));
-            drop.airdropPoint1 = drop.AN12RouteRoot.GetChild(1);
-            drop.airdropPoint2 = drop.AN12RouteRoot.GetChild(2);
-            drop.airdropPoint3 = drop.AN12RouteRoot.GetChild(3);
-            // The targets' spawns hold no units: each wave's objectives are met at once.
-            drop.infantry1 = new List<InfantryUnitSpawn>();
-            drop.infantry2 = new List<InfantryUnitSpawn>();
-            drop.infantry3 = new List<InfantryUnitSpawn>();
-            drop.infantry4 = new List<InfantryUnitSpawn>();
-            drop.vehicles5 = VehicleSpawns(drop, 5);
-            drop.vehicles6 = VehicleSpawns(drop, 6);
-            drop.vehicles7 = VehicleSpawns(drop, 7);
+            var master = BuildHistoricMaster();
+            KhostOne(Mission<MagistralOneScript>(master, "Mission1"));
+            KhostTwo(Mission<MagistralTwoScript>(master, "Mission2"));
+            KhostThree(Mission<MagistralThreeScript>(master, "Mission3"));
+            KhostFour(Mission<MagistralFourScript>(master, "Mission4"));
+            KhostFive(Mission<MagistralFiveScript>(master, "Mission5"));
+        }
+
+        /// <summary>
+        /// A control area of the mission, under its controlAreaRoot: the team (1 or 2) whose units fill its spawns, once (a trigger
+        /// area's when the script says so), or again a minute after a spawn is left empty if <paramref name="repeated"/>.
+        /// </summary>
+        private static ControlAreaSpawn Area(CampaignMission mission, Vector3 at, int team, float radius = 150f, bool trigger = false, bool repeated = false)
+        {
+            var area = At(Node("Area" + (mission.controlAreaRoot.childCount + 1), mission.controlAreaRoot), at).AddComponent<ControlAreaSpawn>();
+            area.team = team;
+            area.controlRadius = radius;
+            area.triggerOnly = trigger;
+            area.repeatedSpawn = repeated;
+            return area;
+        }
+
+        /// <summary>The mission's own unit spawns: a group under the master's spawn root, active with the mission alone (its additional spawns).</summary>
+        private static Transform Spawns(CampaignMission mission)
+        {
+            var root = mission.GetComponentInParent<HistoricMissionMaster>().unitSpawnRoot;
+            var group = root.Find(mission.name);
+            if (group != null) return group;
+            group = Node(mission.name, root).transform;
+            mission.additionalSpawns.Add(group.gameObject);
+            return group;
+        }
+
+        /// <summary>An infantry spawn of the mission: soldiers of the amounts given, or the master's standard infantry if none is.</summary>
+        private static InfantryUnitSpawn Infantry(CampaignMission mission, Vector3 at, int regular = 0, int rpg = 0, int mg = 0)
+        {
+            var spawn = At(Node("Infantry", Spawns(mission)), at).AddComponent<InfantryUnitSpawn>();
+            spawn.linkedLZ = new List<LandingZone>();
+            spawn.useSpecialPreference = regular + rpg + mg > 0;
+            spawn.regularAmount = regular;
+            spawn.rpgAmount = rpg;
+            spawn.mgAmount = mg;
+            return spawn;
+        }
+
+        /// <summary>A vehicle (or boat) spawn of the mission: <paramref name="count"/> of the map's APCs, or the master's standard vehicles if 0.</summary>
+        private static T Vehicles<T>(CampaignMission mission, Vector3 at, int count = 0) where T : VehicleUnitSpawn
+        {
+            var spawn = At(Node(typeof(T).Name, Spawns(mission)), at).AddComponent<T>();
+            spawn.linkedLZ = new List<LandingZone>();
+            var apc = Object.FindObjectOfType<MapDescriptor>().vehiclePrefabs[0];
+            spawn.units = Enumerable.Range(0, count).Select(_ => new MissionMaster.UnitChoice { prefab = apc, chance = 1f }).ToList();
+            spawn.useSpecialPreference = count > 0;
+            return spawn;
         }
 
         private static T Mission<T>(HistoricMissionMaster master, string name) where T : CampaignMission
@@ -87,14 +124,6 @@ namespace CombatHelicopters.Player
             airplane.deadRoot = Node("Dead", airplane.tiltingBody.transform);
             airplane.deadRoot.SetActive(false);
             return airplane;
-        }
-
-        private static List<VehicleUnitSpawn> VehicleSpawns(CampaignMission mission, int group)
-        {
-            var spawn = At(Node("Vehicles" + group, mission.transform), new Vector3(400, 0, 100 * group)).AddComponent<VehicleUnitSpawn>();
-            spawn.linkedLZ = new List<LandingZone>();
-            spawn.units = new List<MissionMaster.UnitChoice>();
-            return new List<VehicleUnitSpawn> { spawn };
         }
     }
 }

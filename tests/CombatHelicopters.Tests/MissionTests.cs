@@ -22,7 +22,7 @@ public class MissionTests
         OfflineBattleTests.OpenMode(p => p.campaignButton);
         var screen = EnhancedGUIPlayCampaign.Instance;
         screen.khostCampaign.selectionButton.onClick.Invoke();
-        // Khost's mission 2 is inactive: its third mission is the second option.
+        OfflineBattleTests.Next(screen.campaignMission);
         OfflineBattleTests.Next(screen.campaignMission);
         screen.startButton.onClick.Invoke();
     }, problems =>

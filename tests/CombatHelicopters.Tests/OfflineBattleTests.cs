@@ -72,8 +72,8 @@ public class OfflineBattleTests
         OpenMode(p => p.campaignButton);
         var screen = EnhancedGUIPlayCampaign.Instance;
         Assert.True(screen.rootPanel.IsActive && screen.SelectedCampaign == CampaignType.Nguyen, "the campaign screen was not shown");
-        // Nguyen's mission 2 is inactive: the options are missions 1 and 3.
-        Assert.Equal(2, screen.campaignMission.options.Length);
+        Assert.Equal(5, screen.campaignMission.options.Length);
+        Next(screen.campaignMission);
         Next(screen.campaignMission);
         Assert.EndsWith("No3 Hold the valley", screen.campaignBriefingHeader.text);
         Assert.Equal("Land troops and hold the landing zones.", screen.campaignBriefingDescription.text);
