@@ -51,6 +51,54 @@ public class MissionTests
         return false;
     }
 
+    [Fact]
+    public void NguyensInfantryHuntStaysOpenWhileItsSoldiersLiveAndIsDoneOnceThePlayersGunsHaveShotThem() => BootTests.Isolated(GetType(), nameof(InfantryHunt));
+
+    /// <summary>
+    /// Nguyen's first mission: its secondary task, to find and destroy the enemy infantry at the mission's spawns, is open
+    /// while they live; the player flies out to them, turns the aim onto each soldier in turn and fires the helicopter's
+    /// gun, and once they are all shot the task is done.
+    /// </summary>
+    public static void InfantryHunt() => OfflineBattleTests.InBattle(() =>
+    {
+        OfflineBattleTests.OpenMode(p => p.campaignButton);
+        EnhancedGUIPlayCampaign.Instance.startButton.onClick.Invoke();
+    }, problems =>
+    {
+        var heli = PhotonLauncher.Instance.CurrentLocalHelicopter;
+        var spawns = Assert.IsType<MissionOneScript>(HistoricMissionMaster.Instance.missions[0]).infantryToKill;
+        List<WarriorController> Enemies() => spawns.SelectMany(s => Battlefield.GetSoldiersInRange(EnhancedNationTeam.TeamA, s.transform.position, s.radius)).Distinct().ToList();
+        Transform Row() => TaskHUD.Instance.taskRoot.Cast<Transform>().FirstOrDefault(r => r.Find("Text").GetComponent<TMPro.TMP_Text>().text == "Find and destroy the infantry");
+        string Status() => Row().Find("Task/TimePanel/Time").GetComponent<TMPro.TMP_Text>().text;
+        Assert.True(Boot.RunUntil(() => Row() != null || problems.Count > 0), "the hunt was not given");
+        Assert.NotEmpty(Enemies());
+        var centre = spawns.Aggregate(Vector3.zero, (sum, s) => sum + s.transform.position) / spawns.Count;
+        // Out to 150 m short of them, at 30 m.
+        var start = heli.transform.position;
+        FlyTo(heli, centre + (start - centre).normalized * 150f, () => heli.transform.position.y < 30f);
+        Assert.NotEqual("Done", Status());
+        var gun = heli.GetWeapons()[1];
+        var rounds = gun.Amount();
+        for (int i = 0; i < 20000 && Enemies().Count > 0 && problems.Count == 0; i++)
+        {
+            // The aim turned onto the nearest soldier (his middle), the gun fired while it points at him.
+            var target = Enemies().OrderBy(w => Vector3.Distance(w.transform.position, heli.transform.position)).First().transform.position + Vector3.up * 0.5f;
+            var ray = CameraAim.ViewerRay;
+            var to = target - ray.origin;
+            float yaw = Mathf.DeltaAngle(Mathf.Atan2(ray.direction.x, ray.direction.z) * Mathf.Rad2Deg, Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg);
+            float pitch = Mathf.Asin(to.normalized.y) * Mathf.Rad2Deg - Mathf.Asin(ray.direction.y) * Mathf.Rad2Deg;
+            Input.SetAxis("Move Aim Horizontal", Mathf.Clamp(yaw / 5f, -1f, 1f));
+            Input.SetAxis("Move Aim Vertical", Mathf.Clamp(pitch / 5f, -1f, 1f));
+            var muzzle = ((Component)gun).transform;
+            Input.SetAxis("Fire", Vector3.Angle(muzzle.forward, target - muzzle.position) < 1.5f ? 1f : 0f);
+            EngineLoop.RunFrames(1);
+        }
+        foreach (var axis in new[] { "Move Aim Horizontal", "Move Aim Vertical", "Fire" }) Input.SetAxis(axis, 0f);
+        Assert.Empty(Enemies());
+        Assert.True(gun.Amount() < rounds, "the gun was not fired");
+        Assert.True(Boot.RunUntil(() => Status() == "Done" || problems.Count > 0), "the hunt was not done");
+    });
+
     [Theory]
     [InlineData("Yak-24")]
     [InlineData("H-19")]
