@@ -11,10 +11,6 @@ namespace CombatHelicopters.Player
 
         private static void NguyenFive(TetFiveScript mission) { }
 
-        private static void KhostOne(MagistralOneScript mission) { }
-
-        private static void KhostTwo(MagistralTwoScript mission) { }
-
         private static void KhostFour(MagistralFourScript mission) { }
 
         private static void KhostFive(MagistralFiveScript mission) { }
