@@ -5,12 +5,6 @@ namespace CombatHelicopters.Player
     {
         private static void NguyenTwo(MissionTwoScript mission) { }
 
-        private static void NguyenThree(TetThreeScript mission) { }
-
-        private static void NguyenFour(TetFourScript mission) { }
-
-        private static void NguyenFive(TetFiveScript mission) { }
-
         private static void KhostOne(MagistralOneScript mission) { }
 
         private static void KhostTwo(MagistralTwoScript mission) { }
