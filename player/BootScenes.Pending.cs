@@ -5,12 +5,6 @@ namespace CombatHelicopters.Player
     {
         private static void NguyenTwo(MissionTwoScript mission) { }
 
-        private static void NguyenThree(TetThreeScript mission) { }
-
-        private static void NguyenFour(TetFourScript mission) { }
-
-        private static void NguyenFive(TetFiveScript mission) { }
-
         private static void KhostFour(MagistralFourScript mission) { }
 
         private static void KhostFive(MagistralFiveScript mission) { }
