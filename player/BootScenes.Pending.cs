@@ -3,8 +3,6 @@ namespace CombatHelicopters.Player
 {
     public static partial class BootScenes
     {
-        private static void NguyenTwo(MissionTwoScript mission) { }
-
         private static void NguyenThree(TetThreeScript mission) { }
 
         private static void NguyenFour(TetFourScript mission) { }
