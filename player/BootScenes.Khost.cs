@@ -22,9 +22,26 @@ namespace CombatHelicopters.Player
             drop.airdropPoint1 = drop.AN12RouteRoot.GetChild(1);
             drop.airdropPoint2 = drop.AN12RouteRoot.GetChild(2);
             drop.airdropPoint3 = drop.AN12RouteRoot.GetChild(3);
-            drop.vehicles5.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(400, 0, 500)));
-            drop.vehicles6.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(400, 0, 600)));
-            drop.vehicles7.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(400, 0, 700)));
+            // The attack's targets, north of the drop line, all there from the start: the first wave's (at 40 s) west and east,
+            // the second wave's (at 420 s) further north; each vehicle list holds two spawns, of which the script picks one.
+            Area(drop, new Vector3(-500, 0, 300), 2, 200f);
+            drop.infantry1.Add(Infantry(drop, new Vector3(-520, 0, 280)));
+            drop.infantry1.Add(Infantry(drop, new Vector3(-460, 0, 320)));
+            drop.vehicles5.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(-560, 0, 360), 2));
+            Area(drop, new Vector3(500, 0, 300), 2, 200f);
+            drop.infantry2.Add(Infantry(drop, new Vector3(480, 0, 280)));
+            drop.infantry2.Add(Infantry(drop, new Vector3(540, 0, 320), regular: 4, rpg: 1, mg: 1));
+            drop.vehicles5.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(560, 0, 360), 2));
+            Area(drop, new Vector3(-300, 0, 700), 2, 200f);
+            drop.infantry3.Add(Infantry(drop, new Vector3(-320, 0, 680)));
+            drop.infantry4.Add(Infantry(drop, new Vector3(-250, 0, 740)));
+            drop.vehicles6.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(-380, 0, 720)));
+            drop.vehicles7.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(-300, 0, 800)));
+            Area(drop, new Vector3(300, 0, 700), 2, 200f);
+            drop.infantry3.Add(Infantry(drop, new Vector3(280, 0, 680)));
+            drop.infantry4.Add(Infantry(drop, new Vector3(350, 0, 740)));
+            drop.vehicles6.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(380, 0, 720)));
+            drop.vehicles7.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(300, 0, 800)));
         }
     }
 }

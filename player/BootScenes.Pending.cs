@@ -14,9 +14,5 @@ namespace CombatHelicopters.Player
         private static void KhostOne(MagistralOneScript mission) { }
 
         private static void KhostTwo(MagistralTwoScript mission) { }
-
-        private static void KhostFour(MagistralFourScript mission) { }
-
-        private static void KhostFive(MagistralFiveScript mission) { }
     }
 }
