@@ -10,8 +10,9 @@ using UnityEngine;
 namespace CombatHelicopters.Player
 {
     /// <summary>
-    /// A mission's own objects: a fifth landing zone of the map scene, off the front lines, for troops to take; and
-    /// Nguyen's and Khost's further missions in their mode scenes, Khost's third with its An-12 fly-by and paratrooper airdrops (blank art).
+    /// A mission's own objects: a fifth landing zone of the map scene, off the front lines, for troops to take; and the
+    /// campaigns' mode scenes, each with its five missions, and the parts a mission's scene is built of (control areas, unit
+    /// spawns, routes), which BootScenes.Nguyen.cs and BootScenes.Khost.cs place.
     /// </summary>
     public static partial class BootScenes
     {
@@ -33,8 +34,6 @@ namespace CombatHelicopters.Player
             zone.AddComponent<LandingZone>();
             At(Node("CapturePoint", zone.transform), zone.transform.position).AddComponent<CapturePoint>();
         }
-
-        // Each mission's scene (its control areas, unit spawns, routes and objects) is built in BootScenes.Nguyen.cs and BootScenes.Khost.cs.
 
         /// <summary>Nguyen's mode scene: its five missions, each under its own object.</summary>
         private static void BuildNguyenMode()
@@ -104,6 +103,24 @@ namespace CombatHelicopters.Player
             spawn.units = Enumerable.Range(0, count).Select(_ => new MissionMaster.UnitChoice { prefab = apc, chance = 1f }).ToList();
             spawn.useSpecialPreference = count > 0;
             return spawn;
+        }
+
+        /// <summary>
+        /// A route of the mission (its name handed back), in a route map of the mission's own: the map's route map has read its
+        /// routes before the mode scene loads, and this one, started after it, reads the map's routes too.
+        /// </summary>
+        private static string Route(CampaignMission mission, string name, params Vector3[] points)
+        {
+            var routes = mission.GetComponentInChildren<PathMap>();
+            if (routes == null)
+            {
+                routes = Node("Routes", mission.transform).AddComponent<PathMap>();
+                routes.additionalPathMaps = new List<Transform> { Object.FindObjectOfType<MapDescriptor>().transform };
+            }
+            var route = Node(name, routes.transform);
+            route.AddComponent<Pathshoulder>();
+            foreach (var point in points) At(Node("Point", route.transform), point);
+            return name;
         }
 
         private static T Mission<T>(HistoricMissionMaster master, string name) where T : CampaignMission

@@ -29,9 +29,6 @@ public class OfflineBattleTests
     public void ABattleEndsByItsTimerAndTheLobbyShowsTheBattleReport() => BootTests.Isolated(GetType(), nameof(BattleEndsByTimer));
 
     [Fact]
-    public void TheFirstNguyenMissionLoadsAndItsScriptStarts() => BootTests.Isolated(GetType(), nameof(NguyenMissionOne));
-
-    [Fact]
     public void TheEditorsTestFlightSpawnsTheHelicopterAndItsQuitReturnsToTheEditor() => BootTests.Isolated(GetType(), nameof(TestFlight));
 
     [Fact]
@@ -44,7 +41,7 @@ public class OfflineBattleTests
     public void LeavingABattleFromTheMenuRestoresTheLobby() => BootTests.Isolated(GetType(), nameof(LeaveBattle));
 
     [Fact]
-    public void TheCampaignScreenStartsTheMissionOfTheChosenOptionPastAnInactiveOne() => BootTests.Isolated(GetType(), nameof(CampaignMissionChoice));
+    public void TheCampaignScreenOffersFiveMissionsAndTheChosenOneStartsWithItsTaskOpenAndItsEnemyInItsAreas() => BootTests.Isolated(GetType(), nameof(CampaignMissionChoice));
 
     /// <summary>Presses a picker's right arrow: its next option.</summary>
     internal static void Next(CombatHelicopters.Enhanced.Common.UI.EnhancedUITextSelection picker) =>
@@ -64,29 +61,35 @@ public class OfflineBattleTests
     });
 
     /// <summary>
-    /// Nguyen's second option is its third mission: the briefing names it, its script is the mode scene's one active
-    /// mission, the chooser offers its H-19 and OH-13S, and a minute of it runs without an error.
+    /// Nguyen's five missions are offered with their titles; the second option is its second mission: the briefing names it,
+    /// its script is the mode scene's one active mission, the chooser offers its H-19, its first task is open with the
+    /// enemy's soldiers in the mission's control areas, and a minute of it runs without an error.
     /// </summary>
     public static void CampaignMissionChoice() => InBattle(() =>
     {
         OpenMode(p => p.campaignButton);
         var screen = EnhancedGUIPlayCampaign.Instance;
         Assert.True(screen.rootPanel.IsActive && screen.SelectedCampaign == CampaignType.Nguyen, "the campaign screen was not shown");
-        Assert.Equal(5, screen.campaignMission.options.Length);
+        Assert.Equal(new[] { "No1", "No2", "No3", "No4", "No5" }, screen.campaignMission.options.Select(o => o.Split(' ')[0]));
+        Assert.DoesNotContain(screen.campaignMission.options, o => o.Contains("tr_err", StringComparison.OrdinalIgnoreCase));
         Next(screen.campaignMission);
-        Next(screen.campaignMission);
-        Assert.EndsWith("No3 Hold the valley", screen.campaignBriefingHeader.text);
-        Assert.Equal("Land troops and hold the landing zones.", screen.campaignBriefingDescription.text);
+        Assert.EndsWith("No2 Armor ahead", screen.campaignBriefingHeader.text);
+        Assert.Equal("Stop the enemy armor before it reaches the base.", screen.campaignBriefingDescription.text);
+        ShowsNoMissingKey(screen);
         screen.startButton.onClick.Invoke();
     }, problems =>
     {
-        Assert.Equal(3, PlayerData.HistoricSettings.mission.num);
+        Assert.Equal(2, PlayerData.HistoricSettings.mission.num);
         Assert.Equal("map_tonkin", PhotonLauncher.Instance.LoadedMapName);
-        var active = Assert.Single(HistoricMissionMaster.Instance.missions, m => m.gameObject.activeSelf);
-        Assert.IsType<TetThreeScript>(active);
-        Assert.Equal(new[] { "H-19", "OH-13S" }, CombatTests.ChooserRows().Select(r => r.name));
+        var master = HistoricMissionMaster.Instance;
+        Assert.IsType<MissionTwoScript>(Assert.Single(master.missions, m => m.gameObject.activeSelf));
+        Assert.Equal(new[] { "H-19" }, CombatTests.ChooserRows().Select(r => r.name));
         Assert.Equal("H-19", PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
-        Assert.True(Boot.RunUntil(() => HistoricMissionMaster.Instance.MissionStartTime > 0 || problems.Count > 0), "the mission did not start");
+        Assert.True(Boot.RunUntil(() => TaskHUD.Instance.taskRoot.childCount > 0 || problems.Count > 0), "no task was given");
+        var task = TaskHUD.Instance.taskRoot.GetChild(0);
+        Assert.NotEqual("Done", task.Find("Task/TimePanel/Time").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Contains(master.missionControlAreas, a => Battlefield.GetSoldiersInRange(master.EnemyTeam, a.transform.position, a.controlRadius).Count > 0);
+        ShowsNoMissingKey(IngameHUD.Ref);
         Boot.RunUntil(() => problems.Count > 0);
     });
 
@@ -176,18 +179,6 @@ public class OfflineBattleTests
     private static void ShowsNoMissingKey(Component screen) => Assert.DoesNotContain(
         screen.GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text).Concat(screen.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text)),
         text => text != null && text.Contains("tr_err", StringComparison.OrdinalIgnoreCase));
-
-    public static void NguyenMissionOne() => InBattle(() =>
-    {
-        OpenMode(p => p.campaignButton);
-        EnhancedGUIPlayCampaign.Instance.startButton.onClick.Invoke();
-    }, problems =>
-    {
-        Assert.Equal(1, PlayerData.HistoricSettings.mission.num);
-        Assert.IsType<MissionOneScript>(HistoricMissionMaster.Instance.missions[0]);
-        // The mission's clock starts with the local helicopter, and its script runs from then on.
-        Assert.True(Boot.RunUntil(() => HistoricMissionMaster.Instance.MissionStartTime > 0 || problems.Count > 0), "the mission did not start");
-    });
 
     /// <summary>The menu key opens the in-battle menu, and its quit button (the battle's, or the test flight's) leaves.</summary>
     internal static void QuitBattleFromMenu(bool testFlight = false)
