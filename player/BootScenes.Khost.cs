@@ -28,7 +28,7 @@ namespace CombatHelicopters.Player
                 waves[i].Add(Vehicles<VehicleUnitSpawn>(mission, at[i] + new Vector3(30, 0, 0), 2));
             }
             // The convoy stands in no area: the script produces its vehicles itself, on its route.
-            mission.vagaConvoy = Vehicles<VehicleUnitSpawn>(mission, new Vector3(-700, 0, -900), 3);
+            mission.vagaConvoy = Vehicles<VehicleUnitSpawn>(mission, new Vector3(-725, 0, -955), 3);
             mission.vagaConvoy.specialPath = Route(mission, "VagaRoute", new Vector3(-700, 0, -900), new Vector3(-500, 0, -450), new Vector3(-300, 0, -60));
             // The medical flight: from the base's west side to the outpost, where it lands for half a minute, then back south.
             var flight = mission.medHeliFlight;
@@ -109,11 +109,11 @@ namespace CombatHelicopters.Player
             mission.infantryNavaykot.Add(Infantry(mission, new Vector3(280, 0, 80)));
             mission.infantryNavaykot.Add(Infantry(mission, new Vector3(330, 0, 130), regular: 4, rpg: 1, mg: 1));
             Area(mission, new Vector3(100, 0, -700), 1, 100f, trigger: true);
-            var ours = Vehicles<VehicleUnitSpawn>(mission, new Vector3(100, 0, -700), 3);
+            var ours = Vehicles<VehicleUnitSpawn>(mission, new Vector3(100, 0, -760), 3);
             ours.specialPath = "Route_1";
             mission.attackConvoyNavaykot = ours;
             Area(mission, new Vector3(400, 0, 400), 2, 150f, trigger: true);
-            var theirs = Vehicles<VehicleUnitSpawn>(mission, new Vector3(400, 0, 400), 3);
+            var theirs = Vehicles<VehicleUnitSpawn>(mission, new Vector3(420, 0, 460), 3);
             // It drives south through Navaykot toward the friendly convoy's road.
             theirs.specialPath = Route(mission, "NavaykotRoute", new Vector3(400, 0, 400), new Vector3(300, 0, 100), new Vector3(150, 0, -250));
             mission.convoyNavaykot = theirs;

@@ -107,7 +107,9 @@ namespace CombatHelicopters.Player
 
         /// <summary>
         /// A route of the mission (its name handed back), in a route map of the mission's own: the map's route map has read its
-        /// routes before the mode scene loads, and this one, started after it, reads the map's routes too.
+        /// routes before the mode scene loads, and this one, started after it, reads the map's routes too. A convoy's spawn stands
+        /// some 60 m short of its route's first point, so that the vehicles it scatters around itself all drive on to the route
+        /// and none turns back onto another.
         /// </summary>
         private static string Route(CampaignMission mission, string name, params Vector3[] points)
         {
