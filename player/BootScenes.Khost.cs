@@ -54,7 +54,6 @@ namespace CombatHelicopters.Player
             mission.infantryToClean.Add(Infantry(mission, new Vector3(60, 0, 480)));
             mission.infantryToClean.Add(Infantry(mission, new Vector3(140, 0, 530)));
         }
-    
 
         /// <summary>Mission 3: the An-12 fly-by and paratrooper airdrops, and the attack's targets.</summary>
         private static void KhostThree(MagistralThreeScript drop)
@@ -92,7 +91,6 @@ namespace CombatHelicopters.Player
             drop.vehicles6.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(380, 0, 720)));
             drop.vehicles7.Add(Vehicles<VehicleUnitSpawn>(drop, new Vector3(300, 0, 800)));
         }
-    
 
         /// <summary>
         /// Mission 4: the enemy's village of Karheil to the north-west (infantry and APCs, the first wave's targets) and Navaykot
@@ -134,6 +132,5 @@ namespace CombatHelicopters.Player
             Area(mission, new Vector3(0, 0, 700), 2, 150f, trigger: true);
             mission.caravan = Vehicles<VehicleUnitSpawn>(mission, new Vector3(0, 0, 700), 3);
         }
-    
     }
 }

@@ -20,7 +20,6 @@ namespace CombatHelicopters.Player
             mission.greenSmoke.transform.position = mission.infantryToPickUp.transform.position;
             mission.greenSmoke.SetActive(false);
         }
-    
 
         /// <summary>
         /// Mission 2: the friendly APC convoy, which leaves the player's side (north) down its road toward the enemy's front;
@@ -50,7 +49,6 @@ namespace CombatHelicopters.Player
             mission.waterVehicleWave = Vehicles<BoatUnitSpawn>(mission, new Vector3(500, 0, -600), 2);
             mission.waterVehicleWave.boatRoute = Route(mission, "RiverRoute", new Vector3(500, 0, -600), new Vector3(500, 0, -200), new Vector3(450, 0, 200));
         }
-    
 
         /// <summary>
         /// Mission 3: the enemy's infantry and vehicles around the southern landing zones (LZ_1, LZ_2 and LZ_5), outside
@@ -125,6 +123,5 @@ namespace CombatHelicopters.Player
             Infantry(mission, new Vector3(-30, 0, -540));
             Infantry(mission, new Vector3(40, 0, -560));
         }
-    
     }
 }
