@@ -94,8 +94,9 @@ namespace CombatHelicopters.Player
 
         /// <summary>
         /// Mission 4: the enemy's village of Karheil to the north-west (infantry and APCs, the first wave's targets) and Navaykot
-        /// to the north-east (infantry, the second wave's); the friendly attack convoy at the start of the map's Route_1, which it
-        /// drives north when the script calls it in, and the enemy convoy north of Navaykot, which drives south through it (both in trigger areas).
+        /// to the north-east (infantry, the second wave's); the friendly attack convoy short of the map's Route_1, which it drives
+        /// north when the script calls it in, and the enemy convoy north of Navaykot, which drives south through it (both in
+        /// trigger areas).
         /// </summary>
         private static void KhostFour(MagistralFourScript mission)
         {
