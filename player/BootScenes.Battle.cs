@@ -220,7 +220,7 @@ namespace CombatHelicopters.Player
             master.unitSpawnRoot = Node("UnitSpawns", mode.transform).transform;
             var infantry = new MissionMaster.InfantryGroup { rifles = new Vector2(3, 5), mg = new Vector2(0, 1) };
             master.standardInfantry = new List<MissionMaster.InfantryGroup> { infantry, infantry };
-            var apc = new MissionMaster.UnitChoice { prefab = master.mapDescriptor.vehiclePrefabs[0], chance = 1f };
+            var apc = new MissionMaster.UnitChoice { prefab = MapApc, chance = 1f };
             var vehicles = new MissionMaster.PostSetup { unitAmount = new Vector2(1, 2), choices = new List<MissionMaster.UnitChoice> { apc } };
             master.standardVehicles = new List<MissionMaster.PostSetup> { vehicles, vehicles };
             master.missions = new List<CampaignMission>();

@@ -94,13 +94,15 @@ namespace CombatHelicopters.Player
             return spawn;
         }
 
+        /// <summary>The map's APC, the one vehicle prefab of the project.</summary>
+        private static GameObject MapApc => Object.FindObjectOfType<MapDescriptor>().vehiclePrefabs[0];
+
         /// <summary>A vehicle (or boat) spawn of the mission: <paramref name="count"/> of the map's APCs, or the master's standard vehicles if 0.</summary>
         private static T Vehicles<T>(CampaignMission mission, Vector3 at, int count = 0) where T : VehicleUnitSpawn
         {
             var spawn = At(Node(typeof(T).Name, Spawns(mission)), at).AddComponent<T>();
             spawn.linkedLZ = new List<LandingZone>();
-            var apc = Object.FindObjectOfType<MapDescriptor>().vehiclePrefabs[0];
-            spawn.units = Enumerable.Range(0, count).Select(_ => new MissionMaster.UnitChoice { prefab = apc, chance = 1f }).ToList();
+            spawn.units = Enumerable.Range(0, count).Select(_ => new MissionMaster.UnitChoice { prefab = MapApc, chance = 1f }).ToList();
             spawn.useSpecialPreference = count > 0;
             return spawn;
         }

@@ -31,8 +31,7 @@ namespace CombatHelicopters.Player
             mission.bulldogRoute = Route(mission, "BulldogRoute", new Vector3(-150, 0, 600), new Vector3(-150, 0, 350), new Vector3(-100, 0, 100), new Vector3(-100, 0, -50));
             // The convoy's spawn stands outside every area: only the script's launch fills it, with the player's team.
             mission.bulldogConvoy.Add(Vehicles<VehicleUnitSpawn>(mission, new Vector3(-150, 0, 650)));
-            var apc = Object.FindObjectOfType<MapDescriptor>().vehiclePrefabs[0];
-            mission.bulldogPrefabs.AddRange(new[] { apc, apc, apc });
+            mission.bulldogPrefabs.AddRange(new[] { MapApc, MapApc, MapApc });
 
             Area(mission, new Vector3(-300, 0, -250), 1, trigger: true);
             Area(mission, new Vector3(300, 0, -150), 1, trigger: true);

@@ -69,7 +69,7 @@ public class MissionTests
         var spawns = Assert.IsType<MissionOneScript>(HistoricMissionMaster.Instance.missions[0]).infantryToKill;
         List<WarriorController> Enemies() => spawns.SelectMany(s => Battlefield.GetSoldiersInRange(EnhancedNationTeam.TeamA, s.transform.position, s.radius)).Distinct().ToList();
         Transform Row() => TaskHUD.Instance.taskRoot.Cast<Transform>().FirstOrDefault(r => r.Find("Text").GetComponent<TMPro.TMP_Text>().text == "Find and destroy the infantry");
-        string Status() => Row().Find("Task/TimePanel/Time").GetComponent<TMPro.TMP_Text>().text;
+        string Status() => OfflineBattleTests.TaskStatus(Row());
         Assert.True(Boot.RunUntil(() => Row() != null || problems.Count > 0), "the hunt was not given");
         Assert.NotEmpty(Enemies());
         var centre = spawns.Aggregate(Vector3.zero, (sum, s) => sum + s.transform.position) / spawns.Count;

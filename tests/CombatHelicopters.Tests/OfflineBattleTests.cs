@@ -86,12 +86,14 @@ public class OfflineBattleTests
         Assert.Equal(new[] { "H-19" }, CombatTests.ChooserRows().Select(r => r.name));
         Assert.Equal("H-19", PhotonLauncher.Instance.CurrentLocalHelicopter.GetModelName());
         Assert.True(Boot.RunUntil(() => TaskHUD.Instance.taskRoot.childCount > 0 || problems.Count > 0), "no task was given");
-        var task = TaskHUD.Instance.taskRoot.GetChild(0);
-        Assert.NotEqual("Done", task.Find("Task/TimePanel/Time").GetComponent<TMPro.TMP_Text>().text);
+        Assert.NotEqual("Done", TaskStatus(TaskHUD.Instance.taskRoot.GetChild(0)));
         Assert.Contains(master.missionControlAreas, a => Battlefield.GetSoldiersInRange(master.EnemyTeam, a.transform.position, a.controlRadius).Count > 0);
         ShowsNoMissingKey(IngameHUD.Ref);
         Boot.RunUntil(() => problems.Count > 0);
     });
+
+    /// <summary>What a HUD task row's timer shows: the time left, or the task's end ("Done", "Failed").</summary>
+    internal static string TaskStatus(Transform row) => row.Find("Task/TimePanel/Time").GetComponent<TMPro.TMP_Text>().text;
 
     /// <summary>
     /// From the offline lobby: starts a battle with <paramref name="start"/>, closes the loading screen with a key once the
