@@ -19,6 +19,10 @@ public class AirdropObject : MonoBehaviour
         {
             nextActivationTime = DropStages.Find(ds => ds.StageRoot.activeSelf == false).ActivateAtTime;
         }
+        else
+        {
+            nextActivationTime = -1f;
+        }
     }
 
     void Update()
@@ -34,7 +38,7 @@ public class AirdropObject : MonoBehaviour
                 }
                 else
                 {
-                    if (Time.time < ds.ActivateAtTime)
+                    if (Time.time >= ds.ActivateAtTime - 0.4f)
                     {
                         ds.StageRoot.SetActive(true);
                     }
@@ -43,9 +47,9 @@ public class AirdropObject : MonoBehaviour
 
             if (DropStages.Find(ds => ds.StageRoot.activeSelf == false && Time.time < ds.ActivateAtTime) != null)
             {
-                // Later switches fire 0.4 s before the stage time, e.g. activateAt 3 dropped at
-                // t=10 switches after t=12.6.
-                nextActivationTime = DropStages.Find(ds => ds.StageRoot.activeSelf == false).ActivateAtTime - 0.4f;
+                // Later switches fire 0.4 s before the pending stage's time and show it, e.g.
+                // activateAt 3 dropped at t=10 switches after t=12.6.
+                nextActivationTime = DropStages.Find(ds => ds.StageRoot.activeSelf == false && Time.time < ds.ActivateAtTime).ActivateAtTime - 0.4f;
             }
             else
             {

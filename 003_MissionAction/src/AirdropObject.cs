@@ -37,9 +37,9 @@ public class AirdropObject : MonoBehaviour
     DropStages.ForEach(ds => { ds.StageRoot.SetActiveWithTest(Time.time >= ds.ActivateAtTime); });
     AirdropStage stage = DropStages.Find(ds => !ds.StageRoot.activeSelf && Time.time < ds.ActivateAtTime);
     if (stage != null) {
-      // If no pending stage exists, nextActivationTime stays 0, so the first Update runs the
-      // toggle pass anyway.
       nextActivationTime = DropStages.Find(ds => !ds.StageRoot.activeSelf).ActivateAtTime;
+    } else {
+      nextActivationTime = -1f;
     }
   }
 

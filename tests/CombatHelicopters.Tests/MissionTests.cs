@@ -140,6 +140,31 @@ public class MissionTests
         finally { EngineLoop.Reset(); }
     }
 
+    [Fact]
+    public void AnAirdropShowsEachOfItsStagesWhenItsTimeComes()
+    {
+        EngineLoop.Reset();
+        try
+        {
+            var crate = new GameObject("Crate");
+            var drop = crate.AddComponent<AirdropObject>();
+            // A first stage after 1 s, the next after 3 s.
+            var first = new GameObject("Chute");
+            var second = new GameObject("Landed");
+            first.transform.SetParent(crate.transform);
+            second.transform.SetParent(crate.transform);
+            drop.DropStages.Add(new AirdropObject.AirdropStage { StageRoot = first, activateAt = 1f });
+            drop.DropStages.Add(new AirdropObject.AirdropStage { StageRoot = second, activateAt = 3f });
+            EngineLoop.RunFrames(75);
+            Assert.True(first.activeSelf, "the first stage is not shown once its time came");
+            Assert.False(second.activeSelf, "the second stage is shown before its time");
+            EngineLoop.RunFrames(125);
+            Assert.False(first.activeSelf, "the first stage is still shown after the second one came");
+            Assert.True(second.activeSelf, "the second stage is not shown once its time came");
+        }
+        finally { EngineLoop.Reset(); }
+    }
+
     /// <summary>
     /// Flies the helicopter with the player's axes to <paramref name="target"/> and lands there: up, turned and kept
     /// toward it with the aim, forward at 20 m/s, braked 35 m short, then down holding the spot (until
