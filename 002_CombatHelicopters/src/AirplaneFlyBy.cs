@@ -11,6 +11,7 @@ public class AirplaneFlyBy : MonoBehaviour
     private Rigidbody rigidbody;
     private DropIRCM flares;
     private bool dead;
+    private float flySpeed;
 
     [System.Serializable]
     public class FlightWaypoint
@@ -164,9 +165,13 @@ public class AirplaneFlyBy : MonoBehaviour
         Airplane.SetTilt(tilt);
         float distanceLeft = Vector3.Distance(wp.FlyPoint, transform.position);
         float timeLeft = wp.ArrivalTime - Time.time;
-        // Speed is re-aimed each frame to arrive on time; once the arrival time passes it turns
-        // negative or infinite.
-        float approxDesiredSpeed = distanceLeft / timeLeft;
+        // Speed is re-aimed each frame to arrive on time; once less than a frame is left the
+        // last speed is kept.
+        if (timeLeft > Time.deltaTime)
+        {
+            flySpeed = distanceLeft / timeLeft;
+        }
+        float approxDesiredSpeed = flySpeed;
         transform.Translate(transform.forward * approxDesiredSpeed * Time.deltaTime, Space.World);
 
         // A waypoint counts as reached within 50 units horizontally, whatever the altitude.
