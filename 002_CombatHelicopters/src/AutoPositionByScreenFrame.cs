@@ -81,4 +81,9 @@ public class AutoPositionByScreenFrame : MonoBehaviour
 	{
 		this.Refresh();
 	}
+
+	private void OnDisable()
+	{
+		RefreshCoroutineHolder = null;
+	}
 }
