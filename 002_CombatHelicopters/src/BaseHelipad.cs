@@ -175,8 +175,8 @@ public class BaseHelipad : MonoBehaviour
 
     /// <summary>
     /// Matches on X and Z only, so height differences are tolerated. If several pads match, the
-    /// last one wins. Note that the taken flag is written under pos, while the reservation is
-    /// cleared under the matched key.
+    /// last one wins. Note that the taken flag is written and the reservation is cleared under
+    /// the matched key.
     /// </summary>
     public static void TakeHelipad(Vector3 pos)
     {
@@ -188,7 +188,7 @@ public class BaseHelipad : MonoBehaviour
 				helipad = vec3d;
 			}
 		}
-        helipadsTaken[pos] = true;
+        helipadsTaken[helipad] = true;
         lastTakenHelipad = helipad;
         if (helipadsReserved.ContainsKey(helipad))
         {
@@ -231,8 +231,8 @@ public class BaseHelipad : MonoBehaviour
     }
 
     /// <summary>
-    /// Re-registers the pad through AddHelipad. This throws if the position is still present in
-    /// helipads, because Dictionary.Add rejects duplicate keys.
+    /// Re-registers the pad through AddHelipad. Its existing entries are dropped first, because
+    /// Dictionary.Add rejects duplicate keys; its direction is kept.
     /// </summary>
     public static void ReleaseHelipad(EnhancedNationTeam team, Vector3 position)
     {
@@ -247,7 +247,11 @@ public class BaseHelipad : MonoBehaviour
         }
         if (takenPads.ContainsKey(helipad))
         {
-            AddHelipad(team, helipad);
+            float yDirection = GetHelipadYDirection(helipad);
+            helipads.Remove(helipad);
+            helipadsTaken.Remove(helipad);
+            helipadDirections.Remove(helipad);
+            AddHelipad(team, helipad, yDirection);
             takenPads.Remove(helipad);
         }
     }
