@@ -763,7 +763,7 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 			LandingZone lz = landingZones[lzName];
 			if (lz.IsAvailableToTeam(team))
 			{
-				if (lz.IsInsideLZ(pos))
+				if (lz.IsInsideLZ(pos) && landingZonesPositionsInside.ContainsKey(lz))
 				{
 					foreach(SoldierPosition sp in landingZonesPositionsInside[lz])
 					{
@@ -1171,6 +1171,10 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 			if (evacuatedOnBoard.ContainsKey(soldierId))
 			{
 				evacuatedOnBoard.Remove(soldierId);
+			}
+			if (helicopterId == 0 && warriors.ContainsKey(soldierId))
+			{
+				warriors[soldierId].EvacuationNotRequiredAnymore(false);
 			}
 		}
 	}

@@ -1238,7 +1238,7 @@ public class Battlefield : Singleton<Battlefield>
     {
         Debug.LogFormat("NetworkSoldierEvac soldier={0}, helicopter={1}, evac={2}", soldierId, helicopterId, evacStatus);
         // A helicopter id means the soldier is on board. Without one, the soldier is only marked
-        // as waiting for evacuation. A false status removes the on-board record.
+        // as waiting for evacuation. A false status removes the on-board record and the mark.
         if (evacStatus)
         {
             if (helicopterId != 0)
@@ -1266,6 +1266,10 @@ public class Battlefield : Singleton<Battlefield>
             if (evacuatedOnBoard.ContainsKey(soldierId))
             {
                 evacuatedOnBoard.Remove(soldierId);
+            }
+            if (helicopterId == 0 && warriors.ContainsKey(soldierId))
+            {
+                warriors[soldierId].EvacuationNotRequiredAnymore();
             }
         }
     }
