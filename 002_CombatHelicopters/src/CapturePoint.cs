@@ -95,12 +95,12 @@ public class CapturePoint : SoldierPosition {
 
 		OnPointWasCaptured.Invoke(this, this.team);
 
-		// Activates the first soldiersInside entries; more soldiers than entries would index past
-		// the array.
+		// Activates the first soldiersInside entries, at most as many as the array
+		// holds.
 		var activateArray = this.GetCurrentActivateArray();
         if (activateArray != null && activateArray.Length > 0)
         {
-            int i, n = this.soldiersInside;
+            int i, n = Mathf.Min(this.soldiersInside, activateArray.Length);
             for (i = 0; i < n; ++i)
             {
                 activateArray[i].SetActive(true);
