@@ -54,5 +54,8 @@ public class CapturePointAutoRespawn : MonoBehaviour {
 				this.point.RestorePosition((CombatHelicopters.Common.EnhancedNationTeam)this.respawnTeam);
 			}
 		}
+		else {
+			this.lastDeadTime = -1.0f;
+		}
 	}
 }

@@ -55,5 +55,9 @@ public class CapturePointAutoRespawn : MonoBehaviour
 				this.point.RestorePosition(this.respawnTeam);
 			}
 		}
+		else
+		{
+			this.lastDeadTime = -1f;
+		}
 	}
 }
