@@ -376,7 +376,7 @@ public class CargoBehaviour : MonoBehaviour
     {
         // StartFalling reads the helicopter's movement before the reference is cleared.
         StartFalling();
-        localFalling = true;
+        localFalling = changeState;
         if (changeState)
         {
             SwitchStateTo(CargoState.CARGO_FALLING);    
@@ -390,6 +390,7 @@ public class CargoBehaviour : MonoBehaviour
         Rigidbody.isKinematic = false;
         // Begins with a downward speed of 10; MoveFalling then speeds it up towards 20.
         fallingSpeed = -10f;
+        timeFalling = 0f;
         if (helicopter != null)
         {
             // The helicopter's forward motion carries over into the fall.
