@@ -349,6 +349,7 @@ public class LandingBayController : MonoBehaviour {
             if (currentSoldierAmount[0] < (maxSoldierAmount[0] - curSpecOps))
             {
                 currentSoldierAmount[0]++;
+                AvailableSeatsAmount[0] = Mathf.Max(0, (int)AvailableSeatsAmount[0] - 1);
                 return true;
             }
             else
@@ -662,6 +663,7 @@ public class LandingBayController : MonoBehaviour {
                 IsInsideSoldierReinforcement = true;
                 IsInsideWeaponReinforcement = true;
                 IsInsideRepairZone = true;
+                lastMiniTick = Time.time;
 
                 // !sic: evacuee dealer.
                 if (evacuated > 0)
@@ -799,6 +801,7 @@ public class LandingBayController : MonoBehaviour {
             lastWeaponRefillTick = currentTime;
             lastSoldierRefillTick = currentTime;
             lastRepairTick = currentTime;
+            lastMiniTick = currentTime;
             
             IsInsideWeaponReinforcement = false;
             IsInsideSoldierReinforcement = false;

@@ -164,9 +164,9 @@ namespace CombatHelicopters.Behaviours.Landing
                         // The starting count of a special type is capped by how many are not
                         // already deployed on the field, so a respawned helicopter cannot
                         // duplicate soldiers who are still alive.
+                        _maxSoldierAmount[trooper.type] = trooper.amount;
                         var available = Mathf.Max(0, GetAvailableSoldierAmount(trooper.type));
                         var current = Mathf.Min(trooper.amount, available);
-                        _maxSoldierAmount[trooper.type] = trooper.amount;
                         _currentSoldierAmount[trooper.type] = current;
                         _availableSeatsAmount[trooper.type] = (_maxSoldierAmount[trooper.type] - _currentSoldierAmount[trooper.type]);
                     }
@@ -390,6 +390,7 @@ namespace CombatHelicopters.Behaviours.Landing
                 if (_currentSoldierAmount[0] < _maxSoldierAmount[0] - specialCapacity)
                 {
                     _currentSoldierAmount[0] += 1;
+                    _availableSeatsAmount[0] = Mathf.Max(0, (int)_availableSeatsAmount[0] - 1);
                     return true;
                 }
 
@@ -702,6 +703,7 @@ namespace CombatHelicopters.Behaviours.Landing
                     IsInsideSoldierReinforcement = true;
                     IsInsideWeaponReinforcement = true;
                     IsInsideRepairZone = true;
+                    _lastMiniTick = Time.time;
 
                     if (_evacuated > 0)
                     {
@@ -865,7 +867,7 @@ namespace CombatHelicopters.Behaviours.Landing
                 // now, so the next landing waits a full cooldown before any refill.
                 CancelPickUpTrooper();
 
-                _lastRepairTick = _lastSoldierRefillTick = _lastWeaponRefillTick = _lastDropTick = Time.time;
+                _lastRepairTick = _lastSoldierRefillTick = _lastWeaponRefillTick = _lastDropTick = _lastMiniTick = Time.time;
                 IsInsideWeaponReinforcement = false;
                 IsInsideSoldierReinforcement = false;
             }
