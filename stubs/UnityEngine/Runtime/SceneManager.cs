@@ -10,7 +10,7 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene : IEquatable<Scene>
     {
-        private readonly int handle;
+        public int handle { get; }
 
         internal Scene(int handle, string name, int buildIndex)
         {

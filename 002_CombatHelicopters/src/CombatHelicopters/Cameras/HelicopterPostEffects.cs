@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 namespace CombatHelicopters.Cameras
 {
 	/// <summary>
-	/// Copies the ATGM post-effect behaviours onto the scene camera once for each scene name, and
+	/// Copies the ATGM post-effect behaviours onto the scene camera once for each loaded scene, and
 	/// picks the plain or grayscale set for a helicopter.
 	/// </summary>
 	public sealed class HelicopterPostEffects : SystemSingleton<HelicopterPostEffects>
@@ -61,17 +61,14 @@ namespace CombatHelicopters.Cameras
 		
 		private void CopyComponents()
 		{
-			string sceneName = SceneManager.GetActiveScene().name;
-			// Scenes are tracked by name, so reloading a scene with the same name does not copy
-			// the behaviours again.
+			Scene activeScene = SceneManager.GetActiveScene();
+			string sceneName = activeScene.name + "#" + activeScene.handle;
+			// Scenes are tracked by name and handle, so each loaded instance of a scene is
+			// copied once, including a reload of a scene with the same name.
 			if (_copiedLevels.Contains(sceneName))
 			{
 				return;
 			}
-
-			// The name is recorded before the camera lookup, so a scene without a camera base is
-			// never retried.
-			_copiedLevels.Add(sceneName);
 
 			GameObject cameraBaseObject = GameObject.Find(CameraController.CameraBaseObjectName);
 			if (!cameraBaseObject)
@@ -85,6 +82,10 @@ namespace CombatHelicopters.Cameras
 				Debug.LogError("Can't find camera to copy components");
 				return;
 			}
+
+			// The scene is recorded only once a camera is found, so a scene without a camera
+			// base is retried on the next scene change.
+			_copiedLevels.Add(sceneName);
 
 			if (ATGMBehaviours != null)
 			{
