@@ -18,8 +18,8 @@ namespace CombatHelicopters.Client
 
 		private void OnParticleCollision(GameObject other)
 		{
-			// In offline play no shot request is sent once a remote helicopter has been assigned.
-			if (this.helicopter != null && JEMSingletonBehaviour<PhotonLauncher>.Instance.IsOfflinePlay)
+			// No shot request is sent before a remote helicopter is assigned, nor in offline play.
+			if (this.helicopter == null || JEMSingletonBehaviour<PhotonLauncher>.Instance.IsOfflinePlay)
 			{
 				return;
 			}
