@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using CodeStage.AntiCheat.ObscuredTypes;
 using JetBrains.Annotations;
 using UnityEngine;
@@ -119,8 +120,8 @@ namespace CombatHelicopters.Common
             // through their CSV property.
             return "" +
                    health + ","
-                   + defaultTangage + ","
-                   + tangageRotationSpeed + ","
+                   + defaultTangage.ToString(CultureInfo.InvariantCulture) + ","
+                   + tangageRotationSpeed.ToString(CultureInfo.InvariantCulture) + ","
                    + horForwSpeed.CSV + ","
                    + horForwAngle.CSV + ","
                    + horForwSpeedPercent.CSV + ","
@@ -128,30 +129,30 @@ namespace CombatHelicopters.Common
                    + startingAngle.CSV + ","
                    + floatForwSpeed.CSV + ","
                    + floatBackSpeed.CSV + ","
-                   + strafeAcceleration + ","
-                   + strafeMaxSpeed + ","
-                   + strafeMaxTilt + ","
-                   + strafeTiltAcceleration + ","
-                   + strafeTiltAccelerationCoef + ","
-                   + strafeSpeedBorder + ","
-                   + strafeAccelerationStatic + ","
-                   + strafeMaxSpeedStatic + ","
-                   + strafeMaxTiltStatic + ","
-                   + strafeTiltAccelerationStatic + ","
-                   + strafeTiltAccelerationCoefStatic + ","
-                   + yawSpeedFull + ","
-                   + yawSpeedMin + ","
-                   + yawTilt + ","
-                   + yawTiltAddWhenMaxSpeed + ","
-                   + yawTiltAcceleration + ","
-                   + yawTiltDecceleration + ","
-                   + yawTiltAdditional + ","
-                   + maximumTilt + ","
-                   + verticalAcceleration + ","
-                   + verticalDecceleration + ","
+                   + strafeAcceleration.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeMaxSpeed.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeMaxTilt.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeTiltAcceleration.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeTiltAccelerationCoef.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeSpeedBorder.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeAccelerationStatic.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeMaxSpeedStatic.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeMaxTiltStatic.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeTiltAccelerationStatic.ToString(CultureInfo.InvariantCulture) + ","
+                   + strafeTiltAccelerationCoefStatic.ToString(CultureInfo.InvariantCulture) + ","
+                   + yawSpeedFull.ToString(CultureInfo.InvariantCulture) + ","
+                   + yawSpeedMin.ToString(CultureInfo.InvariantCulture) + ","
+                   + yawTilt.ToString(CultureInfo.InvariantCulture) + ","
+                   + yawTiltAddWhenMaxSpeed.ToString(CultureInfo.InvariantCulture) + ","
+                   + yawTiltAcceleration.ToString(CultureInfo.InvariantCulture) + ","
+                   + yawTiltDecceleration.ToString(CultureInfo.InvariantCulture) + ","
+                   + yawTiltAdditional.ToString(CultureInfo.InvariantCulture) + ","
+                   + maximumTilt.ToString(CultureInfo.InvariantCulture) + ","
+                   + verticalAcceleration.ToString(CultureInfo.InvariantCulture) + ","
+                   + verticalDecceleration.ToString(CultureInfo.InvariantCulture) + ","
                    + verticalSpeedLimit.CSV + ","
-                   + glidingAcceleration + ","
-                   + glidingDecceleration + ","
+                   + glidingAcceleration.ToString(CultureInfo.InvariantCulture) + ","
+                   + glidingDecceleration.ToString(CultureInfo.InvariantCulture) + ","
                    + glidingUpAngle.CSV + ","
                    + glidingUpSpeed.CSV + ","
                    + glidingDownAngle.CSV + ","
@@ -216,7 +217,7 @@ namespace CombatHelicopters.Common
         /// </summary>
         private static float Flo([NotNull] in string[] split, in int num)
         {
-            return float.Parse(split[num]);
+            return float.Parse(split[num], CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -268,7 +269,7 @@ namespace CombatHelicopters.Common
             /// <summary>
             /// The order limit, acc, dec is what Speed reads back.
             /// </summary>
-            public string CSV => limit + "," + acc + "," + dec;
+            public string CSV => limit.ToString(CultureInfo.InvariantCulture) + "," + acc.ToString(CultureInfo.InvariantCulture) + "," + dec.ToString(CultureInfo.InvariantCulture);
         }
 
         [Serializable]
@@ -296,7 +297,7 @@ namespace CombatHelicopters.Common
             /// The space after the comma stays on the parsed token. float.Parse accepts leading
             /// white space by default, so it still reads.
             /// </summary>
-            public string CSV => string.Format("{0}, {1}", angleFrom, angleTo);
+            public string CSV => string.Format(CultureInfo.InvariantCulture, "{0}, {1}", angleFrom, angleTo);
         }
 
         [Serializable]
@@ -311,7 +312,7 @@ namespace CombatHelicopters.Common
             /// </summary>
             public float Diff => Mathf.Abs(max - min);
 
-            public string CSV => string.Format("{0}, {1}", min, max);
+            public string CSV => string.Format(CultureInfo.InvariantCulture, "{0}, {1}", min, max);
         }
     }
 }
