@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using CodeStage.AntiCheat.ObscuredTypes;
 using JetBrains.Annotations;
 using UnityEngine;
@@ -179,6 +180,10 @@ namespace CombatHelicopters.Common
         {
             // FromCSV reads columns in exactly this order. Any change here must be mirrored there
             // line for line.
+            var previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
             return "" +
                    health + ","
                    + defaultTangage + ","
@@ -239,6 +244,11 @@ namespace CombatHelicopters.Common
                    + yawTiltDecceleration + ","
                    + yawTiltAdditional + ","
                    + maximumTilt;
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
+            }
         }
 
         /// <summary>
@@ -324,7 +334,7 @@ namespace CombatHelicopters.Common
         /// </summary>
         private float Flo(in string[] split)
         {
-            float result = float.Parse(split[_csvIndex]);
+            float result = float.Parse(split[_csvIndex], CultureInfo.InvariantCulture);
             _csvIndex++;
             return result;
         }
