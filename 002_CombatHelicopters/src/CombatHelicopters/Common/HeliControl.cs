@@ -116,6 +116,7 @@ namespace CombatHelicopters.Common
       }
       else
       {
+        this.advancedByte = (byte[]) null;
         if (this.up)
           this.simpleControl |= (byte) 2;
         if (this.down)
@@ -141,7 +142,8 @@ namespace CombatHelicopters.Common
         };
       }
       // float.Epsilon threshold: additionnalControl is written only when both specialX and
-      // specialY are non-zero.
+      // specialY are non-zero, and is cleared otherwise.
+      this.additionnalControl = (float[]) null;
       if ((double) System.Math.Abs(this.specialX) <= 1.4012984643248171E-45 || (double) System.Math.Abs(this.specialY) <= 1.4012984643248171E-45)
         return;
       this.additionnalControl = new float[2]
@@ -196,7 +198,7 @@ namespace CombatHelicopters.Common
     /// </summary>
     private byte PackFloat(float val)
     {
-      int num = (double) val >= 0.0 ? 0 : 100;
+      int num = (double) val >= 0.0 || (byte) (Mathf.Abs(val) * 100f) == (byte) 0 ? 0 : 100;
       return (byte) ((int) (byte) (Mathf.Abs(val) * 100f) + num);
     }
 
