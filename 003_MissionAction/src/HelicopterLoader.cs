@@ -1094,6 +1094,10 @@ public class HelicopterLoader : MonoBehaviour
 			if (properTextureName == string.Empty)
 			{
 				Debug.LogError("LoadPaintScheme: Cant find texture for PaintScheme " + phr.PaintScheme + " in bundle files");
+				if (bundleLoadingPerformed)
+				{
+					ab.Unload(false);
+				}
 				
 				// The flag is released so waiting loads can continue. The helicopter keeps its
 				// current paint.

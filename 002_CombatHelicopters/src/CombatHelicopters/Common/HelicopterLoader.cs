@@ -981,6 +981,11 @@ namespace CombatHelicopters.Common
 			if (paintName == "")
 			{
 				Debug.LogError("LoadPaintScheme: Cant find texture for PaintScheme " + paintHelicopterRequest.PaintScheme + " in bundle files");
+				if (pc == null)
+				{
+					bundle.Unload(false);
+				}
+
 				loadingInProgress = false;
 				yield break;
 			}
