@@ -173,7 +173,10 @@ public class ModelBehaviour : HelicopterMath
     public void ReceiveServerPosition(Helicopters.HeliPosition position)
     {
         if(position.position == lastServerPosition)
+        {
+            ApplyServerFlags(position);
             return;
+        }
         if(battleBottle != null)
         {
             battleBottle.position = position.position;
@@ -197,7 +200,7 @@ public class ModelBehaviour : HelicopterMath
                     (position.position - lastServerPosition) / timeBetweenPreviousAndCurrentMessages;
             }
             Vector3 compensatedPosition = position.position + estimatedMovementPerSecond * (combinedMessageDelayInMS / 1000);
-            if (!float.IsInfinity(compensatedPosition.x))
+            if (!float.IsNaN(compensatedPosition.x) && !float.IsInfinity(compensatedPosition.x))
             {
                 var col = blue ? Color.yellow : Color.green;
                 Debug.DrawLine(compensatedPosition + Vector3.right * 1, interpolatedServerPosition + Vector3.right*1, col, 5);
@@ -214,6 +217,11 @@ public class ModelBehaviour : HelicopterMath
         lastServerPositionTime = Time.time;
         lastServerPosition = position.position;
 
+        ApplyServerFlags(position);
+    }
+
+    private void ApplyServerFlags(Helicopters.HeliPosition position)
+    {
         if (helicopter.position.landing != position.landing) 
         {
             if (position.landing) 
@@ -422,7 +430,7 @@ public class ModelBehaviour : HelicopterMath
     }
     void Update()
     {
-        float timepart = Time.deltaTime + Time.deltaTime * combinedMessageDelayInMS;
+        float timepart = Time.deltaTime + Time.deltaTime * (combinedMessageDelayInMS / 1000);
         if(timepart < 0)
         {
             timepart = 0;

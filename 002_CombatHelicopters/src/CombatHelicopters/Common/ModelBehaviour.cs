@@ -189,10 +189,11 @@ namespace CombatHelicopters.Common
 
         public void ReceiveServerPosition(in HeliPosition position)
         {
-            // A repeated position is ignored, so it cannot feed a zero-distance sample into the
-            // speed estimate.
+            // A repeated position skips the position handling, so it cannot feed a zero-distance
+            // sample into the speed estimate.
             if (position.position == _lastServerPosition)
             {
+                ApplyServerFlags(position);
                 return;
             }
 
@@ -242,9 +243,9 @@ namespace CombatHelicopters.Common
                     // the prediction 2 m ahead of the reported position.
                     var messageDelay = _combinedMessageDelayInMs / 1000;
                     var preDictPosition = position.position + deltaSpeed * messageDelay;
-                    // Two samples in the same frame give a deltaTime of zero and an infinite
-                    // speed. Such a prediction is dropped and the previous correction is kept.
-                    if (!float.IsPositiveInfinity(Mathf.Abs(preDictPosition.x)))
+                    // Two samples in the same frame give a deltaTime of zero and an infinite or
+                    // undefined speed. Such a prediction is dropped and the previous correction is kept.
+                    if (!float.IsNaN(preDictPosition.x) && !float.IsInfinity(preDictPosition.x))
                     {
                         var c = Blue ? Color.yellow : Color.green;
                         Debug.DrawLine(preDictPosition + Vector3.right * 1f,
@@ -268,6 +269,11 @@ namespace CombatHelicopters.Common
                 _lastServerPosition = position.position;
             }
 
+            ApplyServerFlags(position);
+        }
+
+        private void ApplyServerFlags(in HeliPosition position)
+        {
             // Landing and cargo state change only on an edge of the server flag, so repeated
             // identical flags do nothing.
             if (_helicopter.position.landing != position.landing)
@@ -559,7 +565,7 @@ namespace CombatHelicopters.Common
                 _ziemniaki = _finalPositionInterpolated;
             }
 
-            var deltaTime = Time.deltaTime + Time.deltaTime * _combinedMessageDelayInMs;
+            var deltaTime = Time.deltaTime + Time.deltaTime * (_combinedMessageDelayInMs / 1000);
             // A negative combined delay could make the step negative, and that would run the
             // integration backwards.
             if (deltaTime < 0)
