@@ -100,6 +100,7 @@ namespace CombatHelicopters.Enhanced.Common.UI
         {
             if (_notStartedProperly && EnhancedPreparing.WasPreparedOnce)
             {
+                _notStartedProperly = false;
                 Start();
             }
             
@@ -255,12 +256,11 @@ namespace CombatHelicopters.Enhanced.Common.UI
                 StopCoroutine(_adjustingPositionRoutine2);
             }
 
-            // Set even when inactive, so OnEnable skips starting the slide. OnDisable has cleared
-            // it in that case, so normally it stays true only while a slide runs.
-            _isAdjustingPosition = true;
-            
+            // Set only while active; when inactive, OnEnable starts the slide later. It stays true
+            // only while a slide runs.
             if (isActiveAndEnabled)
             {
+                _isAdjustingPosition = true;
                 _adjustingPositionRoutine1 = StartCoroutine(AdjustSelectionPosition1());
                 _adjustingPositionRoutine2 = StartCoroutine(AdjustSelectionPosition2());
             }
