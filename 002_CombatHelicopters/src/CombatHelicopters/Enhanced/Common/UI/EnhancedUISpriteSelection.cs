@@ -150,7 +150,7 @@ namespace CombatHelicopters.Enhanced.Common.UI
         }
 
         /// <summary>
-        /// Selection is kept; RefreshSelection falls back to index 0 when it is past the end of the
+        /// Selection is kept; it falls back to index 0 when it is past the end of the
         /// new array.
         /// </summary>
         public void SetOptions(Sprite[] array, bool emit = true)
@@ -161,6 +161,11 @@ namespace CombatHelicopters.Enhanced.Common.UI
             }
 
             options = array;
+
+            if (Selection >= options.Length)
+            {
+                Selection = 0;
+            }
 
             RefreshSelection();
 
