@@ -155,8 +155,8 @@ namespace CombatHelicopters.Enhanced.Common.UI
         }
 
         /// <summary>
-        /// Selection is not reset here, so a new array shorter than the current index makes the
-        /// refresh index past its end.
+        /// Selection is not reset here; a new array shorter than the current index clamps it to
+        /// the last option.
         /// </summary>
         public void SetOptions(string[] array, bool emit = true)
         {
@@ -166,6 +166,7 @@ namespace CombatHelicopters.Enhanced.Common.UI
             }
 
             options = array;
+            Selection = Mathf.Clamp(Selection, 0, options.Length - 1);
 
             RefreshSelection();
             
