@@ -49,7 +49,7 @@ namespace CombatHelicopters.Enhanced.Common.UI.Selection
 
             // SetInteractable may run before Awake, when Button is still null, so the value is
             // kept for here.
-            if (_isInteractableSet)
+            if (_isInteractableSet && Button != null)
             {
                 Button.interactable = _isInteractable;
             }
@@ -61,15 +61,17 @@ namespace CombatHelicopters.Enhanced.Common.UI.Selection
         }
 
         /// <summary>
-        /// The arrows are updated even when Button is absent, but the value is only stored for
-        /// Awake when Button exists.
+        /// The arrows are updated even when Button is absent, and the value is always stored for
+        /// Awake.
         /// </summary>
         public void SetInteractable(bool value)
         {
+            _isInteractable = value;
+            _isInteractableSet = true;
+
             if (Button != null)
             {
-                Button.interactable = _isInteractable = value;
-                _isInteractableSet = true;
+                Button.interactable = value;
             }
             
             if (leftButton != null)
