@@ -47,7 +47,13 @@ namespace CombatHelicopters.Enhanced
                 list.Sort((x, y) =>
                 {
                     // Of two different nations, the one with the default nation value sorts first.
-                    if (x.Nation != y.Nation) return x.Nation != default ? 1 : -1;
+                    if (x.Nation != y.Nation)
+                    {
+                        if (x.Nation == default) return -1;
+                        if (y.Nation == default) return 1;
+
+                        return x.Nation.CompareTo(y.Nation);
+                    }
 
                     if (x.Manufacturer != y.Manufacturer)
                     {
