@@ -48,7 +48,10 @@ public class MainMenuTests
             Assert.Equal("<color=red>Authorization failed: unable to initialize STEAM</color>", platform.authorizingText.text);
             Assert.Equal(EnhancedPlatformStatus.UnAuthorized, platform.PlatformStatus);
             Assert.True(PhotonLauncher.IsDisconnected);
-            // The master's worker ends with its own exception when the platform refused (logged, and echoed by the log dump).
+            // The master shows its own failure and waits for another start.
+            Assert.True(Boot.RunUntil(() => EnhancedMaster.GetInstance().masterStartingFailedPanel.IsActive), "the master's failure was not shown");
+            Assert.Equal(EnhancedMasterStatus.IsWaiting, EnhancedMaster.MasterStatus);
+            // The master's worker logs its own error when the platform refused (echoed by the log dump).
             Assert.NotEmpty(problems);
             Assert.All(problems, p => Assert.Contains("Authorization with local platform failed.", p));
 

@@ -88,8 +88,14 @@ namespace CombatHelicopters.Enhanced {
             if (!platform.IsAuthorized) {
                 yield return platform.Authorize();
 
-                if (!platform.IsAuthorized)
-                    throw new InvalidOperationException("Unable to connect with master (photon). Authorization with local platform failed.");
+                if (!platform.IsAuthorized) {
+                    Debug.LogError("Unable to connect with master (photon). Authorization with local platform failed.");
+                    message = Localization.Get("Preparing.Status.Platform.UnableToStartMasterConnection");
+                    ReportStatus(in message, true);
+
+                    MasterStatus = EnhancedMasterStatus.IsWaiting;
+                    yield break;
+                }
             }
 
             // Connect.
