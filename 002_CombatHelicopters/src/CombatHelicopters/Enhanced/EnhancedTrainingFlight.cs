@@ -70,6 +70,7 @@ namespace CombatHelicopters.Enhanced
             if (_launchTrainingFlightRoutine != null)
             {
                 StopCoroutine(_launchTrainingFlightRoutine);
+                _launchTrainingFlightRoutine = null;
             }
 
             HangarHUD.Ref.CleanUpTrainingFlight();
