@@ -98,7 +98,9 @@ namespace CombatHelicopters.Enhanced.Experimental
             {
                 var objName = c.gameObject.GetInstanceID().ToString();
 
-                var colliderHolder = parentObjects.FirstOrDefault(o => o.name == objName);
+                var colliderHolder = c.transform == extractTarget.transform
+                    ? colliderRoot
+                    : parentObjects.FirstOrDefault(o => o.name == objName);
 
                 if (colliderHolder == null)
                     throw new NullReferenceException();
