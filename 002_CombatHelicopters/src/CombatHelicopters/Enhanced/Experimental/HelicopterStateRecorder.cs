@@ -175,6 +175,7 @@ namespace CombatHelicopters.Enhanced.Experimental
                 if (!recorder.TryGetSnapshotInterpolated(frame, out HelicopterStateSnapshot snapshot))
                 {
                     Debug.LogWarning($"Could not find snapshot at frame {frame} on gameObject {recorder.gameObject.name}.", recorder);
+                    recorder.StateManager.CacheSnapshot();
                     continue;
                 }
 
