@@ -228,9 +228,9 @@ namespace CombatHelicopters.Enhanced.GUI
             {
                 // Shrinking stops once the width is within 10% of the target, then snaps to it.
                 // Otherwise Lerp would only approach the target and never reach it. With the
-                // defaults the loop ends at or below 159.3 (177 × 0.9), and then the width is set
+                // defaults the loop ends at or below 194.7 (177 × 1.1), and then the width is set
                 // to 177.
-                while (addToSquadronLayout.preferredWidth > comboAddToSquadronButtonSize * 0.9f)
+                while (addToSquadronLayout.preferredWidth > comboAddToSquadronButtonSize * 1.1f)
                 {
                     // The Lerp factor depends on frame time. At 60 fps with smooth 15 it is 0.25,
                     // so a width of 599 moves to 599 + (177 − 599) × 0.25 = 493.5 in one frame.
@@ -253,7 +253,7 @@ namespace CombatHelicopters.Enhanced.GUI
                     addToSquadronLayout.preferredWidth = Mathf.Lerp(addToSquadronLayout.preferredWidth, 599, delta);
                     yield return new WaitForEndOfFrame();
                 }
-                addToSquadronLayout.preferredHeight = 500.0f;
+                addToSquadronLayout.preferredWidth = 599.0f;
             }
             // Clearing the handle lets the next request know that no resize is running.
             _addToSquadronButtonAdjustRoutine = null;
