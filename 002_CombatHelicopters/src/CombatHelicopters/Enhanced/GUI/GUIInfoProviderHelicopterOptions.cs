@@ -424,7 +424,7 @@ namespace CombatHelicopters.Enhanced.GUI
             this.horizontalContentSoldiers.SetEvent(
                 rectTransform =>
                     {
-                        this.troopsList[this.horizontalContentSoldiers.Position].OnOptionSelected();
+                        this.troopsList[this.horizontalContentSoldiers.Position + 1].OnOptionSelected();
                     });
             // No saved choice exists for troops, so the scroller picks any entry.
             this.horizontalContentSoldiers.SelectAny();
