@@ -421,8 +421,8 @@ namespace CombatHelicopters.Enhanced.GUI
             _paintId = paintId;
             IsCamo = true;
 
-            // The constructor is read without a null check here, unlike the other Set* methods.
-            Boolean isOptionSelected = constructor.GetCurrentCamo() == paintId;
+            // Without a constructor, selection is read from the saved paint in data.
+            Boolean isOptionSelected = (constructor?.GetCurrentCamo() ?? data.CamoNum) == paintId;
             Boolean isOpen = itemId == 0 || ProgressManager.GetInstance()
                                                            .IsPaintOpen(itemId);
 
