@@ -280,7 +280,7 @@ namespace CombatHelicopters.Enhanced.GUI
             
                 var instanceController = instance.GetComponent<GUIInfoProviderSquadronHelicopter>();
                 // Simple entries set only the passive icon. Their HelicopterInfo stays unset, so
-                // TrySelectHelicopter will throw on them.
+                // TrySelectHelicopter never selects them.
                 instanceController.SetHelicopterSimple(in helicopterEntry);
                 
                 _helicopterInstance.Add(instanceController);
@@ -311,7 +311,7 @@ namespace CombatHelicopters.Enhanced.GUI
             for (int i = 0; i < _helicopterInstance.Count; i++)
             {
                 var instance = _helicopterInstance[i];
-                bool instanceSelected = instance.HelicopterInfo.name == helicopterName;
+                bool instanceSelected = instance.HelicopterInfo != null && instance.HelicopterInfo.name == helicopterName;
                 instance.SetSelection(instanceSelected);
                 if (instance.IsSelected)
                     result = true;
