@@ -21,6 +21,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
         public Button reportCloseButton;
 
         [Space]
+        [SerializeField]
         private Awards awards;
 
         [Space]
