@@ -427,6 +427,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                 throw new NullReferenceException("info");
 
             var helicopterModel = helicopterInfo.name;
+            int previousCamo;
 
             switch (eventId)
             {
@@ -450,28 +451,31 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                 case 1:
                     // The current paint is remembered before previewing so cancel or confirm can
                     // put it back.
-                    _previousCamo = JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().viewingCamo;
+                    previousCamo = JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().viewingCamo;
 
                     JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().SetHangarPaint(paintId);
 
                     ShowCamoResearchPopup(in helicopterModel, itemId);
+                    _previousCamo = previousCamo;
                     break;
 
                 case 2:
-                    _previousCamo = JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().viewingCamo;
+                    previousCamo = JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().viewingCamo;
 
                     JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().SetHangarPaint(paintId);
 
                     ShowCamoBuyPopup(in helicopterModel, itemId);
+                    _previousCamo = previousCamo;
                     break;
 
                 case 3:
-                    _previousCamo = JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().viewingCamo;
+                    previousCamo = JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().viewingCamo;
 
                     JEMSingletonBehaviour<EnhancedGUIEditorViewModel>.GetInstance().SetHangarPaint(paintId);
 
                     // This case passes paintId where the research and buy cases pass itemId.
                     ShowPriceyCamoPopup(in helicopterModel, paintId);
+                    _previousCamo = previousCamo;
                     break;
 
                 default:
