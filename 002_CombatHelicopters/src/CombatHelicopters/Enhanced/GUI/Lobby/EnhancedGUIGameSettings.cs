@@ -411,7 +411,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                     optionTotalTasks.transform.parent.SetActive(true);
                     optionHardcore.transform.parent.SetActive(true);
                     optionObjectiveTimer.transform.parent.SetActive(true);
-                    optionSingleplayerMode.transform.parent.SetActive(false);
+                    optionSingleplayerMode.transform.parent.SetActive(true);
                     optionConcurrentTasks.transform.parent.SetActive(true);
                     optionTimeOfDay.transform.parent.SetActive(true);
                     optionPVEPlayers.transform.parent.SetActive(false);
