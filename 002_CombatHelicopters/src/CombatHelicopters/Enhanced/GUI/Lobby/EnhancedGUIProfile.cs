@@ -79,7 +79,6 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
         private bool _isReadjusting;
         private bool _isActive;
 
-        private int _prevHelmetModel = -1;
         private List<Texture> paints;
 
         #region Unity Methods
@@ -352,9 +351,12 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             BuildHelmetModel();
             // The model selection must be set and copied into CurrentHat.Model before
             // BuildHelmetPaints runs, because the paint list is built from CurrentHat.Model.
-            helmetModel.SetSelection(CurrentSideName.Equals("RU") ? ussrData.model : usaData.model, false);
+            HelmetData shownData = CurrentSideName.Equals("RU") ? ussrData : usaData;
+            if (shownData.model >= _modelIDs.Count)
+                shownData.model = 0;
+            helmetModel.SetSelection(shownData.model, false);
             // This requires helmetModel.Selection to be within _modelIDs. An index saved while
-            // more models were owned would throw here.
+            // more models were owned falls back to the default model at index 0.
             CurrentHat.Model = _modelIDs[helmetModel.Selection];
             BuildHelmetPaints();
             BuildHelmetStickers();
@@ -370,17 +372,12 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
         }
         private void OnHelmetModelChanged()
         {
-            // The first change after load has no previous model, so the newly selected index is
-            // used as the previous one.
-            if (_prevHelmetModel == -1)
-                _prevHelmetModel = helmetModel.Selection;
-
             CurrentHat.Model = _modelIDs[helmetModel.Selection];
 
             HelmetData data = CurrentSideName.Equals("RU") ? ussrData : usaData;
             // The paint index is stored against the model being left before the paint list is
             // rebuilt, because rebuilding replaces the options the selection refers to.
-            data.paints[_prevHelmetModel] = helmetPaints.Selection;
+            data.paints[data.model] = helmetPaints.Selection;
 
             BuildHelmetPaints();
             data.model = helmetModel.Selection;
@@ -388,8 +385,6 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             // selection index.
             helmetPaints.SetSelection(data.paints[data.model], false);
             BuildHelmetPreview();
-
-            _prevHelmetModel = helmetModel.Selection;
         }
 
         private void BuildHelmetPreview()
