@@ -226,6 +226,9 @@ namespace CombatHelicopters.Enhanced.Level
                         terrain.detailObjectDistance = 130f;
                         break;
                 }
+
+                if (setupAfs != null)
+                    setupAfs.DetailDistanceForGrassShader = terrain.detailObjectDistance;
             }
 
             // Heightmap error and shadows always apply to the main terrain, whichever terrain
