@@ -339,7 +339,7 @@ namespace CombatHelicopters.Enhanced.Platform
                     Debug.Log($"processedKey to string ticket length={processedKey.Length}");
                 }
                 
-                _authorizationRespond(EnhancedAuthorizationRespond.Success, 
+                _authorizationRespond?.Invoke(EnhancedAuthorizationRespond.Success, 
                     PlatformControllerHelper.CreateNewCertificate(this, processedKey, SteamUser.GetSteamID().ToString()));
             }
             catch (Exception ex)
