@@ -7,6 +7,10 @@ namespace Steamworks
         public CSteamID(ulong id) { m_SteamID = id; }
         public AccountID_t GetAccountID() => new AccountID_t((uint)m_SteamID);
         public override string ToString() => m_SteamID.ToString();
+        public override bool Equals(object other) => other is CSteamID id && id.m_SteamID == m_SteamID;
+        public override int GetHashCode() => m_SteamID.GetHashCode();
+        public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
+        public static bool operator !=(CSteamID a, CSteamID b) => a.m_SteamID != b.m_SteamID;
     }
 
     public struct AccountID_t

@@ -246,6 +246,7 @@ namespace CombatHelicopters.Enhanced.Platform
 		private static CallbackWithLobbyDetails _reportLobbyDataBack;
 		private static bool _hasLobby;
 		private static CSteamID _currentLobby;
+		private static CSteamID _requestedLobby;
 
 		public string GetFriendServer(in string friendIdentity)
 		{
@@ -296,9 +297,14 @@ namespace CombatHelicopters.Enhanced.Platform
 			Debug.Log($"OnSteamLobbyDataUpdate of {data.m_ulSteamIDLobby}, " +
 					  $"success={data.m_bSuccess}, " +
 					  "server="+server+", state="+state+", battle="+battle);
-			// Every lobby data update calls the last stored callback, including our own
-			// SetLobbyData echoes and failed lookups.
-			_reportLobbyDataBack?.Invoke(server, state, battle);
+			// Only the update for the lobby we asked about calls the stored callback, and only
+			// once. A failed lookup drops the callback without calling it.
+			if (_reportLobbyDataBack == null || lobbyId != _requestedLobby)
+				return;
+			var callback = _reportLobbyDataBack;
+			_reportLobbyDataBack = null;
+			if (data.m_bSuccess != 0)
+				callback.Invoke(server, state, battle);
 		}
 
 		private void OnSteamLobbyJoinRequested(GameLobbyJoinRequested_t data)
@@ -327,6 +333,7 @@ namespace CombatHelicopters.Enhanced.Platform
 		private static void FindInfoAboutLobby(in CSteamID lobbySteam, in CallbackWithLobbyDetails callback = null)
 		{
 			_reportLobbyDataBack = callback;
+			_requestedLobby = lobbySteam;
 			if (SteamMatchmaking.RequestLobbyData(lobbySteam))
 				return;
 			Debug.Log($"FindInfoAboutLobby failed for {lobbySteam}");
