@@ -333,7 +333,7 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
             CreateTextLine(Localization.Get("Lobby.CombatReport.General.CrashAmount"), parsedStats.crashes);
             // Integer arithmetic truncates the result. For example, 7 sorties with 2 losses gives
             // 100 - 200 / 7 = 100 - 28 = 72%.
-            CreateTextLine(Localization.Get("Lobby.CombatReport.General.SavedPercent"), 100 - 100 * (parsedStats.crashes + parsedStats.shotdowns) / parsedStats.sortiesStarted + "%");
+            CreateTextLine(Localization.Get("Lobby.CombatReport.General.SavedPercent"), 100 - 100 * (parsedStats.crashes + parsedStats.shotdowns) / Math.Max(1, parsedStats.sortiesStarted) + "%");
             CreateTextLine(Localization.Get("Lobby.CombatReport.General.SuppliesAmount"), parsedStats.resupplies);
             CreateTextLine(Localization.Get("Lobby.CombatReport.General.SoldiersDeployed"), parsedStats.soldierDeployed[0]);
             CreateTextLine(Localization.Get("Lobby.CombatReport.General.ManpadsDeployed"), parsedStats.soldierDeployed[1]);
