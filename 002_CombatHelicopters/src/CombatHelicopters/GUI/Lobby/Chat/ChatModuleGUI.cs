@@ -76,6 +76,7 @@ namespace CombatHelicopters.GUI.Lobby.Chat
 
         void OnEnable()
         {
+            StartCoroutine(UpdateOnlineCounter(1f));
         }
 
         void OnDestroy()
