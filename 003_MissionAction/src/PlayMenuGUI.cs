@@ -810,6 +810,10 @@ public class PlayMenuGUI : ContentMenuBase
 
         PregamePanel closestPanel = pregamePanels.Find(c => c.RoomName == roomName);
 
+        if (emptyBattleroom == null)
+        {
+            emptyBattleroom = emptyElement.Spawn(battleList);
+        }
         emptyBattleroom.SetActive(true);
         RebuildLayouts();
         StartCoroutine(MoveBattlesRectScrollPosition(closestPanel.GetVerticalPositionValue(), 0.1f));
@@ -912,9 +916,9 @@ public class PlayMenuGUI : ContentMenuBase
         // Maps key order.
         if (createRooms.Count != myMaps)
         {
-            // The old createRooms entries are not removed here, so the count check relies on
-            // createRooms matching the spawned children.
+            // createRooms is cleared with the children, so it holds only the new panels.
             ClearChildren(newBattleList);
+            createRooms.Clear();
 
             foreach (var mapName in GameData.Maps.Keys)
             {

@@ -720,7 +720,9 @@ namespace CombatHelicopters.GUI.Lobby
                 p.ResetParameters();
             });
             PregamePanel exPregame = pregamePanels.Find(c => c.RoomName == roomName);
-           
+            if (emptyBattleroom == null) {
+                emptyBattleroom = emptyElement.Spawn(in battleList);
+            }
             emptyBattleroom.SetActive(true);
             RebuildLayouts();
             StartCoroutine(MoveBattlesRectScrollPosition(exPregame.GetVerticalPositionValue(), 0.1f));
@@ -807,9 +809,10 @@ namespace CombatHelicopters.GUI.Lobby
             // Otherwise existing panels are rebound by child index, which relies on the map
             // enumeration order staying the same and on panels being the first children.
             if (createRooms.Count != playableMissions) {
-                // createRooms is not cleared with the children, so after a rebuild it also holds
-                // entries for the destroyed panels.
+                // createRooms is cleared with the children, so after a rebuild it holds only the
+                // new panels.
                 ClearChildren(newBattleList);
+                createRooms.Clear();
                 foreach(string mapKey in GameData.Maps.Keys) {
                     if(GameData.Maps[mapKey].HasPlayablePVP())
                     {
