@@ -445,15 +445,15 @@ namespace CombatHelicopters.GUI.Lobby
                     continue;
                 }
                 Transform missionEntry;
-                // Rows are looked up by mission index i, but inactive missions are skipped, so the
-                // row indices can differ from the count of rows shown.
-                if (i >= missionsRoot.childCount)
+                // Rows are looked up by the count of rows filled so far, so skipped inactive
+                // missions leave no gaps among the rows shown.
+                if (countActiveMissions >= missionsRoot.childCount)
                 {
                     missionEntry = missionTemplate.Spawn(missionsRoot);
                 }
                 else
                 {
-                    missionEntry = missionsRoot.GetChild(i);
+                    missionEntry = missionsRoot.GetChild(countActiveMissions);
                 }
 
                 // Localization keys follow the pattern codename + ".Scenario.Mission." + num +
