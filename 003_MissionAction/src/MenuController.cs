@@ -214,7 +214,7 @@ public class MenuController : MonoBehaviour
         if (menuOpen)
         {
             menu.SetActive(true);
-            if (pl.IsInGame())
+            if (pl != null && pl.IsInGame())
             {
                 ToggleMouseLock(false);
                 quitCombat.SetActive(true);
@@ -227,7 +227,7 @@ public class MenuController : MonoBehaviour
                 ToggleMouseLock(false);
                 quitCombat.SetActive(false);
 
-                if (pl.IsTrainingFlight())
+                if (pl != null && pl.IsTrainingFlight())
                 {
                     quitApplication.SetActive(false);
                     quitTrainingFlight.SetActive(true);

@@ -113,6 +113,7 @@ public class SettingsJobsTests
             Assert.Equal("High", shadows.Find("ValueName/ValueName").GetComponent<Text>().text);
             Assert.False(settings.menuCommon.activeSelf);
             Find(settings, "masterAudioSlider/Less").onClick.Invoke();
+            Find(settings, "uiAudioSlider/Less").onClick.Invoke();
             Find(settings, "InterfaceTangageSlider/Less").onClick.Invoke();
             Find(settings, "networkCountAllowanceSlider/More").onClick.Invoke();
             settings.speedometerType.right.onClick.Invoke();
@@ -129,6 +130,7 @@ public class SettingsJobsTests
         var settings = MenuController.Ref;
         Assert.Equal("High", settings.menuGraphics.transform.Find("GraphicsRows/shadows_quality/ValueName/ValueName").GetComponent<Text>().text);
         Assert.Equal(0.9f, settings.masterAudioSlider.value, 4);
+        Assert.Equal(0.9f, settings.uiAudioSlider.value, 4);
         Assert.Equal(0.9f, settings.transform.Find("InterfaceTangageSlider").GetComponent<Slider>().value, 4);
         Assert.Equal(8f, settings.networkCountAllowanceSlider.value);
         Assert.Equal("knots", settings.speedometerType.label.text);

@@ -292,6 +292,10 @@ namespace CombatHelicopters.GUI
         {
             NoEscape = false;
 
+            if (settingsMenu.activeSelf)
+            {
+                _disableMenuOnSettingsClose = true;
+            }
             ToggleMenuAndMouseLock();
             MenuSettingsClosed();
         }
@@ -366,7 +370,7 @@ namespace CombatHelicopters.GUI
                 // The visible exit buttons depend on where the player is: in a match only Quit
                 // Combat, in training only Quit Training, in the main menu screen Quit Application
                 // and Change Server, and none otherwise.
-                if (pl.IsInGame())
+                if (pl != null && pl.IsInGame())
                 {
                     ToggleMouseLock(false);
                     MainMenuButtonQuitCombat.SetActive(true);
@@ -379,7 +383,7 @@ namespace CombatHelicopters.GUI
                     ToggleMouseLock(false);
                     MainMenuButtonQuitCombat.SetActive(false);
 
-                    if (pl.IsTrainingFlight())
+                    if (pl != null && pl.IsTrainingFlight())
                     {
                         MainMenuButtonQuitApplication.SetActive(false);
                         MainMenuButtonQuitTraining.SetActive(true);
@@ -554,6 +558,10 @@ namespace CombatHelicopters.GUI
             if (chatterAudioSlider != null)
             {
                 chatterAudioSlider.value = GameSettings.ChatterAudio;
+            }
+            if (uiAudioSlider != null)
+            {
+                uiAudioSlider.value = GameSettings.UIAudio;
             }
             sens3DSlider.value = GameSettings.Sensitivity3DCoefficient;
             sensFirstPersonSlider.value = GameSettings.SensitivityFirstPersonCoefficient;
@@ -997,8 +1005,8 @@ namespace CombatHelicopters.GUI
 
             if (_disableMenuOnSettingsClose)
             {
-                _disableMenuOnSettingsClose = false;
                 ToggleMenuAndMouseLock(true);
+                _disableMenuOnSettingsClose = false;
             }
         }
 
