@@ -63,6 +63,7 @@ public class PvPSettingsGUI : MonoBehaviour {
         // necessarily maxPerSide. With no allowed amounts this sets the value to -1.
         sideSizeDropdown.value = sizes.Count - 1;
         sideSizeDropdown.transform.Find( "Arrow" ).gameObject.SetActiveWithTest( withEdit );
+        sideSizeDropdown.interactable = withEdit;
     }
 
     void OfflinePlayValueChangedTo(bool val) {

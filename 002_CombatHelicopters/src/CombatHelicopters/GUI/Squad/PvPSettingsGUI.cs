@@ -73,6 +73,7 @@ namespace CombatHelicopters.GUI.Squad
             // The arrow is the only visual hint that the dropdown can be edited, so it follows
             // withEdit.
             sideSizeDropdown.transform.Find("Arrow").gameObject.SetActive(withEdit);
+            sideSizeDropdown.interactable = withEdit;
         }
 
         private void OfflinePlayValueChangedTo(bool val)
