@@ -106,9 +106,11 @@ public class SandboxSettingsGUI : MonoBehaviour {
 
         int currentPlayerRank = Singleton<PlayersProfilesManager>.Instance.GetPlayerRank();
 
-        // A player at rank 1 is forced onto the first difficulty option.
-        if (currentPlayerRank == 1) {
+        // A player at rank 1 is forced onto the first difficulty option, unless the host's
+        // settings are already shown in view-only mode.
+        if (!AlreadyExecutedViewOnly && currentPlayerRank == 1) {
             SetDropdownValue( difficultyDropdown, difficultyOptions, difficultyOptions[0].value );
+            difficultyDropdown.interactable = false;
         }
 	}
 

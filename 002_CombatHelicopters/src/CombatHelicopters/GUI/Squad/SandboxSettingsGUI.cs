@@ -113,11 +113,13 @@ namespace CombatHelicopters.GUI.Squad
                 playerAmountDropdown.RefreshShownValue();
             }
 
-            // Forces difficulty to the first option's value for rank 1 players.
-            if (PlayersProfilesManager.Instance.GetPlayerRank() == 1)
+            // Forces difficulty to the first option's value for rank 1 players, unless the host's
+            // settings are already shown in view-only mode.
+            if (!AlreadyExecutedViewOnly && PlayersProfilesManager.Instance.GetPlayerRank() == 1)
             {
                 //rank 1 = recruit, only easy available
                 SetDropdownValue(difficultyDropdown, difficultyOptions, difficultyOptions[0].value);
+                difficultyDropdown.interactable = false;
             }
         }
 
