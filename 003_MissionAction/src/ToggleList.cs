@@ -136,9 +136,10 @@ public class ToggleList : MonoBehaviour
 	public void SetCustomTexts(List<string> texts)
 	{
 		CustomTextsList = texts;
-		// The list is stored before the bounds change, because each bound setter re-applies the
-		// value and reads it.
-		SetFirstValue(0);
+		// The list is stored before the bounds change, because SetLastValue re-applies the value
+		// and reads it. FirstValue is assigned directly, so the value is re-wrapped only once,
+		// against the new range.
+		FirstValue = 0;
 		SetLastValue(texts.Count - 1);
 	}
 }

@@ -159,9 +159,9 @@ namespace CombatHelicopters.GUI
     public void SetCustomTexts(List<string> texts)
     {
       CustomTextsList = texts;
-      // FirstValue is set before LastValue, and each setter re-wraps CurrentValue against the
-      // range as it stands at that moment.
-      SetFirstValue(0);
+      // FirstValue is assigned directly, so CurrentValue is re-wrapped only once, against the
+      // new range.
+      FirstValue = 0;
       SetLastValue(texts.Count - 1);
     }
   }
