@@ -353,9 +353,7 @@ public class HelicopterInfo : MonoBehaviour
 			}
 			else if (recursive)
 			{
-				// Recursion goes only one level deeper, because the nested call uses the default
-				// non-recursive mode.
-				ParseChildrenAndAddToList(item, list);
+				ParseChildrenAndAddToList(item, list, true);
 			}
 		}
 	}

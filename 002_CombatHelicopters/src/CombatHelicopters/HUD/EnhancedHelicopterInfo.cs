@@ -339,7 +339,7 @@ namespace CombatHelicopters.HUD
                 if (controller != null)
                     list.Add(controller);
                 else if (recursive)
-                    ParseChildrenAndAddToList(child, list);
+                    ParseChildrenAndAddToList(child, list, true);
             }
         }
 
