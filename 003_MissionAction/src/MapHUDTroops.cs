@@ -89,7 +89,7 @@ public class MapHUDTroops : MonoBehaviour
 	{
 		int num = PhotonStarter.Ref.LocalPlayerId();
 		// DelTroop clears both maps, and it does nothing for a transform with no icon.
-		if (warrior.OwnerID == num || warrior.StillPainted())
+		if (warrior.OwnerID == num || warrior.StillPainted() || warrior.GetTeam() == PlayerData.CurrentTeam)
 		{
 			DelTroop(warrior.transform);
 		}

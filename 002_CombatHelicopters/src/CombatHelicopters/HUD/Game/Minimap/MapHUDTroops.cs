@@ -120,7 +120,7 @@ namespace CombatHelicopters.HUD.Game.Minimap {
 		/// </summary>
 		private void OnWarriorWasDeleted(WarriorController warrior) {
 			var localPlayerId = PhotonStarter.Ref.LocalPlayerId();
-			if(warrior.OwnerID == localPlayerId || warrior.StillPainted()) {
+			if(warrior.OwnerID == localPlayerId || warrior.StillPainted() || warrior.GetTeam() == PlayerData.CurrentTeam) {
 				DelTroop(warrior.transform);
 			}
 		}
