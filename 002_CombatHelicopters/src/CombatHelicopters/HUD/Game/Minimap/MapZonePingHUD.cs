@@ -10,8 +10,14 @@ namespace CombatHelicopters.HUD.Game.Minimap
 
 		private void Awake()
 		{
-			// The lifetime is fixed when the object first wakes, so a pooled instance that is
-			// reused does not schedule it again.
+			// The lifetime is scheduled when the object first wakes and again each time a pooled
+			// instance is enabled.
+			Invoke(nameof(DestroyObject), GetComponent<Animation>().clip.length * PingRepeatTimes);
+		}
+
+		private void OnEnable()
+		{
+			CancelInvoke(nameof(DestroyObject));
 			Invoke(nameof(DestroyObject), GetComponent<Animation>().clip.length * PingRepeatTimes);
 		}
 
