@@ -44,23 +44,27 @@ public class MedalPromotionHUD : MonoBehaviour {
         // Training and offline play hide promotion entirely.
         if (PhotonLauncher.Ref.IsTrainingFlight() || PhotonLauncher.Ref.IsOfflinePlay)
 		{
-			promotionRoot.SetActiveWithTest(false);
+			ShowPromotion (false);
+			promotionButton.isOn = false;
 			promotionButton.gameObject.SetActiveWithTest(false);
 			foreach (var medal in medals.Values)
 			{
 				Destroy (medal.gameObject);
 			}
+			medals.Clear();
 			return;
 		}
 		
 		if (promotedAwards == null || promotedAwards.Count == 0)
 		{
-			promotionRoot.SetActiveWithTest(false);
+			ShowPromotion (false);
+			promotionButton.isOn = false;
 			promotionButton.gameObject.SetActiveWithTest(false);
 			foreach (var medal in medals.Values)
 			{
 				Destroy (medal.gameObject);
 			}
+			medals.Clear();
 			return;
 		}
 		

@@ -38,22 +38,26 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 		{
 			if (JEMSingletonBehaviour<PhotonLauncher>.Instance.IsTrainingFlight() || JEMSingletonBehaviour<PhotonLauncher>.Instance.IsOfflinePlay)
 			{
-				this.promotionRoot.SetActive(false);
+				this.ShowPromotion(false);
+				this.promotionButton.isOn = false;
 				this.promotionButton.gameObject.SetActive(false);
 				foreach (MedalProgress medalProgress in this.medals.Values)
 				{
 					UnityEngine.Object.Destroy(medalProgress.gameObject);
 				}
+				this.medals.Clear();
 				return;
 			}
 			if (this.promotedAwards == null || this.promotedAwards.Count == 0)
 			{
-				this.promotionRoot.SetActive(false);
+				this.ShowPromotion(false);
+				this.promotionButton.isOn = false;
 				this.promotionButton.gameObject.SetActive(false);
 				foreach (MedalProgress medalProgress2 in this.medals.Values)
 				{
 					UnityEngine.Object.Destroy(medalProgress2.gameObject);
 				}
+				this.medals.Clear();
 				return;
 			}
 			// The keys are copied to a list first because entries are removed from the dictionary
