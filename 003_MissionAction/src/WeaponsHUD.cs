@@ -42,9 +42,8 @@ public class WeaponsHUD : GuiBehaviour
 
         PhotonLocalHelicopter plh = IngameHUD.Ref.plh;
         var weapons = plh.GetWeapons();
-        // With no weapons the method returns before GunIndicators is allocated. Update then
-        // reaches UpdateActiveWeapon with a null array, so Init must not leave this path for a
-        // helicopter that flies.
+        // With no weapons the method returns before GunIndicators is allocated, and Update then
+        // skips the refresh.
         if (weapons == null || weapons.Count == 0)
         {
             return;
@@ -177,6 +176,11 @@ public class WeaponsHUD : GuiBehaviour
     /// </summary>
     void DestroyIndicators()
     {
+        if (ActiveIndicator != null)
+        {
+            ActiveIndicator.SetActive(false);
+        }
+        ActiveIndicator = null;
         foreach (var indicator in Indicators)
         {
             if (indicator != null)
@@ -196,7 +200,7 @@ public class WeaponsHUD : GuiBehaviour
 
     void Update()
     {
-        if (IngameHUD.Ref.plh == null)
+        if (IngameHUD.Ref.plh == null || GunIndicators == null)
         {
             return;
         }

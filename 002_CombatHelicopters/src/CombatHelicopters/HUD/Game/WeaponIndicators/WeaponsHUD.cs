@@ -128,6 +128,11 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 
 		private void DestroyIndicators()
 		{
+			if (this._activeIndicator != null)
+			{
+				this._activeIndicator.SetActive(false);
+			}
+			this._activeIndicator = null;
 			for (int i = 0; i < this._indicators.Count; i++)
 			{
 				WeaponIndicator weaponIndicator = this._indicators[i];
@@ -147,7 +152,7 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 
 		private void Update()
 		{
-			if (IngameHUD.Ref.LocalHelicopter == null)
+			if (IngameHUD.Ref.LocalHelicopter == null || this._gunIndicators == null)
 			{
 				return;
 			}
