@@ -158,8 +158,8 @@ public class AimHUD : CameraHolder
                 MarksParent.anchoredPosition = Vector2.Scale(point, CanvasSize);
             }
 
-            // UpdateHeatSeeker uses the HeatSeeker reference set in OnEnable, so weapon 5 needs
-            // that slot filled.
+            // UpdateHeatSeeker uses the HeatSeeker reference set in OnEnable, or looks it up if
+            // the helicopter came later, so weapon 5 needs that slot filled.
             if (CurrentWeapon == 5)
             {
                 UpdateHeatSeeker();
@@ -187,6 +187,11 @@ public class AimHUD : CameraHolder
 
     void UpdateHeatSeeker()
     {
+        if (HeatSeeker == null)
+        {
+            var weapons = PLH.GetWeapons();
+            HeatSeeker = weapons.ContainsKey(5) ? (HeatSeekerController)weapons[5] : null;
+        }
         float readiness = HeatSeeker.Readiness();
         if (HeatSeekerAnimator.isInitialized)
         {

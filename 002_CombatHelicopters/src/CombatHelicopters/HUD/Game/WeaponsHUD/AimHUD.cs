@@ -202,6 +202,9 @@ namespace CombatHelicopters.HUD.Game.WeaponsHUD
                 }
             }
 
+            if ((targetMark == Vector3.zero || _currentWeapon != 5) && HeatSeekerAudio.isPlaying)
+                HeatSeekerAudio.Stop();
+
             // The range check keeps -1 and any slot beyond the array from indexing MarksArray.
             curMark = 0 < _currentWeapon && _currentWeapon < MarksArray.Length ? MarksArray[_currentWeapon] : null;
 
@@ -224,6 +227,12 @@ namespace CombatHelicopters.HUD.Game.WeaponsHUD
 
         private void UpdateHeatSeeker()
         {
+            if (_heatSeeker == null)
+            {
+                var weps = LocalHelicopter.GetWeapons();
+                _heatSeeker = weps.ContainsKey(5) ? (HeatSeekerController)weps[5] : null;
+            }
+
             var readiness = _heatSeeker.Readiness();
             // Setting parameters before the Animator is initialized logs warnings, so it is
             // skipped.
