@@ -1593,10 +1593,16 @@ public class PhotonLauncher : MonoBehaviour
 				PlayMenuGUI.ActiveInstance.OnPregameLeft(pregameName);
 			}
 		}
-		ChatModuleGUI.Instance.RequestPregameKick();
+		if (ChatModuleGUI.Instance != null)
+		{
+			ChatModuleGUI.Instance.RequestPregameKick();
+		}
 
 		SteamRichPresence.Instance.UpdateState("hangar");
-		SteamFriendsGUI.Instance.SwitchToJoinMode();
+		if (SteamFriendsGUI.Instance != null)
+		{
+			SteamFriendsGUI.Instance.SwitchToJoinMode();
+		}
 		DiscordRichPresence.Instance.UpdateHangar();
 	}
 

@@ -1540,11 +1540,17 @@ namespace CombatHelicopters.Photon
                 }
             }
 
-            ChatModuleGUI.Instance.RequestPregameKick();
+            if (ChatModuleGUI.Instance != null)
+            {
+                ChatModuleGUI.Instance.RequestPregameKick();
+            }
 
             EnhancedPlatform.GetController().RPCResolver.UpdateState("hangar");
 
-            SteamFriendsGUI.Instance.SwitchToJoinMode();
+            if (SteamFriendsGUI.Instance != null)
+            {
+                SteamFriendsGUI.Instance.SwitchToJoinMode();
+            }
         }
 
         /// <summary>
