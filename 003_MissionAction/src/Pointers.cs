@@ -106,6 +106,7 @@ public class Pointers : MonoBehaviour
 
     private void OnShootingWasStarted(BattlefieldNotificationCenter.ShootingData data)
     {
+        if (PhotonLocalHelicopter == null) return;
         var heli = PhotonLocalHelicopter.transform;
         if (heli != data.Shooter)
         {
@@ -150,6 +151,7 @@ public class Pointers : MonoBehaviour
 
     private void OnDestroy()
     {
+        OnDisable();
         if (BattlefieldNotificationCenter.Instance != null)
         {
             BattlefieldNotificationCenter.Instance.PhotonLocalHelicopterWasAdded.RemoveListener(OnPhotonLocalHelicopterAdded);

@@ -33,6 +33,7 @@ namespace CombatHelicopters.WorldCommon.UI.Combat
 
 		private void OnEnable()
 		{
+			OnDisable();
 			BattlefieldNotificationCenter.ShootingWasStarted += OnShootingWasStarted;
 			BattlefieldNotificationCenter.PlayerWasDamaged += OnPlayerWasDamaged;
 		}
@@ -45,6 +46,7 @@ namespace CombatHelicopters.WorldCommon.UI.Combat
 
 		private void OnDestroy()
 		{
+			OnDisable();
 			BattlefieldNotificationCenter.PhotonLocalHelicopterWasAdded -= OnPhotonLocalHelicopterAdded;
 			BattlefieldNotificationCenter.PhotonLocalHelicopterWasDeleted -= OnPhotonLocalHelicopterWasDeleted;
 		}
@@ -127,6 +129,7 @@ namespace CombatHelicopters.WorldCommon.UI.Combat
 
 		private void OnShootingWasStarted(ShootingData data)
 		{
+			if (_photonLocalHelicopter == null) return;
 			var myTransform = _photonLocalHelicopter.transform;
 			// Our own shots never produce a warning.
 			if (myTransform == data.Shooter) return;
