@@ -222,8 +222,8 @@ public class OnlineLobbyTests
     });
 
     /// <summary>
-    /// A player whose helmets were saved in an earlier session (HatsManager saves only once it has loaded a saved
-    /// choice) picks the Soviet flag for the Soviet side in the profile tab; closing the tab equips it on the server.
+    /// A player with no helmets saved from an earlier session picks the Soviet flag for the Soviet side in the profile
+    /// tab; closing the tab equips it on the server.
     /// </summary>
     public static void Helmet() => InOnlineLobby(null, (server, account) =>
     {
@@ -235,7 +235,7 @@ public class OnlineLobbyTests
         LobbyTests.Tab("start").Button.onClick.Invoke();
         Assert.True(Boot.RunUntil(() => account.Helmets.Any(h => h.Team == 0 && h.FlagID == "1")), "the helmet was not equipped on the server");
         Assert.True(Boot.RunUntil(() => PlayersProfilesManager.GetInstance().GetPlayerProfile().Helmets.Any(h => h.Team == 0 && h.FlagID == "1")));
-    }, started: () => SettingsWorker.SetString("HelmetsCustomizationSaver", "{}"));
+    });
 
     /// <summary>With 300 points the Mi-4AV (500) opens without its research popup, its parts stay blocked, and nothing is bought.</summary>
     public static void TooFewPoints() => InOnlineLobby(account => account.Points = 300, (server, account) =>

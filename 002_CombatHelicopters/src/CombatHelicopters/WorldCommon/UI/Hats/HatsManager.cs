@@ -64,11 +64,12 @@ namespace CombatHelicopters.WorldCommon.UI.Hats
 
 		private IEnumerator Load()
 		{
-			// An empty or absent saved string leaves _isLoaded false, which makes Save a no-op for
-			// the session.
+			// An empty or absent saved string still marks loading as done, so the defaults can be
+			// saved later.
 			var json = EnhancedSettings.SettingsWorker.GetString(PlayerPrefsKey, string.Empty);
 			if (string.IsNullOrEmpty(json))
 			{
+				_isLoaded = true;
 				yield break;
 			}
 			Debug.LogFormat("HatsManager.Load\n{0}", json);
