@@ -491,10 +491,9 @@ public static class CombatLog
         if (ev is PointsReceived)
         {
             var p = ev as PointsReceived;
-            // The queue is only indexed by position after copying it to an array; with an empty
-            // log, events.Count - 1 is -1 and the index throws, so a PointsReceived arriving
-            // before any other event fails here.
-            if (events.ToArray()[events.Count - 1] is PointsReceived)
+            // The queue is only indexed by position after copying it to an array; an empty log
+            // has no last event to combine with, so the new event is recorded normally.
+            if (events.Count > 0 && events.ToArray()[events.Count - 1] is PointsReceived)
             {
                 var last = events.ToArray()[events.Count - 1] as PointsReceived;
                 last.amount += p.amount;
@@ -505,9 +504,8 @@ public static class CombatLog
         //avoid combine events
         if (ev is ResupplyAtBase)
         {
-            // Same indexing as above: an empty log throws here, so a ResupplyAtBase must not be
-            // the first event recorded.
-            if (events.ToArray()[events.Count - 1] is ResupplyAtBase)
+            // Same indexing as above, done only when the log already holds an event.
+            if (events.Count > 0 && events.ToArray()[events.Count - 1] is ResupplyAtBase)
                 return; //skip this
         }
 
@@ -537,7 +535,7 @@ public static class CombatLog
         else if (ev is Frag)
         {
             //check generic combines after
-            if (events.ToArray()[events.Count - 1].GetType() == ev.GetType()) //if the last event in log is the same event, just add + 1 to same event
+            if (events.Count > 0 && events.ToArray()[events.Count - 1].GetType() == ev.GetType()) //if the last event in log is the same event, just add + 1 to same event
             {
                 var frag = events.ToArray()[events.Count - 1] as Frag; //all common fraggable units have same Frag class structure
                 frag.amount++; //add only one point

@@ -792,7 +792,7 @@ public static class CombatLog
 			}
 		}
 
-		if(ev is ResupplyAtBase) {
+		if(ev is ResupplyAtBase && events.Count > 0) {
 			// don't add more than one Resupply At Base event in a row
 			if(events.ToArray()[events.Count-1] is ResupplyAtBase) {
 				return;
@@ -823,7 +823,7 @@ public static class CombatLog
 			}
 		}
 		
-		if(ev is Frag) {
+		if(ev is Frag && events.Count > 0) {
 			//if it's a killing spree, add up!
 			Event lastEvent = events.ToArray()[events.Count-1];
 			if(lastEvent.GetType().Equals(ev.GetType()) ){
