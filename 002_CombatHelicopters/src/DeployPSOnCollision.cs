@@ -78,11 +78,11 @@ public class DeployPSOnCollision : MonoBehaviour
             main.startSpeedMultiplier = bulletParams.StartSpeed;
         }
 
-        if (bulletParams.DeathSpeed > 0f)
+        if (bulletParams.DeathSpeed > 0f && force.zMultiplier != 0f)
         {
             // The time for a bullet to slow from start speed to death speed under the Z force.
-            // Example: (800 - 200) / 60 gives 10 s. If the Z force is zero the division gives an
-            // infinite or NaN lifetime.
+            // Example: (800 - 200) / 60 gives 10 s. If the Z force is zero the authored lifetime
+            // is kept.
             float lifetime = (
                 main.startSpeedMultiplier - bulletParams.DeathSpeed
             ) / Mathf.Abs(force.zMultiplier);

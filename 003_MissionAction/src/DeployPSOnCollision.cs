@@ -79,10 +79,11 @@ public class DeployPSOnCollision : MonoBehaviour
         {
             main.startSpeedMultiplier = bulletParams.StartSpeed;
         }
-        if (bulletParams.DeathSpeed > 0f)
+        if (bulletParams.DeathSpeed > 0f && force.zMultiplier != 0f)
         {
             // Lifetime is how long the Z force takes to bring the bullet from start speed down to
-            // death speed, e.g. (800 - 200) / 100 = 6 seconds.
+            // death speed, e.g. (800 - 200) / 100 = 6 seconds. A zero Z force keeps the prefab's
+            // lifetime.
             float sl = (main.startSpeedMultiplier - bulletParams.DeathSpeed) / Mathf.Abs(force.zMultiplier);
             main.startLifetimeMultiplier = sl;
         }
