@@ -90,7 +90,7 @@ public class DynamicTurret : SoldierPosition
 			if (amount == 0)
 			{
 				Debug.Log("MORTAR: got damage (HealthChanged), removing mortar " + ID());
-				if (deathData.OffenderId == Battlefield.ActorId())
+				if (deathData != null && deathData.OffenderId == Battlefield.ActorId())
 				{
 					CombatLog.AddEvent(new CombatLog.FragMortar((EnhancedNationTeam)team)
 					{
