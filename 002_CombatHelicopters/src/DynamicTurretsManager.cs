@@ -172,8 +172,12 @@ public class DynamicTurretsManager : ModernBehaviour
 
 	public void DespawnTurretNetwork(Vector3 turretID, int[] warriorIDs)
 	{
-		// GetTurretByID returns null for an unknown ID, and the next line then dereferences it.
+		// GetTurretByID returns null for an unknown ID, in which case there is nothing to despawn.
 		DynamicTurret turretByID = GetTurretByID(turretID);
+		if (turretByID == null)
+		{
+			return;
+		}
 		Debug.Log("MORTAR: despawning by network : " + turretByID.ID());
 		DespawnTurret(turretByID, warriorIDs);
 	}
@@ -290,15 +294,16 @@ public class DynamicTurretsManager : ModernBehaviour
 		if (!soldierData.Soldiers.Empty())
 		{
 			Vector3 zero = Vector3.zero;
+			Vector3 headingSum = Vector3.zero;
 			foreach (MortarHandler soldier in soldierData.Soldiers)
 			{
 				zero += soldier.transform.position;
-				yRotation += soldier.transform.eulerAngles.y;
+				headingSum += Quaternion.Euler(0f, soldier.transform.eulerAngles.y, 0f) * Vector3.forward;
 			}
 			zero /= (float)soldierData.Soldiers.Count;
-			// Plain averaging of angles gives wrong results near the wrap point. For example, 350
-			// and 10 average to 180 instead of 0.
-			yRotation /= (float)soldierData.Soldiers.Count;
+			// Headings are averaged as direction vectors, so angles near the wrap point average
+			// correctly. For example, 350 and 10 average to 0.
+			yRotation = Mathf.Atan2(headingSum.x, headingSum.z) * Mathf.Rad2Deg;
 			return zero;
 		}
 		return basePosition;
