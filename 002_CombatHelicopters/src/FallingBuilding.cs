@@ -221,6 +221,7 @@ public class FallingBuilding : MonoBehaviour
             var localWay = realFallTime * (Curve.keys[i + 1].time - Curve.keys[i].time);
             speed = (Curve.keys[i].value - Curve.keys[i + 1].value) * realFallDistance / localWay;
             nextI = Time.time + localWay;
+            i++;
         }
 
         yield return null;

@@ -165,6 +165,7 @@ public class FallingBuilding : MonoBehaviour
 			float d1 = falltime * (curve.keys[i+1].time - curve.keys[i].time);
 			speed = (curve.keys[i].value - curve.keys[i+1].value) * realFallDistance / d1;
 			nextI = Time.time + d1;
+			i++;
 		}
 
 		yield return null;
