@@ -130,7 +130,7 @@ public class FreeHelicopterCamera : MonoBehaviour {
         // Orbiting works only while the right mouse button is held, at 40 degrees per second per
         // unit of mouse axis.
         if (Input.GetMouseButton(1)) {
-            offset.RotateAround(transform.position, Vector3.right, -Input.GetAxis("Mouse Y") * 40 * Time.deltaTime);
+            offset.RotateAround(transform.position, transform.right, -Input.GetAxis("Mouse Y") * 40 * Time.deltaTime);
             transform.rotation = Quaternion.Euler(transform.eulerAngles.x, transform.eulerAngles.y + Input.GetAxis("Mouse X") * 40 * Time.deltaTime, transform.eulerAngles.z);
         }
 

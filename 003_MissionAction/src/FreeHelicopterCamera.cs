@@ -132,7 +132,7 @@ public class FreeHelicopterCamera : MonoBehaviour
 		}
 		if (Input.GetMouseButton(1))
 		{
-			this.offset.RotateAround(base.transform.position, Vector3.right, -Input.GetAxis("Mouse Y") * 40f * Time.deltaTime);
+			this.offset.RotateAround(base.transform.position, base.transform.right, -Input.GetAxis("Mouse Y") * 40f * Time.deltaTime);
 			base.transform.rotation = Quaternion.Euler(base.transform.eulerAngles.x, base.transform.eulerAngles.y + Input.GetAxis("Mouse X") * 40f * Time.deltaTime, base.transform.eulerAngles.z);
 		}
 		float axis = Input.GetAxis("Mouse ScrollWheel");
