@@ -785,7 +785,14 @@ public class GameData : MonoBehaviour
         
         StringBuilder sb = new StringBuilder();
 
-        List<ArmamentController> armamentControllers = GetHelicopterInfo(model).GetArmamentControllerList(in armament);
+        EnhancedHelicopterInfo helicopterInfo = GetHelicopterInfo(model);
+        if (helicopterInfo == null)
+        {
+            Debug.LogError("Unable to get heli armament. Failed to get helicopter info of model '" + model + "'.");
+            return "N\\A";
+        }
+
+        List<ArmamentController> armamentControllers = helicopterInfo.GetArmamentControllerList(in armament);
 
         armamentControllers.Sort((a1, a2) => a1.id.CompareTo(a2.id));
 

@@ -674,6 +674,11 @@ public class GameData : MonoBehaviour
         System.Text.StringBuilder desc = new System.Text.StringBuilder();
 
         var loadInfo = GetHelicopterInfo(model);
+        if (loadInfo == null)
+        {
+            Debug.LogError("Unable to get heli armament. Failed to get helicopter info of model '" + model + "'.");
+            return "N\\A";
+        }
         var loadout = loadInfo.GetArmamentControllerList(armament);
         // Sorting by id only affects the list; each weapon kind is then looked up by id, so the
         // output order is fixed by the order of the blocks below.
