@@ -62,8 +62,8 @@ public class GraphPoint : MonoBehaviour
 		// The square root spreads points evenly over the disc's area instead of bunching them at
 		// the center.
 		float range = Mathf.Sqrt(Random.Range(0f, 1f)) * RoadRange;
-		// X and Z are offsets around the origin, not around Position; only Y comes from the point.
-		return new Vector3(range * Mathf.Sin(angle), Position.y, range * Mathf.Cos(angle));
+		// X and Z are offsets around Position; Y comes from the point.
+		return new Vector3(Position.x + range * Mathf.Sin(angle), Position.y, Position.z + range * Mathf.Cos(angle));
 	}
 
 	public float Distance(GraphPoint point)
