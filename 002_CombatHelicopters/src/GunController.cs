@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Beebyte.Obfuscator;
@@ -154,10 +155,10 @@ public class GunController : ArmamentController
         {
             // Zero is written as an empty field, and ReadFromCSV reads an empty field back as 0,
             // so values round-trip.
-            return (YVelocity == 0 ? "" : YVelocity.ToString()) + ","
-                + (ZVelocity == 0 ? "" : ZVelocity.ToString()) + ","
-                + (StartSpeed == 0 ? "" : StartSpeed.ToString()) + ","
-                + (DeathSpeed == 0 ? "" : DeathSpeed.ToString());
+            return (YVelocity == 0 ? "" : YVelocity.ToString(CultureInfo.InvariantCulture)) + ","
+                + (ZVelocity == 0 ? "" : ZVelocity.ToString(CultureInfo.InvariantCulture)) + ","
+                + (StartSpeed == 0 ? "" : StartSpeed.ToString(CultureInfo.InvariantCulture)) + ","
+                + (DeathSpeed == 0 ? "" : DeathSpeed.ToString(CultureInfo.InvariantCulture));
         }
 
         public void ReadFromCSV(string[] line, int startIndex, string heliErrorName)
@@ -165,13 +166,13 @@ public class GunController : ArmamentController
             int i = startIndex;
             // Fields are read in the same order as CsvHeader, starting at startIndex; CsvLength is
             // the number of columns consumed.
-            YVelocity = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i]);
+            YVelocity = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
             i++;
-            ZVelocity = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i]);
+            ZVelocity = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
             i++;
-            StartSpeed = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i]);
+            StartSpeed = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
             i++;
-            DeathSpeed = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i]);
+            DeathSpeed = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
         }
 
         public static int CsvLength => 4;
@@ -225,10 +226,10 @@ public class GunController : ArmamentController
 
         public string ToCSV()
         {
-            return (HasBurst ? 1 : 0) + "," + (BurstTime == 0 ? "" : BurstTime.ToString()) + ","
-                   + (BurstCooldown == 0 ? "" : BurstCooldown.ToString()) + ","
+            return (HasBurst ? 1 : 0) + "," + (BurstTime == 0 ? "" : BurstTime.ToString(CultureInfo.InvariantCulture)) + ","
+                   + (BurstCooldown == 0 ? "" : BurstCooldown.ToString(CultureInfo.InvariantCulture)) + ","
                    + (RateOfFire == 0 ? "" : RateOfFire.ToString()) + ","
-                   + (BulletScattering == 0 ? "" : BulletScattering.ToString());
+                   + (BulletScattering == 0 ? "" : BulletScattering.ToString(CultureInfo.InvariantCulture));
         }
 
         public void ReadFromCSV(string[] line, int startIndex, string heliErrorName)
@@ -238,9 +239,9 @@ public class GunController : ArmamentController
             // no empty-to-zero fallback.
             HasBurst = int.Parse(line[i]) > 0;
             i++;
-            BurstTime = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i]);
+            BurstTime = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
             i++;
-            BurstCooldown = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i]);
+            BurstCooldown = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
             // A burst with neither time nor cooldown set is disabled rather than cutting fire on
             // every frame.
             if (HasBurst && BurstTime <= 0 && BurstCooldown <= 0)
@@ -252,7 +253,7 @@ public class GunController : ArmamentController
             i++;
             RateOfFire = string.IsNullOrEmpty(line[i]) ? 0 : int.Parse(line[i]);
             i++;
-            BulletScattering = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i]);
+            BulletScattering = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
         }
 
         public static int CsvLength => 5;
