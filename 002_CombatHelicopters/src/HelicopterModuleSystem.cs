@@ -192,7 +192,7 @@ public class HelicopterModuleSystem  {
     }
 
     public bool IsModuleCritical(List<HelicopterModule> moduleList) {
-        return moduleList != null && moduleList.FindAll(m => InCritState(m.moduleType, m.Damage)).Count == moduleList.Count;
+        return moduleList != null && moduleList.Count > 0 && moduleList.FindAll(m => InCritState(m.moduleType, m.Damage)).Count == moduleList.Count;
     }
 
     public bool IsModuleHit(HelicopterModule module) {
@@ -374,6 +374,9 @@ public class HelicopterModuleSystem  {
                         if (module.fullDamageFromCollider) {
                             var minDistanceToCollider = 1000f;
                             foreach (var collider in module.colliders) {
+                                if (collider == null) {
+                                    continue;
+                                }
                                 var dColider = Vector3.Distance(collider.ClosestPointOnBounds(damageIntersection), damageIntersection);
                                 if (dColider< minDistanceToCollider) {
                                     minDistanceToCollider = dColider;

@@ -184,8 +184,8 @@ public class HelicopterModuleSystem
 
     public bool IsModuleCritical(List<HelicopterModule> moduleList)
     {
-        // An empty list counts as critical, since zero of zero match.
-        return moduleList != null && moduleList.FindAll(m => InCritState(m.moduleType, m.Damage)).Count == moduleList.Count;
+        // An empty list does not count as critical.
+        return moduleList != null && moduleList.Count > 0 && moduleList.FindAll(m => InCritState(m.moduleType, m.Damage)).Count == moduleList.Count;
     }
 
     public bool IsModuleHit(HelicopterModule module)
