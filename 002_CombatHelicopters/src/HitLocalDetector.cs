@@ -436,7 +436,7 @@ public class HitLocalDetector : MonoBehaviour
                 if (explosion != null)
                 {
                     //sniping with ATGM
-                    if (prevHealth > .8f && explosion.Source == ExplosionData.ExplosionSource.ATGM)
+                    if (prevHealth > 80f && explosion.Source == ExplosionData.ExplosionSource.ATGM)
                     {
                         if (modelBeh.GetLastPosition().GetForwardSpeed() > 15f)
                         {

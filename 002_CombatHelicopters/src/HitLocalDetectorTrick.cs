@@ -1067,9 +1067,8 @@ public class HitLocalDetectorTrick : MonoBehaviour
                 }
                 if (explosionData != null)
                 {
-                    // Health percent runs from 0 to 100, so this passes unless health was already
-                    // at 0.8 percent or less.
-                    if (healthPercentStart > 0.8f)
+                    // Health percent runs from 0 to 100; the snipe needs more than 80 percent.
+                    if (healthPercentStart > 80f)
                     {
                         if (explosionData.Source == ExplosionData.ExplosionSource.ATGM)
                         {

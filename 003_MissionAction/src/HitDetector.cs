@@ -439,7 +439,7 @@ public class HitDetector : MonoBehaviour
                 // combat log stuff
                 if (explosionData != null)
                 {
-                    if (healthBefore > 0.8f && explosionData.Source == ExplosionData.ExplosionSource.ATGM  && modelBeh.GetLastPosition().GetForwardSpeed() > 15)
+                    if (healthBefore > 80f && explosionData.Source == ExplosionData.ExplosionSource.ATGM  && modelBeh.GetLastPosition().GetForwardSpeed() > 15)
                     {
                         CombatLog.AddEvent(new CombatLog.SnipedByATGM(explosionData.OwnerID));
                     }
