@@ -17,6 +17,7 @@ public class LongRangeExplosionSound : MonoBehaviour
 
     private float originalDistance = 200f;
     private float originalPitch = 1f;
+    private bool originalPlayOnAwake;
     private AnimationCurve originalRolloffCurve;
     private AudioRolloffMode originalRolloffMode;
     private AudioClip originalClip;
@@ -30,6 +31,7 @@ public class LongRangeExplosionSound : MonoBehaviour
         // is reused.
         originalClip = audio.clip;
         originalPitch = audio.pitch;
+        originalPlayOnAwake = audio.playOnAwake;
         originalDistance = audio.maxDistance;
         originalRolloffMode = audio.rolloffMode;
 
@@ -55,8 +57,7 @@ public class LongRangeExplosionSound : MonoBehaviour
         {
             if (audio.playOnAwake)
             {
-                // Stops the near sound that started on activation, and keeps it from autoplaying
-                // on later reuse.
+                // Stops the near sound that started on activation.
                 audio.playOnAwake = false;
                 audio.Stop();
             }
@@ -100,7 +101,9 @@ public class LongRangeExplosionSound : MonoBehaviour
     void OnDisable()
     {
         // maxDistance works as the marker that far-sound settings were applied. Pitch and
-        // playOnAwake are not restored.
+        // playOnAwake are always restored.
+        audio.pitch = originalPitch;
+        audio.playOnAwake = originalPlayOnAwake;
         if (audio.maxDistance != originalDistance)
         {
             audio.maxDistance = originalDistance;

@@ -20,6 +20,7 @@ public class LongRangeExplosionSound : MonoBehaviour {
 
     private AudioClip originalClip;
     private float originalPitch = 1f;
+    private bool originalPlayOnAwake;
 
     private AudioSource audio;
 
@@ -29,6 +30,7 @@ public class LongRangeExplosionSound : MonoBehaviour {
 
         originalClip = audio.clip;
         originalPitch = audio.pitch;
+        originalPlayOnAwake = audio.playOnAwake;
         originalDistance = audio.maxDistance;
 
         originalRolloffMode = audio.rolloffMode;
@@ -88,8 +90,10 @@ public class LongRangeExplosionSound : MonoBehaviour {
 
     void OnDisable()
     {
-        // A changed maxDistance shows the far settings were applied, so only then are the saved
-        // settings put back.
+        // Pitch and playOnAwake are always put back. A changed maxDistance shows the far settings
+        // were applied, so only then are the other saved settings put back.
+        audio.pitch = originalPitch;
+        audio.playOnAwake = originalPlayOnAwake;
         if (audio.maxDistance != originalDistance)
         {
             audio.maxDistance = originalDistance;
