@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Beebyte.Obfuscator;
 using CombatHelicopters.Common;
 using CombatHelicopters.Photon;
@@ -186,8 +187,8 @@ public class MissileTurretController : MonoBehaviour
 			{
 				Vector3 position = killzone.TransformCenter[i].position;
 				float radius = killzone.Radius[i];
-				// A helicopter inside two overlapping zones is added twice; its tracking time
-				// still counts once per check, because the lookup finds the existing entry.
+				// A helicopter inside two overlapping zones is added twice; duplicates are dropped
+				// before returning, so its tracking time counts once per check.
 				list.AddRange(Battlefield.GetPhotonHelicoptersInRange((EnhancedNationTeam)opTeam, position, radius));
 			}
 		}
@@ -200,7 +201,7 @@ public class MissileTurretController : MonoBehaviour
 				list.AddRange(Battlefield.GetPhotonHelicoptersInRange((EnhancedNationTeam)opTeam, position2, radius2));
 			}
 		}
-		return list;
+		return list.Distinct().ToList();
 	}
 
 	private Transform GetLaunchPointTransform()
@@ -242,6 +243,10 @@ public class MissileTurretController : MonoBehaviour
 		GameObject sAMPrefab = HelicopterLoader.Instance.GetSAMPrefab(profile.MissilePrefabName);
 		int launcherIndex = 0;
 		Transform launchPointTransform = GetLaunchPointTransform();
+		if (launchPointTransform == null)
+		{
+			return;
+		}
 		// The spawn point is 7 units ahead of the launch point along its forward axis.
 		Vector3 position = launchPointTransform.position + launchPointTransform.forward * 7f;
 		Quaternion rotation = Quaternion.LookRotation(launchPointTransform.forward);

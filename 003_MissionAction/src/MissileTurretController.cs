@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Linq;
 
 
 
@@ -129,8 +130,8 @@ public class MissileTurretController : MonoBehaviour
 			return !allhelis.Exists((PhotonHelicopterBase h) => h == tt.Target);
 		});
 		
-		// A helicopter inside two overlapping kill zones appears twice in allhelis and gains two
-		// intervals per check.
+		// A helicopter inside two overlapping kill zones is listed once, so it gains one interval
+		// per check.
 		foreach (var helo in allhelis) {
 			var trackedTarget = TrackedTargets.Find((TrackedTarget tt) => tt.Target == helo);
 			if (trackedTarget != null) {
@@ -200,7 +201,7 @@ public class MissileTurretController : MonoBehaviour
 					result.AddRange(Battlefield.GetPhotonHelicoptersInRange(opTeam, center, radius));
 				}
 			}
-			return result;
+			return result.Distinct().ToList();
 		}
 	}
 	
@@ -239,6 +240,9 @@ public class MissileTurretController : MonoBehaviour
 		int gunnerId = 0; // autolaunched
 		
 		Transform launchPoint = GetLaunchPointTransform();
+		if (launchPoint == null) {
+			return;
+		}
 		// Spawning 7 units ahead of the launch point keeps the new missile clear of the launcher's
 		// own geometry.
 		var launchPos = launchPoint.position + launchPoint.forward * 7.0f;
