@@ -141,6 +141,7 @@ namespace MissionAction
         private void RemoveVehicle(Vehicle vehicle)
         {
             vehicle.OnVehicleWasDestroyed.RemoveListener(OnVehicleWasDestroyed);
+            RemovePointListener(vehicle);
 
             Vehicles.Remove(vehicle);
 
@@ -152,11 +153,21 @@ namespace MissionAction
             foreach (var vehicle in Vehicles)
             {
                 vehicle.OnVehicleWasDestroyed.RemoveListener(OnVehicleWasDestroyed);
+                RemovePointListener(vehicle);
 
                 MissionAction.RemovePositionFromMap(vehicle.transform);
             }
 
             Vehicles.Clear();
+        }
+
+        private void RemovePointListener(Vehicle vehicle)
+        {
+            PatrolBoatRiver patrolBoat = vehicle as PatrolBoatRiver;
+            if (patrolBoat != null)
+            {
+                patrolBoat.OnPointWasReached.RemoveListener(OnPointWasReached);
+            }
         }
         #endregion
     }

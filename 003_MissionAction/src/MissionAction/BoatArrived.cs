@@ -92,12 +92,10 @@ namespace MissionAction
             Debug.Log("BoatArrived.OnPointWasReached fail");
         }
 
-        /// <summary>
-        /// Only the destroyed listener is removed here, so OnPointWasReached stays subscribed.
-        /// </summary>
         private void RemoveVehicle(Vehicle vehicle)
         {
             vehicle.OnVehicleWasDestroyed.RemoveListener(OnVehicleWasDestroyed);
+            RemovePointListener(vehicle);
             Vehicles.Remove(vehicle);
             MissionAction.RemovePositionFromMap(vehicle.transform);
         }
@@ -108,9 +106,19 @@ namespace MissionAction
             foreach (var vehicle in Vehicles)
             {
                 vehicle.OnVehicleWasDestroyed.RemoveListener(OnVehicleWasDestroyed);
+                RemovePointListener(vehicle);
                 MissionAction.RemovePositionFromMap(vehicle.transform);
             }
             Vehicles.Clear();
+        }
+
+        private void RemovePointListener(Vehicle vehicle)
+        {
+            var boat = vehicle as PatrolBoatRiver;
+            if (null != boat)
+            {
+                boat.OnPointWasReached.RemoveListener(OnPointWasReached);
+            }
         }
     }
 }
