@@ -42,6 +42,7 @@ namespace MissionAction
 
         public void OnActionStarted()
         {
+            CurrentTroopersCount = 0;
             GameModeManager.Instance.OnSoldierArrivedEvent.AddListener(OnSoldierArrived);
             if (PointTransform != null)
             {
@@ -79,7 +80,7 @@ namespace MissionAction
                 {
                     CurrentTroopersCount++;
                     // Equality makes success fire once, when the count reaches the target.
-                    // CurrentTroopersCount is not reset when the step starts.
+                    // CurrentTroopersCount is reset when the step starts.
                     if (this.TargetTroopersCount == CurrentTroopersCount)
                     {
                         this.MissionAction.ActionSucceed();

@@ -64,6 +64,7 @@ namespace MissionAction {
         /// Запуск действия
         /// </summary>
         public void OnActionStarted() {
+            CurrentTroopersCount=0;
             GameModeManager.Instance.OnSoldierArrivedEvent.AddListener(OnSoldierArrived);
             if(PointTransform!=null) {
                 // The point is shown on the map only for the life of the step and is removed in
