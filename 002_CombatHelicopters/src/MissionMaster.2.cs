@@ -156,7 +156,9 @@ public abstract partial class MissionMaster : MonoBehaviour
             var onLeft = (Random.Range(0, 1f) > 0.5f ? 1f : -1f);
             // The ambush sits 30–70 units sideways and up to 30 units along the road from the
             // picked point.
-            var ambushAt = onRoute + new Vector3(onLeft * Random.Range(30f, 70f)  * side.y, 0, Random.Range(-30f, 30f) * side.x);
+            var lateral = onLeft * Random.Range(30f, 70f);
+            var along = Random.Range(-30f, 30f);
+            var ambushAt = onRoute + new Vector3(lateral * side.x - along * side.y, 0, lateral * side.y + along * side.x);
             // Uses a radius of 10–25 around the ambush point. A zero return means the terrain
             // rejected every spot, so this stretch is tried again.
             if (SpawnSoldiersAround(ambushAt, 10, 25f, BuildSoldierTypes(soldierAmount, soldiers), byTeam, 0f, ambushCleanup) > 0)
