@@ -18,7 +18,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 	{
 		public LandingZone convoyFrom;
 		public LandingZone convoyTo;
-		public List<int> vehiclesToSupport;
+		public List<int> vehiclesToSupport = new List<int>();
 
 		private bool lostBeforeStart = false;
 
@@ -86,10 +86,10 @@ public abstract partial class MissionMaster : MonoBehaviour
 			delayedStartTime = Time.time + 60f;
 			CheckCompletionRegulary = true;
 
-			if (HasDelayedStart() && DelayedStartPerformed)
+			if (hash.ContainsKey("delay"))
 			{
-				hash.Add("delay", true);
-				DelayedStartSaveData(hash);
+				DelayedStartReceiveData(hash);
+				DelayedStartPerformed = true;
 				// The start is set 2 s in the past, so a client joining after the convoy set off
 				// does not start it again.
 				delayedStartTime = Time.time - 2.0f;

@@ -848,7 +848,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 	{
 		public LandingZone convoyFrom;
 		public LandingZone convoyTo;
-		public List<int> vehiclesToSupport;
+		public List<int> vehiclesToSupport = new List<int>();
         /// <summary>
         /// This is only ever set to false in the code shown here.
         /// </summary>
@@ -906,13 +906,12 @@ public abstract partial class MissionMaster : MonoBehaviour
             this.delayedStartTime = Time.time + 60.0f;
             CheckCompletionRegulary = true;
 
-			// A mission built from the hash has only just set delayedStartTime to 60 s ahead, so
-			// this branch depends on what DelayedStartPerformed reports at that point. When it
-			// holds, the delay state is written back into the incoming hash and the start time is
-			// moved 2 s into the past, so the delayed start counts as already due on this side.
-			if (this.HasDelayedStart () && this.DelayedStartPerformed) {
-				hash.Add ("delay", true);
-				this.DelayedStartSaveData (hash);
+			// When the sender's convoy has already set off, its vehicle ids are read from the hash
+			// and the start time is moved 2 s into the past, so the delayed start counts as
+			// already done on this side.
+			if (this.HasDelayedStart () && hash.ContainsKey ("delay")) {
+				this.DelayedStartReceiveData (hash);
+				this.DelayedStartPerformed = true;
                 this.delayedStartTime = Time.time - 2.0f;
             }
         }
