@@ -236,9 +236,9 @@ public abstract partial class MissionMaster : MonoBehaviour {
             MissionType = (int)MissionTypes.StopConvoy;
             CheckCompletionRegulary = true;
 
-            if (HasDelayedStart() && DelayedStartPerformed) {
-                hash.Add("delay", true);
-                DelayedStartSaveData(hash);
+            if (HasDelayedStart() && hash.ContainsKey("delay")) {
+                DelayedStartReceiveData(hash);
+                DelayedStartPerformed = true;
                 // Backdating the start by two seconds makes the delayed start due at once, so a
                 // mission received after its convoy already spawned does not wait another fifty
                 // seconds.
@@ -273,7 +273,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
         }
 
         public override void DelayedStartSaveData(Hashtable data) {
-            data.Add("tl", targetList.ToArray());
+            data["tl"] = targetList.ToArray();
         }
 
         public override void DelayedStartReceiveData(Hashtable data) {
@@ -401,7 +401,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
             if (another is MissionDestroyVehicles) {
                 MissionDestroyVehicles cast = (MissionDestroyVehicles)another;
                 if (targetList != null && cast.targetList != null) {
-                    return !targetList.Exists(t => {
+                    return targetList.Exists(t => {
                         return ((MissionDestroyVehicles)another)
                                     .targetList.Contains(t);
                     });
@@ -672,7 +672,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
             if (another is MissionDestroyEquipment) {
                 MissionDestroyEquipment cast = (MissionDestroyEquipment)another;
                 if (targetList != null && cast.targetList != null) {
-                    return !targetList.Exists(t => {
+                    return targetList.Exists(t => {
                         return ((MissionDestroyEquipment)another)
                                     .targetList.Contains(t);
                     });

@@ -125,10 +125,9 @@ public abstract partial class MissionMaster : MonoBehaviour
 				// false.
 				if (this.targetList != null && mdvAnother.targetList != null)
 				{
-				    // Two destroy-vehicle missions count as equal when their target lists share no
-				    // vehicle ID, so overlapping lists compare unequal. A list that is empty on
-				    // either side makes them equal.
-				    return !targetList.Exists(t => ((MissionDestroyVehicles) another).targetList.Contains(t));
+				    // Two destroy-vehicle missions count as equal when their target lists share a
+				    // vehicle ID.
+				    return targetList.Exists(t => ((MissionDestroyVehicles) another).targetList.Contains(t));
 				}
 				else if (where != null && mdvAnother.where != null)
 					return where == mdvAnother.where;
@@ -441,9 +440,9 @@ public abstract partial class MissionMaster : MonoBehaviour
 				MissionDestroyEquipment mdvAnother = (MissionDestroyEquipment)another;
 				if (this.targetList != null && mdvAnother.targetList != null)
 				{
-				    // As with vehicles, equal means the two equipment lists share no element,
-				    // compared by reference; an empty list on either side counts as equal.
-				    return !targetList.Exists(t => ((MissionDestroyEquipment)another).targetList.Contains(t));
+				    // As with vehicles, equal means the two equipment lists share an element,
+				    // compared by reference.
+				    return targetList.Exists(t => ((MissionDestroyEquipment)another).targetList.Contains(t));
 				}
 			}
 			return false;

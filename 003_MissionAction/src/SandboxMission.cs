@@ -873,10 +873,10 @@ public abstract partial class MissionMaster : MonoBehaviour
 			this.MissionType = MISSION_STOP_CONVOY;
 			this.CheckCompletionRegulary = true;
 
-			if (this.HasDelayedStart() && this.DelayedStartPerformed)
+			if (this.HasDelayedStart() && hash.ContainsKey("delay"))
 			{
-				hash.Add("delay", true);
-				DelayedStartSaveData(hash);
+				DelayedStartReceiveData(hash);
+				this.DelayedStartPerformed = true;
 				this.delayedStartTime = Time.time - 2;
 			}
 		}
@@ -933,7 +933,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public override void DelayedStartSaveData(Hashtable data)
 		{
-			data.Add("tl", this.targetList.ToArray());
+			data["tl"] = this.targetList.ToArray();
 		}
 
 		public override void DelayedStartReceiveData(Hashtable data)
