@@ -286,9 +286,9 @@ public abstract partial class MissionMaster : MonoBehaviour
         if (!(lz.team == 0 || lz.team == (int)byTeam))
         {
             List<SoldierPosition> positions = Battlefield.GetSoldierPositionsIn(lz);
-            // This keeps capture points and any position that still has soldiers. The cast below
-            // assumes that whatever survives is a CapturePoint.
-            positions.RemoveAll(p => p.GetSoldiersInside() == 0 && !(p is CapturePoint));
+            // This keeps only capture points that still have soldiers, so whatever survives is a
+            // CapturePoint for the cast below.
+            positions.RemoveAll(p => p.GetSoldiersInside() == 0 || !(p is CapturePoint));
             if (positions.Count > 0)
             {
                 ((CapturePoint)positions.Random()).ProduceSuicide();

@@ -256,9 +256,9 @@ public abstract partial class MissionMaster : MonoBehaviour {
 		// byTeam; the insurgent spawn at the end runs in every case.
 		if(lz.team != 0 && lz.team != byTeam){
 			List<SoldierPosition> lzSoldiers = Battlefield.GetSoldierPositionsIn(lz);
-			// Drops positions with no soldiers unless they are capture points; the cast below
-			// assumes every remaining entry is a CapturePoint.
-			lzSoldiers.RemoveAll (p => (p.GetSoldiersInside () == 0 && !(p is CapturePoint)));
+			// Keeps only capture points that still have soldiers, so every remaining entry is a
+			// CapturePoint for the cast below.
+			lzSoldiers.RemoveAll (p => (p.GetSoldiersInside () == 0 || !(p is CapturePoint)));
 			if(lzSoldiers.Count > 0) {
 				CapturePoint rndPosition = (CapturePoint)lzSoldiers.Random();
 				rndPosition.ProduceSuicide();
