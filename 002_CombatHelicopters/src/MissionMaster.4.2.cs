@@ -43,15 +43,15 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public override void SetDeadline(float inSeconds)
 		{
-			// Requests shorter than the minimum are raised to it, and longer ones are capped at
-			// it, so a nonzero minimum is always used.
+			// Requests shorter than the minimum are raised to it; longer ones are kept as given,
+			// so a nonzero minimum acts as a floor.
 			if ((minimumDeadline != 0) && (inSeconds < minimumDeadline))
 			{
 				deadline = Time.time + minimumDeadline;
 			} 
 			else
 			{
-				deadline = Time.time + Mathf.Min(minimumDeadline, inSeconds);
+				deadline = Time.time + Mathf.Max(minimumDeadline, inSeconds);
 			}
 		}
 

@@ -25,14 +25,14 @@ public abstract partial class MissionMaster {
         }
 
         /// <summary>
-        /// Never shorter than minimumDeadline. Mathf.Min also caps longer requests at the minimum,
-        /// so the result is always exactly minimumDeadline when one is set.
+        /// Never shorter than minimumDeadline. Longer requests are kept as given, so
+        /// minimumDeadline acts as a floor when one is set.
         /// </summary>
         public override void SetDeadline(float inSeconds) {
             if (minimumDeadline != 0 && inSeconds < minimumDeadline)
                 deadline = Time.time + minimumDeadline;
             else
-                deadline = Time.time + Mathf.Min(minimumDeadline, inSeconds);
+                deadline = Time.time + Mathf.Max(minimumDeadline, inSeconds);
         }
 
         public override void Prepare(MissionMaster master) {

@@ -918,14 +918,12 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public override void SetDeadline (float inSeconds)
 		{
-			// A nonzero minimumDeadline acts as a floor: any shorter request is raised to it. When
-			// minimumDeadline is zero, or the request is at or above it, the Min still picks the
-			// smaller value. A 300 s request with a 150 s minimum therefore becomes 150 s, and
-			// with a zero minimum every request becomes Time.time + 0.
+			// A nonzero minimumDeadline acts as a floor: any shorter request is raised to it. A
+			// request at or above it is kept, so a 300 s request with a 150 s minimum stays 300 s.
 			if (minimumDeadline != 0.0f && inSeconds < minimumDeadline) {
 				this.deadline = Time.time + minimumDeadline;
 			} else {
-				this.deadline = Time.time + (Mathf.Min(minimumDeadline, inSeconds));
+				this.deadline = Time.time + (Mathf.Max(minimumDeadline, inSeconds));
 			}
 		}
 

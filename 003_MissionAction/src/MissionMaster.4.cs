@@ -687,8 +687,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
             if(this.minimumDeadline != 0 && inSeconds < this.minimumDeadline) {
                 deadline = Time.time + this.minimumDeadline;
             } else {
-                // A request above a nonzero minimum is capped at that minimum.
-                deadline = Time.time + Mathf.Min(this.minimumDeadline, inSeconds);
+                deadline = Time.time + Mathf.Max(this.minimumDeadline, inSeconds);
             }
         }
 
