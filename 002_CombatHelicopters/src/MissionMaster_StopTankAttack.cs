@@ -52,7 +52,7 @@ public abstract partial class MissionMaster {
             if (minimumDeadline != 0 && inSeconds < minimumDeadline)
                 deadline = Time.time + minimumDeadline;
             else
-                deadline = Time.time + Mathf.Min(minimumDeadline, inSeconds);        
+                deadline = Time.time + inSeconds;        
         }
 
         public override ExitGames.Client.Photon.Hashtable PrepareForNetwork() {
