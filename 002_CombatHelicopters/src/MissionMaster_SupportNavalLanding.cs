@@ -25,14 +25,14 @@ public abstract partial class MissionMaster {
         }
 
         /// <summary>
-        /// Effectively fixes the deadline at minimumDeadline whatever is requested, when a minimum
+        /// Keeps the deadline at least minimumDeadline, when a minimum
         /// is set.
         /// </summary>
         public override void SetDeadline(float inSeconds) {
             if (minimumDeadline != 0 && inSeconds < minimumDeadline)
                 deadline = Time.time + minimumDeadline;
             else
-                deadline = Time.time + Mathf.Min(minimumDeadline, inSeconds);
+                deadline = Time.time + Mathf.Max(minimumDeadline, inSeconds);
         }
 
         public override void Prepare(MissionMaster master) {
