@@ -169,6 +169,13 @@ public class MissionTwoScript : CampaignMission
             task.isSecondary = true;
             AddSandboxMission(task);
         }
+
+        // Boat wave
+        if (waterFirstAt != -1f && IsTimeFor(waterFirstAt))
+        {
+            waterFirstAt = -1f;
+            TriggerRespawn(waterVehicleWave);
+        }
     }
 
     private IEnumerator LaunchBulldog()

@@ -54,7 +54,7 @@ public class MissionTwoScript : CampaignMission
     private float vehicleFirstAt = 120f;
     private float vehicleSecondAt = 300f;
     /// <summary>
-    /// The boat wave time is declared, but no step below reads it.
+    /// The boat wave comes at 480 s.
     /// </summary>
     private float waterFirstAt = 480f;
 
@@ -196,6 +196,12 @@ public class MissionTwoScript : CampaignMission
                 newVehElim.Prepare(master);
                 newVehElim.isSecondary = true;
                 AddSandboxMission(newVehElim);
+            }
+
+            if (waterFirstAt != -1f && IsTimeFor(waterFirstAt))
+            {
+                waterFirstAt = -1f;
+                TriggerRespawn(waterVehicleWave);
             }
         }
     }
