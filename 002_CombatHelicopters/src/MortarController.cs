@@ -152,9 +152,9 @@ public class MortarController : ModernBehaviour
 		}
 		Ammo--;
 		CurrentShootTime = delay;
-		// The target takes the mortar's own Z before LookAt, so the resulting turn is not a pure
+		// The target takes the mortar's own Y before LookAt, so the resulting turn is a pure
 		// yaw.
-		strikePosition.z = base.transform.position.z;
+		strikePosition.y = base.transform.position.y;
 		base.transform.LookAt(strikePosition);
 	}
 

@@ -137,9 +137,8 @@ public class MortarController : ModernBehaviour
         Ammo--;
         CurrentShootTime = delay;
 
-        // Copies the mortar's own z into the target before LookAt, so the turn is limited to what
-        // that axis leaves free.
-        strikePosition.z = transform.position.z;
+        // Copies the mortar's own y into the target before LookAt, so the turn is a pure yaw.
+        strikePosition.y = transform.position.y;
         transform.LookAt(strikePosition);
     }
 
