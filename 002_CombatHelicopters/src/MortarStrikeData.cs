@@ -94,9 +94,11 @@ public class MortarStrikeData
 			else
 			{
 				Debug.LogError($"Couldn't raycast mortar strike in point {vector}");
-				// A fallback point has no Mortar, so SerializeMortar would dereference null for
-				// it.
-				Strikes[i] = new MortarStrikePoint();
+				// A fallback point still keeps its Mortar so that SerializeMortar can identify it.
+				Strikes[i] = new MortarStrikePoint
+				{
+					Mortar = mortarController
+				};
 			}
 		}
 	}

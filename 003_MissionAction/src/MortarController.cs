@@ -464,8 +464,11 @@ public class MortarStrikeData
             {
                 Debug.LogError("Couldn't raycast mortar strike in point " + hitPoint);
                 // A miss still fills the slot with a default point so the array lines up with the
-                // mortar list; its Mortar stays null.
-                Strikes[i] = new MortarStrikePoint();
+                // mortar list; it keeps its Mortar so that SerializeMortar can identify it.
+                Strikes[i] = new MortarStrikePoint
+                {
+                    Mortar = mortar,
+                };
             }
         }
     }
@@ -517,8 +520,7 @@ public class MortarStrikeData
 
     public static byte[] Serialize(MortarStrikeData strikeObject)
     {
-        // Needs every strike to have a Mortar set first; a default point from a failed raycast has
-        // none.
+        // Needs every strike to have a Mortar set first.
         strikeObject.SerializeIDs();
         return MessageParser.Serialize(strikeObject);
     }
