@@ -27,11 +27,11 @@ public static class MotionExtensions
         var abs = (Time.time + duration * offsetPercent) * (Mathf.Abs(range) / duration);
         if (range > 0)
         {
-            return from + Time.time - range * Mathf.FloorToInt(Time.time / range);
+            return from + abs - range * Mathf.FloorToInt(abs / range);
         }
         else
         {
-            return from - ((Time.time - Mathf.Abs(range) * Mathf.FloorToInt(abs / Mathf.Abs(range))));
+            return from - ((abs - Mathf.Abs(range) * Mathf.FloorToInt(abs / Mathf.Abs(range))));
         }
     }
 
