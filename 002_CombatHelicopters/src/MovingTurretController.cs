@@ -474,6 +474,7 @@ public class MovingTurretController : MonoBehaviour
 		enemyMovement = Vector3.zero;
 		enemyPreviousPosition = Vector3.zero;
 		targetInSightFor = 0f;
+		lastEnemyCheck = -1f;
 	}
 
 	public void GroundTarget(PossibleTarget targ)

@@ -421,6 +421,7 @@ public class MovingTurretController : MonoBehaviour
 			enemyMovement = Vector3.zero;
 			enemyPreviousPosition = Vector3.zero;
 			targetInSightFor = 0f;
+			lastEnemyCheck = -1f;
 		}
 	}
 
