@@ -33,6 +33,11 @@ public class MyShoulderMark : MonoBehaviour
         PlayersProfilesManager.OwnProfileUpdated.AddListener(ProfileUpdated);
     }
 
+    private void OnDestroy()
+    {
+        PlayersProfilesManager.OwnProfileUpdated.RemoveListener(ProfileUpdated);
+    }
+
     private void Refresh()
     {
         var _view = this.GetComponent<AwardView>();

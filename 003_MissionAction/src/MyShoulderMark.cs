@@ -46,7 +46,6 @@ public class MyShoulderMark : MonoBehaviour
 
         PrepareNextRank(Singleton<PlayersProfilesManager>.Instance.GetPlayerRank(-1), Singleton<PlayersProfilesManager>.Instance.GetRankProgress(-1));
 
-        // This listener is never removed in OnDestroy, only the event triggers are.
         Singleton<PlayersProfilesManager>.Instance.OwnProfileUpdated.AddListener(ProfileUpdated);
 
         TriggerForNextRank.AddTrigger(EventTriggerType.PointerEnter, ShowNextRank);
@@ -61,6 +60,7 @@ public class MyShoulderMark : MonoBehaviour
 
     private void OnDestroy()
     {
+        Singleton<PlayersProfilesManager>.Instance.OwnProfileUpdated.RemoveListener(ProfileUpdated);
         TriggerForNextRank.DelTrigger(EventTriggerType.PointerEnter, ShowNextRank);
         TriggerForNextRank.DelTrigger(EventTriggerType.PointerExit, HideNextRank);
     }
