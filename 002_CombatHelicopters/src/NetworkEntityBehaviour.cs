@@ -149,8 +149,13 @@ public abstract class NetworkEntityBehaviour : MonoBehaviour
             return;
         }
 
-        // An unknown id makes GetEntity return null, so ReceiveNetworkMessage would then throw;
-        // the id must be registered first.
-        GetEntity((int)(mes[CODE_ENTITY_ID])).ReceiveNetworkMessage(mes);
+        // An unknown id makes GetEntity return null; such messages are skipped.
+        NetworkEntityBehaviour entity = GetEntity((int)(mes[CODE_ENTITY_ID]));
+        if (entity == null)
+        {
+            Debug.Log("RouteNetworkMessage no entity with entityId = " + mes[CODE_ENTITY_ID]);
+            return;
+        }
+        entity.ReceiveNetworkMessage(mes);
     }
 }
