@@ -11,6 +11,7 @@ public class OnTriggerSendMessage : MonoBehaviour
 
 	private bool triggered = false;
 	private GameObject triggeringRoot = null;
+	private int triggerCount = 0;
 
 	void Start()
 	{
@@ -22,6 +23,7 @@ public class OnTriggerSendMessage : MonoBehaviour
 		if (triggered && triggeringRoot == null)
 		{
 			triggered = false;
+			triggerCount = 0;
 			SendMessageUpwards(whenTriggerExit);
 		}
 	}
@@ -31,6 +33,7 @@ public class OnTriggerSendMessage : MonoBehaviour
 		if (Helper.ObstaclesForMovingVehicles.Contains(other.gameObject.layer))
 		{
 			triggered = true;
+			triggerCount++;
 			if (other.attachedRigidbody != null)
 			{
 				triggeringRoot = other.attachedRigidbody.gameObject;
@@ -47,6 +50,11 @@ public class OnTriggerSendMessage : MonoBehaviour
 	{
 		if (Helper.ObstaclesForMovingVehicles.Contains(other.gameObject.layer))
 		{
+			triggerCount = Mathf.Max(0, triggerCount - 1);
+			if (triggerCount > 0)
+			{
+				return;
+			}
 			triggered = false;
 			triggeringRoot = null;
 			SendMessageUpwards(whenTriggerExit);

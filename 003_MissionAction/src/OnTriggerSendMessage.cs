@@ -17,6 +17,8 @@ public class OnTriggerSendMessage : MonoBehaviour
 
 	private GameObject triggeringRoot;
 
+	private int triggerCount;
+
 	private void Start()
 	{
 		InvokeRepeating("CheckIfStillTriggered", regularCheckTime, regularCheckTime);
@@ -29,6 +31,7 @@ public class OnTriggerSendMessage : MonoBehaviour
 		if (triggered && triggeringRoot == null)
 		{
 			triggered = false;
+			triggerCount = 0;
 			SendMessageUpwards(whenTriggerExit);
 		}
 	}
@@ -38,6 +41,7 @@ public class OnTriggerSendMessage : MonoBehaviour
 		if (Helper.ObstaclesForMovingVehicles.Contains(other.gameObject.layer))
 		{
 			triggered = true;
+			triggerCount++;
 			if (other.attachedRigidbody != null)
 			{
 				triggeringRoot = other.attachedRigidbody.gameObject;
@@ -54,7 +58,12 @@ public class OnTriggerSendMessage : MonoBehaviour
 	{
 		if (Helper.ObstaclesForMovingVehicles.Contains(other.gameObject.layer))
 		{
-			// Any exit clears the flag, even if other obstacles are still inside the trigger.
+			// The flag is cleared only when the last obstacle inside the trigger leaves.
+			triggerCount = Mathf.Max(0, triggerCount - 1);
+			if (triggerCount > 0)
+			{
+				return;
+			}
 			triggered = false;
 			triggeringRoot = null;
 			SendMessageUpwards(whenTriggerExit);
