@@ -116,7 +116,7 @@ public class PathSeeker : ModernBehaviour
 			{
 				Start = start,
 				End = endPosition,
-				InsertIndex = 0
+				InsertIndex = path.Count
 			};
 			tasks.Add( task );
 		}
@@ -143,7 +143,7 @@ public class PathSeeker : ModernBehaviour
 					{
 						Start = position,
 						End = aStarEndPosition,
-						InsertIndex = i
+						InsertIndex = path.Count
 					};
 					tasks.Add( task );
 					//A* searched path will be instead of point + distant one
