@@ -149,10 +149,14 @@ public class PatrolBoatRiver : Vehicle {
             routeAnchor = pathStep;
         }
         OnPointWasReached.Invoke(this, WaypointNext());
-        int next = pathStep + 1;
-        if (currentPath.Count > next) {                     // if there are more waypoints in the list
+        bool backward = patrolMode && prevStep > pathStep;
+        int next = backward ? pathStep - 1 : pathStep + 1;
+        if (next >= 0 && currentPath.Count > next) {        // if there are more waypoints in the list
             prevStep = pathStep;
-            pathStep++;                                     // update to the next one in the list
+            pathStep = next;                                // update to the next one in the list
+        } else if (patrolMode && currentPath.Count > 1) {   // patrol mode: turn around at either end of the route
+            prevStep = pathStep;
+            pathStep = backward ? 1 : pathStep - 1;
         } else {                                            // if there are no more waypoints, meaning we are getting to the end of the line
             prevStep = pathStep;
             // With no anchor reached yet, routeAnchor is 0 and the route restarts from the first

@@ -222,12 +222,17 @@ public class PatrolBoatRiver : Vehicle {
         }
         OnPointWasReached(this, WaypointNext());
         
-        // prevStep is updated in both branches, so it always holds the step just left.
-        int newPathStep = pathStep + 1;
-        if(currentPath.Count > newPathStep) {
+        // prevStep is updated in every branch, so it always holds the step just left.
+        bool backward = patrolMode && prevStep > pathStep;
+        int newPathStep = backward ? pathStep - 1 : pathStep + 1;
+        if(newPathStep >= 0 && currentPath.Count > newPathStep) {
             prevStep = pathStep;
-            pathStep ++;
+            pathStep = newPathStep;
             
+        } else if(patrolMode && currentPath.Count > 1) {
+            // Patrol mode turns around at either end of the route.
+            prevStep = pathStep;
+            pathStep = backward ? 1 : pathStep - 1;
         } else {
             prevStep = pathStep;
             pathStep = routeAnchor;
