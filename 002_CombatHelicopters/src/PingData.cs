@@ -63,10 +63,10 @@ public class PingData
 	{
 		get
 		{
-			if (JEM.Unity.Common.JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter == null)
+			if (JEM.Unity.Common.JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter == null || SenderHelicopter == null)
 			{
-				// Puts the sender at maximum distance when we have no helicopter; SenderHelicopter
-				// must be set when we have one.
+				// Puts the sender at maximum distance when we have no helicopter or the sender's
+				// helicopter was not found.
 				return float.MaxValue;
 			}
 			Vector2 xZ = SenderHelicopter.transform.position.GetXZ();

@@ -65,10 +65,9 @@ public class PingData
     {
         get 
         {
-            if(PhotonLauncher.Ref.CurrentLocalHelicopter == null)
+            // Maximum distance when we have no helicopter or the sender's helicopter was not found.
+            if(PhotonLauncher.Ref.CurrentLocalHelicopter == null || SenderHelicopter == null)
                 return float.MaxValue;
-            // Throws if SenderHelicopter was never resolved by Init, for example when the sender's
-            // helicopter was not found.
             return Vector2.Distance(SenderHelicopter.transform.position.GetXZ(), 
                                     PhotonLauncher.Ref.CurrentLocalHelicopter.transform.position.GetXZ());
         }
