@@ -373,16 +373,16 @@ public static class PlayerData
 		{
 			BuildTemporarySpecialSquadrion(name);
 		}
-		return TemporarySpecialSquadrons[name];
+		return TemporarySpecialSquadrons.TryGetValue(name, out SquadData squadron) ? squadron : current;
 	}
 
 	/// <summary>
-	/// The name must be a key of SpecialSquadronSchematics. Its Nation is an int passed to
+	/// A name that is not a key of SpecialSquadronSchematics is logged and builds nothing. Its Nation is an int passed to
 	/// ApplyNation, and SpecialSoldiers maps a soldier type to a variant id.
 	/// </summary>
 	private static void BuildTemporarySpecialSquadrion(string name)
 	{
-		SquadSchematic scheme = SpecialSquadronSchematics[name];
+		SpecialSquadronSchematics.TryGetValue(name, out SquadSchematic scheme);
 		if (scheme == null)
 		{
 			Debug.LogError("PlayerData.BuildTemporarySpecialSquadrion cant find schematic for " + name);

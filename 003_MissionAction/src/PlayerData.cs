@@ -366,15 +366,12 @@ public static class PlayerData
 			BuildTemporarySpecialSquadrion(name);
 		}
 
-		return TemporarySpecialSquadrons[name];
+		return TemporarySpecialSquadrons.TryGetValue(name, out SquadData squadron) ? squadron : current;
 	}
 
 	private static void BuildTemporarySpecialSquadrion(string name)
 	{
-		var schematic = SpecialSquadronSchematics[name];
-		// Dictionary indexer throws KeyNotFoundException for an unknown name, so this null branch
-		// is reached only when a key maps to a null schematic; callers must pass a name present in
-		// SpecialSquadronSchematics.
+		SpecialSquadronSchematics.TryGetValue(name, out SquadSchematic schematic);
 		if (schematic == null)
 		{
 			Debug.LogError("PlayerData.BuildTemporarySpecialSquadrion cant find schematic for " + name);
