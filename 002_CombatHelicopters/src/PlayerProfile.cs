@@ -84,13 +84,13 @@ public sealed class PlayerProfile : MonoBehaviour
     }
     
     List<Tuple<int, int>> GetMedals(GameUserProfile profile) {
-        return this.ParseAwardsFrom(profile.FavouriteAwards, JEMSingletonBehaviour<AwardsManager>.Instance.Medals.Data);
+        return this.ParseAwardsFrom(profile?.FavouriteAwards, JEMSingletonBehaviour<AwardsManager>.Instance.Medals.Data);
     }
     List<Tuple<int, int>> GetStripes(GameUserProfile profile) {
-        return this.ParseAwardsFrom(profile.FavouriteAwards, JEMSingletonBehaviour<AwardsManager>.Instance.Strips.Data);
+        return this.ParseAwardsFrom(profile?.FavouriteAwards, JEMSingletonBehaviour<AwardsManager>.Instance.Strips.Data);
     }
     List<Tuple<int, int>> GetLifetimeAchievements(GameUserProfile profile) {
-        return this.ParseAwardsFrom(profile.FavouriteAwards, JEMSingletonBehaviour<AwardsManager>.Instance.LifetimeAchievements.Data);
+        return this.ParseAwardsFrom(profile?.FavouriteAwards, JEMSingletonBehaviour<AwardsManager>.Instance.LifetimeAchievements.Data);
     }
 
     /// <summary>
@@ -238,19 +238,26 @@ public sealed class PlayerProfile : MonoBehaviour
     
         NicknameText.text = name;
 
-        // _profile is dereferenced here before the null check below.
-        int _rank = _profile.Rank;
-        if (JEMSingletonBehaviour<AwardsManager>.Instance.Ranks.Data.TryGetValue(_rank, out AwardData _data))
+        // Without a profile the rank label is left blank.
+        if (_profile == null)
         {
-            RankLabel.text = CombatHelicopters.HUD.Localization.Get(string.Format("Lobby.Profile.Rank.{0}", _data.LocalizationID));
+            RankLabel.text = string.Empty;
         }
         else
         {
-            Debug.LogErrorFormat("PlayerProfile.InitBySteamId(steamId={0} side={1}) ERROR : rankID={2} not found",steamId, side, _rank);
-            RankLabel.text = string.Empty;
+            int _rank = _profile.Rank;
+            if (JEMSingletonBehaviour<AwardsManager>.Instance.Ranks.Data.TryGetValue(_rank, out AwardData _data))
+            {
+                RankLabel.text = CombatHelicopters.HUD.Localization.Get(string.Format("Lobby.Profile.Rank.{0}", _data.LocalizationID));
+            }
+            else
+            {
+                Debug.LogErrorFormat("PlayerProfile.InitBySteamId(steamId={0} side={1}) ERROR : rankID={2} not found",steamId, side, _rank);
+                RankLabel.text = string.Empty;
+            }
+            
+            RankView.AwardID = _rank;
         }
-        
-        RankView.AwardID = _rank;
         
         
         

@@ -100,15 +100,15 @@ public class PlayerProfile : MonoBehaviour
     #region ByProfile part
     private List<Tuple<int, int>> GetMedals(GameUserProfile profile)
     {
-        return ParseAwardsFrom(profile.FavouriteAwards, AwardsManager.Instance.Medals.Data);
+        return ParseAwardsFrom(profile?.FavouriteAwards, AwardsManager.Instance.Medals.Data);
     }
     private List<Tuple<int, int>> GetStripes (GameUserProfile profile)
     {
-        return ParseAwardsFrom(profile.FavouriteAwards, AwardsManager.Instance.Strips.Data);
+        return ParseAwardsFrom(profile?.FavouriteAwards, AwardsManager.Instance.Strips.Data);
     }
     private List<Tuple<int, int>> GetLifetimeAchievements (GameUserProfile profile)
     {
-        return ParseAwardsFrom(profile.FavouriteAwards, AwardsManager.Instance.LifetimeAchievements.Data);
+        return ParseAwardsFrom(profile?.FavouriteAwards, AwardsManager.Instance.LifetimeAchievements.Data);
     }
     #endregion
     /// <summary>
@@ -265,21 +265,27 @@ public class PlayerProfile : MonoBehaviour
 
         NicknameLabel.text = name;
 
-        // profile is dereferenced here before the null check further down, so that check cannot
-        // save a null profile.
-        int rank = profile.Rank;
-        AwardData rankData;
-        if (AwardsManager.Instance.Ranks.Data.TryGetValue(rank, out rankData))
+        // Without a profile the rank label is left blank.
+        if (profile == null)
         {
-            RankLabel.text = Localization.Get(string.Format("Lobby.Profile.Rank.{0}", rankData.LocalizationID));
-
+            RankLabel.text = string.Empty;
         }
         else
         {
-            Debug.LogErrorFormat("PlayerProfile.InitBySteamId(steamId={0} side={1}) ERROR : rankID={2} not found", steamId, side, rank);
-            RankLabel.text = string.Empty;
+            int rank = profile.Rank;
+            AwardData rankData;
+            if (AwardsManager.Instance.Ranks.Data.TryGetValue(rank, out rankData))
+            {
+                RankLabel.text = Localization.Get(string.Format("Lobby.Profile.Rank.{0}", rankData.LocalizationID));
+
+            }
+            else
+            {
+                Debug.LogErrorFormat("PlayerProfile.InitBySteamId(steamId={0} side={1}) ERROR : rankID={2} not found", steamId, side, rank);
+                RankLabel.text = string.Empty;
+            }
+            RankView.AwardID = rank;
         }
-        RankView.AwardID = rank;
 
         if (profile != null)
         {
