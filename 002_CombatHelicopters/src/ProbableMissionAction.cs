@@ -23,12 +23,16 @@ public class ProbableMissionAction : MonoBehaviour
     public UnityEngine.Events.UnityEvent OnFail = new UnityEngine.Events.UnityEvent();
 
     /// <summary>
-    /// IsEnabled is updated after each test, but DoTest does not check it.
+    /// IsEnabled is updated after each test, and DoTest does nothing while it is false.
     /// </summary>
     private bool IsEnabled = true;
 
     public void DoTest()
     {
+        if (!this.IsEnabled)
+        {
+            return;
+        }
         bool isSuccess = this.IsSuccess();
         UnityEngine.Debug.LogFormat("ProbableMissionAction.OnActionStarted result={0} probability={1} success={2}", this.Result, this.Probability, isSuccess);
         if (isSuccess)

@@ -41,6 +41,9 @@ public class ProbableMissionAction : MonoBehaviour {
     /// Исполнение
     /// </summary>
     public void DoTest() {
+        if(!IsEnabled) {
+            return;
+        }
         // The roll happens before the log so the logged Result is the value just drawn, except
         // when Probability is 0 and no roll is made.
         bool isSuccess=IsSuccess()
