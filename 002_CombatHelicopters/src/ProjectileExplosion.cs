@@ -126,11 +126,16 @@ public class ProjectileExplosion : ModernBehaviour
             {
                 handled.Add(go);
                 var rigidbodyCollider = col; 
+                if (contactCollider != null && contactCollider.attachedRigidbody != null &&
+                    contactCollider.attachedRigidbody.gameObject == go)
+                {
+                    rigidbodyCollider = contactCollider;
+                }
                 var distance = Vector3.Distance(rigidbodyCollider.ClosestPointOnBounds(transform.position), transform.position);
                 float finalDamage;
                 // The contact collider counts as a direct hit at distance 0, so it takes full
                 // blastDamage and DirectHit is set.
-                if (col != contactCollider)
+                if (rigidbodyCollider != contactCollider)
                 {
                     // подсчитываем минимальную дистанцию до одного из ригидбодиевых коллайдеров, чтобы на всех объектах урон был одинаковый
                     var minDistance = distance;

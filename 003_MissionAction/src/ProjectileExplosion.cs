@@ -146,11 +146,16 @@ public class ProjectileExplosion : ModernBehaviour {
             {
                 affectedObjects.Add(targetObj);
                 Collider first = col;
+                if (contactCollider != null && contactCollider.attachedRigidbody != null &&
+                    contactCollider.attachedRigidbody.gameObject == targetObj)
+                {
+                    first = contactCollider;
+                }
                 float firstDist = Vector3.Distance(first.ClosestPointOnBounds(transform.position), transform.position);
 
                 // The collider actually struck counts as distance 0 and direct hit; any other body
                 // is measured from its nearest collider bounds to the blast centre.
-                if (col != contactCollider) //Если это тот же объект, то дистанция = 0, и первичным будет тот же объект
+                if (first != contactCollider) //Если это тот же объект, то дистанция = 0, и первичным будет тот же объект
                 {
                     float minDist = firstDist;
 
