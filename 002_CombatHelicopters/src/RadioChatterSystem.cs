@@ -74,7 +74,7 @@ public class RadioChatterSystem : JEMSingletonBehaviour<RadioChatterSystem>
             {
                 { 1, (int)cm.Type },
                 { 2, cm.Source },
-                { 3, cm.Team },
+                { 3, (int)cm.Team },
                 { 4, cm.HelicopterId }
             };
 
