@@ -53,6 +53,7 @@ public class RifleHandler : MonoBehaviour {
 
     void WarriorDead() {
         CancelInvoke("LookForAirTargetAndShoot");
+        CancelInvoke("LookForEnemyInfantryAroundAndShoot");
     }
 
     void LookForAirTargetAndShoot() {

@@ -49,9 +49,8 @@ public class RifleHandler : MonoBehaviour {
 	}
 
 	private void WarriorDead() {
-		// Only the air scan is cancelled here. The ground scan keeps running, but CheckTarget and
-		// the camera-distance test still gate it.
 		CancelInvoke ("LookForAirTargetAndShoot");
+		CancelInvoke ("LookForEnemyInfantryAroundAndShoot");
 	}
 
 	private void LookForAirTargetAndShoot() {
