@@ -97,6 +97,7 @@ public class SAMBehaviour : NetworkEntityBehaviour
 	private float speed;
 
 	private bool _IsExploded = false;
+	private bool startedOnce = false;
 
 	/// <summary>
 	/// Pooled objects are re-enabled, so the exploded state must be cleared here; the setter also
@@ -106,6 +107,15 @@ public class SAMBehaviour : NetworkEntityBehaviour
 	{
 		IsExploded = false;
 		PaintMaterials();
+
+		if (startedOnce)
+			this.StartCoroutine(RestartAfterLaunch());
+	}
+
+	private System.Collections.IEnumerator RestartAfterLaunch()
+	{
+		yield return null;
+		Start();
 	}
 
 	private void PaintMaterials()
@@ -154,6 +164,7 @@ public class SAMBehaviour : NetworkEntityBehaviour
 		// Launch data is set by AirLaunch, GroundLaunch or NetworkLaunch before this runs, so the
 		// timers and network announce use those values.
 		rigidbody = GetComponent<Rigidbody>();
+		startedOnce = true;
 
 		speed = launchSpeed;
 		rigidbody.velocity = Vector3.ClampMagnitude(rigidbody.velocity, speed);

@@ -93,6 +93,7 @@ public class SAMBehaviour : NetworkEntityBehaviour
     private Vector3 ircmPos = Vector3.zero;
 
     private bool _IsExploded;
+    private bool startedOnce = false;
     private float speed;
     #endregion
 
@@ -132,6 +133,15 @@ public class SAMBehaviour : NetworkEntityBehaviour
         // Reset on enable because pooled instances come back in the exploded state.
         IsExploded = false;
         PaintMaterials();
+
+        if (startedOnce)
+            StartCoroutine(RestartAfterLaunch());
+    }
+
+    private IEnumerator RestartAfterLaunch()
+    {
+        yield return null;
+        Start();
     }
 
     private void PaintMaterials()
@@ -182,6 +192,7 @@ public class SAMBehaviour : NetworkEntityBehaviour
     void Start()
     {
         rigidbody = GetComponent<Rigidbody>();
+        startedOnce = true;
         // launchSpeed was set by a launch call made before Start; the initial velocity is clamped
         // to it.
         speed = launchSpeed;
