@@ -527,8 +527,8 @@ public class GunTurretController : MonoBehaviour
 
                     barrel.rotation = Quaternion.RotateTowards(barrel.rotation, directionToTargetBarrel, 360 * Time.deltaTime / TimeToTurnOnTarget);
 
-                    if (Mathf.Abs(barrel.eulerAngles.x - directionTargetEulerX) > maxDiffIncludingBarrels)
-                        maxDiffIncludingBarrels = Mathf.Abs(barrel.localEulerAngles.x - directionTargetEulerX);
+                    if (Mathf.Abs(Mathf.DeltaAngle(barrel.eulerAngles.x, directionTargetEulerX)) > maxDiffIncludingBarrels)
+                        maxDiffIncludingBarrels = Mathf.Abs(Mathf.DeltaAngle(barrel.eulerAngles.x, directionTargetEulerX));
                 }
                 // Fire only when yaw and every barrel are within 5 degrees and the target is
                 // inside shootRadius. Detection alone is not enough.
@@ -732,6 +732,7 @@ public class GunTurretController : MonoBehaviour
     {
         enemyMovement = Vector3.zero;
         enemyPreviousPosition = Vector3.zero;
+        lastEnemyCheck = -1;
 
         target = null;
         targetInSightFor = 0f;
