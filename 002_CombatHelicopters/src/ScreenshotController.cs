@@ -93,9 +93,10 @@ public class ScreenshotController : MonoBehaviour
 			return;
 		if (!Directory.Exists("Screenshots"))
 			Directory.CreateDirectory("Screenshots");
-		// The name holds only the date. Dots and slashes are turned into dashes so the date format
+		// The name holds the date and the time to the millisecond. Dots and slashes are turned into dashes so the date format
 		// cannot create extra path separators.
-		string str = "Screenshots/" + ("Heliborne Screenshot" + DateTime.Now.ToShortDateString()).Replace('.', '-').Replace('/', '-') + ".png";
+		DateTime now = DateTime.Now;
+		string str = "Screenshots/" + ("Heliborne Screenshot" + now.ToShortDateString()).Replace('.', '-').Replace('/', '-') + " " + now.ToString("HH-mm-ss-fff") + ".png";
 		UnityEngine.ScreenCapture.CaptureScreenshot(str);
 	}
 }
