@@ -263,9 +263,9 @@ namespace ServerCommon.DataClasses
         public TechTreeHelicopterVariant GetHelicopterVariant(int helicopterID, int variantIndex)
         {
             var heli = GetHelicopter(helicopterID);
-            if (heli != null)
+            if (heli != null && heli.Variants != null)
             {
-                // Throws if the helicopter has null Variants, since ProcessTree does not replace a
+                // Skipped if the helicopter has null Variants, since ProcessTree does not replace a
                 // null list.
                 for (int i = 0, count = heli.Variants.Count; i < count; i++)
                 {
@@ -290,11 +290,11 @@ namespace ServerCommon.DataClasses
                 return heli.Id;
             }
 
-            // Throws if helicopterID is not a helicopter, since GetHelicopter then returns null.
+            // GetHelicopter returns null if helicopterID is not a helicopter.
             var mainHeli = GetHelicopter(helicopterID);
             // The default variant has no entry of its own, so it resolves to the helicopter's own
             // Id.
-            if (mainHeli.DefaultVariant == variantIndex)
+            if (mainHeli != null && mainHeli.DefaultVariant == variantIndex)
             {
                 return mainHeli.Id;
             }
@@ -314,7 +314,7 @@ namespace ServerCommon.DataClasses
 
             var mainHeli = GetHelicopter(helicopterID);
             // The default variant costs the same as the helicopter itself.
-            if (mainHeli.DefaultVariant == variantIndex)
+            if (mainHeli != null && mainHeli.DefaultVariant == variantIndex)
             {
                 return mainHeli.Cost;
             }
