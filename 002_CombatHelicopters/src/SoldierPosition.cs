@@ -168,7 +168,7 @@ public abstract class SoldierPosition : PossibleTarget
     {
         soldiersRunning -= 1;
 
-        if (IsLeading() && soldiersRunning < 0)
+        if (soldiersRunning < 0)
         {
             Debug.LogError(
                 $"SoldierPosition at {transform.position}: soldiersRunning is {soldiersRunning}");

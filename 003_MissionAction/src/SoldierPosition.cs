@@ -133,7 +133,7 @@ public abstract class SoldierPosition : PossibleTarget
     public void SoldierWhichWasRunningNowDead()
     {
         soldiersRunning--;
-        if(IsLeading() && soldiersRunning < 0)
+        if(soldiersRunning < 0)
         {
            Debug.LogError("SoldierPosition at "+ transform.position + ": soldiersRunning is " + soldiersRunning);
            soldiersRunning = 0;
