@@ -852,8 +852,7 @@ public partial class SquadConstructor
             // The previous occupant's price is taken off, so replacing a helicopter only needs the
             // difference to fit. Example: new 200, old 150, so 50 must fit in MaxPoints minus
             // CurrentPoints.
-            price -= GameData.PriceHelicopter(prev.Model, prev.Armament, Generation, prev.Flares,
-                prev.DoorGunnerVariant);
+            price -= prev.GetPriceWithSoldiers(Generation);
         }
 
         // A model already in the squad is refused, so one model never fills two slots.

@@ -122,6 +122,22 @@ public class SquadTests
     }
 
     [Fact]
+    public void AReplacementIsCreditedWithTheSoldiersOfTheHelicopterItReplaces()
+    {
+        var squad = Generation1Squad();
+        squad.LetsTryHelicopter("mi2");
+        squad.AddHelicopterToSquad();
+        Assert.True(squad.LetsAddAnotherSoldier(3, 6));
+        Assert.Equal(100, squad.CurrentPoints);
+        // The mi24 costs 100, as much as the mi2 with its six soldiers that leave the squad with it.
+        squad.LetsTryHelicopter("mi24");
+        Assert.True(squad.SetHelicopterInSquad(0));
+        Assert.Equal("mi24", squad.GetSquad().Helicopters[0].Model);
+        Assert.Equal(100, squad.CurrentPoints);
+        EngineLoop.Reset();
+    }
+
+    [Fact]
     public void SquadsAreSavedAndLoadedBackWithoutTheEmptyOnes()
     {
         Generation1Squad();

@@ -774,10 +774,9 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
             var squadTotalPoints = 0;
             if (ignorePrice != null) {
                 // The credit is priced at the constructor's generation with the replaced
-                // helicopter's armament, flares and door gunner variant, so it matches that
-                // helicopter's current configuration.
-                squadTotalPoints = GameData.PriceHelicopter(ignorePrice.Model, ignorePrice.Armament, _editingSquadronConstructor.Generation,
-                    ignorePrice.Flares, ignorePrice.DoorGunnerVariant);
+                // helicopter's armament, flares, door gunner variant and soldiers, so it matches
+                // that helicopter's share of CurrentPoints.
+                squadTotalPoints = ignorePrice.GetPriceWithSoldiers(_editingSquadronConstructor.Generation);
             }
             // The new helicopter's price, minus the price of the one it replaces, must fit in the
             // remaining budget. Example: MaxPoints 100 and CurrentPoints 80 leave 20, so a
