@@ -93,14 +93,14 @@ public class SteamHats : MonoBehaviour
     {
 		Steamworks.SteamItemDef_t[] defs = new Steamworks.SteamItemDef_t[] { new Steamworks.SteamItemDef_t(-1), new Steamworks.SteamItemDef_t(-1), new Steamworks.SteamItemDef_t(-1), new Steamworks.SteamItemDef_t(-1), new Steamworks.SteamItemDef_t(-1), new Steamworks.SteamItemDef_t(-1) };
 		uint count = 0;
-		// The first call, with a null array, is a count query. Its count is overwritten by the
-		// second call, which fills the fixed six-slot array.
+		// The first call, with a null array, is a count query. The array is enlarged to that
+		// count if needed before the second call fills it.
 		bool getDefCountResult = Steamworks.SteamInventory.GetItemDefinitionIDs(null, out count);
+		if (count > defs.Length) defs = new Steamworks.SteamItemDef_t[count];
 		getDefCountResult = Steamworks.SteamInventory.GetItemDefinitionIDs(defs, out count);
 		Debug.LogFormat("SteamHats.GetItemDefinitionIDs status={0} count={1}", getDefCountResult, count);
-		// The loop runs to the count returned by the call. If Steam reports more than six
-		// definitions, defs[i] goes past the end of the array.
-		for (int i = 0; i < count; i++)
+		// The loop runs to the count returned by the call, but never past the end of the array.
+		for (int i = 0; i < count && i < defs.Length; i++)
 		{
 			Steamworks.SteamItemDef_t def = defs[i];
 			Debug.LogFormat(" steam # {0}) item={1}", i, def.m_SteamItemDef);

@@ -89,11 +89,12 @@ public class SteamHats : MonoBehaviour {
     uint count;
     // determine count
     bool status = SteamInventory.GetItemDefinitionIDs(null, out count);
-    // The count from the first call is overwritten by this one.
+    // The array is enlarged to that count if needed before this call fills it.
+    if (count > items.Length) items = new SteamItemDef_t[count];
     status = SteamInventory.GetItemDefinitionIDs(items, out count);
 
     Debug.LogFormat("SteamHats.GetItemDefinitionIDs status={0} count={1}", status, count);
-    for (var i = 0; i < count; ++i) {
+    for (var i = 0; i < count && i < items.Length; ++i) {
       var item = items[i];
       Debug.LogFormat(" steam # {0}) item={1}", i, item.m_SteamItemDef);
     }
