@@ -11,6 +11,7 @@ public  class StopRotorScript : MonoBehaviour {
 	private float finalPitch = 1f;          // Final maximum pitch by heli engine sound
 	private RotorScript rotor;              // Rotorscript component on main rotor
     private bool goStart;
+    private float startElapsed;             // Time since goStart turned on
 
     /// <summary>
     /// Takes the first child of the parent that has a RotorScript, which can include this object.
@@ -37,14 +38,15 @@ public  class StopRotorScript : MonoBehaviour {
 	// Increasing animation is simulating constant rotor acceleration from 0 to final speed
 	private void Update() {
 		if (goStart) {
-            if (Time.time < startingTime) {
-				// The ramp is measured from Time.time, the time since the game started, not from
-				// when goStart turned on. For example, at 10 s with startingTime 20, the speed is
+            startElapsed += Time.deltaTime;
+            if (startElapsed < startingTime) {
+				// The ramp is measured from when goStart turned on. For example, 10 s after that
+				// with startingTime 20, the speed is
 				// 1440 * 10 / 20 = 720 deg/s and the pitch is 0.1 + 0.9 * 0.5 = 0.55.
-				float currentSpeed = finalSpeed * Time.time / startingTime;
+				float currentSpeed = finalSpeed * startElapsed / startingTime;
 				this.transform.Rotate(Vector3.forward, direction * currentSpeed * Time.deltaTime);
 				if (this.GetComponent <AudioSource>() != null) {
-					float tmpPitch = startingPitch + (finalPitch - startingPitch) * Time.time / startingTime;
+					float tmpPitch = startingPitch + (finalPitch - startingPitch) * startElapsed / startingTime;
 					this.GetComponent <AudioSource>().pitch = tmpPitch;
 				}
 			} else {

@@ -10,6 +10,7 @@ public class StopRotorScript : MonoBehaviour {
 
 	RotorScript rotor = null;
 	bool goStart = false;
+	float startElapsed = 0f; //time since goStart turned on
 	
 	public float startingTime = 20f; //сколько ротор раскручивается
 	public float finalSpeed = 1440f; //конечная скорость
@@ -39,14 +40,15 @@ public class StopRotorScript : MonoBehaviour {
 
 	void Update () {
 		if(!goStart) return; //если просто кусочек - ничего не делаем, он скрипт лишь отображает
-		if(Time.time<startingTime) { //крутим пока не закончится время
-			// The ramp uses Time.time, the time since the game started, not the time since
-			// activation. For example, at 10 s with startingTime 20: 1440*10/20 = 720 deg/s.
-			float speed = finalSpeed * Time.time / startingTime;
+		startElapsed += Time.deltaTime;
+		if(startElapsed<startingTime) { //крутим пока не закончится время
+			// The ramp is measured from when goStart turned on. For example, 10 s after that
+			// with startingTime 20: 1440*10/20 = 720 deg/s.
+			float speed = finalSpeed * startElapsed / startingTime;
 			transform.Rotate(Vector3.forward, direction * speed * Time.deltaTime);
 			if(GetComponent<AudioSource>()!=null) { //если есть одиночный звук - меняем его питч
 				// For example, at 10 s of 20: 0.1 + 0.9*0.5 = 0.55.
-				float thisPitch = startingPitch + (finalPitch - startingPitch) * Time.time / startingTime;
+				float thisPitch = startingPitch + (finalPitch - startingPitch) * startElapsed / startingTime;
 				GetComponent<AudioSource>().pitch = thisPitch;
 			}
 		}
