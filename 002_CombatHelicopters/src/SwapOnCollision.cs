@@ -398,7 +398,7 @@ public class SwapOnCollision : MonoBehaviour
         {
             foreach (var c in parent.GetComponents<Collider>())
             {
-                c.enabled = false;
+                c.enabled = true;
             }
         }
         Ubit.SetActive(false);

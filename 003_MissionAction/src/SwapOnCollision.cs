@@ -353,7 +353,7 @@ public class SwapOnCollision : MonoBehaviour
 		if (par != null)
 		{
 			foreach (Collider c in par.GetComponents<Collider>())
-				c.enabled = false;
+				c.enabled = true;
 		}
 
 		ubit.SetActive(false);
