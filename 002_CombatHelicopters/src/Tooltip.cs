@@ -130,8 +130,9 @@ public class Tooltip : MonoBehaviour
     {
         if (null != TooltipInstance)
         {
-            // The pool takes the instance back; the reference itself is kept.
+            // The pool takes the instance back; the reference is cleared.
             TooltipInstance.Recycle();
+            TooltipInstance = null;
         }
     }
 

@@ -110,11 +110,11 @@ public class Tooltip : MonoBehaviour
 
     void HideTooltip()
     {
-        // TooltipInstance is not cleared after Recycle, so later hovers skip the spawn branch and
-        // reuse nothing new.
+        // TooltipInstance is cleared after Recycle, so a later hover spawns a new one.
         if (null != TooltipInstance)
         {
             TooltipInstance.Recycle();
+            TooltipInstance = null;
         }
     }
 

@@ -51,6 +51,9 @@ public class OnlineLobbyTests
     public void TheProfileShowsTheServersStatisticsAndSavesTheFavouriteAwards() => BootTests.Isolated(GetType(), nameof(Profile));
 
     [Fact]
+    public void AMedalsTooltipShowsAgainWhenThePointerComesBack() => BootTests.Isolated(GetType(), nameof(MedalTooltip));
+
+    [Fact]
     public void TheHelmetChosenInTheProfileIsEquippedOnTheServer() => BootTests.Isolated(GetType(), nameof(Helmet));
 
 
@@ -219,6 +222,26 @@ public class OnlineLobbyTests
         LobbyTests.Tab("start").Button.onClick.Invoke();
         Assert.True(Boot.RunUntil(() => account.FavouriteAwards.SequenceEqual(new[] { 102 })), "the favourite award was not saved");
         Assert.True(Boot.RunUntil(() => CombatHelicopters.WorldCommon.Managers.AwardsManager.Instance.IsPublicAward(102)));
+    });
+
+    /// <summary>The pointer enters a medal of the profile tab, leaves it and enters it again: its tooltip shows each time.</summary>
+    public static void MedalTooltip() => InOnlineLobby(account => account.Awards.Add(new GameUserAward(101)), (server, account) =>
+    {
+        LobbyTests.Tab("profile").Button.onClick.Invoke();
+        var medals = LobbyTests.Tab("profile").Panel.transform.Find("FavouriteAwards/Table0");
+        Assert.True(Boot.RunUntil(() => medals.GetComponentsInChildren<AwardView>().Length == 1), "the medal was not listed");
+        EngineLoop.RunFrames(1);
+        var medal = medals.GetComponentInChildren<AwardView>().gameObject;
+        // The event system hands a pointer's entry and exit to the medal's EventTrigger, which calls its entries.
+        void Pointer(UnityEngine.EventSystems.EventTriggerType type) => medal.GetComponent<UnityEngine.EventSystems.EventTrigger>().triggers
+            .Where(e => e.eventID == type).ToList().ForEach(e => e.callback.Invoke(new UnityEngine.EventSystems.PointerEventData()));
+        int Shown() => medals.GetComponentsInChildren<Texts>().Length;
+        Pointer(UnityEngine.EventSystems.EventTriggerType.PointerEnter);
+        Assert.Equal(1, Shown());
+        Pointer(UnityEngine.EventSystems.EventTriggerType.PointerExit);
+        Assert.Equal(0, Shown());
+        Pointer(UnityEngine.EventSystems.EventTriggerType.PointerEnter);
+        Assert.Equal(1, Shown());
     });
 
     /// <summary>
