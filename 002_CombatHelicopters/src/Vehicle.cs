@@ -389,6 +389,10 @@ public abstract class Vehicle : PossibleTarget
 		{
 			ChangeState(3);
 		}
+		else
+		{
+			state = 3;
+		}
 		SendMessage("VehicleFortify", SendMessageOptions.DontRequireReceiver);
 	}
 
@@ -959,12 +963,11 @@ public abstract class Vehicle : PossibleTarget
 	}
 
 	/// <summary>
-	/// Only acts on a vehicle already dead, and the delayed coroutine then only damages one that is
-	/// no longer dead, so as written the delayed hit can fire only if state leaves 4.
+	/// Only acts on a live vehicle, and the delayed coroutine skips one that has died meanwhile.
 	/// </summary>
 	public void CommitDieDamage()
 	{
-		if (state == 4)
+		if (state != 4)
 		{
 			StartCoroutine(CommitDieAfter(Random.Range(1f, 7f)));
 		}

@@ -299,6 +299,8 @@ public abstract class Vehicle : PossibleTarget {
     }
     if (!fromNetwork) {
       ChangeState(STATE_FORTIFY);
+    } else {
+      state = STATE_FORTIFY;
     }
     SendMessage("VehicleFortify", SendMessageOptions.DontRequireReceiver);
   }
