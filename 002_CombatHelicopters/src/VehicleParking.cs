@@ -120,11 +120,12 @@ public class VehicleParking : MonoBehaviour {
             if (fromPointClose && toPointClose)
             {
                 float length = 0;
-                // Sums planar gaps between consecutive leaves in registration order, not along a
-                // stored path. For example, leaves at x=0, 30 and 70 give 30+40=70.
-                for (int i = 1, j = parkingExtension.Count; i < j; i++)
+                // Sums planar gaps between consecutive points of the stored path from the main leaf
+                // up to the root. For example, points at x=0, 30 and 70 give 30+40=70.
+                List<Vector3> mainPath = FindPathToParking(parkingRoot, parkingExtensionMainLeaf);
+                for (int i = 1, j = mainPath.Count; i < j; i++)
                 {
-                    length += Vector2.Distance(parkingExtension[i].GetXZ(), parkingExtension[i - 1].GetXZ());
+                    length += Vector2.Distance(mainPath[i].GetXZ(), mainPath[i - 1].GetXZ());
 
                 }
                 Debug.DrawLine(parkingExtensionMainLeaf + Vector3.up*100, 

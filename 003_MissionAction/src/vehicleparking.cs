@@ -103,8 +103,9 @@ public class VehicleParking : MonoBehaviour {
 			   && Vector2.Distance(positionTo.GetXZ(), parking.GetXZ()) < searchRadius
 			   ) {
 				float dist = 0;
-				for (int i = 1, c=parkingPath.Count; i < c; i++) {
-					dist += Vector2.Distance(parkingPath[i].GetXZ(), parkingPath[i-1].GetXZ());
+				var mainPath = FindPathToParking(parking, firstWayPoint);
+				for (int i = 1, c=mainPath.Count; i < c; i++) {
+					dist += Vector2.Distance(mainPath[i].GetXZ(), mainPath[i-1].GetXZ());
 				}
 				Debug.DrawLine(firstWayPoint + Vector3.up * 100f, parking + Vector3.up * 100f, Color.red, 30f);
 				return dist;
