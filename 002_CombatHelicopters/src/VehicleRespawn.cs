@@ -301,12 +301,15 @@ public class VehicleRespawn : MonoBehaviour
     {
         if (relatedVehicles.Contains(veh))
         {
-            // Orders a replacement from the entry that spawned this vehicle. If that entry has no
+            // In individual mode, orders a replacement from the entry that spawned this vehicle. If that entry has no
             // lives, no order is made and the vehicle stays listed until Update drops it.
             Respawnee resp = GetRespawnee(veh.id);
             if(resp != null)
             {
-                respawnOrders.Add(new RespawnVehicleOrder(resp, Time.time + resp.respawnTime));
+                if (!groupDeal)
+                {
+                    respawnOrders.Add(new RespawnVehicleOrder(resp, Time.time + resp.respawnTime));
+                }
                 relatedVehicles.Remove(veh);
             }
             CheckSpawnDestroyed();

@@ -196,7 +196,7 @@ public class VehicleRespawn : MonoBehaviour {
 			// The respawnee is found by the id of the vehicle it spawned last.
 			var resp = GetRespawnee(veh.id);
 			if(resp != null) {
-				respawnOrders.Add(new RespawnVehicleOrder(resp, Time.time + resp.respawnTime));
+				if(!groupDeal) respawnOrders.Add(new RespawnVehicleOrder(resp, Time.time + resp.respawnTime));
 				relatedVehicles.Remove(veh);
 			}
 			CheckSpawnDestroyed();
