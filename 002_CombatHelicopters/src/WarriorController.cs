@@ -553,7 +553,7 @@ public partial class WarriorController : PossibleTarget {
                     } else if(explosionData.IsDoorGunner) {
                         deathData = new DeathData {
                             OffenderId = offenderId,
-                            ShotByDoorgunner = byDoorgunner
+                            ShotByDoorgunner = true
                         };
                     }
                 } else {

@@ -544,7 +544,7 @@ public class WarriorController : PossibleTarget
 						deathData = new DeathData()
 						{
 							OffenderId = offenderId,
-							ShotByDoorgunner = byDoorgunner
+							ShotByDoorgunner = true
 						};
 					}
 				}
