@@ -158,7 +158,7 @@ public class WheeledVehicle : Vehicle
 
 	/// <summary>
 	/// Returns null until a fortify position exists. Key 1 is always sent. Keys 2 and 3 are sent
-	/// only while parking with a built path, and the receiver reads them whenever key 1 is false.
+	/// only while parking with a built path, and the receiver reads them when key 1 is false and they are present.
 	/// </summary>
 	protected override Hashtable ProvideAdditionalNetworkData()
 	{
@@ -183,7 +183,7 @@ public class WheeledVehicle : Vehicle
 	{
 		fortifyReached = (bool)ad[1];
 
-		if (!fortifyReached)
+		if (!fortifyReached && ad.ContainsKey(2))
 		{
 			parkingStep = (int)ad[2];
 			Vector3 parkingStart = (Vector3)ad[3];
@@ -326,7 +326,7 @@ public class WheeledVehicle : Vehicle
 
 	private bool ParkingReached()
 	{
-		if (fortifyPosition != Vector3.zero)
+		if (fortifyPosition != Vector3.zero && !fortifyReached)
 		{
 			// The last parking point finishes parking; any earlier point just advances one step.
 			if (parkingStep + 1 == parkingWay.Count)

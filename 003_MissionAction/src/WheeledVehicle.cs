@@ -336,7 +336,7 @@ public class WheeledVehicle : Vehicle
 
 	private bool ParkingReached()
 	{
-		if (fortifyPosition != Vector3.zero)
+		if (fortifyPosition != Vector3.zero && !fortifyReached)
 		{
 			// Only the last point of the parking path counts as parked; earlier points just move
 			// on to the next step.
