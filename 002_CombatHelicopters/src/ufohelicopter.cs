@@ -109,13 +109,14 @@ public class UFOHelicopter : UFOScript
                     // the craft is close enough.
                     if (landTimeout == -1f)
                     {
-                        // landTimeout is never reset to -1, so a later landing maneuver reuses the
-                        // first timeout and departs at once.
+                        // landTimeout is reset to -1 on departure, so each landing maneuver starts
+                        // its own timeout.
                         landTimeout = Time.time + lm.landingPeriod;
                     }
                     if (Time.time > landTimeout)
                     {
                         Debug.Log("UFOScript MANEUVER_LAND requesting next maneuver");
+                        landTimeout = -1f;
                         maneuver = GetNextManeuver();
                         Debug.Log("Got next maneuver, its " + maneuver + " of type " + maneuver.ManeuverId + " point at " + maneuver.point);
                     }
