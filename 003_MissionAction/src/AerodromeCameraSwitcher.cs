@@ -221,11 +221,15 @@ public class AerodromeCameraSwitcher : Singleton<AerodromeCameraSwitcher>
 			Vector3 eulerAngles = CameraRotation.eulerAngles;
 			float y = eulerAngles.y;
 			eulerAngles.y += vector.x;
-			// Maps roll above 180 degrees into the negative range; the pitch clamp below does not
-			// get this mapping.
+			// Maps roll and pitch above 180 degrees into the negative range, so the pitch clamp
+			// below sees signed angles.
 			if (eulerAngles.z > 180f)
 			{
 				eulerAngles.z -= 360f;
+			}
+			if (eulerAngles.x > 180f)
+			{
+				eulerAngles.x -= 360f;
 			}
 			// Pitch is held between toAngleZ (-60) and fromAngleZ (6.3) despite the field names.
 			eulerAngles.x = Mathf.Clamp(eulerAngles.x + vector.y, toAngleZ, fromAngleZ);
