@@ -401,7 +401,7 @@ public class AfterCombatGUI : MonoBehaviour {
         CreateTextLine(Localization.Get("Lobby.CombatReport.General.CrashAmount"), stats.crashes);
         // Integer arithmetic, truncated. For example, 3 sorties with 1 loss gives 100 - 100/3 =
         // 100 - 33 = 67%, and 4 sorties with 1 crash and 1 shotdown gives 50%.
-        CreateTextLine(Localization.Get("Lobby.CombatReport.General.SavedPercent"), 100 - 100 * (stats.crashes + stats.shotdowns) / stats.sortiesStarted + "%");
+        CreateTextLine(Localization.Get("Lobby.CombatReport.General.SavedPercent"), stats.sortiesStarted > 0 ? 100 - 100 * (stats.crashes + stats.shotdowns) / stats.sortiesStarted + "%" : "-");
         CreateTextLine(Localization.Get("Lobby.CombatReport.General.SuppliesAmount"), stats.resupplies);
         CreateTextLine(Localization.Get("Lobby.CombatReport.General.SoldiersDeployed"), stats.soldierDeployed[0]);
         CreateTextLine(Localization.Get("Lobby.CombatReport.General.ManpadsDeployed"), stats.soldierDeployed[1]);
@@ -527,7 +527,7 @@ public class AfterCombatGUI : MonoBehaviour {
             AddToStattable(stattable, Localization.Get("Lobby.CombatReport.General.CrashAmount"), individual.crashes);
             // Same truncating integer percentage as in the general report, computed per
             // helicopter.
-            AddToStattable(stattable, Localization.Get("Lobby.CombatReport.General.SavedPercent"), 100 - 100 * (individual.crashes + individual.shotdowns) / individual.sortiesStarted + "%");
+            AddToStattable(stattable, Localization.Get("Lobby.CombatReport.General.SavedPercent"), individual.sortiesStarted > 0 ? 100 - 100 * (individual.crashes + individual.shotdowns) / individual.sortiesStarted + "%" : "-");
             AddToStattable(stattable, Localization.Get("Lobby.CombatReport.General.SuppliesAmount"), individual.resupplies);
             AddToStattable(stattable, Localization.Get("Lobby.CombatReport.General.SoldiersDeployed"), individual.soldierDeployed[0]);
             AddToStattable(stattable, Localization.Get("Lobby.CombatReport.General.ManpadsDeployed"), individual.soldierDeployed[1]);
