@@ -165,6 +165,10 @@ public class AimHUD : CameraHolder
                 UpdateHeatSeeker();
             }
         }
+        if ((target == Vector3.zero || CurrentWeapon != 5) && HeatSeekerAudio.isPlaying)
+        {
+            HeatSeekerAudio.Stop();
+        }
 
         GameObject mark = (0 < CurrentWeapon && CurrentWeapon < MarksArray.Length) ? MarksArray[CurrentWeapon] : null;
         if (mark != null)
