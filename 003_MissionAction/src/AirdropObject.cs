@@ -46,21 +46,21 @@ public class AirdropObject : MonoBehaviour
   void Update()
   {
     if (nextActivationTime != -1f && Time.time > nextActivationTime) {
-      // Toggles visibility: active stages hide, inactive ones not yet due show.
+      // Toggles visibility: active stages hide, inactive ones due within 0.4 s show.
       DropStages.ForEach(ds => {
         if (ds.StageRoot.activeSelf) {
           ds.StageRoot.SetActiveWithTest(false);
         } else {
-          if (Time.time < ds.ActivateAtTime) {
+          if (Time.time >= ds.ActivateAtTime - 0.4f) {
             ds.StageRoot.SetActiveWithTest(true);
           }
         }
       });
       AirdropStage stage = DropStages.Find(ds => !ds.StageRoot.activeSelf && Time.time < ds.ActivateAtTime);
       if (stage != null) {
-        // Next switch is scheduled 0.4 s before the first inactive stage's time; -1 stops all
+        // Next switch is scheduled 0.4 s before the first pending stage's time; -1 stops all
         // further updates.
-        nextActivationTime = DropStages.Find(ds => !ds.StageRoot.activeSelf).ActivateAtTime - 0.4f;
+        nextActivationTime = stage.ActivateAtTime - 0.4f;
       } else {
         nextActivationTime = -1f;
       }
