@@ -39,6 +39,7 @@ public class AirplaneFlyBy : MonoBehaviour
   private int currentWaypoint;
   private float maxPointlessFlight = 3f;
   private float pointlessFlightTime;
+  private float flySpeed;
 
   /// <summary>
   /// Waypoints come from the root's children in order; each ETA is the total time split in
@@ -186,13 +187,16 @@ public class AirplaneFlyBy : MonoBehaviour
 
     float distance = Vector3.Distance(wayPoint.FlyPoint, transform.position);
     float timeLeft = wayPoint.ArrivalTime - Time.time;
-    // Speed is set so the plane arrives exactly on time; past the ETA, timeLeft goes negative and
-    // the plane moves backwards.
-    float actualSpeed = distance / timeLeft;
+    // Speed is set so the plane arrives exactly on time; once less than a frame is left, the
+    // last speed is kept.
+    if (timeLeft > Time.deltaTime) {
+      flySpeed = distance / timeLeft;
+    }
+    float actualSpeed = flySpeed;
     transform.Translate(transform.forward * actualSpeed * Time.deltaTime, Space.World);
 
-    // Vector2 conversion drops z, so the 50-unit arrival check uses x and y, not the ground plane.
-    if (Vector2.Distance(transform.position, wayPoint.FlyPoint) < 50f) {
+    // The 50-unit arrival check uses the ground plane (x and z).
+    if (Vector2.Distance(transform.position.GetXZ(), wayPoint.FlyPoint.GetXZ()) < 50f) {
       currentWaypoint++;
       if (flares != null) {
         // Each reached waypoint fires flares, if an IRCM is registered.
