@@ -62,10 +62,14 @@ public class AudioData : MonoBehaviour
 
 		public AudioClip GetClip(string l)
 		{
-			// Picks uniformly among clips tagged with this language; if none match, Random() is
-			// called on an empty list and its result dereferenced.
-			return relatedAudio.FindAll(rc =>
-				rc.language == l).Random().clip;
+			// Picks uniformly among clips tagged with this language; if none match, returns null.
+			var matching = relatedAudio.FindAll(rc =>
+				rc.language == l);
+			if (matching.Count == 0)
+			{
+				return null;
+			}
+			return matching.Random().clip;
 		}
 
 		public void AddClip(AudioClip loadedClip, string assignment, string variant)

@@ -19,7 +19,10 @@ namespace CombatHelicopters.Enhanced.Audio
         {
             List<EnhancedAudioVoiceItem> matches = _relatedAudio.FindAll(rc => rc.Language == l);
 
-            // If no clip matches the language, the shown code gives no fallback clip here.
+            // If no clip matches the language, null is returned.
+            if (matches.Count == 0)
+                return null;
+
             return matches.Random().Clip;
         }
 
