@@ -75,4 +75,9 @@ public class AutoPositionByScreenFrame : MonoBehaviour
     {
         Refresh();
     }
+
+    void OnDisable()
+    {
+        RefreshCoroutineHolder = null;
+    }
 }
