@@ -164,9 +164,9 @@ public class BaseHelipad : MonoBehaviour
             }
         }
 
-        // This marks the key pos itself, while lastTakenHelipad and the reservation removal use
-        // the matched pad.
-        helipadsTaken[pos] = true;
+        // The matched pad is marked taken, and lastTakenHelipad and the reservation removal use
+        // the same pad.
+        helipadsTaken[pad] = true;
         lastTakenHelipad = pad;
         if (helipadsReserved.ContainsKey(pad))
         {
@@ -219,12 +219,11 @@ public class BaseHelipad : MonoBehaviour
                 break;
             }
         }
-        // The pad goes back into the team list through AddHelipad. AddHelipad calls Add on
-        // helipads, helipadsTaken and helipadDirections, which throws if the pad is already a key
-        // in any of them. Its facing is also reset to 0.
+        // The pad goes back into the team list through AddHelipad, which overwrites its entries in
+        // helipads, helipadsTaken and helipadDirections. Its stored facing is kept.
         if (takenPads.ContainsKey(pad))
         {
-            AddHelipad(team, pad, 0);
+            AddHelipad(team, pad, GetHelipadYDirection(pad));
             takenPads.Remove(pad);
         }
     }
@@ -271,10 +270,10 @@ public class BaseHelipad : MonoBehaviour
 
     static void AddHelipad(int team, Vector3 position, float yDirection = 0)
     {
-        // A duplicate position throws here, because every table is keyed by exact position.
-        helipads.Add(position, team);
-        helipadsTaken.Add(position, false);
-        helipadDirections.Add(position, yDirection);
+        // Every table is keyed by exact position, so an existing entry is overwritten here.
+        helipads[position] = team;
+        helipadsTaken[position] = false;
+        helipadDirections[position] = yDirection;
         if (team == 1)
         {
             redHelipads.Add(position);
