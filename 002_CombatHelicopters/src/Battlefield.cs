@@ -883,6 +883,7 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 	public static void LocalSoldierMassCleanup(List<int> warriorList, float minTimer, float maxTimer)
 	{
 		List<float> cleanupTimes = new List<float>();
+		List<int> sentIds = new List<int>();
 		foreach (int warriorId in warriorList)
 		{
 			if (warriors.ContainsKey(warriorId))
@@ -890,24 +891,27 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 				float r = UnityEngine.Random.Range(minTimer, maxTimer);
 				warriors[warriorId].CleanupAfter(r);
 				cleanupTimes.Add(r);
+				sentIds.Add(warriorId);
 			}
 		}
-		SendMassWarriorCleanup(warriorList, cleanupTimes);
+		SendMassWarriorCleanup(sentIds, cleanupTimes);
 	}
 
 	public static void LocalVehicleMassCleanup(List<int> vehicleList, float minTimer, float maxTimer)
 	{
 		List<float> cleanupTimes = new List<float>();
+		List<int> sentIds = new List<int>();
 		foreach (int vehicleId in vehicleList)
 		{
 			if (vehicles.ContainsKey(vehicleId))
 			{
-				float r = UnityEngine.Random.Range(5.0f, 20.0f);
+				float r = UnityEngine.Random.Range(minTimer, maxTimer);
 				vehicles[vehicleId].CleanupAfter(r);
 				cleanupTimes.Add(r);
+				sentIds.Add(vehicleId);
 			}
 		}
-		SendMassVehicleCleanup(vehicleList, cleanupTimes);
+		SendMassVehicleCleanup(sentIds, cleanupTimes);
 	}
 
 	public static void LocalSoldierDrop(Vector3 position, Vector3 destination, Quaternion rotation, EnhancedNationTeam team, int type, int playerID, int variant = 0, float invulnerableTill = 0f, float cleanupTimer = 0f)
@@ -1920,7 +1924,7 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 
 	public static int LocalLanderBackupProduce(CarrierDeployOrder cdo)
 	{
-		int  vehId  = cdo.LanderId;
+		int  vehId  = cdo.VehicleId;
 		int  team   = cdo.Team;
 		Vector3 pos    = cdo.BackupPosition;
 		Quaternion quat  = Quaternion.Euler(cdo.BackupDirection);

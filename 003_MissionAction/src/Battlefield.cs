@@ -803,7 +803,7 @@ public class Battlefield : Singleton<Battlefield>
             var lz = landingZones[zoneName];
             if (lz.IsAvailableToTeam(team))
             {
-                if (lz.IsInsideLZ(pos))
+                if (lz.IsInsideLZ(pos) && landingZonesPositionsInside.ContainsKey(lz))
                 {
                     foreach (var sp in landingZonesPositionsInside[lz])
                     {
@@ -908,6 +908,7 @@ public class Battlefield : Singleton<Battlefield>
     public static void LocalSoldierMassCleanup(List<int> warriorList, float minTimer, float maxTimer)
     {
         var timers = new List<float>();
+        var sentIds = new List<int>();
         foreach (var wid in warriorList)
         {
             if (warriors.ContainsKey(wid))
@@ -915,26 +916,29 @@ public class Battlefield : Singleton<Battlefield>
                 var timer = UnityEngine.Random.Range(minTimer, maxTimer);
                 warriors[wid].CleanupAfter(timer);
                 timers.Add(timer);
+                sentIds.Add(wid);
             }
         }
 
-        SendMassWarriorCleanup(warriorList, timers);
+        SendMassWarriorCleanup(sentIds, timers);
     }
     
     public static void LocalVehicleMassCleanup(List<int> vehicleList, float minTimer, float maxTimer)
     {
         var timers = new List<float>();
+        var sentIds = new List<int>();
         foreach (var vehId in vehicleList)
         {
             if (vehicles.ContainsKey(vehId))
             {
-                var timer = UnityEngine.Random.Range(5f, 20f);
+                var timer = UnityEngine.Random.Range(minTimer, maxTimer);
                 vehicles[vehId].CleanupAfter(timer);
                 timers.Add(timer);
+                sentIds.Add(vehId);
             }
         }
 
-        SendMassVehicleCleanup(vehicleList, timers);
+        SendMassVehicleCleanup(sentIds, timers);
     }
     
     public static void LocalSoldierDrop(Vector3 position, Vector3 destination, Quaternion rotation, int team, int type, int playerID, int variant = 0, float invulnerableTill = 0f, float cleanupTimer = 0f)
@@ -2023,11 +2027,11 @@ public class Battlefield : Singleton<Battlefield>
     }
 
     /// <summary>
-    /// The lander's id is reused as the vehicle id.
+    /// The vehicle id from the order is used as the vehicle id.
     /// </summary>
     public static int LocalLanderBackupProduce(CarrierDeployOrder cdo)
     {
-        var id = cdo.LanderId;
+        var id = cdo.VehicleId;
         var vehicle = Vehicle.LoadVehicle(cdo.BackupPosition, Quaternion.Euler(cdo.BackupDirection), cdo.Name);
         vehicle.SetId(id);
         vehicle.SetTeam(cdo.Team);
