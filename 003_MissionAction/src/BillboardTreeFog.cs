@@ -23,7 +23,7 @@ public class BillboardTreeFog : MonoBehaviour {
     public bool permanent = false;
 
 	/// <summary>
-	/// Fixed size of the arrays sent to the shader, so layersOfFog must not grow past this.
+	/// Fixed size of the arrays sent to the shader; layersOfFog entries past this are not sent.
 	/// </summary>
 	const int MAX_FOG_LAYERS = 5;
 
@@ -36,14 +36,15 @@ public class BillboardTreeFog : MonoBehaviour {
 	Vector4[] colorVector = new Vector4[MAX_FOG_LAYERS];
 
 	/// <summary>
-	/// Copies only enabled GlobalFog components, in component order, and stops at MAX_FOG_LAYERS.
+	/// Copies only enabled GlobalFog components, in component order, and stops at MAX_FOG_LAYERS
+	/// or at the end of layersOfFog.
 	/// Assumes every layersOfFog slot is non-null.
 	/// </summary>
 	public void CloneGlobalFogs() {
 		int iter = 0;
 		GlobalFog[] globalFogs = base.GetComponents<GlobalFog>();
 		foreach (GlobalFog globalFog in globalFogs) {
-			if (iter == MAX_FOG_LAYERS) {
+			if (iter == MAX_FOG_LAYERS || iter == layersOfFog.Length) {
 				break;
 			}
 
@@ -61,7 +62,7 @@ public class BillboardTreeFog : MonoBehaviour {
 		}
 
 		//set globalDensity for unactive fog layer to 0% for not using this layers
-		for (int i = iter; i < MAX_FOG_LAYERS; ++i) {
+		for (int i = iter; i < layersOfFog.Length; ++i) {
 			layersOfFog[i].globalDensity = 0;
 		}
 	}
@@ -83,7 +84,7 @@ public class BillboardTreeFog : MonoBehaviour {
 			Vector3 TopLeft = (camtr.forward * camNear - ToRight + ToTop);
 			float camScale = TopLeft.magnitude * camFar / camNear;
 
-			for (int i = 0, length = layersOfFog.Length; i < length; ++i) {
+			for (int i = 0, length = Mathf.Min(layersOfFog.Length, MAX_FOG_LAYERS); i < length; ++i) {
 				// Density is entered as a percentage, so 50 becomes 0.5.
 				globalDensity[i] = layersOfFog[i].globalDensity * 0.01f;
 				// The reciprocal is stored so the shader can multiply. A startDistance or
