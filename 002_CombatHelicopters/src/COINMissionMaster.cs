@@ -516,7 +516,7 @@ public class COINMissionMaster : SandboxMissionMaster
 
 	public override void CaptureOutpost(VehicleOutpost vehicleOutpost, global::CombatHelicopters.Common.EnhancedNationTeam byTeam)
 	{
-		vehicleOutpost.ProduceVehicles(CreateEnemyOutpostVehicles(), byTeam);
+		vehicleOutpost.ProduceVehicles(CreateOutpostVehicles(byTeam), byTeam);
 	}
 
 	private List<string> CreateOutpostVehicles(global::CombatHelicopters.Common.EnhancedNationTeam team)

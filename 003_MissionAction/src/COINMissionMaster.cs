@@ -493,7 +493,7 @@ public class COINMissionMaster : SandboxMissionMaster
 
     public override void CaptureOutpost(VehicleOutpost vehicleOutpost, int byTeam)
     {
-        vehicleOutpost.ProduceVehicles(CreateEnemyOutpostVehicles(), byTeam);
+        vehicleOutpost.ProduceVehicles(CreateOutpostVehicles(byTeam), byTeam);
     }
 
     private List<string> CreateOutpostVehicles(int team)
