@@ -132,6 +132,8 @@ using CombatHelicopters.Enhanced.Level;
 
 		private float desiredX;
 
+		private Vector2 specialShake;
+
 		private Vector3 firstPersonAim;
 
 		public CameraController.SpectateMode CurrentSpecteMode { get; private set; }
@@ -391,6 +393,7 @@ using CombatHelicopters.Enhanced.Level;
 				this.plh.RenderOnlyShadows();
 			}
 			this.ChangeView(CameraController.ViewMode.Special, viewSettings);
+			this.specialShake = Vector2.zero;
 			Vector3 CurrentAim = CameraAim.Aim;
 			this.CameraMode.CameraModeATGMFar(viewSettings, this.hinfo.SpecialFovFar);
 			this.CameraHasChangedRefreshAim(CurrentAim);
@@ -796,7 +799,7 @@ using CombatHelicopters.Enhanced.Level;
 						// A value of 0 keeps lerpRot at 1, which sets the rotation directly.
 						lerpRot = 0.96f * (1f - GameSettings.AdvancedCameraLerp) + 0.04f;
 					}
-					Direction = Vector3.Scale(new Vector3(DirX, model.transform.eulerAngles.y + NewDirY), Shift);
+					Direction += Vector3.Scale(new Vector3(DirX, model.transform.eulerAngles.y + NewDirY), Shift);
 					if (!isOwnModel && GameSettings.ThirdPersonCameraTilt)
 					{
 						Direction.z = heli.position.direction.z;
@@ -903,10 +906,11 @@ using CombatHelicopters.Enhanced.Level;
 				Vector2 Angles = this.GetAngle(GameSettings.Sensitivity3DCoefficient, this.specialVertical, this.specialHorizontal, 65f, -45f);
 				float AngleX = Angles.x;
 				float AngleY = Angles.y;
-				float DirX = base.transform.eulerAngles.x + AngleX;
+				float DirX = base.transform.eulerAngles.x - this.specialShake.x + AngleX;
 				// Yaw is kept within MaxRotateSector of the helicopter's heading.
-				float DirY = this.ClampAngle(heli.position.direction.y, base.transform.eulerAngles.y + AngleY, this.SpecialViewSettings.MaxRotateSector);
+				float DirY = this.ClampAngle(heli.position.direction.y, base.transform.eulerAngles.y - this.specialShake.y + AngleY, this.SpecialViewSettings.MaxRotateSector);
 				base.transform.rotation = Quaternion.Euler(DirX + RelativeShiftX, DirY + RelativeShiftY, 0f);
+				this.specialShake = new Vector2(RelativeShiftX, RelativeShiftY);
 			}
 			this.cameraObject.localEulerAngles = new Vector3(0f, 0f, heli.position.direction.z);
 			this.aimAxis.eulerAngles = new Vector3(base.transform.eulerAngles.x, base.transform.eulerAngles.y, 0f);

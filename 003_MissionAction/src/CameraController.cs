@@ -278,6 +278,7 @@ public class CameraController : MonoBehaviour
             plh.RenderOnlyShadows();
 
         ChangeView(ViewMode.Special, viewSettings);
+        specialShake = Vector2.zero;
         var previousAim = CameraAim.Aim;
 
         CameraMode.CameraModeATGMFar(viewSettings, hinfo.SpecialFovFar);
@@ -661,6 +662,8 @@ public class CameraController : MonoBehaviour
 
     float desiredX;
 
+    private Vector2 specialShake;
+
     private Vector3 firstPersonAim;
 
     private void MoveCameraThirdPerson(ModelBehaviour model, Helicopters.HeliData heli)
@@ -782,7 +785,7 @@ public class CameraController : MonoBehaviour
                     lerpCoefficient = realTimeCameraCoefficient * (1 - GameSettings.AdvancedCameraLerp) + (1 - realTimeCameraCoefficient);
                 }
 
-                origin = Vector3.Scale(new Vector3(desiredX, model.transform.eulerAngles.y + newAngleDirectionHorizontal), setting);
+                origin += Vector3.Scale(new Vector3(desiredX, model.transform.eulerAngles.y + newAngleDirectionHorizontal), setting);
 
                 if (!isFirstPersonVisible && GameSettings.ThirdPersonCameraTilt)
                 {
@@ -910,11 +913,12 @@ public class CameraController : MonoBehaviour
             var l2 = GetAngle(GameSettings.Sensivity3DCoefficient, specialVertical, specialHorizontal, 65, -45);
             float newAngleDirectionVertical = l2.x;
             float newAngleDirectionHorizontal = l2.y;
-            float newX = transform.eulerAngles.x + newAngleDirectionVertical;
+            float newX = transform.eulerAngles.x - specialShake.x + newAngleDirectionVertical;
             // Yaw stays within MaxRotateSector degrees of the helicopter heading.
-            float newY = ClampAngle(heli.position.direction.y, transform.eulerAngles.y + newAngleDirectionHorizontal, SpecialViewSettings.MaxRotateSector);
+            float newY = ClampAngle(heli.position.direction.y, transform.eulerAngles.y - specialShake.y + newAngleDirectionHorizontal, SpecialViewSettings.MaxRotateSector);
 
             transform.rotation = Quaternion.Euler(newX + h, newY + v, 0);
+            specialShake = new Vector2(h, v);
         }
         cameraObject.localEulerAngles = new Vector3(0, 0, heli.position.direction.z);
         
