@@ -197,11 +197,7 @@ public class CampaignMission : MonoBehaviour
 
                     needUpdateHUD = true;
                 }
-
-                // This is not an else of the deadline check. An objective that hits its deadline
-                // and is also checked regularly can be reported twice in the same pass, which
-                // would bump the counters twice.
-                if (mission.CheckCompletionRegulary)
+                else if (mission.CheckCompletionRegulary)
                 {
                     if (mission.IsCompleted(master))
                     {

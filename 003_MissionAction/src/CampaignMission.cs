@@ -196,7 +196,7 @@ public class CampaignMission : MonoBehaviour
                 }
                 // A regularly checked objective that is both completed and failed in one frame is
                 // counted on both sides.
-                if (objective.CheckCompletionRegulary)
+                else if (objective.CheckCompletionRegulary)
                 {
                     if (objective.IsCompleted(master))
                     {
