@@ -405,6 +405,7 @@ public class CargoBehaviour : MonoBehaviour
     bool attachedToCamera = false;
     void AttachToCamera ()
     {
+        if (attachedToCamera) return;
         CameraController.BeforeCameraMoves += CameraGoingToMove; 
         attachedToCamera = true;
     }
@@ -426,6 +427,7 @@ public class CargoBehaviour : MonoBehaviour
             helicopter = null;
             holder = null;
         }
+        DetachFromCamera();
         // Snaps only when more than 2 units off, so small network differences do not make the
         // crate jump.
         if (Vector3.Distance(transform.position, position) > 2f)

@@ -323,6 +323,7 @@ public class CargoBehaviour : MonoBehaviour
     {
         Rigidbody.isKinematic = false;
         fallingSpeed = -10f;
+        timeFalling = 0f;
         if (helicopter != null)
         {
             residualFallingMovement = helicopter.GetLastPosition().forwardMovement;
@@ -335,6 +336,7 @@ public class CargoBehaviour : MonoBehaviour
 
     void AttachToCamera()
     {
+        if (attachedToCamera) return;
         CameraController.BeforeCameraMoves += CameraGoingToMove;
         attachedToCamera = true;
     }
@@ -355,6 +357,7 @@ public class CargoBehaviour : MonoBehaviour
             helicopter = null;
             holder = null;
         }
+        DetachFromCamera();
         // Small position differences under 2 units are kept to avoid a visible snap.
         if (Vector3.Distance(transform.position, position) > 2)
         {
@@ -643,6 +646,7 @@ public class CargoBehaviour : MonoBehaviour
             {
 
                 Detach(false);
+                localFalling = false;
                 SwitchStateTo(CargoState.CARGO_DEPLOYED);
                 CargoSystem.CargoDeployedByItself(this);
             }
