@@ -780,9 +780,9 @@ public static class CombatLog
 	
 	public static void AddEvent(Event ev)
 	{
-		if(ev is PointsReceived) {
-			// Throws on an empty queue: events.Count - 1 is -1, so a PointsReceived arriving
-			// before any other event in the combat raises an out-of-range exception.
+		if(ev is PointsReceived && events.Count > 0) {
+			// A PointsReceived arriving before any other event in the combat is simply enqueued,
+			// since there is no earlier entry to merge into.
 			Event lastEvent = events.ToArray()[events.Count - 1];
 			if(lastEvent is PointsReceived) {
 				// last event was points already, so just add these points to it.
