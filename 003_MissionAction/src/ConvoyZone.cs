@@ -443,6 +443,9 @@ public class ConvoyZone : LandingZone {
 
 							// If location we are interested in are nearby
 							var lz = Battlefield.GetLandingZone(c.destinationLZ);
+							if (lz == null) {
+								continue;
+							}
 
 
 							// NEUTRAL LZ GETS CAPTURED WITH JEEPS ONLY
