@@ -64,6 +64,7 @@ public class DeathMapperAnalytics : Singleton<DeathMapperAnalytics>
 			{
 				reason = Reason.Helicopter;
 			}
+			StartCoroutine(SendStatistics(name, currentTeam, position, reason));
 		}
 	}
 
