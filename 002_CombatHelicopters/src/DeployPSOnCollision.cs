@@ -62,12 +62,15 @@ public class DeployPSOnCollision : MonoBehaviour
         }
 
         var force = ParticleSystem.forceOverLifetime;
-        // Z force is written only when Y velocity is nonzero. With a zero Y, the Z force keeps its
+        // The force is written when the Y or the Z velocity is nonzero; a zero Y keeps its
         // authored value.
-        if (bulletParams.YVelocity != 0f)
+        if (bulletParams.YVelocity != 0f || bulletParams.ZVelocity != 0f)
         {
             force.enabled = true;
-            force.yMultiplier = bulletParams.YVelocity;
+            if (bulletParams.YVelocity != 0f)
+            {
+                force.yMultiplier = bulletParams.YVelocity;
+            }
             force.zMultiplier = bulletParams.ZVelocity;
             force.space = ParticleSystemSimulationSpace.Local;
         }

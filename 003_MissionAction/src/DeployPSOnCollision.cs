@@ -63,13 +63,15 @@ public class DeployPSOnCollision : MonoBehaviour
         }
 
         ParticleSystem.ForceOverLifetimeModule force = ParticleSystem.forceOverLifetime;
-        // The Z force is enabled together with the Y force here, so with YVelocity at zero the
-        // force module may still be off and the lifetime below divides by whatever Z multiplier
-        // the prefab holds.
-        if (bulletParams.YVelocity != 0)
+        // The force module is enabled when either the Y or the Z velocity is set, so the lifetime
+        // below uses the Z deceleration given by the bullet parameters.
+        if (bulletParams.YVelocity != 0 || bulletParams.ZVelocity != 0)
         {
             force.enabled = true;
-            force.yMultiplier = bulletParams.YVelocity;
+            if (bulletParams.YVelocity != 0)
+            {
+                force.yMultiplier = bulletParams.YVelocity;
+            }
             force.zMultiplier = bulletParams.ZVelocity;
             force.space = ParticleSystemSimulationSpace.Local;
         }
