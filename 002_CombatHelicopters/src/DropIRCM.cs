@@ -152,6 +152,9 @@ public class DropIRCM : MonoBehaviour
     public void ResetDropAmount(int to)
     {
         DropAmount = to;
+        AmountPerDrop = emitters.Count * DropAmount;
+        MaxAmount = MaxDropsAmount * AmountPerDrop;
+        CurrentAmount = MaxAmount;
     }
     
     public void SetCurrentAndMax(int cur, int m)

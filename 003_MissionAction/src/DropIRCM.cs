@@ -175,6 +175,9 @@ public class DropIRCM : MonoBehaviour {
     public void ResetDropAmount(int to)
     {
         this.DropAmount = to;
+        AmountPerDrop = emitters.Count * DropAmount;
+        MaxAmount = MaxDropsAmount * AmountPerDrop;
+        CurrentAmount = MaxAmount;
     }
 
     public void SetCurrentAndMax(int cur, int m)
