@@ -100,7 +100,7 @@ public class DynamicTurret : SoldierPosition
 
                 // Frag events are logged only on the client whose actor dealt the killing hit, so
                 // each kill is counted once.
-                if (deathData.OffenderId == Battlefield.ActorId())
+                if (deathData != null && deathData.OffenderId == Battlefield.ActorId())
                 {
                     CombatLog.AddEvent(new CombatLog.FragMortar(team)
                     {
