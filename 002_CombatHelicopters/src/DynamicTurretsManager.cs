@@ -186,7 +186,7 @@ public class DynamicTurretsManager : ModernBehaviour
 	{
 		// Throws KeyNotFoundException for a turret type that has no entry in TurretToSoldierTypes.
 		int type = TurretToSoldierTypes[turret.TurretType];
-		Battlefield.LocalSoldierSilentSpawn(turret.transform.position, turret.transform.rotation, PlayerData.CurrentTeam, type, warriorIDs);
+		Battlefield.LocalSoldierSilentSpawn(turret.transform.position, turret.transform.rotation, turret.GetTeam(), type, warriorIDs);
 		RemoveTurretSilently(turret);
 	}
 

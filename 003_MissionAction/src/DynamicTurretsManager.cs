@@ -158,6 +158,10 @@ public class DynamicTurretsManager : ModernBehaviour
     public void DespawnTurretNetwork(Vector3 turretID, int[] warriorIDs)
     {
         DynamicTurret turret = GetTurretByID(turretID);
+        if (turret == null)
+        {
+            return;
+        }
 
         Debug.Log("MORTAR: despawning by network : " + turret.ID());
         DespawnTurret(turret, warriorIDs);
@@ -168,11 +172,10 @@ public class DynamicTurretsManager : ModernBehaviour
         // The indexer throws if the turret type has no entry in this map.
         int soldierType = TurretToSoldierTypes[turret.TurretType];
         
-        // Soldiers spawn at the turret's position and rotation, on the local client's current
-        // team.
+        // Soldiers spawn at the turret's position and rotation, on the turret's team.
         Battlefield.LocalSoldierSilentSpawn(turret.transform.position,
                                         turret.transform.rotation,
-                                        PlayerData.CurrentTeam,
+                                        turret.GetTurretData().Team,
                                         soldierType, warriorIDs);
 
         
@@ -305,14 +308,16 @@ public class DynamicTurretsManager : ModernBehaviour
         if (!soldierData.Soldiers.Empty())
         {
             Vector3 average = Vector3.zero;
+            Vector2 heading = Vector2.zero;
             foreach(MortarHandler soldier in soldierData.Soldiers)
             {
                 average += soldier.transform.position;
-                yRotation += soldier.transform.eulerAngles.y;
+                float angle = soldier.transform.eulerAngles.y * Mathf.Deg2Rad;
+                heading += new Vector2(Mathf.Sin(angle), Mathf.Cos(angle));
             }
             // E.g. soldiers at x = 0 and x = 4 give x = 2.
             average /= (float)soldierData.Soldiers.Count;
-            yRotation /= (float)soldierData.Soldiers.Count;
+            yRotation = Mathf.Atan2(heading.x, heading.y) * Mathf.Rad2Deg;
 
             return average;
         }
