@@ -228,8 +228,6 @@ public class FallingBuilding : MonoBehaviour
 
         var xrSpeed = XRotation / realFallTime;
         var zrSpeed = ZRotation / realFallTime;
-        // The loop ends only within 0.1 of the target point, so a rotation that tilts the local
-        // down axis can keep it running.
         while (Vector3.Distance(transform.position, pos) > 0.1f)
         {
             if (Time.time > nextI)
@@ -251,9 +249,7 @@ public class FallingBuilding : MonoBehaviour
             {
                 transform.Rotate(0f, 0f, zrSpeed * Time.deltaTime, Space.Self);
             }
-            // Translate moves in local space, so the descent follows any X or Z rotation already
-            // applied.
-            transform.Translate(-Vector3.up * (speed * Time.deltaTime));
+            transform.position = Vector3.MoveTowards(transform.position, pos, speed * Time.deltaTime);
             yield return null;
         }
 

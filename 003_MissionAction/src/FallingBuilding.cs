@@ -190,7 +190,7 @@ public class FallingBuilding : MonoBehaviour
 			if (xRotation != 0) transform.Rotate(xrspeed * Time.deltaTime, 0, 0);
 			if (zRotation != 0) transform.Rotate(0, 0, zrspeed * Time.deltaTime);
 
-			transform.Translate(-Vector3.up * speed * Time.deltaTime);
+			transform.position = Vector3.MoveTowards(transform.position, pos, speed * Time.deltaTime);
 			yield return null;
 		}
 		gameObject.SetActive(false);
