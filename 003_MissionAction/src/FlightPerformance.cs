@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 
@@ -96,12 +98,13 @@ public class FlightPerformance : MonoBehaviour
 	/// <summary>
 	/// Writes 53 comma-separated fields in the order FromCSV reads them. Each SpeedDetails takes
 	/// three fields, and each AngleRange or ValueRange takes two. The horBack fields, size and
-	/// RadiusLanding are not written. Numbers are formatted with the current culture. If that
-	/// culture uses a comma as the decimal separator, the extra commas shift every later index in
-	/// FromCSV.
+	/// RadiusLanding are not written. Numbers are formatted with the invariant culture, so the
+	/// decimal separator is always a dot and never adds extra fields.
 	/// </summary>
 	public string ToCSV()
 	{
+		CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 		string text = string.Empty;
 		text += this.health;
 		text += ",";
@@ -142,6 +145,7 @@ public class FlightPerformance : MonoBehaviour
 		text = text + this.glidingUpSpeed.CSV + ",";
 		text = text + this.glidingDownAngle.CSV + ",";
 		text += this.glidingDownSpeed.CSV;
+		Thread.CurrentThread.CurrentCulture = currentCulture;
 		return text;
 	}
 
@@ -202,11 +206,11 @@ public class FlightPerformance : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Uses the current culture, like ToCSV, so both sides must share the same decimal separator.
+	/// Uses the invariant culture, like ToCSV, so both sides share the same decimal separator.
 	/// </summary>
 	private float flo(string[] split, int num)
 	{
-		return float.Parse(split[num]);
+		return float.Parse(split[num], CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>
