@@ -113,7 +113,7 @@ public class FreeHelicopterCamera : MonoBehaviour
 		}
 		if (Input.GetKey(KeyCode.Space))
 		{
-			y2 = this.speedMax.x;
+			y2 = this.speedMax.y;
 		}
 		// Each axis ramps linearly towards its target speed; forward goes 0 to 40 in 4 seconds at
 		// an acceleration of 10.
