@@ -118,6 +118,13 @@ public class GUIControl : MonoBehaviour
     void OnDestroy()
     {
         Instance = null;
+
+        if (PhotonLauncher.Ref != null)
+        {
+            PhotonLauncher.Ref.GameWasDisconnected.RemoveListener(OnGameWasDisconnected);
+            PhotonLauncher.Ref.LoadingWasStarted.RemoveListener(OnLoadingWasStarted);
+            PhotonLauncher.Ref.LobbyWasJoined.RemoveListener(OnLobbyWasJoined);
+        }
     }
 
     void Start()
