@@ -242,9 +242,8 @@ public class GunController : ArmamentController
             BurstTime = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
             i++;
             BurstCooldown = string.IsNullOrEmpty(line[i]) ? 0 : float.Parse(line[i], CultureInfo.InvariantCulture);
-            // A burst with neither time nor cooldown set is disabled rather than cutting fire on
-            // every frame.
-            if (HasBurst && BurstTime <= 0 && BurstCooldown <= 0)
+            // A burst with no time set is disabled rather than cutting fire on every frame.
+            if (HasBurst && BurstTime <= 0)
             {
                 Debug.LogError("Gun burstTime and burstCooldown are not set properly on " + heliErrorName +
                                ", burst will be disabled!");
@@ -899,7 +898,7 @@ public class GunController : ArmamentController
 
     public Transform GetFirstShooter()
     {
-        if (gunCarrier != null && gunCarrier.Length > 1)
+        if (gunCarrier != null && gunCarrier.Length > 0)
         {
             return gunCarrier[0].transform.parent;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Beebyte.Obfuscator;
@@ -64,25 +65,25 @@ public class GunController : ArmamentController {
 			// zero, so the round trip keeps the values. Column order must match CsvHeader and
 			// CsvLength.
 			return
-				(YVelocity == 0 ? string.Empty : YVelocity.ToString()) + "," +
-				(ZVelocity == 0 ? string.Empty : ZVelocity.ToString()) + "," +
-				(StartSpeed == 0 ? string.Empty : StartSpeed.ToString()) + "," +
-				(DeathSpeed == 0 ? string.Empty : DeathSpeed.ToString());
+				(YVelocity == 0 ? string.Empty : YVelocity.ToString(CultureInfo.InvariantCulture)) + "," +
+				(ZVelocity == 0 ? string.Empty : ZVelocity.ToString(CultureInfo.InvariantCulture)) + "," +
+				(StartSpeed == 0 ? string.Empty : StartSpeed.ToString(CultureInfo.InvariantCulture)) + "," +
+				(DeathSpeed == 0 ? string.Empty : DeathSpeed.ToString(CultureInfo.InvariantCulture));
 		}
 		/// <summary>
 		/// Reads the four cells starting at startIndex in the order ToCSV writes them. A missing
-		/// cell throws, and float.Parse depends on the current culture.
+		/// cell throws.
 		/// </summary>
 		public void ReadFromCSV(string[] line, int startIndex, string heliErrorName) {
 			int idx = startIndex;
 			string YVelocityStr = line[idx];
-			YVelocity = string.IsNullOrEmpty(YVelocityStr) ? 0 : float.Parse(YVelocityStr);
+			YVelocity = string.IsNullOrEmpty(YVelocityStr) ? 0 : float.Parse(YVelocityStr, CultureInfo.InvariantCulture);
 			string ZVelocityStr = line[idx + 1];
-			ZVelocity = string.IsNullOrEmpty(ZVelocityStr) ? 0 : float.Parse(ZVelocityStr);
+			ZVelocity = string.IsNullOrEmpty(ZVelocityStr) ? 0 : float.Parse(ZVelocityStr, CultureInfo.InvariantCulture);
 			string StartSpeedStr = line[idx + 2];
-			StartSpeed = string.IsNullOrEmpty(StartSpeedStr) ? 0 : float.Parse(StartSpeedStr);
+			StartSpeed = string.IsNullOrEmpty(StartSpeedStr) ? 0 : float.Parse(StartSpeedStr, CultureInfo.InvariantCulture);
 			string DeathSpeedStr = line[idx + 3];
-			DeathSpeed = string.IsNullOrEmpty(DeathSpeedStr) ? 0 : float.Parse(DeathSpeedStr);
+			DeathSpeed = string.IsNullOrEmpty(DeathSpeedStr) ? 0 : float.Parse(DeathSpeedStr, CultureInfo.InvariantCulture);
 		}
 		public static int CsvLength {
 			get  { return 4; }
@@ -129,10 +130,10 @@ public class GunController : ArmamentController {
 			// The column order here must stay in sync with ReadFromCSV, CsvLength and CsvHeader.
 			return
 				(HasBurst?1:0) + "," +
-				(BurstTime == 0 ? string.Empty : BurstTime.ToString()) + "," +
-				(BurstCooldown == 0 ? string.Empty : BurstCooldown.ToString()) + "," +
+				(BurstTime == 0 ? string.Empty : BurstTime.ToString(CultureInfo.InvariantCulture)) + "," +
+				(BurstCooldown == 0 ? string.Empty : BurstCooldown.ToString(CultureInfo.InvariantCulture)) + "," +
 				(RateOfFire == 0 ? string.Empty : RateOfFire.ToString()) + "," +
-				(BulletScattering == 0 ? string.Empty : BulletScattering.ToString());
+				(BulletScattering == 0 ? string.Empty : BulletScattering.ToString(CultureInfo.InvariantCulture));
 		}
 		public void ReadFromCSV(string[] line, int startIndex, string heliErrorName) {
 			int idx = startIndex;
@@ -140,20 +141,20 @@ public class GunController : ArmamentController {
 			// throws.
 			HasBurst = int.Parse(line[idx]) > 0;
 			string BurstTimeStr = line[idx + 1];
-			BurstTime = string.IsNullOrEmpty(BurstTimeStr) ? 0 : float.Parse(BurstTimeStr);
+			BurstTime = string.IsNullOrEmpty(BurstTimeStr) ? 0 : float.Parse(BurstTimeStr, CultureInfo.InvariantCulture);
 			string BurstCooldownStr = line[idx + 2];
-			BurstCooldown = string.IsNullOrEmpty(BurstCooldownStr) ? 0 : float.Parse(BurstCooldownStr);
-			// A burst with neither a duration nor a cooldown is turned off rather than kept.
+			BurstCooldown = string.IsNullOrEmpty(BurstCooldownStr) ? 0 : float.Parse(BurstCooldownStr, CultureInfo.InvariantCulture);
+			// A burst with no duration is turned off rather than kept.
 			// Example: with BurstTime 0, Update would end the burst on every frame that has any
 			// shooting time.
-			if (HasBurst && BurstTime <= 0 && BurstCooldown <= 0) {
+			if (HasBurst && BurstTime <= 0) {
 				Debug.LogError("Gun burstTime and burstCooldown are not set properly on " + heliErrorName + ", burst will be disabled!");
 				HasBurst = false;
 			}
 			string RateOfFireStr = line[idx + 3];
 			RateOfFire = string.IsNullOrEmpty(RateOfFireStr) ? 0 : int.Parse(RateOfFireStr);
 			string BulletScatteringStr = line[idx + 4];
-			BulletScattering = string.IsNullOrEmpty(BulletScatteringStr) ? 0 : float.Parse(BulletScatteringStr);
+			BulletScattering = string.IsNullOrEmpty(BulletScatteringStr) ? 0 : float.Parse(BulletScatteringStr, CultureInfo.InvariantCulture);
 		}
 
 		public static int CsvLength { get { return 5; } }
@@ -540,8 +541,8 @@ public class GunController : ArmamentController {
 	}
 
 	public Transform GetFirstShooter() {	//returns transform of game object with first muzzle particle system
-		// This returns null when there is exactly one emitter, not just when there are none.
-		if (gunCarrier != null && gunCarrier.Length > 1) {
+		// This returns null when there are no emitters.
+		if (gunCarrier != null && gunCarrier.Length > 0) {
 			return gunCarrier[0].transform.parent;
 		}
 		else {
