@@ -276,6 +276,7 @@ public class GunTurretController : MonoBehaviour
     private float timeSinceLastCheck = 0.0f; //сколько прошло после периодической корректировки курса
 
     private float zeroTime = 0f; // время от которого идет последовательность стрельба-ожвидание-стрельба-ожидание и так далее
+    private float reloadTimeFactor = 1f;
 
     private float suppressionCooldown = 30f; // как быстро восстанавливается после подавления 30 сек. 
 
@@ -330,6 +331,7 @@ public class GunTurretController : MonoBehaviour
 
         // A random phase in 0..30 s keeps turrets from firing in sync.
         zeroTime = UnityEngine.Random.Range(0.0f, lowAltitudeLimit);
+        reloadTimeFactor = UnityEngine.Random.Range(0.9f, 1.1f);
 
 
         // Both this line and the FirstShooter lookup read guns[0], so at least one gun must be
@@ -747,14 +749,13 @@ public class GunTurretController : MonoBehaviour
         float effectiveShootTime = shootTime - suppression * shootTime * accuracyWhenAvoiding; //можем отработать из-за подавления не всё отведённое время
 
 
-        // Reload varies by ±10 percent, and suppression adds up to twice reloadTime. At
+        // Reload varies by ±10 percent per turret, and suppression adds up to twice reloadTime. At
         // suppression 1 with reloadTime 1, the rest lasts 2.9 to 3.1 s.
-        float effectiveReloadTime = UnityEngine.Random.Range(0.9f * reloadTime, 1.1f * reloadTime) + suppression * 2 * reloadTime;
+        float effectiveReloadTime = reloadTimeFactor * reloadTime + suppression * 2 * reloadTime;
 
         // The firing cycle is shoot then rest, measured from zeroTime. With shootTime 2,
         // reloadTime 1 and no suppression, a cycle is 2 plus 0.9 to 1.1 seconds, and the guns fire
-        // only in its first 2 seconds. Because the reload is drawn again on every call, the cycle
-        // length jitters from frame to frame.
+        // only in its first 2 seconds.
         if (Mathf.Repeat(Mathf.Abs(Time.time - zeroTime), effectiveShootTime + effectiveReloadTime) < effectiveShootTime)
         {
             foreach (GunController gun in guns)

@@ -76,6 +76,7 @@ public class GunTurretController : MonoBehaviour
     public Transform FirstShooter { get; private set; }
 
     private float zeroTime = 0f;
+    private float reloadTimeFactor = 1f;
     private float randomX = 0f;
     private float randomY = 0f;
     private int team = 0;
@@ -124,6 +125,7 @@ public class GunTurretController : MonoBehaviour
     {
         timeSinceLastCheck = Time.time + checkTime;
         zeroTime = UnityEngine.Random.Range(0f, lowAltitudeLimit);
+        reloadTimeFactor = UnityEngine.Random.Range(0.9f, 1.1f);
 
         if (guns != null)
         {
@@ -312,9 +314,9 @@ public class GunTurretController : MonoBehaviour
                 {
                     Quaternion elevationRotation        = Quaternion.Euler(lookRotation.eulerAngles.x + wobblingElevation, barrel.eulerAngles.y, barrel.eulerAngles.z);
                     barrel.rotation = Quaternion.RotateTowards(barrel.rotation, elevationRotation, 360f * Time.deltaTime / TimeToTurnOnTarget);
-                    if (Mathf.Abs(barrel.eulerAngles.x - lookElevation) > maxElevationDif)
+                    if (Mathf.Abs(Mathf.DeltaAngle(barrel.eulerAngles.x, lookElevation)) > maxElevationDif)
                     {
-                        maxElevationDif = Mathf.Abs(barrel.localEulerAngles.x - lookElevation);
+                        maxElevationDif = Mathf.Abs(Mathf.DeltaAngle(barrel.eulerAngles.x, lookElevation));
                     }
                 }
                 
@@ -486,6 +488,7 @@ public class GunTurretController : MonoBehaviour
     {
         this.enemyMovement = Vector3.zero;
         this.enemyPreviousPosition = Vector3.zero;
+        this.lastEnemyCheck = -1f;
         target = null;
         targetInSightFor = 0f;
         targetLowerThenSpottingTicks = 0;
@@ -494,7 +497,7 @@ public class GunTurretController : MonoBehaviour
     private bool Shoot()
     {
         float effectiveShootTime = shootTime - suppression * shootTime * accuracyWhenAvoiding;
-        float effectiveReloadTime = UnityEngine.Random.Range(0.9f * reloadTime, 1.1f * reloadTime) + suppression * 2f * reloadTime;
+        float effectiveReloadTime = reloadTimeFactor * reloadTime + suppression * 2f * reloadTime;
 
         float cycleTime = Mathf.Repeat(Mathf.Abs(Time.time - zeroTime), effectiveShootTime + effectiveReloadTime);
 
