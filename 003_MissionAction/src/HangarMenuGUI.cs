@@ -517,6 +517,7 @@ public class HangarMenuGUI : ContentMenuBase
     public void CreateNewSquadronRequested()
     {
         Debug.Log("SquadronSetupEditRequested");
+        OnDisable();
         PrepareForNewSquad();
         OnEnable();
     }
@@ -945,10 +946,8 @@ public class HangarMenuGUI : ContentMenuBase
                      }
                      else
                      {
-                         // Only nation 0 is ordered ahead; when neither nation is 0 the result is
-                         // 1 regardless of order, so the grouping of other nations depends on the
-                         // order the sort compares them in.
-                         return (int)hA.nation == 0 ? -1 : 1;
+                         // Nation 0 is ordered ahead; other nations sort ascending by value.
+                         return (int)hA.nation == 0 ? -1 : (int)hB.nation == 0 ? 1 : (int)hA.nation < (int)hB.nation ? -1 : 1;
                      }
                  }
             );

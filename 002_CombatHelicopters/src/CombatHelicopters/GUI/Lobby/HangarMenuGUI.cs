@@ -457,7 +457,9 @@ namespace CombatHelicopters.GUI.Lobby
 		{
 			Debug.Log("SquadronSetupEditRequested");
 			// This starts a new squad with no generation and an unknown nation team. It then
-			// re-runs OnEnable so the screen switches into edit layout without being toggled.
+			// re-runs OnDisable and OnEnable so the screen switches into edit layout without being
+			// toggled.
+			this.OnDisable();
 			this.PrepareForNewSquad(0, EnhancedNationTeam.Unknown, null);
 			this.OnEnable();
 		}
