@@ -1075,6 +1075,13 @@ public class HelicopterLoader : MonoBehaviour
 				ab = loading.assetBundle;
 			}
 
+			if (ab == null)
+			{
+				Debug.LogError("LoadPaintScheme: Cant load paint bundle for " + phr.Model + " " + phr.PaintScheme);
+				loadingInProgress = false;
+				yield break;
+			}
+
 			String properTextureName = string.Empty;
 
 			string [] assetNames = ab.GetAllAssetNames();
