@@ -391,6 +391,8 @@ public class HelicopterModuleSystem
                         float colliderDistance = 1000;
                         foreach (var col in module.colliders)
                         {
+                            if (col == null)
+                                continue;
                             Vector3 closestPointOnBounds = col.ClosestPointOnBounds(damageIntersection);
                             float distance = Vector3.Distance(closestPointOnBounds, damageIntersection);
 
