@@ -16,8 +16,8 @@ public class HelicopterPostEffects : Singleton<HelicopterPostEffects>
 	private List<HelicopterPostEffects.BehavioursList> ATGMBehaviours;
 
 	/// <summary>
-	/// Scene names already handled; each scene's camera receives the copies only once, even when
-	/// the scene becomes active again.
+	/// Scenes already handled, by name and handle; each loaded scene's camera receives the copies
+	/// only once, even when the scene becomes active again, and a reloaded scene gets them anew.
 	/// </summary>
 	private List<string> CopiedLevels = new List<string>();
 
@@ -50,13 +50,14 @@ public class HelicopterPostEffects : Singleton<HelicopterPostEffects>
 
 	private void CopyComponents()
 	{
-		string name = SceneManager.GetActiveScene().name;
+		Scene activeScene = SceneManager.GetActiveScene();
+		string name = activeScene.name + "#" + activeScene.handle;
 		if (this.CopiedLevels.Contains(name))
 		{
 			return;
 		}
 		// The name is recorded before the camera lookup, so a scene with no camera object is not
-		// searched again later.
+		// searched again until it is reloaded.
 		this.CopiedLevels.Add(name);
 		GameObject gameObject = GameObject.Find(CameraController.CameraBaseObjectName);
 		if (gameObject == null)
