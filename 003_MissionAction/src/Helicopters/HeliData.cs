@@ -205,8 +205,8 @@ namespace Helicopters
         }
 
         /// <summary>
-        /// Either advancedByte or simpleByte is filled depending on mode; the array from the other
-        /// mode is not cleared here.
+        /// Either advancedByte or simpleByte is filled depending on mode; advancedByte is cleared in
+        /// simple mode.
         /// </summary>
         public void CodeControls() {
             simpleControl = 0;
@@ -242,19 +242,22 @@ namespace Helicopters
                     desiredX,
                     desiredY,
                 };
+                advancedByte = null;
                 simpleByte = new byte[] {
                             PackFloat(simpleMove),
                             PackFloat(simpleStrafe),
                             PackFloat(simpleClimb),
                 };
             }
-            // Sent only when both values are non-zero; a stale additionnalControl from an earlier
-            // call stays in place otherwise.
+            // Sent only when both values are non-zero; otherwise additionnalControl is cleared.
             if (specialX != 0 && specialY != 0) {
                  additionnalControl = new float[] {
                         specialX,
                         specialY,
                 };
+            }
+            else {
+                additionnalControl = null;
             }
         }
         /// <summary>
