@@ -306,7 +306,7 @@ namespace Helicopters {
 				if (control.collective > 0.05f && currentTangage <= nperf.angleTangageDownSlip) {
 					// Increase vertical velocity up to 55% if we rising full speed or half speed if we list forward/back
 
-					verticalVelocityDelta += control.collective * (CONST_VERTICAL_NOSPEED + CONST_VERTICAL_SPEED * Mathf.Min (speedForRedistribution, CONST_SPEED_PERCENT_MAX_PERFORMANCE * perf.forwardSpeedMax) / (CONST_SPEED_PERCENT_MAX_PERFORMANCE * perf.forwardSpeedMax)) * perf.upwardSpeedMax;
+					verticalVelocityDelta += control.collective * (CONST_VERTICAL_NOSPEED + CONST_VERTICAL_SPEED * Mathf.Clamp (speedForRedistribution, 0f, CONST_SPEED_PERCENT_MAX_PERFORMANCE * perf.forwardSpeedMax) / (CONST_SPEED_PERCENT_MAX_PERFORMANCE * perf.forwardSpeedMax)) * perf.upwardSpeedMax;
 
 					float cushion = 0f;
 					if (radioHeight < CONST_GROUND_EFFECT_ROTOR_COEF * perf.rotorDiameter) {
@@ -619,7 +619,7 @@ namespace Helicopters {
 				control.feedbackStrafeTilt = strafeTilt;
 				// Tilt at or above maximumTilt requests the full strafe speed; the sign is
 				// inverted because negative tilt means strafing in the positive direction.
-				requestedStrafeSpeedTangage = -(Mathf.Min (strafeTilt, maximumTilt) / maximumTilt);
+				requestedStrafeSpeedTangage = -(Mathf.Clamp (strafeTilt, -maximumTilt, maximumTilt) / maximumTilt);
 
 				requestedStrafeSpeedTangage *= nperf.strafeMaxSpeed;
 

@@ -286,9 +286,9 @@ namespace CombatHelicopters.Common
 		        if (control.collective > 0.05f && currentTangage <= nperf.angleTangageDownSlip) {
 			        // Climb target scales from 0.45 of upwardSpeedMax at zero forward speed to the
 			        // full 1.0 once forward speed reaches 37% of forwardSpeedMax; e.g. max 100,
-			        // speed 18.5 gives 0.45 + 0.55*0.5 = 0.725. Negative forward speed lowers it
-			        // below 0.45. A zero forwardSpeedMax divides by zero.
-			        dVerticalSpeed += control.collective * (CONST_VERTICAL_NOSPEED + CONST_VERTICAL_SPEED * Mathf.Min(cur_forwardspeed, CONST_SPEED_PERCENT_MAX_PERFORMANCE * nflp.forwardSpeedMax) / (CONST_SPEED_PERCENT_MAX_PERFORMANCE * nflp.forwardSpeedMax)) * nflp.upwardSpeedMax;
+			        // speed 18.5 gives 0.45 + 0.55*0.5 = 0.725. Negative forward speed keeps it
+			        // at 0.45. A zero forwardSpeedMax divides by zero.
+			        dVerticalSpeed += control.collective * (CONST_VERTICAL_NOSPEED + CONST_VERTICAL_SPEED * Mathf.Clamp(cur_forwardspeed, 0f, CONST_SPEED_PERCENT_MAX_PERFORMANCE * nflp.forwardSpeedMax) / (CONST_SPEED_PERCENT_MAX_PERFORMANCE * nflp.forwardSpeedMax)) * nflp.upwardSpeedMax;
 			        float ground_effect = 0;
 			        if (radioHeight < CONST_GROUND_EFFECT_ROTOR_COEF * nflp.rotorDiameter) {
 				        // Ground effect applies below 1.5 rotor diameters and runs from 0.9 at
@@ -520,9 +520,9 @@ namespace CombatHelicopters.Common
 		        // The tilt is written back to the control so the feedback holds the value used
 		        // locally.
 		        control.feedbackStrafeTilt = strafeTilt;
-		        // Tilt is capped at maxTilt before mapping to strafe speed, so full positive tilt
-		        // gives -strafeMaxSpeed.
-		        float perpendicularSpeed = -(Mathf.Min(strafeTilt, maxTilt) / maxTilt);
+		        // Tilt is clamped to maxTilt either way before mapping to strafe speed, so full
+		        // positive tilt gives -strafeMaxSpeed.
+		        float perpendicularSpeed = -(Mathf.Clamp(strafeTilt, -maxTilt, maxTilt) / maxTilt);
 		        max_perpendicular_speed = perpendicularSpeed * nflp.strafeMaxSpeed;
 		        dAccelerationPerp = nflp.strafeAccelerationStatic;
 		        strafeSpeed = Mathf.MoveTowards(strafeSpeed, max_perpendicular_speed, dAccelerationPerp * timepart);
