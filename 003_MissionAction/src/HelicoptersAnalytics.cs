@@ -67,6 +67,8 @@ public class HelicoptersAnalytics : AutocachedAnalytics<ScenesAnalytics>
     private void OnDestroy()
     {
         SceneManager.activeSceneChanged -= OnActiveSceneChanged;
+        CombatStatistics.OnHelicopterWasChosen -= OnHelicopterWasChosen;
+        CombatStatistics.OnHelicopterWasLost -= OnHelicopterWasLost;
         base.OnDestroy();
     }
 }
