@@ -6,6 +6,7 @@ using UnityEngine;
 /// Serializable tree layout keyed by node ID; -1 marks an unset ID, parent, modification or
 /// variant.
 /// </summary>
+[Serializable]
 public class TreeData
 {
 	[Serializable]

@@ -15,6 +15,7 @@ public class HelicoptersTreeData
     public TreeData TreeData;
 }
 
+[Serializable]
 public class TreeData
 {
     [Serializable]
