@@ -521,7 +521,7 @@ public class HitLocalDetector : MonoBehaviour
                         shotdownType = CombatLog.ShotdownType.Rocket;
                         // Mortar supply credit goes only to a supplier who neither fired the round
                         // nor is friendly.
-                        if (dealerId != explosion.SupplierID && !PhotonStarter.Ref.IsFriendly(explosion.SupplierID))
+                        if (dealerId != explosion.SupplierID && PhotonStarter.Ref != null && !PhotonStarter.Ref.IsFriendly(explosion.SupplierID))
                         {
                             CombatLog.AddEvent(new CombatLog.MortarFragSupply(explosion.SupplierID));
                         }

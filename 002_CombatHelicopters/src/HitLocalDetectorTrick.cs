@@ -1124,7 +1124,7 @@ public class HitLocalDetectorTrick : MonoBehaviour
                     {
                         shotdownType = CombatLog.ShotdownType.Rocket;
                         if (explosionData.Source == ExplosionData.ExplosionSource.Mortar &&
-                            dealerId != explosionData.SupplierID && !PhotonStarter.Ref.IsFriendly(explosionData.SupplierID))
+                            dealerId != explosionData.SupplierID && PhotonStarter.Ref != null && !PhotonStarter.Ref.IsFriendly(explosionData.SupplierID))
                         {
                             CombatLog.AddEvent(new CombatLog.MortarFragSupply(explosionData.SupplierID));
                         }

@@ -508,6 +508,7 @@ public class HitDetector : MonoBehaviour
                         // The supplier earns a frag only if it is not the shooter and is not
                         // friendly to this player.
                         if (dealerId != explosionData.SupplierID && 
+                            PhotonStarter.Ref != null &&
                             !PhotonStarter.Ref.IsFriendly(explosionData.SupplierID))
                         {
                             CombatLog.AddEvent(new CombatLog.MortarFragSupply(explosionData.SupplierID));
