@@ -372,7 +372,7 @@ public class HitDetectorTrick : MonoBehaviour
 				
 				if (explosionData != null) {
 
-					if (oldPercent > .8f
+					if (oldPercent > 80f
 					    && explosionData.Source == ExplosionData.ExplosionSource.ATGM
 					    && modelBeh.GetLastPosition().GetForwardSpeed() > 15f)
 						CombatLog.AddEvent(new CombatLog.SnipedByATGM(explosionData.OwnerID));
@@ -416,7 +416,7 @@ public class HitDetectorTrick : MonoBehaviour
 
 						if (explosionData.Source == ExplosionData.ExplosionSource.Mortar) {
 
-							if (dealerId != explosionData.SupplierID) // is source differs from killer
+							if (dealerId != explosionData.SupplierID && PhotonStarter.Ref != null) // is source differs from killer
 								if (!PhotonStarter.Ref.IsFriendly(explosionData.SupplierID)) // is real enemy
 									CombatLog.AddEvent (new CombatLog.MortarFragSupply(explosionData.SupplierID));
 						}
