@@ -372,7 +372,7 @@ public class IngameHUD : MonoBehaviour
 	{
 		// Cursor is freed whenever any overlay needs clicking, or when no helicopter is flown. In
 		// non-local mode pl must be set, so this must not run before Start has found the launcher.
-		return tabMenuStatus || IsChatEnabled() || plh == null || !pl.IsPlaying() || GameKey.IsMarkingMap() || roundInfo.activeSelf || SpectatorHUD.IsSpectatingFully;
+		return tabMenuStatus || IsChatEnabled() || plh == null || (!localMode && !pl.IsPlaying()) || GameKey.IsMarkingMap() || roundInfo.activeSelf || SpectatorHUD.IsSpectatingFully;
 	}
 
 	private void SetChatFocus(bool focused)
