@@ -118,7 +118,19 @@ public class Keybind : KeybindBase
 
 	public List<KeybindParameters> GetKeyParameters() => Keys;
 
-	public KeybindParameters[] CloneKeyParameters() => Keys.ToArray();
+	public KeybindParameters[] CloneKeyParameters()
+	{
+		var clone = new KeybindParameters[Keys.Count];
+		for (int i = 0; i < Keys.Count; i++)
+		{
+			if (Keys[i] != null)
+			{
+				clone[i] = new KeybindParameters();
+				clone[i].Set(Keys[i]);
+			}
+		}
+		return clone;
+	}
 
 	public KeybindParameters GetKeyParameter(int index) => Keys[index];
 

@@ -150,7 +150,18 @@ public class Keybind : BaseKeybind
 
     public KeyParameters[] CloneKeyParameters()
     {
-        return Keys.ToArray();    
+        KeyParameters[] clone = new KeyParameters[Keys.Count];
+
+        for (int i = 0; i < Keys.Count; ++i)
+        {
+            if (Keys[i] != null)
+            {
+                clone[i] = new KeyParameters(KeyCode.None);
+                clone[i].Set(Keys[i]);
+            }
+        }
+
+        return clone;
     }
 
     public KeyParameters GetKeyParameter(int index)

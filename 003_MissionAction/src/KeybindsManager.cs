@@ -440,8 +440,7 @@ public class KeybindsManager : Singleton<KeybindsManager>
 
         foreach (Keybind otherKeybind in Keybinds)
         {
-            // Works on a copy of the array, but the elements are the same objects, so ClearBind
-            // changes are seen through param.
+            // Works on a copy of the slots, so ClearBind changes are not seen through param.
             KeyParameters[] param = otherKeybind.CloneKeyParameters();
 
             for (int i = 0, len = param.Length; i < len; ++i)
