@@ -314,7 +314,7 @@ public sealed class KeybindsManager : JEMRegenerableBehaviour<KeybindsManager> {
 	/// <summary>
 	/// When multiple binds are allowed, only the other slot of this same keybind is checked.
 	/// Otherwise every keybind is scanned and each matching slot is cleared, except the slot that
-	/// was just set.
+	/// was just set and the slots of the fixed mouse and number binds.
 	/// </summary>
 	void CheckRepeating(Keybind kb, int keyIndex) {
 		var keyParameter = kb.GetKeyParameter(keyIndex);
@@ -322,6 +322,10 @@ public sealed class KeybindsManager : JEMRegenerableBehaviour<KeybindsManager> {
 			if (AllowKeyMultipleBinds)
 				if (kb != keybind)
 					continue;
+
+			// The fixed mouse and number binds are not set again by Restore, so they are kept.
+			if (kb != keybind && (keybind == MouseLeft || keybind == MouseRight || keybind == MouseMiddle || keybind.Tag.StartsWith("Num.")))
+				continue;
 
 			// The parameters are cloned because ClearBind inside the loop changes the keybind
 			// being scanned.

@@ -431,7 +431,8 @@ public class KeybindsManager : Singleton<KeybindsManager>
     }
 
     /// <summary>
-    /// Clears every other slot that has the same input as slot keyIndex of kb. When multiple binds
+    /// Clears every other slot, except the fixed mouse and number binds, that has the same input
+    /// as slot keyIndex of kb. When multiple binds
     /// are allowed, only kb's own other slot is checked.
     /// </summary>
     private void CheckRepeating(Keybind kb, int keyIndex)
@@ -440,6 +441,12 @@ public class KeybindsManager : Singleton<KeybindsManager>
 
         foreach (Keybind otherKeybind in Keybinds)
         {
+            // The fixed mouse and number binds are not set again by Restore, so they are kept.
+            if (otherKeybind != kb && (otherKeybind == MouseLeft || otherKeybind == MouseRight || otherKeybind == MouseMiddle || otherKeybind.Tag.StartsWith("Num.")))
+            {
+                continue;
+            }
+
             // Works on a copy of the slots, so ClearBind changes are not seen through param.
             KeyParameters[] param = otherKeybind.CloneKeyParameters();
 
