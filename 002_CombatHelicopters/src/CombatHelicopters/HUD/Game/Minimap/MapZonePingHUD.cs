@@ -8,15 +8,10 @@ namespace CombatHelicopters.HUD.Game.Minimap
 	{
 		[SerializeField] private int PingRepeatTimes = 5;
 
-		private void Awake()
-		{
-			// The lifetime is scheduled when the object first wakes and again each time a pooled
-			// instance is enabled.
-			Invoke(nameof(DestroyObject), GetComponent<Animation>().clip.length * PingRepeatTimes);
-		}
-
 		private void OnEnable()
 		{
+			// The lifetime is scheduled each time the object is enabled, so a pooled instance
+			// that is reused is recycled too.
 			CancelInvoke(nameof(DestroyObject));
 			Invoke(nameof(DestroyObject), GetComponent<Animation>().clip.length * PingRepeatTimes);
 		}
