@@ -212,9 +212,8 @@ public class KillOrRescueOperation : UnitSpawn
         if (landerRoutesRoot == null && amphibRoutesRoot == null)
             return false;
 
-        // Throws when only one of the two route roots is set, since the other name list is then
-        // null; defensePosRoot must also be set.
-        foreach (var name in LanderRouteNames)
+        // A route root left unset counts as having no routes; defensePosRoot must be set.
+        foreach (var name in LanderRouteNames ?? new List<string>())
         {
             if (Battlefield.GetVehicleTeamFromPath(name) != 0)
             {
@@ -222,7 +221,7 @@ public class KillOrRescueOperation : UnitSpawn
             }
         }
 
-        foreach (var name in AmphibiousRouteNames)
+        foreach (var name in AmphibiousRouteNames ?? new List<string>())
         {
             if (Battlefield.GetVehicleTeamFromPath(name) != 0)
             {
@@ -245,7 +244,7 @@ public class KillOrRescueOperation : UnitSpawn
         if (landerRoutesRoot == null && amphibRoutesRoot == null)
             return false;
 
-        foreach (var name in LanderRouteNames)
+        foreach (var name in LanderRouteNames ?? new List<string>())
         {
             if (Battlefield.GetVehicleTeamFromPath(name) != 0)
             {
@@ -253,7 +252,7 @@ public class KillOrRescueOperation : UnitSpawn
             }
         }
 
-        foreach (var name in AmphibiousRouteNames)
+        foreach (var name in AmphibiousRouteNames ?? new List<string>())
         {
             if (Battlefield.GetVehicleTeamFromPath(name) != 0)
             {

@@ -152,13 +152,13 @@ public class KillOrRescueOperation : UnitSpawn {
 		if (landerRoutesRoot == null && amphibRoutesRoot == null) {
 			return false;
 		}
-		foreach (String landerRouteName in LanderRouteNames) {
+		foreach (String landerRouteName in LanderRouteNames ?? new List<string>()) {
 			int vehicleTeamFromPath = Battlefield.GetVehicleTeamFromPath(landerRouteName, null);
 			if (vehicleTeamFromPath != 0) {
 				return false;
 			}
 		}
-		foreach (String landerRouteName2 in AmphibiousRouteNames) {
+		foreach (String landerRouteName2 in AmphibiousRouteNames ?? new List<string>()) {
 			int vehicleTeamFromPath2 = Battlefield.GetVehicleTeamFromPath(landerRouteName2, null);
 			if (vehicleTeamFromPath2 != 0) {
 				return false;
@@ -181,13 +181,13 @@ public class KillOrRescueOperation : UnitSpawn {
 		if (landerRoutesRoot == null && amphibRoutesRoot == null) {
 			return false;
 		}
-		foreach (String landerRouteName in LanderRouteNames) {
+		foreach (String landerRouteName in LanderRouteNames ?? new List<string>()) {
 			int vehicleTeamFromPath = Battlefield.GetVehicleTeamFromPath(landerRouteName, null);
 			if (vehicleTeamFromPath != 0) {
 				return false;
 			}
 		}
-		foreach (String landerRouteName2 in AmphibiousRouteNames) {
+		foreach (String landerRouteName2 in AmphibiousRouteNames ?? new List<string>()) {
 			int vehicleTeamFromPath2 = Battlefield.GetVehicleTeamFromPath(landerRouteName2, null);
 			if (vehicleTeamFromPath2 != 0) {
 				return false;
