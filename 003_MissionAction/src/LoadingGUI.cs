@@ -100,6 +100,7 @@ public class LoadingGUI : Singleton<LoadingGUI>
     void OnEnable()
     {
         ProgressSlider.value = 0f;
+        IsLevelWasLoaded = false;
     }
 
     void Update()
