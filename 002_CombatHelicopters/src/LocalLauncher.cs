@@ -118,12 +118,12 @@ public class LocalLauncher : MonoBehaviour
     }
 
     /// <summary>
-    /// The stored value is inverted by the private overload, so the final lock state is the
-    /// opposite of the argument. Passing true therefore ends with the cursor unlocked and visible.
+    /// The stored value is inverted by the private overload, so the inverse of the argument is
+    /// stored: the final lock state is the argument. Passing true ends with the cursor locked.
     /// </summary>
     public void ToggleMouseLock(bool mouseLocked)
     {
-        this.mouseLock = mouseLocked;
+        this.mouseLock = !mouseLocked;
         this.ToggleMouseLock();
     }
 

@@ -119,7 +119,7 @@ public class LocalLauncher : MonoBehaviour
     /// </summary>
     public void ToggleMouseLock(bool mouseLocked)
     {
-        mouseLock = mouseLocked;
+        mouseLock = !mouseLocked;
         ToggleMouseLock();
     }
 

@@ -38,6 +38,9 @@ public class OfflineBattleTests
     public void TheMapTestOpensTheMapAndItsPickerSpawnsTheChosenHelicopter() => BootTests.Isolated(GetType(), nameof(MapTest));
 
     [Fact]
+    public void TheMapTestsPickerLocksTheCursorForTheFlightAndTheScoreboardKeepsItLockedOnceClosed() => BootTests.Isolated(GetType(), nameof(MapTestCursor));
+
+    [Fact]
     public void LeavingABattleFromTheMenuRestoresTheLobby() => BootTests.Isolated(GetType(), nameof(LeaveBattle));
 
     [Fact]
@@ -263,6 +266,22 @@ public class OfflineBattleTests
         Assert.Equal("Ka-15", heli.GetModelName());
         Assert.Contains(BaseHelipad.redHelipads, pad => Vector3.Distance(new Vector3(pad.x, heli.transform.position.y, pad.z), heli.transform.position) < 1f);
         Assert.Empty(problems);
+    });
+
+    /// <summary>The map test's picker asks for the cursor lock; the scoreboard frees the cursor while open and locks it again once closed.</summary>
+    public static void MapTestCursor() => BootTests.FromMainMenu(problems =>
+    {
+        BootScenes.OpenMapTest("map_tonkin");
+        Assert.True(Boot.RunUntil(() => LocalLauncher.Ref != null || problems.Count > 0), "the map test did not start: " + string.Join("; ", problems));
+        GUI.Click("Ka-15");
+        Assert.True(Boot.RunUntil(() => PhotonLauncher.Instance.CurrentLocalHelicopter != null || problems.Count > 0), "no helicopter spawned: " + string.Join("; ", problems));
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Input.SetAxis("Show Teams", 1f);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        Input.SetAxis("Show Teams", 0f);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
     });
 
     /// <summary>A map with no bundles: LoadMap logs its error and the error message shows it.</summary>

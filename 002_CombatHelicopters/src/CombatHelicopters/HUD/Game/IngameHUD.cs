@@ -427,7 +427,7 @@ namespace CombatHelicopters.HUD.Game
             return tabMenuStatus
                    || IsChatEnabled()
                    || LocalHelicopter == null
-                   || !PhotonLauncher.GetInstance().IsPlaying()
+                   || (!localMode && !PhotonLauncher.GetInstance().IsPlaying())
                    || GameKey.IsMarkingMap()
                    || roundInfo.activeSelf
                    || SpectatorHUD.IsSpectatingFully;
