@@ -136,7 +136,7 @@ public static class Localization
             {
                 string codeName = (string)code.Attribute("code");
                 // Empty elements are skipped so a later file can still supply the code.
-                if (code.Value == string.Empty)
+                if (codeName == null || code.Value == string.Empty)
                     continue;
                 // The first file to define a code wins; later duplicates are logged and ignored.
                 if (!dict.ContainsKey(codeName))

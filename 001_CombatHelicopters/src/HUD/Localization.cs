@@ -107,15 +107,14 @@ namespace CombatHelicopters.HUD
                     dict = Languages[langCode];
                 }
 
-                // Takes every element at any depth that has non-empty text; an element with text
-                // but no "code" attribute yields a null key, so Add throws and the rest of the
-                // file is skipped.
+                // Takes every element at any depth that has non-empty text and a "code"
+                // attribute; a grouping element with text but no code is skipped.
                 foreach (var tmpVar in from el in xmlContents.Descendants()
                          select el
                          into el
                          select new { el, code = (string) el.Attribute("code") }
                          into @t0
-                         where @t0.el.Value != ""
+                         where @t0.code != null && @t0.el.Value != ""
                          select @t0)
                 {
                     // On a duplicate code the first value loaded wins, so base files take
