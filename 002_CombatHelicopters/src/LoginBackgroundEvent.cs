@@ -110,17 +110,30 @@ public class LoginBackgroundEvent : MonoBehaviour
 		// shown this time.
 		if(CountryCode == "")
 		{
+			StartCoroutine(LookupCountryCode());
+		}
+		else
+		{
+			CheckIfHaveAnythingToShow();
+		}
+	}
+
+	IEnumerator LookupCountryCode()
+	{
+		{
 			IpInfo ipInfo = new IpInfo();
 			
 			string info = "";
-			try
+			// Downloaded in a coroutine, so frames keep running while the lookup is pending.
+			WWW www = new WWW(CountryCodeAPI);
+			yield return www;
+			if(www.error == null)
 			{
-				WebClient webClient = new WebClient();
-				info = webClient.DownloadString(CountryCodeAPI);
+				info = www.text;
 			}
-			catch (Exception e)
+			else
 			{
-				Debug.LogError("LoginBackgroundEvent.GetCountryCodeThenCheckIfhaveAnythingToShow caught: " + e.ToString());
+				Debug.LogError("LoginBackgroundEvent.GetCountryCodeThenCheckIfhaveAnythingToShow caught: " + www.error);
 			}
 			
 			if(info != "")
@@ -133,10 +146,6 @@ public class LoginBackgroundEvent : MonoBehaviour
 			{
 				Debug.Log("LoginBackgroundEvent.GetCountryCodeThenCheckIfhaveAnythingToShow: error happened");
 			}
-		}
-		else
-		{
-			CheckIfHaveAnythingToShow();
 		}
 	}
 

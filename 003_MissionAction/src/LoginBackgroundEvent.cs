@@ -108,17 +108,31 @@ public class LoginBackgroundEvent : MonoBehaviour
     {
         if (CountryCode == string.Empty)
         {
+            StartCoroutine(LookupCountryCode());
+        }
+        else
+        {
+            CheckIfHaveAnythingToShow();
+        }
+    }
+
+    private IEnumerator LookupCountryCode()
+    {
+        {
             var ipInfo = new IpInfo();
             var ipInfoJson = string.Empty;
-            try
+            // Downloaded in a coroutine, so frames keep running while the lookup is pending.
+            var www = new WWW(CountryCodeAPI);
+            yield return www;
+            if (www.error == null)
             {
-                // Synchronous download, so the frame waits for the lookup to finish.
-                ipInfoJson = new WebClient().DownloadString(CountryCodeAPI);
+                ipInfoJson = www.text;
             }
-            catch (Exception e)
+            else
             {
-                Debug.LogError("LoginBackgroundEvent.GetCountryCodeThenCheckIfhaveAnythingToShow caught: " + e.ToString());
+                Debug.LogError("LoginBackgroundEvent.GetCountryCodeThenCheckIfhaveAnythingToShow caught: " + www.error);
             }
+            www.Dispose();
             if (ipInfoJson != string.Empty)
             {
                 var json = ipInfoJson;
@@ -132,10 +146,6 @@ public class LoginBackgroundEvent : MonoBehaviour
             {
                 Debug.Log("LoginBackgroundEvent.GetCountryCodeThenCheckIfhaveAnythingToShow: error happened");
             }
-        }
-        else
-        {
-            CheckIfHaveAnythingToShow();
         }
     }
 
@@ -199,7 +209,7 @@ public class LoginBackgroundEvent : MonoBehaviour
         {
             yield return new WaitForSeconds(0.05f);
         }
-        if (www.isDone)
+        if (www.isDone && www.error == null)
         {
             var newSprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
             StartCoroutine(FadeInImage(newSprite, image));
