@@ -44,10 +44,7 @@ public class MapHUD : ModernBehaviour
 
 	private void OnDestroy()
 	{
-		if (PhotonLauncher.Ref.levelIsLoading)
-		{
-			PhotonLauncher.Ref.LoadingWasCompleted.RemoveListener(InitializeMap);
-		}
+		PhotonLauncher.Ref.LoadingWasCompleted.RemoveListener(InitializeMap);
 	}
 
 	public Vector2 GetMapSize()
