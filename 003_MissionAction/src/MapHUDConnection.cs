@@ -130,6 +130,7 @@ public class MapHUDConnection : MonoBehaviour
 		else
 		{
 			vehicle.PathWasChanged.RemoveListener(OnVehiclePathWasChanged);
+			Vehicles.Remove(vehicle);
 		}
 	}
 

@@ -49,7 +49,10 @@ namespace CombatHelicopters.HUD.Game.Minimap
                 vehicle.PathWasChanged += OnVehiclePathWasChanged;
             }
             else
+            {
                 vehicle.PathWasChanged -= OnVehiclePathWasChanged;
+                _vehicles.Remove(vehicle);
+            }
         }
 
         private void OnVehiclePathWasChanged(Vehicle vehicle)
