@@ -117,6 +117,7 @@ public class MedalProgress : MonoBehaviour {
 			}
 		}
 		
+		int awardConditionsMet = conditionsMet;
 		foreach (var criteria in awardCriteria.Criteria)
 		{
             if(criteria.Event == (int)CombatEvent.ATGM)
@@ -158,6 +159,7 @@ public class MedalProgress : MonoBehaviour {
 		// With PartialAmount above zero only that many event criteria are needed. Example: 5
 		// criteria, PartialAmount 3 and 2 required awards gives a total of 5.
 		int conditionsTotal = (awardCriteria.PartialAmount>0?awardCriteria.PartialAmount:awardCriteria.Criteria.Count) + ( awardCriteria.RequiredAwards != null?awardCriteria.RequiredAwards.Count:0);
+		conditionsMet = awardConditionsMet + Math.Min(conditionsMet - awardConditionsMet, conditionsTotal - (awardCriteria.RequiredAwards != null ? awardCriteria.RequiredAwards.Count : 0));
 		if (conditionsMet < conditionsTotal)
 		{
 		    fieldProgress.text = string.Format(Localization.Get("HUD.MedalPromotion.ConditionsMet"), conditionsMet, conditionsTotal);

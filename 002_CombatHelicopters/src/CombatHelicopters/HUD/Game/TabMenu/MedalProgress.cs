@@ -94,6 +94,7 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 					this.eventConditions[awardAmount.AwardId].text = string.Format(Localization.Get(key, null), num2, amount);
 				}
 			}
+			int awardsMet = num;
 			using (List<StatEventAmount>.Enumerator enumerator2 = award.Criteria.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
@@ -135,6 +136,7 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 			// The number needed is PartialAmount when it is set, otherwise every criterion, plus
 			// each required award; for example PartialAmount 2 with 1 required award needs 3.
 			int num5 = ((award.PartialAmount > 0) ? award.PartialAmount : award.Criteria.Count) + ((award.RequiredAwards != null) ? award.RequiredAwards.Count : 0);
+			num = awardsMet + Math.Min(num - awardsMet, num5 - ((award.RequiredAwards != null) ? award.RequiredAwards.Count : 0));
 			if (num < num5)
 			{
 				this.fieldProgress.text = string.Format(Localization.Get("HUD.MedalPromotion.ConditionsMet", null), num, num5);
