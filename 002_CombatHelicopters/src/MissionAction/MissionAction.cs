@@ -102,8 +102,9 @@ namespace MissionAction
             Debug.Log("MissionAction.CancelAction IsActivated=" + IsActivated);
             if (this.IsActivated)
             {
-                // Cancelling invokes no OnFinish and leaves the HUD objective state unchanged.
+                // Cancelling leaves the HUD objective state unchanged.
                 this.DeactivateAction();
+                this.OnFinish.Invoke(MissionActionResult.Cancel);
                 this.OnActionCanceledEvent.Invoke();
                 this.OnActionFinishedEvent.Invoke(MissionActionResult.Cancel);
             }
@@ -116,7 +117,8 @@ namespace MissionAction
             {
                 this.DeactivateAction();
                 // For a negative step, the condition failing counts as success.
-                MissionActionResult result = MissionActionResult.None;
+                MissionActionResult result = IsNegative ? MissionActionResult.Success : MissionActionResult.Failed;
+                this.OnFinish.Invoke(result);
                 if (IsNegative)
                 {
                     result = MissionActionResult.Success;

@@ -89,6 +89,7 @@ namespace MissionAction
             {
                 // Cancelling leaves the HUD objective state unchanged.
                 DeactivateAction();
+                OnFinish.Invoke(MissionActionResult.Cancel);
                 OnActionCanceledEvent.Invoke();
                 OnActionFinishedEvent.Invoke(MissionActionResult.Cancel);
             }
@@ -99,9 +100,9 @@ namespace MissionAction
             if (IsActivated)
             {
                 DeactivateAction();
-                // This path does not invoke OnFinish, so the components' OnActionFinished is not
-                // called here.
-                MissionActionResult result = MissionActionResult.None;
+                // The components finish before the public events, as in ActionSucceed.
+                MissionActionResult result = (IsNegative ? MissionActionResult.Success : MissionActionResult.Failed);
+                OnFinish.Invoke(result);
                 if (IsNegative)
                 {
                     result = MissionActionResult.Success;
