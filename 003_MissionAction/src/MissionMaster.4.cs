@@ -673,9 +673,8 @@ public abstract partial class MissionMaster : MonoBehaviour {
             this.delayedStartTime = Time.time + 80f; // startup delay in seconds (80f)
             this.minimumDeadline = timeToFinishOperation + 80f; // startup delay in seconds (80f)
 
-            if(this.HasDelayedStart() && DelayedStartPerformed) {
-                hash.Add("delay", true);
-                this.DelayedStartSaveData(hash);
+            if(this.HasDelayedStart() && hash.ContainsKey("delay")) {
+                this.DelayedStartPerformedOverNetwork(hash);
 
                 this.delayedStartTime = Time.time - 2;
             }
