@@ -9,13 +9,11 @@ public abstract partial class MissionMaster {
         public KillOrRescueOperation location;
         public Vector3 artilleryLocation;
 
-        /// <summary>
-        /// minimumDeadline is not set in this constructor, unlike the network one.
-        /// </summary>
         public ArtilleryHunt(KillOrRescueOperation spawn) {
             location = spawn;
             MissionType = (int)SandboxMissionTypes.MISSION_ARTILLERY_HUNT;
             CheckCompletionRegulary = true;
+            minimumDeadline = SandboxMission.CalculateMinimumDeadlineFromMapSize();
         }
 
         public override ExitGames.Client.Photon.Hashtable PrepareForNetwork() {

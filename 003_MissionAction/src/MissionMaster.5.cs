@@ -398,6 +398,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
             this.location = spawn;
             MissionType = MissionType.ArtilleryAssault;
             CheckCompletionRegulary = true;
+            minimumDeadline = CalculateMinimumDeadlineFromMapSize();
         }
 
         /// <summary>
