@@ -104,9 +104,9 @@ public abstract class NetworkEntityBehaviour : MonoBehaviour
     protected static int GenerateEntityId()
     {
         int actorPart = Battlefield.ActorId();
-        // Ids are ActorId plus a per-client counter, so uniqueness across clients depends on
-        // ActorId values being spaced wider than the counter grows.
-        int ret = actorPart + localEntityIdCounter;
+        // Ids carry ActorId in the upper 16 bits and a per-client counter in the lower 16 bits, so
+        // they are unique across clients while no client creates more than 65535 entities.
+        int ret = (actorPart << 16) + localEntityIdCounter;
         localEntityIdCounter += 1;
         return ret;
     }

@@ -85,10 +85,9 @@ public abstract class NetworkEntityBehaviour : MonoBehaviour
     
     protected static int GenerateEntityId()
     {
-        // Ids are the actor id plus a per-process counter starting at 1, so actor 5 yields 6, 7,
-        // 8. They are unique only while actor ids differ from each other by more than the number
-        // of entities any one actor creates.
-        int result = Battlefield.ActorId() + localEntityIdCounter;
+        // Ids carry the actor id in the upper 16 bits and a per-process counter starting at 1 in
+        // the lower 16 bits. They are unique while no actor creates more than 65535 entities.
+        int result = (Battlefield.ActorId() << 16) + localEntityIdCounter;
         localEntityIdCounter++;
         return result;
     }
