@@ -11,9 +11,8 @@ public class NoShootZone : MonoBehaviour
 
     void Awake()
     {
-        // Each zone's Awake and OnDestroy empty the shared list, so a zone waking or being
-        // destroyed drops all registered zones, not just itself.
-        Clear();
+        // Awake drops only destroyed entries; OnDestroy removes only this zone.
+        NoShootZones.RemoveAll(z => z == null);
     }
 
     void Start()
@@ -33,7 +32,7 @@ public class NoShootZone : MonoBehaviour
 
     void OnDestroy()
     {
-        Clear();
+        NoShootZones.Remove(this);
     }
 
     private void OnDrawGizmosSelected()

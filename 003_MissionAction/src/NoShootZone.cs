@@ -8,7 +8,7 @@ public class NoShootZone : MonoBehaviour
 
     void Awake()
     {
-        Clear();
+        NoShootZones.RemoveAll(z => z == null);
     }
 
     void Start()
@@ -29,7 +29,7 @@ public class NoShootZone : MonoBehaviour
 
     void OnDestroy()
     {
-        Clear();
+        NoShootZones.Remove(this);
     }
 
 
@@ -41,8 +41,8 @@ public class NoShootZone : MonoBehaviour
     #region statc
 
     /// <summary>
-    /// One static list for the whole scene. Awake and OnDestroy on any zone clear it for every
-    /// zone, and Start registers each zone again.
+    /// One static list for the whole scene. Awake drops destroyed entries, OnDestroy removes only
+    /// that zone, and Start registers each zone.
     /// </summary>
     private static List<NoShootZone> NoShootZones = new List<NoShootZone>();
 
