@@ -481,7 +481,6 @@ public class PhotonLauncher : MonoBehaviour
 	void RegularSteamFriendsUpdate()
 	{
 		float timer = Time.time;
-		SteamFriendsInGame.Clear();
 		int friendCount = SteamFriends.GetFriendCount(EFriendFlags.k_EFriendFlagImmediate);
 
 		int startingIndex = lastFriendIndex;
@@ -494,6 +493,7 @@ public class PhotonLauncher : MonoBehaviour
 					break;
 				}
 				CSteamID friend = SteamFriends.GetFriendByIndex(n, EFriendFlags.k_EFriendFlagImmediate);
+				SteamFriendsInGame.Remove(SteamFriends.GetFriendPersonaName(friend));
 
 
 				FriendGameInfo_t gameInfo;
