@@ -110,6 +110,8 @@ public class PhotonStarter : LoadBalancingClient
 	public int totalBytesSent;
 
 	private Dictionary<string, RoomInfo> emptyRooms = new Dictionary<string, RoomInfo>();
+
+	private bool reconnectPending;
         
 	public PhotonStarter(string masterAddress, string appId, string gameVersion)
 		: base(masterAddress, appId, gameVersion, ConnectionProtocol.Udp)
@@ -269,7 +271,12 @@ public class PhotonStarter : LoadBalancingClient
 	public void PhotonReconnect()
 	{
 		Debug.Log("Reconnecting");
-		Disconnect();
+		if (loadBalancingPeer.PeerState != PeerStateValue.Disconnected)
+		{
+			reconnectPending = true;
+			Disconnect();
+			return;
+		}
 		if (Connect())
 		{
 			Debug.Log("PhotonReconnect: connection done, new state = " + State);
@@ -1356,6 +1363,11 @@ public class PhotonStarter : LoadBalancingClient
 		case ClientState.Disconnected:
 			RoomLeft();
             launcher.GotDisconnected();
+			if (reconnectPending)
+			{
+				reconnectPending = false;
+				PhotonReconnect();
+			}
             break;
 		}
 	}

@@ -456,6 +456,40 @@ public class OnlinePlayTests
     }
 
     [Fact]
+    public void AJoinRefusedAsTheRoomClosesAfterTheReservationConnectsToTheLobbyAgain() => BootTests.Isolated(GetType(), nameof(RefusedJoin));
+
+    /// <summary>
+    /// The running room closes while the map loads for the slot reserved in it: the server refuses the join, the game
+    /// leaves for the lobby and reconnects, signed in again.
+    /// </summary>
+    public static void RefusedJoin() => OnlineLobbyTests.Online(true, (server, problems) =>
+    {
+        Assert.True(Boot.RunUntil(() => EnhancedMaster.MasterStatus == EnhancedMasterStatus.IsConnected && PlayersProfilesManager.GetInstance().GetPlayerProfile() != null || problems.Count > 0),
+            "the online lobby did not come up: " + string.Join("; ", problems));
+        var other = IntoBattle("76561198000000111");
+        var room = PhotonLauncher.Starter.GetCurrentRoomName();
+        OfflineBattleTests.QuitBattleFromMenu();
+        RunUntil(() => !PhotonLauncher.GetInstance().IsInGame() && EnhancedGUILobby.Instance != null && PhotonLauncher.IsLobbyJoined
+                       && server.Lobby.Rooms[room].Players.Count == 1, "the battle was not left");
+        other.CurrentRoom.SetCustomProperties(new Hashtable { ["t1"] = new[] { other.NickName }, ["t2"] = new string[0] });
+        LobbyTests.Tab("play").Button.onClick.Invoke();
+        EnhancedGUIPlay.Instance.multiPlayerButton.onClick.Invoke();
+        var browser = EnhancedGUIPlayBrowser.Instance;
+        browser.gamemodeButtonPvE.selectionButton.onClick.Invoke();
+        RunUntil(() => Rows(browser).Any(r => r.RoomInfo.RoomName == room) && !browser.refreshingInfo.IsActive, "the running room was not listed");
+        Rows(browser).First(r => r.RoomInfo.RoomName == room).selectionButton.onClick.Invoke();
+        RunUntil(() => PhotonLauncher.LevelIsLoading, "the map did not load for the reserved slot");
+        server.Lobby.Rooms[room].IsOpen = false;
+        var disconnected = false;
+        Debug.Logged += (text, _) => disconnected |= text.Contains("PHOTON: Disconnected");
+        RunUntil(() => disconnected && PhotonLauncher.Starter.State == ClientState.JoinedLobby && EnhancedMaster.MasterStatus == EnhancedMasterStatus.IsConnected,
+            "the game did not connect again");
+        // The game logs the server's refusal of the join, and the disconnect outside the aerodrome asks for the lobby it is in.
+        problems.RemoveAll(p => p.Contains("Couldn't join game") || p.Contains("Can't restore lobby because we are already in hangar"));
+        Assert.True(SteamAnswers(problems) == 0, string.Join("\n", problems));
+    });
+
+    [Fact]
     public void AfterItsDeathThePlayerSpectatesTheOtherMembersHelicopter() => BootTests.Isolated(GetType(), nameof(Spectate));
 
     public static void Spectate()

@@ -52,6 +52,7 @@ namespace CombatHelicopters.Photon
         private bool _localMode;
         private LocalState localState; 
         private bool connectionDone;
+        private bool reconnectPending;
         
         public delegate object DeserializeMethod(byte[] serializedCustomObject);
 
@@ -276,8 +277,13 @@ namespace CombatHelicopters.Photon
         public void PhotonReconnect()
         {
             Debug.Log("Reconnecting");
-            Disconnect();
-            
+            if (State != ClientState.Disconnected && State != ClientState.PeerCreated)
+            {
+                // The disconnect completes later; OnStateChanged connects again once it has.
+                reconnectPending = true;
+                Disconnect();
+                return;
+            }
             
             if (Connect())
             {
@@ -1346,6 +1352,11 @@ namespace CombatHelicopters.Photon
                     Debug.Log(string.Format("PHOTON: Disconnected, cause={0}", DisconnectedCause));
                     RoomLeft();
                     _launcher.GotDisconnected();
+                    if (reconnectPending)
+                    {
+                        reconnectPending = false;
+                        PhotonReconnect();
+                    }
                     break;
             }
         }
