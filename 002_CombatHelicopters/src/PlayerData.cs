@@ -818,6 +818,10 @@ public static class PlayerData
 		{
 			squads.Remove(squad);
 			squads.Add(newSquad);
+			if(current == squad)
+			{
+				current = newSquad;
+			}
 			SortSquads();
 			SaveSquadInfo();
 			return true;

@@ -446,6 +446,10 @@ public static class PlayerData
 		{
 			squads.Remove(squad);
 			squads.Add(newSquad);
+			if (current == squad)
+			{
+				current = newSquad;
+			}
 			SortSquads();
 			SaveSquadInfo();
 		}

@@ -124,6 +124,26 @@ public class HangarTests
     }
 
     [Fact]
+    public void TheCurrentSquadronSavedRenamedInTheEditorStaysTheCurrentOne() => BootTests.Isolated(GetType(), nameof(SaveCurrent));
+
+    /// <summary>The current squadron, renamed and saved in the editor, is replaced by the saved copy as the current squadron, whose name is stored.</summary>
+    public static void SaveCurrent()
+    {
+        LobbyTests.InOfflineLobby(() =>
+        {
+            var editor = EnhancedGUIEditor.Instance;
+            LobbyTests.Tab("squadrons").Button.onClick.Invoke();
+            Row(PlayerData.CurrentSquad.Name).editButton.onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => editor.editorPanel.IsActive), "the editor was not shown");
+            editor.squadronRenameButton.onClick.Invoke();
+            editor.squadronRenameInput.text = "Eagles";
+            editor.squadronRenameContinue.onClick.Invoke();
+            editor.squadronSaveButton.onClick.Invoke();
+        }, () => PlayerData.CurrentSquad.Name == "Eagles" && (string)PlayerPrefsSerializer.Load("CurrentSquadName") == "Eagles");
+        Assert.Same(PlayerData.SquadList.Single(s => s.Name == "Eagles"), PlayerData.CurrentSquad);
+    }
+
+    [Fact]
     public void TheFactoryTabBuildsTheTechTree() => BootTests.Isolated(GetType(), nameof(Factory));
 
     /// <summary>
