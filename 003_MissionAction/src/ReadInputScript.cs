@@ -289,7 +289,7 @@ public class ReadInputScript : MonoBehaviour
 			// check if timedWeapon is pressed in this state, and that we already have that weapon as a shot
 			bool tfire = ProcessTimedFire((curWeapon == weaponId) && fire, weaponId);
 
-			if (tfire && plh.GetCurrentWeaponComponent().CanShootNow	&& !shots.Contains((byte)weaponId)) shots.Add((byte)weaponId);
+			if (tfire && plh.GetWeapons().ContainsKey(weaponId) && plh.GetWeapons()[weaponId].CanShootNow	&& !shots.Contains((byte)weaponId)) shots.Add((byte)weaponId);
 		}
 
 		if (shots.Count > 0)

@@ -315,15 +315,11 @@ namespace CombatHelicopters
                 shots.Add((byte) currentWeapon);
 
             // Timed weapons are checked every frame, even when not selected, so a held-over timer
-            // can still send a shot after release. weaponComponent is the current weapon's, not
-            // that of weaponId.
+            // can still send a shot after release, if weaponId's own weapon can shoot.
             foreach (int weaponId in timedWeapons)
             {
                 bool state = ProcessTimedFire(currentWeapon == weaponId && isFiring, weaponId);
-                ArmamentController weaponComponent = plh.GetCurrentWeaponComponent();
-                if (weaponComponent == null)
-                    continue;
-                if (state && weaponComponent.CanShootNow && !shots.Contains((byte)weaponId))
+                if (state && plh.GetWeapons().ContainsKey(weaponId) && plh.GetWeapons()[weaponId].CanShootNow && !shots.Contains((byte)weaponId))
                     shots.Add((byte)weaponId);
             }
 
