@@ -568,7 +568,10 @@ public class SAMBehaviour : NetworkEntityBehaviour
 			if (distance < 20.0f)
 			{
 				if (distance > previousDistanceToTarget)
+				{
+					NetworkMissileDead();
 					Explode(false);
+				}
 				else
 					previousDistanceToTarget = distance;
 			}

@@ -596,6 +596,7 @@ public class SAMBehaviour : NetworkEntityBehaviour
                 // closest approach.
                 if (tgtDist > previousDistanceToTarget)
                 {
+                    NetworkMissileDead();
                     Explode(false);
                 }
                 else
