@@ -1193,9 +1193,9 @@ public class SandboxMissionMaster : MissionMaster {
                 // still empty and the friendly one is the lowest; the else branch reverses both
                 // for team 2.
                 defenseSpawns.Sort((s1, s2) => s2.postLineForTeam1.CompareTo(s1.postLineForTeam1));
-                // Reading index 0 is valid only because Count > 0 is checked first; the helicopter
-                // filter just above can empty the list, which makes this throw.
-                int currentLineEnemy = defenseSpawns[0].postLineForTeam1;
+                // Index 0 is read only when the helicopter filter just above left the list
+                // non-empty; otherwise no post line is chosen and nothing is added.
+                int currentLineEnemy = defenseSpawns.Count > 0 ? defenseSpawns[0].postLineForTeam1 : 0;
                 defenseSpawns.FindAll(p => p.postLineForTeam1 == currentLineEnemy).ForEach(p => eventCandidatesNeutral.Add(new CaptureDefensePost(p)));
 
                 // Removing the enemy line is needed only when both blocks run, but the positive
@@ -1215,7 +1215,7 @@ public class SandboxMissionMaster : MissionMaster {
                 defenseSpawns.RemoveAll(p => Battlefield.GetHelicoptersInRange(PlayerTeam, p.transform.position, 300f).Count > 0);
 
                 defenseSpawns.Sort((s1, s2) => s1.postLineForTeam1.CompareTo(s2.postLineForTeam1));
-                int currentLineEnemy = defenseSpawns[0].postLineForTeam1;
+                int currentLineEnemy = defenseSpawns.Count > 0 ? defenseSpawns[0].postLineForTeam1 : 0;
                 defenseSpawns.FindAll(p => p.postLineForTeam1 == currentLineEnemy).ForEach(p => eventCandidatesNeutral.Add(new CaptureDefensePost(p)));
 
                 defenseSpawns.RemoveAll(p => p.postLineForTeam1 == currentLineEnemy);
