@@ -35,4 +35,15 @@ public class AwardsTests
         Assert.Equal(new[] {1, 3}, Possible(new[] {5, 3, 0}, 2));
         Assert.Equal(new[] {2}, Possible(new[] {10, 0, 0}, 0));
     }
+
+    [Fact]
+    public void OnlyTheHighestStageReachedRemainsWhenTheChainIsStoredOutOfStageOrder()
+    {
+        const string chain = @"{ ""Awards"": [
+            { ""AwardId"": 2, ""Name"": ""Wings2"", ""Active"": true, ""Previous_Stage"": ""Wings"", ""Criteria"": [ { ""Event"": 0, ""Amount"": 10 } ] },
+            { ""AwardId"": 3, ""Name"": ""Wings3"", ""Active"": true, ""Previous_Stage"": ""Wings2"", ""Criteria"": [ { ""Event"": 0, ""Amount"": 20 } ] },
+            { ""AwardId"": 1, ""Name"": ""Wings"", ""Active"": true, ""Criteria"": [ { ""Event"": 0, ""Amount"": 5 } ] } ] }";
+        Assert.Equal(new[] {3}, new AwardsManager(chain).ParsePossibleAwards(new[] {20, 0, 0}, new List<GameUserAward>(), new List<int>())
+            .Select(a => a.AwardId));
+    }
 }

@@ -140,7 +140,8 @@ namespace ServerCommon.DataClasses
                 // Drops any award that is the PreviousStage of another candidate, so only the
                 // highest stage reached remains. This runs after collection, so list order doesn't
                 // matter.
-                posawards.RemoveAll(a => posawards.Exists(na => na.PreviousStage == a.Name));
+                List<AwardCriteria> candidates = new List<AwardCriteria>(posawards);
+                posawards.RemoveAll(a => candidates.Exists(na => na.PreviousStage == a.Name));
             }
 
 

@@ -752,7 +752,8 @@ namespace ServerCommon.DataClasses
                 }
 
                 // if we have possible awards, filter-out these which are prerequisites to more prestigious ones
-                posawards.RemoveAll(a => (posawards.Exists(na => na.PreviousStage == a.Name)));
+                List<AwardCriteria> candidates = new List<AwardCriteria>(posawards);
+                posawards.RemoveAll(a => (candidates.Exists(na => na.PreviousStage == a.Name)));
             }
             // Empty when no award data is loaded.
             return posawards;
