@@ -52,7 +52,7 @@ namespace ServerCommon.DataClasses
         {
             // Only minute precision survives, for example 2:05:59 is written as "HH:mm" 02:05, so
             // seconds are lost on a round trip.
-            expires_at_str = expires_at.ToString(DateTimeFormat);
+            expires_at_str = expires_at.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
         }
 
         public void ReadDateFromJson()

@@ -44,7 +44,7 @@ namespace ServerCommon.DataClasses
 
         public void WriteDateToJson()
         {
-            expires_at_str = expires_at.ToString(DateTimeFormat);
+            expires_at_str = expires_at.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
         }
         public void ReadDateFromJson()
         {
