@@ -183,8 +183,8 @@ public class SinglePlayerMenuGUI : ContentMenuBase
     /// <param name="mapname">Map's nickname to scroll into</param>
     public void ProcessCreateroomExpand(GameObject helicopterDetailsRoot, string mapname)
     {
-        // A null root throws here, because .transform is read on it.
-        LastBattleroomDetailsRoot = helicopterDetailsRoot.transform;
+        // A null root leaves no details root set.
+        LastBattleroomDetailsRoot = helicopterDetailsRoot != null ? helicopterDetailsRoot.transform : null;
 
         // взаимоисключающе открываем карты, если по какому-то то глюку открыто было несколько
         createRooms.ForEach(c => c.ResetMap());
@@ -341,13 +341,13 @@ public class SinglePlayerMenuGUI : ContentMenuBase
             missionActiveNum++;
 
             Transform childMission;
-            // Children are reused by campaign index i, not by shown position.
-            if (i >= missionsList.childCount)
+            // Children are reused by shown position, not by campaign index i.
+            if (missionsAdded >= missionsList.childCount)
             {
                 childMission = ObjectPoolExtensions.Spawn(missionTemplate, missionsList);
             } else
             {
-                childMission = missionsList.GetChild(i);
+                childMission = missionsList.GetChild(missionsAdded);
             }
 
             childMission.transform.Find("Num").GetComponent<Text>().text = "№ " + missionActiveNum;

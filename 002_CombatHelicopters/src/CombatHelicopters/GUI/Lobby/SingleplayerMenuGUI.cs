@@ -246,7 +246,7 @@ namespace CombatHelicopters.GUI.Lobby
         public void ProcessCreateroomExpand(GameObject helicopterDetailsRoot, string mapname)
         {
             //!!для вывода данных о вертолёте при осмотре отряда!!
-            LastBattleroomDetailsRoot = helicopterDetailsRoot.transform;
+            LastBattleroomDetailsRoot = helicopterDetailsRoot != null ? helicopterDetailsRoot.transform : null;
             // All panels are reset first, so at most the requested one ends up expanded.
             createRooms.ForEach((CreateBattleroomPanel c) => { c.ResetMap(); });
             // Panels are matched by map name; the first match wins, and none found leaves panel
