@@ -189,9 +189,9 @@ public class SkyScanner : MonoBehaviour
         if(wc != null)
         {
             var sc =  FindScannedObject(wc.transform);
-            // This assumes the warrior is already tracked; an untracked warrior makes
-            // FindScannedObject return null and this call throws.
-            sc.VisibleTill(Time.time + time, andMarkForStrike);
+            // An untracked warrior makes FindScannedObject return null.
+            if (sc != null)
+                sc.VisibleTill(Time.time + time, andMarkForStrike);
         }
     }
 

@@ -208,9 +208,12 @@ public class SkyScanner : MonoBehaviour
         if ( targetTransform != null )
         {
             var scannedObject = FindScannedObject( targetTransform.transform );
-            // FindScannedObject can return null when the warrior isn't tracked yet, which would
-            // throw here; the same applies to the other Spotted methods.
-            scannedObject.VisibleTill( Time.time + time, andMarkForStrike );
+            // FindScannedObject can return null when the warrior isn't tracked yet; the other
+            // Spotted methods can meet the same case.
+            if ( scannedObject != null )
+            {
+                scannedObject.VisibleTill( Time.time + time, andMarkForStrike );
+            }
         }
     }
 
