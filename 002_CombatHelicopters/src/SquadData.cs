@@ -699,13 +699,14 @@ public class SquadData
 
     public static SquadData CreateCopy(SquadData original)
     {
-        // The copy gets a new guid. Nation, squadVersion and TemporarySquad are not carried over.
+        // The copy gets a new guid. squadVersion and TemporarySquad are not carried over.
         var copy = new SquadData(original.generation, original.Name);
         copy.Helicopters = new List<HelicopterData>();
         foreach (var helicopter in original.Helicopters)
         {
             copy.Helicopters.Add(HelicopterData.CreateCopy(helicopter));
         }
+        copy.nation = original.nation;
         copy.lastUsed = original.LastUsed;
         copy._Created = original._Created;
         return copy;

@@ -308,8 +308,8 @@ public class SquadData
     public DateTime Created => _Created;
 
     /// <summary>
-    /// Copies are made per helicopter so changing the copy leaves the original alone; nation and
-    /// version come from the constructor, not the original.
+    /// Copies are made per helicopter so changing the copy leaves the original alone; nation comes
+    /// from the original and version from the constructor.
     /// </summary>
     public static SquadData CreateCopy (SquadData original)
 	{
@@ -321,6 +321,7 @@ public class SquadData
             copy.Helicopters.Add(HelicopterData.CreateCopy(h));
         }
 
+        copy.nation = original.nation;
         copy.lastUsed = original.LastUsed;
         copy._Created = original._Created;
 

@@ -138,6 +138,18 @@ public class SquadTests
     }
 
     [Fact]
+    public void ACopyOfAnAmericanSquadKeepsItsNation()
+    {
+        var squad = Generation1Squad();
+        squad.LetsTryHelicopter("ah1");
+        Assert.True(squad.AddHelicopterToSquad());
+        var copy = SquadData.CreateCopy(squad.GetSquad());
+        Assert.Equal(EnhancedNationTeam.TeamB, copy.NationTeam);
+        Assert.True(SquadData.AreTheSame(squad.GetSquad(), copy));
+        EngineLoop.Reset();
+    }
+
+    [Fact]
     public void SquadsAreSavedAndLoadedBackWithoutTheEmptyOnes()
     {
         Generation1Squad();
