@@ -332,13 +332,24 @@ public class SteamFriendsGUI : MonoBehaviour
 
             // avatar
             int iImage = SteamFriends.GetSmallFriendAvatar(friend); // small for 32x32
-            Texture2D tex = FlipTexture(GetSteamImageAsTexture2D(iImage));
+            Texture2D rawTex = GetSteamImageAsTexture2D(iImage);
+            Texture2D tex = FlipTexture(rawTex);
+            if (rawTex != null)
+            {
+                Destroy(rawTex);
+            }
             if (tex != null)
             {
                 // The rect is fixed at 32x32. Sprite.Create needs the texture to be at least that
                 // size.
                 Sprite av_sprite = Sprite.Create(tex, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f));
+                Sprite oldSprite = fr.avatarImage.overrideSprite;
                 fr.avatarImage.overrideSprite = av_sprite;
+                if (oldSprite != null)
+                {
+                    Destroy(oldSprite.texture);
+                    Destroy(oldSprite);
+                }
             }
 
             // A pending invite takes over the row. The status is overwritten and only the accept

@@ -70,10 +70,20 @@ namespace CombatHelicopters.Enhanced
         {
             OnRefreshingFriendsBegin?.Invoke();
 
+            var previousFriends = Friends;
             Friends = EnhancedPlatformFriends.GetInstance().ResolveOnlineFriendsList();
             yield return Friends;
 
             OnRefreshingFriendsEnd?.Invoke();
+
+            // Each refresh makes new avatars, so the previous list's are destroyed (the shared
+            // default avatar is kept).
+            var defaultAvatar = EnhancedPlatformFriends.GetInstance().defaultAvatarImage;
+            foreach (var friend in previousFriends)
+            {
+                if (friend.Avatar != null && (defaultAvatar == null || friend.Avatar != defaultAvatar.texture))
+                    Destroy(friend.Avatar);
+            }
         }
 
         public static event Action OnRefreshingFriendsBegin;

@@ -203,8 +203,10 @@ namespace CombatHelicopters.Enhanced.Platform
 				return false;
 
 			// The texture is flipped because Steam's RGBA rows run top-down, while Texture2D rows
-			// run bottom-up.
-			avatarTexture = FlipTexture(avatarTexture);
+			// run bottom-up. Only the flipped copy is kept.
+			var steamTexture = avatarTexture;
+			avatarTexture = FlipTexture(steamTexture);
+			UnityEngine.Object.Destroy(steamTexture);
 			return avatarTexture != null;
 		}
 
