@@ -401,7 +401,9 @@ Debug.Log( "OnSteamLobbyDataUpdate of " + data.m_ulSteamIDLobby + ", success = "
 	
   //everybody, incoming
   public int GetFriendHelicopterArmament( CSteamID friendId ) {
-    return int.Parse(SteamFriends.GetFriendRichPresence( friendId, armamentKey ));
+    int armament;
+    int.TryParse(SteamFriends.GetFriendRichPresence( friendId, armamentKey ), out armament);
+    return armament;
   }
 	
   //everybody, incoming

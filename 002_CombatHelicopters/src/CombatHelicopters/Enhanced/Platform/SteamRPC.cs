@@ -265,7 +265,8 @@ namespace CombatHelicopters.Enhanced.Platform
 
 		public int GetFriendHelicopterArmament(in string friendIdentity)
 		{
-			return int.Parse(Steamworks.SteamFriends.GetFriendRichPresence(SteamPlatformHelper.GetSteamID(friendIdentity), "h_harm"));
+			int.TryParse(Steamworks.SteamFriends.GetFriendRichPresence(SteamPlatformHelper.GetSteamID(friendIdentity), "h_harm"), out var armament);
+			return armament;
 		}
 
 		public string GetFriendMapName(in string friendIdentity)
