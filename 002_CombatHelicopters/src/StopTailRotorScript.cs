@@ -9,6 +9,7 @@ public class StopTailRotorScript : MonoBehaviour {
 	private float finalSpeed = 3240f;       // Target speed (degrees per second)
 	private TailRotorScript tailrotor;      // Tailrotorscript component on tail rotor
     private bool goStart;
+    private float startElapsed;             // Time since goStart turned on
 
     private void Awake() {
         // Stores the first child of the parent that has a TailRotorScript. If none is found, the
@@ -23,10 +24,11 @@ public class StopTailRotorScript : MonoBehaviour {
 
 	private void Update() {
 		if (goStart) {
-            if (Time.time < startingTime) {
-				// Same time ramp as the main rotor, about the local right axis. For example, at 5
-				// s the speed is 3240 * 5 / 20 = 810 deg/s.
-				float currentSpeed = finalSpeed * Time.time / startingTime;
+            startElapsed += Time.deltaTime;
+            if (startElapsed < startingTime) {
+				// Same ramp as the main rotor, from when goStart turned on, about the local right
+				// axis. For example, 5 s after that the speed is 3240 * 5 / 20 = 810 deg/s.
+				float currentSpeed = finalSpeed * startElapsed / startingTime;
 				this.transform.Rotate(Vector3.right, currentSpeed * Time.deltaTime);
 			} else {
 				this.gameObject.SetActive(false);
@@ -37,6 +39,8 @@ public class StopTailRotorScript : MonoBehaviour {
 
 	private void StopRotor() {
 		this.gameObject.SetActive(true);
+		goStart = true;
+		startElapsed = 0f;
 	}
 
 

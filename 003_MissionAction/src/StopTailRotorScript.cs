@@ -15,6 +15,7 @@ public class StopTailRotorScript : MonoBehaviour {
 
 	TailRotorScript tailrotor = null;
 	bool goStart = false;
+	float startElapsed = 0f; //time since goStart turned on
 
 	public float startingTime = 20f; //сколько ротор раскручивается
 
@@ -30,10 +31,11 @@ public class StopTailRotorScript : MonoBehaviour {
 	
 	void Update () {
 		if(!goStart) return; //если просто кусочек - ничего не делаем, он скрипт лишь отображает
-		if(Time.time<startingTime) { //крутим пока не закончится время
-			// For example, at Time.time 5 with startingTime 20: 3240*5/20 = 810 deg/s around local
+		startElapsed += Time.deltaTime;
+		if(startElapsed<startingTime) { //крутим пока не закончится время
+			// For example, 5 s after goStart with startingTime 20: 3240*5/20 = 810 deg/s around local
 			// X.
-			float speed = finalSpeed * Time.time / startingTime; 
+			float speed = finalSpeed * startElapsed / startingTime; 
 			transform.Rotate(Vector3.right, speed * Time.deltaTime);
 		}
 		else { //выключаем объект, включаем настоящий ротор
@@ -46,6 +48,8 @@ public class StopTailRotorScript : MonoBehaviour {
 	//т.е вращения вроде бы нет и задачей является дождаться момента нулевой скорости ротора, чтобы начнал работать этот скрипт (главное чтобы главный корпус выключился сразу)
 	void StopRotor(){
 		gameObject.SetActive(true); //объект включаем
+		goStart = true;
+		startElapsed = 0f;
 	}
 
 	public void StartSlowRotation(Vector3 dir) {
