@@ -71,7 +71,7 @@ public class TroopSpawner : MonoBehaviour
         // in that case.
         if (0f < Vector2.SqrMagnitude(targetPointOnMap - spawnPointOnMap))
         {
-            rotation = Quaternion.FromToRotation(Vector3.zero, targetPointOnMap - spawnPointOnMap);
+            rotation = Quaternion.LookRotation(new Vector3(targetPointOnMap.x - spawnPointOnMap.x, 0f, targetPointOnMap.y - spawnPointOnMap.y), Vector3.up);
         }
 
         StartCoroutine(DropSoldier(SpawnPosition, TargetPosition, rotation, Team, Type));

@@ -78,7 +78,7 @@ public class TroopSpawner : MonoBehaviour
         // identity.
         if (0 < Vector2.SqrMagnitude(guess_forward))
         {
-            rotation = Quaternion.FromToRotation(Vector3.zero, guess_forward);
+            rotation = Quaternion.LookRotation(new Vector3(guess_forward.x, 0f, guess_forward.y), Vector3.up);
         }
 
         this.StartCoroutine(this.DropSoldier(this.SpawnPosition, this.TargetPosition, rotation, this.Team, this.Type));
