@@ -1399,9 +1399,8 @@ public abstract class Vehicle : PossibleTarget
 			component.ReceiveAdditionalNetworkData(additionalNetworkData);
 		}
 		component.SetState(num);
-		// Adds to the crew already on the pooled or prefab instance instead of setting it
-		// outright.
-		component.IncreaseCrew(amount);
+		// Replaces the crew already on the pooled or prefab instance with the snapshot's count.
+		component.IncreaseCrewTo(amount);
 		if (fulldata.ContainsKey(14))
 		{
 			int num2 = (int)fulldata[14];

@@ -1168,8 +1168,8 @@ public abstract class Vehicle : PossibleTarget {
     // The state is applied after path, team and fortify position, because Path and Fortify depend
     // on them.
     vehicle.SetState(state);
-    // This adds to the crew the prefab already has; it does not replace it.
-    vehicle.IncreaseCrew(crewInside);
+    // This replaces the crew the prefab already has with the snapshot's count.
+    vehicle.IncreaseCrewTo(crewInside);
     if (fulldata.ContainsKey(14)) {
       int deploymentAmount = (int)fulldata[14];
       vehicle.Carrier = subject.GetComponent<VehicleCarrier>();
