@@ -193,6 +193,7 @@ public abstract class VehicleMovementBase : Vehicle
             }
         }
         if (parkingWay.Count <= parkingStep) Debug.LogError("ParkingWay has only " + parkingWay.Count + " steps while requested step is " + parkingStep);
+        if (parkingWay.Count <= parkingStep) parkingStep = Mathf.Max(0, parkingWay.Count - 1);
         return parkingWay[parkingStep];
 	}
 

@@ -320,6 +320,7 @@ public class WheeledVehicle : Vehicle
 		{
 			parkingWay = VehicleParking.BuildPathToParking(fortifyPosition, transform.position);
 		}
+		if (parkingWay.Count <= parkingStep) parkingStep = Mathf.Max(0, parkingWay.Count - 1);
 
 		return parkingWay[parkingStep];
 	}

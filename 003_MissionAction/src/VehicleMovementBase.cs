@@ -4,6 +4,7 @@ using Photon;
 using PathologicalGames;
 using System.Collections;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using System.Collections.Generic;
 using System.Linq;
 using Pathfinding;
@@ -162,6 +163,7 @@ public abstract class VehicleMovementBase : Vehicle
 		}
 		if(parkingWay.Count <= parkingStep){
 			Debug.LogError("ParkingWay has only " + parkingWay.Count + " steps while requested step is " + parkingStep);
+			parkingStep = Mathf.Max(0, parkingWay.Count - 1);
 		}
 		return parkingWay[parkingStep];
 	}

@@ -331,6 +331,7 @@ public class WheeledVehicle : Vehicle
 			// needs it.
 			parkingWay = VehicleParking.BuildPathToParking(fortifyPosition, base.transform.position);
 		}
+		if (parkingWay.Count <= parkingStep) parkingStep = Mathf.Max(0, parkingWay.Count - 1);
 		return parkingWay[parkingStep];
 	}
 
