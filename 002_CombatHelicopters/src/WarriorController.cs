@@ -422,7 +422,7 @@ public partial class WarriorController : PossibleTarget {
             IsSitting = info.nameHash == AnimationSitHash;
         }
 
-        if (!IsStuckTestCooldownExpired()) {
+        if (!IsStuckTestCooldownExpired() && DelayBeforeRunning <= 0) {
             StuckTestCooldown -= Time.deltaTime;
         }
     }
@@ -529,7 +529,7 @@ public partial class WarriorController : PossibleTarget {
     void ReceiveDamage(float damage, int offenderId = 0, bool isShotFromGround = false, ExplosionData explosionData = null, bool byDoorgunner = false) {
         // Once hits reach health, further damage is ignored, so death runs only once from this
         // path.
-        if (hits < health) {
+        if (hits < health && !WarriorIsDead) {
             // Suppression is still broadcast while the soldier is invulnerable or waiting for
             // evacuation. Only the hit count is skipped.
             if (Time.time > invulnerabilityTill && !RequiresEvac()) {

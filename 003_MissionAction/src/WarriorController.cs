@@ -413,7 +413,7 @@ public class WarriorController : PossibleTarget
 			IsSitting = currentAnimatorStateInfo.nameHash == AnimationSitHash;
 		}
 
-        if (!this.IsStuckTestCooldownExpired()) {
+        if (!this.IsStuckTestCooldownExpired() && DelayBeforeRunning <= 0) {
             this.StuckTestCooldown -= Time.deltaTime;
         }
 
@@ -516,7 +516,7 @@ public class WarriorController : PossibleTarget
 	private void ReceiveDamage(float damage, int offenderId = 0, bool isShotFromGround = false, ExplosionData explosionData = null, bool byDoorgunner = false) {
 		// Damage is ignored once dead. While invulnerable or awaiting evac no hits add up, but
 		// suppression still fires.
-		if (hits < health) {
+		if (hits < health && !WarriorIsDead) {
 			if (Time.time > invulnerabilityTill && !RequiresEvac () ) {
 				hits += damage;
 			}
