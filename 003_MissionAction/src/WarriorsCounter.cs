@@ -23,14 +23,14 @@ public static class WarriorsCounter
   }
 
   /// <summary>
-  /// The helicopter argument is ignored: the entry is created and incremented for Current, while
-  /// RemoveWarrior uses the argument.
+  /// The entry is created and incremented for the given helicopter, as RemoveWarrior also uses
+  /// the argument.
   /// </summary>
   public static void AddWarrior(SquadData.HelicopterData helicopter, int warriorType, int soldierAmount = 1) {
-    if (!Warriors.ContainsKey(Current)) {
-      Warriors.Add(Current, new int[4]);
+    if (!Warriors.ContainsKey(helicopter)) {
+      Warriors.Add(helicopter, new int[4]);
     }
-    Warriors[Current][warriorType] += soldierAmount;
+    Warriors[helicopter][warriorType] += soldierAmount;
   }
 
   /// <summary>
