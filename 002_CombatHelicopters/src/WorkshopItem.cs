@@ -40,6 +40,9 @@ public class WorkshopItem
 	}
 
 	public bool FileExists(string fileName) {
+		if (Folder == null) {
+			return false;
+		}
 		return FileExistsFull(Path.Combine(Folder, fileName));
 	}
 

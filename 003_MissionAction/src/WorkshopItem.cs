@@ -79,7 +79,9 @@ public class WorkshopItem
 
 	public bool FileExists(string fileName)
 	{
-		// Path.Combine throws if Folder is null, which happens for items that were not installed.
+		// Folder is null for items that were not installed, so no file exists for them.
+		if (Folder == null)
+			return false;
 		return FileExistsFull(Path.Combine(Folder, fileName));
 	}
 
