@@ -581,7 +581,7 @@ public class ModelBehaviour : HelicopterMath
         Vector3 summarMovement = (strafe + forward) * timepart;
 
         base.transform.Translate(summarMovement);
-        if (summarMovement.magnitude < 10)
+        if (summarMovement.magnitude < 10 * timepart)
         {
             StaticFor = Mathf.MoveTowards(StaticFor, StaticForMax, timepart);
         }

@@ -244,6 +244,22 @@ public class CombatTests
     }, () => Press("Hide HUD"));
 
     [Fact]
+    public void AHelicopterFlyingFastDoesNotCountAsHovering() => BootTests.Isolated(typeof(CombatTests), nameof(FastFlight));
+
+    public static void FastFlight() => InSandbox(heli =>
+    {
+        Input.SetAxis("Climb", 1f);
+        Assert.True(Boot.RunUntil(() => heli.transform.position.y > 40f), "the helicopter did not climb");
+        Input.SetAxis("Climb", 0f);
+        Input.SetAxis("Move", 1f);
+        Assert.True(Boot.RunUntil(() => heli.GetHeliData().position.GetForwardSpeed() > 20f), "the helicopter did not fly forward");
+        // Longer than the 7 s of slow flight that make a hover.
+        EngineLoop.RunFrames(400);
+        Assert.True(heli.GetHeliData().position.GetForwardSpeed() > 20f);
+        Assert.False(heli.IsHelicopterHovering());
+    });
+
+    [Fact]
     public void AnAchievementTheBattleRaisesGoesToSteamWhichIsNotRunning() => BootTests.Isolated(typeof(CombatTests), nameof(Achievement));
 
     public static void Achievement() => InSandbox(heli =>

@@ -737,8 +737,8 @@ namespace CombatHelicopters.Common
             var forwardVector = transform.InverseTransformVector(d.position.forwardMovement);
             var thatDistance = (distance + forwardVector) * timepart;
             transform.Translate(thatDistance);
-            // thatDistance is the per-frame step, not a speed.
-            if (thatDistance.magnitude < 10)
+            // thatDistance is the per-frame step, so the 10 m/s hover limit is scaled by the step time.
+            if (thatDistance.magnitude < 10 * timepart)
             {
                 _staticFor = Mathf.MoveTowards(_staticFor, _staticForMax, timepart);
             }
