@@ -68,11 +68,12 @@ public class MedalPromotionHUD : MonoBehaviour {
 			return;
 		}
 		
-		foreach (var actualMedal in medals.Keys)
+		foreach (var actualMedal in new List<int>(medals.Keys))
 		{
 			if (!promotedAwards.Contains(actualMedal))
 			{
-				Destroy (medals[actualMedal]);
+				Destroy (medals[actualMedal].gameObject);
+				medals.Remove(actualMedal);
 			}
 		}
 		
