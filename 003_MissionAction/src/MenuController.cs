@@ -253,7 +253,7 @@ public class MenuController : MonoBehaviour
 
     void CheckIfVirtualCursorNotificationEligible()
     {
-        if (pl.AreControllersConnected())
+        if (pl != null && pl.AreControllersConnected())
         {
             controllersNote.SetActive(true);
             controllersNoteText.text = string.Format(Localization.Get("Menu.ToggleVirtualCursor"), GameKey.GetButtonStartingWithJoystick("UIVirtualCursorToggle"));
