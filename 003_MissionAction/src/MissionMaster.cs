@@ -817,9 +817,9 @@ public abstract partial class MissionMaster : MonoBehaviour {
 		}
 		// Skip first 10m of path regardless, then split path into regioncount parts. Therein find a random position, don't set it equal to itself, but a neighbour.
         int skipEquality = 10;
-        // Only reachable when the path has 8 or 9 points, since 7 or fewer already returned above;
+        // Only reachable when the path has 8 to 10 points, since 7 or fewer already returned above;
         // then no leading points are skipped.
-        if (path.Count < skipEquality)
+        if (path.Count <= skipEquality)
         {
             skipEquality = 0;
         }
@@ -848,10 +848,10 @@ public abstract partial class MissionMaster : MonoBehaviour {
 			// all removed in the same frame.
 			float killAllMeAt = cleanupFrom + UnityEngine.Random.Range (1.0f, 10.0f);
 			float direction = (UnityEngine.Random.Range (0f, 1f) > .5f) ? 1f : -1f;
-            // The sideways offset of 30-70 m uses only perpDir.y on x, and a separate -30..30 m on
-            // z uses perpDir.x, so the two axes are scaled independently rather than along one
-            // perpendicular.
-            Vector3 ambushPos = routePos + new Vector3(direction * UnityEngine.Random.Range(30.0f, 70.0f) * perpDir.y, 0, UnityEngine.Random.Range(-30.0f, 30.0f) * perpDir.x);
+            // The ambush sits 30-70 m sideways, along perpDir, and up to 30 m along the route.
+            float sideOffset = direction * UnityEngine.Random.Range(30.0f, 70.0f);
+            float alongOffset = UnityEngine.Random.Range(-30.0f, 30.0f);
+            Vector3 ambushPos = routePos + new Vector3(sideOffset * perpDir.x - alongOffset * perpDir.y, 0, sideOffset * perpDir.y + alongOffset * perpDir.x);
 			int spawned = SpawnSoldiersAround(ambushPos, 10.0f, 25.0f, BuildSoldierTypes(numSquadsPerRegion, randChances), byTeam, 0.0f, killAllMeAt);
 			if(spawned > 0) {
 				region++;
