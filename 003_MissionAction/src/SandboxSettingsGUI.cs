@@ -82,7 +82,8 @@ public class SandboxSettingsGUI : MonoBehaviour {
     void Start() {
         foreach (Toggle t in difficultyToggles) {
             t.onValueChanged.RemoveAllListeners();
-            t.onValueChanged.AddListener(delegate (bool newVal) { DifficultySelected(); });
+            if (!AlreadyExecutedViewOnly)
+                t.onValueChanged.AddListener(delegate (bool newVal) { DifficultySelected(); });
         }
 
         playerAmountDropdown.onValueChanged.RemoveAllListeners();

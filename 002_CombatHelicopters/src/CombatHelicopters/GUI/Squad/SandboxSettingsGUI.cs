@@ -83,11 +83,12 @@ namespace CombatHelicopters.GUI.Squad
             // stack duplicate handlers.
             difficultyToggles.ForEach(t => t.onValueChanged.RemoveAllListeners());
 
-            difficultyToggles.ForEach(t =>
-                t.onValueChanged.AddListener((bool newVal) =>
-                {
-                    DifficultySelected();
-                }));
+            if (!AlreadyExecutedViewOnly)
+                difficultyToggles.ForEach(t =>
+                    t.onValueChanged.AddListener((bool newVal) =>
+                    {
+                        DifficultySelected();
+                    }));
 
             playerAmountDropdown.onValueChanged.RemoveAllListeners();
             playerAmountDropdown.onValueChanged.AddListener((int newVal) =>
