@@ -174,7 +174,7 @@ public class MissileTurretController : MonoBehaviour
 	private List<PhotonHelicopterBase> GetHelicoptersInRange(int opTeam)
 	{
 		// Without a killzone, a sphere of defaultTrackingRange around the turret is used.
-		if (killzone == null || (killzone.TransformCenter == null && killzone.VectorCenter == null))
+		if (killzone == null || ((killzone.TransformCenter == null || killzone.TransformCenter.Count == 0) && (killzone.VectorCenter == null || killzone.VectorCenter.Count == 0)))
 		{
 			// Each killzone list is indexed in step with Radius, so Radius needs at least as many
 			// entries as each center list.

@@ -180,7 +180,7 @@ public class MissileTurretController : MonoBehaviour
 	{
 		// Without a kill zone component or centers, the turret falls back to a plain 800 m sphere
 		// around itself.
-		if (killzone == null || (killzone.TransformCenter == null && killzone.VectorCenter == null)) {
+		if (killzone == null || ((killzone.TransformCenter == null || killzone.TransformCenter.Count == 0) && (killzone.VectorCenter == null || killzone.VectorCenter.Count == 0))) {
 			return Battlefield.GetPhotonHelicoptersInRange(opTeam, this.transform.position, defaultTrackingRange);
 		} else {
 			var result = new List<PhotonHelicopterBase>();

@@ -141,8 +141,9 @@ public class CombatMoreTests
     /// <summary>
     /// An enemy SAM site on the far half of the map, as a mission places one (a launcher and its kill zone of 500 m),
     /// and the helicopter flown into its reach with the player's axes: up, then north over the enemy's half.
+    /// With <paramref name="noCenters"/>, the kill zone lists no centers, as the inspector leaves its lists empty.
     /// </summary>
-    internal static void FlyIntoSamSiteReach(PhotonLocalHelicopter heli)
+    internal static void FlyIntoSamSiteReach(PhotonLocalHelicopter heli, bool noCenters = false)
     {
         var position = new Vector3(200f, 0f, 400f);
         var site = new GameObject("SAMSite");
@@ -156,8 +157,8 @@ public class CombatMoreTests
         launcher.DirectionStart.SetParent(site.transform, false);
         launcher.DirectionStart.localPosition = new Vector3(0f, 3f, 0f);
         var zone = site.AddComponent<MissileTurretKillzone>();
-        zone.VectorCenter = new List<Vector3> { position };
-        zone.Radius = new List<float> { 500f };
+        zone.VectorCenter = noCenters ? new List<Vector3>() : new List<Vector3> { position };
+        zone.Radius = noCenters ? new List<float>() : new List<float> { 500f };
         zone.TransformCenter = new List<Transform>();
         site.SetActive(true);
         Input.SetAxis("Climb", 1f);

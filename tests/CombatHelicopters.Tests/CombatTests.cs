@@ -320,6 +320,16 @@ public class CombatTests
         Assert.True(Boot.RunUntil(() => detector.HealthPercent < 100f), "the missile did not damage the helicopter");
     });
 
+    [Fact]
+    public void AnEnemySamSiteWhoseKillZoneHasNoCentersLaunchesAtTheHelicopterNearby() => BootTests.Isolated(typeof(CombatTests), nameof(SamWithoutCenters));
+
+    /// <summary>A kill zone with empty center lists leaves the site its own sphere of reach.</summary>
+    public static void SamWithoutCenters() => InSandbox(heli =>
+    {
+        CombatMoreTests.FlyIntoSamSiteReach(heli, noCenters: true);
+        Assert.True(Boot.RunUntil(() => UnityEngine.Object.FindObjectsOfType<SAMBehaviour>().Any()), "no missile was launched");
+    });
+
     /// <summary>Presses and releases a button (a Rewired action read from the Input axis of its name).</summary>
     internal static void Press(string action)
     {
