@@ -302,7 +302,10 @@ public sealed class PlayerProfile : MonoBehaviour
         }
         
         // The hat is built directly from the profile, so no callback is involved.
-        SetHat(JEMSingletonBehaviour<HatsManager>.Instance.ConstructHatFromProfile(_profile, SideID));
+        if (_profile != null)
+        {
+            SetHat(JEMSingletonBehaviour<HatsManager>.Instance.ConstructHatFromProfile(_profile, SideID));
+        }
     }
     
     public void InitwithCurrentPlayer(int side, bool editable = true)

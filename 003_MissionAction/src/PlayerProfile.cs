@@ -334,7 +334,10 @@ public class PlayerProfile : MonoBehaviour
             pwd.SetActiveWithTest(true);
             EmptyCells.Add(pwd);
         }
-        SetHat(HatsManager.Instance.ConstructHatFromProfile(profile, SideID));
+        if (profile != null)
+        {
+            SetHat(HatsManager.Instance.ConstructHatFromProfile(profile, SideID));
+        }
     }
 
     public void InitwithCurrentPlayer(int side, bool editable = true)
