@@ -61,6 +61,10 @@ public  class StopRotorScript : MonoBehaviour {
 	// Cancel rotation
 	private void StopRotor() {
 		this.gameObject.SetActive(true);
+		goStart = true;
+		startElapsed = 0f;
+		if (this.GetComponent <AudioSource>() != null)
+			this.GetComponent <AudioSource>().enabled = true;
 	}
 
     /// <summary>

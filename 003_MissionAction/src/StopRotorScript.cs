@@ -61,8 +61,11 @@ public class StopRotorScript : MonoBehaviour {
 	//такая функция вызывается когда все уже выключилось (горючее кончилось и тп) но еще продолжают крутиться неостановившиеся объекты
 	//т.е вращения вроде бы нет и задачей является дождаться момента нулевой скорости ротора, чтобы начнал работать этот скрипт (главное чтобы главный корпус выключился сразу)
 	void StopRotor(){
-		// This only activates the object. The spin-up happens in Update.
+		// This activates the object and its sound. The spin-up happens in Update.
 		gameObject.SetActive(true); //объект включаем
+		goStart = true;
+		startElapsed = 0f;
+		if(GetComponent<AudioSource>()!=null) GetComponent<AudioSource>().enabled = true;
 	}
 	
 	public void StartSlowRotation(float dir) {
