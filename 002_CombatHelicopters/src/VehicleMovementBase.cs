@@ -192,8 +192,11 @@ public abstract class VehicleMovementBase : Vehicle
                 parkingWay = new List<Vector3> { fortifyPosition };
             }
         }
-        if (parkingWay.Count <= parkingStep) Debug.LogError("ParkingWay has only " + parkingWay.Count + " steps while requested step is " + parkingStep);
-        if (parkingWay.Count <= parkingStep) parkingStep = Mathf.Max(0, parkingWay.Count - 1);
+        if (parkingWay.Count <= parkingStep)
+        {
+            Debug.LogError("ParkingWay has only " + parkingWay.Count + " steps while requested step is " + parkingStep);
+            parkingStep = Mathf.Max(0, parkingWay.Count - 1);
+        }
         return parkingWay[parkingStep];
 	}
 

@@ -121,12 +121,10 @@ namespace MissionAction
                 this.OnFinish.Invoke(result);
                 if (IsNegative)
                 {
-                    result = MissionActionResult.Success;
                     this.OnActionSucceedEvent.Invoke();
                 }
                 else
                 {
-                    result = MissionActionResult.Failed;
                     this.OnActionFailedEvent.Invoke();
                 }
                 this.OnActionFinishedEvent.Invoke(result);

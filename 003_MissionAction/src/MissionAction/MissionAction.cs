@@ -105,12 +105,10 @@ namespace MissionAction
                 OnFinish.Invoke(result);
                 if (IsNegative)
                 {
-                    result = MissionActionResult.Success;
                     OnActionSucceedEvent.Invoke();
                 }
                 else
                 {
-                    result = MissionActionResult.Failed;
                     OnActionFailedEvent.Invoke();
                 }
                 OnActionFinishedEvent.Invoke(result);
