@@ -152,8 +152,8 @@ namespace CombatHelicopters.GUI.Lobby
 					}
 					else
 					{
-						SquadData.HelicopterData squadHelicopter2 = this.squadConstructor.GetSquadHelicopterList().Random<SquadData.HelicopterData>();
-						this.WhenSquadHelicopterSelected(squadHelicopter2);
+						SquadData.HelicopterData squadHelicopter = this.squadConstructor.GetSquadHelicopterList().Random<SquadData.HelicopterData>();
+						this.WhenSquadHelicopterSelected(squadHelicopter);
 					}
 					this.squadSetupMenu.Disable();
 				}
@@ -492,11 +492,11 @@ namespace CombatHelicopters.GUI.Lobby
 
 		private void AddHelicopterPrefab(EnhancedHelicopterInfo hi, List<ListHelicopterGUI> prefabList)
 		{
-			ListHelicopterGUI component = this.helicopterPrefab.Spawn(this.helicopterList).GetComponent<ListHelicopterGUI>();
-			component.SetupHelicopterVisuals(hi, new ListHelicopterGUI.WhenHelicopterSelected(this.WhenListHelicopterSelected));
-			prefabList.Add(component);
+			ListHelicopterGUI listEntry = this.helicopterPrefab.Spawn(this.helicopterList).GetComponent<ListHelicopterGUI>();
+			listEntry.SetupHelicopterVisuals(hi, new ListHelicopterGUI.WhenHelicopterSelected(this.WhenListHelicopterSelected));
+			prefabList.Add(listEntry);
 			// Entries start hidden. RebuildHelicopterList decides which ones appear.
-			component.gameObject.SetActive(false);
+			listEntry.gameObject.SetActive(false);
 		}
 
 		private void RebuildHelicopterList()
@@ -509,14 +509,14 @@ namespace CombatHelicopters.GUI.Lobby
 				{
 					string helicopterModel = p.GetHelicopterModel();
 					// Research is only offered online. In offline play nothing counts as buyable.
-					bool flag = JEMSingletonBehaviour<ProgressManager>.Instance.CanBuyHelicopter(helicopterModel) && !JEMSingletonBehaviour<PhotonLauncher>.Instance.IsOfflinePlay;
-					bool flag2 = JEMSingletonBehaviour<ProgressManager>.Instance.IsHelicopterOpen(helicopterModel);
-					if (this.squadConstructor.IsHelicopterPossible(helicopterModel) && (flag2 || flag))
+					bool canResearch = JEMSingletonBehaviour<ProgressManager>.Instance.CanBuyHelicopter(helicopterModel) && !JEMSingletonBehaviour<PhotonLauncher>.Instance.IsOfflinePlay;
+					bool isOpen = JEMSingletonBehaviour<ProgressManager>.Instance.IsHelicopterOpen(helicopterModel);
+					if (this.squadConstructor.IsHelicopterPossible(helicopterModel) && (isOpen || canResearch))
 					{
 						p.gameObject.SetActive(true);
 						// A researchable helicopter is always shown as unaffordable, whatever its
 						// points cost.
-						if (flag)
+						if (canResearch)
 						{
 							p.SetupResearchable(true);
 							p.SetupAffordable(false);
@@ -549,17 +549,17 @@ namespace CombatHelicopters.GUI.Lobby
 			List<int> allowedGenerations = this.FilterPanel.GetActiveGenerations();
 			this.helicoptersInList.ForEach(delegate(ListHelicopterGUI heliGui)
 			{
-				bool flag = JEMSingletonBehaviour<ProgressManager>.Instance.CanBuyHelicopter(heliGui.GetHelicopterModel()) && !JEMSingletonBehaviour<PhotonLauncher>.Instance.IsOfflinePlay;
-				bool flag2 = JEMSingletonBehaviour<ProgressManager>.Instance.IsHelicopterOpen(heliGui.GetHelicopterModel());
-				bool flag3 = SquadConstructor.HelicopterAllowed(heliGui.heli, allowedGenerations, allowedNations);
-				heliGui.gameObject.SetActive(flag3 && (flag2 || flag));
+				bool canResearch = JEMSingletonBehaviour<ProgressManager>.Instance.CanBuyHelicopter(heliGui.GetHelicopterModel()) && !JEMSingletonBehaviour<PhotonLauncher>.Instance.IsOfflinePlay;
+				bool isOpen = JEMSingletonBehaviour<ProgressManager>.Instance.IsHelicopterOpen(heliGui.GetHelicopterModel());
+				bool isAllowed = SquadConstructor.HelicopterAllowed(heliGui.heli, allowedGenerations, allowedNations);
+				heliGui.gameObject.SetActive(isAllowed && (isOpen || canResearch));
 				// Browsing has no budget, so every entry is styled as affordable.
 				heliGui.SetupAffordable(true);
-				if (flag3)
+				if (isAllowed)
 				{
-					if (flag)
+					if (canResearch)
 					{
-						heliGui.SetupResearchable(flag);
+						heliGui.SetupResearchable(canResearch);
 						return;
 					}
 					heliGui.SetupResearchable(false);
@@ -647,19 +647,19 @@ namespace CombatHelicopters.GUI.Lobby
 				return this.preparedList;
 			}
 			List<EnhancedHelicopterInfo> list = new List<EnhancedHelicopterInfo>();
-			foreach (GameObject gameObject in HelicopterLoader.HelicopterCollection.Helicopters)
+			foreach (GameObject helicopterObject in HelicopterLoader.HelicopterCollection.Helicopters)
 			{
-				EnhancedHelicopterInfo component = gameObject.GetComponent<EnhancedHelicopterInfo>();
-				if (component.IsHidden())
+				EnhancedHelicopterInfo helicopterInfo = helicopterObject.GetComponent<EnhancedHelicopterInfo>();
+				if (helicopterInfo.IsHidden())
 				{
 					if (Application.isEditor || PhotonStarter.Ref.IsCurrentSteamIdBelongsToDev())
 					{
-						list.Add(component);
+						list.Add(helicopterInfo);
 					}
 				}
 				else
 				{
-					list.Add(component);
+					list.Add(helicopterInfo);
 				}
 			}
 			// The order is nation first, then manufacturer, with 0 placed after all others. Within
@@ -668,13 +668,13 @@ namespace CombatHelicopters.GUI.Lobby
 			{
 				if (hA.Nation == hB.Nation)
 				{
-					int manufacturer = (int)hA.Manufacturer;
-					int manufacturer2 = (int)hB.Manufacturer;
-					if (manufacturer == manufacturer2)
+					int manufacturerA = (int)hA.Manufacturer;
+					int manufacturerB = (int)hB.Manufacturer;
+					if (manufacturerA == manufacturerB)
 					{
-						int num = hA.Generations.First<int>();
-						int num2 = hB.Generations.First<int>();
-						if (num == num2)
+						int generationA = hA.Generations.First<int>();
+						int generationB = hB.Generations.First<int>();
+						if (generationA == generationB)
 						{
 							if (hA.Year == hB.Year)
 							{
@@ -688,24 +688,24 @@ namespace CombatHelicopters.GUI.Lobby
 						}
 						else
 						{
-							if (num >= num2)
+							if (generationA >= generationB)
 							{
 								return 1;
 							}
 							return -1;
 						}
 					}
-					else if (manufacturer == 0)
+					else if (manufacturerA == 0)
 					{
 						return 1;
 					}
-					else if (manufacturer2 == 0)
+					else if (manufacturerB == 0)
 					{
 						return -1;
 					}
 					else
 					{
-						if (manufacturer >= manufacturer2)
+						if (manufacturerA >= manufacturerB)
 						{
 							return 1;
 						}
@@ -748,9 +748,9 @@ namespace CombatHelicopters.GUI.Lobby
 
 		private SquadronHelicopterGUI NewSquadHelicopterGUI(SquadData squad, SquadData.HelicopterData heli)
 		{
-			SquadronHelicopterGUI component = this.prefabSquadronHelicopter.Spawn(this.squadronList.transform).GetComponent<SquadronHelicopterGUI>();
-			component.SetupHelicopterVisuals(squad, heli, new SquadronHelicopterGUI.WhenHelicopterSelected(this.WhenSquadHelicopterSelected), null, null);
-			return component;
+			SquadronHelicopterGUI squadronEntry = this.prefabSquadronHelicopter.Spawn(this.squadronList.transform).GetComponent<SquadronHelicopterGUI>();
+			squadronEntry.SetupHelicopterVisuals(squad, heli, new SquadronHelicopterGUI.WhenHelicopterSelected(this.WhenSquadHelicopterSelected), null, null);
+			return squadronEntry;
 		}
 
 		public void WhenSquadHelicopterSelected(SquadData.HelicopterData heli)
@@ -985,9 +985,9 @@ namespace CombatHelicopters.GUI.Lobby
 			float priceWithSoldiers = this.squadConstructor.GetSquad().GetPriceWithSoldiers();
 			float maxPoints = this.squadConstructor.MaxPoints;
 			this.squadronCost.text = string.Format(HUD.Localization.Get("Lobby.Constructor.SquadPanel.SquadPointsFull", null), priceWithSoldiers, maxPoints);
-			bool flag = priceWithSoldiers <= maxPoints;
-			this.squadronCost.color = (flag ? this.ColorPriceGood : this.ColorPriceBad);
-			this.returnButton.interactable = flag;
+			bool isWithinBudget = priceWithSoldiers <= maxPoints;
+			this.squadronCost.color = (isWithinBudget ? this.ColorPriceGood : this.ColorPriceBad);
+			this.returnButton.interactable = isWithinBudget;
 			// The bar width is scaled by the share of the budget used. For example, 150 of 300
 			// points on a 400-wide track gives 200.
 			this.squadronCostPercent.GetComponent<LayoutElement>().preferredWidth = this.maximumSquadronCost.rect.width * priceWithSoldiers / maxPoints;
