@@ -380,13 +380,13 @@ namespace CombatHelicopters.GUI.Lobby
                     b.ForceExpandOtherwiseReduce(expandedRoomName);
                 });
             }
-            else if (expandedRoomName != "" && pregamePanels.Exists(b => { return b.RoomName == expandedRoomName && b.gameObject.activeSelf; })) {
+            else if (expandedRoomName != "" && pregamePanels.Exists(panel => { return panel.RoomName == expandedRoomName && panel.gameObject.activeSelf; })) {
                 Debug.Log("expanding pregames");
                 battleroomPanels.ForEach(p => {
                     p.ForceReduce();
                 });
-                pregamePanels.ForEach(b => {
-                    b.ForceExpandOtherwiseReduce(expandedRoomName);
+                pregamePanels.ForEach(panel => {
+                    panel.ForceExpandOtherwiseReduce(expandedRoomName);
                 });
             }
             else {
@@ -608,13 +608,13 @@ namespace CombatHelicopters.GUI.Lobby
                 foreach (var newRoom in lastPregameList) {
                     string pregameName = newRoom.Key;
                     PregameRoom pregameInfo = newRoom.Value;
-                    if (pregamePanels.Exists(b => b.RoomName == pregameName)) {
-                        var existingPanel = pregamePanels.Find(b => b.RoomName == pregameName);
+                    if (pregamePanels.Exists(panel => panel.RoomName == pregameName)) {
+                        var existingPanel = pregamePanels.Find(panel => panel.RoomName == pregameName);
                         existingPanel.gameObject.SetActive(true);
                         existingPanel.SetParameters(pregameName, pregameInfo);
                     }
                     else if(pregamePanels.Exists(p => !p.gameObject.activeSelf)) {
-                        PregamePanel p = pregamePanels.Find(b => !b.gameObject.activeSelf);
+                        PregamePanel p = pregamePanels.Find(panel => !panel.gameObject.activeSelf);
                         p.gameObject.SetActive(true);
                         p.SetParameters(pregameName, pregameInfo);
                         if (!p.IsMissionRoom)
