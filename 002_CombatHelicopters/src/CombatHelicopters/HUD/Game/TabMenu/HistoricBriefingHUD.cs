@@ -16,45 +16,45 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 			{
 				return;
 			}
-			string str = PlayerData.HistoricSettings.campaign.codename + ".Scenario.Mission." + PlayerData.HistoricSettings.mission.num;
-			this.titleText.text = Localization.Get(str + ".Title", null);
-			string text = Localization.Get(str + ".Briefing", null);
+			string missionKey = PlayerData.HistoricSettings.campaign.codename + ".Scenario.Mission." + PlayerData.HistoricSettings.mission.num;
+			this.titleText.text = Localization.Get(missionKey + ".Title", null);
+			string briefing = Localization.Get(missionKey + ".Briefing", null);
 			// The optional note is appended after one blank line, so missions without a note keep
 			// the plain briefing text.
-			if (Localization.Exists(str + ".Briefing.Note"))
+			if (Localization.Exists(missionKey + ".Briefing.Note"))
 			{
 				StringBuilder stringBuilder = new StringBuilder();
-				stringBuilder.Append(text);
+				stringBuilder.Append(briefing);
 				stringBuilder.AppendLine();
 				stringBuilder.AppendLine();
-				stringBuilder.AppendLine(Localization.Get(str + ".Briefing.Note", null));
-				text = stringBuilder.ToString();
-				Debug.Log("Briefing note exist for " + str);
+				stringBuilder.AppendLine(Localization.Get(missionKey + ".Briefing.Note", null));
+				briefing = stringBuilder.ToString();
+				Debug.Log("Briefing note exist for " + missionKey);
 			}
-			this.briefingText.text = text;
-			this.mainObjectiveText.text = Localization.Get(str + ".GameTask", null);
+			this.briefingText.text = briefing;
+			this.mainObjectiveText.text = Localization.Get(missionKey + ".GameTask", null);
 			// The timer is shown as whole minutes, for example 15 becomes "15:00".
 			this.timerText.text = PlayerData.HistoricSettings.mission.timerMinutes + ":00";
-			this.callsignText.text = Localization.Get(str + ".Callsigns", null);
-			StringBuilder stringBuilder2 = new StringBuilder();
+			this.callsignText.text = Localization.Get(missionKey + ".Callsigns", null);
+			StringBuilder criteriaBuilder = new StringBuilder();
 			// Up to three win criteria are shown one per line; missing keys fall back to empty
 			// text and are skipped, so there are no blank lines.
-			string withFallbackText = Localization.GetWithFallbackText(str + ".WinCriteria.1", "");
-			string withFallbackText2 = Localization.GetWithFallbackText(str + ".WinCriteria.2", "");
-			string withFallbackText3 = Localization.GetWithFallbackText(str + ".WinCriteria.3", "");
-			if (withFallbackText != "")
+			string winCriteria1 = Localization.GetWithFallbackText(missionKey + ".WinCriteria.1", "");
+			string winCriteria2 = Localization.GetWithFallbackText(missionKey + ".WinCriteria.2", "");
+			string winCriteria3 = Localization.GetWithFallbackText(missionKey + ".WinCriteria.3", "");
+			if (winCriteria1 != "")
 			{
-				stringBuilder2.AppendLine(withFallbackText);
+				criteriaBuilder.AppendLine(winCriteria1);
 			}
-			if (withFallbackText2 != "")
+			if (winCriteria2 != "")
 			{
-				stringBuilder2.AppendLine(withFallbackText2);
+				criteriaBuilder.AppendLine(winCriteria2);
 			}
-			if (withFallbackText3 != "")
+			if (winCriteria3 != "")
 			{
-				stringBuilder2.AppendLine(withFallbackText3);
+				criteriaBuilder.AppendLine(winCriteria3);
 			}
-			this.criteriaText.text = stringBuilder2.ToString();
+			this.criteriaText.text = criteriaBuilder.ToString();
 		}
 
 		public Text titleText;
