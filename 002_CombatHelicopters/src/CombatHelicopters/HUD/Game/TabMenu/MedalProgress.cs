@@ -72,81 +72,81 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 			{
 				this.InitializeBasics(medalId, award, awardPresentation);
 			}
-			int num = 0;
+			int conditionsMet = 0;
 			if (award.RequiredAwards != null && award.RequiredAwards.Count > 0)
 			{
 				foreach (AwardAmount awardAmount in award.RequiredAwards)
 				{
-					int num2 = JEMSingletonBehaviour<AwardsManager>.Instance.GetOwnAwardAmount(awardAmount.AwardId);
+					int ownedAmount = JEMSingletonBehaviour<AwardsManager>.Instance.GetOwnAwardAmount(awardAmount.AwardId);
 					// A medal earned during this match is not yet counted in the owned total, so
 					// it adds one.
 					if (CombatLog.IsAwardEarnedInCombat(awardAmount.AwardId))
 					{
-						num2++;
+						ownedAmount++;
 					}
 					int amount = awardAmount.Amount;
 					string key = "HUD.MedalPromotion.CriteriaCount";
-					if (num2 >= amount)
+					if (ownedAmount >= amount)
 					{
 						key = "HUD.MedalPromotion.CriteriaMet";
-						num++;
+						conditionsMet++;
 					}
-					this.eventConditions[awardAmount.AwardId].text = string.Format(Localization.Get(key, null), num2, amount);
+					this.eventConditions[awardAmount.AwardId].text = string.Format(Localization.Get(key, null), ownedAmount, amount);
 				}
 			}
-			int awardsMet = num;
-			using (List<StatEventAmount>.Enumerator enumerator2 = award.Criteria.GetEnumerator())
+			int awardsMet = conditionsMet;
+			using (List<StatEventAmount>.Enumerator criteriaEnumerator = award.Criteria.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (criteriaEnumerator.MoveNext())
 				{
-					StatEventAmount statEventAmount = enumerator2.Current;
+					StatEventAmount statEventAmount = criteriaEnumerator.Current;
 					if (statEventAmount.Event == ATGMKillsEvent)
 					{
-						int num3 = CombatLog.GetReceivedReward(statEventAmount.Event);
-						int amount2 = statEventAmount.Amount;
-						string key2 = "HUD.MedalPromotion.CriteriaCount";
-						if (num3 >= amount2)
+						int rewardCount = CombatLog.GetReceivedReward(statEventAmount.Event);
+						int amount = statEventAmount.Amount;
+						string key = "HUD.MedalPromotion.CriteriaCount";
+						if (rewardCount >= amount)
 						{
-							key2 = "HUD.MedalPromotion.CriteriaMet";
-							num++;
+							key = "HUD.MedalPromotion.CriteriaMet";
+							conditionsMet++;
 						}
 						else
 						{
 							// While the ATGM goal is unmet, the row shows the current kill series
 							// against 8 instead of the received reward count.
-							num3 = CombatLog.GetATGMKillSerie();
-							amount2 = 8;
+							rewardCount = CombatLog.GetATGMKillSerie();
+							amount = 8;
 						}
-						this.eventConditions[statEventAmount.Event].text = string.Format(Localization.Get(key2, null), num3, amount2);
+						this.eventConditions[statEventAmount.Event].text = string.Format(Localization.Get(key, null), rewardCount, amount);
 					}
 					else
 					{
-						int num4 = CombatLog.GetReceivedReward(statEventAmount.Event);
-						int amount3 = statEventAmount.Amount;
-						string key3 = "HUD.MedalPromotion.CriteriaCount";
-						if (num4 >= amount3)
+						int rewardCount = CombatLog.GetReceivedReward(statEventAmount.Event);
+						int amount = statEventAmount.Amount;
+						string key = "HUD.MedalPromotion.CriteriaCount";
+						if (rewardCount >= amount)
 						{
-							key3 = "HUD.MedalPromotion.CriteriaMet";
-							num++;
+							key = "HUD.MedalPromotion.CriteriaMet";
+							conditionsMet++;
 						}
-						this.eventConditions[statEventAmount.Event].text = string.Format(Localization.Get(key3, null), num4, amount3);
+						this.eventConditions[statEventAmount.Event].text = string.Format(Localization.Get(key, null), rewardCount, amount);
 					}
 				}
 			}
 			// The number needed is PartialAmount when it is set, otherwise every criterion, plus
 			// each required award; for example PartialAmount 2 with 1 required award needs 3.
-			int num5 = ((award.PartialAmount > 0) ? award.PartialAmount : award.Criteria.Count) + ((award.RequiredAwards != null) ? award.RequiredAwards.Count : 0);
-			num = awardsMet + Math.Min(num - awardsMet, num5 - ((award.RequiredAwards != null) ? award.RequiredAwards.Count : 0));
-			if (num < num5)
+			int conditionsNeeded = ((award.PartialAmount > 0) ? award.PartialAmount : award.Criteria.Count) + ((award.RequiredAwards != null) ? award.RequiredAwards.Count : 0);
+			conditionsMet = awardsMet + Math.Min(conditionsMet - awardsMet, conditionsNeeded - ((award.RequiredAwards != null) ? award.RequiredAwards.Count : 0));
+			if (conditionsMet < conditionsNeeded)
 			{
-				this.fieldProgress.text = string.Format(Localization.Get("HUD.MedalPromotion.ConditionsMet", null), num, num5);
+				this.fieldProgress.text = string.Format(Localization.Get("HUD.MedalPromotion.ConditionsMet", null), conditionsMet, conditionsNeeded);
 			}
 			else
 			{
 				this.fieldProgress.text = Localization.Get("HUD.MedalPromotion.Achieved", null);
 			}
-			int num6 = JEMSingletonBehaviour<AwardsManager>.Instance.GetOwnAwardAmount(medalId) + (CombatLog.IsAwardEarnedInCombat(medalId) ? 1 : 0);
-			this.fieldCount.text = string.Concat(num6);
+			int medalCount = JEMSingletonBehaviour<AwardsManager>.Instance.GetOwnAwardAmount(medalId) + (CombatLog.IsAwardEarnedInCombat(medalId) ? 1 : 0);
+			this.fieldCount.text = string.Concat(medalCount);
 			this.nextCheck = Time.time + 1f;
 		}
 
@@ -158,22 +158,22 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 			{
 				foreach (AwardAmount awardAmount in awardCriteria.RequiredAwards)
 				{
-					Transform transform = ObjectPoolExtensions.Spawn<Transform>(this.exampleCondition, this.rootConditions);
-					Text component = transform.Find("Amount").GetComponent<Text>();
-					Text component2 = transform.Find("Text").GetComponent<Text>();
+					Transform conditionRow = ObjectPoolExtensions.Spawn<Transform>(this.exampleCondition, this.rootConditions);
+					Text amountText = conditionRow.Find("Amount").GetComponent<Text>();
+					Text nameText = conditionRow.Find("Text").GetComponent<Text>();
 					AwardData awardPresentation = JEMSingletonBehaviour<AwardsManager>.Instance.GetAwardPresentation(awardAmount.AwardId);
-					component2.text = Localization.Get("Award.Name." + awardPresentation.LocalizationID, null);
-					this.eventConditions.Add(awardAmount.AwardId, component);
-					transform.gameObject.SetActive(true);
+					nameText.text = Localization.Get("Award.Name." + awardPresentation.LocalizationID, null);
+					this.eventConditions.Add(awardAmount.AwardId, amountText);
+					conditionRow.gameObject.SetActive(true);
 				}
 			}
 			foreach (StatEventAmount statEventAmount in awardCriteria.Criteria)
 			{
-				Transform transform2 = ObjectPoolExtensions.Spawn<Transform>(this.exampleCondition, this.rootConditions);
-				Text component3 = transform2.Find("Amount").GetComponent<Text>();
-				transform2.Find("Text").GetComponent<Text>().text = GameData.GetCombatEventPhrase(statEventAmount.Event);
-				this.eventConditions.Add(statEventAmount.Event, component3);
-				transform2.gameObject.SetActive(true);
+				Transform conditionRow = ObjectPoolExtensions.Spawn<Transform>(this.exampleCondition, this.rootConditions);
+				Text amountText = conditionRow.Find("Amount").GetComponent<Text>();
+				conditionRow.Find("Text").GetComponent<Text>().text = GameData.GetCombatEventPhrase(statEventAmount.Event);
+				this.eventConditions.Add(statEventAmount.Event, amountText);
+				conditionRow.gameObject.SetActive(true);
 			}
 			this.basicsInitialized = true;
 		}
