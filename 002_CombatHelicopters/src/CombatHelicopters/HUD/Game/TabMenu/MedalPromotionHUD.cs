@@ -53,31 +53,31 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 				this.ShowPromotion(false);
 				this.promotionButton.isOn = false;
 				this.promotionButton.gameObject.SetActive(false);
-				foreach (MedalProgress medalProgress2 in this.medals.Values)
+				foreach (MedalProgress medalProgress in this.medals.Values)
 				{
-					UnityEngine.Object.Destroy(medalProgress2.gameObject);
+					UnityEngine.Object.Destroy(medalProgress.gameObject);
 				}
 				this.medals.Clear();
 				return;
 			}
 			// The keys are copied to a list first because entries are removed from the dictionary
 			// while looping.
-			List<int> list = new List<int>(this.medals.Keys);
-			foreach (int num in list)
+			List<int> medalIds = new List<int>(this.medals.Keys);
+			foreach (int medalId in medalIds)
 			{
-				if (!this.promotedAwards.Contains(num))
+				if (!this.promotedAwards.Contains(medalId))
 				{
-					UnityEngine.Object.Destroy(this.medals[num].gameObject);
-					this.medals.Remove(num);
+					UnityEngine.Object.Destroy(this.medals[medalId].gameObject);
+					this.medals.Remove(medalId);
 				}
 			}
-			foreach (int num2 in this.promotedAwards)
+			foreach (int awardId in this.promotedAwards)
 			{
-				if (!this.medals.ContainsKey(num2))
+				if (!this.medals.ContainsKey(awardId))
 				{
-					this.medals.Add(num2, ObjectPoolExtensions.Spawn<MedalProgress>(this.medalPrefab, this.medalsRoot));
+					this.medals.Add(awardId, ObjectPoolExtensions.Spawn<MedalProgress>(this.medalPrefab, this.medalsRoot));
 				}
-				this.medals[num2].UpdateDataForMedal(num2);
+				this.medals[awardId].UpdateDataForMedal(awardId);
 			}
 			// The listener is replaced instead of added, so repeated enabling never stacks
 			// handlers.
