@@ -51,35 +51,35 @@ namespace CombatHelicopters.HUD.Game.TabMenu
 		{
 			this.InitializeLines();
 			EnhancedNationTeam currentTeam = PlayerData.CurrentTeam;
-			int num = 0;
-			int num2 = 0;
-			foreach (KeyValuePair<int, CombatStatistics.PlayerRecord> keyValuePair in CombatStatistics.CombatRecords)
+			int friendIndex = 0;
+			int enemyIndex = 0;
+			foreach (KeyValuePair<int, CombatStatistics.PlayerRecord> recordEntry in CombatStatistics.CombatRecords)
 			{
-				CombatStatistics.PlayerRecord value = keyValuePair.Value;
+				CombatStatistics.PlayerRecord playerRecord = recordEntry.Value;
 				// Records with no team are skipped; every other team that is not ours goes to the
 				// enemy list.
-				if (value.Team != EnhancedNationTeam.None)
+				if (playerRecord.Team != EnhancedNationTeam.None)
 				{
-					if (currentTeam == value.Team)
+					if (currentTeam == playerRecord.Team)
 					{
-						this.AddToList(value, this.Friends, num++);
+						this.AddToList(playerRecord, this.Friends, friendIndex++);
 					}
 					else
 					{
-						this.AddToList(value, this.Enemies, num2++);
+						this.AddToList(playerRecord, this.Enemies, enemyIndex++);
 					}
 				}
 			}
 			// Rows left over from players who have left are cleared so no stale entries remain.
-			while (num < this.Friends.Count)
+			while (friendIndex < this.Friends.Count)
 			{
-				this.Friends[num].Clear();
-				num++;
+				this.Friends[friendIndex].Clear();
+				friendIndex++;
 			}
-			while (num2 < this.Enemies.Count)
+			while (enemyIndex < this.Enemies.Count)
 			{
-				this.Enemies[num2].Clear();
-				num2++;
+				this.Enemies[enemyIndex].Clear();
+				enemyIndex++;
 			}
 		}
 
