@@ -24,15 +24,15 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 			{
 				return;
 			}
-			Vector3 vector = Vector3.zero;
-			if (this.Parameters.Guns.Length < 8)
+			Vector3 indicatorPosition = Vector3.zero;
+			if (this.Parameters.Guns.Length < Constants.WEAPON_TOTAL)
 			{
-				Debug.LogError("HUD Parameters for weapon indicators not set (need " + 8.ToString() + ")");
+				Debug.LogError("HUD Parameters for weapon indicators not set (need " + Constants.WEAPON_TOTAL.ToString() + ")");
 			}
 			// Sized 8 so the weapon slot number indexes the array directly; slot 0 is never filled
 			// and slot 7 goes to the door gun field instead.
-			this._gunIndicators = new AirRefillableIndicator[8];
-			for (int i = 1; i < 8; i++)
+			this._gunIndicators = new AirRefillableIndicator[Constants.WEAPON_TOTAL];
+			for (int i = 1; i < Constants.WEAPON_TOTAL; i++)
 			{
 				ArmamentController armamentController;
 				if (weapons.TryGetValue(i, out armamentController))
@@ -46,9 +46,9 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 						// parameter object the change persists.
 						indicatorParameters.ShowAmountText |= gunController.IsRealoadingPossible;
 					}
-					if (i == 7)
+					if (i == Constants.WEAPON_GUNNERS)
 					{
-						this._doorGunIndicator = (weapons.ContainsKey(i) ? this.CreateIndicator(ref vector, indicatorParameters, this.DoorGunnerIndicatorPrefab, GameKey.GetGunButtonKey(i)).GetComponent<DoorGunnerIndicator>() : null);
+						this._doorGunIndicator = (weapons.ContainsKey(i) ? this.CreateIndicator(ref indicatorPosition, indicatorParameters, this.DoorGunnerIndicatorPrefab, GameKey.GetGunButtonKey(i)).GetComponent<DoorGunnerIndicator>() : null);
 						if (this._doorGunIndicator)
 						{
 							string keyTag = GameKey.GetButtonKey("Weapon Mode");
@@ -57,13 +57,13 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 					}
 					else
 					{
-						this._gunIndicators[i] = (weapons.ContainsKey(i) ? this.CreateIndicator(ref vector, indicatorParameters, this.AirRefillableIndicator, GameKey.GetGunButtonKey(i)).GetComponent<AirRefillableIndicator>() : null);
+						this._gunIndicators[i] = (weapons.ContainsKey(i) ? this.CreateIndicator(ref indicatorPosition, indicatorParameters, this.AirRefillableIndicator, GameKey.GetGunButtonKey(i)).GetComponent<AirRefillableIndicator>() : null);
 					}
 				}
 			}
 			// Extra gap between the gun group and the troop and utility group; a second gap before
 			// the change-helicopter hint does the same below.
-			vector.Add(0f, -this.SpecialPadding, 0f);
+			indicatorPosition.Add(0f, -this.SpecialPadding, 0f);
 			if (localHelicopter.HasLandingBay())
 			{
 				if (this.Parameters.Troops.Length < 4)
@@ -76,16 +76,16 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 					if (localHelicopter.GetTotalSoldierAmount(j) > 0)
 					{
 						string trooperButtonKey = GameKey.GetTrooperButtonKey(j);
-						this._troopIndicators[j] = this.CreateIndicator(ref vector, this.Parameters.Troops[j], this.TroopIndicatorPrefab, trooperButtonKey).GetComponent<TroopIndicator>();
-						string keyTag2 = GameKey.GetButtonKey("Pickup Trooper");
-						this._troopIndicators[j].SetPickUpTrooperKeyTag(keyTag2);
+						this._troopIndicators[j] = this.CreateIndicator(ref indicatorPosition, this.Parameters.Troops[j], this.TroopIndicatorPrefab, trooperButtonKey).GetComponent<TroopIndicator>();
+						string pickUpKeyTag = GameKey.GetButtonKey("Pickup Trooper");
+						this._troopIndicators[j].SetPickUpTrooperKeyTag(pickUpKeyTag);
 						if (j == 0)
 						{
 							// The evacuee indicator is placed directly under troop slot 0 and
 							// starts hidden; UpdateAmounts shows it only when evacuees are on
 							// board or nearby.
-							this._troopEvacuatedIndicator = this.CreateIndicator(ref vector, this.Parameters.EvacuatedTroops, this.TroopIndicatorPrefab, "").GetComponent<TroopIndicator>();
-							this._troopEvacuatedIndicator.SetPickUpTrooperKeyTag(keyTag2);
+							this._troopEvacuatedIndicator = this.CreateIndicator(ref indicatorPosition, this.Parameters.EvacuatedTroops, this.TroopIndicatorPrefab, "").GetComponent<TroopIndicator>();
+							this._troopEvacuatedIndicator.SetPickUpTrooperKeyTag(pickUpKeyTag);
 							this._troopEvacuatedIndicator.gameObject.SetActive(false);
 						}
 					}
@@ -93,14 +93,14 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 			}
 			if (localHelicopter.IRCMAvailible)
 			{
-				this._ircmIndicator = this.CreateIndicator(ref vector, this.Parameters.IRCM, this.AirRefillableIndicator, GameKey.GetButtonKey("Drop IRCM")).GetComponent<AirRefillableIndicator>();
+				this._ircmIndicator = this.CreateIndicator(ref indicatorPosition, this.Parameters.IRCM, this.AirRefillableIndicator, GameKey.GetButtonKey("Drop IRCM")).GetComponent<AirRefillableIndicator>();
 			}
 			if (localHelicopter.HasRadioSpotter)
 			{
-				this._spotterIndicator = this.CreateIndicator(ref vector, this.Parameters.RadioSpotter, this.RadioSpotterIndicatorPrefab, GameKey.GetButtonKey("Radio Spot")).GetComponent<RadioSpotterIndicator>();
+				this._spotterIndicator = this.CreateIndicator(ref indicatorPosition, this.Parameters.RadioSpotter, this.RadioSpotterIndicatorPrefab, GameKey.GetButtonKey("Radio Spot")).GetComponent<RadioSpotterIndicator>();
 			}
-			vector.Add(0f, -this.SpecialPadding, 0f);
-			this._changeHelicopterIndicator = this.CreateIndicator(ref vector, this.Parameters.ChangeHelicopter, GameKey.GetButtonKey("Change Helicopter"));
+			indicatorPosition.Add(0f, -this.SpecialPadding, 0f);
+			this._changeHelicopterIndicator = this.CreateIndicator(ref indicatorPosition, this.Parameters.ChangeHelicopter, GameKey.GetButtonKey("Change Helicopter"));
 			if (this._changeHelicopterIndicator.ChangeHeliText != null)
 			{
 				this._changeHelicopterIndicator.ChangeHeliText.gameObject.SetActive(true);
@@ -117,13 +117,13 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 
 		private WeaponIndicator CreateIndicator(ref Vector3 position, WeaponsHUD.IndicatorParameters parameters, GameObject prefab, string keybind)
 		{
-			WeaponIndicator component = ObjectPoolExtensions.Spawn(prefab, base.transform, position).GetComponent<WeaponIndicator>();
-			component.SetParameters(parameters, keybind);
+			WeaponIndicator indicator = ObjectPoolExtensions.Spawn(prefab, base.transform, position).GetComponent<WeaponIndicator>();
+			indicator.SetParameters(parameters, keybind);
 			// Each indicator moves the cursor down by Padding, so with the default 40 the third
 			// indicator sits at y = -80 plus any SpecialPadding gaps.
 			position.Add(0f, -this.Padding, 0f);
-			this._indicators.Add(component);
-			return component;
+			this._indicators.Add(indicator);
+			return indicator;
 		}
 
 		private void DestroyIndicators()
@@ -167,7 +167,7 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 			// Relies on Init having run: _gunIndicators is null before it and after
 			// DestroyIndicators, and a slot with no weapon yields null, which leaves no indicator
 			// highlighted.
-			if (currentWeapon != 7)
+			if (currentWeapon != Constants.WEAPON_GUNNERS)
 			{
 				weaponIndicator = this._gunIndicators[currentWeapon];
 			}
@@ -197,17 +197,17 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 			{
 				return;
 			}
-			bool flag = localHelicopter.IsLanded();
-			bool flag2 = localHelicopter.IsLandedInWeaponReinforcementZone();
+			bool isLanded = localHelicopter.IsLanded();
+			bool inWeaponZone = localHelicopter.IsLandedInWeaponReinforcementZone();
 			Dictionary<int, ArmamentController> weapons = localHelicopter.GetWeapons();
-			for (int i = 1; i < 8; i++)
+			for (int i = 1; i < Constants.WEAPON_TOTAL; i++)
 			{
-				if (i == 7)
+				if (i == Constants.WEAPON_GUNNERS)
 				{
 					if (!(this._doorGunIndicator == null))
 					{
-						bool showTipPanel = localHelicopter.GetCurrentWeapon() == 7;
-						this._doorGunIndicator.SetMode(((DoorGunnerController)weapons[7]).GetMode(), showTipPanel);
+						bool showTipPanel = localHelicopter.GetCurrentWeapon() == Constants.WEAPON_GUNNERS;
+						this._doorGunIndicator.SetMode(((DoorGunnerController)weapons[Constants.WEAPON_GUNNERS]).GetMode(), showTipPanel);
 						this._doorGunIndicator.ShowTipPanel = showTipPanel;
 					}
 				}
@@ -217,22 +217,22 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 					if (!(airRefillableIndicator == null))
 					{
 						ArmamentController armamentController = weapons[i];
-						int num = armamentController.Amount();
+						int amount = armamentController.Amount();
 						// A maximum of 0 marks the amount as non-refillable here; the real maximum
 						// is passed only while landed in a weapon reinforcement zone.
-						int num2 = flag2 ? armamentController.MaxAmount() : 0;
+						int maxAmount = inWeaponZone ? armamentController.MaxAmount() : 0;
 						if (armamentController.IsAirRefillable)
 						{
-							airRefillableIndicator.SetAmount(num, num2, armamentController.IsRefillingInAir, armamentController.AirRefillProgress);
+							airRefillableIndicator.SetAmount(amount, maxAmount, armamentController.IsRefillingInAir, armamentController.AirRefillProgress);
 						}
 						else
 						{
-							WeaponsHUD.SetAmount(airRefillableIndicator, num, num2);
+							WeaponsHUD.SetAmount(airRefillableIndicator, amount, maxAmount);
 						}
 					}
 				}
 			}
-			bool flag3 = localHelicopter.IsLandedInSoldierReinforcementZone();
+			bool inSoldierZone = localHelicopter.IsLandedInSoldierReinforcementZone();
 			if (localHelicopter.HasLandingBay())
 			{
 				for (int j = 0; j < 4; j++)
@@ -240,14 +240,14 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 					TroopIndicator troopIndicator = this._troopIndicators[j];
 					if (!(troopIndicator == null))
 					{
-						bool deploymentEnabled = flag3;
+						bool deploymentEnabled = inSoldierZone;
 						// Slot 0 carries people on board rather than deployable troops, so it
 						// never shows deployed counts or pick-up hints.
-						bool flag4 = j != 0;
+						bool isTroopSlot = j != 0;
 						// Deployed soldier counts appear when landed in a reinforcement zone or
 						// while the map-marking key is held.
-						bool flag5 = flag3 || GameKey.IsMarkingMap();
-						bool showTroopsAmount = flag5 && flag4;
+						bool showDeployedAmount = inSoldierZone || GameKey.IsMarkingMap();
+						bool showTroopsAmount = showDeployedAmount && isTroopSlot;
 						troopIndicator.ShowTroopsAmount = showTroopsAmount;
 						if (showTroopsAmount)
 						{
@@ -256,10 +256,10 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 						else
 						{
 							bool showPickUp = false;
-							if (flag && flag4)
+							if (isLanded && isTroopSlot)
 							{
-								int num3 = localHelicopter.CountMySuitableWarrior(j);
-								showPickUp = (0 < num3);
+								int suitableWarriorCount = localHelicopter.CountMySuitableWarrior(j);
+								showPickUp = (0 < suitableWarriorCount);
 							}
 							troopIndicator.ShowPickUp = showPickUp;
 						}
@@ -272,7 +272,7 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 							{
 								this._troopEvacuatedIndicator.gameObject.SetActive(true);
 								WeaponsHUD.SetAmount(this._troopEvacuatedIndicator, evacuatedOnBoardCount, 0);
-								this._troopEvacuatedIndicator.ShowPickUp = (flag && amountOfEvacueesAround > 0);
+								this._troopEvacuatedIndicator.ShowPickUp = (isLanded && amountOfEvacueesAround > 0);
 								this._troopEvacuatedIndicator.ShowTroopsAmount = false;
 							}
 							else
@@ -292,16 +292,16 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 			if (this._ircmIndicator != null)
 			{
 				DropIRCM ircm = localHelicopter.GetIRCM();
-				this._ircmIndicator.SetAmount(ircm.CurrentAmount, flag2 ? ircm.MaxAmount : 0, ircm.IsRefillingInAir, ircm.AirRefillProgress);
+				this._ircmIndicator.SetAmount(ircm.CurrentAmount, inWeaponZone ? ircm.MaxAmount : 0, ircm.IsRefillingInAir, ircm.AirRefillProgress);
 			}
 			if (this._spotterIndicator != null)
 			{
 				localHelicopter.GetIRCM();
 				this._spotterIndicator.SetFillAmount(localHelicopter.GetRadioSpotterProgress(-1f));
 			}
-			bool flag6 = localHelicopter.IsLandedOnBase();
+			bool isLandedOnBase = localHelicopter.IsLandedOnBase();
 			// The change-helicopter hint is visible only while landed on base.
-			this._changeHelicopterIndicator.gameObject.SetActive(flag6);
+			this._changeHelicopterIndicator.gameObject.SetActive(isLandedOnBase);
 		}
 
 		private static void SetAmount(WeaponIndicator indicator, int amount, int maxAmount)
@@ -311,10 +311,10 @@ namespace CombatHelicopters.HUD.Game.WeaponIndicators
 		}
 
 		[SerializeField]
-		private float Padding = (float)40;
+		private float Padding = 40f;
 
 		[SerializeField]
-		private float SpecialPadding = (float)20;
+		private float SpecialPadding = 20f;
 
 		[SerializeField]
 		[Space]
