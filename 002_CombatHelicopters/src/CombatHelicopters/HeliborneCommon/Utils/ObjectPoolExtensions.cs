@@ -39,22 +39,22 @@ namespace CombatHelicopters.HeliborneCommon.Utils
         {
             CreatePool(prefab);
             Stack<GameObject> stack = pooled[prefab];
-            GameObject obj = null;
-            while (obj == null && stack.Count > 0)
+            GameObject instance = null;
+            while (instance == null && stack.Count > 0)
             {
-                obj = stack.Pop();
+                instance = stack.Pop();
             }
-            if (obj == null)
+            if (instance == null)
             {
-                obj = Object.Instantiate(prefab);
-                prefabOf[obj] = prefab;
+                instance = Object.Instantiate(prefab);
+                prefabOf[instance] = prefab;
             }
-            Transform t = obj.transform;
+            Transform t = instance.transform;
             t.SetParent(parent, false);
             t.localPosition = position;
             t.localRotation = rotation;
-            obj.SetActive(true);
-            return obj;
+            instance.SetActive(true);
+            return instance;
         }
 
         public static T Spawn<T>(this T prefab, in Transform parent) where T : Component =>
@@ -66,27 +66,27 @@ namespace CombatHelicopters.HeliborneCommon.Utils
         public static T Spawn<T>(this T prefab, in Transform parent, in Vector3 position, in Quaternion rotation) where T : Component =>
             Spawn(prefab.gameObject, parent, position, rotation).GetComponent<T>();
 
-        public static void Recycle(this GameObject obj)
+        public static void Recycle(this GameObject instance)
         {
-            if (obj != null && prefabOf.TryGetValue(obj, out GameObject prefab) && pooled.ContainsKey(prefab))
+            if (instance != null && prefabOf.TryGetValue(instance, out GameObject prefab) && pooled.ContainsKey(prefab))
             {
-                obj.SetActive(false);
-                if (!pooled[prefab].Contains(obj))
+                instance.SetActive(false);
+                if (!pooled[prefab].Contains(instance))
                 {
-                    pooled[prefab].Push(obj);
+                    pooled[prefab].Push(instance);
                 }
             }
-            else if (obj != null)
+            else if (instance != null)
             {
-                Object.Destroy(obj);
+                Object.Destroy(instance);
             }
         }
 
-        public static void Recycle<T>(this T obj) where T : Component
+        public static void Recycle<T>(this T instance) where T : Component
         {
-            if (obj != null)
+            if (instance != null)
             {
-                Recycle(obj.gameObject);
+                Recycle(instance.gameObject);
             }
         }
     }
