@@ -154,7 +154,7 @@ namespace CombatHelicopters.GUI.Squad
 
 	        GenerationsSpawner.SetGenerationIcons(BattleGenerations, true);
 
-	        int t = (int)(ri.CustomProperties["timer"] ?? (int)-1);
+	        int t = (int)(ri.CustomProperties["timer"] ?? -1);
 	        TimeLeftText.text =
 		        string.Format(Localization.Get("Lobby.Squad.MapList.TimeLeft"),
 			        t == -1 ? "--" : (t / 60).ToString());
