@@ -76,8 +76,8 @@ namespace CombatHelicopters.GUI.Squad
 
         public void SetInteractable(bool isInteractable)
         {
-            NationButtons.ForEach(b => b.interactable = isInteractable);
-            GenerationButtons.ForEach(b => b.interactable = isInteractable);
+            NationButtons.ForEach(button => button.interactable = isInteractable);
+            GenerationButtons.ForEach(button => button.interactable = isInteractable);
         }
 
         /// <summary>
