@@ -113,9 +113,9 @@ namespace CombatHelicopters.GUI.Squad
             return toggles.FindIndex(t => t.isOn);
         }
 
-        private int FindIndexOfValue(List<int> array, int value)
+        private int FindIndexOfValue(List<int> values, int value)
         {
-            return array.FindIndex(v => v == value);
+            return values.FindIndex(v => v == value);
         }
 
         /// <summary>
