@@ -515,7 +515,7 @@ namespace CombatHelicopters.Photon
         private void CallCustomOperatorData(byte opCode, object data, bool reliable = true)
         {
             if (_localMode) return;
-            loadBalancingPeer.OpCustom(opCode, new Dictionary<byte, object> {{(byte) 245, data}}, reliable);
+            loadBalancingPeer.OpCustom(opCode, new Dictionary<byte, object> {{ParameterCode.Data, data}}, reliable);
         }
         
         public bool IsCurrentSteamIdBelongsToDev()
@@ -1187,10 +1187,10 @@ namespace CombatHelicopters.Photon
             TryRaiseEvent((byte) Constants.Events.EV_TURRET_TARGET, gdata, true, null);
         }
 
-        void ReceiveGunTurretTarget(Hashtable gtata)
+        void ReceiveGunTurretTarget(Hashtable turretTargetData)
         {
-            Vector3 pos = (Vector3)gtata["g"];
-            int target = (int)gtata["t"];
+            Vector3 pos = (Vector3)turretTargetData["g"];
+            int target = (int)turretTargetData["t"];
             
             GameObject turret = HelicopterLoader.Instance.FindMapObject(pos);
             if (turret != null)
@@ -1573,9 +1573,9 @@ namespace CombatHelicopters.Photon
         public override void OnEvent(EventData eventData)
         {
             var sentByRemote = -1;
-            if (eventData.Parameters.TryGetValue((byte) 254, out var ob1))
+            if (eventData.Parameters.TryGetValue(ParameterCode.ActorNr, out var senderActorNumber))
             {
-                sentByRemote = (int)ob1;
+                sentByRemote = (int)senderActorNumber;
             }
             base.OnEvent(eventData);
 
@@ -1600,24 +1600,24 @@ namespace CombatHelicopters.Photon
                 
                 //Pregame:
                 case (byte) PregameOperationCode.PregameUpdate:
-                    _launcher.OnPregameDetailsUpdate((string) eventData.Parameters[(byte) 196], (Hashtable)eventData.Parameters[(byte) 197]);
+                    _launcher.OnPregameDetailsUpdate((string) eventData.Parameters[Constants.P_PREGAME_NAME], (Hashtable)eventData.Parameters[Constants.P_PREGAME_DETAILS]);
                     break;
                 
                 case (byte) PregameOperationCode.ProfileUpdate:
-                    var profileRoomName = (string) eventData.Parameters[(byte) 196];
-                    var profileNickname = (string) eventData.Parameters[(byte) 195];
-                    var profileData = (Hashtable)eventData.Parameters[(byte) 194];
+                    var profileRoomName = (string) eventData.Parameters[Constants.P_PREGAME_NAME];
+                    var profileNickname = (string) eventData.Parameters[Constants.P_PREGAME_PLAYER_ID];
+                    var profileData = (Hashtable)eventData.Parameters[Constants.P_PREGAME_PROFILE];
                     _launcher.OnPregameUpdateProfile(profileRoomName, profileNickname, profileData);
                     break;
                 
                 case (byte) PregameOperationCode.KickPlayer:
-                    var roomNameKick = (string) eventData.Parameters[(byte) 196];
-                    var nickNameKick = (string) eventData.Parameters[(byte) 195];
+                    var roomNameKick = (string) eventData.Parameters[Constants.P_PREGAME_NAME];
+                    var nickNameKick = (string) eventData.Parameters[Constants.P_PREGAME_PLAYER_ID];
                     _launcher.OnPregameKick(roomNameKick, nickNameKick);
                     break;
                 
                 case (byte) PregameOperationCode.LaunchGame:
-                    var pregamePassRoomName = (string) eventData.Parameters[(byte) 196];
+                    var pregamePassRoomName = (string) eventData.Parameters[Constants.P_PREGAME_NAME];
                     if (GameSettings.DumpNetworkDebug)
                     {
                         Debug.Log("PREGAME_START pregameId=" + pregamePassRoomName);
@@ -1764,9 +1764,9 @@ namespace CombatHelicopters.Photon
                 case (byte) Constants.Events.EV_HELICOPTER_INFO:
                     if (eventData != null && eventData.Parameters != null)
                     {
-                        if (eventData.Parameters.ContainsKey(245))
+                        if (eventData.Parameters.ContainsKey(ParameterCode.Data))
                         {
-                            var newHeliData = eventData.Parameters[245];
+                            var newHeliData = eventData.Parameters[ParameterCode.Data];
                             if (newHeliData != null)
                             {
                                 if (GameSettings.DebugModeBool)
@@ -1798,13 +1798,13 @@ namespace CombatHelicopters.Photon
                 case 1:
                 {
                     if (!_remotePlayers.ContainsKey(sentByRemote)) break;
-                    HeliPosition hp = PhotonSerializer.DecodePosition((byte[])eventData.Parameters[245]);
+                    HeliPosition hp = PhotonSerializer.DecodePosition((byte[])eventData.Parameters[ParameterCode.Data]);
                     _remotePlayers[sentByRemote].PositionUpdate(hp);
                     break;
                 }
                 
                 case 22:
-                    foreach (DictionaryEntry positionEntry in (Hashtable) eventData.Parameters[245])
+                    foreach (DictionaryEntry positionEntry in (Hashtable) eventData.Parameters[ParameterCode.Data])
                     {
                         var positionActorId = (int) positionEntry.Key;
                         if (!_remotePlayers.ContainsKey(positionActorId))
@@ -1820,7 +1820,7 @@ namespace CombatHelicopters.Photon
                 case 2:
                 {
                     if (!_remotePlayers.ContainsKey(sentByRemote)) return;
-                    HeliControl hc = PhotonSerializer.DecodeControl((byte[])eventData.Parameters[245]);
+                    HeliControl hc = PhotonSerializer.DecodeControl((byte[])eventData.Parameters[ParameterCode.Data]);
                     var rt = 50;
                     if (CurrentRoom.GetPlayer(sentByRemote).CustomProperties.TryGetValue("p", out var pingFromNetwork))
                     {
@@ -1832,7 +1832,7 @@ namespace CombatHelicopters.Photon
                 }
                 
                 case (byte) Constants.Events.EV_CONTROL_UPDATE_ALL:
-                    foreach (DictionaryEntry entry in (Hashtable) eventData.Parameters[245])
+                    foreach (DictionaryEntry entry in (Hashtable) eventData.Parameters[ParameterCode.Data])
                     {
                         var actId = (int) entry.Key;
                         if (!_remotePlayers.ContainsKey(actId))
@@ -1852,7 +1852,7 @@ namespace CombatHelicopters.Photon
                     break;
                 
                 case 149:
-                    ReceivedServerFrame = (uint)(int)eventData.Parameters[245];
+                    ReceivedServerFrame = (uint)(int)eventData.Parameters[ParameterCode.Data];
                     AdjustServerFrames = ReceivedServerFrame > ServerFrame;
                     break;
                 
@@ -1863,7 +1863,7 @@ namespace CombatHelicopters.Photon
                 
                 case (byte) Constants.Events.EV_REQUEST_HIT:
                 {
-                    var contents = (Hashtable) eventData.Parameters[245];
+                    var contents = (Hashtable) eventData.Parameters[ParameterCode.Data];
 
                     var caliber = (float) contents[Constants.RequestHit.ParamCaliber];
                     var origin = (Vector3) contents[Constants.RequestHit.ParamOrigin];
@@ -1886,7 +1886,7 @@ namespace CombatHelicopters.Photon
 
                 case (byte) Constants.Events.EV_HELICOPTER_SMOKING:
                     if (!_remotePlayers.ContainsKey(sentByRemote)) break;
-                    var smokingData = (int[]) eventData.Parameters[245];
+                    var smokingData = (int[]) eventData.Parameters[ParameterCode.Data];
                     _remotePlayers[sentByRemote].HitSmoke(smokingData[0], smokingData[1]);
                     break;
                 
@@ -1894,7 +1894,7 @@ namespace CombatHelicopters.Photon
                     if (eventData != null && eventData.Parameters != null)
                     {
                      
-                        if (eventData.Parameters.ContainsKey(245))
+                        if (eventData.Parameters.ContainsKey(ParameterCode.Data))
                         {
                             ClearedInTheRoom(sentByRemote);
                         }
@@ -1911,7 +1911,7 @@ namespace CombatHelicopters.Photon
                 
                 case (byte) Constants.Events.EV_DEATHLOG:
                 {
-                    var content = (Hashtable) eventData.Parameters[245];
+                    var content = (Hashtable) eventData.Parameters[ParameterCode.Data];
                     
                     var killer = "0";
                     if (CurrentRoom.Players[sentByRemote].CustomProperties.TryGetValue("s", out var steamId))
@@ -1935,11 +1935,11 @@ namespace CombatHelicopters.Photon
                     break;
                 
                 case (byte) Constants.Events.EV_DISABLED:
-                    ReceiveBuildingDead((Vector3)eventData.Parameters[245]);
+                    ReceiveBuildingDead((Vector3)eventData.Parameters[ParameterCode.Data]);
                     break;                                                     
                 
                 case (byte) Constants.Events.EV_SAM_LAUNCH:
-                    Hashtable samdata = (Hashtable) eventData.Parameters[245];
+                    Hashtable samdata = (Hashtable) eventData.Parameters[ParameterCode.Data];
                     HelicopterLoader.Instance.LoadSAM(samdata);
                     break;
                 
@@ -1948,7 +1948,7 @@ namespace CombatHelicopters.Photon
                     break;
                 
                 case (byte) Constants.Events.EV_ATGM_LAUNCH:
-                    int atgmid = (int) eventData.Parameters[245];
+                    int atgmid = (int) eventData.Parameters[ParameterCode.Data];
                     var atgmAdvComp = 50;
                     if (CurrentRoom.GetPlayer(sentByRemote).CustomProperties.ContainsKey("p"))
                     {
@@ -1960,7 +1960,7 @@ namespace CombatHelicopters.Photon
                     break;                            
                 
                 case (byte) Constants.Events.EV_ATGM_CONTROL:
-                    _remotePlayers[sentByRemote].NetworkATGMControl((Vector3)eventData.Parameters[245]);
+                    _remotePlayers[sentByRemote].NetworkATGMControl((Vector3)eventData.Parameters[ParameterCode.Data]);
                     break;                            
                 
                 case (byte) Constants.Events.EV_ATGM_DEAD:
@@ -1968,7 +1968,7 @@ namespace CombatHelicopters.Photon
                     break;                            
                 
                 case (byte) Constants.Events.EV_ATGM_HIT:
-                    int[] atgmData = (int[]) eventData.Parameters[245];
+                    int[] atgmData = (int[]) eventData.Parameters[ParameterCode.Data];
                     int atgmHitId = atgmData[0];
                     int atgmProjectileId = atgmData[1];
                     if (LocalPlayer.ID == atgmHitId)
@@ -1986,11 +1986,11 @@ namespace CombatHelicopters.Photon
                 
                 case (byte) Constants.Events.EV_HELICOPTER_REFILLED:
                     if (!_remotePlayers.ContainsKey(sentByRemote)) break;
-                    _remotePlayers[sentByRemote].NetworkHelicopterRefilled((int) eventData.Parameters[245]);
+                    _remotePlayers[sentByRemote].NetworkHelicopterRefilled((int) eventData.Parameters[ParameterCode.Data]);
                     break;
                 
                 case (byte) Constants.Events.EV_ROOM_GO:
-                    difficulty = (int) eventData.Parameters[245];
+                    difficulty = (int) eventData.Parameters[ParameterCode.Data];
                     if (_localHelicopter != null)
                     {
                         _localHelicopter.gameObject.SendMessage("SetGameDifficulty", difficulty);
@@ -1998,43 +1998,43 @@ namespace CombatHelicopters.Photon
                     break;
                 
                 case (byte) Constants.Events.EV_TURRET_TARGET:
-                    Hashtable gtata = (Hashtable) eventData.Parameters[245];
-                    ReceiveGunTurretTarget(gtata);
+                    Hashtable turretTargetData = (Hashtable) eventData.Parameters[ParameterCode.Data];
+                    ReceiveGunTurretTarget(turretTargetData);
                     break;
 
                 //score info update
                 case (byte) Constants.Events.EV_TEAM_POINTS_UPDATE:
-                    var teamData = (Hashtable)eventData.Parameters[245];
+                    var teamData = (Hashtable)eventData.Parameters[ParameterCode.Data];
                     Battlefield.ReceiveTeamPointsUpdate(teamData);
                     break;
                 
                 case Constants.Events.EV_MESSAGE_COMBAT:
-                    var message2 = (Hashtable) eventData.Parameters[245];
-                    var isGlobalCombat = message2.ContainsKey(2);
-                    var mySideCombat = (int) message2[3];
+                    var combatMessage = (Hashtable) eventData.Parameters[ParameterCode.Data];
+                    var isGlobalCombat = combatMessage.ContainsKey(2);
+                    var mySideCombat = (int) combatMessage[3];
                     var isShowForFriendlies = (int) PlayerData.CurrentTeam == mySideCombat;
                     var isTeamMessageForUs = isGlobalCombat && isShowForFriendlies;
                     var showAnyway = !isGlobalCombat || isTeamMessageForUs;
                     if (showAnyway)
                     {
-                        var audioMessage = (string) message2[0];
-                        var textualMessage = (string) message2[1];
-                        var isDevMessage = message2.ContainsKey(7) && _developerList.Contains((string)CurrentRoom.Players[sentByRemote].CustomProperties["s"]);
+                        var audioMessage = (string) combatMessage[0];
+                        var textualMessage = (string) combatMessage[1];
+                        var isDevMessage = combatMessage.ContainsKey(7) && _developerList.Contains((string)CurrentRoom.Players[sentByRemote].CustomProperties["s"]);
                         _launcher.CombatMessageReceived(audioMessage, textualMessage, isShowForFriendlies, isTeamMessageForUs, isDevMessage);
                     }
                     break;
                 
                 //emit end results of battle
                 case Constants.Events.EV_BATTLE_END:
-                    MatchResults matchResults = MatchResults.FromHashtable((Hashtable) eventData.Parameters[245]);
+                    MatchResults matchResults = MatchResults.FromHashtable((Hashtable) eventData.Parameters[ParameterCode.Data]);
                     _launcher.EndBattle(matchResults);
                     break;
                 
                 //new round
                 case Constants.Events.EV_CLEAR_MAP:
-                    string rounds12 = (string)eventData.Parameters[245];
-                    string rounds1 = rounds12.Split(new char[] { '_' })[0];
-                    string rounds2 = rounds12.Split(new char[] { '_' })[1];
+                    string roundsText = (string)eventData.Parameters[ParameterCode.Data];
+                    string rounds1 = roundsText.Split(new char[] { '_' })[0];
+                    string rounds2 = roundsText.Split(new char[] { '_' })[1];
                     var r1 = 0;
                     var r2 = 0;
                     int.TryParse(rounds1, out r1);
@@ -2048,7 +2048,7 @@ namespace CombatHelicopters.Photon
                     if (sentByRemote == CurrentRoom.MasterClientId)
                     {
                         Debug.Log("PhotonStarter got Constants.EV_CACHE_UPDATE at " + Time.time);
-                        UpdateCache((Hashtable)eventData.Parameters[245]);
+                        UpdateCache((Hashtable)eventData.Parameters[ParameterCode.Data]);
                     }
                     else
                     {
@@ -2058,14 +2058,14 @@ namespace CombatHelicopters.Photon
                 
                 //battlefield change
                 case Constants.Events.EV_BATTLEFIELD_UPDATE:
-                    Battlefield.ReceiveBattlefieldUpdate((Hashtable) eventData.Parameters[245]);
+                    Battlefield.ReceiveBattlefieldUpdate((Hashtable) eventData.Parameters[ParameterCode.Data]);
                     break;
                 case Constants.Events.EV_VEHICLE_MESSAGE:
-                    Battlefield.ReceiveVehicularMessage((Hashtable) eventData.Parameters[245]);
+                    Battlefield.ReceiveVehicularMessage((Hashtable) eventData.Parameters[ParameterCode.Data]);
                     break;
                 
                 case Constants.Events.EV_YOU_CAN_USE_THIS_HELIPAD:
-                    var opHelipadRequest = (Hashtable) eventData.Parameters[245];
+                    var opHelipadRequest = (Hashtable) eventData.Parameters[ParameterCode.Data];
                     var selectedHelipad = BaseHelipad.HelipadToTake((Vector3)opHelipadRequest["p"], (EnhancedNationTeam)(int)opHelipadRequest["t"]);
                     var responseHelipad = new Hashtable();
                     responseHelipad.Add("p", selectedHelipad);
@@ -2079,18 +2079,18 @@ namespace CombatHelicopters.Photon
                     break;
                 
                 case Constants.Events.YOU_CAN_START:
-                    var opReceive = (Hashtable) eventData.Parameters[245];
+                    var opReceive = (Hashtable) eventData.Parameters[ParameterCode.Data];
                     HelicopterLoader.Instance.ApprovedHelipadPosition((Vector3) opReceive["p"]);
                     break;
                 
                 case Constants.Events.HELIPAD_APPROVED:
-                    var oppo = (Hashtable) eventData.Parameters[245];
-                    BaseHelipad.ReserveHelipad((Vector3) oppo["p"]);
+                    var helipadApproval = (Hashtable) eventData.Parameters[ParameterCode.Data];
+                    BaseHelipad.ReserveHelipad((Vector3) helipadApproval["p"]);
                     break;
                 
                 //TeamKill strike
                 case Constants.Events.EV_TEAMKILL_STRIKE:
-                    var strikedPlayerId = (int)eventData.Parameters[245];
+                    var strikedPlayerId = (int)eventData.Parameters[ParameterCode.Data];
                     if (IsLowestActorId())
                     {
                         ProcessTeamkillStrike(strikedPlayerId);   
@@ -2102,46 +2102,46 @@ namespace CombatHelicopters.Photon
                     break;
                 //TeamKill punishment
                 case Constants.Events.EV_TEAMKILL_KICK:
-                    var kickPlayerId = (int)eventData.Parameters[245];
+                    var kickPlayerId = (int)eventData.Parameters[ParameterCode.Data];
                     ProcessTeamkillKick(kickPlayerId);
                     break;
                     
                 case (byte) Constants.Events.MAP_PING_POSTED:
-                    var pingData = PingData.Deserialize(eventData.Parameters[245]);
+                    var pingData = PingData.Deserialize(eventData.Parameters[ParameterCode.Data]);
                     PingsManager.Instance.ReceivePing(pingData);
                     break;
                 
                 //weapon switch by user
                 case Constants.Events.WEAPON_SWITCH:
-                    var switchToWeaponId = (int)eventData.Parameters[245];
+                    var switchToWeaponId = (int)eventData.Parameters[ParameterCode.Data];
                     _remotePlayers[sentByRemote].NetworkWeaponSwitch(switchToWeaponId);
                     break;
                 
                 case Constants.Events.TURRET_SPAWN:
-                    var spawnTurretData = DynamicTurretData.Deserialize(eventData.Parameters[245]);
+                    var spawnTurretData = DynamicTurretData.Deserialize(eventData.Parameters[ParameterCode.Data]);
                     MatchLogic.Instance.DynamicTurretsManager.SpawnTurretNetwork(spawnTurretData);
                     break;
                 
                 case Constants.Events.TURRET_DESPAWN:
-                    var despawnTurretData = (Hashtable)eventData.Parameters[245];
+                    var despawnTurretData = (Hashtable)eventData.Parameters[ParameterCode.Data];
                     MatchLogic.Instance.DynamicTurretsManager.DespawnTurretNetwork((Vector3)despawnTurretData["id"], (int[])despawnTurretData["war"]);
                     break;
                 
                 case Constants.Events.MORTAR_STRIKE:
-                    var mortarData = MortarStrikeData.Deserialize(eventData.Parameters[245]);
+                    var mortarData = MortarStrikeData.Deserialize(eventData.Parameters[ParameterCode.Data]);
                     MatchLogic.Instance.MortarsController.ShootMortarsNetwork(mortarData);
                     break;
                 
                 //status of radio spottings
                 case (byte) Constants.Events.EV_TARGETS_UPDATE:
-                    if (_localHelicopter != null && eventData.Parameters[245] != null)
+                    if (_localHelicopter != null && eventData.Parameters[ParameterCode.Data] != null)
                     {
-                        _localHelicopter.ReceiveSpottedTargets(new RadioSpotter.TargetArray((Hashtable) eventData.Parameters[245]), sentByRemote);
+                        _localHelicopter.ReceiveSpottedTargets(new RadioSpotter.TargetArray((Hashtable) eventData.Parameters[ParameterCode.Data]), sentByRemote);
                     }
                     break;
                 
                 case (byte) Constants.Events.EV_DOOR_GUNNER_MESSAGE:
-                    var gunnerData = (Hashtable) eventData.Parameters[245];
+                    var gunnerData = (Hashtable) eventData.Parameters[ParameterCode.Data];
                     if (_remotePlayers.ContainsKey(sentByRemote))
                     {
                         _remotePlayers[sentByRemote].ReceiveDoorGunnerMessage(gunnerData);   
@@ -2149,18 +2149,18 @@ namespace CombatHelicopters.Photon
                     break;
                 
                 case Constants.Events.EV_ENTITY_MESSAGE:
-                    NetworkEntityBehaviour.RouteNetworkMessage((Hashtable)eventData.Parameters[245]);
+                    NetworkEntityBehaviour.RouteNetworkMessage((Hashtable)eventData.Parameters[ParameterCode.Data]);
                     break;
                 
                 //awards and rewards receiving
                 case Constants.Events.EV_AWARDS:
-                    var awardIds = (int[]) eventData.Parameters[245];
+                    var awardIds = (int[]) eventData.Parameters[ParameterCode.Data];
                     CombatLog.ReceiveAward(awardIds);
                     break;
                 
                 
                 case Constants.Events.EV_REWARDS:
-                    var rewardIds = (int[]) eventData.Parameters[245];
+                    var rewardIds = (int[]) eventData.Parameters[ParameterCode.Data];
                     CombatLog.ReceiveReward(rewardIds);
                     break;
                 
