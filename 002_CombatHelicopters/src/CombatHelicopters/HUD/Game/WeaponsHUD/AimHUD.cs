@@ -96,7 +96,7 @@ namespace CombatHelicopters.HUD.Game.WeaponsHUD
                 var weps = LocalHelicopter.GetWeapons();
                 // Slot 5 is the heat seeker; the cast throws if another controller type sits
                 // there.
-                _heatSeeker = weps.ContainsKey(5) ? (HeatSeekerController)weps[5] : null;
+                _heatSeeker = weps.ContainsKey(Constants.WEAPON_IR_MISSILE) ? (HeatSeekerController)weps[Constants.WEAPON_IR_MISSILE] : null;
             }
         }
         private void OnDisable()
@@ -230,7 +230,7 @@ namespace CombatHelicopters.HUD.Game.WeaponsHUD
             if (_heatSeeker == null)
             {
                 var weps = LocalHelicopter.GetWeapons();
-                _heatSeeker = weps.ContainsKey(5) ? (HeatSeekerController)weps[5] : null;
+                _heatSeeker = weps.ContainsKey(Constants.WEAPON_IR_MISSILE) ? (HeatSeekerController)weps[Constants.WEAPON_IR_MISSILE] : null;
             }
 
             var readiness = _heatSeeker.Readiness();
