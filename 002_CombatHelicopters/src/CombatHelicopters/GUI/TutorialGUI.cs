@@ -61,8 +61,7 @@ namespace CombatHelicopters.GUI
       // No stored value yields default(DateTime), earlier than any real opening.
       if (serialized != string.Empty)
       {
-        DateTime date = JsonConvert.DeserializeObject<DateTime>(serialized);
-        return date;
+        return JsonConvert.DeserializeObject<DateTime>(serialized);
       }
       else
       {
