@@ -84,8 +84,7 @@ namespace CombatHelicopters.GUI.Lobby.SteamFriends
         [CanBeNull]
         public static Texture2D GetSteamImageAsTexture2D(int iImage)
         {
-            Texture2D ret = null;
-            return ret;
+            return null;
         }
 
         /// <summary>
