@@ -132,11 +132,11 @@ namespace CombatHelicopters.GUI.Lobby
                     _delta = 0.0f;
                     // Remaining time is clamped at zero, so the clock shows 00:00 and never a
                     // negative value.
-                    float v = _preparingTime - Time.time;
+                    float remainingSeconds = _preparingTime - Time.time;
 
-                    if (v <= 0f) v = 0f;
+                    if (remainingSeconds <= 0f) remainingSeconds = 0f;
 
-                    TimeSpan inSpan = TimeSpan.FromSeconds(v);
+                    TimeSpan inSpan = TimeSpan.FromSeconds(remainingSeconds);
                     StartingGameTime.text = $"{inSpan.Minutes:00}:{inSpan.Seconds:00}";
                 }
             }
@@ -146,11 +146,11 @@ namespace CombatHelicopters.GUI.Lobby
                 if(_delta > 1f)
                 {
                     _delta = 0.0f;
-                    float v = _readyCheckTime - Time.time;
+                    float remainingSeconds = _readyCheckTime - Time.time;
 
-                    if (v <= 0f) v = 0f;
+                    if (remainingSeconds <= 0f) remainingSeconds = 0f;
 
-                    TimeSpan inSpan = TimeSpan.FromSeconds(v);
+                    TimeSpan inSpan = TimeSpan.FromSeconds(remainingSeconds);
                     ReadyCheckTimeout.text = $"{inSpan.Minutes:00}:{inSpan.Seconds:00}";
                 }
             }
