@@ -207,30 +207,30 @@ public class DoorGunnerController : ArmamentController
             {
                 return;
             }
-            bool flag = false;
+            bool anyGunnerAccepted = false;
             using (List<DoorGunnerController.DoorGunnerPosition>.Enumerator enumerator = this.WorkingGunners.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    Quaternion quaternion;
+                    Quaternion aimRotation;
                     // Every gunner is asked, even after one accepts, so every gun points. When
                     // several can reach the aim, the last one that accepts sets the reported
                     // angles and position.
-                    if (enumerator.Current.CheckAnglesAndPoint(CameraAim.Aim, out quaternion))
+                    if (enumerator.Current.CheckAnglesAndPoint(CameraAim.Aim, out aimRotation))
                     {
-                        flag = true;
+                        anyGunnerAccepted = true;
                         // Pitch is mapped into -180..180 before it is sent, for example 350
                         // becomes -10. Yaw is sent as it is, in 0..360.
-                        float num = DoorGunnerController.CircleAngle(quaternion.eulerAngles.x);
-                        float num2 = quaternion.eulerAngles.y;
-                        this.desiredAngles[0] = num;
-                        this.desiredAngles[1] = num2;
-                        this.desiredWorldDirection = quaternion * Vector3.forward;
+                        float pitch = DoorGunnerController.CircleAngle(aimRotation.eulerAngles.x);
+                        float yaw = aimRotation.eulerAngles.y;
+                        this.desiredAngles[0] = pitch;
+                        this.desiredAngles[1] = yaw;
+                        this.desiredWorldDirection = aimRotation * Vector3.forward;
                         this.lastGunnerPosition = enumerator.Current.gunnerRoot.position;
                     }
                 }
             }
-            if (flag)
+            if (anyGunnerAccepted)
             {
                 return;
             }
@@ -288,29 +288,29 @@ public class DoorGunnerController : ArmamentController
     {
         // Targets already held are sent again on each search, so late joiners and lost messages
         // catch up. A new search happens only when at least one gunner has no target.
-        bool flag = false;
+        bool anyGunnerFree = false;
         for (int i = 0, n = this.WorkingGunners.Count; i < n; i++)
         {
             DoorGunnerController.DoorGunnerPosition doorGunnerPosition = this.WorkingGunners[i];
             if (!doorGunnerPosition.HasTarget())
             {
-                flag = true;
+                anyGunnerFree = true;
             }
             else
             {
                 this.SendTargetToNetwork(doorGunnerPosition.GetTarget(), i);
             }
         }
-        if (!flag)
+        if (!anyGunnerFree)
         {
             return;
         }
         // The enemy team is the one other than the helicopter's own: TeamA searches team 2, and
         // any other team searches team 1.
-        int n2 = (this.modelBeh.GetTeam() != EnhancedNationTeam.TeamA) ? 1 : 2;
+        int enemyTeam = (this.modelBeh.GetTeam() != EnhancedNationTeam.TeamA) ? 1 : 2;
         List<PossibleTarget> list = new List<PossibleTarget>();
         float soldierDetectDistance = 50f;
-        List<WarriorController> soldiersSpottedOrInRange = Battlefield.GetSoldiersSpottedOrInRange((EnhancedNationTeam)n2, 
+        List<WarriorController> soldiersSpottedOrInRange = Battlefield.GetSoldiersSpottedOrInRange((EnhancedNationTeam)enemyTeam, 
             base.transform.position, 
             DoorGunnerController.targetSearchRange, 
             DoorGunnerController.soldierSpottedRange);
@@ -325,7 +325,7 @@ public class DoorGunnerController : ArmamentController
                     0.5f * (t - soldierDetectDistance) / (DoorGunnerController.soldierSpottedRange - soldierDetectDistance);
             });
         float mortarDetectDistance = 100f;
-        List<DynamicTurret> dynamicTurretsInRange = Battlefield.GetDynamicTurretsInRange((EnhancedNationTeam)n2, 
+        List<DynamicTurret> dynamicTurretsInRange = Battlefield.GetDynamicTurretsInRange((EnhancedNationTeam)enemyTeam, 
             base.transform.position, 
             DoorGunnerController.targetSearchRange);
         dynamicTurretsInRange.RemoveAll((DynamicTurret c) => 
@@ -338,7 +338,7 @@ public class DoorGunnerController : ArmamentController
                     0.8f * (t - soldierDetectDistance) / (DoorGunnerController.targetSearchRange - soldierDetectDistance);
             });
         // Soldier positions are never culled at random.
-        List<SoldierPosition> positionsInRange = Battlefield.GetPositionsInRange((EnhancedNationTeam)n2, 
+        List<SoldierPosition> positionsInRange = Battlefield.GetPositionsInRange((EnhancedNationTeam)enemyTeam, 
             base.transform.position, 
             DoorGunnerController.soldierSpottedRange);
         list.AddRange(soldiersSpottedOrInRange.ConvertAll<PossibleTarget>((Converter<WarriorController, PossibleTarget>)((WarriorController t) => t)));
@@ -348,19 +348,19 @@ public class DoorGunnerController : ArmamentController
         list.Sort((PossibleTarget t1, PossibleTarget t2) => Vector3.Distance(base.transform.position, t1.GetCenterPosition()).CompareTo(Vector3.Distance(base.transform.position, t2.GetCenterPosition())));
         foreach (PossibleTarget possibleTarget in list)
         {
-            // Each target goes to at most one free gunner (break). num counts the gunners that are
+            // Each target goes to at most one free gunner (break). busyGunners counts the gunners that are
             // busy or just took this target.
-            int num = 0;
+            int busyGunners = 0;
             for (int j = 0, m = this.WorkingGunners.Count; j < m; j++)
             {
-                DoorGunnerController.DoorGunnerPosition doorGunnerPosition2 = this.WorkingGunners[j];
-                if (doorGunnerPosition2.HasTarget())
+                DoorGunnerController.DoorGunnerPosition gunner = this.WorkingGunners[j];
+                if (gunner.HasTarget())
                 {
-                    num++;
+                    busyGunners++;
                 }
-                else if (doorGunnerPosition2.CanShootTarget(possibleTarget))
+                else if (gunner.CanShootTarget(possibleTarget))
                 {
-                    num++;
+                    busyGunners++;
                     // The assignment is applied only through the network message. It takes effect
                     // locally if this client also receives it and runs ReceiveTargetFromNetwork.
                     this.SendTargetToNetwork(possibleTarget, j);
@@ -368,7 +368,7 @@ public class DoorGunnerController : ArmamentController
                 }
             }
             // Once every gunner is busy, the remaining candidates are not checked.
-            if (num == this.WorkingGunners.Count)
+            if (busyGunners == this.WorkingGunners.Count)
             {
                 return;
             }
@@ -458,7 +458,7 @@ public class DoorGunnerController : ArmamentController
             return;
         }
         // The sender writes gunnerId as a boxed int, which this unboxing cast requires.
-        int num = (int)mes["g"];
+        int gunnerId = (int)mes["g"];
         PossibleTarget possibleTarget = null;
         if (mes.ContainsKey("sp"))
         {
@@ -480,9 +480,9 @@ public class DoorGunnerController : ArmamentController
         }
         // The index is bounds-checked because gunner lists can differ between clients.
         // CanShootTarget can still refuse the target here because of arc or line of sight.
-        if (num < this.WorkingGunners.Count)
+        if (gunnerId < this.WorkingGunners.Count)
         {
-            this.WorkingGunners[num].CanShootTarget(possibleTarget);
+            this.WorkingGunners[gunnerId].CanShootTarget(possibleTarget);
         }
     }
 
@@ -662,25 +662,25 @@ public class DoorGunnerController : ArmamentController
         protected void SpawnGuns()
         {
             List<ParticleSystem> list = new List<ParticleSystem>();
-            foreach (object obj in this.shooter)
+            foreach (object slotObj in this.shooter)
             {
-                Transform transform = (Transform)obj;
-                if (transform.name == "Slot")
+                Transform slot = (Transform)slotObj;
+                if (slot.name == "Slot")
                 {
-                    GameObject gameObject = UnityEngine.Object.Instantiate(this.gunPrefab, transform.position, transform.rotation);
-                    gameObject.name = this.gunPrefab.name;
-                    gameObject.transform.parent = this.shooter;
-                    foreach (object obj2 in gameObject.transform)
+                    GameObject gun = UnityEngine.Object.Instantiate(this.gunPrefab, slot.position, slot.rotation);
+                    gun.name = this.gunPrefab.name;
+                    gun.transform.parent = this.shooter;
+                    foreach (object partObj in gun.transform)
                     {
-                        Transform transform2 = (Transform)obj2;
-                        if (transform2.GetComponent<ParticleSystem>() != null)
+                        Transform part = (Transform)partObj;
+                        if (part.GetComponent<ParticleSystem>() != null)
                         {
-                            list.Add(transform2.GetComponent<ParticleSystem>());
+                            list.Add(part.GetComponent<ParticleSystem>());
                         }
                     }
                     // Every renderer in the spawned gun, including nested ones, is passed to
                     // GunLoader.ChangeToNightMaterial.
-                    PaintExplosionRecursively(gameObject.transform);
+                    PaintExplosionRecursively(gun.transform);
                 }
             }
             this.gunCarrier = list.ToArray();
@@ -702,10 +702,10 @@ public class DoorGunnerController : ArmamentController
                     this.PaintMaterials(comp2);
                 }
             }
-            foreach (object obj in tr)
+            foreach (object childObj in tr)
             {
-                Transform tr2 = (Transform)obj;
-                this.PaintExplosionRecursively(tr2);
+                Transform child = (Transform)childObj;
+                this.PaintExplosionRecursively(child);
             }
         }
 
@@ -823,17 +823,17 @@ public class DoorGunnerController : ArmamentController
                 }
             }
             this.targetInSightFor += timepart;
-            Vector3 vector = this.currentTarget.GetCenterPosition() - this.gunnerRoot.position;
+            Vector3 toTarget = this.currentTarget.GetCenterPosition() - this.gunnerRoot.position;
             Quaternion rotation;
-            if (this.CheckAngles(vector, out rotation))
+            if (this.CheckAngles(toTarget, out rotation))
             {
                 // Spread shrinks linearly from 5° to 1.5° over 10 s of tracking, for example 2.5 +
                 // ... at 5 s gives 5 - 3.5·0.5 = 3.25°. Perlin offsets keep it within ±half of
                 // that.
-                float num = this.maximumWobbling - (this.maximumWobbling - this.minimumWobbling) * Mathf.Min(this.targetInSightFor, this.targetInSightMaxForAccuracy) / this.targetInSightMaxForAccuracy;
-                float num2 = num * (Mathf.PerlinNoise(Time.time, 0f) - 0.5f);
-                float num3 = num * (Mathf.PerlinNoise(0f, Time.time) - 0.5f);
-                rotation = Quaternion.Euler(rotation.eulerAngles.x + num3, rotation.eulerAngles.y + num2, rotation.eulerAngles.z);
+                float wobbling = this.maximumWobbling - (this.maximumWobbling - this.minimumWobbling) * Mathf.Min(this.targetInSightFor, this.targetInSightMaxForAccuracy) / this.targetInSightMaxForAccuracy;
+                float yawWobble = wobbling * (Mathf.PerlinNoise(Time.time, 0f) - 0.5f);
+                float pitchWobble = wobbling * (Mathf.PerlinNoise(0f, Time.time) - 0.5f);
+                rotation = Quaternion.Euler(rotation.eulerAngles.x + pitchWobble, rotation.eulerAngles.y + yawWobble, rotation.eulerAngles.z);
                 this.Point(rotation);
                 if (this.onTarget)
                 {
@@ -890,10 +890,10 @@ public class DoorGunnerController : ArmamentController
         // Token: 0x06000BC4 RID: 3012 RVA: 0x00051964 File Offset: 0x0004FB64
         public bool CheckAnglesAndPoint(Vector3 pointingAt, out Quaternion worldRotation)
         {
-            Vector3 vector = (pointingAt - this.gunnerRoot.position).normalized;
+            Vector3 direction = (pointingAt - this.gunnerRoot.position).normalized;
             // Turns the aim point into a direction from this gunner, which means each gun
             // converges on the same point.
-            worldRotation = Quaternion.LookRotation(vector);
+            worldRotation = Quaternion.LookRotation(direction);
             return this.CheckAnglesAndPoint(worldRotation * Vector3.forward);
         }
 
@@ -901,9 +901,9 @@ public class DoorGunnerController : ArmamentController
         public bool CheckAnglesAndPoint(Vector3 desiredWorldForward)
         {
             Quaternion localRotation;
-            bool flag = this.CheckAngles(desiredWorldForward, out localRotation);
+            bool inArc = this.CheckAngles(desiredWorldForward, out localRotation);
             Color color = Color.red;
-            if (flag)
+            if (inArc)
             {
                 color = Color.green;
                 this.Point(localRotation);
@@ -916,7 +916,7 @@ public class DoorGunnerController : ArmamentController
             // Debug-only visual: a green ray means the aim is inside the arc, and red means it is
             // not.
             Debug.DrawRay(this.shooter.position, this.shooter.forward * 800f, color, 0.5f);
-            return flag;
+            return inArc;
         }
 
         // Token: 0x06000BC6 RID: 3014 RVA: 0x00051A20 File Offset: 0x0004FC20
