@@ -81,16 +81,16 @@ public class DynamicTurretsManager : ModernBehaviour
 		// The turret is placed at the average position and average Y rotation of the soldiers who
 		// arrived. The original position is used only when the list is empty.
 		position = RecalculatePosition(position, soldierData, out var turretYRotation);
-		float num = 100f;
+		float castHeight = 100f;
 		// Casts from 100 units above to 100 units below to snap the turret onto the ground. If
 		// nothing is hit, nothing is spawned and nothing is sent.
-		if (Physics.Linecast(position + Vector3.up * num, position - Vector3.up * num, out var hitInfo, Helper.ObstaclesLayers))
+		if (Physics.Linecast(position + Vector3.up * castHeight, position - Vector3.up * castHeight, out var hitInfo, Helper.ObstaclesLayers))
 		{
 			// Owner and team come from the first soldier, so the list must not be empty at this
 			// point.
-			WarriorController component = soldierData.Soldiers.First().GetComponent<WarriorController>();
-			int ownerID = component.OwnerID;
-			EnhancedNationTeam team = component.GetTeam();
+			WarriorController firstSoldier = soldierData.Soldiers.First().GetComponent<WarriorController>();
+			int ownerID = firstSoldier.OwnerID;
+			EnhancedNationTeam team = firstSoldier.GetTeam();
 			position = hitInfo.point;
 			DynamicTurretData turretData = new DynamicTurretData
 			{
@@ -128,8 +128,8 @@ public class DynamicTurretsManager : ModernBehaviour
 		{
 			// The point passed to OnTurretSpawned is the first soldier's destination, or the
 			// turret position when there are no soldiers.
-			Vector3 arg = (turretData.SoldierData.Soldiers.Empty() ? ((Vector3)turretData.Position) : turretData.SoldierData.Soldiers.First().GetComponent<WarriorController>().destination);
-			DynamicTurret component;
+			Vector3 destination = (turretData.SoldierData.Soldiers.Empty() ? ((Vector3)turretData.Position) : turretData.SoldierData.Soldiers.First().GetComponent<WarriorController>().destination);
+			DynamicTurret turret;
 			// The soldiers are removed before the turret appears, so they are not counted as both
 			// soldiers and turret.
 			foreach (MortarHandler soldier in turretData.SoldierData.Soldiers)
@@ -140,18 +140,18 @@ public class DynamicTurretsManager : ModernBehaviour
 			Transform parent = Helper.TurretsRoot;
 			Vector3 position = (Vector3)turretData.Position;
 			Quaternion rotation = Quaternion.Euler(0f, turretData.RotationY, 0f);
-			component = ObjectPoolExtensions.Spawn(prefab, in parent, in position, in rotation).GetComponent<DynamicTurret>();
-			component.RecieveTurretData(turretData);
-			JEMSingletonBehaviour<MatchLogic>.Instance.SkyScanner.DynamicTurretChanged(component);
-			Turrets.Add(component);
-			BattlefieldNotificationCenter.OnTurretWasAdded(component);
+			turret = ObjectPoolExtensions.Spawn(prefab, in parent, in position, in rotation).GetComponent<DynamicTurret>();
+			turret.RecieveTurretData(turretData);
+			JEMSingletonBehaviour<MatchLogic>.Instance.SkyScanner.DynamicTurretChanged(turret);
+			Turrets.Add(turret);
+			BattlefieldNotificationCenter.OnTurretWasAdded(turret);
 			// Only the capturing player updates WarriorsCounter, so each turret is counted once
 			// across clients.
-			if (component.CapturingPlayedID == PhotonStarter.Ref.LocalPlayerId())
+			if (turret.CapturingPlayedID == PhotonStarter.Ref.LocalPlayerId())
 			{
-				WarriorsCounter.AddDynamicTurret(component);
+				WarriorsCounter.AddDynamicTurret(turret);
 			}
-			OnTurretSpawned(component, arg);
+			OnTurretSpawned(turret, destination);
 		}
 		else
 		{
@@ -164,10 +164,10 @@ public class DynamicTurretsManager : ModernBehaviour
 		// Fills warriorIDs with IDs for the soldiers inside, and the same array is used locally
 		// and sent. This means every client spawns soldiers with matching IDs.
 		Battlefield.GenerateSoldierIDs(turret.GetSoldiersInside(), warriorIDs);
-		int[] array = warriorIDs.ToArray();
+		int[] soldierIDs = warriorIDs.ToArray();
 		Debug.Log("MORTAR: despawning locally : " + turret.ID());
-		DespawnTurret(turret, array);
-		PhotonStarter.Ref.SendTurretDespawn(turret.ID(), array);
+		DespawnTurret(turret, soldierIDs);
+		PhotonStarter.Ref.SendTurretDespawn(turret.ID(), soldierIDs);
 	}
 
 	public void DespawnTurretNetwork(Vector3 turretID, int[] warriorIDs)
@@ -216,22 +216,22 @@ public class DynamicTurretsManager : ModernBehaviour
 	{
 		// Each turret is serialized to its own byte array under the "turrets" key.
 		// CreateAllTurrets reads the same key back.
-		byte[][] array = new byte[Turrets.Count][];
+		byte[][] turretBytes = new byte[Turrets.Count][];
 		int i = 0;
 		for (int count = Turrets.Count; i < count; i++)
 		{
-			array[i] = DynamicTurretData.Serialize(Turrets[i].GetTurretData());
+			turretBytes[i] = DynamicTurretData.Serialize(Turrets[i].GetTurretData());
 		}
 		return new Hashtable
 		{
-			{ "turrets", array }
+			{ "turrets", turretBytes }
 		};
 	}
 
 	public void CreateAllTurrets(Hashtable data)
 	{
-		byte[][] array = (byte[][])data["turrets"];
-		foreach (byte[] bytesArray in array)
+		byte[][] turretBytes = (byte[][])data["turrets"];
+		foreach (byte[] bytesArray in turretBytes)
 		{
 			DynamicTurretData turretData = DynamicTurretData.Deserialize(bytesArray);
 			AddTurret(turretData);
@@ -254,10 +254,10 @@ public class DynamicTurretsManager : ModernBehaviour
 	public static int GetTurretOwnerID(Transform turretTransform)
 	{
 		int result = 0;
-		DynamicTurret component = turretTransform.GetComponent<DynamicTurret>();
-		if (component != null)
+		DynamicTurret turret = turretTransform.GetComponent<DynamicTurret>();
+		if (turret != null)
 		{
-			result = component.CapturingPlayedID;
+			result = turret.CapturingPlayedID;
 		}
 		else
 		{
@@ -293,18 +293,18 @@ public class DynamicTurretsManager : ModernBehaviour
 		yRotation = 0f;
 		if (!soldierData.Soldiers.Empty())
 		{
-			Vector3 zero = Vector3.zero;
+			Vector3 averagePosition = Vector3.zero;
 			Vector3 headingSum = Vector3.zero;
 			foreach (MortarHandler soldier in soldierData.Soldiers)
 			{
-				zero += soldier.transform.position;
+				averagePosition += soldier.transform.position;
 				headingSum += Quaternion.Euler(0f, soldier.transform.eulerAngles.y, 0f) * Vector3.forward;
 			}
-			zero /= (float)soldierData.Soldiers.Count;
+			averagePosition /= soldierData.Soldiers.Count;
 			// Headings are averaged as direction vectors, so angles near the wrap point average
 			// correctly. For example, 350 and 10 average to 0.
 			yRotation = Mathf.Atan2(headingSum.x, headingSum.z) * Mathf.Rad2Deg;
-			return zero;
+			return averagePosition;
 		}
 		return basePosition;
 	}
