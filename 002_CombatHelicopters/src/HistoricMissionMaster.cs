@@ -86,26 +86,26 @@ public class HistoricMissionMaster : MissionMaster
 		}
 		// The mission number is 1-based while the list is 0-based, e.g. mission 3 selects
 		// missions[2].
-		int num = PlayerData.HistoricSettings.mission.num;
-		int num2 = num - 1;
-		if (num > 0 && num <= missions.Count)
+		int missionNumber = PlayerData.HistoricSettings.mission.num;
+		int missionIndex = missionNumber - 1;
+		if (missionNumber > 0 && missionNumber <= missions.Count)
 		{
 			for (int i = 0; i < missions.Count; i++)
 			{
 				// Every other mission object and its extra spawns are deactivated, so only the
 				// chosen one's units are live.
-				missions[i].gameObject.SetActive(i == num2);
+				missions[i].gameObject.SetActive(i == missionIndex);
 				if (missions[i].additionalSpawns != null && missions[i].additionalSpawns.Count > 0)
 				{
 					missions[i].additionalSpawns.ForEach(delegate(GameObject asp)
 					{
 						// The lambda captures the loop variable, which is fine here because
 						// ForEach runs it immediately.
-						asp.gameObject.SetActive(i == num2);
+						asp.gameObject.SetActive(i == missionIndex);
 					});
 				}
 			}
-			this.PrepareMission(missions[num2]);
+			this.PrepareMission(missions[missionIndex]);
 		}
 		else
 		{
@@ -222,16 +222,16 @@ public class HistoricMissionMaster : MissionMaster
 
 	private void ParseControlAreas(Transform missionRoute, List<ControlAreaSpawn> controlAreas)
 	{
-		ControlAreaSpawn component = missionRoute.GetComponent<ControlAreaSpawn>();
-		if (component != null)
+		ControlAreaSpawn controlArea = missionRoute.GetComponent<ControlAreaSpawn>();
+		if (controlArea != null)
 		{
-			controlAreas.Add(component);
+			controlAreas.Add(controlArea);
 		}
 		// Recursive depth-first walk collecting every ControlAreaSpawn under the root, including
 		// the root itself.
-		foreach (object obj in missionRoute)
+		foreach (object child in missionRoute)
 		{
-			this.ParseControlAreas((Transform)obj, controlAreas);
+			this.ParseControlAreas((Transform)child, controlAreas);
 		}
 	}
 
@@ -240,16 +240,16 @@ public class HistoricMissionMaster : MissionMaster
 		SquadData squadData = new SquadData(PlayerData.BattleGeneration, string.Format("temp for {0} mission {1}", PlayerData.HistoricSettings.campaign, PlayerData.HistoricSettings.mission.num));
 		foreach (string text in PlayerData.HistoricSettings.mission.helicopterCodes)
 		{
-			// Each code is expected as "model.number"; a code without a dot makes array[1] throw,
+			// Each code is expected as "model.number"; a code without a dot makes parts[1] throw,
 			// and an unparsable number yields 0.
-			string[] array = text.Split(new char[]
+			string[] parts = text.Split(new char[]
 			{
 				'.'
 			});
-			string text2 = array[0];
-			int num;
-			int.TryParse(array[1], out num);
-			squadData.AddHelicopter(text2, num, true, PlayerData.HistoricSettings.campaign.generation == 3);
+			string model = parts[0];
+			int number;
+			int.TryParse(parts[1], out number);
+			squadData.AddHelicopter(model, number, true, PlayerData.HistoricSettings.campaign.generation == 3);
 		}
 		if (this.CurrentMission.IsEvacuationMission)
 		{
