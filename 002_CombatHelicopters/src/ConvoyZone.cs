@@ -144,7 +144,7 @@ public class ConvoyZone : LandingZone
 		{
 			if (this.positionsCaptured || this.warriorsInside)
 			{
-				float num = this.attackFullReadinessTime;
+				float fullReadinessTime = this.attackFullReadinessTime;
 				if (Time.time > this.attackTargetCheck)
 				{
 					// Target availability is cached and rechecked at a random interval of 5 to 10
@@ -158,7 +158,7 @@ public class ConvoyZone : LandingZone
 					// Readiness climbs linearly to 100 over attackFullReadinessTime. With 180
 					// seconds, each second adds about 0.56, so 90 seconds of holding gives 50. It
 					// only climbs while a target is available, and it holds its value otherwise.
-					this.attackReadiness = Mathf.MoveTowards(this.attackReadiness, 100f, 100f * Time.deltaTime / num);
+					this.attackReadiness = Mathf.MoveTowards(this.attackReadiness, 100f, 100f * Time.deltaTime / fullReadinessTime);
 				}
 			}
 			else
@@ -200,24 +200,24 @@ public class ConvoyZone : LandingZone
 			// Every example must be pending respawn and the zone must have no vehicles.
 			if (!this.reinforceFullyAndWithoutVehicles || (this.respawns.Count == this.reinforcementExamples.Length && !this.IsReinforcedWithVehicles()))
 			{
-				List<ConvoyZone.RespawnVehicle> list2;
+				List<ConvoyZone.RespawnVehicle> dueRespawns;
 				if (this.respawns == null)
 				{
-					list2 = null;
+					dueRespawns = null;
 				}
 				else
 				{
-					list2 = this.respawns.FindAll((RespawnVehicle rv) => Time.time > rv.when);
+					dueRespawns = this.respawns.FindAll((RespawnVehicle rv) => Time.time > rv.when);
 				}
 				// True only when every guard example is due. In full-group mode nothing spawns
 				// until the slowest respawn timer has passed.
-				bool flag = ((list2 != null) ? list2.Count : 0) == this.reinforcementExamples.Length;
+				bool allDue = ((dueRespawns != null) ? dueRespawns.Count : 0) == this.reinforcementExamples.Length;
 				int i = 0;
 				int count = this.respawns.Count;
 				while (i < count)
 				{
 					ConvoyZone.RespawnVehicle respawnVehicle = this.respawns[i];
-					if (Time.time > respawnVehicle.when && (!this.reinforceFullyAndWithoutVehicles || flag))
+					if (Time.time > respawnVehicle.when && (!this.reinforceFullyAndWithoutVehicles || allDue))
 					{
 						// Only the leading client spawns the vehicle. Every client still drops the
 						// due entry, so the respawn lists stay the same everywhere.
@@ -229,10 +229,10 @@ public class ConvoyZone : LandingZone
 								// A personal route is chosen by the example's index in
 								// reinforcementExamples, so the two lists must be kept in the same
 								// order.
-								int num = this.FindReinforcementExampleIndex(respawnVehicle.example.name);
-								if (this.reinforcementRoutesPersonal.Count > num)
+								int exampleIndex = this.FindReinforcementExampleIndex(respawnVehicle.example.name);
+								if (this.reinforcementRoutesPersonal.Count > exampleIndex)
 								{
-									pathToGo = this.reinforcementRoutesPersonal[num];
+									pathToGo = this.reinforcementRoutesPersonal[exampleIndex];
 								}
 							}
 							this.ProduceVehicle(respawnVehicle.example.position, respawnVehicle.example.rotation, respawnVehicle.example.name, pathToGo, 0, EnhancedNationTeam.Unknown);
@@ -632,10 +632,10 @@ public class ConvoyZone : LandingZone
 		}
 		Battlefield.GetLandingZone(possible.destinationLZ);
 		List<int> list = new List<int>();
-		int num = 0;
+		int convoyNum = 0;
 		int i = 0;
-		int num2 = possible.examples.Length;
-		while (i < num2)
+		int exampleCount = possible.examples.Length;
+		while (i < exampleCount)
 		{
 			// A custom vehicle list shorter than examples makes the convoy shorter. Names beyond
 			// the example count are ignored, since positions come from the examples.
@@ -652,8 +652,8 @@ public class ConvoyZone : LandingZone
 			}
 			// Each vehicle receives the number returned for the previous one, starting at 0. This
 			// links the members of one convoy.
-			num = this.ProduceVehicle(position, rotation, prefabName, route, num, customTeam);
-			list.Add(num);
+			convoyNum = this.ProduceVehicle(position, rotation, prefabName, route, convoyNum, customTeam);
+			list.Add(convoyNum);
 			i++;
 		}
 		return list;
@@ -714,12 +714,12 @@ public class ConvoyZone : LandingZone
     private void OnDrawGizmosSelected()
 	{
 		Gizmos.color = Color.yellow;
-		Gizmos.DrawWireSphere(base.transform.position, (float)this.zoneRadius);
+		Gizmos.DrawWireSphere(base.transform.position, this.zoneRadius);
 		if (this.showExamples)
 		{
 			int i = 0;
-			int num = this.convoys.Length;
-			while (i < num)
+			int convoyCount = this.convoys.Length;
+			while (i < convoyCount)
 			{
 				// Each convoy index takes the colour at the same index in colors, which has seven
 				// entries.
