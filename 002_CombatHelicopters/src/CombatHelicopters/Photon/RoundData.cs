@@ -158,9 +158,9 @@ namespace CombatHelicopters.Photon
                 {
                     Battlefield.ClearBattlefield();
                 }
-                catch (Exception arg)
+                catch (Exception ex)
                 {
-                    Debug.LogErrorFormat("RoundData.Reset - Battlefield - Exception:\n{0}", arg);
+                    Debug.LogErrorFormat("RoundData.Reset - Battlefield - Exception:\n{0}", ex);
                 }
 
                 try
@@ -172,9 +172,9 @@ namespace CombatHelicopters.Photon
                         launcher.CurrentLocalHelicopter.DeadByRoundEnd();
                     }
                 }
-                catch (Exception arg2)
+                catch (Exception ex)
                 {
-                    Debug.LogErrorFormat("RoundData.Reset - CurrentLocalHelicopter - Exception:\n{0}", arg2);
+                    Debug.LogErrorFormat("RoundData.Reset - CurrentLocalHelicopter - Exception:\n{0}", ex);
                 }
 
                 try
@@ -182,9 +182,9 @@ namespace CombatHelicopters.Photon
                     HelicopterLoader.Instance.RemoveCamera();
                     HelicopterLoader.Instance.ClearWarriors();
                 }
-                catch (Exception arg3)
+                catch (Exception ex)
                 {
-                    Debug.LogErrorFormat("RoundData.Reset - HelicopterLoader - Exception:\n{0}", arg3);
+                    Debug.LogErrorFormat("RoundData.Reset - HelicopterLoader - Exception:\n{0}", ex);
                 }
 
                 Debug.Log("Calling show round info at " + Time.time);
