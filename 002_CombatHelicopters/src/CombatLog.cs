@@ -519,13 +519,13 @@ public static class CombatLog
         //check for combined soldier kills, as they add up with several LZs
         if (ev is SoldierDeployed)
         {
-            var s = ev as SoldierDeployed;
+            var deployed = ev as SoldierDeployed;
             var loggedEvents = events.ToArray();
             int size = loggedEvents.Length;
             if (size > 0)
             {
                 var lastEvent = loggedEvents[size - 1] as SoldierDeployed;
-                if (lastEvent != null && lastEvent.type == s.type) //is necesary to check the type with same soldier supply
+                if (lastEvent != null && lastEvent.type == deployed.type) //is necesary to check the type with same soldier supply
                 {
                     lastEvent.amount++; //add only one point, don't register a new event on event log
                     return;
