@@ -43,8 +43,8 @@ public static class ComponentExtensions
     {
         var type = original.GetType();
         // The new component has original's runtime type, so T may be a base type of it.
-        var component = destination.AddComponent(type);
-        var copy = component.GetCopyOf(original, type);
+        var added = destination.AddComponent(type);
+        var copy = added.GetCopyOf(original, type);
         return copy as T;
     }
 
