@@ -29,11 +29,11 @@ public class ConcurrentQueue<T>
 		}
 	}
 
-	public void Enqueue(T obj)
+	public void Enqueue(T item)
 	{
 		lock (QueueLock)
 		{
-			Queue.Enqueue(obj);
+			Queue.Enqueue(item);
 		}
 	}
 	
