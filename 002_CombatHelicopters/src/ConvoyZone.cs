@@ -77,11 +77,11 @@ public class ConvoyZone : LandingZone
 		}
 		foreach (ConvoyZone.Convoy convoy in this.convoys)
 		{
-			foreach (Transform transform2 in convoy.examples)
+			foreach (Transform example in convoy.examples)
 			{
 				// Convoy examples only provide positions, rotations and prefab names, so they are
 				// hidden as well.
-				transform2.gameObject.SetActive(false);
+				example.gameObject.SetActive(false);
 			}
 		}
 		// The first convoy can leave no earlier than 4 seconds after start.
