@@ -616,14 +616,14 @@ public class DoorGunnerController : ArmamentController
                 this.IsInitialized = false;
                 return;
             }
-            Transform transform = this.gunnerRoot.Find("LeftLimit");
-            Transform transform2 = this.gunnerRoot.Find("RightLimit");
-            Transform transform3 = this.gunnerRoot.Find("TopLimit");
-            Transform transform4 = this.gunnerRoot.Find("BottomLimit");
+            Transform leftLimit = this.gunnerRoot.Find("LeftLimit");
+            Transform rightLimit = this.gunnerRoot.Find("RightLimit");
+            Transform topLimit = this.gunnerRoot.Find("TopLimit");
+            Transform bottomLimit = this.gunnerRoot.Find("BottomLimit");
             this.shooter = this.gunnerRoot.Find("Shooter");
             // When a limit is missing, IsInitialized stays false and the gunner is left out of
             // WorkingGunners.
-            if (transform == null || transform2 == null || transform3 == null || transform4 == null)
+            if (leftLimit == null || rightLimit == null || topLimit == null || bottomLimit == null)
             {
 
                 Debug.LogError(string.Concat(new object[]
@@ -631,13 +631,13 @@ public class DoorGunnerController : ArmamentController
                     "DoorGunnerController on ",
                     this.gunnerRoot,
                     " cant find one of the angle limits: left ",
-                    (transform == null),
+                    (leftLimit == null),
                     " right ",
-                    (transform2 == null),
+                    (rightLimit == null),
                     " top ",
-                    (transform3 == null),
+                    (topLimit == null),
                     " bottom ",
-                    (transform4 == null)
+                    (bottomLimit == null)
                 }));
                 return;
             }
@@ -647,10 +647,10 @@ public class DoorGunnerController : ArmamentController
             this.audio = this.gunnerRoot.gameObject.GetComponent<AudioSource>();
             // Limits are the local Euler angles of the marker children in -180..180. Pitch in
             // Unity is negative when aiming up, so top is expected to be below bottom.
-            this.leftAngle = DoorGunnerController.CircleAngle(transform.localEulerAngles.y);
-            this.rightAngle = DoorGunnerController.CircleAngle(transform2.localEulerAngles.y);
-            this.topAngle = DoorGunnerController.CircleAngle(transform3.localEulerAngles.x);
-            this.bottomAngle = DoorGunnerController.CircleAngle(transform4.localEulerAngles.x);
+            this.leftAngle = DoorGunnerController.CircleAngle(leftLimit.localEulerAngles.y);
+            this.rightAngle = DoorGunnerController.CircleAngle(rightLimit.localEulerAngles.y);
+            this.topAngle = DoorGunnerController.CircleAngle(topLimit.localEulerAngles.x);
+            this.bottomAngle = DoorGunnerController.CircleAngle(bottomLimit.localEulerAngles.x);
             this.SpawnGuns();
             // The forced stop makes sure particles and audio start off, even though shooting is
             // still false.
