@@ -144,8 +144,8 @@ public class FallingBuilding : MonoBehaviour
                 }
                 foreach (Transform tra in Dead.transform)
                 {
-                    var componentsInChildren = tra.GetComponents<Collider>();
-                    if (componentsInChildren != null) foreach (var t in componentsInChildren)
+                    var childColliders = tra.GetComponents<Collider>();
+                    if (childColliders != null) foreach (var t in childColliders)
                     {
                           t.enabled = false;
                     }
