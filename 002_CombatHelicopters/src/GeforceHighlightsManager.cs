@@ -363,9 +363,9 @@ public sealed class GeforceHighlightsManager : JEMSingletonBehaviour<GeforceHigh
         }
 
         int total = 0;
-        foreach (var val in LastGroupRecordings)
+        foreach (var recording in LastGroupRecordings)
         {
-            total += val.Value;
+            total += recording.Value;
         }
 
         return total;
