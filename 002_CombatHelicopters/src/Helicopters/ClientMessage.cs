@@ -32,7 +32,7 @@ namespace Helicopters {
         /// data.
         /// </summary>
         static public Byte[] Encode(ClientMessage message) {
-            Byte[] array = null;
+            Byte[] encoded = null;
 
             try
             {
@@ -57,7 +57,7 @@ namespace Helicopters {
                 writer.Write(dataarr.Length);
                 writer.Write(dataarr);
 
-                array = inputArr.ToArray();
+                encoded = inputArr.ToArray();
 
             
                 if (DEBUG)
@@ -72,7 +72,7 @@ namespace Helicopters {
                 return null;
             }
 
-            return array;
+            return encoded;
         }
 
         /// <summary>
