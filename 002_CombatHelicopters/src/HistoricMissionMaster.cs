@@ -190,9 +190,9 @@ public class HistoricMissionMaster : MissionMaster
 		this.spawnToAreaDictionary = new Dictionary<UnitSpawn, ControlAreaSpawn>();
 		if (mission.additionalSpawns != null)
 		{
-			foreach (GameObject gameObject in mission.additionalSpawns)
+			foreach (GameObject spawn in mission.additionalSpawns)
 			{
-				gameObject.SetActive(true);
+				spawn.SetActive(true);
 			}
 		}
 		// Extra spawns are activated before parsing so their units are collected too.
