@@ -812,31 +812,31 @@ public static class CombatLog
             case FragSoldier fragSoldier:
                 if (fragSoldier.team == PlayerData.CurrentEnemyTeam)
                 {
-                    bool isNotablelll = false;
+                    bool isNotable = false;
                     sendInfo = new Hashtable();
                     // Soldier types 1, 2 and 5 count as special kills and send an extra stat; any
                     // other type is a plain soldier kill.
                     if (fragSoldier.soldierType == 1)
                     {
                         sendInfo.Add(StatKeys.EventType, LS_FRAG_MANPAD);
-                        isNotablelll = true;
+                        isNotable = true;
                     }
                     else if (fragSoldier.soldierType == 2)
                     {
                         sendInfo.Add(StatKeys.EventType, LS_FRAG_RPG);
-                        isNotablelll = true;
+                        isNotable = true;
                     }
                     else if(fragSoldier.soldierType == 5)
                     {
                         sendInfo.Add(StatKeys.EventType, LS_FRAG_HMG);
-                        isNotablelll = true;
+                        isNotable = true;
                     }
                     else
                     {
                         sendInfo.Add(StatKeys.EventType, LS_FRAG_SOLDIER);
                     }
                     SendSave(sendInfo);
-                    if (isNotablelll)
+                    if (isNotable)
                     {
                         SendSimpleSave(LS_SPECIAL_SOLDIER_KILL);
                     }
