@@ -48,16 +48,16 @@ public class DeploySoundOnPSPlay : MonoBehaviour
                 var newParticles = ps.GetParticles(m_Particles);
                 if (newParticles > 0)
                 {
-                    var sparygirl = m_Particles[newParticles - 1];
+                    var newestParticle = m_Particles[newParticles - 1];
                     // Skips sounds that the camera would be beyond the source's audible range for.
                     if (Vector3.Distance(
                             Camera.main.transform.position,
-                            sparygirl.position) < audioSource.maxDistance)
+                            newestParticle.position) < audioSource.maxDistance)
                     {
                         DuplicateSoundAtPoint(
                             audioPrefab,
                             audioSource,
-                            sparygirl.position);
+                            newestParticle.position);
                     }
                 }
             }
