@@ -265,7 +265,7 @@ public class GunController : ArmamentController
 
     protected override void PostAwake()
     {
-        List<ParticleSystem> pds = new List<ParticleSystem>();
+        List<ParticleSystem> carrierSystems = new List<ParticleSystem>();
         htc = GetComponent<HeliTurretController>();
 
         BulletSystems.Clear();
@@ -295,7 +295,7 @@ public class GunController : ArmamentController
                 {
                     if (child.GetComponent<ParticleSystem>() != null)
                     {
-                        pds.Add(child.GetComponent<ParticleSystem>());
+                        carrierSystems.Add(child.GetComponent<ParticleSystem>());
                     }
                 }
 
@@ -303,7 +303,7 @@ public class GunController : ArmamentController
                 BulletSystems.AddRange(bulletRigidBodies);
             }
         }
-        gunCarrier = pds.ToArray();
+        gunCarrier = carrierSystems.ToArray();
         if (gunCarrier.Length == 0)
         {
             Debug.LogWarning("NO GUNS ON " + gameObject.name + " GunController!!!");
@@ -590,15 +590,15 @@ public class GunController : ArmamentController
 
     private void UpdateBulletsParameters()
     {
-        float sum1 = 0;
-        float sum2 = 0;
+        float speedSum = 0;
+        float rateSum = 0;
         int sumAmount = 0;
         if (BulletSystems.Count > 0)
         {
             foreach (var ps in BulletSystems)
             {
-                sum1 += ps.ParticleSystem.startSpeed;
-                sum2 += ps.ParticleSystem.emissionRate;
+                speedSum += ps.ParticleSystem.startSpeed;
+                rateSum += ps.ParticleSystem.emissionRate;
                 ++sumAmount;
             }
         }
@@ -610,8 +610,8 @@ public class GunController : ArmamentController
                 // above 200 count as bullet emitters.
                 if (ps.main.startSpeedMultiplier > 200)
                 {
-                    sum1 += ps.main.startSpeedMultiplier;
-                    sum2 += ps.emission.rateOverTimeMultiplier;
+                    speedSum += ps.main.startSpeedMultiplier;
+                    rateSum += ps.emission.rateOverTimeMultiplier;
                     ++sumAmount;
                 }
             }
@@ -623,10 +623,10 @@ public class GunController : ArmamentController
 
         if (sumAmount != 0)
         {
-            BulletsSpeed = sum1 / sumAmount;
+            BulletsSpeed = speedSum / sumAmount;
             // The speed is averaged across emitters, but the rates are summed because all barrels
             // fire together. Example: two emitters at 10/s give 20 bullets/s.
-            BulletsPerSecond = sum2;
+            BulletsPerSecond = rateSum;
         }
         else
         {
