@@ -45,7 +45,7 @@ public class HelicopterModule : MonoBehaviour
     /// <returns>Локальную координату центра всех прикрепленных коллайдеров</returns>
     private Vector3 CalculateRelativeColliderCenter()
     {
-        var tmp = Vector3.zero;
+        var center = Vector3.zero;
 
         if (colliders != null && colliders.Count > 0)
         {
@@ -54,15 +54,15 @@ public class HelicopterModule : MonoBehaviour
             {
                 // Bounds centers are in world space and are turned into this object's local space
                 // before averaging.
-                tmp += transform.InverseTransformPoint(col.bounds.center);
+                center += transform.InverseTransformPoint(col.bounds.center);
             }
 
             // среднее арифмитическое от получившейся точки
-            tmp /= colliders.Count;
+            center /= colliders.Count;
         }
 
 
-        return tmp;
+        return center;
     }
 
     /// <summary>
