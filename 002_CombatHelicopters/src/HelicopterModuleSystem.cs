@@ -86,9 +86,9 @@ public class HelicopterModuleSystem  {
             if (colliderToModule.ContainsKey(collider)) {
                 colliderToModule[collider].Add(module);
             } else {
-                var nc = new List<HelicopterModule>();
-                nc.Add(module);
-                colliderToModule.Add(collider, nc);
+                var colliderModules = new List<HelicopterModule>();
+                colliderModules.Add(module);
+                colliderToModule.Add(collider, colliderModules);
             }
         }
 
