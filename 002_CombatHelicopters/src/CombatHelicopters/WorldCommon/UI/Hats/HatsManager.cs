@@ -349,10 +349,10 @@ namespace CombatHelicopters.WorldCommon.UI.Hats
 					playersHat.Model = GetDefaultModel(helmet.Team);
 					playersHat.Paint = GetDefaultPaint(helmet.Team);
 				}
-				SteamItemToSticker.SteamItem kostil;
-				if (SteamItemToSticker.Items.Dictionary.TryGetValue(helmet.PatchID, out kostil))
+				SteamItemToSticker.SteamItem stickerItem;
+				if (SteamItemToSticker.Items.Dictionary.TryGetValue(helmet.PatchID, out stickerItem))
 				{
-					playersHat.Sticker = kostil.Sticker;
+					playersHat.Sticker = stickerItem.Sticker;
 				}
 				else
 				{
@@ -409,10 +409,10 @@ namespace CombatHelicopters.WorldCommon.UI.Hats
 				result.Model = GetDefaultModel(helmet.Team);
 				result.Paint = GetDefaultPaint(helmet.Team);
 			}
-			SteamItemToSticker.SteamItem kostil;
-			if (SteamItemToSticker.Items.Dictionary.TryGetValue(helmet.PatchID, out kostil))
+			SteamItemToSticker.SteamItem stickerItem;
+			if (SteamItemToSticker.Items.Dictionary.TryGetValue(helmet.PatchID, out stickerItem))
 			{
-				result.Sticker = kostil.Sticker;
+				result.Sticker = stickerItem.Sticker;
 			}
 			else
 			{
