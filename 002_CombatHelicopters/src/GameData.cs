@@ -567,14 +567,14 @@ public class GameData : MonoBehaviour
         }
 
         maps.Clear();
-        var arr = mapArray.ToList(); 
+        var sortedMaps = mapArray.ToList(); 
         // Sorting by order before insertion keeps the intended order for enumeration of Maps. A
         // duplicate mapname makes Add throw and stops Awake there.
-        arr.Sort((x, y) => x.order.CompareTo(y.order));
-        for (int i = 0; i < arr.Count; i++)
+        sortedMaps.Sort((x, y) => x.order.CompareTo(y.order));
+        for (int i = 0; i < sortedMaps.Count; i++)
         {
-            MapConditions tp = arr[i];
-            maps.Add(tp.mapname, tp);
+            MapConditions map = sortedMaps[i];
+            maps.Add(map.mapname, map);
         }
         
     }
