@@ -31,7 +31,7 @@ public class DamagableObject : ModernBehaviour {
     void OnCollisionEnter(Collision collision) {
         // Colliders on layer 11 deal damage equal to the remaining health, killing the object
         // outright.
-        if (collision.gameObject.layer == 11) {
+        if (collision.gameObject.layer == UnityConstants.Layers.GroundForces) {
             ReceiveDamage(Health);
             return;
         }
