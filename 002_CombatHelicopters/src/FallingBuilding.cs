@@ -77,7 +77,7 @@ public class FallingBuilding : MonoBehaviour
     {
         // A collision with layer 11 adds a full HitsToFall at once, so it always brings the
         // building down.
-        if (collision.gameObject.layer == 11)
+        if (collision.gameObject.layer == UnityConstants.Layers.GroundForces)
         {
             _hits += HitsToFall;
         }
