@@ -4,15 +4,15 @@ public static class Helper {
 
 	public static readonly LayerMask MetallOrHardLayers = 145408;
 	public static readonly LayerMask GroundLayers = 1792;
-	public static readonly LayerMask ObstaclesLayers = GroundLayers | 16;
+	public static readonly LayerMask ObstaclesLayers = GroundLayers | UnityConstants.Layers.WaterMask;
 	public static readonly LayerMask TerrainLayers = 272;
 
-	public static readonly LayerMask GroundWithTroopsLayers = GroundLayers | 2048;
-	public static readonly LayerMask ObstaclesForMovingVehicles = GroundLayers | 2048 | 4096 | 8192 | 131072;
+	public static readonly LayerMask GroundWithTroopsLayers = GroundLayers | UnityConstants.Layers.GroundForcesMask;
+	public static readonly LayerMask ObstaclesForMovingVehicles = GroundLayers | UnityConstants.Layers.GroundForcesMask | UnityConstants.Layers.HelicoptersMask | UnityConstants.Layers.DeadHelicopterMask | UnityConstants.Layers.BoatsMask;
 
-	public static readonly LayerMask AimLayers = GroundLayers | 16 | 4096;
+	public static readonly LayerMask AimLayers = GroundLayers | UnityConstants.Layers.WaterMask | UnityConstants.Layers.HelicoptersMask;
 
-	public static readonly LayerMask AirTargetLayers = 4096;
+	public static readonly LayerMask AirTargetLayers = UnityConstants.Layers.HelicoptersMask;
 
 
 	#region Root objects
