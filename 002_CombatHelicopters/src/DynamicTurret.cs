@@ -184,22 +184,22 @@ public class DynamicTurret : SoldierPosition
 	public void EquipProperly()
 	{
 		// Any team other than Soviet gets the American material.
-		Material eqipedMaterial = SovietMaterial;
+		Material equippedMaterial = SovietMaterial;
 		switch (team)
 		{
 			case (int)EnhancedNationTeam.Soviet:
-				eqipedMaterial = SovietMaterial;
+				equippedMaterial = SovietMaterial;
 				break;
 			// default === американец, а для коалиции... эээ... пока только американская форма
 			default:
-				eqipedMaterial = AmericanMaterial;
+				equippedMaterial = AmericanMaterial;
 				break;
 		}
 
 		foreach (var renderer in NationRenderers)
 		{
 			if (renderer != null)
-				renderer.material = eqipedMaterial;
+				renderer.material = equippedMaterial;
 		}
     }
 
