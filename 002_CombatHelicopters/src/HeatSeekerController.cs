@@ -487,19 +487,19 @@ private PhotonLocalHelicopter _plh;
             // Example: BattleGeneration 0 gives 0.25, and 1 gives -0.25.
             float enemySkill = 0.25f - (PlayerData.BattleGeneration * 0.5f);
             
-            GameObject m = missilePrefab.Spawn(Helper.RocketsRoot, sp.position + (transform.forward * 5f), Quaternion.LookRotation(transform.forward));
-            m.GetComponent<SAMBehaviour>().AirLaunch(CurrentTarget, _ownerId, enemySkill, _modelBeh.GetLastPosition().GetForwardSpeed());
+            GameObject missile = missilePrefab.Spawn(Helper.RocketsRoot, sp.position + (transform.forward * 5f), Quaternion.LookRotation(transform.forward));
+            missile.GetComponent<SAMBehaviour>().AirLaunch(CurrentTarget, _ownerId, enemySkill, _modelBeh.GetLastPosition().GetForwardSpeed());
 
             // After each launch the next missile must relock from zero. The target is kept only
             // while ammo remains.
             if (amount > 0)
             {
                 checks = 0;
-                return m;
+                return missile;
             }
             checks = 0;
             CurrentTarget = null;
-            return m;
+            return missile;
         }
 
         return null;
