@@ -377,9 +377,9 @@ public class HelicopterModuleSystem  {
                                 if (collider == null) {
                                     continue;
                                 }
-                                var dColider = Vector3.Distance(collider.ClosestPointOnBounds(damageIntersection), damageIntersection);
-                                if (dColider< minDistanceToCollider) {
-                                    minDistanceToCollider = dColider;
+                                var colliderDistance = Vector3.Distance(collider.ClosestPointOnBounds(damageIntersection), damageIntersection);
+                                if (colliderDistance< minDistanceToCollider) {
+                                    minDistanceToCollider = colliderDistance;
                                 }
                             }
 
