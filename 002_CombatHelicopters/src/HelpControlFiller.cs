@@ -43,13 +43,13 @@ public class HelpControlFiller : MonoBehaviour
 
             // Each clone inherits the template's inactive state and stays hidden until it has been
             // filled and positioned.
-            HelpControlGroup g = Instantiate(ControlGroupExample);
-            if (g != null)
+            HelpControlGroup groupView = Instantiate(ControlGroupExample);
+            if (groupView != null)
             {
                 // Fill.
-                g.SetGroupData(group);
+                groupView.SetGroupData(group);
                 //  Setup UI.
-                RectTransform t = g.GetComponent<RectTransform>();
+                RectTransform t = groupView.GetComponent<RectTransform>();
                 // Passing false keeps the template's local position and size rather than
                 // preserving the world position.
                 t.SetParent   (root, false);
@@ -60,9 +60,9 @@ public class HelpControlFiller : MonoBehaviour
                 // spacing of 1 puts the groups at 0, -41, -82.
                 relativeY -= t.sizeDelta.y + SpaceBetweenGroups;
 
-                g.gameObject.SetActive(true);
+                groupView.gameObject.SetActive(true);
                 // If a clone comes back null, its slot in ControlGroups stays null.
-                ControlGroups[i] = g;
+                ControlGroups[i] = groupView;
             }
         }
     }

@@ -30,14 +30,14 @@ public class HelpControlGroup : MonoBehaviour
             string keyBind = keyBinds[i];
 
             // Clones start out inactive because the template was just hidden.
-            HelpControlElement g = Instantiate(ControlElementExample);
-            if (g != null)
+            HelpControlElement element = Instantiate(ControlElementExample);
+            if (element != null)
             {
                 // Fill.
-                g.SetKeyBind(keyBind);
+                element.SetKeyBind(keyBind);
 
                 //  Setup UI.
-                RectTransform t = g.GetComponent<RectTransform>();
+                RectTransform t = element.GetComponent<RectTransform>();
                 t.SetParent   (root, false);
                 Vector3 localPosition = t.localPosition;
                 localPosition.y = relativeY;
@@ -46,7 +46,7 @@ public class HelpControlGroup : MonoBehaviour
                 // the template's y.
                 relativeY -= t.sizeDelta.y + SpaceBetweenElements;
 
-                g.gameObject.SetActive(true);
+                element.gameObject.SetActive(true);
             }
         }
 
