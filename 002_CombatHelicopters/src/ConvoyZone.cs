@@ -67,12 +67,12 @@ public class ConvoyZone : LandingZone
 	{
 		if (this.isSelfReinforced)
 		{
-			foreach (Transform transform in this.reinforcementExamples)
+			foreach (Transform example in this.reinforcementExamples)
 			{
 				// Guard examples are hidden templates. The first respawn is due one second after
 				// start.
-				this.respawns.Add(new ConvoyZone.RespawnVehicle(Time.time + 1f, transform));
-				transform.gameObject.SetActive(false);
+				this.respawns.Add(new ConvoyZone.RespawnVehicle(Time.time + 1f, example));
+				example.gameObject.SetActive(false);
 			}
 		}
 		foreach (ConvoyZone.Convoy convoy in this.convoys)
@@ -270,10 +270,10 @@ public class ConvoyZone : LandingZone
 			{
 				if (convoy.team == Convoy.AllTeam || convoy.team == this.team)
 				{
-					string text = this.GetName() + "," + convoy.destinationLZ;
+					string route = this.GetName() + "," + convoy.destinationLZ;
 					if (convoy.useManualRoute)
 					{
-						text = convoy.destinationRoute;
+						route = convoy.destinationRoute;
 					}
 					LandingZone landingZone = Battlefield.GetLandingZone(convoy.destinationLZ);
 					if (landingZone == null)
@@ -286,21 +286,21 @@ public class ConvoyZone : LandingZone
 						// waiting for full attack readiness.
 						if (landingZone.onlyVehicleCapture)
 						{
-							if (this.IfReinforcementCanBeSent(text, landingZone.GetName()))
+							if (this.IfReinforcementCanBeSent(route, landingZone.GetName()))
 							{
 								// Any delayed convoy is cancelled before a new one is produced, so
 								// at most one departure comes from this check.
 								this.StopSecondConvoy();
-								this.ProduceConvoy(convoy, text, null, EnhancedNationTeam.Unknown);
+								this.ProduceConvoy(convoy, route, null, EnhancedNationTeam.Unknown);
 								this.respawnTime = Time.time + this.respawnCooldown;
 								this.ReinforcementSent(landingZone.GetName());
 								return;
 							}
 						}
-						else if (this.attackReadiness >= 100f && this.IfReinforcementCanBeSent(text, landingZone.GetName()))
+						else if (this.attackReadiness >= 100f && this.IfReinforcementCanBeSent(route, landingZone.GetName()))
 						{
 							this.StopSecondConvoy();
-							this.ProduceConvoy(convoy, text, null, EnhancedNationTeam.Unknown);
+							this.ProduceConvoy(convoy, route, null, EnhancedNationTeam.Unknown);
 							this.attackReadiness = 0f;
 							this.respawnTime = Time.time + this.respawnCooldown;
 							RadioChatterSystem.Instance.RequestBattlefieldChatter("cnv", RadioChatterSystem.ChatterType.LZ_ATTACK_CONVOY_OUT);
@@ -311,20 +311,20 @@ public class ConvoyZone : LandingZone
 					{
 						// A friendly zone receives a convoy only when it asks for vehicle
 						// reinforcement, and readiness is not required.
-						if (landingZone.NeedsVehicleReinforcement() && this.IfReinforcementCanBeSent(text, landingZone.GetName()))
+						if (landingZone.NeedsVehicleReinforcement() && this.IfReinforcementCanBeSent(route, landingZone.GetName()))
 						{
 							this.StopSecondConvoy();
-							this.ProduceConvoy(convoy, text, null, EnhancedNationTeam.Unknown);
+							this.ProduceConvoy(convoy, route, null, EnhancedNationTeam.Unknown);
 							this.attackReadiness = 0f;
 							this.respawnTime = Time.time + this.respawnCooldown;
 							this.ReinforcementSent(landingZone.GetName());
 							return;
 						}
 					}
-					else if (this.attackReadiness >= 100f && this.IfReinforcementCanBeSent(text, landingZone.GetName()))
+					else if (this.attackReadiness >= 100f && this.IfReinforcementCanBeSent(route, landingZone.GetName()))
 					{
 						this.StopSecondConvoy();
-						this.ProduceConvoy(convoy, text, null, EnhancedNationTeam.Unknown);
+						this.ProduceConvoy(convoy, route, null, EnhancedNationTeam.Unknown);
 						this.attackReadiness = 0f;
 						this.respawnTime = Time.time + this.respawnCooldown;
 						return;
@@ -418,10 +418,10 @@ public class ConvoyZone : LandingZone
 			{
 				if (convoy.team == Convoy.AllTeam || convoy.team == this.team)
 				{
-					string text = this.GetName() + "," + convoy.destinationLZ;
+					string route = this.GetName() + "," + convoy.destinationLZ;
 					if (convoy.useManualRoute)
 					{
-						text = convoy.destinationRoute;
+						route = convoy.destinationRoute;
 					}
 					LandingZone landingZone = Battlefield.GetLandingZone(convoy.destinationLZ);
 					if (!(landingZone == null))
@@ -430,13 +430,13 @@ public class ConvoyZone : LandingZone
 						// never do.
 						if (landingZone.team == Convoy.AllTeam)
 						{
-							if (!this.IfRouteIsTakenOrConvoyAlreadyMovingToLZ(text, landingZone.GetName()))
+							if (!this.IfRouteIsTakenOrConvoyAlreadyMovingToLZ(route, landingZone.GetName()))
 							{
 								result = true;
 								break;
 							}
 						}
-						else if (landingZone.team != this.team && !this.IfRouteIsTakenOrConvoyAlreadyMovingToLZ(text, landingZone.GetName()))
+						else if (landingZone.team != this.team && !this.IfRouteIsTakenOrConvoyAlreadyMovingToLZ(route, landingZone.GetName()))
 						{
 							result = true;
 							break;
@@ -593,12 +593,12 @@ public class ConvoyZone : LandingZone
 				{
 					if (convoy.destinationLZ == attackOn.name)
 					{
-						string text = this.GetName() + "," + convoy.destinationLZ;
+						string route = this.GetName() + "," + convoy.destinationLZ;
 						if (convoy.useManualRoute)
 						{
-							text = convoy.destinationRoute;
+							route = convoy.destinationRoute;
 						}
-						result = this.ProduceConvoy(convoy, text, customVehicles, customTeam);
+						result = this.ProduceConvoy(convoy, route, customVehicles, customTeam);
 						this.respawnTime = Time.time + this.respawnCooldown;
 						break;
 					}
@@ -694,13 +694,13 @@ public class ConvoyZone : LandingZone
 			Debug.Log("ConvoyZone.VehicleDead: Guard vehicle " + vehicle.id + " removed");
 		}
 		this.guard.Remove(vehicle);
-		foreach (Transform transform in this.reinforcementExamples)
+		foreach (Transform example in this.reinforcementExamples)
 		{
 			// The dead guard is matched to its example by exact start position. If none matches,
 			// no respawn is scheduled.
-			if (transform.position == vehicle.GetStartPosition())
+			if (example.position == vehicle.GetStartPosition())
 			{
-				this.respawns.Add(new ConvoyZone.RespawnVehicle(Time.time + this.reinforcementCooldown, transform));
+				this.respawns.Add(new ConvoyZone.RespawnVehicle(Time.time + this.reinforcementCooldown, example));
 				return;
 			}
 		}
@@ -724,9 +724,9 @@ public class ConvoyZone : LandingZone
 				// Each convoy index takes the colour at the same index in colors, which has seven
 				// entries.
 				Gizmos.color = this.colors[i];
-				foreach (Transform transform in this.convoys[i].examples)
+				foreach (Transform example in this.convoys[i].examples)
 				{
-					Gizmos.DrawSphere(transform.position, 2f);
+					Gizmos.DrawSphere(example.position, 2f);
 				}
 				i++;
 			}
