@@ -59,17 +59,17 @@ public class DoorGunnerController : ArmamentController
         }
         // Gunners whose guns could not be registered yet get their own retry one second later, so
         // one failure does not block the rest.
-        List<DoorGunnerController.DoorGunnerPosition> list = new List<DoorGunnerController.DoorGunnerPosition>();
-        foreach (DoorGunnerController.DoorGunnerPosition doorGunnerPosition2 in this.WorkingGunners)
+        List<DoorGunnerController.DoorGunnerPosition> failedGunners = new List<DoorGunnerController.DoorGunnerPosition>();
+        foreach (DoorGunnerController.DoorGunnerPosition gunner in this.WorkingGunners)
         {
-            if (!doorGunnerPosition2.ReceiveGunOwner(this.ownerGameObjectId, own))
+            if (!gunner.ReceiveGunOwner(this.ownerGameObjectId, own))
             {
-                list.Add(doorGunnerPosition2);
+                failedGunners.Add(gunner);
             }
         }
-        if (list.Count > 0)
+        if (failedGunners.Count > 0)
         {
-            foreach (DoorGunnerController.DoorGunnerPosition gunner in list)
+            foreach (DoorGunnerController.DoorGunnerPosition gunner in failedGunners)
             {
                 base.StartCoroutine(this.RetryOwnerForGunner(this.ownerGameObjectId, own, gunner));
             }
@@ -502,9 +502,9 @@ public class DoorGunnerController : ArmamentController
             }
             else if (this.mode == DoorGunnerController.ControlState.Manual)
             {
-                foreach (DoorGunnerController.DoorGunnerPosition doorGunnerPosition2 in this.WorkingGunners)
+                foreach (DoorGunnerController.DoorGunnerPosition gunner in this.WorkingGunners)
                 {
-                    doorGunnerPosition2.TryToShoot(0);
+                    gunner.TryToShoot(0);
                 }
             }
         }
@@ -853,11 +853,11 @@ public class DoorGunnerController : ArmamentController
         protected bool DirectLineToTarget(PossibleTarget targ)
         {
             Vector3 position = this.gunnerRoot.position;
-            Vector3 normalized = (targ.GetCenterPosition() - this.gunnerRoot.position).normalized;
+            Vector3 direction = (targ.GetCenterPosition() - this.gunnerRoot.position).normalized;
             RaycastHit raycastHit;
             // The line is shortened by 2 m at each end so it does not hit the gun's own helicopter
             // or the target itself.
-            if (Physics.Linecast(position + normalized * 2f, targ.GetCenterPosition() - normalized * 2f, out raycastHit, Helper.ObstaclesLayers))
+            if (Physics.Linecast(position + direction * 2f, targ.GetCenterPosition() - direction * 2f, out raycastHit, Helper.ObstaclesLayers))
             {
                 return true;
             }
