@@ -238,11 +238,11 @@ public class HistoricMissionMaster : MissionMaster
 	private SquadData BuildMissionSquad()
 	{
 		SquadData squadData = new SquadData(PlayerData.BattleGeneration, string.Format("temp for {0} mission {1}", PlayerData.HistoricSettings.campaign, PlayerData.HistoricSettings.mission.num));
-		foreach (string text in PlayerData.HistoricSettings.mission.helicopterCodes)
+		foreach (string code in PlayerData.HistoricSettings.mission.helicopterCodes)
 		{
 			// Each code is expected as "model.number"; a code without a dot makes parts[1] throw,
 			// and an unparsable number yields 0.
-			string[] parts = text.Split(new char[]
+			string[] parts = code.Split(new char[]
 			{
 				'.'
 			});
