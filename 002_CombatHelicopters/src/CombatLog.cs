@@ -490,13 +490,13 @@ public static class CombatLog
         //avoid combining points into one
         if (ev is PointsReceived)
         {
-            var p = ev as PointsReceived;
+            var received = ev as PointsReceived;
             // The queue is only indexed by position after copying it to an array; an empty log
             // has no last event to combine with, so the new event is recorded normally.
             if (events.Count > 0 && events.ToArray()[events.Count - 1] is PointsReceived)
             {
                 var last = events.ToArray()[events.Count - 1] as PointsReceived;
-                last.amount += p.amount;
+                last.amount += received.amount;
                 return;
             }
         }
