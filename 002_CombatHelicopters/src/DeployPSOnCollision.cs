@@ -220,7 +220,7 @@ public class DeployPSOnCollision : MonoBehaviour
                 PaintMaterials(pssr);
             }
         }
-        foreach (Transform _tr in tr) PaintExplosionRecursively(_tr);
+        foreach (Transform child in tr) PaintExplosionRecursively(child);
     }
 
     void PaintMaterials(Renderer render)
