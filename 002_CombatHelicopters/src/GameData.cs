@@ -735,7 +735,7 @@ public class GameData : MonoBehaviour
                     new List<DoorGunnerController.DoorGunnerPosition>(
                         doorGunnerController.gunners);
 
-                List<DoorGunnerController.DoorGunnerPosition> list =
+                List<DoorGunnerController.DoorGunnerPosition> listedGunners =
                     new List<DoorGunnerController.DoorGunnerPosition>();
 
                 sb.Append(Localization.Get("Armament.DoorGunners") + " ");
@@ -744,11 +744,11 @@ public class GameData : MonoBehaviour
                     // Each gun prefab is listed once, with its count, so two identical guns read
                     // as one entry with amount 2. Positions with no short name or a zero caliber
                     // are left out.
-                    if (list.Exists((DoorGunnerController.DoorGunnerPosition g) => g.gunPrefab == dgp.gunPrefab) ||
+                    if (listedGunners.Exists((DoorGunnerController.DoorGunnerPosition g) => g.gunPrefab == dgp.gunPrefab) ||
                         dgp.shortName == "" || dgp.caliber == 0)
                         continue;
 
-                    if (list.Count > 0)
+                    if (listedGunners.Count > 0)
                         sb.Append(", ");
 
                     int amount = doorGunners.FindAll((DoorGunnerController.DoorGunnerPosition g) =>
@@ -758,7 +758,7 @@ public class GameData : MonoBehaviour
                         .Replace("!ArmAmount!", "" + amount)
                         .Replace("!ArmCaliber!", "" + dgp.caliber)
                         .Replace("!ArmName!", Localization.Get("Armament." + dgp.shortName)));
-                    list.Add(dgp);
+                    listedGunners.Add(dgp);
                 }
             }
             else
