@@ -104,7 +104,7 @@ namespace CombatHelicopters.WorldCommon.Managers {
 			// profile except the own one under -1 is removed.
 			ResetIsComing.Invoke();
 
-			// remove all profiles of an opponents, exсept owner`s profile
+			// remove all profiles of an opponents, except owner`s profile
 			var actorsIDs = _playersProfiles.KeysToArray();
 			foreach(var actorsID in actorsIDs) {
 				if(actorsID != CurrentActorIDAlias) {
