@@ -308,7 +308,7 @@ public class DoorGunnerController : ArmamentController
         // The enemy team is the one other than the helicopter's own: TeamA searches team 2, and
         // any other team searches team 1.
         int enemyTeam = (this.modelBeh.GetTeam() != EnhancedNationTeam.TeamA) ? 1 : 2;
-        List<PossibleTarget> list = new List<PossibleTarget>();
+        List<PossibleTarget> candidates = new List<PossibleTarget>();
         float soldierDetectDistance = 50f;
         List<WarriorController> soldiersSpottedOrInRange = Battlefield.GetSoldiersSpottedOrInRange((EnhancedNationTeam)enemyTeam, 
             base.transform.position, 
@@ -341,12 +341,12 @@ public class DoorGunnerController : ArmamentController
         List<SoldierPosition> positionsInRange = Battlefield.GetPositionsInRange((EnhancedNationTeam)enemyTeam, 
             base.transform.position, 
             DoorGunnerController.soldierSpottedRange);
-        list.AddRange(soldiersSpottedOrInRange.ConvertAll<PossibleTarget>((Converter<WarriorController, PossibleTarget>)((WarriorController t) => t)));
-        list.AddRange(dynamicTurretsInRange.ConvertAll<PossibleTarget>((Converter<DynamicTurret, PossibleTarget>)((DynamicTurret t) => t)));
-        list.AddRange(positionsInRange.ConvertAll<PossibleTarget>((Converter<SoldierPosition, PossibleTarget>)((SoldierPosition t) => t)));
+        candidates.AddRange(soldiersSpottedOrInRange.ConvertAll<PossibleTarget>((Converter<WarriorController, PossibleTarget>)((WarriorController t) => t)));
+        candidates.AddRange(dynamicTurretsInRange.ConvertAll<PossibleTarget>((Converter<DynamicTurret, PossibleTarget>)((DynamicTurret t) => t)));
+        candidates.AddRange(positionsInRange.ConvertAll<PossibleTarget>((Converter<SoldierPosition, PossibleTarget>)((SoldierPosition t) => t)));
         // Nearest first, so each free gunner takes the closest target it can reach.
-        list.Sort((PossibleTarget t1, PossibleTarget t2) => Vector3.Distance(base.transform.position, t1.GetCenterPosition()).CompareTo(Vector3.Distance(base.transform.position, t2.GetCenterPosition())));
-        foreach (PossibleTarget possibleTarget in list)
+        candidates.Sort((PossibleTarget t1, PossibleTarget t2) => Vector3.Distance(base.transform.position, t1.GetCenterPosition()).CompareTo(Vector3.Distance(base.transform.position, t2.GetCenterPosition())));
+        foreach (PossibleTarget possibleTarget in candidates)
         {
             // Each target goes to at most one free gunner (break). busyGunners counts the gunners that are
             // busy or just took this target.
@@ -661,7 +661,7 @@ public class DoorGunnerController : ArmamentController
         // Token: 0x06000BBA RID: 3002 RVA: 0x0005132C File Offset: 0x0004F52C
         protected void SpawnGuns()
         {
-            List<ParticleSystem> list = new List<ParticleSystem>();
+            List<ParticleSystem> particleSystems = new List<ParticleSystem>();
             foreach (object slotObj in this.shooter)
             {
                 Transform slot = (Transform)slotObj;
@@ -675,7 +675,7 @@ public class DoorGunnerController : ArmamentController
                         Transform part = (Transform)partObj;
                         if (part.GetComponent<ParticleSystem>() != null)
                         {
-                            list.Add(part.GetComponent<ParticleSystem>());
+                            particleSystems.Add(part.GetComponent<ParticleSystem>());
                         }
                     }
                     // Every renderer in the spawned gun, including nested ones, is passed to
@@ -683,7 +683,7 @@ public class DoorGunnerController : ArmamentController
                     PaintExplosionRecursively(gun.transform);
                 }
             }
-            this.gunCarrier = list.ToArray();
+            this.gunCarrier = particleSystems.ToArray();
             this.shootZeroTime = UnityEngine.Random.Range(0f, 30f);
         }
 
