@@ -40,9 +40,9 @@ public class LocalLauncher : MonoBehaviour
             }
             if (IngameHUD.Ref == null)
             {
-                GameObject obj = UnityEngine.Object.Instantiate<GameObject>(this.hudPrefab, Vector3.zero, Quaternion.identity);
-                obj.name = "HUD";
-                obj.GetComponent<IngameHUD>().LocalMode();
+                GameObject hud = UnityEngine.Object.Instantiate<GameObject>(this.hudPrefab, Vector3.zero, Quaternion.identity);
+                hud.name = "HUD";
+                hud.GetComponent<IngameHUD>().LocalMode();
             }
             PhotonStarter.LocalMode();
             // Ref is only assigned in offline mode, so it stays null when PhotonRoot is present.
@@ -58,19 +58,19 @@ public class LocalLauncher : MonoBehaviour
     {
         if (this.IsActive && !this.playing && this.helicopterLoader != null)
         {
-            GUI.Label(new Rect(0.5f * (float)Screen.width - 100f, 0.2f * (float)Screen.height, 200f, 20f), "Вертолет:");
-            float num = 0f;
-            foreach (GameObject obj in HelicopterLoader.HelicopterCollection.Helicopters)
+            GUI.Label(new Rect(0.5f * Screen.width - 100f, 0.2f * Screen.height, 200f, 20f), "Вертолет:");
+            float rowOffset = 0f;
+            foreach (GameObject helicopter in HelicopterLoader.HelicopterCollection.Helicopters)
             {
-                num += 30f;
-                if (GUI.Button(new Rect(0.25f * (float)Screen.width - 100f, 0.2f * (float)Screen.height + num, 200f, 20f), obj.name ?? ""))
+                rowOffset += 30f;
+                if (GUI.Button(new Rect(0.25f * Screen.width - 100f, 0.2f * Screen.height + rowOffset, 200f, 20f), helicopter.name ?? ""))
                 {
-                    this.TakeHelicopter(obj.name, EnhancedNationTeam.TeamA);
+                    this.TakeHelicopter(helicopter.name, EnhancedNationTeam.TeamA);
                     this.ToggleMouseLock(true);
                 }
-                if (GUI.Button(new Rect(0.75f * (float)Screen.width - 100f, 0.2f * (float)Screen.height + num, 200f, 20f), obj.name ?? ""))
+                if (GUI.Button(new Rect(0.75f * Screen.width - 100f, 0.2f * Screen.height + rowOffset, 200f, 20f), helicopter.name ?? ""))
                 {
-                    this.TakeHelicopter(obj.name, EnhancedNationTeam.TeamB);
+                    this.TakeHelicopter(helicopter.name, EnhancedNationTeam.TeamB);
                     this.ToggleMouseLock(true);
                 }
             }
@@ -83,11 +83,11 @@ public class LocalLauncher : MonoBehaviour
     /// </summary>
     public void DisableLocalScripts()
     {
-        foreach (MonoBehaviour component in base.gameObject.GetComponents<MonoBehaviour>())
+        foreach (MonoBehaviour script in base.gameObject.GetComponents<MonoBehaviour>())
         {
-            if (!(component is MapDescriptor))
+            if (!(script is MapDescriptor))
             {
-                component.enabled = false;
+                script.enabled = false;
             }
         }
     }
