@@ -168,12 +168,12 @@ public class MortarController : ModernBehaviour
 	/// </summary>
 	public int CanReachTarget(Vector2 aimPoint)
 	{
-		float num = Vector2.Distance(base.transform.position.GetXZ(), aimPoint);
-		if (num < MinHitDistance)
+		float distance = Vector2.Distance(base.transform.position.GetXZ(), aimPoint);
+		if (distance < MinHitDistance)
 		{
 			return -1;
 		}
-		if (num > MaxHitDistance)
+		if (distance > MaxHitDistance)
 		{
 			return 1;
 		}
@@ -183,12 +183,12 @@ public class MortarController : ModernBehaviour
 	public bool HasObstaclesTo(Vector2 currentAimPoint)
 	{
 		Vector3 position = base.transform.position;
-		Vector2 vector = currentAimPoint - position.GetXZ();
-		float magnitude = vector.magnitude;
+		Vector2 flatOffset = currentAimPoint - position.GetXZ();
+		float magnitude = flatOffset.magnitude;
 		// Builds a climbing ray whose length is the horizontal distance. The ray starts 2 units
 		// above the mortar so it does not hit the ground underneath.
-		Vector3 vector2 = vector.FromXZ(magnitude * AimAngleTan);
-		if (Physics.Raycast(position + 2f * Vector3.up, vector2, magnitude, Helper.TerrainLayers))
+		Vector3 rayDirection = flatOffset.FromXZ(magnitude * AimAngleTan);
+		if (Physics.Raycast(position + 2f * Vector3.up, rayDirection, magnitude, Helper.TerrainLayers))
 		{
 			return true;
 		}
@@ -219,17 +219,17 @@ public class MortarController : ModernBehaviour
 
 	private void PaintExplosionRecursively(Transform tr)
 	{
-		ParticleSystem component = tr.GetComponent<ParticleSystem>();
-		if (component != null)
+		ParticleSystem particles = tr.GetComponent<ParticleSystem>();
+		if (particles != null)
 		{
-			PaintMaterials(component.GetComponent<Renderer>());
+			PaintMaterials(particles.GetComponent<Renderer>());
 		}
 		else
 		{
-			ParticleSystemRenderer component2 = tr.GetComponent<ParticleSystemRenderer>();
-			if (component2 != null)
+			ParticleSystemRenderer particleRenderer = tr.GetComponent<ParticleSystemRenderer>();
+			if (particleRenderer != null)
 			{
-				PaintMaterials(component2);
+				PaintMaterials(particleRenderer);
 			}
 		}
 		foreach (Transform item in tr)
@@ -262,13 +262,12 @@ public class MortarController : ModernBehaviour
 
 	private float CalculateReloadTime()
 	{
-		float num = 0f;
-		num = ((!IsInjured) ? Random.Range(ReloadTimeMin, ReloadTimeMax) : Random.Range(InjuredReloadTimeMin, InjuredReloadTimeMax));
+		float reloadTime = ((!IsInjured) ? Random.Range(ReloadTimeMin, ReloadTimeMax) : Random.Range(InjuredReloadTimeMin, InjuredReloadTimeMax));
 		if (LastStrikeSerie.Count >= StrikeSerie)
 		{
-			return num + StrikeSerieReload;
+			return reloadTime + StrikeSerieReload;
 		}
-		return num;
+		return reloadTime;
 	}
 
 	public void CallStateChange(Action action, float pause)
