@@ -68,32 +68,32 @@ public class MortarStrikeData
 		for (int i = 0; i < count; i++)
 		{
 			MortarController mortarController = mortars[i];
-			float f = Random.Range(0f, Mathf.PI * 2f);
+			float angle = Random.Range(0f, Mathf.PI * 2f);
 			// Taking the square root of the uniform value spreads points evenly over the disc
 			// area. Without it, points would bunch toward the center.
-			float num = damageRadius * Mathf.Sqrt(Random.Range(0f, 1f));
-			Vector2 vector = center + num * new Vector2(Mathf.Sin(f), Mathf.Cos(f));
+			float distanceFromCenter = damageRadius * Mathf.Sqrt(Random.Range(0f, 1f));
+			Vector2 flatPoint = center + distanceFromCenter * new Vector2(Mathf.Sin(angle), Mathf.Cos(angle));
 			float maxDistance = 2000f;
 			// Casts downward from a height of 1000 for up to 2000 units, so ground between -1000
 			// and 1000 is found.
-			if (Physics.Raycast(new Vector3(vector.x, maxDistance / 2f, vector.y), -Vector3.up, out var hitInfo, maxDistance, Helper.ObstaclesLayers))
+			if (Physics.Raycast(new Vector3(flatPoint.x, maxDistance / 2f, flatPoint.y), -Vector3.up, out var hitInfo, maxDistance, Helper.ObstaclesLayers))
 			{
 				float missileStartTime = mortarController.GetMissileStartTime();
 				// Flight time is the straight-line distance divided by MissileVelocity. For
 				// example, 400 units at 200 gives 2 s, and this is added to the launch pause.
-				float num2 = (mortarController.transform.position - hitInfo.point).magnitude / mortarController.MissileVelocity;
+				float flightTime = (mortarController.transform.position - hitInfo.point).magnitude / mortarController.MissileVelocity;
 				Strikes[i] = new MortarStrikePoint
 				{
 					Mortar = mortarController,
 					Point = (PBVector3)hitInfo.point,
 					CollisionLayer = hitInfo.collider.gameObject.layer,
 					LaunchPause = missileStartTime,
-					HitPause = missileStartTime + num2
+					HitPause = missileStartTime + flightTime
 				};
 			}
 			else
 			{
-				Debug.LogError($"Couldn't raycast mortar strike in point {vector}");
+				Debug.LogError($"Couldn't raycast mortar strike in point {flatPoint}");
 				// A fallback point still keeps its Mortar so that SerializeMortar can identify it.
 				Strikes[i] = new MortarStrikePoint
 				{
@@ -136,7 +136,7 @@ public class MortarStrikeData
 
 	public override string ToString()
 	{
-		int num = Strikes.Length;
-		return num + " points, 1st = " + ((num > 0) ? ((Vector3)Strikes[0].Point).ToString() : "NONE");
+		int count = Strikes.Length;
+		return count + " points, 1st = " + ((count > 0) ? ((Vector3)Strikes[0].Point).ToString() : "NONE");
 	}
 }
