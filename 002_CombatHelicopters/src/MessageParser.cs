@@ -9,13 +9,13 @@ using UnityEngine;
 /// </summary>
 public static class MessageParser
 {
-    public static byte[] Serialize<T>(T obj)
+    public static byte[] Serialize<T>(T message)
     {
         byte[] data = null;
         try
         {
             var ms = new MemoryStream();
-            Serializer.Serialize(ms, obj);
+            Serializer.Serialize(ms, message);
             data = ms.ToArray();
         }
         catch (Exception e)
@@ -28,19 +28,19 @@ public static class MessageParser
 
     public static T Deserialize<T>(byte[] data)
     {
-        T messege = default(T);
+        T message = default(T);
         try
         {
             // A null data array throws inside the try, so it takes the same logged default(T) path
             // as malformed bytes.
-            messege = Serializer.Deserialize<T>(new MemoryStream(data));
+            message = Serializer.Deserialize<T>(new MemoryStream(data));
         }
         catch (Exception e)
         {
             Debug.LogError($"Deserialization of {typeof(T).Name} error: {e.ToString()}");
             return default(T);
         }
-        return messege;
+        return message;
     }
 }
 
@@ -70,12 +70,12 @@ public class PBVector3
     public float Z { get { return vector3.z; } set { vector3.z = value; } }
 
     //implicit converters for easy use with other library
-    public static implicit operator Vector3(PBVector3 i)
+    public static implicit operator Vector3(PBVector3 source)
     {
-        return i.vector3;
+        return source.vector3;
     }
-    public static implicit operator PBVector3(Vector3 i)
+    public static implicit operator PBVector3(Vector3 source)
     {
-        return new PBVector3(i);
+        return new PBVector3(source);
     }
 }
