@@ -148,15 +148,15 @@ public class MapDescriptor : MonoBehaviour
     {
         int numberOfZones = 1;
         float numberOfZonesCaptured = 0f;
-        foreach (LandingZone item in Battlefield.landingZones.Values)
+        foreach (LandingZone zone in Battlefield.landingZones.Values)
         {
-            if (item.team == team)
+            if (zone.team == team)
             {
                 numberOfZonesCaptured += 1f;
             }
             numberOfZones++;
         }
-        return 100f * numberOfZonesCaptured / (float)numberOfZones;
+        return 100f * numberOfZonesCaptured / numberOfZones;
     }
 
     /// <summary>
@@ -182,33 +182,33 @@ public class MapDescriptor : MonoBehaviour
 
         int numberOfZones = 1;
         float numberOfZonesCaptured = 0f;
-        foreach (LandingZone item in Battlefield.landingZones.Values)
+        foreach (LandingZone zone in Battlefield.landingZones.Values)
         {
-            if (item != stronghold)
+            if (zone != stronghold)
             {
-                if (item is ConvoyZone)
+                if (zone is ConvoyZone)
                 {
-                    ConvoyZone itemAsConvoyZone = (ConvoyZone)item;
-                    if (itemAsConvoyZone.team == team)
+                    ConvoyZone zoneAsConvoyZone = (ConvoyZone)zone;
+                    if (zoneAsConvoyZone.team == team)
                     {
-                        if (itemAsConvoyZone.IsVehiclesOnPremises())
+                        if (zoneAsConvoyZone.IsVehiclesOnPremises())
                         {
                             numberOfZonesCaptured += 0.5f;
                         }
-                        if (itemAsConvoyZone.IsSoldiersOnPremises())
+                        if (zoneAsConvoyZone.IsSoldiersOnPremises())
                         {
                             numberOfZonesCaptured += 0.5f;
                         }
                     }
                 }
-                else if (item.team == team)
+                else if (zone.team == team)
                 {
                     numberOfZonesCaptured += 1f;
                 }
                 numberOfZones++;
             }
         }
-        return 100f * numberOfZonesCaptured / (float)numberOfZones;
+        return 100f * numberOfZonesCaptured / numberOfZones;
     }
 
     /// <summary>
