@@ -160,10 +160,10 @@ public class HitLocalDetector : MonoBehaviour
 
     public float GetLastTimeFrom(ExplosionData.ExplosionSource type)
     {
-        float t = 0;
-        lastTimeDamagedBy.TryGetValue(type, out t);
+        float lastTime = 0;
+        lastTimeDamagedBy.TryGetValue(type, out lastTime);
 
-        return t;
+        return lastTime;
     }
 
     private float lastTimeDamaged;
@@ -404,12 +404,12 @@ public class HitLocalDetector : MonoBehaviour
                 // Only friendly, non-ground dealers are recorded, so damageDealers holds only
                 // friendly-fire totals and the assist search below only ever sees friendly
                 // dealers.
-                float was = RecordDamage(amount, dealerId, shotFromGround, explosion);
+                float previousTotal = RecordDamage(amount, dealerId, shotFromGround, explosion);
 
                 // Teamkill is struck once, at the hit that first carries a friendly dealer's total
                 // past half of max health: with hitsMax 40, a dealer at 18 hitting for 5 crosses
                 // 20 and is struck; later hits are not.
-                if (was <= hitsMax / 2 && damageDealers[dealerId] > hitsMax / 2)
+                if (previousTotal <= hitsMax / 2 && damageDealers[dealerId] > hitsMax / 2)
                     PhotonStarter.Ref.StrikeTeamkill(dealerId);
             }
 
@@ -648,10 +648,10 @@ public class HitLocalDetector : MonoBehaviour
 
         // The event buffer only grows, to hold every collision event the particle system can
         // report this call.
-        int wut = other.GetComponent<ParticleSystem>().GetSafeCollisionEventSize();
-        if(collisionEvents.Length < wut)
+        int eventCapacity = other.GetComponent<ParticleSystem>().GetSafeCollisionEventSize();
+        if(collisionEvents.Length < eventCapacity)
         {
-            collisionEvents = new ParticleCollisionEvent[wut];
+            collisionEvents = new ParticleCollisionEvent[eventCapacity];
         }
 
         if(other.GetComponent<ParticleSystem>().GetCollisionEvents(this.gameObject, collisionEvents) <= 0)
@@ -716,8 +716,7 @@ public class HitLocalDetector : MonoBehaviour
             soundWhenHit.PlayByCaliber(in data.ArmorPenetration);
         }
 
-        var blastDamage = data.Damage;
-        TakeDamageFromBlast(blastDamage, data);
+        TakeDamageFromBlast(data.Damage, data);
         IngameHUD.Ref.SetHealthPercent(HealthPercent);
 
         if (dead)
@@ -769,8 +768,8 @@ public class HitLocalDetector : MonoBehaviour
             //data base's console turret desn't need any collision processing
             return;
         }
-      // Layer 16 contacts are ignored while inside the own team's base immunity zone.
-      if (collision.gameObject.layer == 16 && helicopter != null && BaseHelipad.IsInsideBaseImmunity(helicopter.GetTeam(), helicopter.GetCenterPosition()))
+      // Ammo-layer contacts are ignored while inside the own team's base immunity zone.
+      if (collision.gameObject.layer == UnityConstants.Layers.Ammo && helicopter != null && BaseHelipad.IsInsideBaseImmunity(helicopter.GetTeam(), helicopter.GetCenterPosition()))
       {
           return;
       }
@@ -780,9 +779,9 @@ public class HitLocalDetector : MonoBehaviour
     private void SetLayerRecursively(GameObject go, int layer)
     {
         go.layer = layer;
-        foreach (Transform ggo in go.transform)
+        foreach (Transform child in go.transform)
         {
-            SetLayerRecursively(ggo.gameObject, layer);
+            SetLayerRecursively(child.gameObject, layer);
         }
     }
 
@@ -826,8 +825,8 @@ public class HitLocalDetector : MonoBehaviour
     {
         int collLayer = collision.gameObject.layer;
 
-        // Layer 24 contacts are ignored both alive and dead.
-        if (collLayer == 24)
+        // GhostHelicopter-layer contacts are ignored both alive and dead.
+        if (collLayer == UnityConstants.Layers.GhostHelicopter)
         {
             Debug.Log("pricess is in another castle");
             return;
@@ -913,7 +912,7 @@ public class HitLocalDetector : MonoBehaviour
                         }
                     }
                 }
-                else if (collLayer != 14 && Time.time > nextNonLandingModuleCollisionTime)
+                else if (collLayer != UnityConstants.Layers.Airborne && Time.time > nextNonLandingModuleCollisionTime)
                 {
                     passDamage = true;
                     nextNonLandingModuleCollisionTime = Time.time + minimalDamageIgnoreInterval;
@@ -960,7 +959,7 @@ public class HitLocalDetector : MonoBehaviour
                 {
                     firstHitWater = true;
                     firstHitWhenDead = true;
-                    SetLayerRecursively(gameObject, 13);
+                    SetLayerRecursively(gameObject, UnityConstants.Layers.DeadHelicopter);
                     if (GameSettings.DebugModeBool)
                         Debug.Log("First hit water!");
                     BroadcastMessage("FirstHitWater", collision.contacts[0].point, SendMessageOptions.DontRequireReceiver);
