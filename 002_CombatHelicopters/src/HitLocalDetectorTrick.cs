@@ -540,10 +540,10 @@ public class HitLocalDetectorTrick : MonoBehaviour
                                     // dist2 is zero or negative inside the partial radius, so the
                                     // factor is 1 or more before halving. Example: dist2 = -2,
                                     // radius 8, damage 10 gives 10 * 1.25 / 2 = 6.25.
-                                    var dist2 = dist - module.partialDamageRadius;
-                                    var damage3 = damage * (1f - dist2 / explosionData.DamageRadius) / 2f;
-                                    var finalDamage2 = distPercent * damage3;
-                                    AddDamageToModule(module, finalDamage2);
+                                    var distBeyondRadius = dist - module.partialDamageRadius;
+                                    var falloffDamage = damage * (1f - distBeyondRadius / explosionData.DamageRadius) / 2f;
+                                    var finalDamage = distPercent * falloffDamage;
+                                    AddDamageToModule(module, finalDamage);
                                     result = true;
                                 }
                             }
@@ -589,9 +589,9 @@ public class HitLocalDetectorTrick : MonoBehaviour
         /// Group-level critical check by type. Engines and fuel count as critical only when all
         /// their modules are.
         /// </summary>
-        private bool IsModuleCritical(HelicopterModule.HelicopterModuleType moduType)
+        private bool IsModuleCritical(HelicopterModule.HelicopterModuleType moduleType)
         {
-            switch (moduType)
+            switch (moduleType)
             {
                 case HelicopterModule.HelicopterModuleType.ROTOR:
                     return IsModuleCritical(rotor);
@@ -609,7 +609,7 @@ public class HitLocalDetectorTrick : MonoBehaviour
                     return IsModuleCritical(hydraulics);
                 
                 default:
-                    Debug.LogError($"HelicopterModuleSystem.IsModuleTypeInDamagedState unknown moduleType = {moduType}");
+                    Debug.LogError($"HelicopterModuleSystem.IsModuleTypeInDamagedState unknown moduleType = {moduleType}");
                     return false;
             }
         }
@@ -905,14 +905,14 @@ public class HitLocalDetectorTrick : MonoBehaviour
         {
             damageDealers.Add(dealerId, amount);
         }
-        var ds = explosionData == null ? ExplosionData.ExplosionSource.NotSpecified : explosionData.Source;
-        if (lastTimeDamagedBy.ContainsKey(ds))
+        var source = explosionData == null ? ExplosionData.ExplosionSource.NotSpecified : explosionData.Source;
+        if (lastTimeDamagedBy.ContainsKey(source))
         {
-            lastTimeDamagedBy[ds] = Time.time;
+            lastTimeDamagedBy[source] = Time.time;
         }
         else
         {
-            lastTimeDamagedBy.Add(ds, Time.time);
+            lastTimeDamagedBy.Add(source, Time.time);
         }
         lastTimeDamaged = Time.time;
         return prevDealerDamage;
@@ -924,25 +924,25 @@ public class HitLocalDetectorTrick : MonoBehaviour
     /// </summary>
     private int FindAssistDealer(int mainDealer)
     {
-        var asId = 0;
+        var assistId = 0;
         var assistDamage = 0f;
-        foreach (var aidId in damageDealers.Keys)
+        foreach (var dealerId in damageDealers.Keys)
         {
-            if (mainDealer != aidId && aidId != 0)
+            if (mainDealer != dealerId && dealerId != 0)
             {
-                var assDmg = damageDealers[aidId];
-                if (assDmg > 0.5f * hitsMax)
+                var dealerDamage = damageDealers[dealerId];
+                if (dealerDamage > 0.5f * hitsMax)
                 {
-                    if (assDmg > assistDamage)
+                    if (dealerDamage > assistDamage)
                     {
-                        asId = aidId;
-                        assistDamage = assDmg;
+                        assistId = dealerId;
+                        assistDamage = dealerDamage;
                     }
                 }
             }
         }
 
-        return asId;
+        return assistId;
     }
     
     /// <summary>
@@ -1154,10 +1154,10 @@ public class HitLocalDetectorTrick : MonoBehaviour
                 BroadcastMessage("Dead", SendMessageOptions.DontRequireReceiver);
                 CombatLog.AddEvent(new CombatLog.Shotdown(dealerId, shotdownType));
 
-                var id = FindAssistDealer(dealerId);
+                var assistDealer = FindAssistDealer(dealerId);
 
-                if (id > 0 && id != dealerId)
-                    CombatLog.AddEvent(new CombatLog.ShotdownAssist(id));
+                if (assistDealer > 0 && assistDealer != dealerId)
+                    CombatLog.AddEvent(new CombatLog.ShotdownAssist(assistDealer));
             }
         }
 
@@ -1255,10 +1255,10 @@ public class HitLocalDetectorTrick : MonoBehaviour
 
             var dealer = WeaponRegistry.GetGunOwnerId(other.GetInstanceID());
 
-            var goundTurret = WeaponRegistry.IsGroundTurret(other.GetInstanceID());
+            var groundTurret = WeaponRegistry.IsGroundTurret(other.GetInstanceID());
             var isDoorGunner = WeaponRegistry.IsDoorGunner(other.GetInstanceID());
 
-            TakeDamage(damage, dealer, collisionEvents[0].intersection, collisionEvents[0].colliderComponent.GetInstanceID(), goundTurret, isDoorGunner);
+            TakeDamage(damage, dealer, collisionEvents[0].intersection, collisionEvents[0].colliderComponent.GetInstanceID(), groundTurret, isDoorGunner);
             IngameHUD.Ref.SetHealthPercent(GetHealthPercent());
             
             if (!dead)
@@ -1273,7 +1273,7 @@ public class HitLocalDetectorTrick : MonoBehaviour
         var otherLayer = collision.gameObject.layer;
 
         // Ignore base collisions
-        if (otherLayer == 16 && helicopter != null && BaseHelipad.IsInsideBaseImmunity(helicopter.GetTeam(), helicopter.GetCenterPosition())) 
+        if (otherLayer == UnityConstants.Layers.Ammo && helicopter != null && BaseHelipad.IsInsideBaseImmunity(helicopter.GetTeam(), helicopter.GetCenterPosition())) 
             return;
         
         ProcessCollision(collision);
@@ -1376,7 +1376,7 @@ public class HitLocalDetectorTrick : MonoBehaviour
                         }
                     }
                 }
-                else if (otherLayer != 14)
+                else if (otherLayer != UnityConstants.Layers.Airborne)
                 {
                     if (Time.time > nextNonLandingModuleCollisionTime)
                     {
@@ -1425,7 +1425,7 @@ public class HitLocalDetectorTrick : MonoBehaviour
                     firstHitWhenDead = true;
                     
                     // After the first water contact the whole wreck moves to layer 13.
-                    SetLayerRecursively(gameObject, 13);
+                    SetLayerRecursively(gameObject, UnityConstants.Layers.DeadHelicopter);
                     
                     if (GameSettings.DebugModeBool)
                         Debug.Log("First hit water!");
@@ -1596,9 +1596,9 @@ public class HitLocalDetectorTrick : MonoBehaviour
     private void SetLayerRecursively(GameObject go, int layer)
     {
         go.layer = layer;
-        foreach (Transform t in go.transform)
+        foreach (Transform child in go.transform)
         {
-            SetLayerRecursively(t.gameObject, layer);
+            SetLayerRecursively(child.gameObject, layer);
         }
     }
     
