@@ -132,11 +132,11 @@ public class KillOrRescueOperation : UnitSpawn
                 if (landerRoutesRoot == null)
                     return null;
                 _landerRouteNames = new List<string>();
-                foreach (Transform val in landerRoutesRoot)
+                foreach (Transform route in landerRoutesRoot)
                 {
-                    if (val.GetComponent<Pathshoulder>() != null)
+                    if (route.GetComponent<Pathshoulder>() != null)
                     {
-                        _landerRouteNames.Add(val.name);
+                        _landerRouteNames.Add(route.name);
                     }
                 }
             }
@@ -184,11 +184,11 @@ public class KillOrRescueOperation : UnitSpawn
 
 
                 _amphiRouteNames = new List<string>();
-                foreach (Transform val in amphibRoutesRoot)
+                foreach (Transform route in amphibRoutesRoot)
                 {
-                    if (val.GetComponent<Pathshoulder>() != null)
+                    if (route.GetComponent<Pathshoulder>() != null)
                     {
-                        _amphiRouteNames.Add(val.name);
+                        _amphiRouteNames.Add(route.name);
                     }
                 }
             }
@@ -300,9 +300,9 @@ public class KillOrRescueOperation : UnitSpawn
 
         if (defensePosRoot != null)
         {
-            foreach (Transform item in defensePosRoot)
+            foreach (Transform defensePos in defensePosRoot)
             {
-                List<Vehicle> vehiclesInRange = Battlefield.GetVehiclesInRange(master.EnemyTeam, item.position, 5f);
+                List<Vehicle> vehiclesInRange = Battlefield.GetVehiclesInRange(master.EnemyTeam, defensePos.position, 5f);
                 if (vehiclesInRange.Count > 0)
                     return false;
             }
@@ -435,10 +435,10 @@ public class KillOrRescueOperation : UnitSpawn
         float radius = 30f;
         if (element.name.Contains("_"))
         {
-            var temp = element.name.Substring(element.name.LastIndexOf("_") + 1);
-            if (temp != "" && !float.TryParse(temp, out radius))
+            var radiusText = element.name.Substring(element.name.LastIndexOf("_") + 1);
+            if (radiusText != "" && !float.TryParse(radiusText, out radius))
             {
-                Debug.LogErrorFormat("InfantryRescueOperation failed to parse '{0}'", temp);
+                Debug.LogErrorFormat("InfantryRescueOperation failed to parse '{0}'", radiusText);
             }
         }
 
@@ -1282,14 +1282,14 @@ public class KillOrRescueOperation : UnitSpawn
         {
             // Artillery type follows the player team: the Team1 list when the player is TeamA,
             // otherwise the Team2 list.
-            var val = master.PlayerTeam == EnhancedNationTeam.TeamA
+            var artilleryPrefabName = master.PlayerTeam == EnhancedNationTeam.TeamA
                 ? master.EnemyArtilleryWhenTeam1.Random().name
                 : master.EnemyArtilleryWhenTeam2.Random().name;
 
             // Points each piece toward the world origin.
             Quaternion nodePush = Quaternion.LookRotation(Vector3.zero - place.root.position, Vector3.up);
 
-            master.ProduceVehicleAt(val, master.EnemyTeam, place.root.position, nodePush * Vector3.forward);
+            master.ProduceVehicleAt(artilleryPrefabName, master.EnemyTeam, place.root.position, nodePush * Vector3.forward);
 
 
             yield return waitPeriod;
