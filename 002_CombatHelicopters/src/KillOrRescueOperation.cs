@@ -1350,7 +1350,7 @@ public class KillOrRescueOperation : UnitSpawn
 
             // Casualties spread over the inherited radius with 7 as the second argument; the
             // circle radius plays no part here.
-            spawnedWarriors.AddRange(master.SpawnСasualties(spawnCircle.root.position, 7, radius, spawnTotal, spawnTeam));
+            spawnedWarriors.AddRange(master.SpawnCasualties(spawnCircle.root.position, 7, radius, spawnTotal, spawnTeam));
 
         }
 
@@ -1384,7 +1384,7 @@ public class KillOrRescueOperation : UnitSpawn
         List<WarriorController> spawnedWarriors = new List<WarriorController>();
         // Same call shape as the patrol rescue: one random zone, inherited radius, 1 to 3
         // casualties for TeamA, else 1 to 2.
-        spawnedWarriors.AddRange(master.SpawnСasualties(circle.root.position, 7, radius, totalToSpawn, spawnTeam));
+        spawnedWarriors.AddRange(master.SpawnCasualties(circle.root.position, 7, radius, totalToSpawn, spawnTeam));
 
         return spawnedWarriors;
     }

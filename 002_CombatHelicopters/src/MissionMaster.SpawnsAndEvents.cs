@@ -278,7 +278,7 @@ public abstract partial class MissionMaster : MonoBehaviour
         EnhancedNationTeam team)
     {
         var soldierAmount = Random.Range(2, 5);
-        return SpawnСasualties(around, 5f, maxRadius, soldierAmount, team);
+        return SpawnCasualties(around, 5f, maxRadius, soldierAmount, team);
     }
 
     private List<WarriorController> SpawnCasualtiesOnLZ(LandingZone lz, EnhancedNationTeam team)
@@ -302,7 +302,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         var maxRadius = 0.25f * lz.zoneRadius;
         var minRadius = 0.35f * lz.zoneRadius;
-        return SpawnСasualties(lz.transform.position, minRadius, maxRadius, soldierAmount, team);
+        return SpawnCasualties(lz.transform.position, minRadius, maxRadius, soldierAmount, team);
     }
 
     /// <summary>
@@ -310,7 +310,7 @@ public abstract partial class MissionMaster : MonoBehaviour
     /// with variant 0 and returns the controllers that were created. The list may be shorter than
     /// soldierAmount.
     /// </summary>
-    public List<WarriorController> SpawnСasualties(Vector3 position, float minRadius, float maxRadius, int soldierAmount,
+    public List<WarriorController> SpawnCasualties(Vector3 position, float minRadius, float maxRadius, int soldierAmount,
         EnhancedNationTeam team, float invulnerableTill = 0f)
     {
         var deltaHeading = 360f / (soldierAmount / 2f);
