@@ -39,7 +39,7 @@ public class KilledByScreen : MonoBehaviour
 		{
 			// This needs the Photon starter and its local player to exist whenever a kill event
 			// arrives.
-			return (int) CombatHelicopters.Photon.PhotonStarter.Ref.LocalPlayer.ID;
+			return CombatHelicopters.Photon.PhotonStarter.Ref.LocalPlayer.ID;
 		}
 	}
 
