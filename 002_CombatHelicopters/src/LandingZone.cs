@@ -216,10 +216,10 @@ public class LandingZone : MonoBehaviour
     /// </summary>
     public bool IsInsideLZ(Vector3 pos)
     {
-        Vector3 temp_dist = new Vector3(pos.x, 0f, pos.z);
+        Vector3 flat_pos = new Vector3(pos.x, 0f, pos.z);
         Vector3 lz_position = new Vector3(transform.position.x, 0f, transform.position.z);
 
-        if (Vector3.Distance(temp_dist, lz_position) < zoneRadius)
+        if (Vector3.Distance(flat_pos, lz_position) < zoneRadius)
         {
             return true;
         }
@@ -231,10 +231,10 @@ public class LandingZone : MonoBehaviour
     /// </summary>
     public bool IsInProximity(Vector3 pos)
     {
-        Vector3 temp_dist = new Vector3(pos.x, 0f, pos.z);
+        Vector3 flat_pos = new Vector3(pos.x, 0f, pos.z);
         Vector3 lz_position = new Vector3(transform.position.x, 0f, transform.position.z);
 
-        if (Vector3.Distance(temp_dist, lz_position) < 300.0f)
+        if (Vector3.Distance(flat_pos, lz_position) < 300.0f)
         {
             return true;
         }
@@ -246,10 +246,10 @@ public class LandingZone : MonoBehaviour
     /// </summary>
     public bool IsRoutePointClose(Vector3 pos)
     {
-        Vector3 temp_dist = new Vector3(pos.x, 0f, pos.z);
+        Vector3 flat_pos = new Vector3(pos.x, 0f, pos.z);
         Vector3 lz_position = new Vector3(transform.position.x, 0f, transform.position.z);
 
-        if (Vector3.Distance(temp_dist, lz_position) < 3 * zoneRadius)
+        if (Vector3.Distance(flat_pos, lz_position) < 3 * zoneRadius)
         {
             return true;
         }
@@ -286,7 +286,7 @@ public class LandingZone : MonoBehaviour
     /// <summary>
     /// Доступна ли зона для указанной команды
     /// </summary>
-    public bool IsAvailableToTeam(EnhancedNationTeam t)
+    public bool IsAvailableToTeam(EnhancedNationTeam forTeam)
     {
         if (onlyVehicleCapture)
         {
@@ -296,7 +296,7 @@ public class LandingZone : MonoBehaviour
         if (team == 0)
             return true;    // Нейтральная
 
-        if (team == (int)t)
+        if (team == (int)forTeam)
             return true;    // В руках команды?
 
         return false;
@@ -305,17 +305,17 @@ public class LandingZone : MonoBehaviour
     /// <summary>
     /// Меняет команду, владеющую этой зоной.
     /// </summary>
-    public void ChangeTeam(EnhancedNationTeam t, int capturingPlayerID = -1)
+    public void ChangeTeam(EnhancedNationTeam newTeam, int capturingPlayerID = -1)
     {
         // The scanner below is refreshed even when the team is unchanged; only events and
         // statistics depend on this flag.
-        var isTeamChanged = (int)t != team;
+        var isTeamChanged = (int)newTeam != team;
 
         // Меняем команду
         if (isTeamChanged)
         {
             var oldteam = team;
-            team = (int)t;
+            team = (int)newTeam;
 
             BattlefieldNotificationCenter.OnLandingZoneWasChanged(this);
 
@@ -402,7 +402,7 @@ public class LandingZone : MonoBehaviour
     /// total &lt;= 0 skips the percentage update and keeps the previous value. Integer truncation
     /// means 2 of 3 gives 66.
     /// </summary>
-    public void SetPositionsStatus(bool val, int total, int captured)
+    public void SetPositionsStatus(bool positionsAreCaptured, int total, int captured)
     {
         if (total > 0)
         {
@@ -414,33 +414,33 @@ public class LandingZone : MonoBehaviour
             }
         }
 
-        if (positionsCaptured == val)
+        if (positionsCaptured == positionsAreCaptured)
             return;
 
-        positionsCaptured = val;
+        positionsCaptured = positionsAreCaptured;
         BattlefieldNotificationCenter.OnLandingZoneWasChanged(this);
     }
 
     protected bool positionsCaptured;
 
-    public void SetWarriorsStatus(bool val)
+    public void SetWarriorsStatus(bool inside)
     {
-        if (warriorsInside == val)
+        if (warriorsInside == inside)
             return;
 
-        warriorsInside = val;
+        warriorsInside = inside;
         BattlefieldNotificationCenter.OnLandingZoneWasChanged(this);
     }
 
     protected bool warriorsInside;
    
 
-    public void SetContestedStatus(bool val)
+    public void SetContestedStatus(bool contested)
     {
-        if (isContested == val)
+        if (isContested == contested)
             return;
 
-        isContested = val;
+        isContested = contested;
         BattlefieldNotificationCenter.OnLandingZoneWasChanged(this);
     }
 
