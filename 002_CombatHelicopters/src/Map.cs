@@ -13,16 +13,16 @@ public class Map
 
 		public float Direction;
 
-		public PositionOnMap(Vector3 v3, float d)
+		public PositionOnMap(Vector3 position, float direction)
 		{
-			Position = v3;
-			Direction = d;
+			Position = position;
+			Direction = direction;
 		}
 
-		public void Update(Vector3 v3, float dir)
+		public void Update(Vector3 position, float direction)
 		{
-			Position = v3;
-			Direction = dir;
+			Position = position;
+			Direction = direction;
 		}
 	}
 
@@ -113,9 +113,9 @@ public class Map
 	{
 		if (Buildings.ContainsKey(id))
 		{
-			GameObject gameObject = Buildings[id];
+			GameObject building = Buildings[id];
 			Buildings.Remove(id);
-			gameObject.SendMessage("DeadExternally");
+			building.SendMessage("DeadExternally");
 		}
 	}
 
