@@ -258,17 +258,17 @@ public class MissileHandler : MonoBehaviour {
 			}
 			GameObject rocket = usedMissile.Spawn(Helper.RocketsRoot,transform.position + rotation * Vector3.forward * 5f,rotation);
 			// Earlier battle generations pass a larger value: 0.4, 0.25, 0.15, otherwise 0.1.
-			float time2 = 0.1f;
+			float misfireChance = 0.1f;
 			if(PlayerData.BattleGeneration == 1) {
-				time2 = 0.4f;
+				misfireChance = 0.4f;
 			}
 			else if(PlayerData.BattleGeneration == 2) {
-				time2 = 0.25f;
+				misfireChance = 0.25f;
 			}
 			else if(PlayerData.BattleGeneration == 3) {
-				time2 = 0.15f;
+				misfireChance = 0.15f;
 			}
-			rocket.GetComponent<SAMBehaviour>().GroundLaunch(target, WarriorController.OwnerID, time2);
+			rocket.GetComponent<SAMBehaviour>().GroundLaunch(target, WarriorController.OwnerID, misfireChance);
 			// Ammo is not spent when OwnerID is 0 or a reammo cargo is near the soldier.
 			if(WarriorController.OwnerID != 0 && !CargoSystem.IsReammoCargoNear(WarriorController.Team, transform.position)) {
 				launchesMade++;
