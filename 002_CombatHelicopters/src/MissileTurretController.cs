@@ -196,9 +196,9 @@ public class MissileTurretController : MonoBehaviour
 		{
 			for (int j = 0; j < killzone.VectorCenter.Count; j++)
 			{
-				Vector3 position2 = killzone.VectorCenter[j];
-				float radius2 = killzone.Radius[j];
-				list.AddRange(Battlefield.GetPhotonHelicoptersInRange((EnhancedNationTeam)opTeam, position2, radius2));
+				Vector3 position = killzone.VectorCenter[j];
+				float radius = killzone.Radius[j];
+				list.AddRange(Battlefield.GetPhotonHelicoptersInRange((EnhancedNationTeam)opTeam, position, radius));
 			}
 		}
 		return list.Distinct().ToList();
@@ -240,8 +240,8 @@ public class MissileTurretController : MonoBehaviour
 
 	private void LaunchAt(TrackedTarget target)
 	{
-		GameObject sAMPrefab = HelicopterLoader.Instance.GetSAMPrefab(profile.MissilePrefabName);
-		int launcherIndex = 0;
+		GameObject samPrefab = HelicopterLoader.Instance.GetSAMPrefab(profile.MissilePrefabName);
+		int ownerId = 0;
 		Transform launchPointTransform = GetLaunchPointTransform();
 		if (launchPointTransform == null)
 		{
@@ -251,7 +251,7 @@ public class MissileTurretController : MonoBehaviour
 		Vector3 position = launchPointTransform.position + launchPointTransform.forward * 7f;
 		Quaternion rotation = Quaternion.LookRotation(launchPointTransform.forward);
 		Transform rocketsRoot = Helper.RocketsRoot;
-		sAMPrefab.Spawn(in rocketsRoot, in position, in rotation).GetComponent<SAMBehaviour>().GroundLaunch(target.Target, launcherIndex, 0f, 40f);
+		samPrefab.Spawn(in rocketsRoot, in position, in rotation).GetComponent<SAMBehaviour>().GroundLaunch(target.Target, ownerId, 0f, 40f);
 		LaunchPerformed(launchPointTransform);
 	}
 
@@ -271,9 +271,9 @@ public class MissileTurretController : MonoBehaviour
 	{
 		if (data.RotationalLaunch)
 		{
-			Quaternion quaternion = BringToAngles(target);
-			RotationLocalAngleY = quaternion.eulerAngles.y;
-			RotationLocalAngleX = quaternion.eulerAngles.x;
+			Quaternion aim = BringToAngles(target);
+			RotationLocalAngleY = aim.eulerAngles.y;
+			RotationLocalAngleX = aim.eulerAngles.x;
 		}
 	}
 
@@ -318,13 +318,13 @@ public class MissileTurretController : MonoBehaviour
 	/// Maps 0..360 to -180..180 (for example 270 becomes -90); values at or below 180 are returned
 	/// unchanged.
 	/// </summary>
-	public static float CircleAngle(float a)
+	public static float CircleAngle(float angle)
 	{
-		if (a > 180f)
+		if (angle > 180f)
 		{
-			a -= 360f;
+			angle -= 360f;
 		}
-		return a;
+		return angle;
 	}
 
 	private class TrackedTarget
@@ -441,9 +441,9 @@ public class MissileTurretKillzone : MonoBehaviour
 				Gizmos.color = Color.red;
 				for (int j = 0; j < VectorCenter.Count; j++)
 				{
-					Vector3 position2 = VectorCenter[j];
-					float radius2 = Radius[j];
-					Gizmos.DrawWireSphere(position2, radius2);
+					Vector3 position = VectorCenter[j];
+					float radius = Radius[j];
+					Gizmos.DrawWireSphere(position, radius);
 				}
 			}
 		}
