@@ -61,9 +61,9 @@ namespace MissionAction
         /// <summary>
         /// Destroyed objects other than Target are ignored.
         /// </summary>
-        public void OnObjectWasDestroyed(GameObject gameObject, int terminatorID)
+        public void OnObjectWasDestroyed(GameObject destroyedObject, int terminatorID)
         {
-            if (Target == gameObject)
+            if (Target == destroyedObject)
             {
                 // With OnlyByPlayer set, a kill by anyone but the local player fails the step
                 // instead of leaving it open.

@@ -62,17 +62,17 @@ namespace MissionAction
         public void OnSoldierArrived(int type, Vector3 position)
         {
             Debug.Log("TroopsDeploymentMissionAction.OnSoldierArrived");
-            bool test = true;
+            bool isAcceptedType = true;
             // An empty TroopersTypes accepts every type. The array must not be null.
             if (TroopersTypes.Length > 0)
             {
-                test = System.Array.Exists(TroopersTypes, p => p == type);
+                isAcceptedType = System.Array.Exists(TroopersTypes, p => p == type);
             }
-            if (test)
+            if (isAcceptedType)
             {
-                Vector2 vector2_1 = new Vector2(position.x, position.z);
-                Vector2 vector2_2 = this.PointPosition;
-                float dist = Vector2.Distance(vector2_1, vector2_2);
+                Vector2 soldierPosition = new Vector2(position.x, position.z);
+                Vector2 pointPosition = this.PointPosition;
+                float dist = Vector2.Distance(soldierPosition, pointPosition);
                 Debug.Log(string.Format("TroopsDeploymentMissionAction.OnSoldierArrived test={0} radius={1} distance={2}", dist <= this.Radius, this.Radius, dist));
                 // The boundary counts. With the point at the origin and Radius 10, a soldier at
                 // x=6, z=8 is exactly 10 away and is counted.
