@@ -24,11 +24,11 @@ public abstract partial class MissionMaster : MonoBehaviour
             return lz == alternativeEvac;
         }
 
-        public MissionEvacuateTemporaryLZ(KillOrRescueOperation spawn, LandingZone al)
+        public MissionEvacuateTemporaryLZ(KillOrRescueOperation spawn, LandingZone alternativeEvacZone)
         {
             MissionType = SandboxMissionType.EVACUATE_TEMPORARY_LZ;
             CheckCompletionRegulary = true;
-            alternativeEvac = al;
+            alternativeEvac = alternativeEvacZone;
             location = spawn;
         }
 
@@ -114,20 +114,20 @@ public abstract partial class MissionMaster : MonoBehaviour
         /// </summary>
         public override bool IsEqual(SandboxMission another)
         {
-            KillOrRescueOperation referenceE = null;
+            KillOrRescueOperation otherLocation = null;
             if (another is MissionEstablishTemporaryLZ)
             {
-                referenceE = ((MissionEstablishTemporaryLZ)another).location;
+                otherLocation = ((MissionEstablishTemporaryLZ)another).location;
             }
             if (another is MissionReinforceTemporaryLZ)
             {
-                referenceE = ((MissionReinforceTemporaryLZ)another).location;
+                otherLocation = ((MissionReinforceTemporaryLZ)another).location;
             }
             if (another is MissionEvacuateTemporaryLZ)
             {
-                referenceE = ((MissionEvacuateTemporaryLZ)another).location;
+                otherLocation = ((MissionEvacuateTemporaryLZ)another).location;
             }
-            return referenceE == location;
+            return otherLocation == location;
         }
 
         public override string GetTaskString()
