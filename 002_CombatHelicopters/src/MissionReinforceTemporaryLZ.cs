@@ -62,7 +62,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
                 // The hit must be on layer 8 and no steeper than 45 degrees, or the point is
                 // rejected.
-                if (Physics.CapsuleCast(capsuleStart, capsuleEnd, capsuleRadius, Vector3.down, out hit, 400) && hit.collider.gameObject.layer == 8
+                if (Physics.CapsuleCast(capsuleStart, capsuleEnd, capsuleRadius, Vector3.down, out hit, 400) && hit.collider.gameObject.layer == UnityConstants.Layers.Ground
                     && Vector3.Angle(hit.normal, Vector3.up) < 45f)
                 {
                     //a bit inaccurate if we reach deep cave due to small raycast length, but accepted without complications
@@ -88,11 +88,11 @@ public abstract partial class MissionMaster : MonoBehaviour
         /// Host-side constructor; Prepare fills the counts and evac list before PrepareForNetwork
         /// sends them.
         /// </summary>
-        public MissionReinforceTemporaryLZ(KillOrRescueOperation spawn, LandingZone al)
+        public MissionReinforceTemporaryLZ(KillOrRescueOperation spawn, LandingZone alternativeEvacZone)
         {
             MissionType = SandboxMissionType.REINFORCE_TEMPORARY_LZ;
             CheckCompletionRegulary = true;
-            alternativeEvac = al;
+            alternativeEvac = alternativeEvacZone;
             location = spawn;
         }
 
@@ -125,11 +125,11 @@ public abstract partial class MissionMaster : MonoBehaviour
             // The deploy requirement is at least the number of rescue soldiers already present.
             amountOfSoldiersRequired = Mathf.Max(rescuedInfantry.Count, location.GetDeployInfantryRequirement());
 
-            int instead = location.GetEvacuateInfantryRequirement();
+            int evacuationRequirement = location.GetEvacuateInfantryRequirement();
 
             // Drops random soldiers until no more than the evacuation requirement is left; a
             // requirement of zero or below empties the list.
-            while (instead < rescuedInfantry.Count)
+            while (evacuationRequirement < rescuedInfantry.Count)
             {
                 rescuedInfantry.Remove(rescuedInfantry.Random());
             }
@@ -211,26 +211,26 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         /// <summary>
         /// Any of the three temporary LZ mission kinds on the same location counts as equal, so two
-        /// of them cannot share a location. Any other kind leaves referenceE null and is equal only
+        /// of them cannot share a location. Any other kind leaves otherLocation null and is equal only
         /// when location is also null.
         /// </summary>
         public override bool IsEqual(SandboxMission another)
         {
-            KillOrRescueOperation referenceE = null;
+            KillOrRescueOperation otherLocation = null;
             if (another is MissionEstablishTemporaryLZ)
             {
-                referenceE = ((MissionEstablishTemporaryLZ)another).location;
+                otherLocation = ((MissionEstablishTemporaryLZ)another).location;
             }
             if (another is MissionReinforceTemporaryLZ)
             {
-                referenceE = ((MissionReinforceTemporaryLZ)another).location;
+                otherLocation = ((MissionReinforceTemporaryLZ)another).location;
             }
             if (another is MissionEvacuateTemporaryLZ)
             {
-                referenceE = ((MissionEvacuateTemporaryLZ)another).location;
+                otherLocation = ((MissionEvacuateTemporaryLZ)another).location;
             }
 
-            return referenceE == location;
+            return otherLocation == location;
         }
 
         /// <summary>
