@@ -69,10 +69,10 @@ public abstract partial class MissionMaster : MonoBehaviour
         {
             return;
         }
-        UnitSpawn boatSpawn = toCheck.GetComponent<UnitSpawn>();
-        if (boatSpawn != null)
+        UnitSpawn unitSpawn = toCheck.GetComponent<UnitSpawn>();
+        if (unitSpawn != null)
         {
-            listToAdd.Add(boatSpawn);
+            listToAdd.Add(unitSpawn);
         }
         foreach (Transform child in toCheck)
         {
@@ -435,15 +435,15 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         if (spawn is BoatUnitSpawn)
         {
-            SideUnitSetting us = setting.units.Find(sus => sus.side == (int)team);
+            SideUnitSetting sideSetting = setting.units.Find(sus => sus.side == (int)team);
             PostSetup boatSetup;
-            if (us.boatPost != null)
+            if (sideSetting.boatPost != null)
             {
-                boatSetup = us.boatPost;
+                boatSetup = sideSetting.boatPost;
             }
             else
             {
-                boatSetup = us.smallPost;
+                boatSetup = sideSetting.smallPost;
             }
             CaptureSpawn(spawn, boatSetup, team);
             return;
@@ -492,14 +492,14 @@ public abstract partial class MissionMaster : MonoBehaviour
             // a retry, so a boat post can get fewer units than amount, or none at all.
             if (boatVehiclesOnly)
             {
-                GameObject p = GetRandomWeightedUnitPrefab(postSetup.choices, allWeights);
-                if (p.GetComponent<PatrolBoatRiver>() != null)
+                GameObject prefab = GetRandomWeightedUnitPrefab(postSetup.choices, allWeights);
+                if (prefab.GetComponent<PatrolBoatRiver>() != null)
                 {
-                    units.Add(p.name);
+                    units.Add(prefab.name);
                 }
                 else
                 {
-                    Debug.LogFormat("Cant spawn {0} to boat spawn!", p.name);
+                    Debug.LogFormat("Cant spawn {0} to boat spawn!", prefab.name);
                 }
             }
             else
