@@ -476,7 +476,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
             Hashtable hash = GetMissionHashtable("new");
             // Only the first point and radius are sent, so a receiver rebuilt from network data
             // checks a single area.
-            hash.Add("po", (Vector3)around[0]);
+            hash.Add("po", around[0]);
             hash.Add("ra", radius[0]);
             return hash;
         }
