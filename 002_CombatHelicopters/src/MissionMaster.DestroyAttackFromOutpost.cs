@@ -17,13 +17,13 @@ public abstract partial class MissionMaster : MonoBehaviour
 		public List<int> targetList;
 		public VehicleOutpost outpost;
 
-		public MissionDestroyAttackFromOutpost(VehicleOutpost outp)
+		public MissionDestroyAttackFromOutpost(VehicleOutpost vehicleOutpost)
         {
-			MissionType = 28;
+			MissionType = MISSION_DESTROY_VEHICLE_OUTPOST_ATTACK;
 
 			CheckCompletionRegulary = true;
 
-			outpost = outp;
+			outpost = vehicleOutpost;
 		}
 
 		public override Hashtable PrepareForNetwork()
@@ -45,7 +45,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 			outpost = found;
 			targetList = targetsList;
 
-			MissionType = 28;
+			MissionType = MISSION_DESTROY_VEHICLE_OUTPOST_ATTACK;
 
 			CheckCompletionRegulary = true;
 		}
@@ -105,10 +105,10 @@ public abstract partial class MissionMaster : MonoBehaviour
 			List<Vector3> positions = new List<Vector3>();
 			// Vehicles that no longer exist are left off the map.
 			targetList.ForEach(id => {
-				var warrior = Battlefield.GetVehicle(id);
-				if (warrior != null)
+				var vehicle = Battlefield.GetVehicle(id);
+				if (vehicle != null)
 				{
-					positions.Add(warrior.GetCenterPosition());
+					positions.Add(vehicle.GetCenterPosition());
 				}
 			});
 			return positions;
