@@ -24,7 +24,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public MissionEscortVehicleConvoy(LandingZone from, LandingZone to)
         {
-			MissionType = 29;
+			MissionType = MISSION_ESCORT_VEHICLE_CONVOY;
 
 			convoyFrom = from;
 			convoyTo = to;
@@ -80,7 +80,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 			var infRouteLength = PathMap.GetPathLength(((ConvoyZone)convoyFrom).GetConvoyRouteTo(convoyTo, true));
 			var heliRouteLength = 0.0f;
 			var timeTotal = (infRouteLength + heliRouteLength) / 8f;
-			MissionType = 29;
+			MissionType = MISSION_ESCORT_VEHICLE_CONVOY;
 
 			minimumDeadline = 60f + timeTotal;
 			delayedStartTime = Time.time + 60f;
@@ -196,13 +196,13 @@ public abstract partial class MissionMaster : MonoBehaviour
 			bool isEqual = false;
 			if (another is MissionEscortVehicleConvoy)
             {
-				MissionEscortVehicleConvoy aAnother = (MissionEscortVehicleConvoy)another;
+				MissionEscortVehicleConvoy otherMission = (MissionEscortVehicleConvoy)another;
 				// Two missions count as equal if they share a destination or run the same route in
 				// reverse.
-				if (aAnother.convoyTo == convoyTo)
+				if (otherMission.convoyTo == convoyTo)
                 {
 					isEqual = true;
-                } else if (aAnother.convoyFrom == convoyTo && aAnother.convoyTo == convoyFrom)
+                } else if (otherMission.convoyFrom == convoyTo && otherMission.convoyTo == convoyFrom)
                 {
 					isEqual = true;
                 }
