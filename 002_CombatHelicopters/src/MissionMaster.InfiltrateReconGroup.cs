@@ -70,7 +70,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 				var castTo = castOrigin - Vector3.up;
 
 				if (Physics.CapsuleCast(castOrigin, castTo, 6f, Vector3.down, out hit, 400) &&
-					hit.collider.gameObject.layer == 8 && Vector3.Angle(hit.normal, Vector3.up) < 45)
+					hit.collider.gameObject.layer == UnityConstants.Layers.Ground && Vector3.Angle(hit.normal, Vector3.up) < 45)
 				{
 					RaycastHit hitCheck;
 					if (Physics.Raycast(castOrigin + Vector3.left * 0.7f, Vector3.down, out hitCheck, 500) &&
@@ -92,13 +92,13 @@ public abstract partial class MissionMaster : MonoBehaviour
 			return (alternativeEvac == lz);
 		}
 
-		public InfiltrateReconGroup(InfantryUnitSpawn spawn, LandingZone alz)
+		public InfiltrateReconGroup(InfantryUnitSpawn spawn, LandingZone alternativeEvacZone)
 		{
-			MissionType = 33;
+			MissionType = MISSION_INFIL_RECON_POST;
 
 			CheckCompletionRegulary = true;
 
-			alternativeEvac = alz;
+			alternativeEvac = alternativeEvacZone;
 			around = spawn.GetRandomInfantryPosition();
 			radius = spawn.radius;
 			// The integer Range excludes the upper bound, so the value is 2, 3 or 4.
@@ -118,7 +118,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public InfiltrateReconGroup(Hashtable hash, MissionMaster master)
 		{
-			MissionType = 33;
+			MissionType = MISSION_INFIL_RECON_POST;
 
 			CheckCompletionRegulary = true;
 
