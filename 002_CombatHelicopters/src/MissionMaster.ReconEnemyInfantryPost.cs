@@ -23,7 +23,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public ReconEnemyInfantryPost(InfantryUnitSpawn unitSpawn, EnhancedNationTeam enemyTeam)
 		{
-			MissionType = 32;
+			MissionType = MISSION_RECON_INFANTRY_POST;
 
 			CheckCompletionRegulary = true;
 
@@ -59,7 +59,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public ReconEnemyInfantryPost(Hashtable hash, MissionMaster master)
 		{
-			MissionType = 32;
+			MissionType = MISSION_RECON_INFANTRY_POST;
 			CheckCompletionRegulary = true;
 			infantryToSpot = new List<int>((int[])hash["is"]);
 			vehiclesToSpot = new List<int>((int[])hash["vs"]);

@@ -19,7 +19,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public MissionTransferCargo(LandingZone whereTo)
         {
-			MissionType = 26;
+			MissionType = MISSION_TRANSFER_CARGO;
 
 			CheckCompletionRegulary = true;
 
@@ -43,7 +43,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public MissionTransferCargo(Hashtable hash, MissionMaster master)
 		{
-			MissionType = 26;
+			MissionType = MISSION_TRANSFER_CARGO;
 
 			CheckCompletionRegulary = true;
 
