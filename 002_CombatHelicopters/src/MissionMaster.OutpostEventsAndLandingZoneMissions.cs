@@ -428,10 +428,10 @@ public abstract partial class MissionMaster : MonoBehaviour
 		{
 			if(ShouldShowGridText())
 			{
-				List<Vector3> cLControlPositions = GetMapGridPositions();
-				if (cLControlPositions.Count == 0)
+				List<Vector3> gridPositions = GetMapGridPositions();
+				if (gridPositions.Count == 0)
 					return "";
-				Vector2 gridPos = IngameHUD.Ref.MapHUD.GetMapGridCoordinates(cLControlPositions[0]);
+				Vector2 gridPos = IngameHUD.Ref.MapHUD.GetMapGridCoordinates(gridPositions[0]);
 				return string.Format(Localization.Get("Sandbox.Mission.GridPattern"), gridPos.x, gridPos.y);
 			}
 			else
@@ -915,12 +915,12 @@ public abstract partial class MissionMaster : MonoBehaviour
 			{
 				var cz = (ConvoyZone)landingZone;
 				Debug.Log("launching attack from all enemies of " + cz.name + ", total of " + cz.GetAllEnemyCZs(false, false).Count);
-				foreach (var go in cz.GetAllEnemyCZs(false, false))
+				foreach (var enemyZone in cz.GetAllEnemyCZs(false, false))
 				{
-					if (go is ConvoyZone)
+					if (enemyZone is ConvoyZone)
 					{
-						Debug.Log("producing convoy from " + go.name);
-						((ConvoyZone)go).ProduceAttackConvoyTo(cz);
+						Debug.Log("producing convoy from " + enemyZone.name);
+						((ConvoyZone)enemyZone).ProduceAttackConvoyTo(cz);
 					}
 				}
 			}
