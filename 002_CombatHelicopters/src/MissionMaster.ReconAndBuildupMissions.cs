@@ -112,10 +112,10 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override bool IsEqual(SandboxMission another)
         {
-            MissionExfilUnderFire f = (another as MissionExfilUnderFire);
+            MissionExfilUnderFire other = (another as MissionExfilUnderFire);
             // Missions are matched by position only, so two exfil missions at the same point count
             // as duplicates.
-            return (f != null && f.around == around);
+            return (other != null && other.around == around);
         }
 
         public override string GetTaskString()
@@ -127,9 +127,9 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override List<Vector3> GetMapGridPositions()
         {
-            List<Vector3> s = new List<Vector3>();
-            s.Add(around);
-            return s;
+            List<Vector3> gridPositions = new List<Vector3>();
+            gridPositions.Add(around);
+            return gridPositions;
         }
         
         public override bool ShouldShowGridText()
@@ -237,8 +237,8 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override bool IsEqual(SandboxMission another)
         {
-            MissionReconLZAndDefenses l = (another as MissionReconLZAndDefenses);
-            return (l != null && l.landingZone == landingZone);
+            MissionReconLZAndDefenses other = (another as MissionReconLZAndDefenses);
+            return (other != null && other.landingZone == landingZone);
         }
 
         public override string GetTaskString()
@@ -335,8 +335,8 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override bool IsEqual(SandboxMission another)
         {
-            MissionReconVehicleOutpost o = (another as MissionReconVehicleOutpost);
-            return (o != null && o.outpost == this.outpost);
+            MissionReconVehicleOutpost other = (another as MissionReconVehicleOutpost);
+            return (other != null && other.outpost == this.outpost);
         }
 
         public override string GetTaskString()
@@ -350,9 +350,9 @@ public abstract partial class MissionMaster : MonoBehaviour
         }
         public override List<Vector3> GetMapGridPositions()
         {
-            List<Vector3> s = new List<Vector3>();
-            s.Add(outpost.transform.position);
-            return s;
+            List<Vector3> gridPositions = new List<Vector3>();
+            gridPositions.Add(outpost.transform.position);
+            return gridPositions;
         }
 
         public override bool ShouldShowGridText()
@@ -407,8 +407,8 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override bool IsEqual(SandboxMission another)
         {
-            MissionCaptureLZUnderFire l = (another as MissionCaptureLZUnderFire);
-            return (l != null && l.landingZone == landingZone);
+            MissionCaptureLZUnderFire other = (another as MissionCaptureLZUnderFire);
+            return (other != null && other.landingZone == landingZone);
         }
 
         public override string GetTaskString()
@@ -485,8 +485,8 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override bool IsEqual(SandboxMission another)
         {
-            MissionDestroyInfantryBuildup l = (another as MissionDestroyInfantryBuildup);
-            return (l != null && l.location == location);
+            MissionDestroyInfantryBuildup other = (another as MissionDestroyInfantryBuildup);
+            return (other != null && other.location == location);
         }
 
         public override string GetTaskString()
@@ -496,9 +496,9 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override List<Vector3> GetMapGridPositions()
         {
-            List<Vector3> s = new List<Vector3>();
-            s.Add(location.transform.position);
-            return s;
+            List<Vector3> gridPositions = new List<Vector3>();
+            gridPositions.Add(location.transform.position);
+            return gridPositions;
         }
 
         public override bool ShouldShowGridText()
@@ -572,8 +572,8 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override bool IsEqual(SandboxMission another)
         {
-            MissionDestroyVehicleBuildup l = (another as MissionDestroyVehicleBuildup);
-            return (l != null && l.location == location);
+            MissionDestroyVehicleBuildup other = (another as MissionDestroyVehicleBuildup);
+            return (other != null && other.location == location);
         }
 
         public override string GetTaskString()
@@ -583,9 +583,9 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override List<Vector3> GetMapGridPositions()
         {
-            List<Vector3> s = new List<Vector3>();
-            s.Add(location.transform.position);
-            return s;
+            List<Vector3> gridPositions = new List<Vector3>();
+            gridPositions.Add(location.transform.position);
+            return gridPositions;
         }
 
         public override bool ShouldShowGridText()
@@ -646,7 +646,7 @@ public abstract partial class MissionMaster : MonoBehaviour
                     // The point is accepted only on layer 8 and on slopes under 45 degrees from
                     // vertical up; anything else falls through to the next attempt with a new
                     // angle.
-                    if (rayHit.collider.gameObject.layer == 8 && Vector3.Angle(rayHit.normal, Vector3.up) < 45.0f)
+                    if (rayHit.collider.gameObject.layer == UnityConstants.Layers.Ground && Vector3.Angle(rayHit.normal, Vector3.up) < 45.0f)
                     {
                         RaycastHit rayRightToDropZone;
                         // A second thin ray 0.7 units to the side must land within 5 units of
@@ -675,11 +675,11 @@ public abstract partial class MissionMaster : MonoBehaviour
             return lz == alternativeEvac;
         }
 
-        public MissionEstablishTemporaryLZ(KillOrRescueOperation spawn, LandingZone alz)
+        public MissionEstablishTemporaryLZ(KillOrRescueOperation spawn, LandingZone alternativeEvacZone)
         {
             MissionType = SandboxConstants.MISSION_ESTABLISH_TEMPORARY_LZ;
             CheckCompletionRegulary = true;
-            alternativeEvac = alz;
+            alternativeEvac = alternativeEvacZone;
             location = spawn;
         }
 
@@ -774,25 +774,25 @@ public abstract partial class MissionMaster : MonoBehaviour
         public override bool IsEqual(SandboxMission another)
         {
             // Establish, Reinforce and Evacuate missions on the same operation count as equal, so
-            // at most one of them exists per KillOrRescueOperation; any other type leaves o2 null.
-            KillOrRescueOperation o2 = null;
+            // at most one of them exists per KillOrRescueOperation; any other type leaves otherLocation null.
+            KillOrRescueOperation otherLocation = null;
             if (another is MissionEstablishTemporaryLZ)
             {
-                o2 = (another as MissionEstablishTemporaryLZ).location;
+                otherLocation = (another as MissionEstablishTemporaryLZ).location;
             }
             if (another is MissionReinforceTemporaryLZ)
             {
-                o2 = (another as MissionReinforceTemporaryLZ).location;
+                otherLocation = (another as MissionReinforceTemporaryLZ).location;
             }
 
             if (another is MissionEvacuateTemporaryLZ)
             {
-                o2 = (another as MissionEvacuateTemporaryLZ).location;
+                otherLocation = (another as MissionEvacuateTemporaryLZ).location;
             }
 
-            // If location were null, any unrelated mission type would compare equal because o2
+            // If location were null, any unrelated mission type would compare equal because otherLocation
             // also stays null.
-            return (o2 == location);
+            return (otherLocation == location);
         }
 
         public override string GetTaskString()
@@ -811,9 +811,9 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public override List<Vector3> GetMapGridPositions()
         {
-            List<Vector3> s = new List<Vector3>();
-            s.Add(location.RescueZoneCenter);
-            return s;
+            List<Vector3> gridPositions = new List<Vector3>();
+            gridPositions.Add(location.RescueZoneCenter);
+            return gridPositions;
         }
 
         public override bool ShouldShowGridText()
