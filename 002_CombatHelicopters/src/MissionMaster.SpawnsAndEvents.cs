@@ -198,7 +198,7 @@ public abstract partial class MissionMaster : MonoBehaviour
             {
                 // A spot is accepted only on layer 8 with a slope under 45 degrees. A second ray,
                 // 0.7 to the left, must also land within 5 height units of the capsule hit.
-                if (hit.collider.gameObject.layer == 8 && Vector3.Angle(hit.normal, Vector3.up) < 45f &&
+                if (hit.collider.gameObject.layer == UnityConstants.Layers.Ground && Vector3.Angle(hit.normal, Vector3.up) < 45f &&
                     Physics.Raycast(position + vecDistance + Vector3.left * 0.7f, Vector3.down, out var hitRay,
                         500f) && Mathf.Abs(hit.point.y - hitRay.point.y) < 5f)
                 {
@@ -207,10 +207,10 @@ public abstract partial class MissionMaster : MonoBehaviour
                     int variant = 0;
                     // For type 5, a nonzero variant set for this game wins. Otherwise the choice
                     // depends on the battle generation, then on the map and the team.
-                    if (type == 5)
+                    if (type == WarriorController.WARRIOR_HEAVY_MG)
                     {
                         var missionSpecificVariant =
-                            PlayerData.GetDefaultSoldierVariantForThisGame(5, team);
+                            PlayerData.GetDefaultSoldierVariantForThisGame(WarriorController.WARRIOR_HEAVY_MG, team);
                         if (missionSpecificVariant != 0)
                         {
                             variant = missionSpecificVariant;
@@ -325,7 +325,7 @@ public abstract partial class MissionMaster : MonoBehaviour
             if (Physics.CapsuleCast(position + vecDistance, position + vecDistance - Vector3.up * 1f, 6f, Vector3.down,
                 out var hit, 400f))
             {
-                if (hit.collider.gameObject.layer == 8 && Vector3.Angle(hit.normal, Vector3.up) < 45f &&
+                if (hit.collider.gameObject.layer == UnityConstants.Layers.Ground && Vector3.Angle(hit.normal, Vector3.up) < 45f &&
                     Physics.Raycast(position + vecDistance + Vector3.left * 0.7f, Vector3.down, out var hitRay,
                         500f) && Mathf.Abs(hit.point.y - hitRay.point.y) < 5f)
                 {
@@ -516,10 +516,10 @@ public abstract partial class MissionMaster : MonoBehaviour
         public int soldierType;
         public float chance;
 
-        public SoldierChance (int t, float c)
+        public SoldierChance (int soldierType, float chance)
         {
-            this.soldierType = t;
-            this.chance = c;
+            this.soldierType = soldierType;
+            this.chance = chance;
         }
     }
 
@@ -562,17 +562,17 @@ public abstract partial class MissionMaster : MonoBehaviour
             return new List<string>();
         }
 
-        public static string DecodeNetworkMessage(Hashtable mes)
+        public static string DecodeNetworkMessage(Hashtable message)
         {
             // These casts throw when the key is missing or holds a different type.
-            var eventId = (int)mes["ev"];
-            var isSuccess = (bool)mes["si"];
+            var eventId = (int)message["ev"];
+            var isSuccess = (bool)message["si"];
 
             var arguments = new List<string>();
             // A message without ar is formatted with no arguments.
-            if (mes.ContainsKey("ar"))
+            if (message.ContainsKey("ar"))
             {
-                arguments = new List<string>((string[])mes["ar"]);
+                arguments = new List<string>((string[])message["ar"]);
             }
 
             // Adding an event means adding its id here. An unknown id returns a fixed text instead
