@@ -12,11 +12,11 @@ public abstract partial class MissionMaster {
         /// Deadline example: a 2000 m route gives 2000/20 + 120 = 220 s, plus the 80 s start delay
         /// = 300 s. The route is picked at random, so hosts can compute different minimums.
         /// </summary>
-        public PreventNavalLanding(KillOrRescueOperation koro) {
+        public PreventNavalLanding(KillOrRescueOperation operation) {
             MissionType = (int)SandboxMissionTypes.MISSION_PREVENT_NAVAL_LANDING;
             CheckCompletionRegulary = true;
 
-            location = koro;
+            location = operation;
             float length = PathMap.GetPathLength(location.LanderRouteNames.Random());
             float baseTime = 120.0f; // 2 minutes
             float timeToReachAttackEntry = length / 20.0f + baseTime;
@@ -66,8 +66,8 @@ public abstract partial class MissionMaster {
             MissionType = (int)SandboxMissionTypes.MISSION_PREVENT_NAVAL_LANDING;
             CheckCompletionRegulary = true;
 
-            Vector3 koro = (Vector3)hash["lo"];
-            location = master.GetPreventNavalLanding(koro);
+            Vector3 operationPosition = (Vector3)hash["lo"];
+            location = master.GetPreventNavalLanding(operationPosition);
             float length = PathMap.GetPathLength(location.LanderRouteNames.Random());
             float baseTime = 120.0f; // 2 minutes
             float timeToReachAttackEntry = length / 20.0f + baseTime;

@@ -12,11 +12,11 @@ public abstract partial class MissionMaster {
         /// Same deadline formula as PreventNavalLanding: route length / 20 + 120 s, plus the 80 s
         /// delay.
         /// </summary>
-        public SupportNavalLanding(KillOrRescueOperation koro) {
+        public SupportNavalLanding(KillOrRescueOperation operation) {
             MissionType = (int)SandboxMissionTypes.MISSION_SUPPORT_NAVAL_LANDING;
             CheckCompletionRegulary = true;
 
-            location = koro;
+            location = operation;
             float length = PathMap.GetPathLength(location.LanderRouteNames.Random());
             float baseTime = 120.0f; // 2 minutes
             float timeToReachAttackEntry = length / 20.0f + baseTime;
@@ -61,8 +61,8 @@ public abstract partial class MissionMaster {
             MissionType = (int)SandboxMissionTypes.MISSION_SUPPORT_NAVAL_LANDING;
             CheckCompletionRegulary = true;
 
-            Vector3 koro = (Vector3)hash["lo"];
-            location = master.GetSupportNavalLanding(koro);
+            Vector3 operationPosition = (Vector3)hash["lo"];
+            location = master.GetSupportNavalLanding(operationPosition);
             float length = PathMap.GetPathLength(location.LanderRouteNames.Random());
             float baseTime = 120.0f; // 2 minutes
             float timeToReachAttackEntry = length / 20.0f + baseTime;
