@@ -501,7 +501,7 @@ public class MortarsController : ModernBehaviour
             currentTime = Time.time;
             var lastAim = CurrentAimPoint;
             CurrentAimPoint = CameraAim.FarAim.GetXZ();
-            float deltaRadius = DamageRadius;
+            float newRadius = DamageRadius;
             // Speed is the aim shift per tick divided by the elapsed time, mapped to 0..1 between
             // MinimumAimSpeed and MaximumAimSpeed. With the defaults, a 10 m shift in 0.2 s is 50
             // m/s, giving (50 - 20) / 180 ≈ 0.17. Anything at or below 20 m/s gives 0.
@@ -511,7 +511,7 @@ public class MortarsController : ModernBehaviour
             {
                 //Увеличиваем радиус
                 float radiusDelta = RadiusIncreaseMinSpeed + (RadiusIncreaseMaxSpeed - RadiusIncreaseMinSpeed) * moveSpeedPositivity;
-                deltaRadius += radiusDelta * timeDelta;
+                newRadius += radiusDelta * timeDelta;
                 // Faster aim movement postpones shrinking for longer, but never for less than
                 // MinimumTimeBeforeDecrease. At 0.17 the delay is max(0.2, 2 * 0.17) ≈ 0.33 s.
                 float startTimeDelta =
@@ -528,13 +528,13 @@ public class MortarsController : ModernBehaviour
                     // Shrinking happens only once the aim has stayed slow and the delay has
                     // passed. At 20 m/s with 0.2 s ticks the radius loses 4 m per tick, so going
                     // from 150 to 20 takes about 6.5 s.
-                    deltaRadius -= RadiusDecreaseSpeed * timeDelta;
+                    newRadius -= RadiusDecreaseSpeed * timeDelta;
                 }
             }
 
             // The clamp keeps the radius within MinRadius..MaxRadius whatever the speed or tick
             // length.
-            DamageRadius = Mathf.Clamp(deltaRadius, MinRadius, MaxRadius);
+            DamageRadius = Mathf.Clamp(newRadius, MinRadius, MaxRadius);
             yield return routinePause;
         }
     }
@@ -723,7 +723,7 @@ public class MortarsController : ModernBehaviour
 
         public static MassiveStrikeData PerformArtilleryStrike(Vector2 position, int amount) {
             var massiveStrikeData = new MassiveStrikeData();
-            massiveStrikeData.strikeType = 0; //Arty
+            massiveStrikeData.strikeType = MASSIVE_STRIKE_ARTY_155; //Arty
 
             var radius = 50f; 
             var pauseToExplode = 9f; //Задержка, чтобы всё долетело
@@ -818,7 +818,7 @@ public class MortarsController : ModernBehaviour
 
         public static MassiveStrikeData PerformBombStrike(Vector2 position, int amount) {
             var massiveStrikeData = new MassiveStrikeData();
-            massiveStrikeData.strikeType = 3;
+            massiveStrikeData.strikeType = MASSIVE_STRIKE_BOMB500;
             var radius = 100f;
             var pauseToExplode = 15f; //Задержка, чтобы всё долетело
             var pauseBeforeNext = 0.4f;
@@ -864,7 +864,7 @@ public class MortarsController : ModernBehaviour
 
         public static MassiveStrikeData PerformNapalmStrike(Vector2 position, int amount) {
             var massiveStrikeData = new MassiveStrikeData();
-            massiveStrikeData.strikeType = 1;
+            massiveStrikeData.strikeType = MASSIVE_STRIKE_NAPALM;
             var radius = 70f;
             var pauseToExplode = 15f; //Задержка, чтобы всё долетело
             var pauseBeforeNext = 0.4f;
@@ -908,7 +908,7 @@ public class MortarsController : ModernBehaviour
         
         public static MassiveStrikeData PerformNapalmPhosphorusStrike(Vector2 position, int amount) {
             var massiveStrikeData = new MassiveStrikeData();
-            massiveStrikeData.strikeType = 2;
+            massiveStrikeData.strikeType = MASSIVE_STRIKE_PHOSPHORUS;
             var radius = 70f;
             var pauseToExplode = 15f; //Задержка, чтобы всё долетело
             var pauseBeforeNext = 0.4f;
