@@ -131,8 +131,8 @@ public class MortarController : ModernBehaviour
 			// after that.
 			if (!IsShooting)
 			{
-				GameObject gameObject = ObjectPoolExtensions.Spawn(parent: Helper.EffectsRoot, prefab: ShootEffectPrefab, position: ShootEffectRoot.position, rotation: ShootEffectRoot.rotation);
-				PaintExplosionRecursively(gameObject.transform);
+				GameObject shootEffect = ObjectPoolExtensions.Spawn(parent: Helper.EffectsRoot, prefab: ShootEffectPrefab, position: ShootEffectRoot.position, rotation: ShootEffectRoot.rotation);
+				PaintExplosionRecursively(shootEffect.transform);
 				WeDidShoot(Time.time);
 				CurrentReloadTime = CalculateReloadTime();
 			}
@@ -232,9 +232,9 @@ public class MortarController : ModernBehaviour
 				PaintMaterials(particleRenderer);
 			}
 		}
-		foreach (Transform item in tr)
+		foreach (Transform child in tr)
 		{
-			PaintExplosionRecursively(item);
+			PaintExplosionRecursively(child);
 		}
 	}
 
