@@ -19,13 +19,13 @@ public class MortarStrikeData
 		public float HitPause;
 
 		[ProtoMember(1)]
-		public PBVector3 Point = (PBVector3)Vector3.zero;
+		public PBVector3 Point = Vector3.zero;
 
 		/// <summary>
 		/// Keeps the default layer 8 when the ground raycast misses.
 		/// </summary>
 		[ProtoMember(2)]
-		public int CollisionLayer = 8;
+		public int CollisionLayer = UnityConstants.Layers.Ground;
 
 		/// <summary>
 		/// A mortar is identified on the network by its world position. GetMortar has to find it
@@ -36,12 +36,12 @@ public class MortarStrikeData
 
 		public void SerializeMortar()
 		{
-			MortarID = (PBVector3)Mortar.transform.position;
+			MortarID = Mortar.transform.position;
 		}
 
 		public void DeserializeMortar()
 		{
-			Mortar = JEMSingletonBehaviour<MatchLogic>.Instance.MortarsController.GetMortar((Vector3)MortarID);
+			Mortar = JEMSingletonBehaviour<MatchLogic>.Instance.MortarsController.GetMortar(MortarID);
 		}
 	}
 
@@ -85,7 +85,7 @@ public class MortarStrikeData
 				Strikes[i] = new MortarStrikePoint
 				{
 					Mortar = mortarController,
-					Point = (PBVector3)hitInfo.point,
+					Point = hitInfo.point,
 					CollisionLayer = hitInfo.collider.gameObject.layer,
 					LaunchPause = missileStartTime,
 					HitPause = missileStartTime + flightTime
