@@ -261,14 +261,12 @@ public class HitLocalDetectorTrick : MonoBehaviour
         /// </summary>
         public bool IsModuleHasDamage(HelicopterModule module, float amountOfDamage = 0)
         {
-            var result = module != null && module.Damage > amountOfDamage;
-            return result;
+            return module != null && module.Damage > amountOfDamage;
         }
         
         public bool IsModuleHasDamage(List<HelicopterModule> moduleList, float amountOfDamage = 0)
         {
-            var result = (moduleList != null && moduleList.Exists(m => m.Damage > amountOfDamage));
-            return result;
+            return (moduleList != null && moduleList.Exists(m => m.Damage > amountOfDamage));
         }
         
         /// <summary>
@@ -276,8 +274,7 @@ public class HitLocalDetectorTrick : MonoBehaviour
         /// </summary>
         public bool IsModuleCritical(HelicopterModule module, float amountOfDamage = 0)
         {
-            var result = module != null && InCritState(module.moduleType, module.Damage);
-            return result;
+            return module != null && InCritState(module.moduleType, module.Damage);
         }
         
         /// <summary>
@@ -286,14 +283,12 @@ public class HitLocalDetectorTrick : MonoBehaviour
         /// </summary>
         public bool IsModuleCritical(List<HelicopterModule> moduleList)
         {
-            var result = (moduleList != null && moduleList.FindAll(m => InCritState(m.moduleType, m.Damage)).Count == moduleList.Count);
-            return result;
+            return (moduleList != null && moduleList.FindAll(m => InCritState(m.moduleType, m.Damage)).Count == moduleList.Count);
         }
         
         public bool IsModuleHit(HelicopterModule module)
         {
-            var result = module != null && InDamageGap(module.moduleType, module.Damage);
-            return result;
+            return module != null && InDamageGap(module.moduleType, module.Damage);
         }
         
         /// <summary>
@@ -335,8 +330,7 @@ public class HitLocalDetectorTrick : MonoBehaviour
         
         public bool IsModuleDamaged(HelicopterModule module)
         {
-            var result = module != null && InCriticalGap(module.moduleType, module.Damage);
-            return result;
+            return module != null && InCriticalGap(module.moduleType, module.Damage);
         }
         
         /// <summary>
@@ -376,26 +370,22 @@ public class HitLocalDetectorTrick : MonoBehaviour
 
         private float GetStage1Percent(HelicopterModule.HelicopterModuleType type)
         {
-            var result = stage1Table[type];
-            return result;
+            return stage1Table[type];
         }
 
         private float GetStage2Percent(HelicopterModule.HelicopterModuleType type)
         {
-            var result = stage2Table[type];
-            return result;
+            return stage2Table[type];
         }
         
         private float GetCritPercent(HelicopterModule.HelicopterModuleType type)
         {
-            var result = critStateTable[type];
-            return result;
+            return critStateTable[type];
         }
         
         private float GetDamageForCrit(HelicopterModule.HelicopterModuleType type)
         {
-            var result = GetCritPercent(type) * moduleHealthDestroyed;
-            return result;
+            return GetCritPercent(type) * moduleHealthDestroyed;
         }
 
         /// <summary>
@@ -404,20 +394,17 @@ public class HitLocalDetectorTrick : MonoBehaviour
         /// </summary>
         private bool InDamageGap(HelicopterModule.HelicopterModuleType type, float dam)
         {
-            var result = dam >= GetStage1Percent(type) * moduleHealthDestroyed && dam < GetStage2Percent(type) * moduleHealthDestroyed;
-            return result;
+            return dam >= GetStage1Percent(type) * moduleHealthDestroyed && dam < GetStage2Percent(type) * moduleHealthDestroyed;
         }
 
         private bool InCriticalGap(HelicopterModule.HelicopterModuleType type, float dam)
         {
-            var result = dam >= GetStage2Percent(type) * moduleHealthDestroyed;
-            return result;
+            return dam >= GetStage2Percent(type) * moduleHealthDestroyed;
         }
 
         private bool InCritState(HelicopterModule.HelicopterModuleType type, float dam)
         {
-            var result = dam >= GetCritPercent(type) * moduleHealthDestroyed;
-            return result;
+            return dam >= GetCritPercent(type) * moduleHealthDestroyed;
         }
 
         /// <summary>
