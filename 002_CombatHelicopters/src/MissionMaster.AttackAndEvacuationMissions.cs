@@ -547,8 +547,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
         }
 
         public override Hashtable PrepareForNetwork() {
-            Hashtable hash = GetMissionHashtable("new");
-            return hash;
+            return GetMissionHashtable("new");
         }
 
         public MissionEvacuateInfantry(Hashtable hash, MissionMaster master) {
@@ -595,8 +594,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
         }
 
         public override Hashtable PrepareForNetwork() {
-            Hashtable hash = GetMissionHashtable("new");
-            return hash;
+            return GetMissionHashtable("new");
         }
 
         public MissionEscortHelo(Hashtable hash, MissionMaster master) {
@@ -645,8 +643,7 @@ public abstract partial class MissionMaster : MonoBehaviour {
         }
 
         public override Hashtable PrepareForNetwork() {
-            Hashtable hash = GetMissionHashtable("new");
-            return hash;
+            return GetMissionHashtable("new");
         }
 
         public MissionDestroyEquipment(Hashtable hash, MissionMaster master) {
