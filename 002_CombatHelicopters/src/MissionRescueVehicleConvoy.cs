@@ -117,8 +117,7 @@ public abstract partial class MissionMaster : MonoBehaviour
         {
             // Also true when no survivors were spawned, so such a mission completes on the first
             // check.
-            bool result = infantryToEvac.Count == 0;
-            return result;
+            return infantryToEvac.Count == 0;
         }
 
         public override bool IsFailedAlready(MissionMaster master)
