@@ -524,11 +524,11 @@ public class HitLocalDetectorTrick : MonoBehaviour
                                 distPercent = 1f;
                                 if (Random.Range(0f, 1f) < randomHit)
                                 {
-                                    // dist2 is zero or negative inside the partial radius, so the
-                                    // factor is 1 or more before halving. Example: dist2 = -2,
+                                    // edgeOffset is zero or negative inside the partial radius, so the
+                                    // factor is 1 or more before halving. Example: edgeOffset = -2,
                                     // radius 8, damage 10 gives 10 * 1.25 / 2 = 6.25.
-                                    var distBeyondRadius = dist - module.partialDamageRadius;
-                                    var falloffDamage = damage * (1f - distBeyondRadius / explosionData.DamageRadius) / 2f;
+                                    var edgeOffset = dist - module.partialDamageRadius;
+                                    var falloffDamage = damage * (1f - edgeOffset / explosionData.DamageRadius) / 2f;
                                     var finalDamage = distPercent * falloffDamage;
                                     AddDamageToModule(module, finalDamage);
                                     result = true;
