@@ -159,94 +159,94 @@ public class FlightPerformance : MonoBehaviour
 	/// </summary>
 	public void FromCSV(string raw)
 	{
-		string[] array = raw.Split(new char[]
+		string[] fields = raw.Split(new char[]
 		{
 			','
 		});
 		// health is parsed as int and converted to ObscuredInt on assignment.
-		this.health = int.Parse(array[0]);
-		this.defaultTangage = this.flo(array, 1);
-		this.tangageRotationSpeed = this.flo(array, 2);
+		this.health = int.Parse(fields[0]);
+		this.defaultTangage = this.flo(fields, 1);
+		this.tangageRotationSpeed = this.flo(fields, 2);
 		// A SpeedDetails uses three fields (3, 4, 5), so the next value starts at 6.
-		this.horForwSpeed = this.speed(array, 3);
-		this.horForwAngle = this.angle(array, 6);
-		this.horForwSpeedPercent = this.range(array, 8);
-		this.defaultAngle = this.angle(array, 10);
-		this.startingAngle = this.angle(array, 12);
-		this.floatForwSpeed = this.speed(array, 14);
-		this.floatBackSpeed = this.speed(array, 17);
-		this.strafeAcceleration = this.flo(array, 20);
-		this.strafeMaxSpeed = this.flo(array, 21);
-		this.strafeMaxTilt = this.flo(array, 22);
-		this.strafeTiltAcceleration = this.flo(array, 23);
-		this.strafeTiltAccelerationCoef = this.flo(array, 24);
-		this.strafeSpeedBorder = this.flo(array, 25);
-		this.strafeAccelerationStatic = this.flo(array, 26);
-		this.strafeMaxSpeedStatic = this.flo(array, 27);
-		this.strafeMaxTiltStatic = this.flo(array, 28);
-		this.strafeTiltAccelerationStatic = this.flo(array, 29);
-		this.strafeTiltAccelerationCoefStatic = this.flo(array, 30);
-		this.yawSpeedFull = this.flo(array, 31);
-		this.yawSpeedMin = this.flo(array, 32);
-		this.yawTilt = this.flo(array, 33);
-		this.yawTiltAddWhenMaxSpeed = this.flo(array, 34);
-		this.yawTiltAcceleration = this.flo(array, 35);
-		this.yawTiltDecceleration = this.flo(array, 36);
-		this.yawTiltAdditional = this.flo(array, 37);
-		this.maximumTilt = this.flo(array, 38);
-		this.verticalAcceleration = this.flo(array, 39);
-		this.verticalDecceleration = this.flo(array, 40);
-		this.verticalSpeedLimit = this.range(array, 41);
-		this.glidingAcceleration = this.flo(array, 43);
-		this.glidingDecceleration = this.flo(array, 44);
-		this.glidingUpAngle = this.angle(array, 45);
-		this.glidingUpSpeed = this.range(array, 47);
-		this.glidingDownAngle = this.angle(array, 49);
-		this.glidingDownSpeed = this.range(array, 51);
+		this.horForwSpeed = this.speed(fields, 3);
+		this.horForwAngle = this.angle(fields, 6);
+		this.horForwSpeedPercent = this.range(fields, 8);
+		this.defaultAngle = this.angle(fields, 10);
+		this.startingAngle = this.angle(fields, 12);
+		this.floatForwSpeed = this.speed(fields, 14);
+		this.floatBackSpeed = this.speed(fields, 17);
+		this.strafeAcceleration = this.flo(fields, 20);
+		this.strafeMaxSpeed = this.flo(fields, 21);
+		this.strafeMaxTilt = this.flo(fields, 22);
+		this.strafeTiltAcceleration = this.flo(fields, 23);
+		this.strafeTiltAccelerationCoef = this.flo(fields, 24);
+		this.strafeSpeedBorder = this.flo(fields, 25);
+		this.strafeAccelerationStatic = this.flo(fields, 26);
+		this.strafeMaxSpeedStatic = this.flo(fields, 27);
+		this.strafeMaxTiltStatic = this.flo(fields, 28);
+		this.strafeTiltAccelerationStatic = this.flo(fields, 29);
+		this.strafeTiltAccelerationCoefStatic = this.flo(fields, 30);
+		this.yawSpeedFull = this.flo(fields, 31);
+		this.yawSpeedMin = this.flo(fields, 32);
+		this.yawTilt = this.flo(fields, 33);
+		this.yawTiltAddWhenMaxSpeed = this.flo(fields, 34);
+		this.yawTiltAcceleration = this.flo(fields, 35);
+		this.yawTiltDecceleration = this.flo(fields, 36);
+		this.yawTiltAdditional = this.flo(fields, 37);
+		this.maximumTilt = this.flo(fields, 38);
+		this.verticalAcceleration = this.flo(fields, 39);
+		this.verticalDecceleration = this.flo(fields, 40);
+		this.verticalSpeedLimit = this.range(fields, 41);
+		this.glidingAcceleration = this.flo(fields, 43);
+		this.glidingDecceleration = this.flo(fields, 44);
+		this.glidingUpAngle = this.angle(fields, 45);
+		this.glidingUpSpeed = this.range(fields, 47);
+		this.glidingDownAngle = this.angle(fields, 49);
+		this.glidingDownSpeed = this.range(fields, 51);
 	}
 
 	/// <summary>
 	/// Uses the invariant culture, like ToCSV, so both sides share the same decimal separator.
 	/// </summary>
-	private float flo(string[] split, int num)
+	private float flo(string[] split, int index)
 	{
-		return float.Parse(split[num], CultureInfo.InvariantCulture);
+		return float.Parse(split[index], CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>
-	/// Reads limit, acc and dec from num, num+1 and num+2, matching SpeedDetails.CSV.
+	/// Reads limit, acc and dec from index, index+1 and index+2, matching SpeedDetails.CSV.
 	/// </summary>
-	private FlightPerformance.SpeedDetails speed(string[] split, int num)
+	private FlightPerformance.SpeedDetails speed(string[] split, int index)
 	{
 		return new FlightPerformance.SpeedDetails
 		{
-			limit = this.flo(split, num),
-			acc = this.flo(split, num + 1),
-			dec = this.flo(split, num + 2)
+			limit = this.flo(split, index),
+			acc = this.flo(split, index + 1),
+			dec = this.flo(split, index + 2)
 		};
 	}
 
 	/// <summary>
-	/// Reads angleFrom and angleTo from num and num+1, matching AngleRange.CSV.
+	/// Reads angleFrom and angleTo from index and index+1, matching AngleRange.CSV.
 	/// </summary>
-	private FlightPerformance.AngleRange angle(string[] split, int num)
+	private FlightPerformance.AngleRange angle(string[] split, int index)
 	{
 		return new FlightPerformance.AngleRange
 		{
-			angleFrom = this.flo(split, num),
-			angleTo = this.flo(split, num + 1)
+			angleFrom = this.flo(split, index),
+			angleTo = this.flo(split, index + 1)
 		};
 	}
 
 	/// <summary>
-	/// Reads min and max from num and num+1, matching ValueRange.CSV.
+	/// Reads min and max from index and index+1, matching ValueRange.CSV.
 	/// </summary>
-	private FlightPerformance.ValueRange range(string[] split, int num)
+	private FlightPerformance.ValueRange range(string[] split, int index)
 	{
 		return new FlightPerformance.ValueRange
 		{
-			min = this.flo(split, num),
-			max = this.flo(split, num + 1)
+			min = this.flo(split, index),
+			max = this.flo(split, index + 1)
 		};
 	}
 
