@@ -189,8 +189,8 @@ public class HelicopterInfo : MonoBehaviour
 		{
 			if (item.GetComponent<ArmamentGroup>() != null)
 			{
-				ArmamentGroup component = item.GetComponent<ArmamentGroup>();
-				armamentGroups.Add(component.id, component);
+				ArmamentGroup armamentGroup = item.GetComponent<ArmamentGroup>();
+				armamentGroups.Add(armamentGroup.id, armamentGroup);
 			}
 		}
 	}
@@ -333,13 +333,13 @@ public class HelicopterInfo : MonoBehaviour
 		return list;
 	}
 
-	private void ParseChildrenAndAddToList(Transform paren, List<ArmamentController> list, bool recursive = false)
+	private void ParseChildrenAndAddToList(Transform parent, List<ArmamentController> list, bool recursive = false)
 	{
-		if (paren.GetComponent<ArmamentController>() != null)
+		if (parent.GetComponent<ArmamentController>() != null)
 		{
-			list.Add(paren.GetComponent<ArmamentController>());
+			list.Add(parent.GetComponent<ArmamentController>());
 		}
-		foreach (Transform item in paren)
+		foreach (Transform item in parent)
 		{
 			// Inactive children are skipped entirely, so the result depends on what is currently
 			// enabled.
@@ -358,16 +358,16 @@ public class HelicopterInfo : MonoBehaviour
 		}
 	}
 
-	private void ParseChildrenAndAddToList(Transform paren, List<DoorGunnerController> list)
+	private void ParseChildrenAndAddToList(Transform parent, List<DoorGunnerController> list)
 	{
-		if (paren.GetComponent<DoorGunnerController>() != null)
+		if (parent.GetComponent<DoorGunnerController>() != null)
 		{
-			list.Add(paren.GetComponent<DoorGunnerController>());
+			list.Add(parent.GetComponent<DoorGunnerController>());
 			// Doesn't descend below a door gunner controller, so nested controllers are not
 			// listed.
 			return;
 		}
-		foreach (Transform item in paren)
+		foreach (Transform item in parent)
 		{
 			ParseChildrenAndAddToList(item, list);
 		}
@@ -384,35 +384,35 @@ public class HelicopterInfo : MonoBehaviour
 		{
 			return true;
 		}
-		bool flag = false;
+		bool hasFlares = false;
 		foreach (Transform item in root)
 		{
 			// Stops at the first child subtree that contains flares.
-			flag = ParseChildrenAboutDropIRCM(item, allowedArmament);
-			if (flag)
+			hasFlares = ParseChildrenAboutDropIRCM(item, allowedArmament);
+			if (hasFlares)
 			{
 				break;
 			}
 		}
-		return flag;
+		return hasFlares;
 	}
 
 	private int ParseChildrenAboutDoorGunners(Transform root, int knownMaxVariant)
 	{
 		if (root.GetComponent<DoorGunnerController>() != null)
 		{
-			DoorGunnerController component = root.GetComponent<DoorGunnerController>();
-			return Mathf.Max(component.doorGunnerVariant, knownMaxVariant);
+			DoorGunnerController doorGunner = root.GetComponent<DoorGunnerController>();
+			return Mathf.Max(doorGunner.doorGunnerVariant, knownMaxVariant);
 		}
-		int num = 0;
+		int maxVariant = 0;
 		foreach (Transform item in root)
 		{
-			int num2 = ParseChildrenAboutDoorGunners(item, knownMaxVariant);
-			if (num2 > num)
+			int childVariant = ParseChildrenAboutDoorGunners(item, knownMaxVariant);
+			if (childVariant > maxVariant)
 			{
-				num = num2;
+				maxVariant = childVariant;
 			}
 		}
-		return Mathf.Max(num, knownMaxVariant);
+		return Mathf.Max(maxVariant, knownMaxVariant);
 	}
 }
