@@ -766,8 +766,8 @@ public class HitDetectorTrick : MonoBehaviour
 			if (!lastLandingStatus) {
 
 				int touches = 0;
-				foreach (bool b in landingModules.Values) {
-					if (b) {
+				foreach (bool touched in landingModules.Values) {
+					if (touched) {
 						touches ++;
 					}
 				}
@@ -806,8 +806,8 @@ public class HitDetectorTrick : MonoBehaviour
 			landingModules [lmb] = true;
 
 			int touches = 0;
-			foreach (bool b in landingModules.Values) {
-				if (b) {touches ++;}
+			foreach (bool touched in landingModules.Values) {
+				if (touched) {touches ++;}
 			}
 
 			if (touches >= touchesToLand && !lastLandingStatus) {
