@@ -191,10 +191,10 @@ public class AerodromeCameraSwitcher : Singleton<AerodromeCameraSwitcher>
 		{
 		case Screen.Camera2:
 		{
-			float num = delta.y;
-			if (num != 0f)
+			float zoomDelta = delta.y;
+			if (zoomDelta != 0f)
 			{
-				SingleCameraZoom = Mathf.Clamp(SingleCameraZoom + num * ZoomFactor * Time.deltaTime, ZoomMin, ZoomMax);
+				SingleCameraZoom = Mathf.Clamp(SingleCameraZoom + zoomDelta * ZoomFactor * Time.deltaTime, ZoomMin, ZoomMax);
 			}
 			break;
 		}
@@ -207,8 +207,8 @@ public class AerodromeCameraSwitcher : Singleton<AerodromeCameraSwitcher>
 	/// </summary>
 	public void SetZoomMax(float landingRadius)
 	{
-		float num = Mathf.Max(0f - Mathf.Abs(landingRadius), ZoomMin);
-		ZoomMax = num + ZoomMaxDobavka;
+		float zoomLimit = Mathf.Max(0f - Mathf.Abs(landingRadius), ZoomMin);
+		ZoomMax = zoomLimit + ZoomMaxDobavka;
 		// Re-clamps the current zoom so a smaller limit takes effect immediately.
 		SingleCameraZoom = Mathf.Clamp(SingleCameraZoom, ZoomMin, ZoomMax);
 	}
@@ -217,10 +217,10 @@ public class AerodromeCameraSwitcher : Singleton<AerodromeCameraSwitcher>
 	{
 		if (delta.x != 0f || delta.y != 0f)
 		{
-			Vector2 vector = new Vector2(delta.x * cameraRotationSpeed * Time.deltaTime, delta.y * cameraTangageSpeed * Time.deltaTime);
+			Vector2 rotationDelta = new Vector2(delta.x * cameraRotationSpeed * Time.deltaTime, delta.y * cameraTangageSpeed * Time.deltaTime);
 			Vector3 eulerAngles = CameraRotation.eulerAngles;
 			float y = eulerAngles.y;
-			eulerAngles.y += vector.x;
+			eulerAngles.y += rotationDelta.x;
 			// Maps roll and pitch above 180 degrees into the negative range, so the pitch clamp
 			// below sees signed angles.
 			if (eulerAngles.z > 180f)
@@ -232,7 +232,7 @@ public class AerodromeCameraSwitcher : Singleton<AerodromeCameraSwitcher>
 				eulerAngles.x -= 360f;
 			}
 			// Pitch is held between toAngleZ (-60) and fromAngleZ (6.3) despite the field names.
-			eulerAngles.x = Mathf.Clamp(eulerAngles.x + vector.y, toAngleZ, fromAngleZ);
+			eulerAngles.x = Mathf.Clamp(eulerAngles.x + rotationDelta.y, toAngleZ, fromAngleZ);
 			CameraRotation = Quaternion.Euler(eulerAngles);
 		}
 	}
@@ -293,10 +293,10 @@ public class AerodromeCameraSwitcher : Singleton<AerodromeCameraSwitcher>
 		{
 			for (int i = 0; i < SquadronHelicopterAngles.Length; i++)
 			{
-				Vector2 vector = SquadronHelicopterAngles[i];
-				if (SquadronCameraRotation.eulerAngles.y > vector.x)
+				Vector2 angleRange = SquadronHelicopterAngles[i];
+				if (SquadronCameraRotation.eulerAngles.y > angleRange.x)
 				{
-					if (SquadronCameraRotation.eulerAngles.y < vector.y)
+					if (SquadronCameraRotation.eulerAngles.y < angleRange.y)
 					{
 						return i;
 					}
