@@ -13,16 +13,16 @@ public class EndBattleAnalytics : Singleton<EndBattleAnalytics>
 		if (PhotonLauncher.Instance.IsRoomBoss())
 		{
 			string name = SceneManager.GetActiveScene().name;
-			bool flag = Battlefield.IsTimerExpired();
+			bool isTimerExpired = Battlefield.IsTimerExpired();
 			TimeSpan timeSpan = Battlefield.BattleEndTime - DateTime.Now;
 			// Elapsed seconds are the max duration minus the time still remaining before the end
 			// time.
-			int num = Convert.ToInt32((float)Battlefield.MaxRoundDuration - Convert.ToSingle(timeSpan.TotalSeconds));
-			int num2 = Convert.ToInt32(Battlefield.GetTeam1Percent());
-			int num3 = Convert.ToInt32(Battlefield.GetTeam2Percent());
+			int durationInSeconds = Convert.ToInt32(Battlefield.MaxRoundDuration - Convert.ToSingle(timeSpan.TotalSeconds));
+			int team1Score = Convert.ToInt32(Battlefield.GetTeam1Percent());
+			int team2Score = Convert.ToInt32(Battlefield.GetTeam2Percent());
 			// Team 1 also wins ties.
-			int winner = (num2 < num3) ? 2 : 1;
-			HeliborneAnalitics.SendBattleResults(name, flag, num, winner, num2, num3);
+			int winner = (team1Score < team2Score) ? 2 : 1;
+			HeliborneAnalitics.SendBattleResults(name, isTimerExpired, durationInSeconds, winner, team1Score, team2Score);
 		}
 		Singleton<LeaveBattle>.Instance.ByBattleOver();
 	}
