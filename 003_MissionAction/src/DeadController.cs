@@ -68,8 +68,7 @@ public class DeadController : MonoBehaviour
 		// A null entry is logged and skipped, so the other emitters are still stopped.
 		if (waterEmitters != null)
 		{
-			ParticleEmitter[] array = waterEmitters;
-			foreach (ParticleEmitter particleEmitter in array)
+			foreach (ParticleEmitter particleEmitter in waterEmitters)
 			{
 				if (particleEmitter != null)
 				{
@@ -106,10 +105,9 @@ public class DeadController : MonoBehaviour
 			}
 		}
 		// Recursion covers the whole hierarchy, including inactive children.
-		foreach (object obj in tr)
+		foreach (Transform child in tr)
 		{
-			Transform tr2 = (Transform)obj;
-			PaintExplosionRecursively(tr2);
+			PaintExplosionRecursively(child);
 		}
 	}
 
@@ -125,20 +123,19 @@ public class DeadController : MonoBehaviour
 
 	private void StopAllEffectRecursive(GameObject current)
 	{
-		ParticleEmitter[] components = current.GetComponents<ParticleEmitter>();
-		foreach (ParticleEmitter particleEmitter in components)
+		ParticleEmitter[] emitters = current.GetComponents<ParticleEmitter>();
+		foreach (ParticleEmitter particleEmitter in emitters)
 		{
 			particleEmitter.emit = false;
 		}
-		ParticleSystem[] components2 = current.GetComponents<ParticleSystem>();
-		foreach (ParticleSystem particleSystem in components2)
+		ParticleSystem[] particleSystems = current.GetComponents<ParticleSystem>();
+		foreach (ParticleSystem particleSystem in particleSystems)
 		{
 			particleSystem.enableEmission = false;
 		}
-		foreach (object obj in current.transform)
+		foreach (Transform child in current.transform)
 		{
-			Transform transform = (Transform)obj;
-			this.StopAllEffectRecursive(transform.gameObject);
+			this.StopAllEffectRecursive(child.gameObject);
 		}
 	}
 }
