@@ -230,11 +230,11 @@ public abstract class VehicleFightingBase : VehicleMovementBase
 
 		Vector3 targPos = targ.GetCenterPosition();
 		Vector3 startPos = GetShootingPosition();
-		Vector3 vector = (targPos - startPos).normalized;
+		Vector3 direction = (targPos - startPos).normalized;
 		// The start is moved 0.3 units along the line so the linecast does not hit the shooter
 		// itself.
-		if (Physics.Linecast(startPos + vector * 0.3f, targPos - vector * raycastOffset, GetObstacleLayers())) return false;
-		Debug.DrawRay(startPos + vector * 5f, targPos - vector * raycastOffset, Color.red, 5f);
+		if (Physics.Linecast(startPos + direction * 0.3f, targPos - direction * raycastOffset, GetObstacleLayers())) return false;
+		Debug.DrawRay(startPos + direction * 5f, targPos - direction * raycastOffset, Color.red, 5f);
 		return true;
 	}
 
