@@ -37,10 +37,10 @@ public class WorkshopUploader : MonoBehaviour
 	}
 
 
-	void OnCreateItem(CreateItemResult_t result, bool b) {
+	void OnCreateItem(CreateItemResult_t result, bool bIOFailure) {
 		Debug.Log("Item create result: " + result.m_eResult + ", " + result.m_nPublishedFileId
 				  + ", agreement: " + (result.m_bUserNeedsToAcceptWorkshopLegalAgreement ? "TRUE" : "FALSE")
-				  + ", bool: " + b
+				  + ", bool: " + bIOFailure
 				 );
 		ItemID = result.m_nPublishedFileId;
 		ItemIDText.text = ItemID.ToString();
@@ -88,8 +88,8 @@ public class WorkshopUploader : MonoBehaviour
 		}
 	}
 
-	void OnSubmitItem(SubmitItemUpdateResult_t result, bool b) {
-		Debug.Log("SUBMIT: " + result.m_eResult + ", agreement: " + result.m_bUserNeedsToAcceptWorkshopLegalAgreement + ", b: " + b);
+	void OnSubmitItem(SubmitItemUpdateResult_t result, bool bIOFailure) {
+		Debug.Log("SUBMIT: " + result.m_eResult + ", agreement: " + result.m_bUserNeedsToAcceptWorkshopLegalAgreement + ", b: " + bIOFailure);
 	}
 
 	void Update() {
