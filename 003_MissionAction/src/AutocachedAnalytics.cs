@@ -55,7 +55,7 @@ public abstract class AutocachedAnalytics<T> : Singleton<T> where T : MonoBehavi
 		if (!IsEmpty)
 		{
 			// Real time is used, so pauses and time scale still count toward duration.
-			float num = Time.realtimeSinceStartup - StartTime;
+			float duration = Time.realtimeSinceStartup - StartTime;
 			Data data = null;
 			if (!DataStorage.TryGetValue(TargetName, out data))
 			{
@@ -63,7 +63,7 @@ public abstract class AutocachedAnalytics<T> : Singleton<T> where T : MonoBehavi
 				data.Name = TargetName;
 				DataStorage.Add(TargetName, data);
 			}
-			data.Duration += num;
+			data.Duration += duration;
 			data.NumberOfTimes++;
 			Reset();
 		}
@@ -124,8 +124,8 @@ public abstract class AutocachedAnalytics<T> : Singleton<T> where T : MonoBehavi
 		LoadData();
 		SendData();
 		// TimeBetweenSendings is in minutes, so 30.1 sends about every 1806 seconds.
-		float num = TimeBetweenSendings * 60f;
-		InvokeRepeating("SendData", num, num);
+		float interval = TimeBetweenSendings * 60f;
+		InvokeRepeating("SendData", interval, interval);
 	}
 
 	protected void OnApplicationQuit()

@@ -33,8 +33,8 @@ public class ControlsSettingsAnalytics : Singleton<ControlsSettingsAnalytics>
 	{
 		LoadData();
 		SendData();
-		float num = TimeBetweenSendings * 60f;
-		InvokeRepeating("SendData", num, num);
+		float interval = TimeBetweenSendings * 60f;
+		InvokeRepeating("SendData", interval, interval);
 	}
 
 	protected void OnApplicationQuit()

@@ -33,8 +33,8 @@ public class GraphicsSettingsAnalytics : Singleton<GraphicsSettingsAnalytics>
 	{
 		LoadData();
 		SendData();
-		float num = TimeBetweenSendings * 60f;
-		InvokeRepeating("SendData", num, num);
+		float interval = TimeBetweenSendings * 60f;
+		InvokeRepeating("SendData", interval, interval);
 	}
 
 	protected void OnApplicationQuit()
