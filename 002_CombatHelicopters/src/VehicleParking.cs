@@ -160,17 +160,17 @@ public class VehicleParking : MonoBehaviour {
         DrawExtensionRecursive(this.transform, 1);
     }
 
-    private void DrawExtensionRecursive(Transform tr, int lay)
+    private void DrawExtensionRecursive(Transform tr, int depth)
     {
         if (tr.childCount > 0)
         {
             foreach (Transform child in tr)
             {
                 Gizmos.DrawLine(tr.position, child.position);
-                DrawExtensionRecursive(child, lay + 1);
+                DrawExtensionRecursive(child, depth + 1);
             }
         }
         // Sphere size shrinks with depth: 3 at the root, 1.5 at its children, 1 at the next level.
-        Gizmos.DrawWireSphere(tr.position, 3f / (float)lay);
+        Gizmos.DrawWireSphere(tr.position, 3f / depth);
     }
 }
