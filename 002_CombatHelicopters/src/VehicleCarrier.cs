@@ -12,7 +12,7 @@ public class VehicleCarrier : MonoBehaviour {
     [SkipRename] public List<string> closedVehicleNames;
     [SkipRename] public bool openCarrier = false;
     [SkipRename] public List<Transform> openExamples;
-    private int groundLayers = 256;
+    private int groundLayers = UnityConstants.Layers.GroundMask;
     [SkipRename] public bool deployAfterFortify = true;
     [SkipRename] public float startDeployIn = 10f;
     [SkipRename] public bool deployRamp = false;
