@@ -35,7 +35,7 @@ public abstract class VehicleFightingBase : VehicleMovementBase
 
 	protected void TargetUpdate()
 	{
-		if (state == 4) return;
+		if (state == STATE_DEAD) return;
 		if (!CanWeSearchForTargets()) return;
 
 		// With DoShootFriendlies the opposite team number is used as "ours", so the filters reject
@@ -161,8 +161,8 @@ public abstract class VehicleFightingBase : VehicleMovementBase
 	{
 		int team = ourTeam == 1 ? 2 : 1;
 		// Airdrops are searched at twice the air range and win over helicopters.
-		List<Airdrop> aidropList = Battlefield.GetAirdropsInRange((EnhancedNationTeam)team, transform.position, 2 * GetAirRange());
-		PossibleTarget airdropTarget = FindRandomTargetInList(aidropList.ConvertAll(h => (PossibleTarget)h), ourTeam, 2 * GetAirRange(), 0f);
+		List<Airdrop> airdropList = Battlefield.GetAirdropsInRange((EnhancedNationTeam)team, transform.position, 2 * GetAirRange());
+		PossibleTarget airdropTarget = FindRandomTargetInList(airdropList.ConvertAll(h => (PossibleTarget)h), ourTeam, 2 * GetAirRange(), 0f);
 		if (airdropTarget != null) return airdropTarget;
 
 		List<PhotonHelicopterBase> listHeli = Battlefield.GetPhotonHelicoptersInRange((EnhancedNationTeam)team, transform.position, GetAirRange());
