@@ -142,8 +142,8 @@ public class VehicleGroundEffects : MonoBehaviour
             {
                 foreach (var particleSystem in ParticleSystems)
                 {
-                    var modul = particleSystem.emission;
-                    modul.enabled = active;
+                    var emission = particleSystem.emission;
+                    emission.enabled = active;
                 }
                 EffectsActive = active;
             }
