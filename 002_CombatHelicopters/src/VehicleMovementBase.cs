@@ -34,9 +34,9 @@ public abstract class VehicleMovementBase : Vehicle
         }
     }
 
-    public void VehicleFollowing(Vehicle flw)
+    public void VehicleFollowing(Vehicle newFollower)
     {
-        follower = flw;
+        follower = newFollower;
     }
 
     public void LeaderDead(int newLeader)
@@ -290,7 +290,7 @@ public abstract class VehicleMovementBase : Vehicle
 
     private void OnDrawGizmosSelected()
     {
-        if (state == 3 && !fortifyReached && parkingWay != null)
+        if (state == STATE_FORTIFY && !fortifyReached && parkingWay != null)
         {
             Gizmos.color = Color.magenta;
             foreach (Vector3 point in parkingWay)
@@ -301,7 +301,7 @@ public abstract class VehicleMovementBase : Vehicle
             Gizmos.DrawLine(transform.position, NextFortifyPosition());
         }
 
-        if (state == 1 && currentPath != null)
+        if (state == STATE_PATH && currentPath != null)
         {
             Gizmos.color = Color.blue;
             Gizmos.DrawWireSphere(WaypointNext(), 1.5f);
