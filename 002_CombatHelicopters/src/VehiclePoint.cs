@@ -189,7 +189,7 @@ public class VehiclePoint : SoldierPosition
     /// </summary>
     public void VehicleReport(Vehicle vehicle)
     {
-        if (vehicle.state == 0 && !vehiclesWaiting.Contains(vehicle))
+        if (vehicle.state == Vehicle.STATE_WAIT && !vehiclesWaiting.Contains(vehicle))
         {
             Vector3 vehicleStartPosition = vehicle.GetPosition();
             foreach (KeyValuePair<Vector3, bool> kvp in positions)
@@ -203,7 +203,7 @@ public class VehiclePoint : SoldierPosition
             vehiclesWaiting.Add(vehicle);
             Reevaluate();
         }
-        else if(vehicle.state == 1 && vehiclesWaiting.Contains(vehicle))
+        else if(vehicle.state == Vehicle.STATE_PATH && vehiclesWaiting.Contains(vehicle))
         {
             // do not forget! Vehicle will call also call a point after we do this!
             vehiclesWaiting.Remove(vehicle);

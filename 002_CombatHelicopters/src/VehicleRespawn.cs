@@ -146,7 +146,7 @@ public class VehicleRespawn : MonoBehaviour
         int maxVehicles = GetMaximumSpawnableVehicles();
         
         // узнаем сколько техники из спавнера в мире
-        relatedVehicles.RemoveAll(v => v == null || v.state == 4);
+        relatedVehicles.RemoveAll(v => v == null || v.state == Vehicle.STATE_DEAD);
 
         // еслм в спавнере есть живые единицы, они есть в мире, а мы работаем нужно сделать заказ
         if (working)
