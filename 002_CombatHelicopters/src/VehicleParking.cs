@@ -148,9 +148,9 @@ public class VehicleParking : MonoBehaviour {
     {
         // Uses Unity's approximate Vector3 equality, so firstPoint should be a registered leaf.
         // The stored list itself is returned, so callers share it.
-        PathToParking founded = paths.Find(p => p.parkingPosition == parking && p.extensionPosition == firstPoint);
-        if (founded == null) { return null; }
-        return founded.path;
+        PathToParking found = paths.Find(p => p.parkingPosition == parking && p.extensionPosition == firstPoint);
+        if (found == null) { return null; }
+        return found.path;
     }
 
     // draw them in editor!
