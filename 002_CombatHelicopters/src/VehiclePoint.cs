@@ -52,7 +52,7 @@ public class VehiclePoint : SoldierPosition
     /// </summary>
     protected override void PostStart()
     {
-        int add = 1;
+        int delay = 1;
         foreach (Transform example in vehicleExamples)
         {
             prefabName = example.name;
@@ -60,8 +60,8 @@ public class VehiclePoint : SoldierPosition
             positions.Add(position, false);
             rotations.Add(position, example.rotation);
             example.gameObject.SetActive(false);
-            respawnTimers.Add(Time.time + add);
-            add++;
+            respawnTimers.Add(Time.time + delay);
+            delay++;
         }
     }
 
@@ -73,7 +73,7 @@ public class VehiclePoint : SoldierPosition
         if (Time.time > checkTime && PhotonLauncher.Instance.IsInRoom())
         {
             checkTime = Time.time + checkCooldown;
-            float focused = 0;
+            float expiredTimer = 0;
             // At most one expired timer is consumed per check. Only the leading client produces a
             // vehicle, but every client drops the timer.
             foreach (float timer in respawnTimers)
@@ -84,15 +84,15 @@ public class VehiclePoint : SoldierPosition
                     {
                         ProduceVehicle();
                     }
-                    focused = timer;
+                    expiredTimer = timer;
                     break;
                 }
             }
             // Remove by value drops the first equal entry; timers with equal values are
             // interchangeable.
-            if(focused != 0)
+            if(expiredTimer != 0)
             {
-                respawnTimers.Remove(focused);
+                respawnTimers.Remove(expiredTimer);
             }
         }
     }
@@ -183,8 +183,8 @@ public class VehiclePoint : SoldierPosition
     }
 
     /// <summary>
-    /// State 0 from an unlisted vehicle registers it as waiting and occupies the slot within 1.5
-    /// units. State 1 from a listed vehicle releases it and raises OnVehicleWasDeployed. Any other
+    /// STATE_WAIT from an unlisted vehicle registers it as waiting and occupies the slot within 1.5
+    /// units. STATE_PATH from a listed vehicle releases it and raises OnVehicleWasDeployed. Any other
     /// combination is only logged.
     /// </summary>
     public void VehicleReport(Vehicle vehicle)
@@ -257,13 +257,13 @@ public class VehiclePoint : SoldierPosition
         vehiclesWaiting.Clear();
         Reevaluate();
         
-        int add = 1;
+        int delay = 1;
         foreach (Transform example in vehicleExamples)
         {
             Vector3 position = example.position;
             positions[position] = false;
-            respawnTimers.Add(Time.time + add);
-            add++;
+            respawnTimers.Add(Time.time + delay);
+            delay++;
         }
     }
 
@@ -293,19 +293,19 @@ public class VehiclePoint : SoldierPosition
     }
 
     // этой фунцией CaptureZone двигает технику в свою сторону
-    public void DeployVehicleFor(int t)
+    public void DeployVehicleFor(int deployTeam)
     {
-        // Fills only the first not-full waiting vehicle to capacity, switches it to team t and
-        // picks its path from t's list.
-        Debug.Log("DeployVehicleFor " + t);
+        // Fills only the first not-full waiting vehicle to capacity, switches it to deployTeam and
+        // picks its path from deployTeam's list.
+        Debug.Log("DeployVehicleFor " + deployTeam);
         if (vehiclesWaiting.Count > 0)
         {
             foreach (Vehicle v in vehiclesWaiting)
             {
                 if (v.crewInside < v.crewMax)
                 {
-                    v.SetTeam((EnhancedNationTeam)t);
-                    v.ResetPath(ChoosePath(t));
+                    v.SetTeam((EnhancedNationTeam)deployTeam);
+                    v.ResetPath(ChoosePath(deployTeam));
                     v.IncreaseCrew(v.crewMax - v.crewInside);
                     Reevaluate();
                     return;
