@@ -66,9 +66,9 @@ public class VehicleRespawn : MonoBehaviour
     {
         public Respawnee resp;
         public float timeToRespawn;
-        public RespawnVehicleOrder(Respawnee ex, float when)
+        public RespawnVehicleOrder(Respawnee respawnee, float when)
         {
-            resp = ex;
+            resp = respawnee;
             timeToRespawn = when;
         }
     }
@@ -119,12 +119,12 @@ public class VehicleRespawn : MonoBehaviour
         }
     }
 
-    public void ControlingZoneWasCaptured(LandingZone lz, int t)
+    public void ControlingZoneWasCaptured(LandingZone lz, int byTeam)
     {
         // With startOnCaptureByEnemy, team 1 waits for team 2 and any other team waits for team 1.
         // Only a stopped spawner is restarted.
         int capturingTeam = startOnCaptureByEnemy ? (team == 1 ? 2 : 1) : team;
-        if (capturingTeam == t && !working)
+        if (capturingTeam == byTeam && !working)
         {
             working = true;
             InitialOrder();
@@ -142,7 +142,7 @@ public class VehicleRespawn : MonoBehaviour
         checkTime = Time.time + 2;
 
         // Counts entries with lives left, not total lives; lives 3 and 0 give 1. Destroyed objects
-        // and state-4 vehicles are then dropped from the count.
+        // and STATE_DEAD vehicles are then dropped from the count.
         int maxVehicles = GetMaximumSpawnableVehicles();
         
         // узнаем сколько техники из спавнера в мире
