@@ -149,15 +149,15 @@ public class VehicleTargeting : MonoBehaviour {
             return false;
         }
         //нет преград
-        Vector3 trans = targ.GetCenterPosition();
-        Vector3 ourTransform = transform.position;
-        Vector3 ourForwardNormal = (trans - ourTransform).normalized;
+        Vector3 targetPosition = targ.GetCenterPosition();
+        Vector3 ourPosition = transform.position;
+        Vector3 ourForwardNormal = (targetPosition - ourPosition).normalized;
         // The line starts 5 units out along the aim so the vehicle's own colliders are not hit.
-        if (Physics.Linecast(ourTransform + ourForwardNormal * 5f, trans - ourForwardNormal * raycastOffset, obstacleLayers)) {
-            Debug.DrawLine(ourTransform + ourForwardNormal * 5f, trans - ourForwardNormal * raycastOffset, Color.cyan, 5f);
+        if (Physics.Linecast(ourPosition + ourForwardNormal * 5f, targetPosition - ourForwardNormal * raycastOffset, obstacleLayers)) {
+            Debug.DrawLine(ourPosition + ourForwardNormal * 5f, targetPosition - ourForwardNormal * raycastOffset, Color.cyan, 5f);
             return false;
         }
-        Debug.DrawRay(ourTransform + ourForwardNormal * 5f, trans - ourForwardNormal * raycastOffset, Color.red, 5f);
+        Debug.DrawRay(ourPosition + ourForwardNormal * 5f, targetPosition - ourForwardNormal * raycastOffset, Color.red, 5f);
         return true;
     }
 
