@@ -125,8 +125,7 @@ public abstract class VehicleTracked: VehicleFightingBase
 	{
 		// Effects turn on above 2 units/s. out_speed is only refreshed by MoveTo and Stop, so this
 		// reads the last value one of them stored.
-		bool val = (out_speed > 2f);
-		ToggleGroundEffects(val);
+		ToggleGroundEffects(out_speed > 2f);
 	}
 
 	/// <summary>
@@ -182,16 +181,16 @@ public abstract class VehicleTracked: VehicleFightingBase
 		//если не доехали до точки назначения
 		if (VectorExtensions.Distance2DXZ(transform.position, WaypointNext()) > brakeThreshold)
 		{
-			float tagetSpeedParkind = cruiseSpeed + additionalSpeed;
+			float targetSpeed = cruiseSpeed + additionalSpeed;
 
 			// A follower that falls more than chaseDistance behind its leader ignores the offset
 			// and runs at speedMax. This check uses full 3D distance, unlike the XZ waypoint
 			// check.
 			if (leader != null)
 				if (Vector3.Distance(transform.position, leader.transform.position) > chaseDistance)
-					tagetSpeedParkind = speedMax;
+					targetSpeed = speedMax;
 
-			MoveTo(WaypointNext(), tagetSpeedParkind, timepart);
+			MoveTo(WaypointNext(), targetSpeed, timepart);
 		}
 		else
 			WaypointReached();  //проверки внутри метода, вызывать его постоянно тут не будем
@@ -270,8 +269,8 @@ public abstract class VehicleTracked: VehicleFightingBase
 	/// </summary>
 	protected void MoveTo(Vector3 waypoint, float maximumSpeed, float timepart)
     {
-        bool tempTrackForceApplied = false;
-        bool tempTrackForceApplied2 = false;
+        bool leftTrackGrounded = false;
+        bool rightTrackGrounded = false;
 
 		//выбор колес
 		if (VectorExtensions.Distance2DXZ(transform.position, waypoint) > brakeThreshold)
@@ -279,15 +278,15 @@ public abstract class VehicleTracked: VehicleFightingBase
 			Quaternion lookRotation = Quaternion.LookRotation((waypoint - transform.position).normalized);
 			// A positive DeltaAngle means the target lies clockwise, to the right, in Unity's y
 			// rotation.
-			float firstAngle = Mathf.DeltaAngle(transform.eulerAngles.y, lookRotation.eulerAngles.y);
-			float secondAngle = 0.0f;
+			float headingError = Mathf.DeltaAngle(transform.eulerAngles.y, lookRotation.eulerAngles.y);
+			float turnDirection = 0.0f;
 
 			//коррекция курса, если он сильно отклонился
-			if (Mathf.Abs(firstAngle) > MAX_COURSE_ANGLE_ERROR)
+			if (Mathf.Abs(headingError) > MAX_COURSE_ANGLE_ERROR)
 			{
 				// Only the sign is kept: steering is bang-bang, either full turn or straight,
 				// never proportional.
-				secondAngle = Mathf.Sign(firstAngle);
+				turnDirection = Mathf.Sign(headingError);
 			}
 
 			float tempSpeedMax = maximumSpeed;
@@ -299,36 +298,36 @@ public abstract class VehicleTracked: VehicleFightingBase
 				rotationSpeed = 0f;
 
 			//поворотный момент укладываем в скорость колес
-			if (secondAngle > 0.0f) // цель справа
+			if (turnDirection > 0.0f) // цель справа
 			{
 				// Turning right drives the left track and brakes the right one.
-				tempTrackForceApplied = TrackCommand(left, rotationSpeed, 0f);
-				tempTrackForceApplied2 = TrackCommand(right, 0f, brakeTorque);
+				leftTrackGrounded = TrackCommand(left, rotationSpeed, 0f);
+				rightTrackGrounded = TrackCommand(right, 0f, brakeTorque);
                 if (debugLogThisVehicle && GetComponent<Rigidbody>().velocity.magnitude < 1.0f)
                     Debug.Log("TankVehicle on " + name + " [" + id + "] turning left with no effect!");
             }
             else
-                if (secondAngle < 0.0f)
+                if (turnDirection < 0.0f)
 			{
-				tempTrackForceApplied = TrackCommand(left, 0f, brakeTorque);
-				tempTrackForceApplied2 = TrackCommand(right, rotationSpeed, 0f);
+				leftTrackGrounded = TrackCommand(left, 0f, brakeTorque);
+				rightTrackGrounded = TrackCommand(right, rotationSpeed, 0f);
                 if (debugLogThisVehicle && GetComponent<Rigidbody>().velocity.magnitude < 1.0f)
                     Debug.Log("TankVehicle on " + name + " [" + id + "] turning right with no effect!");
             }
             else
 			{
-				tempTrackForceApplied = TrackCommand(left, rotationSpeed, 0f);
-				tempTrackForceApplied2 = TrackCommand(right, rotationSpeed, 0f);
+				leftTrackGrounded = TrackCommand(left, rotationSpeed, 0f);
+				rightTrackGrounded = TrackCommand(right, rotationSpeed, 0f);
 			}
 		}
 		else
 		{
-			tempTrackForceApplied = TrackCommand(left, 0f, brakeTorque);
-			tempTrackForceApplied2 = TrackCommand(right, 0f, brakeTorque);
+			leftTrackGrounded = TrackCommand(left, 0f, brakeTorque);
+			rightTrackGrounded = TrackCommand(right, 0f, brakeTorque);
 		}
 
 		//в случае повреждения колес - прижимная сила не даст упасть на бок, но элемента игровой реалистичности добавит
-		if (!tempTrackForceApplied && !tempTrackForceApplied2)
+		if (!leftTrackGrounded && !rightTrackGrounded)
 			GetComponent<Rigidbody>().AddForce(-Vector3.up * downforce, ForceMode.Force);
 		else
 			GetComponent<Rigidbody>().AddRelativeForce(-Vector3.up * downforce, ForceMode.Force);
@@ -343,11 +342,11 @@ public abstract class VehicleTracked: VehicleFightingBase
     protected void Stop()
 	{
 		//тормозим
-		bool tempTrackForceApplied = TrackCommand(left, 0f, brakeTorque);
-		bool tempTrackForceApplied2 = TrackCommand(right, 0f, brakeTorque);
+		bool leftTrackGrounded = TrackCommand(left, 0f, brakeTorque);
+		bool rightTrackGrounded = TrackCommand(right, 0f, brakeTorque);
 
 		//в случае повреждения колес или отсутствия прижима - объект будет падать под действием гравитации
-		if (!tempTrackForceApplied && !tempTrackForceApplied2)
+		if (!leftTrackGrounded && !rightTrackGrounded)
 			GetComponent<Rigidbody>().AddForce(-Vector3.up * downforce, ForceMode.Force);
 		else
 			GetComponent<Rigidbody>().AddRelativeForce(-Vector3.up * downforce, ForceMode.Force);
