@@ -76,7 +76,7 @@ public abstract class VehicleWheeled: VehicleFightingBase
 			ToggleDust(false);
 	}
 
-	private void ToggleDust(bool val)
+	private void ToggleDust(bool enable)
 	{
 		if (dustRoot != null)
 		{
@@ -87,12 +87,12 @@ public abstract class VehicleWheeled: VehicleFightingBase
 
 			//сам объект
 			foreach (ParticleSystem particle in dustRoot.GetComponents<ParticleSystem>())
-				particle.enableEmission = val;
+				particle.enableEmission = enable;
 
 			//его непосредственные дочерние
-			foreach (Transform transform in dustRoot)
-				foreach (ParticleSystem particle in transform.GetComponents<ParticleSystem>())
-					particle.enableEmission = val;
+			foreach (Transform child in dustRoot)
+				foreach (ParticleSystem particle in child.GetComponents<ParticleSystem>())
+					particle.enableEmission = enable;
 		}
 	}
 
@@ -133,13 +133,13 @@ public abstract class VehicleWheeled: VehicleFightingBase
 		//если не доехали до точки назначения
 		if (VectorExtensions.Distance2DXZ(transform.position, WaypointNext()) > brakeThreshold)
 		{
-			float tagetSpeedParkind = cruiseSpeed + additionalSpeed;
+			float targetSpeed = cruiseSpeed + additionalSpeed;
 
 			if (leader != null)
 				if (Vector3.Distance(transform.position, leader.transform.position) > chaseDistance)
-					tagetSpeedParkind = speedMax;
+					targetSpeed = speedMax;
 
-			MoveTo(WaypointNext(), tagetSpeedParkind, timepart);
+			MoveTo(WaypointNext(), targetSpeed, timepart);
 		}
 		else
 			WaypointReached();  //проверки внутри метода, вызывать его постоянно тут не будем
@@ -152,13 +152,13 @@ public abstract class VehicleWheeled: VehicleFightingBase
 		{
 			Quaternion lookRotation = Quaternion.LookRotation((waypoint - transform.position).normalized);
 			// Target heading is clamped to ±maxSteer before the wheels are eased toward it.
-			float firstAngle = Mathf.Clamp(Mathf.DeltaAngle(transform.eulerAngles.y, lookRotation.eulerAngles.y), -maxSteer, maxSteer);
+			float targetSteer = Mathf.Clamp(Mathf.DeltaAngle(transform.eulerAngles.y, lookRotation.eulerAngles.y), -maxSteer, maxSteer);
 
 			//плавный поворот колес к нужному углу
 			float coefSteer = Time.fixedDeltaTime * steerRotateSpeed;
 			// Steer angle changes at most steerRotateSpeed degrees per second of fixed time: 45 ×
 			// 0.02 = 0.9° per step. MoveTo is therefore expected to run from FixedUpdate.
-			steer = Mathf.MoveTowards(steer, firstAngle, coefSteer);
+			steer = Mathf.MoveTowards(steer, targetSteer, coefSteer);
 
 			float tempSpeedMax = maximumSpeed;
 
@@ -167,7 +167,7 @@ public abstract class VehicleWheeled: VehicleFightingBase
 				rotationSpeed = 0f;
 
 			//приостановка разгона во время поворота
-			if (Mathf.Abs(firstAngle) > maxSteer / 3)
+			if (Mathf.Abs(targetSteer) > maxSteer / 3)
 				rotationSpeed = steerTorqueRotation;
 
 			//теперь присвоить значения векторам колес
