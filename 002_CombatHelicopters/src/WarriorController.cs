@@ -144,9 +144,9 @@ public partial class WarriorController : PossibleTarget {
         }
     }
 
-    public void InitializeWarrior(int i, EnhancedNationTeam t, Vector3 dest, int typ, int subType, int ownerID, int paintedForSeconds = 0, int variant = 0, bool isEvacuee = false, float cleanupTimer = 0.0f)
+    public void InitializeWarrior(int warriorId, EnhancedNationTeam team, Vector3 dest, int warriorType, int subType, int ownerID, int paintedForSeconds = 0, int variant = 0, bool isEvacuee = false, float cleanupTimer = 0.0f)
     {
-        InitializeWarrior(i, t, typ, subType, ownerID, variant, cleanupTimer);
+        InitializeWarrior(warriorId, team, warriorType, subType, ownerID, variant, cleanupTimer);
 
         arrived = false;
         destination = dest;
@@ -165,24 +165,24 @@ public partial class WarriorController : PossibleTarget {
         PaintForNext(forSeconds);
     }
 
-    public void InitializeWarrior(int i, EnhancedNationTeam t, int typ, int subType, int ownerID, int variant = 0, float cleanupTimer = 0.0f)
+    public void InitializeWarrior(int warriorId, EnhancedNationTeam team, int warriorType, int subType, int ownerID, int variant = 0, float cleanupTimer = 0.0f)
     {
         if (GameSettings.DebugModeBool) {
-            Debug.Log("initializing warrior: " + i + " for " + t + " type = " + typ);
+            Debug.Log("initializing warrior: " + warriorId + " for " + team + " type = " + warriorType);
         }
         arrived = true;
 
         destination = transform.position;
 
-        id = i;
+        id = warriorId;
         OwnerID = ownerID;
         // Only soldiers owned by the local player keep a reference to the helicopter they came
         // from.
         if (ownerID == PhotonStarter.Ref.LocalPlayerId()) {
             OwnerHelicopter = PhotonLauncher.Instance.CurrentHelicopterData;
         }
-        Team = t;
-        type = typ;
+        Team = team;
+        type = warriorType;
         SubType = subType;
         Variant = variant;
 
@@ -392,7 +392,7 @@ public partial class WarriorController : PossibleTarget {
                         float rayDistance = 10f;
 
                         if (Physics.Raycast(transform.position + transform.forward * error + 5f * Vector3.up, Vector3.down, out hit, rayDistance, layerMask)) {
-                            if (hit.collider.gameObject.layer == 4) {
+                            if (hit.collider.gameObject.layer == UnityConstants.Layers.Water) {
                                 StopRightThere(false);
                             }
                         }
@@ -643,7 +643,7 @@ public partial class WarriorController : PossibleTarget {
 
     public override int GetTargetType()
     {
-        return 3;
+        return TARGET_SOLDIER;
     }
 
     public override int GetTargetId()
