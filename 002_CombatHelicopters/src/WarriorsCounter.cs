@@ -29,9 +29,9 @@ public static class WarriorsCounter
 			return 0;
 		}
 
-		int[] math;
+		int[] counts;
 		// A helicopter never added reads 0 for every type.
-		return Warriors.TryGetValue(current, out math) ? math[warriorType] : 0;
+		return Warriors.TryGetValue(current, out counts) ? counts[warriorType] : 0;
 	}
 
 	public static void AddWarrior(int warriorType, int soldierAmount = 1)
