@@ -14,10 +14,10 @@ public static class WeightedRandom
 		// An empty list throws here. Next(max) excludes max, so the top key is reached only
 		// through the comparison.
 		var maxValue = list.Keys[list.Keys.Count - 1];
-		var rendom = _Random.Next(maxValue);
+		var roll = _Random.Next(maxValue);
 		foreach (var key in list.Keys)
 		{
-			if (rendom <= key)
+			if (roll <= key)
 			{
 				return list[key];
 			}
