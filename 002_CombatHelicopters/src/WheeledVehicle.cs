@@ -87,9 +87,9 @@ public class WheeledVehicle : Vehicle
 		}
 	}
 
-	public void VehicleFollowing(Vehicle flw)
+	public void VehicleFollowing(Vehicle newFollower)
 	{
-		follower = flw;
+		follower = newFollower;
 	}
 
 	/// <summary>
@@ -240,7 +240,7 @@ public class WheeledVehicle : Vehicle
 		}
 	}
 
-	private void ToggleDust(bool val)
+	private void ToggleDust(bool enable)
 	{
 		if (dustRoot == null)
 		{
@@ -254,14 +254,14 @@ public class WheeledVehicle : Vehicle
 
 		foreach (ParticleSystem ps in dustRoot.GetComponents<ParticleSystem>())
 		{
-			ps.enableEmission = val;
+			ps.enableEmission = enable;
 		}
 
 		foreach (Transform child in dustRoot)
 		{
 			foreach (ParticleSystem ps in child.GetComponents<ParticleSystem>())
 			{
-				ps.enableEmission = val;
+				ps.enableEmission = enable;
 			}
 		}
 	}
