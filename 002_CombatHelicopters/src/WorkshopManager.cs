@@ -32,9 +32,9 @@ public sealed class WorkshopManager : JEMSingletonBehaviour<WorkshopManager>
 		var app = SteamUtils.GetAppID();
 
 		query = SteamUGC.CreateQueryUserUGCRequest(acc, EUserUGCList.k_EUserUGCList_Subscribed, EUGCMatchingUGCType.k_EUGCMatchingUGCType_UsableInGame, EUserUGCListSortOrder.k_EUserUGCListSortOrder_CreationOrderAsc, AppId_t.Invalid, app, 1);
-		var ah = SteamUGC.SendQueryUGCRequest(query);
+		var queryCall = SteamUGC.SendQueryUGCRequest(query);
 
-		testRes.Set(ah);
+		testRes.Set(queryCall);
 	}
 
 	void OnTest(SteamUGCQueryCompleted_t pCallback, bool bIOFailure) {
@@ -42,9 +42,9 @@ public sealed class WorkshopManager : JEMSingletonBehaviour<WorkshopManager>
 
 
 		for (uint i = 0; i < pCallback.m_unNumResultsReturned; i++) {
-			SteamUGCDetails_t detailes;
-			SteamUGC.GetQueryUGCResult(pCallback.m_handle, i, out detailes);
-			Debug.Log(detailes);
+			SteamUGCDetails_t details;
+			SteamUGC.GetQueryUGCResult(pCallback.m_handle, i, out details);
+			Debug.Log(details);
 
 			string meta;
 			SteamUGC.GetQueryUGCMetadata(query, i, out meta, 1000);
