@@ -82,7 +82,7 @@ public abstract class UFOScript : PossibleTarget
     /// <summary>
     /// Layer 8 only, the same layer UFOHelicopter treats as ground on collision.
     /// </summary>
-    private int groundLayerMask = 1 << 8;
+    private int groundLayerMask = UnityConstants.Layers.GroundMask;
 
     protected float altitudeNextPoint;
     private bool routeFinished = false;
@@ -100,9 +100,9 @@ public abstract class UFOScript : PossibleTarget
     protected abstract void PostStart();
     public abstract float GetSpottingDistance();
 
-    public void Initialize(int t)
+    public void Initialize(int teamNumber)
     {
-        team = t;
+        team = teamNumber;
         Battlefield.RegisterUFO(this);
     }
 
@@ -124,7 +124,7 @@ public abstract class UFOScript : PossibleTarget
     public override int GetTargetType()
     {
         // Target type code for these scripted aircraft.
-        return 6;
+        return TARGET_UFO_HELICOPTER;
     }
 
     public static UFOScript FindUFO(int entityId)
@@ -172,10 +172,10 @@ public abstract class UFOScript : PossibleTarget
             return new DisappearManeuver();
         }
 
-        int currentLandok = -1;
+        int landingIndex = -1;
         if (flightRoute.landingPoint != null && flightRoute.landingPoint.Contains(previousRoutePosition))
         {
-            currentLandok = flightRoute.landingPoint.IndexOf(previousRoutePosition);
+            landingIndex = flightRoute.landingPoint.IndexOf(previousRoutePosition);
         }
         bool itsTheDeathPoint = flightRoute.deathPoint == previousRoutePosition;
 
@@ -200,9 +200,9 @@ public abstract class UFOScript : PossibleTarget
                 }
             }
             // Landing points take precedence over the death point when one transform is both.
-            if (currentLandok >= 0)
+            if (landingIndex >= 0)
             {
-                float landTime = flightRoute.landingTimes[currentLandok];
+                float landTime = flightRoute.landingTimes[landingIndex];
                 // Lands 0.2 above the ground hit, with the time from the matching landingTimes
                 // entry.
                 return new LandManeuver(rh.point + Vector3.up * 0.2f, landTime);
