@@ -100,7 +100,7 @@ public class UFOHelicopter : UFOScript
                 break;
 
             case UFOScript.NextManeuver.MANEUVER_LAND:
-                UFOScript.LandManeuver lm = maneuver as UFOScript.LandManeuver;
+                UFOScript.LandManeuver landManeuver = maneuver as UFOScript.LandManeuver;
                 // Landing uses full 3D distance under 5 units, so the craft must actually descend
                 // to the ground point.
                 if (Vector3.Distance(transform.position, maneuver.point) < 5f)
@@ -111,7 +111,7 @@ public class UFOHelicopter : UFOScript
                     {
                         // landTimeout is reset to -1 on departure, so each landing maneuver starts
                         // its own timeout.
-                        landTimeout = Time.time + lm.landingPeriod;
+                        landTimeout = Time.time + landManeuver.landingPeriod;
                     }
                     if (Time.time > landTimeout)
                     {
@@ -198,12 +198,12 @@ public class UFOHelicopter : UFOScript
         // Arms the ground collision check in OnCollisionEnter, which only ends a crash once this
         // is set.
         waitForTouchdown = true;
-        DeathManeuver deathy = (DeathManeuver)maneuver;
+        DeathManeuver deathManeuver = (DeathManeuver)maneuver;
         if (!groundTouchdown)
         {
             // The crash heading turns at crashRotationSpeed while the body spins faster, giving a
             // spiralling fall.
-            deathy.crashDirection = Quaternion.Euler(0f, deathy.crashDirection.eulerAngles.y + crashRotationSpeed * Time.deltaTime, 0f);
+            deathManeuver.crashDirection = Quaternion.Euler(0f, deathManeuver.crashDirection.eulerAngles.y + crashRotationSpeed * Time.deltaTime, 0f);
             rigidbody.rotation = Quaternion.Euler(0f, transform.eulerAngles.y + crashCircularRotationSpeed * Time.deltaTime, 0f);
 
             // Falls at up to crashVerticalCrashSpeed while horizontal drift decays toward zero.
@@ -211,7 +211,7 @@ public class UFOHelicopter : UFOScript
             horizontalSpeed = Mathf.MoveTowards(horizontalSpeed, 0, crashHorizontalDecceleration * Time.deltaTime);
 
             Vector3 vert = verticalSpeed * transform.up;
-            Vector3 hori = (deathy.crashDirection * Vector3.forward * horizontalSpeed);
+            Vector3 hori = (deathManeuver.crashDirection * Vector3.forward * horizontalSpeed);
             absoluteSpeed = hori + vert;
             this.transform.Translate(absoluteSpeed * Time.deltaTime, Space.World);
         }
@@ -221,7 +221,7 @@ public class UFOHelicopter : UFOScript
     {
         // Layer 8 matches the ground mask UFOScript raycasts against; only the first ground hit
         // during a crash counts.
-        if (waitForTouchdown && !groundTouchdown && collision.gameObject.layer == 8)
+        if (waitForTouchdown && !groundTouchdown && collision.gameObject.layer == UnityConstants.Layers.Ground)
         {
             groundTouchdown = true;
             // Freezes the wreck in place and swaps to the destroyed model.
