@@ -60,11 +60,11 @@ public class AudioData : MonoBehaviour
 	{
 		public List<RadioClip> relatedAudio = new List<RadioClip>();
 
-		public AudioClip GetClip(string l)
+		public AudioClip GetClip(string language)
 		{
 			// Picks uniformly among clips tagged with this language; if none match, returns null.
 			var matching = relatedAudio.FindAll(rc =>
-				rc.language == l);
+				rc.language == language);
 			if (matching.Count == 0)
 			{
 				return null;
@@ -459,7 +459,7 @@ public class AudioData : MonoBehaviour
 	private IEnumerator LoadBackgroundChatter()
 	{
 		var timeStart = Time.time;
-		var n = 0;
+		var clipCount = 0;
 		var files = Directory.GetFiles(Application.dataPath + "/Audio/Chatter/");
 		foreach (var filePath in files)
 		{
@@ -508,18 +508,18 @@ public class AudioData : MonoBehaviour
 					}
 
 					backgroundChatterVariants[name].Variants.Add(clip);
-					n++;
+					clipCount++;
 				}
 			}
 		}
 
-		Debug.Log("total BACKGROUND CHATTER clips loaded = " + n + " time taken = " + (Time.time - timeStart));
+		Debug.Log("total BACKGROUND CHATTER clips loaded = " + clipCount + " time taken = " + (Time.time - timeStart));
 	}
 
 	private IEnumerator LoadSoundtrack(string themeName)
 	{
 		var timeStart = Time.time;
-		var n = 0;
+		var clipCount = 0;
 		var files = Directory.GetFiles(Application.dataPath + "/Audio/Soundtrack/" + themeName + "/");
 		foreach (var filePath in files)
 		{
@@ -579,7 +579,7 @@ public class AudioData : MonoBehaviour
 						// Preloads sample data so playback can start without a decode delay.
 						clip.LoadAudioData();
 
-						n++;
+						clipCount++;
 					}
 				}
 			}
@@ -589,13 +589,13 @@ public class AudioData : MonoBehaviour
 		// non-empty.
 		SoundtrackLoaded = true;
 
-		Debug.Log("total SOUNDTRACK clips loaded = " + n + " time taken = " + (Time.time - timeStart));
+		Debug.Log("total SOUNDTRACK clips loaded = " + clipCount + " time taken = " + (Time.time - timeStart));
 	}
 
 	private IEnumerator LoadMissionChatter(string campaignCodename, int missionNum)
 	{
 		var timeStart = Time.time;
-		var n = 0;
+		var clipCount = 0;
 		var files = Directory.GetFiles(Application.dataPath + "/Audio/Historic/" + campaignCodename + "/" + missionNum + "/");
 		foreach (var filePath in files)
 		{
@@ -625,13 +625,13 @@ public class AudioData : MonoBehaviour
 			}
 		}
 
-		Debug.Log("total MISSION CHATTER clips loaded = " + n + " time taken = " + (Time.time - timeStart));
+		Debug.Log("total MISSION CHATTER clips loaded = " + clipCount + " time taken = " + (Time.time - timeStart));
 	}
 
 	private IEnumerator LoadAudioWeapons()
 	{
 		var timeStart = Time.time;
-		var n = 0;
+		var clipCount = 0;
 		var files = Directory.GetFiles(Application.dataPath + "/Audio/Weapons/");
 		foreach (var filePath in files)
 		{
@@ -706,13 +706,13 @@ public class AudioData : MonoBehaviour
 			}
 		}
 
-		Debug.Log("total WEAPON AUDIO clips loaded = " + n + " time taken = " + (Time.time - timeStart));
+		Debug.Log("total WEAPON AUDIO clips loaded = " + clipCount + " time taken = " + (Time.time - timeStart));
 	}
 
 	private IEnumerator LoadAudioVoice()
 	{
 		var timeStart = Time.time;
-		var n = 0;
+		var clipCount = 0;
 		var files = Directory.GetFiles(Application.dataPath + "/Audio/VoiceWarning/");
 		foreach (var filePath in files)
 		{
@@ -750,13 +750,13 @@ public class AudioData : MonoBehaviour
 			}
 		}
 
-		Debug.Log("total AUDIO VOICE clips loaded = " + n + " time taken = " + (Time.time - timeStart));
+		Debug.Log("total AUDIO VOICE clips loaded = " + clipCount + " time taken = " + (Time.time - timeStart));
 	}
 
 	private IEnumerator LoadAudioRadio()
 	{
 		var timeStart = Time.time;
-		var n = 0;
+		var clipCount = 0;
 		var files = Directory.GetFiles(Application.dataPath + "/Audio/Radio/");
 		foreach (var filePath in files)
 		{
@@ -800,13 +800,13 @@ public class AudioData : MonoBehaviour
 						}
 
 						radioAudio[pingType].AddClip(clip, assignment, variant);
-						n++;
+						clipCount++;
 					}
 				}
 			}
 		}
 
-		Debug.Log("total audio clips loaded = " + n + " time taken = " + (Time.time - timeStart));
+		Debug.Log("total audio clips loaded = " + clipCount + " time taken = " + (Time.time - timeStart));
 	}
 
 	private string GetCorrectWWWPath(string filepath)
