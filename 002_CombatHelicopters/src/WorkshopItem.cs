@@ -55,8 +55,8 @@ public class WorkshopItem
 	}
 
 	public Sprite GetSprite(string fileName, Vector2 pivot, TextureFormat textureFormat = TextureFormat.ARGB32) {
-		Texture2D t = GetTexture(fileName, textureFormat);
-		return Sprite.Create(t, new Rect(0, 0, t.width, t.height), pivot);
+		Texture2D texture = GetTexture(fileName, textureFormat);
+		return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), pivot);
 	}
 
 	public Texture2D GetTexture(string fileName, TextureFormat textureFormat = TextureFormat.ARGB32) {
