@@ -19,9 +19,9 @@ public class SignalSmokeEntity : MonoBehaviour
     /// </summary>
     private float deathTime = -1f;
 
-    public void SetDeathTimeTo(float t)
+    public void SetDeathTimeTo(float time)
     {
-        deathTime = t;
+        deathTime = time;
     }
 
     void Start()
