@@ -1286,8 +1286,8 @@ public class HitDetectorTrick : MonoBehaviour
 
 							//calc min distance to proper hit zone
 							float minDistance = 1000f;
-							foreach (Collider proTem in module.colliders) {
-								float currentDistance = Vector3.Distance(proTem.ClosestPointOnBounds (damageIntersection), damageIntersection);
+							foreach (Collider moduleCollider in module.colliders) {
+								float currentDistance = Vector3.Distance(moduleCollider.ClosestPointOnBounds (damageIntersection), damageIntersection);
 							
 								if (currentDistance < minDistance) {
 									minDistance = currentDistance;
