@@ -42,9 +42,9 @@ public class ChatterHUD : MonoBehaviour
         }
     }
 
-    public void ShowChatter(bool val)
+    public void ShowChatter(bool visible)
     {
-        chatterShowRoot.SetActiveWithTest(val);
+        chatterShowRoot.SetActiveWithTest(visible);
     }
 
     public void AddChatter(string chatterCode, float forTime = 120)
