@@ -125,7 +125,7 @@ public class LoadingGUI : Singleton<LoadingGUI>
     private void OnActiveSceneChanged(Scene previousScene, Scene currentScene)
     {
         // Scene index 0 is treated as leaving the battle, so the screen is closed.
-        if (currentScene.buildIndex == 0)
+        if (currentScene.buildIndex == UnityConstants.Scenes.Entry)
         {
             gameObject.Recycle();
         }
