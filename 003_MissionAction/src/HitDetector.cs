@@ -926,9 +926,9 @@ public class HitDetector : MonoBehaviour
             if (!lastLandingStatus)
             {
                int touches = 0;
-                foreach (var ific in landingModules.Values)
+                foreach (var touched in landingModules.Values)
                 {
-                    if (ific) touches++;
+                    if (touched) touches++;
                 }
 
                 // If we switched from non-landing state to landing one, after collision with ground module
@@ -962,9 +962,9 @@ public class HitDetector : MonoBehaviour
             landingModules[lmb] = true;
 
             int touches = 0;
-            foreach (var ific in landingModules.Values)
+            foreach (var touched in landingModules.Values)
             {
-                if (ific) touches++;
+                if (touched) touches++;
             }
             // Landing starts only once enough gear touches, the re-landing timeout has passed, and
             // landing condition holds. lastLandingStatus keeps it from firing twice.
