@@ -134,10 +134,10 @@ public class HitDetectorTrick : MonoBehaviour
 	{
 		HelicopterModuleSystem heliModSys = new HelicopterModuleSystem ();
 
-		foreach (Transform tra in moduleHierarchyRoot) {
-			if (tra.GetComponent<HelicopterModule>() != null)
+		foreach (Transform child in moduleHierarchyRoot) {
+			if (child.GetComponent<HelicopterModule>() != null)
 			{
-				HelicopterModule module = tra.GetComponent<HelicopterModule>();
+				HelicopterModule module = child.GetComponent<HelicopterModule>();
 				heliModSys.AddModule(module);
 			}
 		}
