@@ -40,7 +40,7 @@ public abstract class VehicleFightingBase : VehicleMovementBase
 
 		// With DoShootFriendlies the opposite team number is used as "ours", so the filters reject
 		// former enemies and accept own team. Example: team 1 gives ourTeam 2.
-		int ourTeam = DoShootFriendlies() ? (team == 1 ? 2 : 1) : team;
+		int ourTeam = DoShootFriendlies() ? (team == NationTeam.TEAM1 ? NationTeam.TEAM2 : NationTeam.TEAM1) : team;
 		
 		// The short check is cheap (no raycast) and takes priority; the long check runs only on
 		// frames where the short one is not due.
@@ -159,7 +159,7 @@ public abstract class VehicleFightingBase : VehicleMovementBase
 
 	private PossibleTarget FindHelicopterTarget(int ourTeam)
 	{
-		int team = ourTeam == 1 ? 2 : 1;
+		int team = ourTeam == NationTeam.TEAM1 ? NationTeam.TEAM2 : NationTeam.TEAM1;
 		// Airdrops are searched at twice the air range and win over helicopters.
 		List<Airdrop> airdropList = Battlefield.GetAirdropsInRange((EnhancedNationTeam)team, transform.position, 2 * GetAirRange());
 		PossibleTarget airdropTarget = FindRandomTargetInList(airdropList.ConvertAll(h => (PossibleTarget)h), ourTeam, 2 * GetAirRange(), 0f);
@@ -174,7 +174,7 @@ public abstract class VehicleFightingBase : VehicleMovementBase
 
 	private PossibleTarget FindGroundTarget(int team)
 	{
-		int otherTeam = team == 1 ? 2 : 1;
+		int otherTeam = team == NationTeam.TEAM1 ? NationTeam.TEAM2 : NationTeam.TEAM1;
 		PossibleTarget result = null;
 
 		List<Vehicle> alVehicles = Battlefield.GetVehiclesInRange((EnhancedNationTeam)otherTeam, transform.position, GetGroundRange());
