@@ -123,7 +123,7 @@ public class VehicleRespawn : MonoBehaviour
     {
         // With startOnCaptureByEnemy, team 1 waits for team 2 and any other team waits for team 1.
         // Only a stopped spawner is restarted.
-        int capturingTeam = startOnCaptureByEnemy ? (team == 1 ? 2 : 1) : team;
+        int capturingTeam = startOnCaptureByEnemy ? (team == NationTeam.TEAM1 ? NationTeam.TEAM2 : NationTeam.TEAM1) : team;
         if (capturingTeam == byTeam && !working)
         {
             working = true;
