@@ -41,7 +41,7 @@ public class VehicleTargeting : MonoBehaviour {
 
         // With shootAtFriendlies the vehicle pretends to be the other team, so own-team
         // helicopters pass the enemy checks; teams are assumed to be 1 and 2.
-        int ourteam = shootAtFriendlies ? veh.team == 1 ? 2 : 1 : veh.team;
+        int ourteam = shootAtFriendlies ? veh.team == NationTeam.TEAM1 ? NationTeam.TEAM2 : NationTeam.TEAM1 : veh.team;
 
         // The light check runs every short period, and the heavier raycast check only on frames
         // where the short check is not due, so the two never run in the same frame.
@@ -98,7 +98,7 @@ public class VehicleTargeting : MonoBehaviour {
     #region Target Acquisition
     private PossibleTarget FindHelicopterTarget(int team) {
         // Team 1 looks for USSR helicopters and any other value for US ones.
-        List<PhotonHelicopterBase> possibleTargets = Battlefield.GetPhotonHelicoptersInRange(team == 1 ? EnhancedNationTeam.USSR : EnhancedNationTeam.US, transform.position, range);
+        List<PhotonHelicopterBase> possibleTargets = Battlefield.GetPhotonHelicoptersInRange(team == NationTeam.TEAM1 ? EnhancedNationTeam.USSR : EnhancedNationTeam.US, transform.position, range);
         if (possibleTargets.Count == 0) {
             return null;
         }
