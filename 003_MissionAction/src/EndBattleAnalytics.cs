@@ -21,7 +21,7 @@ public class EndBattleAnalytics : Singleton<EndBattleAnalytics>
 			int team1Score = Convert.ToInt32(Battlefield.GetTeam1Percent());
 			int team2Score = Convert.ToInt32(Battlefield.GetTeam2Percent());
 			// Team 1 also wins ties.
-			int winner = (team1Score < team2Score) ? 2 : 1;
+			int winner = (team1Score < team2Score) ? NationTeam.TEAM2 : NationTeam.TEAM1;
 			HeliborneAnalitics.SendBattleResults(name, isTimerExpired, durationInSeconds, winner, team1Score, team2Score);
 		}
 		Singleton<LeaveBattle>.Instance.ByBattleOver();

@@ -99,10 +99,10 @@ public class LeaveBattle : Singleton<LeaveBattle>
             var eventName = SceneManager.GetActiveScene().name;
             var myTeam = PlayerData.CurrentTeam;
             
-            var myTeamPoints = (int)myTeam == 1 ? Battlefield.GetTeam1Percent() : Battlefield.GetTeam2Percent();
+            var myTeamPoints = (int)myTeam == NationTeam.TEAM1 ? Battlefield.GetTeam1Percent() : Battlefield.GetTeam2Percent();
             // Dividing by 100 turns the percent into a fraction, so 1 means full points.
             myTeamPoints /= 100;
-            var otherTeamPoints = (int)myTeam == 1 ? Battlefield.GetTeam2Percent() : Battlefield.GetTeam1Percent();
+            var otherTeamPoints = (int)myTeam == NationTeam.TEAM1 ? Battlefield.GetTeam2Percent() : Battlefield.GetTeam1Percent();
             otherTeamPoints /= 100;
 
             var myPlayers = 0;
