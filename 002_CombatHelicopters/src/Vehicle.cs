@@ -291,23 +291,23 @@ public abstract class Vehicle : PossibleTarget
 	/// </summary>
 	protected virtual void RegularUpdate()
 	{
-		if (state == 4)
+		if (state == STATE_DEAD)
 		{
 			return;
 		}
-		if (state == 1)
+		if (state == STATE_PATH)
 		{
 			if (!Battlefield.IsDestinationReachableForVehicle(path, team))
 			{
 				Halt();
 			}
 		}
-		else if (state == 2 && Battlefield.IsDestinationReachableForVehicle(path, team))
+		else if (state == STATE_PATH_HALT && Battlefield.IsDestinationReachableForVehicle(path, team))
 		{
 			Path();
 		}
 		// Only the leading client streams positions, and not while waiting.
-		if (IsLeading() && state != 0)
+		if (IsLeading() && state != STATE_WAIT)
 		{
 			ReportPosition();
 		}
@@ -318,20 +318,20 @@ public abstract class Vehicle : PossibleTarget
 	/// </summary>
 	public void SetState(int st, bool fromNetwork = false)
 	{
-		if (state != 4)
+		if (state != STATE_DEAD)
 		{
 			switch (st)
 			{
-			case 1:
+			case STATE_PATH:
 				Path();
 				break;
-			case 2:
+			case STATE_PATH_HALT:
 				Halt();
 				break;
-			case 3:
+			case STATE_FORTIFY:
 				Fortify(fromNetwork);
 				break;
-			case 4:
+			case STATE_DEAD:
 				RemoteDead();
 				break;
 			default:
@@ -343,35 +343,35 @@ public abstract class Vehicle : PossibleTarget
 
 	public void Wait()
 	{
-		ChangeState(0);
+		ChangeState(STATE_WAIT);
 	}
 
 	public void Path()
 	{
-		ChangeState(1);
+		ChangeState(STATE_PATH);
 	}
 
 	public void Halt()
 	{
-		ChangeState(2);
+		ChangeState(STATE_PATH_HALT);
 	}
 
 	public void Continue()
 	{
 		if (path != "")
 		{
-			ChangeState(1);
+			ChangeState(STATE_PATH);
 		}
 		else
 		{
-			ChangeState(0);
+			ChangeState(STATE_WAIT);
 		}
 	}
 
 	public void FieldFortify()
 	{
 		fortifyPosition = base.transform.position;
-		ChangeState(3);
+		ChangeState(STATE_FORTIFY);
 	}
 
 	/// <summary>
@@ -387,11 +387,11 @@ public abstract class Vehicle : PossibleTarget
 		}
 		if (!fromNetwork)
 		{
-			ChangeState(3);
+			ChangeState(STATE_FORTIFY);
 		}
 		else
 		{
-			state = 3;
+			state = STATE_FORTIFY;
 		}
 		SendMessage("VehicleFortify", SendMessageOptions.DontRequireReceiver);
 	}
@@ -402,7 +402,7 @@ public abstract class Vehicle : PossibleTarget
 	/// </summary>
 	protected void ChangeState(int st)
 	{
-		if (state != 4)
+		if (state != STATE_DEAD)
 		{
 			state = st;
 			BattlefieldNotificationCenter.OnVehicleStateChanged(this);
@@ -412,9 +412,9 @@ public abstract class Vehicle : PossibleTarget
 
 	public virtual bool IsOnPath()
 	{
-		if (state != 1)
+		if (state != STATE_PATH)
 		{
-			return state == 2;
+			return state == STATE_PATH_HALT;
 		}
 		return true;
 	}
@@ -707,12 +707,12 @@ public abstract class Vehicle : PossibleTarget
 
 	public bool IsFortified()
 	{
-		return state == 3;
+		return state == STATE_FORTIFY;
 	}
 
 	public virtual bool IsFortifiedAndStoped()
 	{
-		return state == 3;
+		return state == STATE_FORTIFY;
 	}
 
 	public virtual Vector3 GetFortifyPosition()
@@ -755,7 +755,7 @@ public abstract class Vehicle : PossibleTarget
 
 	public override bool IsDead()
 	{
-		return state == 4;
+		return state == STATE_DEAD;
 	}
 
 	public override int GetTargetType()
@@ -831,10 +831,10 @@ public abstract class Vehicle : PossibleTarget
 			hashtable.Add(11, startPosition);
 		}
 		hashtable.Add(12, crewInside);
-		Hashtable hashtable2 = ProvideAdditionalNetworkData();
-		if (hashtable2 != null)
+		Hashtable additionalNetworkData = ProvideAdditionalNetworkData();
+		if (additionalNetworkData != null)
 		{
-			hashtable.Add(13, hashtable2);
+			hashtable.Add(13, additionalNetworkData);
 		}
 		if (Carrier != null)
 		{
@@ -849,13 +849,13 @@ public abstract class Vehicle : PossibleTarget
 		GetAllColliderCentersRecursively(base.transform, list);
 		if (list.Count > 0)
 		{
-			Vector3 a = Vector3.zero;
+			Vector3 centerSum = Vector3.zero;
 			foreach (Vector3 item in list)
 			{
-				a += base.transform.InverseTransformPoint(item);
+				centerSum += base.transform.InverseTransformPoint(item);
 			}
-			a /= (float)list.Count;
-			return a;
+			centerSum /= list.Count;
+			return centerSum;
 		}
 		// Fallback when no usable collider exists: 1.1 units above the pivot.
 		return new Vector3(0f, 1.1f, 0f);
@@ -869,11 +869,11 @@ public abstract class Vehicle : PossibleTarget
 			{
 				continue;
 			}
-			Collider component = item.GetComponent<Collider>();
-			if (component != null && !component.isTrigger && (component is BoxCollider || component is SphereCollider || component is CapsuleCollider))
+			Collider collider = item.GetComponent<Collider>();
+			if (collider != null && !collider.isTrigger && (collider is BoxCollider || collider is SphereCollider || collider is CapsuleCollider))
 			{
 				// Points are raised by 10% of each collider's height above its bounds center.
-				centerList.Add(component.bounds.center + new Vector3(0f, 0.1f * component.bounds.size.y, 0f));
+				centerList.Add(collider.bounds.center + new Vector3(0f, 0.1f * collider.bounds.size.y, 0f));
 			}
 			GetAllColliderCentersRecursively(item, centerList);
 		}
@@ -881,7 +881,7 @@ public abstract class Vehicle : PossibleTarget
 
 	private void OnCollisionEnter(Collision collision)
 	{
-		if (state == 4)
+		if (state == STATE_DEAD)
 		{
 			return;
 		}
@@ -905,7 +905,7 @@ public abstract class Vehicle : PossibleTarget
 
 	private void OnParticleCollision(GameObject other)
 	{
-		if (state == 4)
+		if (state == STATE_DEAD)
 		{
 			return;
 		}
@@ -937,28 +937,28 @@ public abstract class Vehicle : PossibleTarget
 
 	public void MissileBlastDamage(ExplosionData data)
 	{
-		if (state == 4)
+		if (state == STATE_DEAD)
 		{
 			return;
 		}
 		// data is dereferenced here, so the null check on the next condition never protects
 		// anything.
 		float damage = data.Damage;
-		float num = GetExplosionPenetrationCoef(data) * damage;
+		float effectiveDamage = GetExplosionPenetrationCoef(data) * damage;
 		// Explosive rounds with penetration under 50 that hit a vehicle whose front "full" armor
 		// is at least 12.7 are capped at 6.25 damage, whatever face they struck.
 		if (data != null && data.Source == ExplosionData.ExplosionSource.ExplosiveRoundDirectHit && data.ArmorPenetration < 50f && armorFront.full >= 12.7f)
 		{
-			num = Mathf.Clamp(num, 0f, 6.25f);
+			effectiveDamage = Mathf.Clamp(effectiveDamage, 0f, 6.25f);
 		}
-		if (num > 0f)
+		if (effectiveDamage > 0f)
 		{
 			int ownerID = data.OwnerID;
 			if (ownerID == PhotonStarter.Ref.LocalPlayerId())
 			{
 				IngameHUD.Ref.HitConfirmed(false);
 			}
-			ReceiveDamage(num, ownerID, data);
+			ReceiveDamage(effectiveDamage, ownerID, data);
 		}
 	}
 
@@ -967,7 +967,7 @@ public abstract class Vehicle : PossibleTarget
 	/// </summary>
 	public void CommitDieDamage()
 	{
-		if (state != 4)
+		if (state != STATE_DEAD)
 		{
 			StartCoroutine(CommitDieAfter(Random.Range(1f, 7f)));
 		}
@@ -976,7 +976,7 @@ public abstract class Vehicle : PossibleTarget
 	private IEnumerator CommitDieAfter(float seconds)
 	{
 		yield return new WaitForSeconds(seconds);
-		if (state != 4)
+		if (state != STATE_DEAD)
 		{
 			ReceiveDamage(hitpoints);
 		}
@@ -992,19 +992,19 @@ public abstract class Vehicle : PossibleTarget
 		// Suppression percent is damage relative to hitpoints, capped at 40 and then scaled to
 		// 0..100. Example: hitpoints 100, damage 10 gives 10, then 25; damage 50 would give 50, so
 		// it is capped at 40, then 100.
-		float num = ((!((float)hitpoints * 40f <= 100f * damage)) ? (100f * damage / (float)hitpoints) : 40f);
-		float num2 = 100f * num / 40f;
-		float num3 = hits + damage;
+		float suppressionPercent = ((!(hitpoints * 40f <= 100f * damage)) ? (100f * damage / hitpoints) : 40f);
+		float suppression = 100f * suppressionPercent / 40f;
+		float newHits = hits + damage;
 		hitCount++;
 		// Hits during the invulnerability window are counted in hitCount but do not add to the
 		// accumulated damage in hits.
 		if (Time.time > invulnerabilityTill)
 		{
-			hits = num3;
+			hits = newHits;
 		}
 		// The kill check still runs while invulnerable, so a vehicle whose hits already reached
 		// hitpoints dies on any further hit.
-		if (hits >= (float)hitpoints)
+		if (hits >= hitpoints)
 		{
 			if (explosionData != null && explosionData.Source == ExplosionData.ExplosionSource.ATGM && offender == Battlefield.ActorId())
 			{
@@ -1012,17 +1012,17 @@ public abstract class Vehicle : PossibleTarget
 			}
 			// Stays -1 unless a ground-fired rocket (2) or mortar (3) made the kill; it is passed
 			// to Dead as killByDeployedUnit.
-			int num4 = -1;
+			int killByDeployedUnit = -1;
 			DeathData deathData = null;
 			if (explosionData != null && explosionData.ShotFromGround)
 			{
 				if (explosionData.Source == ExplosionData.ExplosionSource.Rocket)
 				{
-					num4 = 2;
+					killByDeployedUnit = 2;
 				}
 				else if (explosionData.Source == ExplosionData.ExplosionSource.Mortar)
 				{
-					num4 = 3;
+					killByDeployedUnit = 3;
 					deathData = new DeathData
 					{
 						ShotFromMortar = true,
@@ -1046,12 +1046,12 @@ public abstract class Vehicle : PossibleTarget
 					ShotByDoorgunner = byDoorgunner
 				};
 			}
-			Dead(offender, num4, deathData);
+			Dead(offender, killByDeployedUnit, deathData);
 		}
 		else
 		{
 			DamageReceived();
-			BroadcastMessage("SuppressionEvent", num2, SendMessageOptions.DontRequireReceiver);
+			BroadcastMessage("SuppressionEvent", suppression, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 
@@ -1074,11 +1074,11 @@ public abstract class Vehicle : PossibleTarget
 	private float GetRelativeAngleTo(Vector3 position)
 	{
 		Vector3 from = base.transform.InverseTransformDirection(position - base.transform.position);
-		float num = Vector3.Angle(Vector3.forward, from);
-		float num2 = Vector3.Angle(Vector3.right, from);
+		float forwardAngle = Vector3.Angle(Vector3.forward, from);
+		float rightAngle = Vector3.Angle(Vector3.right, from);
 		// The angle from local forward is made negative when the source lies on the left (more
 		// than 90 degrees from local right), giving a range of -180..180.
-		return num * ((num2 > 90f) ? (-1f) : 1f);
+		return forwardAngle * ((rightAngle > 90f) ? (-1f) : 1f);
 	}
 
 	private float GetExplosionPenetrationCoef(ExplosionData data)
@@ -1181,9 +1181,9 @@ public abstract class Vehicle : PossibleTarget
 	/// </summary>
 	private void Dead(int offenderId = 0, int killByDeployedUnit = -1, DeathData deathData = null)
 	{
-		if (state != 4)
+		if (state != STATE_DEAD)
 		{
-			state = 4;
+			state = STATE_DEAD;
 			base.gameObject.BroadcastMessage("VehicleDead", SendMessageOptions.DontRequireReceiver);
 			JEMSingletonBehaviour<MatchLogic>.Instance.SkyScanner.Remove(base.transform);
 			StartCoroutine(WaitThenDead());
@@ -1209,9 +1209,9 @@ public abstract class Vehicle : PossibleTarget
 	/// </summary>
 	public void RemoteDead()
 	{
-		if (state != 4)
+		if (state != STATE_DEAD)
 		{
-			state = 4;
+			state = STATE_DEAD;
 			// Unlike Dead, this BroadcastMessage requires a receiver for "VehicleDead".
 			base.gameObject.BroadcastMessage("VehicleDead");
 			JEMSingletonBehaviour<MatchLogic>.Instance.SkyScanner.Remove(base.transform);
@@ -1280,18 +1280,18 @@ public abstract class Vehicle : PossibleTarget
 		{
 			for (int i = 0; i < MapDescriptor.Ref.vehiclePrefabs.Length; i++)
 			{
-				GameObject gameObject = MapDescriptor.Ref.vehiclePrefabs[i];
-				if (!(gameObject == null) && gameObject.name == vehicleName)
+				GameObject prefab = MapDescriptor.Ref.vehiclePrefabs[i];
+				if (!(prefab == null) && prefab.name == vehicleName)
 				{
-					return gameObject;
+					return prefab;
 				}
 			}
 			for (int j = 0; j < MapDescriptor.Ref.vehiclePrefabs.Length; j++)
 			{
-				GameObject gameObject2 = MapDescriptor.Ref.vehiclePrefabs[j];
-				if (!(gameObject2 == null) && gameObject2.name.StartsWith(vehicleName))
+				GameObject prefab = MapDescriptor.Ref.vehiclePrefabs[j];
+				if (!(prefab == null) && prefab.name.StartsWith(vehicleName))
 				{
-					return gameObject2;
+					return prefab;
 				}
 			}
 		}
@@ -1315,9 +1315,9 @@ public abstract class Vehicle : PossibleTarget
 		GameObject gameObject = Object.Instantiate(GetPrefab(prefabName), position, orientation);
 		gameObject.transform.parent = Helper.VehiclesRoot;
 		gameObject.transform.rotation.SetLookRotation(gameObject.transform.forward, Vector3.up);
-		Vehicle component = gameObject.GetComponent<Vehicle>();
-		component.SetPrefab(prefabName);
-		return component;
+		Vehicle vehicle = gameObject.GetComponent<Vehicle>();
+		vehicle.SetPrefab(prefabName);
+		return vehicle;
 	}
 
 	public static Vehicle LoadVehicle(Hashtable fulldata)
@@ -1326,7 +1326,7 @@ public abstract class Vehicle : PossibleTarget
 		string vehicleName = (string)fulldata[1];
 		Vector3 position = (Vector3)fulldata[2];
 		Quaternion rot = (Quaternion)fulldata[3];
-		int num = (int)fulldata[4];
+		int vehicleState = (int)fulldata[4];
 		SoldierPosition reportTo = null;
 		if (fulldata.ContainsKey(5))
 		{
@@ -1371,43 +1371,43 @@ public abstract class Vehicle : PossibleTarget
 		// GetPrefab can return null for an unknown name, and this line does not check for it.
 		GameObject poolObject = GetPrefab(vehicleName).Spawn(Helper.VehiclesRoot, position, rot);
 		poolObject.transform.rotation.SetLookRotation(poolObject.transform.forward, Vector3.up);
-		Vehicle component = poolObject.GetComponent<Vehicle>();
-		component.SetId(actorId);
-		component.SetPrefab(vehicleName);
+		Vehicle vehicle = poolObject.GetComponent<Vehicle>();
+		vehicle.SetId(actorId);
+		vehicle.SetPrefab(vehicleName);
 		// Path, team, report targets and fortify position are all set before SetState, so the
 		// state handler sees them.
-		component.ResetPath(pathCurrent, pathStep);
-		component.SetTeam((EnhancedNationTeam)team);
+		vehicle.ResetPath(pathCurrent, pathStep);
+		vehicle.SetTeam((EnhancedNationTeam)team);
 		if (reportTo != null)
 		{
-			component.ReportToSoldierPosition(reportTo);
+			vehicle.ReportToSoldierPosition(reportTo);
 		}
 		if (reportLz != null)
 		{
-			component.ReportToLandingZone(reportLz);
+			vehicle.ReportToLandingZone(reportLz);
 		}
 		if (fortifyPosition != Vector3.zero)
 		{
-			component.SetFortifyPosition(fortifyPosition);
+			vehicle.SetFortifyPosition(fortifyPosition);
 		}
 		if (startPosition != Vector3.zero)
 		{
-			component.SetStartPosition(startPosition);
+			vehicle.SetStartPosition(startPosition);
 		}
 		if (additionalNetworkData != null)
 		{
-			component.ReceiveAdditionalNetworkData(additionalNetworkData);
+			vehicle.ReceiveAdditionalNetworkData(additionalNetworkData);
 		}
-		component.SetState(num);
+		vehicle.SetState(vehicleState);
 		// Replaces the crew already on the pooled or prefab instance with the snapshot's count.
-		component.IncreaseCrewTo(amount);
+		vehicle.IncreaseCrewTo(amount);
 		if (fulldata.ContainsKey(14))
 		{
-			int num2 = (int)fulldata[14];
-			component.Carrier = poolObject.GetComponent<VehicleCarrier>();
-			component.Carrier.NetworkDeployedAmount(num2);
+			int deployedAmount = (int)fulldata[14];
+			vehicle.Carrier = poolObject.GetComponent<VehicleCarrier>();
+			vehicle.Carrier.NetworkDeployedAmount(deployedAmount);
 		}
-		return component;
+		return vehicle;
 	}
 
 	public static bool IsCarrierData(Hashtable data)
