@@ -116,7 +116,7 @@ public class MovingTurretController : MonoBehaviour
 	{
 		// A random phase offset in [0, 30) s keeps different turrets from firing their bursts in
 		// step.
-		zeroTime = Random.Range(0, lowAltitudeLimit);
+		zeroTime = Random.Range(0, 30f);
 
 		// GunLoader may not exist yet, so the load is retried once after 0.2 s. If it is still
 		// missing then, no guns spawn and Shoot does nothing.
@@ -305,7 +305,7 @@ public class MovingTurretController : MonoBehaviour
 				{
 					accuracy = accuracyWhenStatic;
 				}
-				else if (Vector3.Angle(transform.position - target_position, enemyMovement) < lowAltitudeLimit)
+				else if (Vector3.Angle(transform.position - target_position, enemyMovement) < 30f)
 				{
 					accuracy = accuracyWhenFacing;
 				}
@@ -398,7 +398,7 @@ public class MovingTurretController : MonoBehaviour
 
 		// With the defaults and suppression 1, a burst lasts 1.5 - 1.2 = 0.3 s and the wait is 1.5
 		// + 3 = 4.5 s.
-		float dynamicShootPeriod = shootPeriod - suppression * shootPeriod * accuracyWhenAvoiding;
+		float dynamicShootPeriod = shootPeriod - suppression * shootPeriod * 0.8f;
 		float dynamicWaitPeriod = waitPeriod + suppression * 2 * waitPeriod;
 
 		bool timeToShoot = (Mathf.Repeat(Mathf.Abs(Time.time - zeroTime), dynamicShootPeriod + dynamicWaitPeriod) < dynamicShootPeriod);
