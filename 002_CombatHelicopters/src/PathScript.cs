@@ -15,15 +15,15 @@ public class PathScript : MonoBehaviour
 	public void NewPath ()
 	{		//function to create a new path object
 
-		GameObject obj = new GameObject ();
-		obj.name = "Path";
-		obj.AddComponent (typeof(MeshFilter));
-		obj.AddComponent (typeof(MeshRenderer));
-		obj.AddComponent<AttachedPathScript> ();
+		GameObject pathObject = new GameObject ();
+		pathObject.name = "Path";
+		pathObject.AddComponent (typeof(MeshFilter));
+		pathObject.AddComponent (typeof(MeshRenderer));
+		pathObject.AddComponent<AttachedPathScript> ();
 
 		// Looked up by type name string, so it returns the component added just above.
-		AttachedPathScript script = (AttachedPathScript)obj.GetComponent ("AttachedPathScript");
-		script.pathMesh = obj;
+		AttachedPathScript script = (AttachedPathScript)pathObject.GetComponent ("AttachedPathScript");
+		script.pathMesh = pathObject;
 		script.parentTerrain = gameObject;
 		// Fields are set before NewPath so the new path can use its mesh object and terrain.
 		script.NewPath ();
