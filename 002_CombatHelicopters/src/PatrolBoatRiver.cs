@@ -86,20 +86,20 @@ public class PatrolBoatRiver : Vehicle {
         }
     }
 
-    private void ToggleWaves(bool val) {
+    private void ToggleWaves(bool emit) {
         if (wavesRoot != null) {
             // The root is activated before emission changes, otherwise its particle systems would
             // not play.
             if (!wavesRoot.gameObject.activeSelf) wavesRoot.gameObject.SetActive(true);
             ParticleSystem[] wavesRootPs = wavesRoot.GetComponents<ParticleSystem>();
             foreach (ParticleSystem p in wavesRootPs) {
-                p.enableEmission = val;
+                p.enableEmission = emit;
             }
             // Only direct children are visited; deeper particle systems keep their emission state.
             foreach (Transform t in wavesRoot) {
                 ParticleSystem[] ps = t.GetComponents<ParticleSystem>();
                 foreach (ParticleSystem p in ps) {
-                    p.enableEmission = val;
+                    p.enableEmission = emit;
                 }
             }
         }
