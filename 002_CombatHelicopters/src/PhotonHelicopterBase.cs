@@ -28,8 +28,8 @@ public abstract class PhotonHelicopterBase : PossibleTarget
 		{
 			if (_cameraController == null)
 			{
-				var gameObject = GameObject.Find(CameraController.CameraBaseObjectName);
-				if (gameObject == null)
+				var cameraBase = GameObject.Find(CameraController.CameraBaseObjectName);
+				if (cameraBase == null)
 				{
 					var scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
 					var sceneRootObjects = scene.GetRootGameObjects();
@@ -43,7 +43,7 @@ public abstract class PhotonHelicopterBase : PossibleTarget
 						var rootObject = sceneRootObjects[i];
 						if (rootObject.name == CameraController.CameraBaseObjectName)
 						{
-							gameObject = rootObject;
+							cameraBase = rootObject;
 							break;
 						}
 
@@ -57,32 +57,32 @@ public abstract class PhotonHelicopterBase : PossibleTarget
 								var child = gameMode.GetChild(j);
 								if (string.Equals(child.name, CameraController.CameraBaseObjectName))
 								{
-									gameObject = child.gameObject;
+									cameraBase = child.gameObject;
 									break;
 								}
 							}
 						}
 
-						if (gameObject != null)
+						if (cameraBase != null)
 						{
 							break;
 						}
 					}
 
-					if (gameObject != null)
+					if (cameraBase != null)
 					{
-						gameObject.SetActive(true);
+						cameraBase.SetActive(true);
 					}
 				}
 
-				if (gameObject != null)
+				if (cameraBase != null)
 				{
-					_cameraController = gameObject.GetComponent<CameraController>();
+					_cameraController = cameraBase.GetComponent<CameraController>();
 					
 					if (_cameraController == null)
 					{
 						Debug.Log("PhotonHelicopterBase couldn't find CameraController component, adding it");
-						_cameraController = gameObject.AddComponent<CameraController>();
+						_cameraController = cameraBase.AddComponent<CameraController>();
 					}
 				}
 				else
