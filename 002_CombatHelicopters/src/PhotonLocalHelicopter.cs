@@ -1232,7 +1232,7 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 			// The team bonus removes at least bonus*100 seconds, or that share of the wait if
 			// larger. Example: advantage 3 gives bonus 0.3; with a wait of 200 s, Max(30, 60) = 60
 			// s is removed, leaving 140.
-			int wastedTime = (int)Max( teamRestingBonus * 100f, teamRestingBonus * (float)finalWaitTime );
+			int wastedTime = (int)Max( teamRestingBonus * 100f, teamRestingBonus * finalWaitTime );
 			finalWaitTime -= wastedTime;
 		}
 
@@ -1275,7 +1275,7 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 
 		if (teamRestingBonus > 0f)
 		{
-			int wastedTime = (int)Max( teamRestingBonus * 100f, teamRestingBonus * (float)totalRepairTime );
+			int wastedTime = (int)Max( teamRestingBonus * 100f, teamRestingBonus * totalRepairTime );
 			totalRepairTime -= wastedTime;
 		}
 
@@ -1310,8 +1310,8 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 			}
 			else
 			{
-				GameObject obj = GameObject.Find("LocalLauncher");
-				if (obj != null) obj.SendMessage ("LostHelicopter");
+				GameObject launcher = GameObject.Find("LocalLauncher");
+				if (launcher != null) launcher.SendMessage ("LostHelicopter");
 			}
 
 			// The body is released to physics so the wreck falls, and DeadFlyingBehaviour carries
@@ -1410,8 +1410,8 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 			}
 			else
 			{
-				GameObject obj = GameObject.Find("LocalLauncher");
-				if (obj != null) obj.SendMessage("LostHelicopter");
+				GameObject launcher = GameObject.Find("LocalLauncher");
+				if (launcher != null) launcher.SendMessage("LostHelicopter");
 			}
 
 		    if (IngameHUD.Ref != null)
@@ -1450,8 +1450,8 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 			}
 			else
 			{
-				GameObject obj = GameObject.Find("LocalLauncher");
-				if (obj != null) obj.SendMessage("LostHelicopter");
+				GameObject launcher = GameObject.Find("LocalLauncher");
+				if (launcher != null) launcher.SendMessage("LostHelicopter");
 			}
 
 		    if (IngameHUD.Ref != null)
