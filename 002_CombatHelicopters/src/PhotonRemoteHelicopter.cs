@@ -102,10 +102,10 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 			rotorRotationDirection = Mathf.Sign(child.GetComponent<RotorScript>().direction * child.GetComponent<RotorScript>().rotorSpeed);
 			return;
 		}
-		MeshRenderer component = child.GetComponent<MeshRenderer>();
-		if (component != null)
+		MeshRenderer meshRenderer = child.GetComponent<MeshRenderer>();
+		if (meshRenderer != null)
 		{
-			listToAdd.Add(component);
+			listToAdd.Add(meshRenderer);
 		}
 		foreach (Transform item in child)
 		{
@@ -172,9 +172,9 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 
 	public void Init(Dictionary<byte, object> parameters)
 	{
-		GameObject gameObject = (JEMSingletonBehaviour<HelicopterLoader>.Instance.LoadHelicopter((string)parameters[10]) as GameObject);
-		gameObject.transform.parent = this.transform;
-		gameObject.transform.localPosition = Vector3.zero;
+		GameObject model = (JEMSingletonBehaviour<HelicopterLoader>.Instance.LoadHelicopter((string)parameters[10]) as GameObject);
+		model.transform.parent = this.transform;
+		model.transform.localPosition = Vector3.zero;
 		base.transform.position = (Vector3)parameters[1];
 	}
 
@@ -186,8 +186,8 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 			// keeps it from being instantiated on every update.
 			if (enableBattleBottle && !bottleEnabled)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(JEMSingletonBehaviour<HelicopterLoader>.Instance.battleBottlePrefab, Vector3.zero, Quaternion.identity) as GameObject;
-				modelBeh.ReceiveBattleBottle(gameObject.transform);
+				GameObject bottle = UnityEngine.Object.Instantiate(JEMSingletonBehaviour<HelicopterLoader>.Instance.battleBottlePrefab, Vector3.zero, Quaternion.identity) as GameObject;
+				modelBeh.ReceiveBattleBottle(bottle.transform);
 				bottleEnabled = true;
 			}
 			else
@@ -287,11 +287,11 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 		}
 		if (!(plh == null) && !(atgmMissile == null) && Vector3.Distance(plh.GetCenterPosition(), atgmMissile.transform.position) < atgmInformDistance && !(targetPosition == Vector3.zero))
 		{
-			Vector3 normalized = (plh.GetCenterPosition() - atgmMissile.transform.position).normalized;
-			Vector3 normalized2 = (targetPosition - atgmMissile.transform.position).normalized;
+			Vector3 toPilot = (plh.GetCenterPosition() - atgmMissile.transform.position).normalized;
+			Vector3 missileAim = (targetPosition - atgmMissile.transform.position).normalized;
 			// Warns only if the missile is aimed near the pilot and the terrain does not block the
 			// line between them.
-			if (Vector3.Angle(normalized, normalized2) < atgmInformAngle && !Physics.Linecast(atgmMissile.transform.position, plh.GetCenterPosition(), (int)Helper.GroundLayers))
+			if (Vector3.Angle(toPilot, missileAim) < atgmInformAngle && !Physics.Linecast(atgmMissile.transform.position, plh.GetCenterPosition(), (int)Helper.GroundLayers))
 			{
 				Vector3 toProject = plh.transform.InverseTransformDirection(atgmMissile.transform.position - plh.GetCenterPosition());
 				Vector3 from = Vector3.ProjectOnPlane(toProject, Vector3.up);
@@ -312,8 +312,8 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 		// Angles under 15° are moved past 360 so that dead ahead rounds to 12, not 1. Example: 10°
 		// gives 370/30, ceiled to 13; 45° gives 1.5, ceiled to 2.
 		angle = Mathf.Clamp((angle < 15f) ? (360f + angle) : angle, 0f, 360f);
-		float num = 30f;
-		return Mathf.CeilToInt(angle / num);
+		float degreesPerHour = 30f;
+		return Mathf.CeilToInt(angle / degreesPerHour);
 	}
 
 	public void NetworkATGMControl(Vector3 position)
@@ -414,7 +414,7 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 		float strafeSpeed = lastPosition.strafeSpeed;
 		float yawSpeed = lastPosition.yawSpeed;
 		// Unused here; the crash motion below is built from the stored speeds only.
-		float num = Mathf.Sign(Mathf.DeltaAngle(lastPosition.direction.y, modelBeh.GetLastControl().desiredY));
+		float yawDirection = Mathf.Sign(Mathf.DeltaAngle(lastPosition.direction.y, modelBeh.GetLastControl().desiredY));
 		DeadFlyingBehaviour deadFlyingBehaviour = gameObject.AddComponent<DeadFlyingBehaviour>();
 		// The start velocity is in local space: strafe and vertical speed plus the forward
 		// movement converted from world space.
@@ -475,12 +475,12 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 		{
 			// The force fades in a straight line to zero over the given time, and stops early on
 			// water.
-			float num = forward * (tillTime - Time.time) / time;
-			float num2 = right * (tillTime - Time.time) / time;
-			float num3 = torque * (tillTime - Time.time) / time;
-			GetComponent<Rigidbody>().AddForce(base.transform.forward * num);
-			GetComponent<Rigidbody>().AddForce(base.transform.right * num2);
-			GetComponent<Rigidbody>().AddTorque(base.transform.up * num3);
+			float forwardForce = forward * (tillTime - Time.time) / time;
+			float rightForce = right * (tillTime - Time.time) / time;
+			float yawTorque = torque * (tillTime - Time.time) / time;
+			GetComponent<Rigidbody>().AddForce(base.transform.forward * forwardForce);
+			GetComponent<Rigidbody>().AddForce(base.transform.right * rightForce);
+			GetComponent<Rigidbody>().AddTorque(base.transform.up * yawTorque);
 			yield return new WaitForFixedUpdate();
 		}
 	}
