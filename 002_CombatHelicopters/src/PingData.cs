@@ -69,9 +69,9 @@ public class PingData
 				// helicopter was not found.
 				return float.MaxValue;
 			}
-			Vector2 xZ = SenderHelicopter.transform.position.GetXZ();
-			Vector2 xZ2 = JEM.Unity.Common.JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter.transform.position.GetXZ();
-			return Vector2.Distance(xZ, xZ2);
+			Vector2 senderXZ = SenderHelicopter.transform.position.GetXZ();
+			Vector2 localXZ = JEM.Unity.Common.JEMSingletonBehaviour<PhotonLauncher>.Instance.CurrentLocalHelicopter.transform.position.GetXZ();
+			return Vector2.Distance(senderXZ, localXZ);
 		}
 	}
 
@@ -109,11 +109,11 @@ public class PingData
 				SenderHelicopter = (IsSelf ? currentLocalHelicopter : PhotonStarter.Ref.GetRemoteHelicopter(SenderID));
 				if (SenderHelicopter != null)
 				{
-					Vector2 xZ = SenderHelicopter.transform.position.GetXZ();
-					Vector2 xZ2 = currentLocalHelicopter.transform.position.GetXZ();
-					Vector3 lhs = xZ - xZ2;
-					Vector2 current = new Vector2(0f, 1f);
-					AngleToSender = VectorExtensions.CircleAngle(current, lhs);
+					Vector2 senderXZ = SenderHelicopter.transform.position.GetXZ();
+					Vector2 localXZ = currentLocalHelicopter.transform.position.GetXZ();
+					Vector3 toSender = senderXZ - localXZ;
+					Vector2 north = new Vector2(0f, 1f);
+					AngleToSender = VectorExtensions.CircleAngle(north, toSender);
 				}
 				else
 				{
@@ -125,11 +125,11 @@ public class PingData
 			// bearing.
 			if (MapPosition != Vector3.zero)
 			{
-				Vector2 xZ3 = MapPosition.GetXZ();
-				Vector2 xZ4 = currentLocalHelicopter.transform.position.GetXZ();
-				Vector3 lhs2 = xZ3 - xZ4;
-				Vector2 current2 = new Vector2(0f, 1f);
-				AngleToMapPosition = VectorExtensions.CircleAngle(current2, lhs2);
+				Vector2 mapXZ = MapPosition.GetXZ();
+				Vector2 localXZ = currentLocalHelicopter.transform.position.GetXZ();
+				Vector3 toMapPosition = mapXZ - localXZ;
+				Vector2 north = new Vector2(0f, 1f);
+				AngleToMapPosition = VectorExtensions.CircleAngle(north, toMapPosition);
 				PrepareMapPosition();
 			}
 			else
