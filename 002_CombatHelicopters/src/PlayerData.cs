@@ -38,19 +38,19 @@ public static class PlayerData
 	[Skip]
 	private static void LoadSquadInfo()
 	{
-		object obj = null;
+		object loaded = null;
 		try
 		{
-			obj = PlayerPrefsSerializer.Load("Squads");
+			loaded = PlayerPrefsSerializer.Load("Squads");
 		}
 		catch (Exception ex)
 		{
 			Debug.LogError("SQUADS CORRUPTED! REVERTING TO DEFAULT SQUADS! PlayerData LoadSquadInfo could not load squad.");
 			Debug.LogException(ex);
 		}
-		if(obj != null)
+		if(loaded != null)
 		{
-			squads = (List<SquadData>)obj;
+			squads = (List<SquadData>)loaded;
 			ClearEmptySquads();
 			foreach(SquadData squad in squads)
 			{
@@ -66,10 +66,10 @@ public static class PlayerData
 		if(squads.Count > 0)
 		{
 			SortSquads();
-			obj = PlayerPrefsSerializer.Load("CurrentSquadName");
-			if(obj != null)
+			loaded = PlayerPrefsSerializer.Load("CurrentSquadName");
+			if(loaded != null)
 			{
-				string sname = (string)obj;
+				string sname = (string)loaded;
 				current = squads.Find((s) => s.Name == sname);
 			}
 			if(current == null)
@@ -935,10 +935,10 @@ public static class PlayerData
 	{
 		// Cooldowns are stored per battle name and then per model. A battle entry is dropped once
 		// it has been expired for a while (see IsExpired).
-		var obj = PlayerPrefsSerializer.Load("ModelCooldown");
-		if(obj != null)
+		var loaded = PlayerPrefsSerializer.Load("ModelCooldown");
+		if(loaded != null)
 		{
-			cooldownData = (Dictionary<string, BattleCooldown>)obj;
+			cooldownData = (Dictionary<string, BattleCooldown>)loaded;
 			ClearOldCooldowns();
 		}
 	}
