@@ -190,8 +190,8 @@ public class RPGHandler : MonoBehaviour {
 
 	// ТОЛЬКО ДЛЯ СЕРВЕРА
 	bool CheckTargetHeavy(Vector3 targPoint, Vector3 offset, float range) {
-		float d = Vector3.Distance(targPoint, transform.position);
-		if(d > range) {
+		float distance = Vector3.Distance(targPoint, transform.position);
+		if(distance > range) {
 			return false;
 		}
 		Vector3 finalTarget = targPoint + offset;
@@ -233,9 +233,9 @@ public class RPGHandler : MonoBehaviour {
 	}
 
 	void SendTrackTarget() {
-		ExitGames.Client.Photon.Hashtable dictionary2 = DefinitiveTargetInfo.ToHashtable(dti);
-		dictionary2.Add("t",1);
-		WarriorController.SendRemoteMessage(dictionary2);
+		ExitGames.Client.Photon.Hashtable message = DefinitiveTargetInfo.ToHashtable(dti);
+		message.Add("t",1);
+		WarriorController.SendRemoteMessage(message);
 	}
 
 	// ТОЛЬКО ДЛЯ СЕРВЕРА
@@ -267,20 +267,20 @@ public class RPGHandler : MonoBehaviour {
 		// Tracking time is capped at 2.5 aiming intervals so the velocity is averaged over a
 		// bounded window.
 		float timeTracked = Mathf.Min(aimingInterval * 2.5f, Time.time - timeTrackStarted);
-		Vector3 position3 = ourTarget.GetCenterPosition();
-		Vector3 near = position3;
+		Vector3 targetPosition = ourTarget.GetCenterPosition();
+		Vector3 near = targetPosition;
 		// A helicopter faster than maximumAirSpeed cancels the shot without using ammo or reload.
-		if(dti.IsHelicopter() && Vector3.Distance(position3,position1)/timeTracked > maximumAirSpeed) {
+		if(dti.IsHelicopter() && Vector3.Distance(targetPosition,position1)/timeTracked > maximumAirSpeed) {
 			trackingTarget = false;
 			return;
 		}
 
-		float myDistance = Vector3.Distance(transform.position,position3);
+		float myDistance = Vector3.Distance(transform.position,targetPosition);
 		// Projectile speed is at least 50, so the lead time stays finite.
-		float speed2 = Mathf.Max(50, grenadePrefab.GetComponent<ProjectileCollision>().speed.z);
+		float grenadeSpeed = Mathf.Max(50, grenadePrefab.GetComponent<ProjectileCollision>().speed.z);
 		// Lead by flight time times average velocity; a miss of 10 moves the aim by 5 on both x
 		// and z.
-		Vector3 finalTarget = near + (myDistance/speed2)*((position3-position1)/timeTracked) + new Vector3(toHit/2f,0,toHit/2f);
+		Vector3 finalTarget = near + (myDistance/grenadeSpeed)*((targetPosition-position1)/timeTracked) + new Vector3(toHit/2f,0,toHit/2f);
 
 		Vector3 launchTo = shootingPoint.position + (finalTarget-shootingPoint.position).normalized*3f;
 		GameObject spawned = grenadePrefab.Spawn(launchTo);
@@ -324,10 +324,10 @@ public class RPGHandler : MonoBehaviour {
 	}
 
 	void SendShootTarget(float offset) {
-		ExitGames.Client.Photon.Hashtable dictionary2 = DefinitiveTargetInfo.ToHashtable(dti);
-		dictionary2.Add("s",1);
-		dictionary2.Add("o",offset);
-		WarriorController.SendRemoteMessage(dictionary2);
+		ExitGames.Client.Photon.Hashtable message = DefinitiveTargetInfo.ToHashtable(dti);
+		message.Add("s",1);
+		message.Add("o",offset);
+		WarriorController.SendRemoteMessage(message);
 	}
 
 	public void RemoteMessage(ExitGames.Client.Photon.Hashtable hashtable) {
