@@ -211,11 +211,11 @@ public class RocketController : ArmamentController
 
         Transform spawn = spawnPoint[spIndex];
 
-        Quaternion quaternion = spawn.rotation;
+        Quaternion rotation = spawn.rotation;
 
         float bonusAngularDispersion = 0f;
         // Signed pitch: 350 becomes -10.
-        float angle = quaternion.eulerAngles.x > 180 ? quaternion.eulerAngles.x - 360f : quaternion.eulerAngles.x;
+        float angle = rotation.eulerAngles.x > 180 ? rotation.eulerAngles.x - 360f : rotation.eulerAngles.x;
         if (angle < idealAngle)
         {
             // Example: idealAngle 25, pitch 5, bonus 0.1 gives a bonus of 2, so vertical =
@@ -229,20 +229,20 @@ public class RocketController : ArmamentController
         if (angularDispersion != 0 || vertical != 0)
         {
             // The horizontal range is applied to the X Euler angle and the vertical range to Y.
-            quaternion = Quaternion.Euler(
-                quaternion.eulerAngles.x + Random.Range(-horizontal, horizontal),
-                quaternion.eulerAngles.y + Random.Range(-vertical, vertical),
-                quaternion.eulerAngles.z
+            rotation = Quaternion.Euler(
+                rotation.eulerAngles.x + Random.Range(-horizontal, horizontal),
+                rotation.eulerAngles.y + Random.Range(-vertical, vertical),
+                rotation.eulerAngles.z
             );
         }
 
         
         
-        rocket.Spawn(Helper.RocketsRoot, spawn.position, quaternion).GetComponent<ProjectileCollision>().ReceiveOwner(owner);
+        rocket.Spawn(Helper.RocketsRoot, spawn.position, rotation).GetComponent<ProjectileCollision>().ReceiveOwner(owner);
 
         if (effectOnShot != null)
         {
-        effectOnShot.Spawn(Helper.EffectsRoot, spawn.position, quaternion);
+        effectOnShot.Spawn(Helper.EffectsRoot, spawn.position, rotation);
         }
         
         spIndex++;
@@ -274,8 +274,8 @@ public class RocketController : ArmamentController
         }
         else
         {
-            int num = UnityEngine.Random.Range(0, customClipVariants.Variants.Count);
-            ShotAudio.PlayOneShot(customClipVariants.Variants[num]);
+            int variantIndex = UnityEngine.Random.Range(0, customClipVariants.Variants.Count);
+            ShotAudio.PlayOneShot(customClipVariants.Variants[variantIndex]);
         }
     }
     
