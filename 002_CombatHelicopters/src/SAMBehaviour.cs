@@ -394,8 +394,8 @@ public class SAMBehaviour : NetworkEntityBehaviour
 		{
 			if (ircmBlinded == false)
 			{
-				bool val = (bool)mes[3];
-				this.IrcmPartiallyBlindedProcedure(val);
+				bool blinded = (bool)mes[3];
+				this.IrcmPartiallyBlindedProcedure(blinded);
 			}
 		}
 	}
@@ -495,10 +495,10 @@ public class SAMBehaviour : NetworkEntityBehaviour
 		}
 	}
 
-	private void IrcmPartiallyBlindedProcedure(bool val)
+	private void IrcmPartiallyBlindedProcedure(bool blinded)
 	{
-		if (ircmBlinded != val)
-			ircmBlinded = val;
+		if (ircmBlinded != blinded)
+			ircmBlinded = blinded;
 	}
 
 	void FixedUpdate()
@@ -528,7 +528,7 @@ public class SAMBehaviour : NetworkEntityBehaviour
 				{
 					// Homes only on objects in layer 12, the same layer the blast query uses;
 					// otherwise it keeps its current heading.
-					if (target == null || target.gameObject.layer != 12)
+					if (target == null || target.gameObject.layer != UnityConstants.Layers.Helicopters)
 						targetRotation = rigidbody.rotation;
 					else
 						targetRotation = Quaternion.LookRotation(target.GetCenterPosition() - this.transform.position);
@@ -668,10 +668,10 @@ public class SAMBehaviour : NetworkEntityBehaviour
 		}
 	}
 
-	private void TurnSmoke(bool val)
+	private void TurnSmoke(bool emit)
 	{
 		foreach (var ps in shuriken)
-			ps.enableEmission = val;
+			ps.enableEmission = emit;
     }
 
 	// Instantiate "pretty" explosion and hide rocket itself
@@ -713,19 +713,19 @@ public class SAMBehaviour : NetworkEntityBehaviour
 	private void SendExplosionMessage()
 	{
 		// Get all objects in blast radius that has rigidbody
-		var colliders = Physics.OverlapSphere(this.transform.position, blastRadius, 1 << 12);
+		var colliders = Physics.OverlapSphere(this.transform.position, blastRadius, UnityConstants.Layers.HelicoptersMask);
 		// Tracks which objects were already hit, so an object with several colliders gets only one
 		// damage message.
 		var objects = new List<GameObject>(colliders.Length);
 
 		// Iterate through items (through colliders)
-		foreach (var t in colliders)
+		foreach (var hitCollider in colliders)
 		{
-			GameObject parentObject = t.gameObject;
+			GameObject parentObject = hitCollider.gameObject;
 
-			if (t.attachedRigidbody != null)
+			if (hitCollider.attachedRigidbody != null)
 			{
-				parentObject = t.attachedRigidbody.gameObject;
+				parentObject = hitCollider.attachedRigidbody.gameObject;
 			}
 
 			// Check whether rigidbody was already iterated
@@ -734,13 +734,13 @@ public class SAMBehaviour : NetworkEntityBehaviour
 				objects.Add(parentObject);
 
 				// Calculate distance through all bounds `ClosestPointOnBounds` 
-				float distance = Vector3.Distance(t.ClosestPointOnBounds(this.transform.position), this.transform.position);
+				float distance = Vector3.Distance(hitCollider.ClosestPointOnBounds(this.transform.position), this.transform.position);
 
 				// Uses the nearest of all that object's colliders as the distance for the whole
 				// object.
 				for (int i = 0, j = colliders.Length; i < j; i++)
 				{
-					if (colliders[i] != t && colliders[i].attachedRigidbody != null && colliders[i].attachedRigidbody.gameObject == parentObject)
+					if (colliders[i] != hitCollider && colliders[i].attachedRigidbody != null && colliders[i].attachedRigidbody.gameObject == parentObject)
 					{
 						var tmpDist = Vector3.Distance(colliders[i].ClosestPointOnBounds(this.transform.position), this.transform.position);
 
