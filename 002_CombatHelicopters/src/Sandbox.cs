@@ -171,36 +171,36 @@ public class Pathshoulder : MonoBehaviour
         Gizmos.color = color;
 
         Vector3 prev = Vector3.zero;
-        int c = 1;
-        foreach (Transform t in transform)
+        int childNumber = 1;
+        foreach (Transform child in transform)
         {
             // A child lying exactly at the world origin breaks the drawn line, since zero also
             // marks "no previous point".
             if (prev != Vector3.zero)
-                Gizmos.DrawLine(prev, t.position);
-            if (c == 1)
+                Gizmos.DrawLine(prev, child.position);
+            if (childNumber == 1)
             {
                 // first point
-                Gizmos.DrawWireSphere(t.position, 5);
+                Gizmos.DrawWireSphere(child.position, 5);
 
             }
-            else if (c == transform.childCount)
+            else if (childNumber == transform.childCount)
             {
                 // last point
-                Gizmos.DrawWireCube(t.position, new Vector3(5, 5, 5));
+                Gizmos.DrawWireCube(child.position, new Vector3(5, 5, 5));
             }
-            else if (t.name.StartsWith("Anchor"))
+            else if (child.name.StartsWith("Anchor"))
             {
-                Gizmos.DrawWireSphere(t.position, 5);
+                Gizmos.DrawWireSphere(child.position, 5);
                 // link to the last point
-                Gizmos.DrawLine(transform.GetChild(transform.childCount - 1).position, t.position);
+                Gizmos.DrawLine(transform.GetChild(transform.childCount - 1).position, child.position);
             }
             else
             {
-                Gizmos.DrawWireSphere(t.position, 2);
+                Gizmos.DrawWireSphere(child.position, 2);
             }
-            prev = t.position;
-            c++;
+            prev = child.position;
+            childNumber++;
         }
     }
 }
@@ -330,7 +330,7 @@ public class GunTurretController : MonoBehaviour
         timeSinceLastCheck = Time.time + checkTime;
 
         // A random phase in 0..30 s keeps turrets from firing in sync.
-        zeroTime = UnityEngine.Random.Range(0.0f, lowAltitudeLimit);
+        zeroTime = UnityEngine.Random.Range(0.0f, 30.0f);
         reloadTimeFactor = UnityEngine.Random.Range(0.9f, 1.1f);
 
 
@@ -344,8 +344,8 @@ public class GunTurretController : MonoBehaviour
 
 
         // Random Perlin offsets give each turret its own wobble path.
-        randomX = UnityEngine.Random.Range(3.0f, lowAltitudeLimit);
-        randomY = UnityEngine.Random.Range(3.0f, lowAltitudeLimit);
+        randomX = UnityEngine.Random.Range(3.0f, 30.0f);
+        randomY = UnityEngine.Random.Range(3.0f, 30.0f);
 
         if (!dynamicPosition)
         {
@@ -378,9 +378,9 @@ public class GunTurretController : MonoBehaviour
             Operational(friendlyTeam); // охраняется всегда в одной своей ситуации
     }
 
-    public void Operational(int t)
+    public void Operational(int newTeam)
     {
-        OperationWithTimeout(t);
+        OperationWithTimeout(newTeam);
     }
 
     public void SetOperationalTimeout(float timeout)
@@ -389,11 +389,11 @@ public class GunTurretController : MonoBehaviour
             operationalTimeout = Time.time + timeout;
     }
 
-    public void OperationWithTimeout(int t, float timeout = 0.0f)
+    public void OperationWithTimeout(int newTeam, float timeout = 0.0f)
     {
         suppression = 0.0f;
         SetOperationalTimeout(timeout);
-        team = t;
+        team = newTeam;
         operational = true;
 
     }
@@ -467,7 +467,7 @@ public class GunTurretController : MonoBehaviour
                 accuracyCoef = accuracyWhenLowAltitude;
             else if (enemyMovement.magnitude < minSpeedForStatic)
                 accuracyCoef = accuracyWhenStatic;
-            else if (Vector3.Angle(transform.position - targetPosition, enemyMovement) < lowAltitudeLimit)
+            else if (Vector3.Angle(transform.position - targetPosition, enemyMovement) < 30.0f)
                 accuracyCoef = accuracyWhenFacing;
             else
                 accuracyCoef = accuracyWhenAvoiding;
@@ -563,7 +563,7 @@ public class GunTurretController : MonoBehaviour
         if (target != null)
         {
             // проверим цель
-            if (!target.gameObject.activeSelf || (target is PhotonHelicopterBase && target.gameObject.layer != 12)) // выключена или включен проход сквозь нее
+            if (!target.gameObject.activeSelf || (target is PhotonHelicopterBase && target.gameObject.layer != UnityConstants.Layers.Helicopters)) // выключена или включен проход сквозь нее
             {
                 LostTarget();
             }
@@ -631,15 +631,15 @@ public class GunTurretController : MonoBehaviour
             if (debugShootFriendlies)
                 anemyTeam = team;
 
-            List<Airdrop> list = Battlefield.GetAirdropsInRange((EnhancedNationTeam)anemyTeam, transform.position, detectRadius);
+            List<Airdrop> airdrops = Battlefield.GetAirdropsInRange((EnhancedNationTeam)anemyTeam, transform.position, detectRadius);
 
-            list.Sort(delegate (Airdrop h1, Airdrop h2)
+            airdrops.Sort(delegate (Airdrop h1, Airdrop h2)
             {
                 return Vector3.Distance(transform.position, h1.GetCurrentPosition()).CompareTo(Vector3.Distance(transform.position, h2.GetCurrentPosition()));
             }
             );
 
-            foreach (var airdrop in list)
+            foreach (var airdrop in airdrops)
             {
                 Vector3 cp = airdrop.GetCenterPosition();
 
@@ -675,20 +675,20 @@ public class GunTurretController : MonoBehaviour
                 }
             }
 
-            List<PhotonHelicopterBase> list2 = Battlefield.GetPhotonHelicoptersInRange((EnhancedNationTeam)anemyTeam, transform.position, detectRadius);
+            List<PhotonHelicopterBase> helicopters = Battlefield.GetPhotonHelicoptersInRange((EnhancedNationTeam)anemyTeam, transform.position, detectRadius);
 
             // At night, helicopters are spotted at only 75 percent of their spotting distance.
             float nightTimeCoef = Battlefield.IsNightMap() ? 0.75f : 1f;
 
-            list2.RemoveAll(h => Vector3.Distance(this.transform.position, h.GetCurrentPosition()) > nightTimeCoef * h.GetSpottingDistance());
+            helicopters.RemoveAll(h => Vector3.Distance(this.transform.position, h.GetCurrentPosition()) > nightTimeCoef * h.GetSpottingDistance());
 
-            list2.Sort(delegate (PhotonHelicopterBase h1, PhotonHelicopterBase h2)
+            helicopters.Sort(delegate (PhotonHelicopterBase h1, PhotonHelicopterBase h2)
             {
                 return Vector3.Distance(transform.position, h1.GetCurrentPosition()).CompareTo(Vector3.Distance(transform.position, h2.GetCurrentPosition()));
             }
             );
 
-            foreach (var h in list2)
+            foreach (var h in helicopters)
             {
                 Vector3 cp = h.GetCenterPosition();
 
@@ -746,7 +746,7 @@ public class GunTurretController : MonoBehaviour
 
         // Suppression trims the firing window by up to 80 percent. At suppression 1 with shootTime
         // 2, the guns fire for 0.4 s.
-        float effectiveShootTime = shootTime - suppression * shootTime * accuracyWhenAvoiding; //можем отработать из-за подавления не всё отведённое время
+        float effectiveShootTime = shootTime - suppression * shootTime * 0.8f; //можем отработать из-за подавления не всё отведённое время
 
 
         // Reload varies by ±10 percent per turret, and suppression adds up to twice reloadTime. At
