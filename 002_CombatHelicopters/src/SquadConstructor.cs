@@ -202,8 +202,8 @@ public partial class SquadConstructor
     /// <param name="helicopterName">Helicopter model you want to check.</param>
     public bool IsHelicopterPossible([NotNull] in string helicopterName)
     {
-        var b = false;
-        return IsHelicopterPossible(helicopterName, b);
+        var exactGeneration = false;
+        return IsHelicopterPossible(helicopterName, exactGeneration);
     }
 
     /// <summary>
@@ -360,10 +360,10 @@ public partial class SquadConstructor
     {
         // An existing squad entry is returned as the same instance, so later LetsTry* edits change
         // the squad member directly and show up in CurrentPoints at the next recalculation.
-        var p = squad.FindHelicopter(helicopterModel);
-        if (p != null)
+        var existing = squad.FindHelicopter(helicopterModel);
+        if (existing != null)
         {
-            helicopter = p;
+            helicopter = existing;
             return true;
         }
 
@@ -391,8 +391,7 @@ public partial class SquadConstructor
     /// <param name="model">Model to compare.</param>
     public bool IsPotentionallyAdding(string model)
     {
-        var a = IsPotentialAddition() && helicopter.Model == model;
-        return a;
+        return IsPotentialAddition() && helicopter.Model == model;
     }
     
     // ReSharper disable once MemberCanBePrivate.Global
@@ -403,8 +402,7 @@ public partial class SquadConstructor
     {
         // A helicopter already in the squad always gives false, because its price is already part
         // of CurrentPoints.
-        bool b = IsPotentialAddition() && GetCurrentHelicopterPrice() <= MaxPoints - CurrentPoints;
-        return b;
+        return IsPotentialAddition() && GetCurrentHelicopterPrice() <= MaxPoints - CurrentPoints;
     }
 
     /// <summary>
@@ -431,8 +429,7 @@ public partial class SquadConstructor
     {
         // True only when the tested instance is the squad's own entry, as returned by
         // LetsTryHelicopter.
-        bool b = IsTryingHelicopter() && squad.Helicopters.Contains(helicopter);
-        return b;
+        return IsTryingHelicopter() && squad.Helicopters.Contains(helicopter);
     }
 
     /// <summary>
@@ -456,12 +453,12 @@ public partial class SquadConstructor
         // When changingModification is true only the price difference must fit, since the current
         // variant is already paid for. Example: tested price 120 and mod price 150 give 30, which
         // fails if MaxPoints is 250 and CurrentPoints is 230, because only 20 points are left.
-        var res = changingModification
+        var cost = changingModification
             ? GetCurrentHelicopterPriceForMod(mod) - GetCurrentHelicopterPrice()
             : GetCurrentHelicopterPriceForMod(mod);
         // A zero or negative difference means the option costs the same or less, so it always
         // counts as affordable, even when the squad is already over budget.
-        if (res > 0 && res > MaxPoints - CurrentPoints)
+        if (cost > 0 && cost > MaxPoints - CurrentPoints)
         {
             return false;
         }
@@ -505,11 +502,11 @@ public partial class SquadConstructor
     {
         // This is the same rule as for modifications: with changingModification only the extra
         // cost of the gunner variant is compared with the free points.
-        var res = changingModification
+        var cost = changingModification
             ? GetCurrentHelicopterPriceForGunners(variant) - GetCurrentHelicopterPrice()
             : GetCurrentHelicopterPriceForGunners(variant);
         // A cheaper or equal door gunner variant is never blocked here.
-        if (res > 0 && res > MaxPoints - CurrentPoints)
+        if (cost > 0 && cost > MaxPoints - CurrentPoints)
         {
             return false;
         }
@@ -576,21 +573,21 @@ public partial class SquadConstructor
     /// <param name="changingModification">If false - it'll check affordability without price without flares.</param>
     public bool IsFlareStateAffordable( bool changingModification = true)
     {
-        int res;
+        int cost;
         if (changingModification)
         {
             // This is the extra cost of switching flares on, measured against the tested
             // helicopter's current price with soldiers.
-            res = GetCurrentHelicopterPriceForFlares() - GetCurrentHelicopterPrice();
-            Debug.Log($"price difference between flare and no flare = {res} flare = {GetCurrentHelicopterPriceForFlares()} no flare = {GetCurrentHelicopterPrice()}");
+            cost = GetCurrentHelicopterPriceForFlares() - GetCurrentHelicopterPrice();
+            Debug.Log($"price difference between flare and no flare = {cost} flare = {GetCurrentHelicopterPriceForFlares()} no flare = {GetCurrentHelicopterPrice()}");
         }
         else
         {
-            res = GetCurrentHelicopterPriceForFlares();
+            cost = GetCurrentHelicopterPriceForFlares();
         }
         
         // Switching to a state that costs nothing more is always allowed.
-        if (res > 0 && res > MaxPoints - CurrentPoints)
+        if (cost > 0 && cost > MaxPoints - CurrentPoints)
         {
             return false;
         }
@@ -916,10 +913,10 @@ public partial class SquadConstructor
     [NotNull]
     public static List<int> GetNationRestrictions([NotNull] string model)
     {
-        var n = new List<int>
+        var nations = new List<int>
         {
             (int) HelicopterLoader.Instance.GetHelicopterPrefab(model).GetComponent<EnhancedHelicopterInfo>().Nation
         };
-        return n;
+        return nations;
     }
 }
