@@ -132,7 +132,7 @@ public class SwapOnCollision : MonoBehaviour
     private void OnCollisionEnter(Collision collision)
     {
         // Layer 11 collisions deal HitsToDeath at once, which always kills a live target.
-        if (collision.gameObject.layer == 11)
+        if (collision.gameObject.layer == UnityConstants.Layers.GroundForces)
         {
             ReceiveDamage(HitsToDeath);
         }
@@ -258,9 +258,8 @@ public class SwapOnCollision : MonoBehaviour
     /// </summary>
     private float GetTopAngleTo(Vector3 position)
     {
-        Vector3 lh = transform.InverseTransformDirection(position - transform.position);
-        float to1 = Vector3.Angle(Vector3.up, lh);
-        return to1;
+        Vector3 localDirection = transform.InverseTransformDirection(position - transform.position);
+        return Vector3.Angle(Vector3.up, localDirection);
     }
     
     /// <summary>
@@ -269,11 +268,10 @@ public class SwapOnCollision : MonoBehaviour
     /// </summary>
     private float GetRelativeAngleTo(Vector3 position)
     {
-        Vector3 lh = transform.InverseTransformDirection(position - transform.position);
-        float to1 = Vector3.Angle(Vector3.forward, lh);
-        float to2 = Vector3.Angle(Vector3.right, lh);
-        float to21 = to1 * (to2 > 90f ? -1f : 1f);
-        return to21;
+        Vector3 localDirection = transform.InverseTransformDirection(position - transform.position);
+        float forwardAngle = Vector3.Angle(Vector3.forward, localDirection);
+        float rightAngle = Vector3.Angle(Vector3.right, localDirection);
+        return forwardAngle * (rightAngle > 90f ? -1f : 1f);
     }
     
     /// <summary>
@@ -362,7 +360,7 @@ public class SwapOnCollision : MonoBehaviour
             else
             {
                 // Reports the health left as a percent: 30 hits of 120 gives 75.
-                SendMessageUpwards("BuildingDamage", 100 - (int) (100f*(float) _hits/(float) HitsToDeath), SendMessageOptions.DontRequireReceiver);
+                SendMessageUpwards("BuildingDamage", 100 - (int) (100f*_hits/HitsToDeath), SendMessageOptions.DontRequireReceiver);
             }
         }
 
@@ -438,9 +436,9 @@ public class SwapOnCollision : MonoBehaviour
 
     private void DisableAutodestructRecursively(Transform tra)
     {
-        foreach (Transform transform1 in tra)
+        foreach (Transform child in tra)
         {
-            DisableAutodestructRecursively(transform1);
+            DisableAutodestructRecursively(child);
         }
     }
 
