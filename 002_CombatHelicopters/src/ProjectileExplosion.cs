@@ -167,7 +167,7 @@ public class ProjectileExplosion : ModernBehaviour
                 // Ground objects on layer 11 take parabolic falloff, all others linear. Example
                 // with blastDamage 20 and blastRadius 3 at distance 1.5: parabolic gives 20 * 1.5²
                 // / 9 = 5, Linear gives 10, LinearToHalf gives 15.
-                finalDamage = CalculateDamage(distance, go.layer == 11);
+                finalDamage = CalculateDamage(distance, go.layer == UnityConstants.Layers.GroundForces);
 
 
                 var damage = new ExplosionData
