@@ -32,7 +32,7 @@ public class UnitSpawn : MonoBehaviour
     /// <summary>
     /// Not read in the methods shown here. The raycasts below hit every layer.
     /// </summary>
-    int groundLayerMask = 1 << 8;
+    int groundLayerMask = UnityConstants.Layers.GroundMask;
 
     List<Transform> _locations;
     /// <summary>
