@@ -49,7 +49,7 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
         {
             // Removal is signalled by key 11 alone. It is checked before the required keys, so a
             // removal entry need not carry map, mode, size or generation.
-            if (data.ContainsKey(11))
+            if (data.ContainsKey((byte)PregamePublicField.REMOVED))
             {
                 this.WasRemoved = true;
                 return;
@@ -57,58 +57,58 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
 
             // Keys 1, 2, 3 and 8 are required. A missing key throws KeyNotFoundException, and a
             // value of the wrong type throws InvalidCastException.
-            this.Map = (string)data[1];
-            this.Mode = (string)data[2];
-            this.MaxSize = (int)data[8];
-            this.Generation = (int)data[3];
-            if (data.ContainsKey(4))
+            this.Map = (string)data[(byte)PregamePublicField.MAP];
+            this.Mode = (string)data[(byte)PregamePublicField.MODE];
+            this.MaxSize = (int)data[(byte)PregamePublicField.MAX_SIZE];
+            this.Generation = (int)data[(byte)PregamePublicField.GENERATION];
+            if (data.ContainsKey((byte)PregamePublicField.HASH1))
             {
-                this.Hash1 = (string)data[4];
+                this.Hash1 = (string)data[(byte)PregamePublicField.HASH1];
             }
-            if (data.ContainsKey(5))
+            if (data.ContainsKey((byte)PregamePublicField.HASH2))
             {
-                this.Hash2 = (string)data[5];
+                this.Hash2 = (string)data[(byte)PregamePublicField.HASH2];
             }
-            if (data.ContainsKey(6))
+            if (data.ContainsKey((byte)PregamePublicField.TEAM1))
             {
                 // The array is copied into a new list, so later team edits do not touch the source
                 // array.
-                this.Team1 = new List<string>((string[])data[6]);
+                this.Team1 = new List<string>((string[])data[(byte)PregamePublicField.TEAM1]);
             }
             else
             {
                 this.Team1 = new List<string>();
             }
-            if (data.ContainsKey(7))
+            if (data.ContainsKey((byte)PregamePublicField.TEAM2))
             {
-                this.Team2 = new List<string>((string[])data[7]);
+                this.Team2 = new List<string>((string[])data[(byte)PregamePublicField.TEAM2]);
             }
             else
             {
                 this.Team2 = new List<string>();
             }
-            if (data.ContainsKey(9))
+            if (data.ContainsKey((byte)PregamePublicField.COOP))
             {
                 // Left null when the key is absent. IsCoop and IsPVP rely on that null.
-                this.CoopData = (int[])data[9];
+                this.CoopData = (int[])data[(byte)PregamePublicField.COOP];
             }
-            if (data.ContainsKey(10))
+            if (data.ContainsKey((byte)PregamePublicField.PVP))
             {
-                this.PVPData = (int[])data[10];
+                this.PVPData = (int[])data[(byte)PregamePublicField.PVP];
             }
-            if (data.ContainsKey(12))
+            if (data.ContainsKey((byte)PregamePublicField.KICKLIST))
             {
-                this.KickList = new List<int>((int[])data[12]);
+                this.KickList = new List<int>((int[])data[(byte)PregamePublicField.KICKLIST]);
             }
             else
             {
                 this.KickList = new List<int>();
             }
 
-            if (data.ContainsKey(14))
+            if (data.ContainsKey((byte)PregamePublicField.ALLOW_PROTOTYPES))
             {
                 // Only the value 1 means true. An absent key leaves the flag false.
-                this.AllowPrototypes = ((int)data[14]) == 1;
+                this.AllowPrototypes = ((int)data[(byte)PregamePublicField.ALLOW_PROTOTYPES]) == 1;
             }
         }
 
@@ -118,7 +118,7 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
 
             // Hashtable keys must be boxed shorts. A boxed int or byte with the same number does
             // not match.
-            if (table.ContainsKey((short)11))
+            if (table.ContainsKey((short)PregamePublicField.REMOVED))
             {
                 this.WasRemoved = true;
                 return;
@@ -126,54 +126,54 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
 
             // In a Hashtable a missing key reads as null. That gives a null string here, but a
             // NullReferenceException when unboxed to int.
-            this.Map = (string)table[(short)1];
-            this.Mode = (string)table[(short)2];
-            this.MaxSize = (int)table[(short)8];
-            this.Generation = (int)table[(short)3];
-            if (table.ContainsKey((short)4))
+            this.Map = (string)table[(short)PregamePublicField.MAP];
+            this.Mode = (string)table[(short)PregamePublicField.MODE];
+            this.MaxSize = (int)table[(short)PregamePublicField.MAX_SIZE];
+            this.Generation = (int)table[(short)PregamePublicField.GENERATION];
+            if (table.ContainsKey((short)PregamePublicField.HASH1))
             {
-                this.Hash1 = (string)table[(short)4];
+                this.Hash1 = (string)table[(short)PregamePublicField.HASH1];
             }
-            if (table.ContainsKey((short)5))
+            if (table.ContainsKey((short)PregamePublicField.HASH2))
             {
-                this.Hash2 = (string)table[(short)5];
+                this.Hash2 = (string)table[(short)PregamePublicField.HASH2];
             }
-            if (table.ContainsKey((short)6))
+            if (table.ContainsKey((short)PregamePublicField.TEAM1))
             {
-                this.Team1 = new List<string>((string[])table[(short)6]);
+                this.Team1 = new List<string>((string[])table[(short)PregamePublicField.TEAM1]);
             }
             else
             {
                 this.Team1 = new List<string>();
             }
-            if (table.ContainsKey((short)7))
+            if (table.ContainsKey((short)PregamePublicField.TEAM2))
             {
-                this.Team2 = new List<string>((string[])table[(short)7]);
+                this.Team2 = new List<string>((string[])table[(short)PregamePublicField.TEAM2]);
             }
             else
             {
                 this.Team2 = new List<string>();
             }
-            if (table.ContainsKey((short)9))
+            if (table.ContainsKey((short)PregamePublicField.COOP))
             {
-                this.CoopData = (int[])table[(short)9];
+                this.CoopData = (int[])table[(short)PregamePublicField.COOP];
             }
-            if (table.ContainsKey((short)10))
+            if (table.ContainsKey((short)PregamePublicField.PVP))
             {
-                this.PVPData = (int[])table[(short)10];
+                this.PVPData = (int[])table[(short)PregamePublicField.PVP];
             }
-            if (table.ContainsKey((short)12))
+            if (table.ContainsKey((short)PregamePublicField.KICKLIST))
             {
-                this.KickList = new List<int>((int[])table[(short)12]);
+                this.KickList = new List<int>((int[])table[(short)PregamePublicField.KICKLIST]);
             }
             else
             {
                 this.KickList = new List<int>();
             }
 
-            if (table.ContainsKey((short)14))
+            if (table.ContainsKey((short)PregamePublicField.ALLOW_PROTOTYPES))
             {
-                this.AllowPrototypes = ((int)table[(short)14]) == 1;
+                this.AllowPrototypes = ((int)table[(short)PregamePublicField.ALLOW_PROTOTYPES]) == 1;
             }
 
         }
@@ -192,8 +192,8 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
                 foreach (object k in table.Keys)
                 {
                     string key = (string)k;
-                    PregameRoom val = new PregameRoom(key, (Hashtable)table[k]);
-                    toRet.Add(key, val);
+                    PregameRoom room = new PregameRoom(key, (Hashtable)table[k]);
+                    toRet.Add(key, room);
                 }
             }
 
@@ -276,9 +276,9 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
             detailed.team1 = new List<PregameProfile>();
             detailed.team2 = new List<PregameProfile>();
 
-            if (table.ContainsKey((short)1))
+            if (table.ContainsKey((short)PregameInsideField.TEAM1_DETAILED))
             {
-                Hashtable profiles = (Hashtable)table[(short)1];
+                Hashtable profiles = (Hashtable)table[(short)PregameInsideField.TEAM1_DETAILED];
                 if (profiles.Count > 0)
                 {
                     foreach (object k in profiles.Keys)
@@ -290,9 +290,9 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
                 }
             }
 
-            if (table.ContainsKey((short)2))
+            if (table.ContainsKey((short)PregameInsideField.TEAM2_DETAILED))
             {
-                Hashtable profiles = (Hashtable)table[(short)2];
+                Hashtable profiles = (Hashtable)table[(short)PregameInsideField.TEAM2_DETAILED];
                 if (profiles.Count > 0)
                 {
                     foreach (object k in profiles.Keys)
@@ -304,9 +304,9 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
                 }
             }
 
-            if (table.ContainsKey((short)3))
+            if (table.ContainsKey((short)PregameInsideField.BOSS_STEAM_ID))
             {
-                detailed.BossId = (string)table[(short)3]; ;
+                detailed.BossId = (string)table[(short)PregameInsideField.BOSS_STEAM_ID]; ;
             }
 
             return detailed;
@@ -318,9 +318,9 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
         /// </summary>
         public static string FindNameFromHastable(Hashtable table, string playerSteamId)
         {
-            if (table.ContainsKey((short)1))
+            if (table.ContainsKey((short)PregameInsideField.TEAM1_DETAILED))
             {
-                Hashtable profiles = (Hashtable)table[(short)1];
+                Hashtable profiles = (Hashtable)table[(short)PregameInsideField.TEAM1_DETAILED];
                 if (profiles.Count > 0)
                 {
                     foreach (object k in profiles.Keys)
@@ -328,14 +328,14 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
                         string key = (string)k;
                         if (playerSteamId == key)
                         {
-                            return (string)((Hashtable)profiles[k])[(short)8];
+                            return (string)((Hashtable)profiles[k])[(short)ProfileFieldID.Name];
                         }
                     }
                 }
             }
-            if (table.ContainsKey((short)2))
+            if (table.ContainsKey((short)PregameInsideField.TEAM2_DETAILED))
             {
-                Hashtable profiles = (Hashtable)table[(short)2];
+                Hashtable profiles = (Hashtable)table[(short)PregameInsideField.TEAM2_DETAILED];
 
                 if (profiles.Count > 0)
                 {
@@ -344,7 +344,7 @@ namespace Photon.LoadBalancing.GameCommon.DataClasses
                         string key = (string)k;
                         if (playerSteamId == key)
                         {
-                            return (string)((Hashtable)profiles[k])[(short)8];
+                            return (string)((Hashtable)profiles[k])[(short)ProfileFieldID.Name];
                         }
                     }
                 }
@@ -680,7 +680,7 @@ namespace ServerCommon.DataClasses
                         int satisfiedCount = 0;
                         foreach (StatEventAmount ev in ac.Criteria)
                         {
-                            if (statEvents[(int)ev.Event] >= ev.Amount)
+                            if (statEvents[ev.Event] >= ev.Amount)
                             {
                                 satisfiedCount++;
                             }
@@ -698,7 +698,7 @@ namespace ServerCommon.DataClasses
                         // false, so such an award is never granted.
                         foreach (StatEventAmount ev in ac.Criteria)
                         {
-                            if (statEvents[(int)ev.Event] >= ev.Amount)
+                            if (statEvents[ev.Event] >= ev.Amount)
                             {
                                 // Satisfied
                                 eligable = true;
