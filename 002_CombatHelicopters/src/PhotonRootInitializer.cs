@@ -11,8 +11,8 @@ public class PhotonRootInitializer : MonoBehaviour
 		// Keeps a single PhotonRoot: a scene that already has one does not spawn another.
 		if (GameObject.Find("PhotonRoot") == null)
 		{
-			GameObject gameObject = Object.Instantiate(photonRootPrefab, Vector3.zero, Quaternion.identity) as GameObject;
-			gameObject.name = "PhotonRoot";
+			GameObject photonRoot = Object.Instantiate(photonRootPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+			photonRoot.name = "PhotonRoot";
 		}
 	}
 }
