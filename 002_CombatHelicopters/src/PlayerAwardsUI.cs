@@ -149,8 +149,8 @@ public sealed class PlayerAwardsUI : MonoBehaviour
 
         public void Refresh()
         {
-            foreach (GameObject c in this.Cells) {
-                c.Recycle();
+            foreach (GameObject oldCell in this.Cells) {
+                oldCell.Recycle();
             }
             this.Cells.Clear();
             
@@ -158,21 +158,21 @@ public sealed class PlayerAwardsUI : MonoBehaviour
             for (int i = 0; i < cellsCount; i ++) {
                 
                 GameObject cell = this.CellPrefab.Spawn(this.Root);
-                Tuple<int, int> count = this.CountsByID[i];
+                Tuple<int, int> idAndCount = this.CountsByID[i];
                 
                 var awardView = cell.GetComponent<AwardView>();
 
-                awardView.AwardID = count.Item1;
-                awardView.Count = count.Item2;
-                // Only owned awards (count above 0) get a publicity toggle and a listener, so
+                awardView.AwardID = idAndCount.Item1;
+                awardView.Count = idAndCount.Item2;
+                // Only owned awards (idAndCount above 0) get a publicity toggle and a listener, so
                 // unowned entries shown via the hidden toggle can never be made public.
-                awardView.SetPublicityToggleVisibility(count.Item2 > 0);
-                awardView.IsPublic = count.Item2 > 0 && JEMSingletonBehaviour<AwardsManager>.GetInstance().IsPublicAward(awardView.AwardID);
+                awardView.SetPublicityToggleVisibility(idAndCount.Item2 > 0);
+                awardView.IsPublic = idAndCount.Item2 > 0 && JEMSingletonBehaviour<AwardsManager>.GetInstance().IsPublicAward(awardView.AwardID);
 
                 // Cells come from a pool, so listeners left from a previous use must be removed
                 // before wiring this one.
                 awardView.toggleSwitched.RemoveAllListeners();
-                if (count.Item2 > 0) {
+                if (idAndCount.Item2 > 0) {
                     awardView.toggleSwitched.AddListener(this.OnToggleSwitched);
                 }
 
