@@ -310,8 +310,7 @@ public sealed class PlayerProfile : MonoBehaviour
     
     public void InitwithCurrentPlayer(int side, bool editable = true)
     {
-        int _id = CurrentPlayerID;
-        InitByActorID(_id,  side, editable);
+        InitByActorID(CurrentPlayerID,  side, editable);
                 
     }
 
