@@ -152,7 +152,7 @@ public abstract class PossibleTarget : NetworkEntityBehaviour
 
 	public virtual int GetTargetType()
 	{
-		return 0;
+		return TARGET_NONE;
 	}
 
 	public virtual int GetTargetId()
@@ -172,9 +172,9 @@ public abstract class PossibleTarget : NetworkEntityBehaviour
 	{
 		switch (targetType)
 		{
-		case 5:
+		case TARGET_HELICOPTER:
 			return Battlefield.GetPhotonHelicopter(targetId);
-		case 6:
+		case TARGET_UFO_HELICOPTER:
 			return UFOScript.FindUFO(targetId);
 		default:
 			Debug.LogError("ERROR! PossibleTarget.GetTarget does not exist for targetType = " + targetType);
