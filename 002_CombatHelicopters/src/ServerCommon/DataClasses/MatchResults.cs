@@ -25,13 +25,13 @@ namespace ServerCommon.DataClasses
                 ["p_l"] = data.LoserPoints,
             };
         }
-        public static MatchResults FromHashtable(ExitGames.Client.Photon.Hashtable t)
+        public static MatchResults FromHashtable(ExitGames.Client.Photon.Hashtable table)
         {
             return new MatchResults
             {
-                WinnerTeam = (EnhancedNationTeam) (int) t["win"],
-                WinnerPoints = (float) t["p_w"],
-                LoserPoints = (float) t["p_l"],
+                WinnerTeam = (EnhancedNationTeam) (int) table["win"],
+                WinnerPoints = (float) table["p_w"],
+                LoserPoints = (float) table["p_l"],
             };
         }
     }
