@@ -147,7 +147,7 @@ namespace SimpleJSON
         public override void Serialize(System.IO.BinaryWriter aWriter)
         {
             aWriter.Write((byte)JSONBinaryTag.Class);
-            aWriter.Write((int)m_Dict.Count);
+            aWriter.Write(m_Dict.Count);
             foreach (string K in m_Dict.Keys)
             {
                 aWriter.Write(K);
