@@ -105,14 +105,14 @@ public abstract class SoldierPosition : PossibleTarget
         }
     }
 
-    public void RestorePosition(EnhancedNationTeam t)
+    public void RestorePosition(EnhancedNationTeam restoredTeam)
     {
-        team = (int) t;
+        team = (int) restoredTeam;
         SetSoldiersAmount(soldiersMax);
         SoldierPopulationIncreased();
         // Only the leading actor reports the restore, so other clients do not repeat it.
         if (IsLeading())
-            Battlefield.LocalSoldierPositionRestored(transform.position, t);
+            Battlefield.LocalSoldierPositionRestored(transform.position, restoredTeam);
     }
 
     protected abstract void SoldierPopulationIncreased();
@@ -146,7 +146,7 @@ public abstract class SoldierPosition : PossibleTarget
         SoldierPopulationIncreased();
     }
 
-    public void SoldierRunning(EnhancedNationTeam t, int ownerID)
+    public void SoldierRunning(EnhancedNationTeam runnerTeam, int ownerID)
     {
         soldiersRunning += 1;
 
@@ -161,7 +161,7 @@ public abstract class SoldierPosition : PossibleTarget
 
         lastTimeRunning = Time.time;
         // Running toward a point already claims it for that team and owner before anyone arrives.
-        SetOwner(ownerID, t);
+        SetOwner(ownerID, runnerTeam);
     }
 
     public void SoldierWhichWasRunningNowDead()
@@ -306,7 +306,7 @@ public abstract class SoldierPosition : PossibleTarget
 
     public override int GetTargetType()
     {
-        return 2;
+        return TARGET_POSITION;
     }
 
     public bool IsOperational()
