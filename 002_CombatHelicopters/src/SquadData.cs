@@ -400,9 +400,9 @@ public class SquadData
     {
         public int type, amount;
 
-        public SoldierData(int t)
+        public SoldierData(int soldierType)
         {
-            type = t;
+            type = soldierType;
         }
 
         public void Increase(int increaseAmount = 1)
@@ -757,10 +757,10 @@ public class SquadData
         this.nation = Helicopters.Empty() ? 0 : Helicopters.First().GetNationRestrictions();
     }
 
-    public void ApplyNation(int n)
+    public void ApplyNation(int newNation)
     {
         if (TemporarySquad)
-            nation = n;
+            nation = newNation;
     }
 
     /// <summary>
@@ -786,8 +786,7 @@ public class SquadData
         if (!ignoreRestriction && Helicopters.Count >= maxHelicoptersInSquad)
             return false;
 
-        var res = new HelicopterData(name, armament, 0, ircm);
-        Helicopters.Add(res);
+        Helicopters.Add(new HelicopterData(name, armament, 0, ircm));
 
         return true;
     }
