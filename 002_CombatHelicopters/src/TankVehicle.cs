@@ -56,14 +56,14 @@ public class TankVehicle : VehicleTracked
 
     protected override void RegularUpdate()
     {
-        if (state == (int)VehicleState.GetOut)
+        if (state == VehicleState.GetOut)
         {
             return;
         }
 
         if (Vehicle.IsLeading())
         {
-            if (state == (int)VehicleState.Fortify)
+            if (state == VehicleState.Fortify)
             {
                 // With no fortify point, a new one is asked for only once the vehicle is ready to
                 // move.
@@ -80,7 +80,7 @@ public class TankVehicle : VehicleTracked
                     Debug.Log("TankVehicle on " + name + " [" + id + "] waiting without fortifyPosition, but its not ready to move");
                 }
             }
-            if (state != (int)VehicleState.Idle && !physicsDisabled)
+            if (state != VehicleState.Idle && !physicsDisabled)
             {
                 ReportPosition();
             }
@@ -89,9 +89,9 @@ public class TankVehicle : VehicleTracked
 
     public override bool IsOnPath()
     {
-        return state == (int)VehicleState.Alert
-            || state == (int)VehicleState.Go
-            || (state == (int)VehicleState.Fortify && !physicsDisabled);
+        return state == VehicleState.Alert
+            || state == VehicleState.Go
+            || (state == VehicleState.Fortify && !physicsDisabled);
     }
 
     protected override void Awake()
@@ -106,14 +106,14 @@ public class TankVehicle : VehicleTracked
     {
         switch (state)
         {
-            case (int)VehicleState.Alert:
+            case VehicleState.Alert:
                 Move(Time.fixedDeltaTime);
                 break;
-            case (int)VehicleState.Go:
-            case (int)VehicleState.GetOut:
+            case VehicleState.Go:
+            case VehicleState.GetOut:
                 Stop();
                 break;
-            case (int)VehicleState.Fortify:
+            case VehicleState.Fortify:
                 if (!physicsDisabled)
                 {
                     // An empty path skips the reachability query, so the slowdown never applies
@@ -140,7 +140,7 @@ public class TankVehicle : VehicleTracked
                     }
                 }
                 break;
-            case (int)VehicleState.Idle:
+            case VehicleState.Idle:
             default:
                 break;
         }
