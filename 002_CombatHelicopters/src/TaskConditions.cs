@@ -53,12 +53,12 @@ public class TaskConditions : MonoBehaviour
         return false;
     }
 
-    public void OnRelatedZoneWasCaptured(LandingZone lz, int t)
+    public void OnRelatedZoneWasCaptured(LandingZone lz, int capturingTeam)
     {
         // A capture counts only for this zone and only when captureTeam took it; captures by
         // another team leave captureDone unchanged.
         if (lz != lzToCapture) { return; }
-        if (t == captureTeam)
+        if (capturingTeam == captureTeam)
         {
             captureDone = true;
             Debug.Log("Task " + this.name + " related landing zone was captured by proper team!");
