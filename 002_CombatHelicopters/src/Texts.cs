@@ -11,10 +11,10 @@ public class Texts : MonoBehaviour
     //---------------------------------------------------------------------
     public void SetTexts(string[] localizationIDs)
     {
-        int n = Elements.N();
+        int elementCount = Elements.N();
         // Only as many pairs as both arrays share are filled, e.g. 3 elements and 2 keys fill two.
-        int m = Mathf.Min(n, localizationIDs.N());
-        for (int i = 0; i < m; ++i)
+        int filledCount = Mathf.Min(elementCount, localizationIDs.N());
+        for (int i = 0; i < filledCount; ++i)
         {
             var element = Elements[i];
             if (element != null)
@@ -37,7 +37,7 @@ public class Texts : MonoBehaviour
             }
         }
         // Elements with no matching key are hidden so text from an earlier call does not remain.
-        for (int i = m; i < n; ++i)
+        for (int i = filledCount; i < elementCount; ++i)
         {
             var element = Elements[i];
             if (element != null)
