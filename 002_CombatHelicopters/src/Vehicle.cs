@@ -217,11 +217,11 @@ public abstract class Vehicle : PossibleTarget
 		reportLz = rtcz;
 	}
 
-	public void SetTeam(EnhancedNationTeam t)
+	public void SetTeam(EnhancedNationTeam newTeam)
 	{
-		if (team != (int)t)
+		if (team != (int)newTeam)
 		{
-			team = (int)t;
+			team = (int)newTeam;
 			this.TeamWasChanged?.Invoke(this);
 		}
 	}
@@ -438,9 +438,9 @@ public abstract class Vehicle : PossibleTarget
 	/// An empty path keeps the previous currentPath. The change is only broadcast after Start and
 	/// by the leader, so network-driven and pre-start calls do not echo.
 	/// </summary>
-	public void ResetPath(string p, int step = 0)
+	public void ResetPath(string newPath, int step = 0)
 	{
-		path = p;
+		path = newPath;
 		pathStep = step;
 		if (path != "")
 		{
@@ -760,7 +760,7 @@ public abstract class Vehicle : PossibleTarget
 
 	public override int GetTargetType()
 	{
-		return 1;
+		return TARGET_VEHICLE;
 	}
 
 	public override int GetTargetId()
