@@ -291,7 +291,7 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 			Vector3 missileAim = (targetPosition - atgmMissile.transform.position).normalized;
 			// Warns only if the missile is aimed near the pilot and the terrain does not block the
 			// line between them.
-			if (Vector3.Angle(toPilot, missileAim) < atgmInformAngle && !Physics.Linecast(atgmMissile.transform.position, plh.GetCenterPosition(), (int)Helper.GroundLayers))
+			if (Vector3.Angle(toPilot, missileAim) < atgmInformAngle && !Physics.Linecast(atgmMissile.transform.position, plh.GetCenterPosition(), Helper.GroundLayers))
 			{
 				Vector3 toProject = plh.transform.InverseTransformDirection(atgmMissile.transform.position - plh.GetCenterPosition());
 				Vector3 from = Vector3.ProjectOnPlane(toProject, Vector3.up);
