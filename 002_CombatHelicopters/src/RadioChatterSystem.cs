@@ -352,7 +352,7 @@ public class RadioChatterSystem : JEMSingletonBehaviour<RadioChatterSystem>
 
         string callsignString = callsign.Callsign;
         string voiceCodeString = callsign.VoiceCode;
-        int voiceString = (int)message.Type;
+        int voiceNumber = (int)message.Type;
 
         // Keys look like "language.voicecode.callsign" and "language.voicecode.N", where N is the
         // numeric ChatterType, e.g. HELO_AA gives "english.X.2".
@@ -363,7 +363,7 @@ public class RadioChatterSystem : JEMSingletonBehaviour<RadioChatterSystem>
             callsignLine = "none";
         }
 
-        string voiceLine = $"{languageDescription.Language}.{voiceCodeString}.{voiceString}";
+        string voiceLine = $"{languageDescription.Language}.{voiceCodeString}.{voiceNumber}";
 
         if (GameSettings.DebugModeBool)
         {
