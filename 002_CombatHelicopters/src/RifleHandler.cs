@@ -163,9 +163,9 @@ public class RifleHandler : MonoBehaviour {
             // Up to four random picks are tried, and the same soldier may be picked more than
             // once. The loop ends through break when a target is hit.
             for(int i = 1; !shot && i < 5; i++) {
-                var rand = warriasInRange.Random();
-                if (CheckTarget(rand, distance)) {
-                    ShootAtEnemySoldier(rand);
+                var candidate = warriasInRange.Random();
+                if (CheckTarget(candidate, distance)) {
+                    ShootAtEnemySoldier(candidate);
                     shot = false;
                     break;
                 }
