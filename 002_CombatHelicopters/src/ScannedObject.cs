@@ -264,7 +264,7 @@ public class ScannedObject
             Vector3 directVec = (CurrentPosition - eyePosition).normalized;
             // The cast stops 5 units short of the target so the target's own collider does not
             // block its own line of sight.
-            bool hit = Physics.Linecast(eyePosition, CurrentPosition - directVec * 5f, (int)Helper.ObstaclesLayers);
+            bool hit = Physics.Linecast(eyePosition, CurrentPosition - directVec * 5f, Helper.ObstaclesLayers);
 
             if(hit)
             {
