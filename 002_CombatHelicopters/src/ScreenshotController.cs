@@ -54,12 +54,12 @@ public class ScreenshotController : MonoBehaviour
 		// This takes the first ModelBehaviour found, so a scene with several of them gives no
 		// control over which one is framed.
 		this.helicopter = UnityEngine.Object.FindObjectOfType<ModelBehaviour>();
-		GameObject gameObject = GameObject.FindGameObjectWithTag("MainCamera");
+		GameObject mainCamera = GameObject.FindGameObjectWithTag("MainCamera");
 		// If no tagged camera with a Camera component exists, the stored camera is left as it was
 		// and the controls do nothing.
-		if (!((UnityEngine.Object) gameObject != (UnityEngine.Object) null) || !(bool) ((UnityEngine.Object) gameObject.GetComponent<Camera>()))
+		if (!((UnityEngine.Object) mainCamera != (UnityEngine.Object) null) || !(bool) ((UnityEngine.Object) mainCamera.GetComponent<Camera>()))
 			return;
-		this.mainHelicopterCamera = gameObject.GetComponent<Camera>();
+		this.mainHelicopterCamera = mainCamera.GetComponent<Camera>();
 	}
 
 	private void ScreenShotModeDisabled()
@@ -96,7 +96,7 @@ public class ScreenshotController : MonoBehaviour
 		// The name holds the date and the time to the millisecond. Dots and slashes are turned into dashes so the date format
 		// cannot create extra path separators.
 		DateTime now = DateTime.Now;
-		string str = "Screenshots/" + ("Heliborne Screenshot" + now.ToShortDateString()).Replace('.', '-').Replace('/', '-') + " " + now.ToString("HH-mm-ss-fff") + ".png";
-		UnityEngine.ScreenCapture.CaptureScreenshot(str);
+		string path = "Screenshots/" + ("Heliborne Screenshot" + now.ToShortDateString()).Replace('.', '-').Replace('/', '-') + " " + now.ToString("HH-mm-ss-fff") + ".png";
+		UnityEngine.ScreenCapture.CaptureScreenshot(path);
 	}
 }
