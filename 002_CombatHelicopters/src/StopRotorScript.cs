@@ -46,8 +46,8 @@ public  class StopRotorScript : MonoBehaviour {
 				float currentSpeed = finalSpeed * startElapsed / startingTime;
 				this.transform.Rotate(Vector3.forward, direction * currentSpeed * Time.deltaTime);
 				if (this.GetComponent <AudioSource>() != null) {
-					float tmpPitch = startingPitch + (finalPitch - startingPitch) * startElapsed / startingTime;
-					this.GetComponent <AudioSource>().pitch = tmpPitch;
+					float currentPitch = startingPitch + (finalPitch - startingPitch) * startElapsed / startingTime;
+					this.GetComponent <AudioSource>().pitch = currentPitch;
 				}
 			} else {
 				// When start-up ends, this object is hidden and the real rotor object is shown in
@@ -101,8 +101,8 @@ public  class StopRotorScript : MonoBehaviour {
         float tEnd = RotationBoostTime;
         while (tElapsed < tEnd)
         {
-            float rmod = tElapsed / tEnd;
-            transform.Rotate(Vector3.forward, dir * SlowRotationSpeed * Time.deltaTime*rmod);
+            float boostFraction = tElapsed / tEnd;
+            transform.Rotate(Vector3.forward, dir * SlowRotationSpeed * Time.deltaTime*boostFraction);
             tElapsed += Time.deltaTime;
             yield return null;
         }
