@@ -22,7 +22,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
 		public StopRunawayConvoy(LandingZone from, LandingZone to)
         {
-			MissionType = 30;
+			MissionType = MISSION_STOP_RUNAWAY_CONVOY;
 
 			convoyFrom = from;
 			convoyTo = to;
@@ -60,7 +60,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 			var actualPathLength = PathMap.GetPathLength(route);
 			var parkingZoneDist = VehicleParking.GetParkingDistance(PathMap.GetPath(route).Last(), convoyTo.transform.position, convoyTo.zoneRadius);
 			var minimumTime = (actualPathLength + parkingZoneDist) / 8f;
-			MissionType = 30;
+			MissionType = MISSION_STOP_RUNAWAY_CONVOY;
 			minimumDeadline = minimumTime;
 			targetList = targetsList;
 			CheckCompletionRegulary = true;
