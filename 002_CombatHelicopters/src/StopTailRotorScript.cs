@@ -72,8 +72,8 @@ public class StopTailRotorScript : MonoBehaviour {
         float tEnd = RotationBoostTime;
         while (tElapsed < tEnd)
         {
-            float rmod = tElapsed / tEnd;
-            transform.Rotate(dir, SlowRotationSpeed * Time.deltaTime * rmod);
+            float boostFraction = tElapsed / tEnd;
+            transform.Rotate(dir, SlowRotationSpeed * Time.deltaTime * boostFraction);
             tElapsed += Time.deltaTime;
             yield return null;
         }
