@@ -21,20 +21,17 @@ namespace ServerCommon.DataClasses
         /// </summary>
         public static string GetJson(DatabaseHelmet helmet)
         {
-            string json = JsonConvert.SerializeObject(helmet);
-            return json;
+            return JsonConvert.SerializeObject(helmet);
         }
 
         public static string GetJson(List<DatabaseHelmet> helmets)
         {
-            string json = JsonConvert.SerializeObject(helmets);
-            return json;
+            return JsonConvert.SerializeObject(helmets);
         }
 
         public static DatabaseHelmet FromJson(string json)
         {
-            DatabaseHelmet helmet = JsonConvert.DeserializeObject<DatabaseHelmet>(json);
-            return helmet;
+            return JsonConvert.DeserializeObject<DatabaseHelmet>(json);
         }
 
         /// <summary>
@@ -42,8 +39,7 @@ namespace ServerCommon.DataClasses
         /// </summary>
         public static List<DatabaseHelmet> FromJsonList(string json)
         {
-            List<DatabaseHelmet> helmets = JsonConvert.DeserializeObject<List<DatabaseHelmet>>(json);
-            return helmets;
+            return JsonConvert.DeserializeObject<List<DatabaseHelmet>>(json);
         }
 
         public override string ToString()
