@@ -219,9 +219,9 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 
 	public void NetworkAirMissileDeploy()
 	{
-		if (modelBeh.GetGunDict().ContainsKey(5))
+		if (modelBeh.GetGunDict().ContainsKey(PhotonLauncher.WEAPON_HEATSEEKER))
 		{
-			HeatSeekerController hs = modelBeh.GetGunDict()[5] as HeatSeekerController;
+			HeatSeekerController hs = modelBeh.GetGunDict()[PhotonLauncher.WEAPON_HEATSEEKER] as HeatSeekerController;
 			hs.NetworkMissileLaunch();
 		}
 	}
@@ -262,7 +262,7 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 		{
 			Debug.Log("NetworkATGMDeploy " + Name + ": got network atgm launch");
 		}
-		ATGMController atgmController = modelBeh.GetGunDict()[4] as ATGMController;
+		ATGMController atgmController = modelBeh.GetGunDict()[PhotonLauncher.WEAPON_ATGM_LAUNCHER] as ATGMController;
 		ATGMBehaviour atgmBehaviour = atgmController.DeployATGM(atgmId);
 		atgmMissile = atgmBehaviour;
 		atgmBehaviour.SentBy(base.transform, GetLastPosition().GetForwardSpeed(), tripTimeMS);
@@ -380,9 +380,9 @@ public class PhotonRemoteHelicopter : PhotonHelicopterBase
 
 	public void ReceiveDoorGunnerMessage(ExitGames.Client.Photon.Hashtable mes)
 	{
-		if (modelBeh.GetGunDict().ContainsKey(7))
+		if (modelBeh.GetGunDict().ContainsKey(PhotonLauncher.WEAPON_DOOR_GUNNERS))
 		{
-			DoorGunnerController dg = modelBeh.GetGunDict()[7] as DoorGunnerController;
+			DoorGunnerController dg = modelBeh.GetGunDict()[PhotonLauncher.WEAPON_DOOR_GUNNERS] as DoorGunnerController;
 			dg.ReceiveMessageFromNetwork(mes);
 		}
 	}
