@@ -522,7 +522,7 @@ public abstract class Vehicle : PossibleTarget
 	protected void ReportState()
 	{
 		Hashtable hashtable = new Hashtable();
-		hashtable.Add(0, 2);
+		hashtable.Add(0, ORDERS_STATE);
 		hashtable.Add(1, state);
 		hashtable.Add(100, team);
 		SendOrders(hashtable);
@@ -531,7 +531,7 @@ public abstract class Vehicle : PossibleTarget
 	protected void ReportPathChange()
 	{
 		Hashtable hashtable = new Hashtable();
-		hashtable.Add(0, 1);
+		hashtable.Add(0, ORDERS_PATH);
 		hashtable.Add(1, path);
 		hashtable.Add(2, pathStep);
 		SendOrders(hashtable);
@@ -540,7 +540,7 @@ public abstract class Vehicle : PossibleTarget
 	protected void ReportFortifyPosition()
 	{
 		Hashtable hashtable = new Hashtable();
-		hashtable.Add(0, 5);
+		hashtable.Add(0, ORDERS_FORTIFY_POSITION);
 		hashtable.Add(1, fortifyPosition);
 		SendOrders(hashtable);
 	}
@@ -548,14 +548,14 @@ public abstract class Vehicle : PossibleTarget
 	protected void ReportPosition()
 	{
 		Hashtable hashtable = ProvidePositionReport();
-		hashtable.Add(0, 3);
+		hashtable.Add(0, ORDERS_POSITION);
 		SendOrders(hashtable);
 	}
 
 	public void ReportHelicopterTarget(int actorId)
 	{
 		Hashtable hashtable = new Hashtable();
-		hashtable.Add(0, 4);
+		hashtable.Add(0, ORDERS_FLYTARGET);
 		hashtable.Add(1, actorId);
 		SendOrders(hashtable);
 	}
@@ -563,7 +563,7 @@ public abstract class Vehicle : PossibleTarget
 	public void ReportVehicleTarget(int vehicleId)
 	{
 		Hashtable hashtable = new Hashtable();
-		hashtable.Add(0, 7);
+		hashtable.Add(0, ORDERS_GROUNDTARGET);
 		hashtable.Add(1, vehicleId);
 		SendOrders(hashtable);
 	}
@@ -575,7 +575,7 @@ public abstract class Vehicle : PossibleTarget
 	public void ReportPositionTarget(Vector3 pos)
 	{
 		Hashtable hashtable = new Hashtable();
-		hashtable.Add(0, 7);
+		hashtable.Add(0, ORDERS_GROUNDTARGET);
 		hashtable.Add(2, pos);
 		SendOrders(hashtable);
 	}
@@ -583,7 +583,7 @@ public abstract class Vehicle : PossibleTarget
 	public void ReportWarriorTarget(int id)
 	{
 		Hashtable hashtable = new Hashtable();
-		hashtable.Add(0, 7);
+		hashtable.Add(0, ORDERS_GROUNDTARGET);
 		hashtable.Add(3, id);
 		SendOrders(hashtable);
 	}
@@ -591,7 +591,7 @@ public abstract class Vehicle : PossibleTarget
 	public void ReportIncreaseCrew()
 	{
 		Hashtable hashtable = new Hashtable();
-		hashtable.Add(0, 6);
+		hashtable.Add(0, ORDERS_CREW_SIZE);
 		hashtable.Add(1, crewInside);
 		hashtable.Add(100, team);
 		SendOrders(hashtable);
@@ -611,26 +611,26 @@ public abstract class Vehicle : PossibleTarget
 		int kind = (int)mes[0];
 		switch (kind)
 		{
-		case 3:
+		case ORDERS_POSITION:
 			RemotePositionOrders(mes);
 			break;
-		case 4:
+		case ORDERS_FLYTARGET:
 		{
 			int targetId = (int)mes[1];
 			SendMessage("RemoteTarget", targetId, SendMessageOptions.DontRequireReceiver);
 			break;
 		}
-		case 1:
+		case ORDERS_PATH:
 		{
 			string newPath = (string)mes[1];
 			int newPathStep = (int)mes[2];
 			ResetPath(newPath, newPathStep);
 			break;
 		}
-		case 5:
+		case ORDERS_FORTIFY_POSITION:
 			SetFortifyPosition((Vector3)mes[1]);
 			break;
-		case 6:
+		case ORDERS_CREW_SIZE:
 			if (mes.ContainsKey(100))
 			{
 				SetTeam((EnhancedNationTeam)(int)mes[100]);
@@ -638,7 +638,7 @@ public abstract class Vehicle : PossibleTarget
 			// Team is applied before the crew so SkyScanner gets the vehicle's new team.
 			IncreaseCrewTo((int)mes[1]);
 			break;
-		case 7:
+		case ORDERS_GROUNDTARGET:
 			if (mes.ContainsKey(1))
 			{
 				int vehicleTargetId = (int)mes[1];
@@ -771,7 +771,7 @@ public abstract class Vehicle : PossibleTarget
 	public override void PaintForNext(float seconds, int paintedBy = -1, bool save = false)
 	{
 		// The requested duration is ignored; painting always lasts 60 seconds.
-		base.PaintForNext(60f, paintedBy, save);
+		base.PaintForNext(VEHICLE_PAINTED_SECONDS, paintedBy, save);
 		BattlefieldNotificationCenter.OnVehicleWasPainted(this);
 	}
 
