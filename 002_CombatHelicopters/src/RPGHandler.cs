@@ -74,9 +74,9 @@ public class RPGHandler : MonoBehaviour {
 				return;
 			}
 
-			float timeAmmount = lastShotTargetWasGround ? groundReloadTime : reloadTime;
+			float reloadDuration = lastShotTargetWasGround ? groundReloadTime : reloadTime;
 			// lastShotTime may sit up to 3 s in the future, stretching the reload.
-			if(Time.time - timeAmmount < lastShotTime) {
+			if(Time.time - reloadDuration < lastShotTime) {
 				return;
 			}
 
