@@ -122,7 +122,7 @@ public class RocketController : ArmamentController
     {
         // Each call queues three seconds' worth. At 57 mm that is 12 rockets, added one every 0.1
         // s.
-        ammoToAdd += (int)(3 * GetReloadSpeedForCaliber(caliber));
+        ammoToAdd += 3 * GetReloadSpeedForCaliber(caliber);
     }
 
     public override float GetTimeTillFullRefill()
