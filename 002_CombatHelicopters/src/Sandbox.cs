@@ -32,14 +32,14 @@ public class PathMap : MonoBehaviour
             if (shoulder != null || wayBuilder != null)
             {
                 List<Vector3> plist = new List<Vector3>();
-                foreach (Transform t in route)
+                foreach (Transform point in route)
                 {
-                    plist.Add(t.position);
+                    plist.Add(point.position);
                     // Anchors are collected from the child names. IsPathAnchor compares positions
                     // exactly, so only the same Vector3 values will match.
-                    if (t.name.StartsWith("Anchor"))
+                    if (point.name.StartsWith("Anchor"))
                     {
-                        routeAnchors.Add(t.position);
+                        routeAnchors.Add(point.position);
                     }
                 }
 
@@ -53,10 +53,10 @@ public class PathMap : MonoBehaviour
 
         if (additionalPathMaps != null && additionalPathMaps.Count > 0)
         {
-            foreach (Transform t in additionalPathMaps)
+            foreach (Transform extraMap in additionalPathMaps)
             {
 
-                foreach (Transform route in t)
+                foreach (Transform route in extraMap)
                 {
                     // Extra maps accept only Pathshoulder routes, not WayBuilder ones.
                     if (route.GetComponent<Pathshoulder>() == null)
@@ -136,10 +136,10 @@ public class PathMap : MonoBehaviour
             var path = pair.Value;
             if (lzStart.IsRoutePointClose(path[path.Count - 1]) && lzEnd.IsRoutePointClose(path[0]))
             {
-                List<Vector3> list = new List<Vector3>();
+                List<Vector3> reversed = new List<Vector3>();
                 for (int i = path.Count; i > 0; i--)
-                    list.Add(path[i - 1]);
-                return list;
+                    reversed.Add(path[i - 1]);
+                return reversed;
             }
         }
 
