@@ -173,14 +173,14 @@ public class PatrolBoatRiver : Vehicle {
 
         if (transform.position.Distance2DXZ(WaypointNext()) > pathThreshold) {
 
-            var targetPoint = WaypointNext() - transform.position;
-            targetPoint.Normalize();
+            var toWaypoint = WaypointNext() - transform.position;
+            toWaypoint.Normalize();
 
             // While an obstacle is reported, the heading is turned 60 degrees about the vertical
             // axis.
-            if (obstacleAhead) targetPoint = Quaternion.AngleAxis(60f, Vector3.up) * targetPoint;
+            if (obstacleAhead) toWaypoint = Quaternion.AngleAxis(60f, Vector3.up) * toWaypoint;
 
-            Quaternion _lookRotation = Quaternion.LookRotation(targetPoint);
+            Quaternion _lookRotation = Quaternion.LookRotation(toWaypoint);
             // Only yaw follows the target; pitch and roll are kept from the current rotation.
             Quaternion lookat = Quaternion.Euler(transform.eulerAngles.x, _lookRotation.eulerAngles.y, transform.eulerAngles.z);
 
@@ -190,13 +190,13 @@ public class PatrolBoatRiver : Vehicle {
                 GetComponent<Rigidbody>().MoveRotation(Quaternion.RotateTowards(GetComponent<Rigidbody>().rotation, lookat, rotationSpeed * timepart));              // needs to be rotationSpeed (degrees per second) * Time.fixedDeltaTime to make the rotation framerate independent
             }
 
-            float speed = forceMax;
-            if (isRotating) speed = forceRotation;
+            float thrust = forceMax;
+            if (isRotating) thrust = forceRotation;
 
             // Thrust stops above the cap, so speed can overshoot by whatever the current velocity
             // carries.
-            if (out_speed > (speedMax + additionalSpeed)) speed = 0f;
-            GetComponent<Rigidbody>().AddForce(transform.forward * speed);
+            if (out_speed > (speedMax + additionalSpeed)) thrust = 0f;
+            GetComponent<Rigidbody>().AddForce(transform.forward * thrust);
         } else {
             WaypointReached();
         }
