@@ -164,7 +164,7 @@ public sealed class PlayerAwardsUI : MonoBehaviour
 
                 awardView.AwardID = idAndCount.Item1;
                 awardView.Count = idAndCount.Item2;
-                // Only owned awards (idAndCount above 0) get a publicity toggle and a listener, so
+                // Only owned awards (count above 0) get a publicity toggle and a listener, so
                 // unowned entries shown via the hidden toggle can never be made public.
                 awardView.SetPublicityToggleVisibility(idAndCount.Item2 > 0);
                 awardView.IsPublic = idAndCount.Item2 > 0 && JEMSingletonBehaviour<AwardsManager>.GetInstance().IsPublicAward(awardView.AwardID);
