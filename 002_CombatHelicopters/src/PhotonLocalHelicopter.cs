@@ -1316,12 +1316,12 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 
 			// The body is released to physics so the wreck falls, and DeadFlyingBehaviour carries
 			// over the last local velocity and rotor spin.
-			Rigidbody rgb = GetComponent<Rigidbody>();
-			rgb.constraints = RigidbodyConstraints.None;
-			rgb.useGravity = true;
-			rgb.isKinematic = false;
-			rgb.drag = 0.5f;
-			rgb.angularDrag = 0.5f;
+			Rigidbody body = GetComponent<Rigidbody>();
+			body.constraints = RigidbodyConstraints.None;
+			body.useGravity = true;
+			body.isKinematic = false;
+			body.drag = 0.5f;
+			body.angularDrag = 0.5f;
 			
 			DeadFlyingBehaviour dfb = gameObject.AddComponent<DeadFlyingBehaviour>();
 			dfb.Initialize(new Vector3(modelBeh.GetLastPosition().strafeSpeed, modelBeh.GetLastPosition().verticalSpeed, 0) + transform.InverseTransformVector(modelBeh.GetLastPosition().forwardMovement),
