@@ -167,28 +167,28 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
             teamStatButton.transform.Find("Image").gameObject.SetActive(true);
             ClearChildren(teamInformationPreview);
             ParsedStats parsedStats = new ParsedStats(CombatLog.GetLatestCombatResult());
-            EnhancedNationTeam enhancedNationTeam = PlayerData.CurrentTeam;
+            EnhancedNationTeam ourTeam = PlayerData.CurrentTeam;
             // In a historic campaign the player's side comes from the campaign, not from
             // PlayerData. "Enemy" columns are read relative to that side.
             if (CombatLog.IsLogFromHistoric())
-                enhancedNationTeam = (EnhancedNationTeam)CombatLog.GetLastHistoricCampaign().team;
+                ourTeam = (EnhancedNationTeam)CombatLog.GetLastHistoricCampaign().team;
             // The frag arrays are indexed by the team that lost the unit. Kills scored against the
             // enemy are therefore read at otherTeam's index.
-            EnhancedNationTeam otherTeam = enhancedNationTeam == EnhancedNationTeam.TeamA ? EnhancedNationTeam.TeamB : EnhancedNationTeam.TeamA;
+            EnhancedNationTeam otherTeam = ourTeam == EnhancedNationTeam.TeamA ? EnhancedNationTeam.TeamB : EnhancedNationTeam.TeamA;
             // The clip button appears only when the highlights manager exists and holds at least
             // one clip.
             if (JEMSingletonBehaviour<GeforceHighlightsManager>.Instance != null && JEMSingletonBehaviour<GeforceHighlightsManager>.Instance.GetCurrentHighlightAmount() > 0)
             {
                 int currentHighlightAmount = JEMSingletonBehaviour<GeforceHighlightsManager>.Instance.GetCurrentHighlightAmount();
                 Debug.LogFormat("AfterCombatGUI.ShowTeamStat showing GeforceHighlights for {0}", currentHighlightAmount);
-                GameObject gameObject = gfeHighlightsPrefab.Spawn(teamInformationPreview);
-                gameObject.transform.Find("Text").GetComponent<Text>().text = string.Format(Localization.Get("GFEHighlights.PostBattle"), currentHighlightAmount);
-                gameObject.GetComponent<Button>().onClick.RemoveAllListeners();
-                gameObject.GetComponent<Button>().onClick.AddListener(() => RequestHighlightSummary());
+                GameObject highlightsButton = gfeHighlightsPrefab.Spawn(teamInformationPreview);
+                highlightsButton.transform.Find("Text").GetComponent<Text>().text = string.Format(Localization.Get("GFEHighlights.PostBattle"), currentHighlightAmount);
+                highlightsButton.GetComponent<Button>().onClick.RemoveAllListeners();
+                highlightsButton.GetComponent<Button>().onClick.AddListener(() => RequestHighlightSummary());
             }
-            GameObject gameObject1 = pointsEarnedPrefab.Spawn(teamInformationPreview);
-            gameObject1.transform.Find("Text").GetComponent<Text>().text = Localization.Get("Lobby.CombatReport.General.PointsEarned");
-            gameObject1.transform.Find("Value").GetComponent<Text>().text = string.Concat(CombatLog.GetLatestPointsEarned());
+            GameObject pointsLine = pointsEarnedPrefab.Spawn(teamInformationPreview);
+            pointsLine.transform.Find("Text").GetComponent<Text>().text = Localization.Get("Lobby.CombatReport.General.PointsEarned");
+            pointsLine.transform.Find("Value").GetComponent<Text>().text = string.Concat(CombatLog.GetLatestPointsEarned());
             // While awards are shown, the summary drops some lines, presumably to leave room. Coop
             // objectives are also shown only for mission logs, and helicopter frags only for
             // non-mission logs.
@@ -228,15 +228,15 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
             squadReportButton.Find("Image").gameObject.SetActive(false);
             historyLogButton.Find("Image").gameObject.SetActive(true);
             teamStatButton.transform.Find("Image").gameObject.SetActive(false);
-            CombatLog.Event[] array = CombatLog.GetLatestCombatResult().ToArray();
-            for (int index = 0, length = array.Length; index < length; index++)
+            CombatLog.Event[] events = CombatLog.GetLatestCombatResult().ToArray();
+            for (int index = 0, length = events.Length; index < length; index++)
             {
-                string translation = GetTranslation(array[index]);
+                string translation = GetTranslation(events[index]);
                 if (translation != "")
                 {
-                    GameObject gameObject = combatEventStringPrefab.Spawn(informationPanelRoot);
-                    gameObject.transform.Find("Text").GetComponent<Text>().text = translation ?? "";
-                    gameObject.name = "CombatLog_" + index;
+                    GameObject eventLine = combatEventStringPrefab.Spawn(informationPanelRoot);
+                    eventLine.transform.Find("Text").GetComponent<Text>().text = translation ?? "";
+                    eventLine.name = "CombatLog_" + index;
                 }
             }
         }
@@ -270,25 +270,25 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
                     {
                         // This comparison uses PlayerData.CurrentTeam directly, even in historic
                         // campaigns.
-                        bool flag = PlayerData.CurrentTeam == ((CombatLog.FragSoldier)combatEvent).team;
-                        return inflightTab + (flag ? Localization.Get("Lobby.CombatReport.Event.FragSoldierFriendly") : string.Format(Localization.Get("Lobby.CombatReport.Event.FragSoldier"), ((CombatLog.FragSoldier)combatEvent).amount));
+                        bool isFriendly = PlayerData.CurrentTeam == ((CombatLog.FragSoldier)combatEvent).team;
+                        return inflightTab + (isFriendly ? Localization.Get("Lobby.CombatReport.Event.FragSoldierFriendly") : string.Format(Localization.Get("Lobby.CombatReport.Event.FragSoldier"), ((CombatLog.FragSoldier)combatEvent).amount));
                     }
                     if (combatEvent is CombatLog.FragAA)
                     {
-                        bool flag = PlayerData.CurrentTeam == ((CombatLog.FragAA)combatEvent).team;
-                        return inflightTab + (flag ? Localization.Get("Lobby.CombatReport.Event.FragAAFriendly") : string.Format(Localization.Get("Lobby.CombatReport.Event.FragAA"), ((CombatLog.FragAA)combatEvent).amount));
+                        bool isFriendly = PlayerData.CurrentTeam == ((CombatLog.FragAA)combatEvent).team;
+                        return inflightTab + (isFriendly ? Localization.Get("Lobby.CombatReport.Event.FragAAFriendly") : string.Format(Localization.Get("Lobby.CombatReport.Event.FragAA"), ((CombatLog.FragAA)combatEvent).amount));
                     }
                     else if (combatEvent is CombatLog.FragVehicle)
                     {
-                        bool flag = PlayerData.CurrentTeam == ((CombatLog.FragVehicle)combatEvent).team;
-                        return inflightTab + (flag ? Localization.Get("Lobby.CombatReport.Event.FragVehicleFriendly") : string.Format(Localization.Get("Lobby.CombatReport.Event.FragVehicle"), ((CombatLog.FragVehicle)combatEvent).amount));
+                        bool isFriendly = PlayerData.CurrentTeam == ((CombatLog.FragVehicle)combatEvent).team;
+                        return inflightTab + (isFriendly ? Localization.Get("Lobby.CombatReport.Event.FragVehicleFriendly") : string.Format(Localization.Get("Lobby.CombatReport.Event.FragVehicle"), ((CombatLog.FragVehicle)combatEvent).amount));
                     }
                     else if (combatEvent is CombatLog.FragHelicopter)
                     {
-                        bool flag = PlayerData.CurrentTeam == ((CombatLog.FragHelicopter)combatEvent).team;
+                        bool isFriendly = PlayerData.CurrentTeam == ((CombatLog.FragHelicopter)combatEvent).team;
                         // For helicopter kills the line shows the model, not an amount. Each such
                         // event counts as one kill in ParsedStats.
-                        return inflightTab + (flag ? Localization.Get("Lobby.CombatReport.Event.FragHelicopterFriendly") : string.Format(Localization.Get("Lobby.CombatReport.Event.FragHelicopter"), ((CombatLog.FragHelicopter)combatEvent).model));
+                        return inflightTab + (isFriendly ? Localization.Get("Lobby.CombatReport.Event.FragHelicopterFriendly") : string.Format(Localization.Get("Lobby.CombatReport.Event.FragHelicopter"), ((CombatLog.FragHelicopter)combatEvent).model));
                     }
                     if (combatEvent is CombatLog.FragByTroops)
                         return inflightTab + Localization.Get("Lobby.CombatReport.Event.FragByTroops");
@@ -311,21 +311,21 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
             teamStatButton.transform.Find("Image").gameObject.SetActive(false);
             ClearChildren(informationPanelRoot);
             ParsedStats parsedStats = new ParsedStats(CombatLog.GetLatestCombatResult());
-            EnhancedNationTeam enhancedNationTeam = PlayerData.CurrentTeam;
+            EnhancedNationTeam ourTeam = PlayerData.CurrentTeam;
             if (CombatLog.IsLogFromHistoric())
-                enhancedNationTeam = (EnhancedNationTeam)CombatLog.GetLastHistoricCampaign().team;
-            EnhancedNationTeam otherTeam = enhancedNationTeam == EnhancedNationTeam.TeamA ? EnhancedNationTeam.TeamB : EnhancedNationTeam.TeamA;
+                ourTeam = (EnhancedNationTeam)CombatLog.GetLastHistoricCampaign().team;
+            EnhancedNationTeam otherTeam = ourTeam == EnhancedNationTeam.TeamA ? EnhancedNationTeam.TeamB : EnhancedNationTeam.TeamA;
             if (JEMSingletonBehaviour<GeforceHighlightsManager>.Instance != null && JEMSingletonBehaviour<GeforceHighlightsManager>.Instance.GetCurrentHighlightAmount() > 0)
             {
                 int currentHighlightAmount = JEMSingletonBehaviour<GeforceHighlightsManager>.Instance.GetCurrentHighlightAmount();
-                GameObject gameObject = gfeHighlightsPrefab.Spawn(informationPanelRoot);
-                gameObject.transform.Find("Text").GetComponent<Text>().text = string.Format(Localization.Get("GFEHighlights.PostBattle"), currentHighlightAmount);
-                gameObject.GetComponent<Button>().onClick.RemoveAllListeners();
-                gameObject.GetComponent<Button>().onClick.AddListener(() => RequestHighlightSummary());
+                GameObject highlightsButton = gfeHighlightsPrefab.Spawn(informationPanelRoot);
+                highlightsButton.transform.Find("Text").GetComponent<Text>().text = string.Format(Localization.Get("GFEHighlights.PostBattle"), currentHighlightAmount);
+                highlightsButton.GetComponent<Button>().onClick.RemoveAllListeners();
+                highlightsButton.GetComponent<Button>().onClick.AddListener(() => RequestHighlightSummary());
             }
-            GameObject gameObject1 = pointsEarnedPrefab.Spawn(informationPanelRoot);
-            gameObject1.transform.Find("Text").GetComponent<Text>().text = Localization.Get("Lobby.CombatReport.General.PointsEarned");
-            gameObject1.transform.Find("Value").GetComponent<Text>().text = string.Concat(CombatLog.GetLatestPointsEarned());
+            GameObject pointsLine = pointsEarnedPrefab.Spawn(informationPanelRoot);
+            pointsLine.transform.Find("Text").GetComponent<Text>().text = Localization.Get("Lobby.CombatReport.General.PointsEarned");
+            pointsLine.transform.Find("Value").GetComponent<Text>().text = string.Concat(CombatLog.GetLatestPointsEarned());
             if (CombatLog.IsLogFromMission())
                 CreateTextLine(Localization.Get("Lobby.CombatReport.General.CoopObjectivesDone"), parsedStats.coopObjectives);
             CreateTextLine(Localization.Get("Lobby.CombatReport.General.SortiesTotal"), parsedStats.sortiesStarted);
@@ -348,7 +348,7 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
             CreateTextLine(Localization.Get("Lobby.CombatReport.General.MortarAssist"), parsedStats.mortarFragAssist);
             CreateTextLine(Localization.Get("Lobby.CombatReport.General.HelicopterFrags"), parsedStats.helicopterFrags[(int)otherTeam]);
             // Friendly fire is the sum of every frag category at the player's own team index.
-            CreateTextLine(Localization.Get("Lobby.CombatReport.General.FriendlyFireAmount"), parsedStats.helicopterFrags[(int)enhancedNationTeam] + parsedStats.soldierFrags[(int)enhancedNationTeam] + parsedStats.vehicleFrags[(int)enhancedNationTeam] + parsedStats.aaFrags[(int)enhancedNationTeam]);
+            CreateTextLine(Localization.Get("Lobby.CombatReport.General.FriendlyFireAmount"), parsedStats.helicopterFrags[(int)ourTeam] + parsedStats.soldierFrags[(int)ourTeam] + parsedStats.vehicleFrags[(int)ourTeam] + parsedStats.aaFrags[(int)ourTeam]);
             if (parsedStats.vehicleFrags[(int)otherTeam] >= 50)
                 JEMSingletonBehaviour<AchievementsManager>.Instance.CheckAndSetAchieved(AchievementsManager.Achievement.TANK_TORNADO);
         }
@@ -563,12 +563,12 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
 
             public ParsedStats(Queue<CombatLog.Event> combatLog, string forHelimodel = "")
             {
-                CombatLog.Event[] array = combatLog.ToArray();
-                for (int index = 0, length = array.Length; index < length; ++index)
+                CombatLog.Event[] events = combatLog.ToArray();
+                for (int index = 0, length = events.Length; index < length; ++index)
                 {
                     // An empty model name means no filter, so every event is counted.
-                    if (forHelimodel != "" && array[index].heli != forHelimodel) continue;
-                    switch (array[index])
+                    if (forHelimodel != "" && events[index].heli != forHelimodel) continue;
+                    switch (events[index])
                     {
                         case CombatLog.CooperativeTaskDone _:
                             coopObjectives++;
