@@ -75,15 +75,15 @@ namespace CombatHelicopters.Enhanced.Common
 
                     reportPreparingTarget?.Invoke(value.Item1);
 
-                    bool ex = false;
+                    bool failed = false;
                     yield return JEMOperation.WaitForCoroutineCatchException(value.Item2(),
                         exception =>
                         {
                             Debug.LogException(exception);
-                            ex = true;
+                            failed = true;
                         });
 
-                    if (!ex) systemsPrepared++;
+                    if (!failed) systemsPrepared++;
                 }
             }
 
