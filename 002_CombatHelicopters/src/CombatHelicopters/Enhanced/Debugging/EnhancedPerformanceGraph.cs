@@ -60,10 +60,10 @@ namespace CombatHelicopters.Enhanced.Debugging
                 if (i >= _fpsGraphContent.Count)
                     break;
 
-                float val = frames[i];
+                float fill = frames[i];
                 GraphItem item = _fpsGraphContent[i];
-                item.Background.fillAmount = val;
-                item.Foreground.fillAmount = val;
+                item.Background.fillAmount = fill;
+                item.Foreground.fillAmount = fill;
             }
         }
     }
