@@ -105,18 +105,18 @@ namespace CombatHelicopters.Enhanced.Experimental
             uint firstFrame = (uint) Mathf.FloorToInt(frame);
             uint secondFrame = firstFrame + 1;
 
-            bool result1 = TryGetSnapshot(firstFrame, out HelicopterStateSnapshot snapshot1);
-            bool result2 = TryGetSnapshot(secondFrame, out HelicopterStateSnapshot snapshot2);
+            bool hasFirst = TryGetSnapshot(firstFrame, out HelicopterStateSnapshot snapshot1);
+            bool hasSecond = TryGetSnapshot(secondFrame, out HelicopterStateSnapshot snapshot2);
 
-            if (!result1 || !result2)
+            if (!hasFirst || !hasSecond)
             {
-                if (result1)
+                if (hasFirst)
                 {
                     snapshot = snapshot1;
                     return true;
                 }
 
-                if (result2)
+                if (hasSecond)
                 {
                     snapshot = snapshot2;
                     return true;
