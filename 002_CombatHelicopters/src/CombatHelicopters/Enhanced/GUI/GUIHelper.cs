@@ -62,20 +62,20 @@ namespace CombatHelicopters.Enhanced.GUI
         {
             if (mapName == null) throw new ArgumentNullException(nameof(mapName));
             
-            string mapDisplayName1 = "Lobby.Map." + mapName;
+            string localizationKey = "Lobby.Map." + mapName;
             if (isNight)
-                mapDisplayName1 = mapDisplayName1.Replace("_night", string.Empty);
+                localizationKey = localizationKey.Replace("_night", string.Empty);
             
-            string localization = Localization.Get("Lobby.Map.pref_format");
-            string mapDisplayNameA = Localization.Get(mapDisplayName1 + ".pref1");
-            string mapDisplayNameB = Localization.Get(mapDisplayName1 + ".pref2");
+            string nameFormat = Localization.Get("Lobby.Map.pref_format");
+            string mapDisplayNameA = Localization.Get(localizationKey + ".pref1");
+            string mapDisplayNameB = Localization.Get(localizationKey + ".pref2");
             // The two localized parts are combined by the format string from
             // Lobby.Map.pref_format, which is expected to use {0} and {1}.
-            string mapName2 = string.Format(localization, mapDisplayNameA, mapDisplayNameB);
+            string displayName = string.Format(nameFormat, mapDisplayNameA, mapDisplayNameB);
             if (isNight)
-                mapName2 += Localization.Get("Lobby.Map.pref_night");
+                displayName += Localization.Get("Lobby.Map.pref_night");
             
-            mapDisplayName = mapName2;
+            mapDisplayName = displayName;
         }
         
         /// <summary>
@@ -91,15 +91,12 @@ namespace CombatHelicopters.Enhanced.GUI
         {
             if (mapName == null) throw new ArgumentNullException(nameof(mapName));
 
-            string mapDisplayName = "Lobby.Map." + mapName;
+            string localizationKey = "Lobby.Map." + mapName;
             if (isNight)
-                mapDisplayName = mapDisplayName.Replace("_night", string.Empty);
+                localizationKey = localizationKey.Replace("_night", string.Empty);
             
-            string mapName1 = Localization.Get(mapDisplayName + ".pref1");
-            string mapName2 = Localization.Get(mapDisplayName + ".pref2");
-
-            mapDisplayNameA = mapName1;
-            mapDisplayNameB = mapName2;
+            mapDisplayNameA = Localization.Get(localizationKey + ".pref1");
+            mapDisplayNameB = Localization.Get(localizationKey + ".pref2");
             if (isNight)
                 mapDisplayNameB += Localization.Get("Lobby.Map.pref_night");
         }
