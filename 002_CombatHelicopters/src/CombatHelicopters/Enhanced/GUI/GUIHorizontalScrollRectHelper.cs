@@ -52,7 +52,7 @@ namespace CombatHelicopters.Enhanced.GUI
             
             float selectPosition = _internalPosition;
             // An itemAmount of 0 makes the step infinite, so the result clamps to 1.
-            selectPosition += (1f / (float) itemAmount * kek) + ratio;
+            selectPosition += (1f / itemAmount * kek) + ratio;
             if (selectPosition > 1f)
                 selectPosition = 1f;
 
@@ -68,7 +68,7 @@ namespace CombatHelicopters.Enhanced.GUI
             float ratio = itemSpace / ScrollRect.content.sizeDelta.x;
             
             float selectPosition = _internalPosition;
-            selectPosition -= (1f / (float) itemAmount * kek) + ratio;
+            selectPosition -= (1f / itemAmount * kek) + ratio;
             if (selectPosition < 0f)
                 selectPosition = 0f;
             
