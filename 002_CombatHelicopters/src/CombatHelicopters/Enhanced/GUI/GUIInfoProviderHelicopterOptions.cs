@@ -417,7 +417,7 @@ namespace CombatHelicopters.Enhanced.GUI
             // The regular-soldier entry (index 0) is left out of the scrolling collection, so only
             // the special troop types are cycled.
             var optionsTransforms = (from t
-                    in this.troopsList.Where((t, index0) => index0 != SOLDIER_INDEX_REGULAR)
+                    in this.troopsList.Where((t, index) => index != SOLDIER_INDEX_REGULAR)
                     select t.GetComponent<RectTransform>()).ToList();
 
             this.horizontalContentSoldiers.SetCollection(optionsTransforms);
