@@ -87,10 +87,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 				throw new ArgumentNullException(nameof(combatLog));
 			}
 
-			CombatLog.Event[] array = combatLog.ToArray();
-			for (int i = 0; i < array.Length; i++)
+			CombatLog.Event[] events = combatLog.ToArray();
+			for (int i = 0; i < events.Length; i++)
 			{
-				CombatLog.Event evt = array[i];
+				CombatLog.Event evt = events[i];
 
 				// Every event gets a report for its helicopter, even event types that are not
 				// counted below.
