@@ -67,7 +67,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 			}
 		}
 
-		public void AddMessage(in string str)
+		public void AddMessage(in string message)
 		{
 			TextMeshProUGUI textInstance;
 
@@ -91,7 +91,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 				_textInstances.Add(textInstance);
 			}
 
-			textInstance.text = str;
+			textInstance.text = message;
 
 			// Moves the row to the bottom of the content so it is shown as the newest message.
 			textInstance.transform.SetAsLastSibling();
