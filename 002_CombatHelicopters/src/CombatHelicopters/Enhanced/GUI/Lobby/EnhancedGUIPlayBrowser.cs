@@ -223,9 +223,9 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                 yield return new WaitForSeconds(1f);
                 
                 // Destroy all existed rooms
-                for (var index0 = 0; index0 < _roomInstances.Count; index0++)
+                for (var i = 0; i < _roomInstances.Count; i++)
                 {
-                    EnhancedGUIPlayBrowserRoom room = _roomInstances[index0];
+                    EnhancedGUIPlayBrowserRoom room = _roomInstances[i];
                     
                     if (room == null)
                     {
@@ -372,9 +372,9 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
             // Rows are removed only after both loops so the instance list is not modified while
             // GetRoomInstance searches it.
-            for (var index0 = 0; index0 < destroyList.Count; index0++)
+            for (var i = 0; i < destroyList.Count; i++)
             {
-                EnhancedGUIPlayBrowserRoom room = destroyList[index0];
+                EnhancedGUIPlayBrowserRoom room = destroyList[i];
                 
                 _roomInstances.Remove(room);
                 Destroy(room.gameObject);
