@@ -213,10 +213,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             }
 
             var campaign = GetSelectedCampaign();
-            var num = GetSelectedMission(campaign).num;
+            var missionNumber = GetSelectedMission(campaign).num;
 
-            campaignBriefingHeader.text = $"{Localization.Get("Lobby.Play.Mode.Singleplayer.Objectives")} No{num} " + Localization.Get($"{campaign.codename}.Scenario.Mission.{num}.Title");
-            campaignBriefingDescription.text = Localization.Get($"{campaign.codename}.Scenario.Mission.{num}.Briefing");
+            campaignBriefingHeader.text = $"{Localization.Get("Lobby.Play.Mode.Singleplayer.Objectives")} No{missionNumber} " + Localization.Get($"{campaign.codename}.Scenario.Mission.{missionNumber}.Title");
+            campaignBriefingDescription.text = Localization.Get($"{campaign.codename}.Scenario.Mission.{missionNumber}.Briefing");
         }
 
         /// <summary>The mission of the chosen option: the options list the campaign's active missions only.</summary>
