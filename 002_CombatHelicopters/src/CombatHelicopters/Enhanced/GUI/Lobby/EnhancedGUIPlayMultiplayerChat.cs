@@ -132,10 +132,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             instance.transform.ResetLocalPosition();
             instance.SetActive(true);
 
-            var r = instance.GetComponentInChildren<TextMeshProUGUI>();
-            r.text = text;
+            var messageText = instance.GetComponentInChildren<TextMeshProUGUI>();
+            messageText.text = text;
 
-            _textInstances.Add(r);
+            _textInstances.Add(messageText);
         }
 
         public void SendText(in string text)
