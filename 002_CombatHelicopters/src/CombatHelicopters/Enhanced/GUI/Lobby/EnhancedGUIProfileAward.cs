@@ -44,8 +44,8 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                 awardDescription.color = awarded ? activeColor : disableColor;
             }
 
-            for(int i1 = 0; i1 < images.Length; i1++)
-                images[i1].color = awarded ? activeColor : disableColor;
+            for(int i = 0; i < images.Length; i++)
+                images[i].color = awarded ? activeColor : disableColor;
         }
         
         /// <summary>
@@ -71,8 +71,8 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                 awardDescription.color = awarded ? activeColor : disableColor;
             }
             
-            for(int i1 = 0; i1 < images.Length; i1++)
-                images[i1].color = awarded ? activeColor : disableColor;
+            for(int i = 0; i < images.Length; i++)
+                images[i].color = awarded ? activeColor : disableColor;
         }
     }
 }
