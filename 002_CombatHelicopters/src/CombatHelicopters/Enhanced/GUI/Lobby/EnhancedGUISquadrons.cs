@@ -330,18 +330,18 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
             squadronEmptyPanel.SetActive(emptyPanelState, false);
 
-            string f;
+            string nationName;
             switch (DrawnNation)
             {
                 case SquadronNationsDrawn.USSR:
                     {
-                        f = Localization.Get("Lobby.Squad.NationFilter.1");
+                        nationName = Localization.Get("Lobby.Squad.NationFilter.1");
                         break;
                     }
 
                 case SquadronNationsDrawn.USA:
                     {
-                        f = Localization.Get("Lobby.Squad.NationFilter.2");
+                        nationName = Localization.Get("Lobby.Squad.NationFilter.2");
                         break;
                     }
 
@@ -349,7 +349,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                     {
                         // For All the enum name is shown as is, not a localized string; with the
                         // generation the text reads e.g. "All/ALL".
-                        f = SquadronNationsDrawn.All.ToString();
+                        nationName = SquadronNationsDrawn.All.ToString();
                         break;
                     }
 
@@ -357,7 +357,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                     throw new ArgumentOutOfRangeException(nameof(DrawnNation), DrawnNation, null);
             }
 
-            squadronEmptyPanelText.text = Localization.GetFormat("Lobby.Squad.NoSquadronCreated.Extra", f + "/" + DrawnGeneration.ToString().ToUpper());
+            squadronEmptyPanelText.text = Localization.GetFormat("Lobby.Squad.NoSquadronCreated.Extra", nationName + "/" + DrawnGeneration.ToString().ToUpper());
 
             if (!emptyPanelState)
             {
