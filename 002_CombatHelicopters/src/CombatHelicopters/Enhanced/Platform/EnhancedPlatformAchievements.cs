@@ -47,18 +47,18 @@ namespace CombatHelicopters.Enhanced.Platform
             foreach (var pair in _achievementToSteamID)
             {
                 string steamID = pair.Value;
-                bool result;
+                bool achieved;
                 // A false return (stats not received yet, or API name unknown on the platform)
                 // leaves the local achievement untouched and only logs a warning.
-                if (Controller.AchievementsResolver.IsAchievementAchieved(steamID, out result))
+                if (Controller.AchievementsResolver.IsAchievementAchieved(steamID, out achieved))
                 {
-                    JEMSingletonBehaviour<AchievementsManager>.GetInstance().SetAchieved(pair.Key, result);
+                    JEMSingletonBehaviour<AchievementsManager>.GetInstance().SetAchieved(pair.Key, achieved);
 
                     builder.AppendFormat("\n - inner_id='{0}' steam_id='{1}' name='{2}', desc='{3}' achieved={4}", pair.Key,
                         pair.Value,
                         Controller.AchievementsResolver.GetAchievementDisplayAttribute(pair.Value, AchievementDisplayAttribute.Name),
                         Controller.AchievementsResolver.GetAchievementDisplayAttribute(pair.Value, AchievementDisplayAttribute.Description),
-                        result);
+                        achieved);
                 }
                 else
                 {
@@ -71,17 +71,17 @@ namespace CombatHelicopters.Enhanced.Platform
             foreach (var pair in _statIToSteamID)
             {
                 string steamID = pair.Value;
-                float val;
-                if (Controller.AchievementsResolver.GetStatistic(steamID, true, out val))
+                float statValue;
+                if (Controller.AchievementsResolver.GetStatistic(steamID, true, out statValue))
                 {
                     // Int stats come back through a float. Whole numbers up to 16,777,216 convert
                     // exactly; above that the value can shift, e.g. 16,777,217 reads back as
                     // 16,777,216.
-                    JEMSingletonBehaviour<AchievementsManager>.GetInstance().SetStatInt(pair.Key, (int) val, false);
+                    JEMSingletonBehaviour<AchievementsManager>.GetInstance().SetStatInt(pair.Key, (int) statValue, false);
 
                     builder.AppendFormat("\n - inner_id='{0}' steam_id='{1}' value='{2}'", pair.Key,
                         pair.Value,
-                        val);
+                        statValue);
                 }
                 else
                 {
@@ -95,14 +95,14 @@ namespace CombatHelicopters.Enhanced.Platform
             foreach (var pair in _statFToSteamID)
             {
                 string steamID = pair.Value;
-                float val;
-                if (Controller.AchievementsResolver.GetStatistic(steamID, false, out val))
+                float statValue;
+                if (Controller.AchievementsResolver.GetStatistic(steamID, false, out statValue))
                 {
-                    JEMSingletonBehaviour<AchievementsManager>.GetInstance().SetStatFloat(pair.Key, val, false);
+                    JEMSingletonBehaviour<AchievementsManager>.GetInstance().SetStatFloat(pair.Key, statValue, false);
 
                     builder.AppendFormat("\n - inner_id='{0}' steam_id='{1}' value='{2}'", pair.Key,
                         pair.Value,
-                        val);
+                        statValue);
                 }
                 else
                 {
@@ -114,12 +114,12 @@ namespace CombatHelicopters.Enhanced.Platform
             foreach (var pair in _statAToSteamID)
             {
                 string steamID = pair.Value;
-                float val;
-                if (Controller.AchievementsResolver.GetStatistic(steamID, true, out val))
+                float statValue;
+                if (Controller.AchievementsResolver.GetStatistic(steamID, true, out statValue))
                 {
                     builder.AppendFormat("\n - inner_id='{0}' steam_id='{1}' value='{2}'", pair.Key,
                         pair.Value,
-                        val);
+                        statValue);
                 }
                 else
                 {
