@@ -327,8 +327,8 @@ namespace CombatHelicopters.Enhanced.Platform
 		{
 			Debug.LogFormat($"OnSteamRPCJoinRequested from {data.m_steamIDFriend} connect={data.m_rgchConnect} ");
 			// Substring throws if the connect string is shorter than "+connect".
-			var str = data.m_rgchConnect.Substring("+connect".Length);
-			ConnectViaSecret(str);
+			var secret = data.m_rgchConnect.Substring("+connect".Length);
+			ConnectViaSecret(secret);
 		}
 
 		private static void FindInfoAboutLobby(in CSteamID lobbySteam, in CallbackWithLobbyDetails callback = null)
