@@ -27,7 +27,7 @@ namespace CombatHelicopters.Enhanced.Aerodrome
         /// <summary>
         /// Static, so the state outlives the instance; OnSingletonDestroyed resets it.
         /// </summary>
-        private static EnhancedAerodromeState _currentStateValue = 0;
+        private static EnhancedAerodromeState _currentStateValue = EnhancedAerodromeState.NotLoaded;
 
         public static EnhancedAerodromeState CurrentState
         {
