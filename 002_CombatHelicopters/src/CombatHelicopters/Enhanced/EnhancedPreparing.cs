@@ -117,8 +117,8 @@ namespace CombatHelicopters.Enhanced {
             yield return ReportStatus(Localization.Get("Preparing.Status.InitializingCore"));
             photonRoot.SetActive(true);
 
-            var pl = photonRoot.GetComponent<PhotonLauncher>();
-            yield return pl.PrepareBeforePlatform();
+            var launcher = photonRoot.GetComponent<PhotonLauncher>();
+            yield return launcher.PrepareBeforePlatform();
 
             yield return ReportStatus(Localization.Get("Preparing.Status.ApplyingSystems"));
             yield return SingletonSystemPreparing.ExecuteAllEvents("AFTER PHOTON", reference => reference.AfterPhoton, _ => { });
