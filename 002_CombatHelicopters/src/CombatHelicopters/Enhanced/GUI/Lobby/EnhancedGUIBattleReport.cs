@@ -138,10 +138,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             Sprite c3 = stats.GetReportIcon(2);
             helicopterIcons.SetMultiIcon(c1, c2, c3);
 
-            string cn1 = stats.GetReportName(0);
-            string cn2 = stats.GetReportName(1);
-            string cn3 = stats.GetReportName(2);
-            helicopterNames.SetMultiText(cn1, cn2, cn3);
+            string name1 = stats.GetReportName(0);
+            string name2 = stats.GetReportName(1);
+            string name3 = stats.GetReportName(2);
+            helicopterNames.SetMultiText(name1, name2, name3);
 
             sorties.SetMultiText(r1?.SortiesStarted, r2?.SortiesStarted, r3?.SortiesStarted, stats.TotalSortiesStarted);
             deaths.SetMultiText(r1?.Shotdowns, r2?.Shotdowns, r3?.Shotdowns, stats.TotalShotdowns);
@@ -170,15 +170,15 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
             // These repeat the formula used for ratingSum, so the per-column text and the average
             // stay consistent only while both copies match.
-            string rt1 = r1 == null ? null : $"{100 - (100 * (r1.Crashes + r1.Shotdowns) / Mathf.Clamp(r1.SortiesStarted, 1, r1.SortiesStarted))}%";
-            string rt2 = r2 == null ? null : $"{100 - (100 * (r2.Crashes + r2.Shotdowns) / Mathf.Clamp(r2.SortiesStarted, 1, r2.SortiesStarted))}%";
-            string rt3 = r3 == null ? null : $"{100 - (100 * (r3.Crashes + r3.Shotdowns) / Mathf.Clamp(r3.SortiesStarted, 1, r3.SortiesStarted))}%";
+            string rating1 = r1 == null ? null : $"{100 - (100 * (r1.Crashes + r1.Shotdowns) / Mathf.Clamp(r1.SortiesStarted, 1, r1.SortiesStarted))}%";
+            string rating2 = r2 == null ? null : $"{100 - (100 * (r2.Crashes + r2.Shotdowns) / Mathf.Clamp(r2.SortiesStarted, 1, r2.SortiesStarted))}%";
+            string rating3 = r3 == null ? null : $"{100 - (100 * (r3.Crashes + r3.Shotdowns) / Mathf.Clamp(r3.SortiesStarted, 1, r3.SortiesStarted))}%";
 
             // The overall survival rating is the plain average of the per-helicopter ratings, not
             // a rating of the totals. With helicopters at 67 and 100, it shows 84% (83.5 rounded
             // by the "0" format), regardless of how many sorties each flew.
             float survival = (float)ratingSum / ratingCount;
-            survivalRating.SetMultiText(rt1, rt2, rt3, $"{survival:0}%");
+            survivalRating.SetMultiText(rating1, rating2, rating3, $"{survival:0}%");
             
             // SoldierDeployed is read by index: 0 is soldiers, 1 is MANPADS, 2 is RPGs and 3 is
             // mortars, matching the cells they fill.
