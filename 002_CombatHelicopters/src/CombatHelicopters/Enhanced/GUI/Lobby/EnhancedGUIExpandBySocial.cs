@@ -45,8 +45,8 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
 			socialRootPanel.SetActive(true, true);
 
-			bool immediatelly = false;
-			Expand(in immediatelly);
+			bool expanded = false;
+			Expand(in expanded);
 		}
 
 		public void Expand(in bool activeState)
