@@ -140,12 +140,12 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             var helicopters = "";
             for (int i = 0; i < historicCampaign.allowedHelicopters.Count; i++)
             {
-                var cheli = historicCampaign.allowedHelicopters[i];
+                var helicopter = historicCampaign.allowedHelicopters[i];
                 if (helicopters != "")
                 {
                     helicopters += ", ";
                 }
-                helicopters += GameData.GetHelicopterName(cheli);
+                helicopters += GameData.GetHelicopterName(helicopter);
             }
 
             campaignHelicopters.text = helicopters;
