@@ -1185,12 +1185,12 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             {
                 // In PvE the boss side shows the combined player count and the other side shows
                 // the AI label.
-                var aVSb = Localization.Get("Lobby.Play.Mode.Multiplayer.Room.AI");
-                var aVSai = (amountLobbyA + amountLobbyB).ToString();
+                var aiLabel = Localization.Get("Lobby.Play.Mode.Multiplayer.Room.AI");
+                var playerCount = (amountLobbyA + amountLobbyB).ToString();
                 
                 playersAmountText.text = Localization.GetFormat("Lobby.Play.Mode.Multiplayer.Room.Versus", 
-                    bossTeam == EnhancedNationTeam.TeamA ? aVSai : aVSb,
-                    bossTeam == EnhancedNationTeam.TeamA ? aVSb : aVSai);
+                    bossTeam == EnhancedNationTeam.TeamA ? playerCount : aiLabel,
+                    bossTeam == EnhancedNationTeam.TeamA ? aiLabel : playerCount);
             }
 
             runningGameMaskPanel.SetActive(!isPregame);
