@@ -95,19 +95,19 @@ public sealed class EnhancedGUIPlaySingleplayer : SystemSingleton<EnhancedGUIPla
       {
          // Unsafe, but ok.
          var selected = (int)SelectedNation == 0 ? 1 : 0;
-         var select = (EnhancedNation)selected;
+         var nation = (EnhancedNation)selected;
          
          // silent is false, so the toggles are set here, and their handlers then call SelectNation
          // again with silent set.
-         SelectNation(in select, false);
+         SelectNation(in nation, false);
       });
       squadronNationNext.onClick.AddListener(() =>
       {
          // Unsafe, but ok.
          var selected = (int)SelectedNation == 0 ? 1 : 0;
-         var select = (EnhancedNation)selected;
+         var nation = (EnhancedNation)selected;
          
-         SelectNation(in select, false);
+         SelectNation(in nation, false);
       });
 
       squadronNationUSSR.onValueChanged.AddListener(value =>
@@ -116,16 +116,16 @@ public sealed class EnhancedGUIPlaySingleplayer : SystemSingleton<EnhancedGUIPla
          // nation.
          if (!value) return;
 
-         var select = EnhancedNation.USSR;
-         SelectNation(in select, true);
+         var nation = EnhancedNation.USSR;
+         SelectNation(in nation, true);
       });
       
       squadronNationUSA.onValueChanged.AddListener(value =>
       {
          if (!value) return;
 
-         var select = EnhancedNation.USA;
-         SelectNation(in select, true);
+         var nation = EnhancedNation.USA;
+         SelectNation(in nation, true);
       });
       
       // Setup start battle button.
@@ -241,13 +241,13 @@ public sealed class EnhancedGUIPlaySingleplayer : SystemSingleton<EnhancedGUIPla
       // Example: "Valley_night" highlights the "Valley" instance and shows the night texts.
       var isNightMission = mapName.ToLower().Contains("_night");
       
-      var selectPlayMap = mapName;
+      var baseMapName = mapName;
       if (isNightMission)
       {
-         selectPlayMap = selectPlayMap.Replace("_night", string.Empty);
+         baseMapName = baseMapName.Replace("_night", string.Empty);
       }
       
-      SelectedMap = GetMapInstance(in selectPlayMap);
+      SelectedMap = GetMapInstance(in baseMapName);
 
       if (SelectedMap != null)
       {
@@ -322,8 +322,8 @@ public sealed class EnhancedGUIPlaySingleplayer : SystemSingleton<EnhancedGUIPla
 
       for (var i = 0; i < _mapInstances.Count; i++)
       {
-         var inst = _mapInstances[i];
-         inst.SetToNightVariant(isNight);
+         var mapInstance = _mapInstances[i];
+         mapInstance.SetToNightVariant(isNight);
       }
    }
 
@@ -363,18 +363,18 @@ public sealed class EnhancedGUIPlaySingleplayer : SystemSingleton<EnhancedGUIPla
       
       // Start the launching as singleplayer.
       var selectedMap = SelectedMap.MapName;
-      var select = SelectedMap.MapInfo.sandboxMissions;
+      var sandboxMissions = SelectedMap.MapInfo.sandboxMissions;
       
       if (gameSettings.IsNight)
       {
          selectedMap = selectedMap + "_night";
-         select = GameData.GetMapSandboxMissions(selectedMap);
+         sandboxMissions = GameData.GetMapSandboxMissions(selectedMap);
       }
 
       var settings = new PlayerData.SandboxMissionSettings
       {
          Map = selectedMap,
-         Mission = select[0],
+         Mission = sandboxMissions[0],
          NationTeam = (EnhancedNationTeam)((int)SelectedNation + 1),
          Difficulty = gameSettings.Difficulty,
          ConcurrentTasks = gameSettings.ConcurrentTasks,
