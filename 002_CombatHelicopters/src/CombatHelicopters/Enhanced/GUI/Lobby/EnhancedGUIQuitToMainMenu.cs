@@ -42,10 +42,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
         {
             askToQuitPanel.SetActive(false);
             
-            bool expressive = true;
+            bool disconnectedByUser = true;
             // Disconnects only after the panel is hidden, so the dialog is not left open while the
             // scene changes.
-            PhotonLauncher.Disconnect(expressive);
+            PhotonLauncher.Disconnect(disconnectedByUser);
         }
         private void OnCancel()
         {
