@@ -125,10 +125,10 @@ namespace CombatHelicopters.Enhanced.Level
 
             if (skyboxCamera != null)
             {
-                var sky = FindObjectOfType<AQUAS_Reflection>();
-                if (sky != null)
+                var waterReflection = FindObjectOfType<AQUAS_Reflection>();
+                if (waterReflection != null)
                 {
-                    sky.cam = skyboxCamera;
+                    waterReflection.cam = skyboxCamera;
                 }
             }
         }
