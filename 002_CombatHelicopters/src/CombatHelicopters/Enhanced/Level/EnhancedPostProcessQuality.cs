@@ -45,7 +45,7 @@ namespace CombatHelicopters.Enhanced.Level {
 
         public void SetupQuality()
         {
-            var srrOption = (GraphicsOptionOffOn)GameSettings.GetGraphicSetting(GraphicsSettingsGroup.trees_drawing_type);
+            var treesDrawingType = (GraphicsOptionOffOn)GameSettings.GetGraphicSetting(GraphicsSettingsGroup.trees_drawing_type);
 
             // A setting counts as on when its value is 1 or more.
             var ambientOccludeOption = GameSettings.GetGraphicSetting(GraphicsSettingsGroup.post_ao) >= 1;
@@ -78,7 +78,7 @@ namespace CombatHelicopters.Enhanced.Level {
             {
                 // Screen space reflections are turned off whenever the trees_drawing_type setting
                 // reads On, whatever their own setting says.
-                ScreenSpaceReflections.enabled.value = screenSpaceReflectionsOption && srrOption != GraphicsOptionOffOn.On;
+                ScreenSpaceReflections.enabled.value = screenSpaceReflectionsOption && treesDrawingType != GraphicsOptionOffOn.On;
             }
         }
 
