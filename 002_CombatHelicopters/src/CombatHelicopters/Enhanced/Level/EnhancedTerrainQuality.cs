@@ -274,9 +274,9 @@ namespace CombatHelicopters.Enhanced.Level
         private static float GetTerrainTreeDistance(in Terrain t, in float baseTreeDistance)
         {
             float trees = t.terrainData.treeInstanceCount;
-            float lol = 20000f / trees;
+            float treeRatio = 20000f / trees;
 
-            return Mathf.Clamp(baseTreeDistance * lol, 50f, 250f);
+            return Mathf.Clamp(baseTreeDistance * treeRatio, 50f, 250f);
         }
 
         /// <summary>
