@@ -220,11 +220,11 @@ namespace CombatHelicopters.Enhanced.Platform
 			if (SteamUtils.GetImageSize(avatarId, out var width, out var height))
 			{
 				// There are 4 bytes per RGBA pixel, so a 64x64 avatar needs 16384 bytes.
-				var result = new byte[width * height * 4];
-				if (SteamUtils.GetImageRGBA(avatarId, result, result.Length))
+				var pixels = new byte[width * height * 4];
+				if (SteamUtils.GetImageRGBA(avatarId, pixels, pixels.Length))
 				{
 					avatarTexture = new Texture2D((int)width, (int)height, TextureFormat.RGBA32, false, true);
-					avatarTexture.LoadRawTextureData(result);
+					avatarTexture.LoadRawTextureData(pixels);
 					avatarTexture.Apply();
 				}
 				else
