@@ -82,9 +82,9 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
                 return;
             }
 
-            var helo = tacticalSnapshots[step].movement;
-            helicopter.anchoredPosition = TransformToUI(helo.position.GetXZ());
-            float heading = -helo.direction;
+            var movement = tacticalSnapshots[step].movement;
+            helicopter.anchoredPosition = TransformToUI(movement.position.GetXZ());
+            float heading = -movement.direction;
             helicopter.transform.localRotation = Quaternion.Euler(0, 0, heading);
         }
 
