@@ -359,12 +359,12 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
 
             // Stays true only when neither flares nor door gunners exist, and then the "no
             // defense" card is spawned instead.
-            bool isSomething = true;
+            bool hasNoDefense = true;
             // Without a squad, the helicopter's first generation is used for the flare price.
             int generation = this.squadConstructor != null ? this.squadConstructor.Generation : this.helicopterInfo.Generations[0];
             if (helicopterInfo.HasFlaresOption())
             {
-                isSomething = false;
+                hasNoDefense = false;
                 GameObject card = this.prefabIRCM.Spawn(this.listOptionsRoot);
 
                 card.transform.Find("Data/PicturePanel/PricePanel").gameObject.SetActive(this.squadConstructor != null);
@@ -392,7 +392,7 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
             int gunnersAmount = this.helicopterInfo.GetAmountOfDoorGunnerOptions();
             if (gunnersAmount > 0)
             {
-                isSomething = false;
+                hasNoDefense = false;
                 for (int i = 0, len = gunnersAmount; i < len; i++)
                 {
                     GameObject card = this.prefabGunners.Spawn(this.listOptionsRoot);
@@ -422,7 +422,7 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
                 }
             }
 
-            if (isSomething)
+            if (hasNoDefense)
             {
                 this.prefabNoDefense.Spawn(this.listOptionsRoot);
             }
