@@ -70,20 +70,20 @@ namespace CombatHelicopters.Enhanced.Experimental
                 copyDictionary.Add(id, parentId);
             }
 
-            foreach (var c in copyDictionary)
+            foreach (var entry in copyDictionary)
             {
-                var childToRename = parentObjects.FirstOrDefault(f => f.gameObject.name == c.Key);
+                var childToRename = parentObjects.FirstOrDefault(f => f.gameObject.name == entry.Key);
 
                 if (childToRename == null)
                     continue;
 
-                var copyBase = transforms.FirstOrDefault(f => f.gameObject.GetInstanceID().ToString() == c.Key);
+                var copyBase = transforms.FirstOrDefault(f => f.gameObject.GetInstanceID().ToString() == entry.Key);
                 
                 if (copyBase == null)
                     continue;
 
                 // Register parent!
-                var parentObject = parentObjects.FirstOrDefault(f => f.gameObject.name == c.Value) ?? colliderRoot;
+                var parentObject = parentObjects.FirstOrDefault(f => f.gameObject.name == entry.Value) ?? colliderRoot;
                 
                 childToRename.transform.SetParent(parentObject.transform);
                 // Local values are copied after reparenting, so the copy keeps the source's pose
@@ -94,11 +94,11 @@ namespace CombatHelicopters.Enhanced.Experimental
             }
 
             // NOW we can copy colliders...
-            foreach (var c in allColliders)
+            foreach (var sourceCollider in allColliders)
             {
-                var objName = c.gameObject.GetInstanceID().ToString();
+                var objName = sourceCollider.gameObject.GetInstanceID().ToString();
 
-                var colliderHolder = c.transform == extractTarget.transform
+                var colliderHolder = sourceCollider.transform == extractTarget.transform
                     ? colliderRoot
                     : parentObjects.FirstOrDefault(o => o.name == objName);
 
@@ -106,13 +106,13 @@ namespace CombatHelicopters.Enhanced.Experimental
                     throw new NullReferenceException();
 
                 // Add component instance.
-                var colliderInstance = colliderHolder.AddComponent(c.GetType()) as Collider;
+                var colliderInstance = colliderHolder.AddComponent(sourceCollider.GetType()) as Collider;
 
                 if (colliderInstance == null)
                     throw new NullReferenceException(nameof(colliderInstance));
 
                 // NOW copy collider detail info.
-                CopyColliderProperties(c, colliderInstance);
+                CopyColliderProperties(sourceCollider, colliderInstance);
 
                 // Register collider.
                 colliders.Add(colliderInstance);
