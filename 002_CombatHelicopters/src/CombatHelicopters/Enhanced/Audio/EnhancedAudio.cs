@@ -706,16 +706,16 @@ namespace CombatHelicopters.Enhanced.Audio
                 {
                     var sound = audioClips[i];
                     string clipName = sound.name;
-                    var strings = clipName.Split('.');
+                    var nameParts = clipName.Split('.');
 
                     int indexOfType = clipName.IndexOf('.');
                     // The code is the text between the first and last dots. For example
                     // "theme.prime.var1" gives "prime". A name with a single dot yields an empty
                     // code, and a name with no dot makes the length negative and throws.
                     string clipCode = clipName.Substring(indexOfType + 1, clipName.LastIndexOf('.') - (indexOfType + 1)).ToLower();
-                    string lastString = strings[strings.Length - 1];
+                    string lastPart = nameParts[nameParts.Length - 1];
 
-                    if (!lastString.StartsWith("var"))
+                    if (!lastPart.StartsWith("var"))
                     {
                         // it's mix (a file containing several audio clips of the same soundtrack)
                         continue;
