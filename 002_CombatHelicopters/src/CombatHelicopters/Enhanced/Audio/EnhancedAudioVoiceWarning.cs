@@ -37,13 +37,13 @@ namespace CombatHelicopters.Enhanced.Audio
 
             // Linear scan; the first entry added for a language wins, and later duplicates are
             // never returned.
-            UInt32 c = (UInt32) _localizedClips.Count;
-            for (UInt32 i = 0U; i < c; i++)
+            UInt32 count = (UInt32) _localizedClips.Count;
+            for (UInt32 i = 0U; i < count; i++)
             {
-                EnhancedAudioVoiceItem e = _localizedClips[(Int32) i];
-                if (e.Language == language)
+                EnhancedAudioVoiceItem item = _localizedClips[(Int32) i];
+                if (item.Language == language)
                 {
-                    return e.Clip;
+                    return item.Clip;
                 }
             }
 
