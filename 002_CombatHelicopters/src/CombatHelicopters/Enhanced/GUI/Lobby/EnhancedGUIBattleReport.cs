@@ -133,10 +133,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             EnhancedGUIBattleReportParsedStats.HelicopterReport r2 = stats.GetReport(1);
             EnhancedGUIBattleReportParsedStats.HelicopterReport r3 = stats.GetReport(2);
             
-            Sprite c1 = stats.GetReportIcon(0);
-            Sprite c2 = stats.GetReportIcon(1);
-            Sprite c3 = stats.GetReportIcon(2);
-            helicopterIcons.SetMultiIcon(c1, c2, c3);
+            Sprite icon1 = stats.GetReportIcon(0);
+            Sprite icon2 = stats.GetReportIcon(1);
+            Sprite icon3 = stats.GetReportIcon(2);
+            helicopterIcons.SetMultiIcon(icon1, icon2, icon3);
 
             string name1 = stats.GetReportName(0);
             string name2 = stats.GetReportName(1);
