@@ -77,8 +77,8 @@ namespace CombatHelicopters.GUI.Lobby.BattleReport
             // is kept. Because of the earlier check, the replace branch below never runs.
             for (int i = keys.Count - 1; i >= 0; i--)
             {
-                var number = keys[i];
-                var playerRecord = records[number];
+                var key = keys[i];
+                var playerRecord = records[key];
                 var steamPlayer = playerRecord.SteamId;
 
                 if (this._participants.ContainsKey(steamPlayer))
