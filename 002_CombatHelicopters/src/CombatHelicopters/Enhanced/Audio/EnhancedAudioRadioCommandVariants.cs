@@ -15,9 +15,9 @@ namespace CombatHelicopters.Enhanced.Audio
     {
         private readonly List<EnhancedAudioVoiceItem> _relatedAudio = new List<EnhancedAudioVoiceItem>();
 
-        public AudioClip GetClip(string l)
+        public AudioClip GetClip(string language)
         {
-            List<EnhancedAudioVoiceItem> matches = _relatedAudio.FindAll(rc => rc.Language == l);
+            List<EnhancedAudioVoiceItem> matches = _relatedAudio.FindAll(rc => rc.Language == language);
 
             // If no clip matches the language, null is returned.
             if (matches.Count == 0)
