@@ -30,11 +30,11 @@ namespace CombatHelicopters.Enhanced.Common.UI
             RebuildOptions();
             // The flag stops re-entry: RefreshSelection writes SelectedOption.value, which can
             // fire onValueChanged again.
-            SelectedOption.onValueChanged.AddListener((v) => {
+            SelectedOption.onValueChanged.AddListener((index) => {
                 if (_internalChange)
                     return;
                 _internalChange = true;
-                SetSelection(v);
+                SetSelection(index);
                 _internalChange = false;
             });
         }
