@@ -55,7 +55,7 @@ namespace CombatHelicopters.Enhanced.Common.UI
                 
                 if (item.Button == null)
                 {
-                    continue;;
+                    continue;
                 }
                 
                 // The loop variable is copied to a local, so each listener captures its own item.
@@ -144,10 +144,10 @@ namespace CombatHelicopters.Enhanced.Common.UI
             
             for (int i = 0; i < Items.Length; i++)
             {
-                EnhancedUINavigationItem j = Items[i];
-                if (j.Name == itemName)
+                EnhancedUINavigationItem candidate = Items[i];
+                if (candidate.Name == itemName)
                 {
-                    item = j;
+                    item = candidate;
                     return true;
                 }
             }
