@@ -147,10 +147,10 @@ namespace CombatHelicopters.Enhanced.Debugging
 
             // Ratio of the new FPS to the last accepted one; 0 when either is zero, which falls
             // into the negative-jitter branch.
-            float diff = _currentFps <= 0 || _lastFps <= 0 ? 0 : (float) _currentFps / _lastFps;
+            float fpsRatio = _currentFps <= 0 || _lastFps <= 0 ? 0 : (float) _currentFps / _lastFps;
             // A drop is only treated as jitter while no rise is being tracked, so the two
             // directions never count at the same time.
-            if (diff <= 1 - FpsJitterHelperPercentage && !_positiveJitteringDetected)
+            if (fpsRatio <= 1 - FpsJitterHelperPercentage && !_positiveJitteringDetected)
             {
                 _negativeJitteringDetected = true;
                 _currentWasJitter = true;
@@ -161,7 +161,7 @@ namespace CombatHelicopters.Enhanced.Debugging
                 else
                     _negativeJitterFrame++;
             }
-            else if (diff >= 1 + FpsJitterHelperPercentage && !_negativeJitteringDetected)
+            else if (fpsRatio >= 1 + FpsJitterHelperPercentage && !_negativeJitteringDetected)
             {
                 _positiveJitteringDetected = true;
                 _currentWasJitter = true;
@@ -292,7 +292,7 @@ namespace CombatHelicopters.Enhanced.Debugging
             try
             {
                 SummariesLongTermAll.AddRange(SummariesLongTerm);
-                List<PerformanceSummary> _dumpList = all ? SummariesLongTermAll : SummariesLongTerm;
+                List<PerformanceSummary> dumpList = all ? SummariesLongTermAll : SummariesLongTerm;
                 string folder = Environment.CurrentDirectory + "/PerformanceReports";
                 if (!System.IO.Directory.Exists(folder))
                     System.IO.Directory.CreateDirectory(folder);
@@ -327,11 +327,11 @@ namespace CombatHelicopters.Enhanced.Debugging
                 int fpsAvg = 0;
                 int ignored = 0;
                 
-                if (_dumpList.Count != 0)
+                if (dumpList.Count != 0)
                 {
-                    for (int i = 0; i < _dumpList.Count; i++)
+                    for (int i = 0; i < dumpList.Count; i++)
                     {
-                        PerformanceSummary reportAtIndex = _dumpList[i];
+                        PerformanceSummary reportAtIndex = dumpList[i];
                         // Records whose raw FPS is above 500 are kept out of the averages but
                         // still listed in the table below.
                         if (reportAtIndex.RawFPS > 500) // SKIP MENU FRAMES
@@ -348,12 +348,12 @@ namespace CombatHelicopters.Enhanced.Debugging
 
                     // Guards division by zero when every record was skipped; the totals then stay
                     // as plain sums.
-                    if (_dumpList.Count > ignored)
+                    if (dumpList.Count > ignored)
                     {
-                        rawFPS /= _dumpList.Count - ignored;
-                        fpsMin /= _dumpList.Count - ignored;
-                        fpsMax /= _dumpList.Count - ignored;
-                        fpsAvg /= _dumpList.Count - ignored;
+                        rawFPS /= dumpList.Count - ignored;
+                        fpsMin /= dumpList.Count - ignored;
+                        fpsMax /= dumpList.Count - ignored;
+                        fpsAvg /= dumpList.Count - ignored;
                     }
                 }
 
@@ -372,15 +372,15 @@ namespace CombatHelicopters.Enhanced.Debugging
                 // This count is always the records since the last dump, even when a full dump
                 // lists more rows.
                 report += "\nLONG TERM REPORT:" + $" (total of {SummariesLongTerm.Count} records)";
-                if (_dumpList.Count > 0)
+                if (dumpList.Count > 0)
                 {
                     report += "\n\nTIME\t\tAVG\t\tMIN\t\t\tMAX\t\tRAW\t\t"
                               + "RESERVED/UNUSED\tALLOCATED\tMONO USED/HEAP\t"
                               + "SCENE\t\tPOS\t\t\t\t\tROT";
 
-                    for (int i = 0; i < _dumpList.Count; i++)
+                    for (int i = 0; i < dumpList.Count; i++)
                     {
-                        PerformanceSummary reportAtIndex = _dumpList[i];
+                        PerformanceSummary reportAtIndex = dumpList[i];
                         report += $"\n{reportAtIndex.Time:T}"
                                   + $"\t{reportAtIndex.FPSAvg}, " +
                                   $"\t{reportAtIndex.FPSMin}, " +
