@@ -39,7 +39,7 @@ namespace CombatHelicopters.Enhanced
             else
             {
                 Debug.Log("Restoring lobby scene of name 'Lobby'.");
-                var levelRequest = SceneManager.LoadSceneAsync("Lobby");
+                var levelRequest = SceneManager.LoadSceneAsync(EnhancedEntry.SceneName);
                 yield return levelRequest;
             }
 
