@@ -39,7 +39,7 @@ namespace CombatHelicopters.Enhanced {
 
         protected override void OnAwake() {
             if (!EnhancedEntry.EntryPassed) {
-                SceneManager.LoadScene("Entry");
+                SceneManager.LoadScene(EnhancedEntry.EntrySceneName);
                 return;
             }
 
@@ -219,7 +219,7 @@ namespace CombatHelicopters.Enhanced {
 
             GameData.ProvideRawAwardsData(awardsAsset.text);
 
-            yield return LoadResourceFromSystemBundle<EnhancedHelicopterCollection>("content2", "HelicopterCollection", asset => {
+            yield return LoadResourceFromSystemBundle<EnhancedHelicopterCollection>(EnhancedHelicopterCollection.BundleName, EnhancedHelicopterCollection.AssetName, asset => {
                 HelicopterLoader.HelicopterCollection = asset;
             });
         }
@@ -292,7 +292,7 @@ namespace CombatHelicopters.Enhanced {
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode loadMode) {
             var activeScene = SceneManager.GetActiveScene().name;
-            var isLobby = activeScene.ToLower().Contains("Lobby".ToLower());
+            var isLobby = activeScene.ToLower().Contains(EnhancedEntry.SceneName.ToLower());
 
             if (GameSettings.DebugModeBool)
                 Debug.Log($"OnSceneLoaded isLobby={isLobby}, WasPreparedOnce={WasPreparedOnce}");
