@@ -125,8 +125,7 @@ namespace CombatHelicopters.Enhanced.GUI
                     go.transform.ResetLocalPosition();
                     Transform select = go.transform.Find("Select");
                     TextMeshProUGUI text = select.GetComponentInChildren<TextMeshProUGUI>();
-                    string format = $"{server.Name} ({server.Region})";
-                    text.text = format;
+                    text.text = $"{server.Name} ({server.Region})";
                     // The lambda captures this iteration's server, so each button starts its own
                     // entry.
                     select.GetComponentInChildren<Button>().onClick.AddListener(() => EnhancedMaster.GetInstance().StartWithMaster(server));
