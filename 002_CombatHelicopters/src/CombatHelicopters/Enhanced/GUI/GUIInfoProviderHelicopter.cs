@@ -141,9 +141,9 @@ namespace CombatHelicopters.Enhanced.GUI
             if (_addToSquadronDrawnByDefault)
             {
                 var editor = EnhancedGUIEditor.GetInstance();
-                var squadron = editor.IsSquadronHelicopter(info);
-                addToSquadronPanel.SetActive(!squadron);
-                inSquadronInfoPanel.SetActive(squadron);
+                var isInSquadron = editor.IsSquadronHelicopter(info);
+                addToSquadronPanel.SetActive(!isInSquadron);
+                inSquadronInfoPanel.SetActive(isInSquadron);
             }
             // The width animation is interrupted here because the width is reset directly below,
             // without animation.
