@@ -307,17 +307,17 @@ namespace CombatHelicopters.Enhanced.GUI
         /// </summary>
         public bool TrySelectHelicopter(in string helicopterName)
         {
-            bool result = false;
+            bool anySelected = false;
             for (int i = 0; i < _helicopterInstance.Count; i++)
             {
                 var instance = _helicopterInstance[i];
                 bool instanceSelected = instance.HelicopterInfo != null && instance.HelicopterInfo.name == helicopterName;
                 instance.SetSelection(instanceSelected);
                 if (instance.IsSelected)
-                    result = true;
+                    anySelected = true;
             }
 
-            return result;
+            return anySelected;
         }
 
         #endregion
