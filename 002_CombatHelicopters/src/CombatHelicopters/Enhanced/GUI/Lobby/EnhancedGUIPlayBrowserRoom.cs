@@ -120,7 +120,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                     break;
 
                 default:
-                    generationText.text = generationText.text = GUIHelper.GetGenerationDisplayName(RoomInfo.Generations[0], GenerationDisplayType.NoPrefix)
+                    generationText.text = GUIHelper.GetGenerationDisplayName(RoomInfo.Generations[0], GenerationDisplayType.NoPrefix)
                           + "-" + GUIHelper.GetGenerationDisplayName(RoomInfo.Generations[RoomInfo.Generations.Count - 1], GenerationDisplayType.NoPrefix);
                     break;
             }
