@@ -24,11 +24,11 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             if (awards == null)
                 throw new ArgumentNullException(nameof(awards));
 
-            var sandboxManager = AwardsManager.GetInstance().CurrentPlayerAllAwards;
+            var playerAwards = AwardsManager.GetInstance().CurrentPlayerAllAwards;
 
             if (awards.Count >= 1)
             {
-                award1.SetStripData(awards[0], sandboxManager.ContainsKey(awards[0].ID));
+                award1.SetStripData(awards[0], playerAwards.ContainsKey(awards[0].ID));
                 award1.SetActive(true);
             }
             else
@@ -36,7 +36,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 		
             if (awards.Count >= 2)
             {
-                award2.SetStripData(awards[1], sandboxManager.ContainsKey(awards[1].ID));
+                award2.SetStripData(awards[1], playerAwards.ContainsKey(awards[1].ID));
                 award2.SetActive(true);
             }
             else
