@@ -252,7 +252,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
         /// <summary>
         /// Unlike IsRoomBoss, this check does not require the room to be in pregame.
         /// </summary>
-        public bool IsPlayerRoomBoos([NotNull] in string identity)
+        public bool IsPlayerRoomBoss([NotNull] in string identity)
         {
             if (identity == null)
                 throw new ArgumentNullException(nameof(identity));

@@ -97,7 +97,7 @@ public sealed class EnhancedGUIPlayMultiplayerLobbyTeamMember : MonoBehaviour
         {
             var provider = EnhancedGUIPlayMultiplayerLobby.GetInstance();
             var identity = PlayerIdentity;
-            var isBoss = provider.IsPlayerRoomBoos(in identity);
+            var isBoss = provider.IsPlayerRoomBoss(in identity);
             
             bossImage.SetActive(isBoss);
         }
@@ -133,8 +133,8 @@ public sealed class EnhancedGUIPlayMultiplayerLobbyTeamMember : MonoBehaviour
         if (localPlayerHighlight != null)
         {
             // Only the row whose identity equals the platform's current user ID is highlighted.
-            var match = PlayerIdentity == Platform.EnhancedPlatform.GetController().GetUserID();
-            localPlayerHighlight.SetActive(match);
+            var isLocalPlayer = PlayerIdentity == Platform.EnhancedPlatform.GetController().GetUserID();
+            localPlayerHighlight.SetActive(isLocalPlayer);
         }
     }
 }
