@@ -474,8 +474,8 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
             });
 
             // The empty notice names the nation and generation that filtered everything out.
-            bool state = _helicoptersToAdd.Count == 0;
-            helicopterListEmptyInfo.SetActive(state, forced: false);
+            bool isEmpty = _helicoptersToAdd.Count == 0;
+            helicopterListEmptyInfo.SetActive(isEmpty, forced: false);
             var allowedNation = (CombatHelicopters.Common.EnhancedNation) _editingSquadronConstructor.initialNation;
             string nation = GUIHelper.GetNationDisplayName(allowedNation);
             int constructorGeneration = _editingSquadronConstructor.Generation;
@@ -525,13 +525,13 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
             _helicoptersInSquadron.Clear();
             SquadData squad = _editingSquadronConstructor.GetSquad();
             for (var heliIndex = 0; heliIndex < squad.Helicopters.Count; heliIndex++) {
-                SquadData.HelicopterData squadData = squad.Helicopters[heliIndex];
-                EnhancedHelicopterInfo helicopter = squadData.GetHelicopterInfo();
+                SquadData.HelicopterData helicopterData = squad.Helicopters[heliIndex];
+                EnhancedHelicopterInfo helicopterInfo = helicopterData.GetHelicopterInfo();
                 GameObject newInfo = Instantiate(squadronHelicopterPrefab, squadronHelicopterContent);
                 newInfo.transform.ResetLocalPosition();
                 newInfo.SetActive(true);
                 EnhancedGUIEditorHelicopter uiInfo = newInfo.GetComponent<EnhancedGUIEditorHelicopter>();
-                uiInfo.SetHelicopter(squad, squadData, helicopter);
+                uiInfo.SetHelicopter(squad, helicopterData, helicopterInfo);
                 _helicoptersInSquadron.Add(uiInfo);
             }
             squadronHelicopterEmptyInfo.SetActive(_helicoptersInSquadron.Count == 0, forced: false);
@@ -629,11 +629,11 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
                     helicopterInfoDescription.text = GameData.GetHelicopterHistory(helicopterInfo.name);
                     // Each stat bar is the raw stat divided by helicopterInfoStatisticScale. With
                     // the default of 130, a speed of 65 fills half the bar.
-                    float length = helicopterInfoStatisticScale;
-                    helicopterInfoStatisticDurabilityFill.fillAmount = helicopterInfo.Armor / length;
-                    helicopterInfoStatisticSpeedFill.fillAmount = helicopterInfo.Speed / length;
-                    helicopterInfoStatisticAgilityFill.fillAmount = helicopterInfo.Agility / length;
-                    helicopterInfoStatisticClimbRateFill.fillAmount = helicopterInfo.Climb / length;
+                    float scale = helicopterInfoStatisticScale;
+                    helicopterInfoStatisticDurabilityFill.fillAmount = helicopterInfo.Armor / scale;
+                    helicopterInfoStatisticSpeedFill.fillAmount = helicopterInfo.Speed / scale;
+                    helicopterInfoStatisticAgilityFill.fillAmount = helicopterInfo.Agility / scale;
+                    helicopterInfoStatisticClimbRateFill.fillAmount = helicopterInfo.Climb / scale;
                     if (helicopterInfo.InfantryMaxAmount > 0) {
                         helicopterInfoStatisticTroopFillRoot.SetActive(true);
                         helicopterInfoStatisticTroopNoneRoot.SetActive(false);
@@ -770,19 +770,19 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby {
         /// budget. Pass the helicopter being replaced so its price is credited back first; leave it
         /// null when adding a new slot.
         /// </summary>
-        private bool TestPoints([CanBeNull] SquadData.HelicopterData ignorePrice = null) {
-            var squadTotalPoints = 0;
-            if (ignorePrice != null) {
+        private bool TestPoints([CanBeNull] SquadData.HelicopterData replacedHelicopter = null) {
+            var creditedPoints = 0;
+            if (replacedHelicopter != null) {
                 // The credit is priced at the constructor's generation with the replaced
                 // helicopter's armament, flares, door gunner variant and soldiers, so it matches
                 // that helicopter's share of CurrentPoints.
-                squadTotalPoints = ignorePrice.GetPriceWithSoldiers(_editingSquadronConstructor.Generation);
+                creditedPoints = replacedHelicopter.GetPriceWithSoldiers(_editingSquadronConstructor.Generation);
             }
             // The new helicopter's price, minus the price of the one it replaces, must fit in the
             // remaining budget. Example: MaxPoints 100 and CurrentPoints 80 leave 20, so a
             // 30-point helicopter replacing a 15-point one costs a net 15 and passes, while adding
             // it as new fails.
-            if (_editingSquadronConstructor.GetCurrentHelicopterPrice() - squadTotalPoints
+            if (_editingSquadronConstructor.GetCurrentHelicopterPrice() - creditedPoints
                 > _editingSquadronConstructor.MaxPoints - _editingSquadronConstructor.CurrentPoints) {
                 string message = Localization.Get("Lobby.Squad.NoEnoughPointsToAdd");
                 ShowSquadronError(message);
