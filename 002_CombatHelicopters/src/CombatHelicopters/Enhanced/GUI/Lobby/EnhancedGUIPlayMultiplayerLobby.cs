@@ -990,13 +990,13 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
         public void TryRebuildSquadrons()
         {
-            var team = SelectedTeam == EnhancedNationTeam.TeamB ? EnhancedNation.EnhancedNationTeamB : EnhancedNation.EnhancedNationTeamA;
+            var nation = SelectedTeam == EnhancedNationTeam.TeamB ? EnhancedNation.EnhancedNationTeamB : EnhancedNation.EnhancedNationTeamA;
             
             squadronsToSelect.ClearSquadronSelectionEvents();
             squadronsToSelect.RebuildSuitableSquadrons(
                 RoomInfo.MapName,
                 false,
-                in team,
+                in nation,
                 RoomInfo.AllowsPrototypes,
                 true,
                 true);
@@ -1082,10 +1082,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
                 if (_rawMapsArray != null)
                 {
-                    var raw = RoomInfo.GetRawMapName();
+                    var rawMapName = RoomInfo.GetRawMapName();
                     for (var i = 0; i < _rawMapsArray.Length; i++)
                     {
-                        if (_rawMapsArray[i] != raw)
+                        if (_rawMapsArray[i] != rawMapName)
                             continue;
 
                         optionSelectionMap.SetSelection(i, true);
