@@ -361,18 +361,18 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
             if (!emptyPanelState)
             {
-                var squadronSelectState = false;
+                var containsCurrentSquad = false;
 
                 // Identity comparison: the current squad is kept selected only if that same object
                 // is among the drawn rows, otherwise the first drawn row is selected.
                 for (var i = 0; i < _spawnedSquadrons.Count; i++)
                     if (ReferenceEquals(_spawnedSquadrons[i].SquadronData, PlayerData.CurrentSquad))
                     {
-                        squadronSelectState = true;
+                        containsCurrentSquad = true;
                         break;
                     }
 
-                if (squadronSelectState)
+                if (containsCurrentSquad)
                     SelectSquadron(PlayerData.CurrentSquad);
                 else if (_spawnedSquadrons.Count != 0)
                     SelectSquadron(_spawnedSquadrons[0].SquadronData);
