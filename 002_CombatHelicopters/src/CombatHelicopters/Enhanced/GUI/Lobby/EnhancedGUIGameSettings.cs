@@ -369,9 +369,9 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             if (optionSingleplayerMode.isActiveAndEnabled)
             {
                 bool isOffline = EnhancedPlatform.GetInstance().IsOffline;
-                int value = isOffline ? 0 : _firstRefresh == false ? 1 : optionSingleplayerMode.Selection;
+                int selection = isOffline ? 0 : _firstRefresh == false ? 1 : optionSingleplayerMode.Selection;
 			
-                optionSingleplayerMode.SetSelection(value);
+                optionSingleplayerMode.SetSelection(selection);
                 optionSingleplayerMode.SetDisableState(isOffline);
 			
                 _firstRefresh = true;
