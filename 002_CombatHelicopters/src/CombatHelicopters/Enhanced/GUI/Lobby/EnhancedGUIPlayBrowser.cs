@@ -262,9 +262,9 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                     var roomName = key;
                     PregameRoom pregameRoom = value;
                         
-                    var pvp = pregameRoom.IsPVP();
-                    var generation = new List<int> { pregameRoom.Generation };
-                    var valid = CheckForFilter(pvp, generation);
+                    var isPvP = pregameRoom.IsPVP();
+                    var generations = new List<int> { pregameRoom.Generation };
+                    var valid = CheckForFilter(isPvP, generations);
 
                     if (!valid)
                     {
