@@ -54,20 +54,20 @@ namespace CombatHelicopters.GUI.Hangar
         [SerializeField]
         private GameObject GenerationPrefab;
 
-        public void SetParameters(string model, EnhancedHelicopterInfo hi, bool showAddButton)
+        public void SetParameters(string model, EnhancedHelicopterInfo heliInfo, bool showAddButton)
         {
             Model = model;
-            HeliInfo = hi;
+            HeliInfo = heliInfo;
 
             NameText.text = Model;
             PriceText.text = GameData.PriceHelicopter(model, 1, 0).ToString();
             // The enum value of the nation indexes the Nations array, so the sprite order must
             // match the enum.
-            NationImage.sprite = Nations[(int)hi.Nation];
+            NationImage.sprite = Nations[(int)heliInfo.Nation];
 
-            HelicopterIcon.brightIcon = hi.IconPassive;
+            HelicopterIcon.brightIcon = heliInfo.IconPassive;
             // Passive is stored as bright and active as dark; the dark icon is the default shown.
-            HelicopterIcon.darkIcon = hi.IconActive;
+            HelicopterIcon.darkIcon = heliInfo.IconActive;
             HelicopterIcon.Image.sprite = HelicopterIcon.darkIcon;
 
             AddButton.gameObject.SetActive(showAddButton);
