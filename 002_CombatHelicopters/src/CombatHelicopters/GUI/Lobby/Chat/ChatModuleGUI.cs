@@ -48,7 +48,7 @@ namespace CombatHelicopters.GUI.Lobby.Chat
         void Start()
         {
             chatField.onEndEdit.RemoveAllListeners();
-            chatField.onEndEdit.AddListener((string val) =>
+            chatField.onEndEdit.AddListener((string text) =>
             {
                 // onEndEdit also fires on focus loss, so sending only happens when the send key is
                 // down.
@@ -59,11 +59,11 @@ namespace CombatHelicopters.GUI.Lobby.Chat
 
 
             mainButton.onValueChanged.RemoveAllListeners();
-            mainButton.onValueChanged.AddListener((bool val) => MainChatToggleChange(val));
+            mainButton.onValueChanged.AddListener((bool isOn) => MainChatToggleChange(isOn));
             mainButton.transform.Find("Label").GetComponent<Text>().text = CombatHelicopters.HUD.Localization.Get("Lobby.Chat.MainChannel");
 
             additionalButton.onValueChanged.RemoveAllListeners();
-            additionalButton.onValueChanged.AddListener((bool val) => AdditionalChatToggleChange(val));
+            additionalButton.onValueChanged.AddListener((bool isOn) => AdditionalChatToggleChange(isOn));
 
             if (additionalChatChannel == "") {
                 additionalButton.gameObject.SetActive(false);
@@ -210,17 +210,17 @@ namespace CombatHelicopters.GUI.Lobby.Chat
             AdditionalButtonAnimator.SetBool("HasMessages", false);
         }
 
-        void MainChatToggleChange(bool val)
+        void MainChatToggleChange(bool isOn)
         {
-            if (val) {
+            if (isOn) {
                 SwitchToMainChat();
             }
         }
 
-        void AdditionalChatToggleChange(bool val)
+        void AdditionalChatToggleChange(bool isOn)
         {
             // Ignores the toggle while no additional channel exists, so the main area stays shown.
-            if (val && additionalChatChannel != "") {
+            if (isOn && additionalChatChannel != "") {
                 SwitchToAdditionalChat();
             }
         }
