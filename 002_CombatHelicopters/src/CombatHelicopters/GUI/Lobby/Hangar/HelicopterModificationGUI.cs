@@ -125,33 +125,33 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
             // the toggle being switched on rebuilds; the one switching off is ignored, so each tab
             // change rebuilds once.
             this.buttonMods.onValueChanged.RemoveAllListeners();
-            this.buttonMods.onValueChanged.AddListener(delegate(bool val)
+            this.buttonMods.onValueChanged.AddListener(delegate(bool isOn)
             {
-                if (val)
+                if (isOn)
                 {
                     SwitchToModifications();
                 }
             });
             this.buttonTroops.onValueChanged.RemoveAllListeners();
-            this.buttonTroops.onValueChanged.AddListener(delegate(bool val)
+            this.buttonTroops.onValueChanged.AddListener(delegate(bool isOn)
             {
-                if (val)
+                if (isOn)
                 {
                     SwitchToSoldiers();
                 }
             });
             this.buttonDefense.onValueChanged.RemoveAllListeners();
-            this.buttonDefense.onValueChanged.AddListener(delegate(bool val)
+            this.buttonDefense.onValueChanged.AddListener(delegate(bool isOn)
             {
-                if (val)
+                if (isOn)
                 {
                     SwitchToDefense();
                 }
             });
             this.buttonCamo.onValueChanged.RemoveAllListeners();
-            this.buttonCamo.onValueChanged.AddListener(delegate(bool val)
+            this.buttonCamo.onValueChanged.AddListener(delegate(bool isOn)
             {
-                if (val)
+                if (isOn)
                 {
                     SwitchToCamo();
                 }
