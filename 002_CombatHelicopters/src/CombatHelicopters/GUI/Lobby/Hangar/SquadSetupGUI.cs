@@ -30,9 +30,9 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
         /// Passing whenCanceled selects create mode; null selects edit mode. Existing listeners are
         /// removed before adding so reopening the panel never stacks duplicate handlers.
         /// </summary>
-        public void ShowSetup(ref SquadConstructor squaco, ActionDone whenDone, ActionDone whenChanges, ActionDone whenCanceled = null)
+        public void ShowSetup(ref SquadConstructor constructor, ActionDone whenDone, ActionDone whenChanges, ActionDone whenCanceled = null)
         {
-            squadConstructor = squaco;
+            squadConstructor = constructor;
             WhenDone = whenDone;
             WhenChangesMade = whenChanges;
             WhenCanceled = whenCanceled;
