@@ -90,7 +90,7 @@ namespace CombatHelicopters.Enhanced.Platform
 			//Default state of invitiation grants us the ability to invite to battle
 			canBeInvited = true;
 			canBeJoined = false;
-			string thisName = friend.Identity.ToString();
+			string friendId = friend.Identity.ToString();
 			switch (friend.Status)
 			{
 				case EPersonaState.k_EPersonaStateOnline:
@@ -100,7 +100,7 @@ namespace CombatHelicopters.Enhanced.Platform
 						// The cast assumes the active RPC resolver is SteamRPC. Any other resolver
 						// gives null and throws on the next line.
 						var rpc = EnhancedPlatform.GetController().RPCResolver as SteamRPC;
-						var server = rpc.GetFriendServer(thisName);
+						var server = rpc.GetFriendServer(friendId);
 
 						if (!String.IsNullOrEmpty(server))
 						{
@@ -109,7 +109,7 @@ namespace CombatHelicopters.Enhanced.Platform
 							if (server == PhotonLauncher.GetInstance().MasterName)
 							{
 								// - We're on the same server
-								var friendState = rpc.GetFriendState(thisName);
+								var friendState = rpc.GetFriendState(friendId);
 								switch (friendState)
 								{
 									case "hangar":
@@ -120,7 +120,7 @@ namespace CombatHelicopters.Enhanced.Platform
 										canBeJoined = true;
 										// Inviting is pointless when the friend's published battle
 										// equals ours, because they are already in it.
-										canBeInvited = rpc.GetFriendBattle(thisName) != SteamRPC.LastBattle; //We cannot invite player to play with us if he's already here
+										canBeInvited = rpc.GetFriendBattle(friendId) != SteamRPC.LastBattle; //We cannot invite player to play with us if he's already here
 										break;
 									default:
 									{
@@ -130,20 +130,20 @@ namespace CombatHelicopters.Enhanced.Platform
 										if (friendState == "pve" || friendState == "pvp")
 										{
 											canBeJoined = true;
-											canBeInvited = rpc.GetFriendBattle(thisName) != SteamRPC.LastBattle; //We cannot invite player to play with us if he's already here
+											canBeInvited = rpc.GetFriendBattle(friendId) != SteamRPC.LastBattle; //We cannot invite player to play with us if he's already here
 										}
 
-										var helicopter = rpc.GetFriendHelicopterName(thisName);
+										var helicopter = rpc.GetFriendHelicopterName(friendId);
 										// An empty helicopter name means the friend published no
 										// aircraft info, so the plain in-game text is used
 										// instead.
 										if (helicopter != "")
 										{
 											//Make sense of the armament code.
-											var armament = rpc.GetFriendHelicopterArmament(thisName);
+											var armament = rpc.GetFriendHelicopterArmament(friendId);
 											string heliName = GameData.GetHelicopterName(helicopter, armament);
 											//Room map.
-											string mapName = GameData.GetLocalizedMapName(rpc.GetFriendMapName(thisName));
+											string mapName = GameData.GetLocalizedMapName(rpc.GetFriendMapName(friendId));
 											// The localized state string takes the helicopter name
 											// as {0} and the map name as {1}.
 											status = string.Format(Localization.Get("Steam.Friends.State." + friendState), heliName, mapName);
