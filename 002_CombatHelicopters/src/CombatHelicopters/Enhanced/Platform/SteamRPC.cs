@@ -221,9 +221,9 @@ namespace CombatHelicopters.Enhanced.Platform
 			Steamworks.SteamFriends.SetRichPresence("h_hname", helicopterModelName);
 			Steamworks.SteamFriends.SetRichPresence("h_harm", "" + armamentNum);
 			// The neat name always uses armament 0 in English, whatever armamentNum is.
-			var armamentName = Localization.GetFromLanguage("english", GameData.GetHelicopterNameCode(helicopterModelName, 0));
+			var helicopterName = Localization.GetFromLanguage("english", GameData.GetHelicopterNameCode(helicopterModelName, 0));
 			
-			Steamworks.SteamFriends.SetRichPresence("h_hneat", armamentName);
+			Steamworks.SteamFriends.SetRichPresence("h_hneat", helicopterName);
 		}
 
 		void IPlatformRPCResolver.UpdateMap(in string mapName)
