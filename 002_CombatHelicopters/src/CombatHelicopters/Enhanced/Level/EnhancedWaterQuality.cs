@@ -31,7 +31,7 @@ namespace CombatHelicopters.Enhanced.Level
 
             SuimonoObject[] objects = Object.FindObjectsOfType<SuimonoObject>();
 
-            int level = CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.shadows_quality);
+            int shadowsQuality = CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.shadows_quality);
             CombatHelicopters.Client.GraphicsOption4 transparencyDistance = (Client.GraphicsOption4)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.water_transparency_distance);
             CombatHelicopters.Client.GraphicsOptionOffOn transparencyResolution = (Client.GraphicsOptionOffOn)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.water_transparency_resolution);
             CombatHelicopters.Client.GraphicsOption4 reflectionMode = (Client.GraphicsOption4)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.water_reflection_mode);
@@ -39,7 +39,7 @@ namespace CombatHelicopters.Enhanced.Level
 
             // A shadows_quality of 0 turns transparency off, but the transparency resolution
             // setting below can switch it back on.
-            if (level == 0)
+            if (shadowsQuality == 0)
             {
                 module.enableTransparency = false;
             }
@@ -188,18 +188,18 @@ namespace CombatHelicopters.Enhanced.Level
         {
             // FindObjectsOfType returns an empty array, not null, when nothing is found; an empty
             // scene simply skips the loop.
-            AQUAS_Reflection[] module = Object.FindObjectsOfType<AQUAS_Reflection>();
-            if (module == null)
+            AQUAS_Reflection[] reflections = Object.FindObjectsOfType<AQUAS_Reflection>();
+            if (reflections == null)
             {
                 Debug.LogWarning("EnhancedWaterQuality: AQUAS_Reflection is not found, settings won't be applied");
                 return;
             }
 
-            foreach (var m in module)
+            foreach (var reflection in reflections)
             {
                 // Returning here stops processing of every remaining reflection component, not
                 // just this one.
-                if (m == null)
+                if (reflection == null)
                 {
                     Debug.LogWarning("EnhancedWaterQuality: AQUAS_Reflection is not found, settings won't be applied");
                     return;
@@ -210,22 +210,22 @@ namespace CombatHelicopters.Enhanced.Level
                 // An unknown reflectionMode leaves the component unchanged.
                 if (reflectionMode == CombatHelicopters.Client.GraphicsOption4.Low)
                 {
-                    m.enabled = false;
+                    reflection.enabled = false;
                 }
                 else if (reflectionMode == CombatHelicopters.Client.GraphicsOption4.Normal)
                 {
-                    m.enabled = true;
-                    m.m_TextureSize = 512;
+                    reflection.enabled = true;
+                    reflection.m_TextureSize = 512;
                 }
                 else if (reflectionMode == CombatHelicopters.Client.GraphicsOption4.High)
                 {
-                    m.enabled = true;
-                    m.m_TextureSize = 1024;
+                    reflection.enabled = true;
+                    reflection.m_TextureSize = 1024;
                 } 
                 else if (reflectionMode == CombatHelicopters.Client.GraphicsOption4.Ultra)
                 {
-                    m.enabled = true;
-                    m.m_TextureSize = 1024;
+                    reflection.enabled = true;
+                    reflection.m_TextureSize = 1024;
                 }
             }
         }
