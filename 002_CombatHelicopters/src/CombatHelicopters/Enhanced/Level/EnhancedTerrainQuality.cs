@@ -84,8 +84,8 @@ namespace CombatHelicopters.Enhanced.Level
             CombatHelicopters.Client.GraphicsOptionOffOn treeDrawing = (Client.GraphicsOptionOffOn)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.trees_drawing_type);
             CombatHelicopters.Client.GraphicsOption5 treeDistance = (Client.GraphicsOption5)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.trees_distance);
             CombatHelicopters.Client.GraphicsOptionOff5 treeFadeDistance = (Client.GraphicsOptionOff5)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.trees_fade_distance);
-            CombatHelicopters.Client.GraphicsOption4 details_density = (Client.GraphicsOption4)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.details_density);
-            CombatHelicopters.Client.GraphicsOption4 details_distance = (Client.GraphicsOption4)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.details_distance);
+            CombatHelicopters.Client.GraphicsOption4 detailsDensity = (Client.GraphicsOption4)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.details_density);
+            CombatHelicopters.Client.GraphicsOption4 detailsDistance = (Client.GraphicsOption4)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.details_distance);
             CombatHelicopters.Client.GraphicsOption4 terrainQuality = (Client.GraphicsOption4)CombatHelicopters.Client.GameSettings.GetGraphicSetting(CombatHelicopters.Client.GraphicsSettingsGroup.terrain_quality);
             
             
@@ -189,7 +189,7 @@ namespace CombatHelicopters.Enhanced.Level
                 // SetupAfs through line 163, which line 164 then replaces.
                 terrain.treeCrossFadeLength = 30f;
 
-                switch (details_density)
+                switch (detailsDensity)
                 {
                     case Client.GraphicsOption4.Ultra:
                         terrain.detailObjectDensity = 0.95f;
@@ -208,7 +208,7 @@ namespace CombatHelicopters.Enhanced.Level
                         break;
                 }
 
-                switch (details_distance)
+                switch (detailsDistance)
                 {
                     case Client.GraphicsOption4.Ultra:
                         terrain.detailObjectDistance = 620f;
@@ -271,9 +271,9 @@ namespace CombatHelicopters.Enhanced.Level
         /// trees and base 110 gives 110 × 2 = 220; 40000 trees gives 55. With 0 trees the ratio is
         /// +Infinity, so the clamp returns 250.
         /// </summary>
-        private static float GetTerrainTreeDistance(in Terrain t, in float baseTreeDistance)
+        private static float GetTerrainTreeDistance(in Terrain terrain, in float baseTreeDistance)
         {
-            float trees = t.terrainData.treeInstanceCount;
+            float trees = terrain.terrainData.treeInstanceCount;
             float treeRatio = 20000f / trees;
 
             return Mathf.Clamp(baseTreeDistance * treeRatio, 50f, 250f);
@@ -282,17 +282,17 @@ namespace CombatHelicopters.Enhanced.Level
         /// <summary>
         /// Example: billboard distance 150 and base 40 gives 100 + 26.7 ≈ 126.7.
         /// </summary>
-        private static float GetTerrainTreeFadeDistance(in Terrain t, float baseFadeDistance)
+        private static float GetTerrainTreeFadeDistance(in Terrain terrain, float baseFadeDistance)
         {
-            return (t.treeBillboardDistance / 1.5f) + (baseFadeDistance / 1.5f);
+            return (terrain.treeBillboardDistance / 1.5f) + (baseFadeDistance / 1.5f);
         }
 
         public static void SetupQualityAll()
         {
             EnhancedTerrainQuality[] all = FindObjectsOfType<EnhancedTerrainQuality>();
-            foreach (EnhancedTerrainQuality q in all)
+            foreach (EnhancedTerrainQuality quality in all)
             {
-                q.SetupQuality();
+                quality.SetupQuality();
             }
         }
 
