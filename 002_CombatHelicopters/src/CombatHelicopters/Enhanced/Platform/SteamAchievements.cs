@@ -105,8 +105,8 @@ namespace CombatHelicopters.Enhanced.Platform
         {
             if (isInt)
             {
-                bool result = SteamUserStats.GetStat(statisticName, out int val);
-                value = val;
+                bool result = SteamUserStats.GetStat(statisticName, out int intValue);
+                value = intValue;
                 return result;
             }
 
