@@ -91,10 +91,10 @@ namespace CombatHelicopters.Enhanced.Experimental
             if (!snapshot.IsValid)
                 throw new ArgumentException("Received snapshot is not valid.", nameof(snapshot));
 
-            var t = SnapshotTarget;
+            var target = SnapshotTarget;
 
-            t.position = snapshot.Position;
-            t.rotation = snapshot.Orientation;
+            target.position = snapshot.Position;
+            target.rotation = snapshot.Orientation;
         }
 
         public void RestoreSnapshot()
