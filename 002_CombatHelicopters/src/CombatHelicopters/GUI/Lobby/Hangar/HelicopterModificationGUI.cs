@@ -17,7 +17,7 @@ namespace CombatHelicopters.GUI.Lobby.Hangar
     
     public class HelicopterModificationGUI : MonoBehaviour
     {
-        public delegate void ReportVariantSelect(int dg);
+        public delegate void ReportVariantSelect(int variant);
 
         public delegate void ReportSoldierAction(int type, int amount);
 
