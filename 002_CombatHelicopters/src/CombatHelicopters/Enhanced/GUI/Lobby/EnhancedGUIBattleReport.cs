@@ -231,14 +231,14 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                     spawn.transform.ResetLocalPosition();
                     spawn.SetActive(true);
 
-                    int index = stripes[i];
+                    int awardId = stripes[i];
                     EnhancedGUIBattleResultCell cell = spawn.GetComponent<EnhancedGUIBattleResultCell>();
                     // Only the first entry of each group shows its label, so the stripes and the
                     // medals each get one heading.
                     cell.label.enabled = (i == 0);
                     // Stripe and medal values are indices into awards.Data.
-                    cell.icon.sprite = awards.Data[index].Icon;
-                    cell.singleText.text = HUD.Localization.Get(awards.Data[index].LocalizationID);
+                    cell.icon.sprite = awards.Data[awardId].Icon;
+                    cell.singleText.text = HUD.Localization.Get(awards.Data[awardId].LocalizationID);
 
                     _spawnedAwards.Add(spawn);
                 }
@@ -250,11 +250,11 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
                     spawn.transform.ResetLocalPosition();
                     spawn.SetActive(true);
 
-                    int index = medals[i];
+                    int awardId = medals[i];
                     EnhancedGUIBattleResultCell cell = spawn.GetComponent<EnhancedGUIBattleResultCell>();
                     cell.label.enabled = (i == 0);
-                    cell.icon.sprite = awards.Data[index].Icon;
-                    cell.singleText.text = HUD.Localization.Get(awards.Data[index].LocalizationID);
+                    cell.icon.sprite = awards.Data[awardId].Icon;
+                    cell.singleText.text = HUD.Localization.Get(awards.Data[awardId].LocalizationID);
 
                     _spawnedAwards.Add(spawn);
                 }
