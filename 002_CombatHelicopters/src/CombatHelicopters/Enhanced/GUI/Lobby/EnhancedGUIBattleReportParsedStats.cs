@@ -210,14 +210,14 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 				}
 			}
 
-			HelicopterReport lastReport = new HelicopterReport()
+			HelicopterReport newReport = new HelicopterReport()
 			{
 				Model = helicopterModel,
 			};
 
-			HelicopterReports.Add(lastReport);
+			HelicopterReports.Add(newReport);
 
-			return lastReport;
+			return newReport;
 		}
 
 		/// <summary>
@@ -240,10 +240,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 			HelicopterReport report = GetReport(index);
 			if (report != null)
 			{
-				CombatHelicopters.HUD.EnhancedHelicopterInfo HelicopterInfo = GameData.GetHelicopterInfo(report.Model);
-				if (HelicopterInfo != null)
+				CombatHelicopters.HUD.EnhancedHelicopterInfo helicopterInfo = GameData.GetHelicopterInfo(report.Model);
+				if (helicopterInfo != null)
 				{
-					return HelicopterInfo.IconActive;
+					return helicopterInfo.IconActive;
 				}
 			}
 
