@@ -190,9 +190,9 @@ namespace CombatHelicopters.Enhanced.Audio
             // Load the preset audio loops.
             if (presetWeaponAudioLoops != null && presetWeaponAudioLoops.Count > 0)
             {
-                presetWeaponAudioLoops.ForEach(wal =>
+                presetWeaponAudioLoops.ForEach(presetLoop =>
                 {
-                    _weaponLoops.Add(wal.Name.ToLower(), wal);
+                    _weaponLoops.Add(presetLoop.Name.ToLower(), presetLoop);
                 });
             }
 
@@ -207,9 +207,9 @@ namespace CombatHelicopters.Enhanced.Audio
 
             if (presetAudioVariants != null && presetAudioVariants.Count > 0)
             {
-                presetAudioVariants.ForEach(pav =>
+                presetAudioVariants.ForEach(presetVariants =>
                 {
-                    if (!_audioVariants.ContainsKey(pav.Name.ToLower())) _audioVariants.Add(pav.Name.ToLower(), pav);
+                    if (!_audioVariants.ContainsKey(presetVariants.Name.ToLower())) _audioVariants.Add(presetVariants.Name.ToLower(), presetVariants);
                 });
             }
 
