@@ -112,7 +112,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             iconImage.sprite = info.IconActive;
 
             // Set helicopter name.
-            nameText.text = global::GameData.GetHelicopterName(info.name, 0);
+            nameText.text = global::GameData.GetHelicopterName(info.name, HelicopterNameType.Formal);
 
             // Describe the helicopter based on its armament.
             var isSquadMissing = squadData == null || squadronHelicopterData == null;
