@@ -256,7 +256,7 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 			HelicopterReport report = GetReport(index);
 			if (report != null)
 			{
-				return GameData.GetHelicopterName(report.Model, 0);
+				return GameData.GetHelicopterName(report.Model, HelicopterNameType.Formal);
 			}
 
 			return null;
