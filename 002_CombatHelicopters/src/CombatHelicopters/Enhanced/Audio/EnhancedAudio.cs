@@ -263,14 +263,14 @@ namespace CombatHelicopters.Enhanced.Audio
                 if (file.EndsWith("_index")) continue;
 
                 var dir = Path.GetDirectoryName(file);
-                var name = Path.GetFileName(file);
+                var fileName = Path.GetFileName(file);
 
                 // Skips a file whose name equals its directory path, compared without case.
-                if (string.Equals(dir, name, StringComparison.CurrentCultureIgnoreCase)) continue;
+                if (string.Equals(dir, fileName, StringComparison.CurrentCultureIgnoreCase)) continue;
 
                 if (GameSettings.DebugModeBool)
                 {
-                    Debug.Log($"Loading bundle '{file}' ({dir}@{name}).");
+                    Debug.Log($"Loading bundle '{file}' ({dir}@{fileName}).");
                 }
 
                 var bundleAsyncOperation = AssetBundle.LoadFromFileAsync(file);
