@@ -877,12 +877,12 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
             var stillExist = false;
             // The stored room info is refreshed from the live list. If the room is gone, the view
             // closes instead of drawing stale data.
-            foreach (var it in EnhancedGUIPlayBrowser.RoomList)
+            foreach (var room in EnhancedGUIPlayBrowser.RoomList)
             {
-                if (it.Key != BrowserRoomReference.RoomInfo.RoomName)
+                if (room.Key != BrowserRoomReference.RoomInfo.RoomName)
                     continue;
 
-                BrowserRoomReference.RoomInfo = new EnhancedRoomInfo(it.Key, it.Value);
+                BrowserRoomReference.RoomInfo = new EnhancedRoomInfo(room.Key, room.Value);
                 stillExist = true;
                 break;
             }
