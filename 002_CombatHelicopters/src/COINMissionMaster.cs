@@ -84,7 +84,7 @@ public class COINMissionMaster : SandboxMissionMaster
 				lightChance += heavyChance;
 				heavyChance = 0f;
 			}
-			// If every list is empty, num4 is 0, every roll is 0 and falls into the unarmed
+			// If every list is empty, totalChance is 0, every roll is 0 and falls into the unarmed
 			// branch, which picks from an empty list. Callers are expected to configure at least
 			// one kind.
 			if (antiair == null || antiair.Count == 0)
@@ -101,27 +101,27 @@ public class COINMissionMaster : SandboxMissionMaster
 			{
 				unarmedChance = 0f;
 			}
-			float num = heavyChance;
-			float num2 = num + aaChance;
-			float num3 = num2 + lightChance;
-			float num4 = num3 + unarmedChance;
+			float heavyLimit = heavyChance;
+			float antiairLimit = heavyLimit + aaChance;
+			float lightLimit = antiairLimit + lightChance;
+			float totalChance = lightLimit + unarmedChance;
 			List<string> list = new List<string>(amount);
 			for (int i = 0; i < amount; i++)
 			{
-				// Draws one point on the cumulative scale: [0,num) heavy, [num,num2) anti-air,
-				// [num2,num3) light, rest unarmed. With 0.2/0.3/0.3/0.2 a roll of 0.45 lands in
-				// anti-air (0.2 to 0.5). The weights need not sum to 1, since the roll spans their
-				// total.
-				float num5 = Random.Range(0f, num4);
-				if (num5 < num)
+				// Draws one point on the cumulative scale: [0,heavyLimit) heavy,
+				// [heavyLimit,antiairLimit) anti-air, [antiairLimit,lightLimit) light, rest unarmed. With
+				// 0.2/0.3/0.3/0.2 a roll of 0.45 lands in anti-air (0.2 to 0.5). The weights need
+				// not sum to 1, since the roll spans their total.
+				float roll = Random.Range(0f, totalChance);
+				if (roll < heavyLimit)
 				{
 					list.Add(heavy.Random().name);
 				}
-				else if (num5 < num2)
+				else if (roll < antiairLimit)
 				{
 					list.Add(antiair.Random().name);
 				}
-				else if (num5 < num3)
+				else if (roll < lightLimit)
 				{
 					list.Add(light.Random().name);
 				}
@@ -314,106 +314,106 @@ public class COINMissionMaster : SandboxMissionMaster
 	{
 		_ = Setting;
 		int count = Battlefield.landingZones.Count;
-		float num = 1f;
+		float zoneFraction = 1f;
 		if (PlayerData.SandboxDifficulty == 2)
 		{
-			num = 0.7f;
+			zoneFraction = 0.7f;
 		}
 		else if (PlayerData.SandboxDifficulty == 3)
 		{
-			num = 0.5f;
+			zoneFraction = 0.5f;
 		}
 		else if (PlayerData.SandboxDifficulty == 4)
 		{
-			num = 0.3f;
+			zoneFraction = 0.3f;
 		}
 		// The fraction of landing zones kept for the player shrinks with difficulty: 1.0, 0.7, 0.5
 		// or 0.3. With 10 zones on difficulty 3, 5 are prepared as friendly and 5 are left alone.
 		// The cast truncates, so 7 zones at 0.3 gives 2.
-		int num2 = (int)(num * (float)count);
-		List<LandingZone> list = new List<LandingZone>(Battlefield.landingZones.Values);
-		List<LandingZone> list2 = new List<LandingZone>();
-		// Removes random zones until exactly num2 remain. The zones that remain in `list` are the
-		// friendly ones, and `list2` holds the rest.
-		while (list.Count > num2)
+		int friendlyZoneCount = (int)(zoneFraction * count);
+		List<LandingZone> friendlyZones = new List<LandingZone>(Battlefield.landingZones.Values);
+		List<LandingZone> otherZones = new List<LandingZone>();
+		// Removes random zones until exactly friendlyZoneCount remain. The zones that remain in
+		// `friendlyZones` are the friendly ones, and `otherZones` holds the rest.
+		while (friendlyZones.Count > friendlyZoneCount)
 		{
-			LandingZone landingZone = list.Random();
-			list.Remove(landingZone);
-			list2.Add(landingZone);
+			LandingZone landingZone = friendlyZones.Random();
+			friendlyZones.Remove(landingZone);
+			otherZones.Add(landingZone);
 		}
-		foreach (LandingZone item in list)
+		foreach (LandingZone zone in friendlyZones)
 		{
-			PrepareLZ(item, PlayerTeam, true);
+			PrepareLZ(zone, PlayerTeam, true);
 		}
 		// Relations are refreshed after the friendly caps are set, because the team checks below
 		// read `value.team`.
 		Battlefield.UpdateLandingZoneRelations();
-		List<UnitSpawn> list3 = new List<UnitSpawn>();
-		List<UnitSpawn> list4 = new List<UnitSpawn>();
+		List<UnitSpawn> team1Spawns = new List<UnitSpawn>();
+		List<UnitSpawn> team2Spawns = new List<UnitSpawn>();
 		foreach (LandingZone value in Battlefield.landingZones.Values)
 		{
 			if (value.team == 1)
 			{
-				list3.AddRange(spawns.FindAll((UnitSpawn s) => s.linkedLZ.Contains(value)));
+				team1Spawns.AddRange(spawns.FindAll((UnitSpawn s) => s.linkedLZ.Contains(value)));
 			}
 			else if (value.team == 2)
 			{
-				list4.AddRange(spawns.FindAll((UnitSpawn s) => s.linkedLZ.Contains(value)));
+				team2Spawns.AddRange(spawns.FindAll((UnitSpawn s) => s.linkedLZ.Contains(value)));
 			}
 			if (value is ConvoyZone)
 			{
 				((ConvoyZone)value).controlled = true;
 			}
 		}
-		float num3 = 0.6f;
+		float friendlyPostFraction = 0.6f;
 		if (PlayerData.SandboxDifficulty == 2)
 		{
-			num3 = 0.45f;
+			friendlyPostFraction = 0.45f;
 		}
 		else if (PlayerData.SandboxDifficulty == 3)
 		{
-			num3 = 0.3f;
+			friendlyPostFraction = 0.3f;
 		}
 		else if (PlayerData.SandboxDifficulty == 4)
 		{
-			num3 = 0.1f;
+			friendlyPostFraction = 0.1f;
 		}
-		float num4 = 0.25f;
-		float num5 = 0f;
+		float reconFraction = 0.25f;
+		float enemyPostFraction = 0f;
 		if (PlayerData.SandboxDifficulty == 2)
 		{
-			num5 = 0.4f;
-			num4 = 0.3f;
+			enemyPostFraction = 0.4f;
+			reconFraction = 0.3f;
 		}
 		else if (PlayerData.SandboxDifficulty == 3)
 		{
-			num5 = 0.6f;
-			num4 = 0.5f;
+			enemyPostFraction = 0.6f;
+			reconFraction = 0.5f;
 		}
 		else if (PlayerData.SandboxDifficulty == 4)
 		{
-			num5 = 0.8f;
-			num4 = 0.7f;
+			enemyPostFraction = 0.8f;
+			reconFraction = 0.7f;
 		}
-		int num6 = spawns.FindAll((UnitSpawn post) => post.postDefense).Count;
-		int count2 = spawns.FindAll((UnitSpawn post) => post is VehicleOutpost).Count;
-		// Counts of posts to seed. Friendly posts take num3 of all defence posts, enemy posts take
-		// num5 and recon outposts take num4 of vehicle outposts. With 20 posts on difficulty 4
-		// that is 2 friendly and 16 enemy.
-		int num7 = (int)(num3 * (float)num6);
-		int num8 = (int)(num5 * (float)num6);
-		int num9 = (int)(num4 * (float)count2);
+		int defensePostCount = spawns.FindAll((UnitSpawn post) => post.postDefense).Count;
+		int vehicleOutpostCount = spawns.FindAll((UnitSpawn post) => post is VehicleOutpost).Count;
+		// Counts of posts to seed. Friendly posts take friendlyPostFraction of all defence posts,
+		// enemy posts take enemyPostFraction and recon outposts take reconFraction of vehicle
+		// outposts. With 20 posts on difficulty 4 that is 2 friendly and 16 enemy.
+		int friendlyPosts = (int)(friendlyPostFraction * defensePostCount);
+		int enemyPosts = (int)(enemyPostFraction * defensePostCount);
+		int enemyReconPosts = (int)(reconFraction * vehicleOutpostCount);
 		// The two sides must not ask for more posts than exist. Enemy posts take priority, and the
 		// friendly count shrinks to what is left, never below 0.
-		if (num7 + num8 > num6)
+		if (friendlyPosts + enemyPosts > defensePostCount)
 		{
-			num7 = Mathf.Max(0, num6 - num8);
+			friendlyPosts = Mathf.Max(0, defensePostCount - enemyPosts);
 		}
-		Debug.LogFormat("Spawning friendPosts: {0}, enemyPosts: {1}, enemyRecon: {2}", num7, num8, num9);
+		Debug.LogFormat("Spawning friendPosts: {0}, enemyPosts: {1}, enemyRecon: {2}", friendlyPosts, enemyPosts, enemyReconPosts);
 		// InitializePostDefenses fills the team-1 lines first, so the counts are swapped when the
 		// player is not TeamA. This keeps the player's count going to the player's side.
-		InitializePostDefenses(spawns, (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA) ? num7 : num8, (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA) ? num8 : num7);
-		InitializeReconPosts(spawns, num9, EnemyTeam);
+		InitializePostDefenses(spawns, (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA) ? friendlyPosts : enemyPosts, (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA) ? enemyPosts : friendlyPosts);
+		InitializeReconPosts(spawns, enemyReconPosts, EnemyTeam);
 		Debug.Log("Initialized COIN with difficulty = " + PlayerData.SandboxSettings.Difficulty);
 		LaunchMissions(missionLaunchTimeout);
 	}
@@ -425,8 +425,8 @@ public class COINMissionMaster : SandboxMissionMaster
 		List<UnitSpawn> list = candidates.FindAll((UnitSpawn s) => s is VehicleOutpost || s is InfantryOutpost);
 		list.RemoveAll((UnitSpawn c) => c.onlyForEnemyTeam);
 		list.RemoveAll((UnitSpawn c) => c is VehicleOutpost && ((VehicleOutpost)c).NoAutoSpawn);
-		int num = 0;
-		while (num < amount && list.Count > 0)
+		int filledOutposts = 0;
+		while (filledOutposts < amount && list.Count > 0)
 		{
 			UnitSpawn unitSpawn = list.Random();
 			list.Remove(unitSpawn);
@@ -439,7 +439,7 @@ public class COINMissionMaster : SandboxMissionMaster
 					// Only a vehicle outpost that was empty and got vehicles counts toward
 					// `amount`. Infantry outposts are drawn and discarded without counting, so the
 					// loop may use up the list before reaching `amount`.
-					num++;
+					filledOutposts++;
 				}
 			}
 			else if (unitSpawn is InfantryOutpost)
@@ -457,10 +457,10 @@ public class COINMissionMaster : SandboxMissionMaster
 		// always picks randomly within the current lowest line.
 		list.Sort((UnitSpawn s1, UnitSpawn s2) => s1.postLineForTeam1.CompareTo(s2.postLineForTeam1));
 		int i = 0;
-		int num;
+		int nextI;
 		// A non-infantry post is removed but does not advance the counter. The loop still ends,
 		// because every pass removes one candidate.
-		for (; i < amount1 && list.Count > 0; i = num)
+		for (; i < amount1 && list.Count > 0; i = nextI)
 		{
 			int currentLine = list[0].postLineForTeam1;
 			UnitSpawn unitSpawn = list.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLine).Random();
@@ -468,17 +468,17 @@ public class COINMissionMaster : SandboxMissionMaster
 			if (unitSpawn is InfantryUnitSpawn)
 			{
 				SpawnInfantryAround(unitSpawn.transform.position, unitSpawn.radius, CombatHelicopters.Common.EnhancedNationTeam.TeamA);
-				num = i + 1;
+				nextI = i + 1;
 				continue;
 			}
-			num = i;
+			nextI = i;
 		}
 		// The remaining posts are re-sorted descending so team 2 fills from the opposite end of
 		// the lines. Posts team 1 already took were removed, so the sides never share a post.
 		list.Sort((UnitSpawn s1, UnitSpawn s2) => s2.postLineForTeam1.CompareTo(s1.postLineForTeam1));
 		int j = 0;
-		int num2;
-		for (; j < amount2 && list.Count > 0; j = num2)
+		int nextJ;
+		for (; j < amount2 && list.Count > 0; j = nextJ)
 		{
 			int currentLine2 = list[0].postLineForTeam1;
 			UnitSpawn unitSpawn2 = list.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLine2).Random();
@@ -486,10 +486,10 @@ public class COINMissionMaster : SandboxMissionMaster
 			if (unitSpawn2 is InfantryUnitSpawn)
 			{
 				SpawnInfantryAround(unitSpawn2.transform.position, unitSpawn2.radius, CombatHelicopters.Common.EnhancedNationTeam.TeamB);
-				num2 = j + 1;
+				nextJ = j + 1;
 				continue;
 			}
-			num2 = j;
+			nextJ = j;
 		}
 		// i and j are the number of infantry posts actually taken, which may be below the
 		// requested amounts.
@@ -526,21 +526,17 @@ public class COINMissionMaster : SandboxMissionMaster
 		{
 			// Random.Range with ints excludes the upper bound, so this gives 4 to 7 vehicles. The
 			// smaller ranges below give 3 to 6, 2 to 5 and 2 to 3.
-			int amount = Random.Range(4, 8);
-			return vehicleComposition.GetVehicleComp(amount, 0.4f, 0.4f, 0.2f);
+			return vehicleComposition.GetVehicleComp(Random.Range(4, 8), 0.4f, 0.4f, 0.2f);
 		}
 		if (PlayerData.SandboxDifficulty == 3)
 		{
-			int amount2 = Random.Range(3, 7);
-			return vehicleComposition.GetVehicleComp(amount2, 0.4f, 0.3f, 0.3f);
+			return vehicleComposition.GetVehicleComp(Random.Range(3, 7), 0.4f, 0.3f, 0.3f);
 		}
 		if (PlayerData.SandboxDifficulty == 2)
 		{
-			int amount3 = Random.Range(2, 6);
-			return vehicleComposition.GetVehicleComp(amount3, 0.3f, 0.3f, 0.3f, 0.1f);
+			return vehicleComposition.GetVehicleComp(Random.Range(2, 6), 0.3f, 0.3f, 0.3f, 0.1f);
 		}
-		int amount4 = Random.Range(2, 4);
-		return vehicleComposition.GetVehicleComp(amount4, 0.2f, 0.3f, 0.3f, 0.2f);
+		return vehicleComposition.GetVehicleComp(Random.Range(2, 4), 0.2f, 0.3f, 0.3f, 0.2f);
 	}
 
 	private List<string> CreateEnemyOutpostVehicles()
@@ -726,43 +722,43 @@ public class COINMissionMaster : SandboxMissionMaster
 		// Finished missions are collected and removed after the loop, since removing them while
 		// enumerating currentMissions would throw.
 		List<SandboxMission> finished = new List<SandboxMission>();
-		foreach (SandboxMission currentMission2 in currentMissions)
+		foreach (SandboxMission mission in currentMissions)
 		{
-			if (currentMission2.IsDelayedStartTime())
+			if (mission.IsDelayedStartTime())
 			{
-				MissionDelayedStart(currentMission2);
+				MissionDelayedStart(mission);
 			}
 			// At the deadline a mission is refreshed once more and then settled either way. The
 			// regular check only settles it early on clear success or failure.
-			if (currentMission2.IsDeadlineReached())
+			if (mission.IsDeadlineReached())
 			{
-				currentMission2.RegularConditionRefresh(this);
-				if (currentMission2.IsCompleted(this))
+				mission.RegularConditionRefresh(this);
+				if (mission.IsCompleted(this))
 				{
-					MissionCompleted(currentMission2);
+					MissionCompleted(mission);
 				}
 				else
 				{
-					MissionFailed(currentMission2);
+					MissionFailed(mission);
 				}
-				finished.Add(currentMission2);
+				finished.Add(mission);
 			}
 			else
 			{
-				if (!currentMission2.CheckCompletionRegulary)
+				if (!mission.CheckCompletionRegulary)
 				{
 					continue;
 				}
-				currentMission2.RegularConditionRefresh(this);
-				if (currentMission2.IsCompleted(this))
+				mission.RegularConditionRefresh(this);
+				if (mission.IsCompleted(this))
 				{
-					MissionCompleted(currentMission2);
-					finished.Add(currentMission2);
+					MissionCompleted(mission);
+					finished.Add(mission);
 				}
-				else if (currentMission2.IsFailedAlready(this))
+				else if (mission.IsFailedAlready(this))
 				{
-					MissionFailed(currentMission2);
-					finished.Add(currentMission2);
+					MissionFailed(mission);
+					finished.Add(mission);
 				}
 			}
 		}
@@ -785,29 +781,29 @@ public class COINMissionMaster : SandboxMissionMaster
 		CalculateIfEnemyShouldPush();
 		if (Time.time > nextNegativeEvent)
 		{
-			float num = 4f;
+			float eventSpacing = 4f;
 			if (PlayerData.SandboxSettings.Difficulty == 2)
 			{
-				num = 2f;
+				eventSpacing = 2f;
 			}
 			else if (PlayerData.SandboxSettings.Difficulty == 3)
 			{
-				num = 1f;
+				eventSpacing = 1f;
 			}
 			else if (PlayerData.SandboxSettings.Difficulty == 4)
 			{
-				num = 0.75f;
+				eventSpacing = 0.75f;
 			}
 			// The base spacing of negative events is in minutes: 4, 2, 1 or 0.75 by difficulty, so
 			// 240 s down to 45 s. An enemy push shortens it to 30 s.
-			num *= 60f;
+			eventSpacing *= 60f;
 			if (shouldEnemyPush)
 			{
 				nextNegativeEvent = Time.time + 30f;
 			}
 			else
 			{
-				nextNegativeEvent = Time.time + num;
+				nextNegativeEvent = Time.time + eventSpacing;
 			}
 			LaunchEvents(positiveEvents: false);
 		}
@@ -847,44 +843,44 @@ public class COINMissionMaster : SandboxMissionMaster
 			}
 		}
 		enemyLZPercent /= Battlefield.landingZones.Count;
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 0f;
+		float reconThreshold = 0f;
+		float defenseThreshold = 0f;
+		float lzThreshold = 0f;
 		if (PlayerData.SandboxSettings.Difficulty == 2)
 		{
-			num = 0.15f;
-			num2 = 0.15f;
-			num3 = 0f;
+			reconThreshold = 0.15f;
+			defenseThreshold = 0.15f;
+			lzThreshold = 0f;
 		}
 		else if (PlayerData.SandboxSettings.Difficulty == 3)
 		{
-			num = 0.2f;
-			num2 = 0.2f;
-			num3 = 0.2f;
+			reconThreshold = 0.2f;
+			defenseThreshold = 0.2f;
+			lzThreshold = 0.2f;
 		}
 		else if (PlayerData.SandboxSettings.Difficulty == 4)
 		{
-			num = 0.4f;
-			num2 = 0.4f;
-			num3 = 0.3f;
+			reconThreshold = 0.4f;
+			defenseThreshold = 0.4f;
+			lzThreshold = 0.3f;
 		}
-		int num4 = 0;
+		int belowThresholds = 0;
 		// The enemy pushes only when it is below all three thresholds. On difficulty 2 the LZ
 		// threshold is 0, which can never exceed the ratio, so pushing never happens there. On
 		// difficulty 1 all three are 0, so it never happens either.
-		if (num > enemyReconPercent)
+		if (reconThreshold > enemyReconPercent)
 		{
-			num4++;
+			belowThresholds++;
 		}
-		if (num2 > enemyDefensePercent)
+		if (defenseThreshold > enemyDefensePercent)
 		{
-			num4++;
+			belowThresholds++;
 		}
-		if (num3 > enemyLZPercent)
+		if (lzThreshold > enemyLZPercent)
 		{
-			num4++;
+			belowThresholds++;
 		}
-		shouldEnemyPush = num4 >= 3;
+		shouldEnemyPush = belowThresholds >= 3;
 	}
 
 	protected override void AfterMissionCompleted(SandboxMission mission)
@@ -894,22 +890,22 @@ public class COINMissionMaster : SandboxMissionMaster
 		try
 		{
 			LaunchMissions(missionLaunchTimeout);
-			float num = 0.3f;
+			float bonusEventChance = 0.3f;
 			if (PlayerData.SandboxSettings.Difficulty == 2)
 			{
-				num = 0.2f;
+				bonusEventChance = 0.2f;
 			}
 			else if (PlayerData.SandboxSettings.Difficulty == 3)
 			{
-				num = 0.1f;
+				bonusEventChance = 0.1f;
 			}
 			else if (PlayerData.SandboxSettings.Difficulty == 4)
 			{
-				num = 0.05f;
+				bonusEventChance = 0.05f;
 			}
 			// The chance of a bonus positive event after a win falls with difficulty: 30%, 20%,
 			// 10% or 5%.
-			if (Random.Range(0f, 1f) < num)
+			if (Random.Range(0f, 1f) < bonusEventChance)
 			{
 				AddEventRequest(isPositive: true);
 			}
@@ -925,34 +921,34 @@ public class COINMissionMaster : SandboxMissionMaster
 		try
 		{
 			LaunchMissions(missionLaunchTimeout);
-			int num = 1;
-			int num2 = 1;
-			float num3 = 0.5f;
+			int minRolls = 1;
+			int maxRolls = 1;
+			float negativeEventChance = 0.5f;
 			if (PlayerData.SandboxSettings.Difficulty == 2)
 			{
-				num3 = 0.75f;
-				num = 1;
-				num2 = 2;
+				negativeEventChance = 0.75f;
+				minRolls = 1;
+				maxRolls = 2;
 			}
 			else if (PlayerData.SandboxSettings.Difficulty == 3)
 			{
-				num3 = 1f;
-				num = 2;
-				num2 = 3;
+				negativeEventChance = 1f;
+				minRolls = 2;
+				maxRolls = 3;
 			}
 			else if (PlayerData.SandboxSettings.Difficulty == 4)
 			{
-				num3 = 1f;
-				num = 2;
-				num2 = 4;
+				negativeEventChance = 1f;
+				minRolls = 2;
+				maxRolls = 4;
 			}
 			// Random.Range with ints excludes the upper bound, hence the +1. On difficulty 4 there
-			// are 2 to 4 rolls, each adding a negative event with probability num3 (1.0 here, so
-			// always).
-			int num4 = Random.Range(num, num2 + 1);
-			for (int i = 0; i < num4; i++)
+			// are 2 to 4 rolls, each adding a negative event with probability negativeEventChance
+			// (1.0 here, so always).
+			int rolls = Random.Range(minRolls, maxRolls + 1);
+			for (int i = 0; i < rolls; i++)
 			{
-				if (Random.Range(0f, 1f) <= num3)
+				if (Random.Range(0f, 1f) <= negativeEventChance)
 				{
 					AddEventRequest(isPositive: false);
 				}
@@ -966,9 +962,9 @@ public class COINMissionMaster : SandboxMissionMaster
 
 	protected override List<SandboxMission> RandomizeMissions(int amount, bool unique = true, bool criticalTaskIfPossible = false)
 	{
-		List<SandboxMission> list = new List<SandboxMission>();
-		List<SandboxMission> list2 = new List<SandboxMission>();
-		int num = 0;
+		List<SandboxMission> criticalCandidates = new List<SandboxMission>();
+		List<SandboxMission> candidates = new List<SandboxMission>();
+		int playerZoneCount = 0;
 		foreach (LandingZone value in Battlefield.landingZones.Values)
 		{
 			if (value.onlyVehicleCapture)
@@ -978,15 +974,15 @@ public class COINMissionMaster : SandboxMissionMaster
 			// Any nonzero team other than the player's counts as enemy. Team 0 is neutral.
 			if (value.team != 0 && value.team != (int)PlayerTeam)
 			{
-				list2.Add(new MissionClearLZ(value));
+				candidates.Add(new MissionClearLZ(value));
 			}
 			else if (value.team == 0)
 			{
 				if (Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 350f).Count == 0)
 				{
-					list2.Add(new MissionCaptureLZUnderFire(value));
+					candidates.Add(new MissionCaptureLZUnderFire(value));
 				}
-				list2.Add(new MissionCaptureLZ(value));
+				candidates.Add(new MissionCaptureLZ(value));
 			}
 			else
 			{
@@ -994,22 +990,22 @@ public class COINMissionMaster : SandboxMissionMaster
 				{
 					continue;
 				}
-				num++;
+				playerZoneCount++;
 				if (Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 350f).Count == 0)
 				{
-					list2.Add(new MissionClearAroundLZ(value));
+					candidates.Add(new MissionClearAroundLZ(value));
 				}
 				if (value.GetSoldierPercent() != 100)
 				{
-					list2.Add(new MissionResupply(value));
+					candidates.Add(new MissionResupply(value));
 				}
 				if (Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 150f).Count == 0)
 				{
-					list2.Add(new MissionEvacCasualties(value));
+					candidates.Add(new MissionEvacCasualties(value));
 				}
 				if (!CargoSystem.IsAnyCargoDeployedNear(value.transform.position, 100f))
 				{
-					list2.Add(new MissionTransferCargo(value));
+					candidates.Add(new MissionTransferCargo(value));
 				}
 				if (!(value is ConvoyZone))
 				{
@@ -1020,38 +1016,38 @@ public class COINMissionMaster : SandboxMissionMaster
 				{
 					if (convoyZone.HasEmptyRouteTo(allFriendlyCZ, true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(allFriendlyCZ, PlayerTeam) >= 2 && !allFriendlyCZ.HasFriendlyConvoyInbound(true))
 					{
-						list2.Add(new MissionEscortVehicleConvoy(value, allFriendlyCZ));
+						candidates.Add(new MissionEscortVehicleConvoy(value, allFriendlyCZ));
 					}
 				}
 				foreach (LandingZone allEnemyCZ in convoyZone.GetAllEnemyCZs(false, true))
 				{
 					if (allEnemyCZ is ConvoyZone && ((ConvoyZone)allEnemyCZ).HasEmptyRouteTo(convoyZone, true))
 					{
-						list2.Add(new MissionStopSingleAttack(convoyZone, allEnemyCZ));
+						candidates.Add(new MissionStopSingleAttack(convoyZone, allEnemyCZ));
 					}
 					if (allEnemyCZ is ConvoyZone && convoyZone.HasEmptyRouteTo(allEnemyCZ, true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(allEnemyCZ, EnemyTeam) >= 2)
 					{
-						list2.Add(new StopRunawayConvoy(convoyZone, allEnemyCZ));
+						candidates.Add(new StopRunawayConvoy(convoyZone, allEnemyCZ));
 					}
 				}
 			}
 		}
 		// When the player holds fewer than 3 infantry zones, every enemy and neutral zone becomes
 		// a critical clear or capture candidate.
-		int num2 = 3;
-		if (num < num2)
+		int minPlayerZones = 3;
+		if (playerZoneCount < minPlayerZones)
 		{
-			foreach (LandingZone value2 in Battlefield.landingZones.Values)
+			foreach (LandingZone zone in Battlefield.landingZones.Values)
 			{
-				if (!value2.onlyVehicleCapture)
+				if (!zone.onlyVehicleCapture)
 				{
-					if (value2.team != 0 && value2.team != (int)PlayerTeam)
+					if (zone.team != 0 && zone.team != (int)PlayerTeam)
 					{
-						list.Add(new MissionClearLZ(value2));
+						criticalCandidates.Add(new MissionClearLZ(zone));
 					}
-					else if (value2.team == 0)
+					else if (zone.team == 0)
 					{
-						list.Add(new MissionCaptureLZ(value2));
+						criticalCandidates.Add(new MissionCaptureLZ(zone));
 					}
 				}
 			}
@@ -1067,7 +1063,7 @@ public class COINMissionMaster : SandboxMissionMaster
 				}
 				if (tankAttackOperation.IsEmpty() && tankAttackOperation.towardsLZ.team != (int)EnemyTeam)
 				{
-					list2.Add(new StopTankAttack(tankAttackOperation));
+					candidates.Add(new StopTankAttack(tankAttackOperation));
 				}
 			}
 			if (spawn is KillOrRescueOperation)
@@ -1075,71 +1071,71 @@ public class COINMissionMaster : SandboxMissionMaster
 				KillOrRescueOperation op = (KillOrRescueOperation)spawn;
 				if (op.KillInfantryOp && op.IsEmpty())
 				{
-					list2.Add(new MissionDestroyInfantryBuildup(op));
+					candidates.Add(new MissionDestroyInfantryBuildup(op));
 				}
 				else if (op.KillVehiclesOp && op.IsEmpty())
 				{
-					list2.Add(new MissionDestroyVehicleBuildup(op));
+					candidates.Add(new MissionDestroyVehicleBuildup(op));
 				}
 				else if (op.PatrolRescueOp && op.IsEmpty())
 				{
-					list2.Add(new MissionRescuePatrol(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
+					candidates.Add(new MissionRescuePatrol(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
 				}
 				else if (op.PilotRescueOp && op.IsEmpty())
 				{
-					list2.Add(new MissionRescueDownedPilots(op));
+					candidates.Add(new MissionRescueDownedPilots(op));
 				}
 				else if (op.DriverRescueOp && op.IsEmpty())
 				{
-					list2.Add(new MissionRescueVehicleConvoy(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
+					candidates.Add(new MissionRescueVehicleConvoy(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
 				}
 				else if (op.TemporaryLZOp)
 				{
 					if (op.IsEmpty())
 					{
-						list2.Add(new MissionEstablishTemporaryLZ(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
+						candidates.Add(new MissionEstablishTemporaryLZ(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
 					}
 					else
 					{
-						list2.Add(new MissionReinforceTemporaryLZ(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
-						list2.Add(new MissionEvacuateTemporaryLZ(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
+						candidates.Add(new MissionReinforceTemporaryLZ(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
+						candidates.Add(new MissionEvacuateTemporaryLZ(op, Battlefield.GetLandingZoneCloseBy(op.transform.position, PlayerTeam)));
 					}
 				}
 				else if (op.PreventLandingOp && op.IsLandingEmpty())
 				{
 					if (op.OnlyWhenPlayerTeamIs == 0 || op.OnlyWhenPlayerTeamIs == (int)PlayerTeam)
 					{
-						list2.Add(new PreventNavalLanding(op));
+						candidates.Add(new PreventNavalLanding(op));
 					}
 				}
 				else if (op.SupportLandingOp && op.IsLandingEmpty() && (op.OnlyWhenPlayerTeamIs == 0 || op.OnlyWhenPlayerTeamIs == (int)PlayerTeam))
 				{
-					list2.Add(new SupportNavalLanding(op));
+					candidates.Add(new SupportNavalLanding(op));
 				}
 			}
 			else if (spawn.IsTakenByEnemy(PlayerTeam))
 			{
 				if (spawn is VehicleOutpost)
 				{
-					list2.Add(new MissionDestroyVehicles(spawn));
-					list2.Add(new MissionReconVehicleOutpost((VehicleOutpost)spawn));
+					candidates.Add(new MissionDestroyVehicles(spawn));
+					candidates.Add(new MissionReconVehicleOutpost((VehicleOutpost)spawn));
 					VehicleOutpost vehicleOutpost = (VehicleOutpost)spawn;
 					if (vehicleOutpost.IsAttackOutpost())
 					{
 						if (vehicleOutpost.HasConvoyBeforeHalfway() || !vehicleOutpost.HasConvoyOnTheMove())
 						{
-							list2.Add(new MissionDestroyAttackFromOutpost((VehicleOutpost)spawn));
+							candidates.Add(new MissionDestroyAttackFromOutpost((VehicleOutpost)spawn));
 						}
 					}
 					else if (vehicleOutpost.HasConvoyOnTheMove())
 					{
-						list2.Add(new MissionDestroyAttackFromOutpost((VehicleOutpost)spawn));
+						candidates.Add(new MissionDestroyAttackFromOutpost((VehicleOutpost)spawn));
 					}
 				}
 				else if (spawn is InfantryUnitSpawn)
 				{
-					list2.Add(new ReconEnemyInfantryPost((InfantryUnitSpawn)spawn, EnemyTeam));
-					list2.Add(new MissionSearchAndDestroyInfantry(spawn));
+					candidates.Add(new ReconEnemyInfantryPost((InfantryUnitSpawn)spawn, EnemyTeam));
+					candidates.Add(new MissionSearchAndDestroyInfantry(spawn));
 				}
 			}
 			else if (spawn.IsEmpty())
@@ -1149,50 +1145,49 @@ public class COINMissionMaster : SandboxMissionMaster
 					LandingZone landingZoneCloseBy = Battlefield.GetLandingZoneCloseBy(spawn.transform.position, PlayerTeam);
 					if (landingZoneCloseBy != null)
 					{
-						list2.Add(new InfiltrateReconGroup((InfantryUnitSpawn)spawn, landingZoneCloseBy));
+						candidates.Add(new InfiltrateReconGroup((InfantryUnitSpawn)spawn, landingZoneCloseBy));
 					}
 					else
 					{
-						list2.Add(new MissionExfilUnderFire(spawn, PlayerTeam));
+						candidates.Add(new MissionExfilUnderFire(spawn, PlayerTeam));
 					}
 				}
 			}
 			else if (spawn is InfantryUnitSpawn)
 			{
-				LandingZone landingZoneCloseBy2 = Battlefield.GetLandingZoneCloseBy(spawn.transform.position, PlayerTeam);
-				if (landingZoneCloseBy2 != null)
+				LandingZone landingZoneCloseBy = Battlefield.GetLandingZoneCloseBy(spawn.transform.position, PlayerTeam);
+				if (landingZoneCloseBy != null)
 				{
-					list2.Add(new MissionExfilUnderFireToLZ(spawn, PlayerTeam, landingZoneCloseBy2));
+					candidates.Add(new MissionExfilUnderFireToLZ(spawn, PlayerTeam, landingZoneCloseBy));
 				}
 				else
 				{
-					list2.Add(new MissionExfilUnderFire(spawn, PlayerTeam));
+					candidates.Add(new MissionExfilUnderFire(spawn, PlayerTeam));
 				}
 			}
 		}
-		Debug.Log("Total mission candidates = " + list2.Count + " critical candidates = " + list.Count);
-		List<SandboxMission> list3 = new List<SandboxMission>();
-		foreach (SandboxMission item in list2)
+		Debug.Log("Total mission candidates = " + candidates.Count + " critical candidates = " + criticalCandidates.Count);
+		List<SandboxMission> typeSamples = new List<SandboxMission>();
+		foreach (SandboxMission item in candidates)
 		{
 			// Keeps one sample per MissionType. Drawing from this list first gives each type an
 			// equal chance, however many candidates it has.
-			if (!list3.Exists((SandboxMission t) => t.MissionType == item.MissionType))
+			if (!typeSamples.Exists((SandboxMission t) => t.MissionType == item.MissionType))
 			{
-				list3.Add(item);
+				typeSamples.Add(item);
 			}
 		}
-		List<SandboxMission> list4 = new List<SandboxMission>();
-		List<SandboxMission> list5 = PickMissionsForSequence(list2);
-		list.AddRange(list5);
+		List<SandboxMission> chosen = new List<SandboxMission>();
+		criticalCandidates.AddRange(PickMissionsForSequence(candidates));
 		// Roughly a 35% chance to force one critical or sequence mission in, unless an equal
 		// mission is already running.
-		if (list.Count > 0 && UnityEngine.Random.Range(0f, 1f) > 0.65f)
+		if (criticalCandidates.Count > 0 && UnityEngine.Random.Range(0f, 1f) > 0.65f)
 		{
-			SandboxMission criticalMission = list.Random();
+			SandboxMission criticalMission = criticalCandidates.Random();
 			if (!currentMissions.Exists((SandboxMission m) => m.IsEqual(criticalMission)))
 			{
 				Debug.Log("COIN Master: choosing at least one critical mission: " + criticalMission.GetTaskString());
-				list4.Add(criticalMission);
+				chosen.Add(criticalMission);
 			}
 			else
 			{
@@ -1202,158 +1197,158 @@ public class COINMissionMaster : SandboxMissionMaster
 		// The remaining slots after the critical pick. Each pass consumes or discards one
 		// candidate or type, so the loop stops early when candidates run out. Rejected duplicates
 		// still use up a pass.
-		for (int num3 = 0, num4 = amount - list4.Count; num3 < num4; num3++)
+		for (int attempt = 0, openSlots = amount - chosen.Count; attempt < openSlots; attempt++)
 		{
-			if (list2.Count == 0 || list3.Count == 0)
+			if (candidates.Count == 0 || typeSamples.Count == 0)
 			{
-				Debug.Log("No candidates (" + list2.Count + ") or no unique candidates (" + list3.Count + ") left!");
+				Debug.Log("No candidates (" + candidates.Count + ") or no unique candidates (" + typeSamples.Count + ") left!");
 				break;
 			}
 			if (unique)
 			{
-				SandboxMission sandboxMission = list3.Random();
+				SandboxMission typeSample = typeSamples.Random();
 				// A type with no candidates left is dropped so it cannot be drawn again.
-				if (!list2.Exists((SandboxMission c) => c.MissionType == sandboxMission.MissionType))
+				if (!candidates.Exists((SandboxMission c) => c.MissionType == typeSample.MissionType))
 				{
-					list3.Remove(sandboxMission);
+					typeSamples.Remove(typeSample);
 					continue;
 				}
-				SandboxMission sandboxMission2 = list2.FindAll((SandboxMission m) => m.MissionType == sandboxMission.MissionType).Random();
-				if (currentMissions.Exists((SandboxMission m) => m.IsEqual(sandboxMission2)) || list4.Exists((SandboxMission m) => m.IsEqual(sandboxMission2)))
+				SandboxMission candidateOfType = candidates.FindAll((SandboxMission m) => m.MissionType == typeSample.MissionType).Random();
+				if (currentMissions.Exists((SandboxMission m) => m.IsEqual(candidateOfType)) || chosen.Exists((SandboxMission m) => m.IsEqual(candidateOfType)))
 				{
-					list2.Remove(sandboxMission2);
+					candidates.Remove(candidateOfType);
 					continue;
 				}
-				list4.Add(sandboxMission2);
-				list2.Remove(sandboxMission2);
-				list3.Remove(sandboxMission);
+				chosen.Add(candidateOfType);
+				candidates.Remove(candidateOfType);
+				typeSamples.Remove(typeSample);
 				continue;
 			}
-			SandboxMission sandboxMission3 = list2.Random();
-			if (currentMissions.Exists((SandboxMission m) => m.IsEqual(sandboxMission3)) || list4.Exists((SandboxMission m) => m.IsEqual(sandboxMission3)))
+			SandboxMission candidate = candidates.Random();
+			if (currentMissions.Exists((SandboxMission m) => m.IsEqual(candidate)) || chosen.Exists((SandboxMission m) => m.IsEqual(candidate)))
 			{
-				list2.Remove(sandboxMission3);
+				candidates.Remove(candidate);
 			}
 			else
 			{
-				list4.Add(sandboxMission3);
-				list2.Remove(sandboxMission3);
+				chosen.Add(candidate);
+				candidates.Remove(candidate);
 			}
 		}
-		return list4;
+		return chosen;
 	}
 
 	/// <summary>
 	/// Chains follow-up missions from missionHistory. A candidate can be added more than once if
-	/// several history entries match it. num is the history index, so exfil follow-ups to
+	/// several history entries match it. historyIndex is the position in the history, so exfil follow-ups to
 	/// InfiltrateReconGroup are considered only from the third history entry on.
 	/// </summary>
 	private List<SandboxMission> PickMissionsForSequence(List<SandboxMission> availableCandidates)
 	{
 		List<SandboxMission> list = new List<SandboxMission>();
-		int num = 0;
+		int historyIndex = 0;
 		foreach (SandboxMission item in missionHistory)
 		{
 			if (item is MissionClearAroundLZ)
 			{
 				MissionClearAroundLZ mca = (MissionClearAroundLZ)item;
-				SandboxMission sandboxMission = availableCandidates.Find((SandboxMission cand) => cand is MissionEvacuateInfantry && ((MissionEvacCasualties)cand).landingZone == mca.landingZone);
-				if (sandboxMission != null)
+				SandboxMission evacMission = availableCandidates.Find((SandboxMission cand) => cand is MissionEvacuateInfantry && ((MissionEvacCasualties)cand).landingZone == mca.landingZone);
+				if (evacMission != null)
 				{
-					list.Add(sandboxMission);
+					list.Add(evacMission);
 				}
 			}
 			if (item is MissionCaptureLZ)
 			{
 				MissionCaptureLZ mclz = (MissionCaptureLZ)item;
-				SandboxMission sandboxMission2 = availableCandidates.Find((SandboxMission cand) => cand is MissionEscortVehicleConvoy && ((MissionEscortVehicleConvoy)cand).convoyTo == mclz.landingZone);
-				if (sandboxMission2 != null)
+				SandboxMission escortMission = availableCandidates.Find((SandboxMission cand) => cand is MissionEscortVehicleConvoy && ((MissionEscortVehicleConvoy)cand).convoyTo == mclz.landingZone);
+				if (escortMission != null)
 				{
-					list.Add(sandboxMission2);
+					list.Add(escortMission);
 				}
-				SandboxMission sandboxMission3 = availableCandidates.Find((SandboxMission cand) => cand is MissionTransferCargo && ((MissionTransferCargo)cand).placeNear == mclz.landingZone);
-				if (sandboxMission3 != null)
+				SandboxMission cargoMission = availableCandidates.Find((SandboxMission cand) => cand is MissionTransferCargo && ((MissionTransferCargo)cand).placeNear == mclz.landingZone);
+				if (cargoMission != null)
 				{
-					list.Add(sandboxMission3);
+					list.Add(cargoMission);
 				}
 				// The distance is measured on the ground plane (XZ), so altitude differences are
 				// ignored.
-				SandboxMission sandboxMission4 = availableCandidates.Find((SandboxMission cand) => cand is ReconEnemyInfantryPost && ((ReconEnemyInfantryPost)cand).around.Exists((Vector3 loc) => Vector2.Distance(loc.GetXZ(), mclz.landingZone.transform.position.GetXZ()) < 1200f));
-				if (sandboxMission4 != null)
+				SandboxMission reconMission = availableCandidates.Find((SandboxMission cand) => cand is ReconEnemyInfantryPost && ((ReconEnemyInfantryPost)cand).around.Exists((Vector3 loc) => Vector2.Distance(loc.GetXZ(), mclz.landingZone.transform.position.GetXZ()) < 1200f));
+				if (reconMission != null)
 				{
-					list.Add(sandboxMission4);
+					list.Add(reconMission);
 				}
 			}
 			if (item is MissionTransferCargo)
 			{
 				MissionTransferCargo mtc = (MissionTransferCargo)item;
-				SandboxMission sandboxMission5 = availableCandidates.Find((SandboxMission cand) => cand is MissionEscortVehicleConvoy && ((MissionEscortVehicleConvoy)cand).convoyFrom == mtc.placeNear);
-				if (sandboxMission5 != null)
+				SandboxMission escortMission = availableCandidates.Find((SandboxMission cand) => cand is MissionEscortVehicleConvoy && ((MissionEscortVehicleConvoy)cand).convoyFrom == mtc.placeNear);
+				if (escortMission != null)
 				{
-					list.Add(sandboxMission5);
+					list.Add(escortMission);
 				}
 			}
 			if (item is MissionReconVehicleOutpost)
 			{
 				MissionReconVehicleOutpost mrvo = (MissionReconVehicleOutpost)item;
-				SandboxMission sandboxMission6 = availableCandidates.Find((SandboxMission cand) => cand is MissionDestroyAttackFromOutpost && ((MissionDestroyAttackFromOutpost)cand).outpost == mrvo.outpost);
-				if (sandboxMission6 != null)
+				SandboxMission attackMission = availableCandidates.Find((SandboxMission cand) => cand is MissionDestroyAttackFromOutpost && ((MissionDestroyAttackFromOutpost)cand).outpost == mrvo.outpost);
+				if (attackMission != null)
 				{
-					list.Add(sandboxMission6);
+					list.Add(attackMission);
 				}
-				SandboxMission sandboxMission7 = availableCandidates.Find((SandboxMission cand) => cand is MissionDestroyVehicles && ((MissionDestroyVehicles)cand).where == mrvo.outpost);
-				if (sandboxMission7 != null)
+				SandboxMission destroyMission = availableCandidates.Find((SandboxMission cand) => cand is MissionDestroyVehicles && ((MissionDestroyVehicles)cand).where == mrvo.outpost);
+				if (destroyMission != null)
 				{
-					list.Add(sandboxMission7);
+					list.Add(destroyMission);
 				}
 			}
 			if (item is MissionClearLZ)
 			{
-				MissionClearLZ mrvo = (MissionClearLZ)item;
-				SandboxMission sandboxMission8 = availableCandidates.Find((SandboxMission cand) => cand is MissionCaptureLZUnderFire && ((MissionCaptureLZUnderFire)cand).landingZone == mrvo.landingZone);
-				if (sandboxMission8 != null)
+				MissionClearLZ mcl = (MissionClearLZ)item;
+				SandboxMission captureUnderFireMission = availableCandidates.Find((SandboxMission cand) => cand is MissionCaptureLZUnderFire && ((MissionCaptureLZUnderFire)cand).landingZone == mcl.landingZone);
+				if (captureUnderFireMission != null)
 				{
-					list.Add(sandboxMission8);
+					list.Add(captureUnderFireMission);
 				}
-				SandboxMission sandboxMission9 = availableCandidates.Find((SandboxMission cand) => cand is MissionCaptureLZ && ((MissionCaptureLZ)cand).landingZone == mrvo.landingZone);
-				if (sandboxMission9 != null)
+				SandboxMission captureMission = availableCandidates.Find((SandboxMission cand) => cand is MissionCaptureLZ && ((MissionCaptureLZ)cand).landingZone == mcl.landingZone);
+				if (captureMission != null)
 				{
-					list.Add(sandboxMission9);
+					list.Add(captureMission);
 				}
 			}
 			if (item is ReconEnemyInfantryPost)
 			{
 				ReconEnemyInfantryPost mrep = (ReconEnemyInfantryPost)item;
-				SandboxMission sandboxMission10 = availableCandidates.Find((SandboxMission cand) => cand is MissionSearchAndDestroyInfantry && ((MissionSearchAndDestroyInfantry)cand).around == mrep.around);
-				if (sandboxMission10 != null)
+				SandboxMission searchMission = availableCandidates.Find((SandboxMission cand) => cand is MissionSearchAndDestroyInfantry && ((MissionSearchAndDestroyInfantry)cand).around == mrep.around);
+				if (searchMission != null)
 				{
-					list.Add(sandboxMission10);
+					list.Add(searchMission);
 				}
 			}
 			if (item is MissionSearchAndDestroyInfantry)
 			{
 				MissionSearchAndDestroyInfantry msadi = (MissionSearchAndDestroyInfantry)item;
-				SandboxMission sandboxMission11 = availableCandidates.Find((SandboxMission cand) => cand is InfiltrateReconGroup && msadi.around.Exists((Vector3 pos) => pos == ((InfiltrateReconGroup)cand).around));
-				if (sandboxMission11 != null)
+				SandboxMission infiltrateMission = availableCandidates.Find((SandboxMission cand) => cand is InfiltrateReconGroup && msadi.around.Exists((Vector3 pos) => pos == ((InfiltrateReconGroup)cand).around));
+				if (infiltrateMission != null)
 				{
-					list.Add(sandboxMission11);
+					list.Add(infiltrateMission);
 				}
 			}
-			if (item is InfiltrateReconGroup && num >= 2)
+			if (item is InfiltrateReconGroup && historyIndex >= 2)
 			{
 				InfiltrateReconGroup mird = (InfiltrateReconGroup)item;
-				SandboxMission sandboxMission12 = availableCandidates.Find((SandboxMission cand) => cand is MissionExfilUnderFireToLZ && ((MissionExfilUnderFireToLZ)cand).around == mird.around);
-				if (sandboxMission12 != null)
+				SandboxMission exfilToLZMission = availableCandidates.Find((SandboxMission cand) => cand is MissionExfilUnderFireToLZ && ((MissionExfilUnderFireToLZ)cand).around == mird.around);
+				if (exfilToLZMission != null)
 				{
-					list.Add(sandboxMission12);
+					list.Add(exfilToLZMission);
 				}
-				SandboxMission sandboxMission13 = availableCandidates.Find((SandboxMission cand) => cand is MissionExfilUnderFire && ((MissionExfilUnderFire)cand).around == mird.around);
-				if (sandboxMission13 != null)
+				SandboxMission exfilMission = availableCandidates.Find((SandboxMission cand) => cand is MissionExfilUnderFire && ((MissionExfilUnderFire)cand).around == mird.around);
+				if (exfilMission != null)
 				{
-					list.Add(sandboxMission13);
+					list.Add(exfilMission);
 				}
 			}
-			num++;
+			historyIndex++;
 		}
 		return list;
 	}
@@ -1369,67 +1364,67 @@ public class COINMissionMaster : SandboxMissionMaster
 
 	private List<SandboxEvent> GenerateNegativeEvents(int amount, bool unique)
 	{
-		List<SandboxEvent> list = new List<SandboxEvent>();
-		List<UnitSpawn> list2 = spawns.FindAll((UnitSpawn s) => s is VehicleOutpost);
-		if (list2 != null && list2.Count > 0)
+		List<SandboxEvent> events = new List<SandboxEvent>();
+		List<UnitSpawn> outposts = spawns.FindAll((UnitSpawn s) => s is VehicleOutpost);
+		if (outposts != null && outposts.Count > 0)
 		{
-			foreach (VehicleOutpost item in list2)
+			foreach (VehicleOutpost outpost in outposts)
 			{
-				bool num = item.IsEmpty();
-				if (!num && item.IsTakenByEnemy(PlayerTeam))
+				bool isEmpty = outpost.IsEmpty();
+				if (!isEmpty && outpost.IsTakenByEnemy(PlayerTeam))
 				{
-					if (item.IsAttackOutpost())
+					if (outpost.IsAttackOutpost())
 					{
-						if (!item.HasConvoyOnTheMove())
+						if (!outpost.HasConvoyOnTheMove())
 						{
-							list.Add(new AttackFromOutpost(item, item.GetConnectedLandingZone()));
+							events.Add(new AttackFromOutpost(outpost, outpost.GetConnectedLandingZone()));
 						}
 					}
-					else if (!item.HasConvoyOnTheMove())
+					else if (!outpost.HasConvoyOnTheMove())
 					{
-						list.Add(new PatrolFromOutpost(item));
+						events.Add(new PatrolFromOutpost(outpost));
 					}
 				}
-				else if (num && !item.NoAutoSpawn)
+				else if (isEmpty && !outpost.NoAutoSpawn)
 				{
-					list.Add(new EstablishAttackOutpost(item));
+					events.Add(new EstablishAttackOutpost(outpost));
 				}
 			}
 		}
-		List<UnitSpawn> list3 = spawns.FindAll((UnitSpawn s) => s is InfantryUnitSpawn && s.postDefense && s.IsEmpty());
-		if (list3.Count > 0)
+		List<UnitSpawn> emptyPosts = spawns.FindAll((UnitSpawn s) => s is InfantryUnitSpawn && s.postDefense && s.IsEmpty());
+		if (emptyPosts.Count > 0)
 		{
 			// Empty defence posts are ordered so the enemy advances from the line nearest its own
 			// side, which depends on which team the player is. Only that one line is offered.
 			if (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA)
 			{
-				list3.Sort((UnitSpawn s1, UnitSpawn s2) => s2.postLineForTeam1.CompareTo(s1.postLineForTeam1));
+				emptyPosts.Sort((UnitSpawn s1, UnitSpawn s2) => s2.postLineForTeam1.CompareTo(s1.postLineForTeam1));
 			}
 			else
 			{
-				list3.Sort((UnitSpawn s1, UnitSpawn s2) => s1.postLineForTeam1.CompareTo(s2.postLineForTeam1));
+				emptyPosts.Sort((UnitSpawn s1, UnitSpawn s2) => s1.postLineForTeam1.CompareTo(s2.postLineForTeam1));
 			}
-			int currentLineEnemy = list3[0].postLineForTeam1;
-			foreach (UnitSpawn item2 in list3.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLineEnemy))
+			int currentLineEnemy = emptyPosts[0].postLineForTeam1;
+			foreach (UnitSpawn post in emptyPosts.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLineEnemy))
 			{
-				list.Add(new CaptureDefensePost(item2));
+				events.Add(new CaptureDefensePost(post));
 			}
 		}
-		List<UnitSpawn> list4 = spawns.FindAll(IsPlayerHeldDefensePost);
-		if (list4.Count > 0)
+		List<UnitSpawn> playerPosts = spawns.FindAll(IsPlayerHeldDefensePost);
+		if (playerPosts.Count > 0)
 		{
 			if (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA)
 			{
-				list4.Sort((UnitSpawn s1, UnitSpawn s2) => s2.postLineForTeam1.CompareTo(s1.postLineForTeam1));
+				playerPosts.Sort((UnitSpawn s1, UnitSpawn s2) => s2.postLineForTeam1.CompareTo(s1.postLineForTeam1));
 			}
 			else
 			{
-				list4.Sort((UnitSpawn s1, UnitSpawn s2) => s1.postLineForTeam1.CompareTo(s2.postLineForTeam1));
+				playerPosts.Sort((UnitSpawn s1, UnitSpawn s2) => s1.postLineForTeam1.CompareTo(s2.postLineForTeam1));
 			}
-			int currentLineFriendly = list4[0].postLineForTeam1;
-			foreach (UnitSpawn item3 in list4.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLineFriendly))
+			int currentLineFriendly = playerPosts[0].postLineForTeam1;
+			foreach (UnitSpawn post in playerPosts.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLineFriendly))
 			{
-				list.Add(new DestroyDefensePost(item3));
+				events.Add(new DestroyDefensePost(post));
 			}
 		}
 		foreach (LandingZone value in Battlefield.landingZones.Values)
@@ -1442,66 +1437,66 @@ public class COINMissionMaster : SandboxMissionMaster
 			{
 				if (Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 600f).Count == 0)
 				{
-					list.Add(new CaptureLandingZone(value));
+					events.Add(new CaptureLandingZone(value));
 				}
-				list.Add(new CoverLandingZone(value));
+				events.Add(new CoverLandingZone(value));
 			}
 			else if (value.team == (int)PlayerTeam)
 			{
-				list.Add(new AmbushLandingZone(value));
+				events.Add(new AmbushLandingZone(value));
 			}
 			else
 			{
-				list.Add(new CoverLandingZone(value));
+				events.Add(new CoverLandingZone(value));
 				if (value.GetSoldierPercent() < 100 && Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 500f).Count == 0)
 				{
-					list.Add(new ReinforceLandingZone(value));
+					events.Add(new ReinforceLandingZone(value));
 				}
 			}
 		}
 		// One sample per SandboxEventId, so each event type is picked at most once per call and
 		// all types are equally likely.
-		List<SandboxEvent> list5 = new List<SandboxEvent>();
-		foreach (SandboxEvent item4 in list)
+		List<SandboxEvent> typeSamples = new List<SandboxEvent>();
+		foreach (SandboxEvent candidate in events)
 		{
-			SandboxEvent sandevent = item4;
-			if (!list5.Exists((SandboxEvent t) => t.SandboxEventId == sandevent.SandboxEventId))
+			SandboxEvent sandevent = candidate;
+			if (!typeSamples.Exists((SandboxEvent t) => t.SandboxEventId == sandevent.SandboxEventId))
 			{
-				list5.Add(sandevent);
+				typeSamples.Add(sandevent);
 			}
 		}
-		List<SandboxEvent> list6 = new List<SandboxEvent>();
+		List<SandboxEvent> chosen = new List<SandboxEvent>();
 		// Each pass removes one id, so the loop ends after at most as many events as there are
 		// distinct ids.
-		while (list6.Count < amount && list.Count > 0 && list5.Count > 0)
+		while (chosen.Count < amount && events.Count > 0 && typeSamples.Count > 0)
 		{
-			SandboxEvent randomUniqueEvent = list5.Random();
-			SandboxEvent item = list.FindAll((SandboxEvent e) => e.SandboxEventId == randomUniqueEvent.SandboxEventId).Random();
-			list6.Add(item);
-			list5.Remove(randomUniqueEvent);
-			list.Remove(item);
+			SandboxEvent randomUniqueEvent = typeSamples.Random();
+			SandboxEvent picked = events.FindAll((SandboxEvent e) => e.SandboxEventId == randomUniqueEvent.SandboxEventId).Random();
+			chosen.Add(picked);
+			typeSamples.Remove(randomUniqueEvent);
+			events.Remove(picked);
 		}
-		return list6;
+		return chosen;
 	}
 
 	private List<SandboxEvent> GeneratePositiveEvents(int amount, bool unique)
 	{
-		List<SandboxEvent> list = new List<SandboxEvent>();
-		List<UnitSpawn> list2 = spawns.FindAll((UnitSpawn s) => s is InfantryUnitSpawn && s.postDefense && s.IsEmpty());
-		if (list2.Count > 0)
+		List<SandboxEvent> events = new List<SandboxEvent>();
+		List<UnitSpawn> emptyPosts = spawns.FindAll((UnitSpawn s) => s is InfantryUnitSpawn && s.postDefense && s.IsEmpty());
+		if (emptyPosts.Count > 0)
 		{
 			if (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA)
 			{
-				list2.Sort((UnitSpawn s1, UnitSpawn s2) => s2.postLineForTeam1.CompareTo(s1.postLineForTeam1));
+				emptyPosts.Sort((UnitSpawn s1, UnitSpawn s2) => s2.postLineForTeam1.CompareTo(s1.postLineForTeam1));
 			}
 			else
 			{
-				list2.Sort((UnitSpawn s1, UnitSpawn s2) => s1.postLineForTeam1.CompareTo(s2.postLineForTeam1));
+				emptyPosts.Sort((UnitSpawn s1, UnitSpawn s2) => s1.postLineForTeam1.CompareTo(s2.postLineForTeam1));
 			}
-			int currentLineEnemy = list2[0].postLineForTeam1;
-			foreach (UnitSpawn item in list2.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLineEnemy))
+			int currentLineEnemy = emptyPosts[0].postLineForTeam1;
+			foreach (UnitSpawn post in emptyPosts.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLineEnemy))
 			{
-				list.Add(new CaptureDefensePost(item));
+				events.Add(new CaptureDefensePost(post));
 			}
 		}
 		foreach (LandingZone value in Battlefield.landingZones.Values)
@@ -1510,7 +1505,7 @@ public class COINMissionMaster : SandboxMissionMaster
 			{
 				continue;
 			}
-			list.Add(new CoverLandingZone(value));
+			events.Add(new CoverLandingZone(value));
 			if (!(value is ConvoyZone))
 			{
 				continue;
@@ -1522,30 +1517,30 @@ public class COINMissionMaster : SandboxMissionMaster
 				{
 					if (convoyZone.HasEmptyRouteTo(allFriendlyCZ, true) && !allFriendlyCZ.IsReinforcedWithVehicles())
 					{
-						list.Add(new VehicleConvoyReinforcement(convoyZone, allFriendlyCZ));
+						events.Add(new VehicleConvoyReinforcement(convoyZone, allFriendlyCZ));
 					}
 				}
 			}
 		}
-		List<SandboxEvent> list3 = new List<SandboxEvent>();
-		foreach (SandboxEvent item2 in list)
+		List<SandboxEvent> typeSamples = new List<SandboxEvent>();
+		foreach (SandboxEvent candidate in events)
 		{
-			SandboxEvent sandevent = item2;
-			if (!list3.Exists((SandboxEvent t) => t.SandboxEventId == sandevent.SandboxEventId))
+			SandboxEvent sandevent = candidate;
+			if (!typeSamples.Exists((SandboxEvent t) => t.SandboxEventId == sandevent.SandboxEventId))
 			{
-				list3.Add(sandevent);
+				typeSamples.Add(sandevent);
 			}
 		}
-		List<SandboxEvent> list4 = new List<SandboxEvent>();
-		while (list4.Count < amount && list.Count > 0 && list3.Count > 0)
+		List<SandboxEvent> chosen = new List<SandboxEvent>();
+		while (chosen.Count < amount && events.Count > 0 && typeSamples.Count > 0)
 		{
-			SandboxEvent randomUniqueEvent = list3.Random();
-			SandboxEvent item = list.FindAll((SandboxEvent e) => e.SandboxEventId == randomUniqueEvent.SandboxEventId).Random();
-			list4.Add(item);
-			list3.Remove(randomUniqueEvent);
-			list.Remove(item);
+			SandboxEvent randomUniqueEvent = typeSamples.Random();
+			SandboxEvent picked = events.FindAll((SandboxEvent e) => e.SandboxEventId == randomUniqueEvent.SandboxEventId).Random();
+			chosen.Add(picked);
+			typeSamples.Remove(randomUniqueEvent);
+			events.Remove(picked);
 		}
-		return list4;
+		return chosen;
 	}
 
 	/// <summary>
