@@ -1261,9 +1261,9 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 		return null;
 	}
 
-	private static SoldierPosition GetSoldierPositionForDestination(int warriorype, Vector3 destination)
+	private static SoldierPosition GetSoldierPositionForDestination(int warriorType, Vector3 destination)
 	{
-		if (warriorype == (int)WarriorController.WarriorType.WARRIOR_TYPE_REGULAR_SOLDIER)
+		if (warriorType == (int)WarriorController.WarriorType.WARRIOR_TYPE_REGULAR_SOLDIER)
 		{
 			if (soldierPosition.ContainsKey(destination))
 			{
@@ -2975,14 +2975,14 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 		{
 			if (data.ContainsKey(NETWORK_VEHICLE_ID))
 			{
-				List<float> cleanupTmeList = new List<float>((float[])data[(byte)NETWORK_CLEANUP_TIMER]);
+				List<float> cleanupTimeList = new List<float>((float[])data[(byte)NETWORK_CLEANUP_TIMER]);
 				List<int> vehicleIdList = new List<int>((int[])data[(byte)NETWORK_VEHICLE_ID]);
 
 				for (int i = 0, iLen = vehicleIdList.Count; i < iLen; i++)
 				{
-					if (i < cleanupTmeList.Count)
+					if (i < cleanupTimeList.Count)
 					{
-						float cleanupTime = cleanupTmeList[i];
+						float cleanupTime = cleanupTimeList[i];
 						int warriorId = vehicleIdList[i];
 						if (vehicles.ContainsKey(warriorId))
 						{
@@ -2994,14 +2994,14 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 		}
 		else if (data.ContainsKey(NETWORK_SOLDIER_ID))
 		{
-			List<float> cleanupTmeList = new List<float>((float[])data[(byte)NETWORK_CLEANUP_TIMER]);
+			List<float> cleanupTimeList = new List<float>((float[])data[(byte)NETWORK_CLEANUP_TIMER]);
 			List<int> warriorIdList = new List<int>((int[])data[(byte)NETWORK_SOLDIER_ID]);
 
 			for (int i = 0, iLen = warriorIdList.Count; i < iLen; i++)
 			{
-				if (i < cleanupTmeList.Count)
+				if (i < cleanupTimeList.Count)
 				{
-					float cleanupTime = cleanupTmeList[i];
+					float cleanupTime = cleanupTimeList[i];
 					int warriorId = warriorIdList[i];
 					if (warriors.ContainsKey(warriorId))
 					{
