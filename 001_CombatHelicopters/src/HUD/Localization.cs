@@ -109,18 +109,18 @@ namespace CombatHelicopters.HUD
 
                 // Takes every element at any depth that has non-empty text and a "code"
                 // attribute; a grouping element with text but no code is skipped.
-                foreach (var tmpVar in from el in xmlContents.Descendants()
+                foreach (var entry in from el in xmlContents.Descendants()
                          select el
                          into el
                          select new { el, code = (string) el.Attribute("code") }
-                         into @t0
-                         where @t0.code != null && @t0.el.Value != ""
-                         select @t0)
+                         into coded
+                         where coded.code != null && coded.el.Value != ""
+                         select coded)
                 {
                     // On a duplicate code the first value loaded wins, so base files take
                     // precedence over mission files of the same language.
-                    if(!dict.ContainsKey(tmpVar.code)) dict.Add(tmpVar.code, tmpVar.el.Value);
-                    else Debug.LogErrorFormat("Localization error: can't add code '{0}' to {1}, it already exists", tmpVar.code, langCode);
+                    if(!dict.ContainsKey(entry.code)) dict.Add(entry.code, entry.el.Value);
+                    else Debug.LogErrorFormat("Localization error: can't add code '{0}' to {1}, it already exists", entry.code, langCode);
                 }
             }
             catch (Exception e)
@@ -322,10 +322,10 @@ namespace CombatHelicopters.HUD
             // gives a and c.
             keys1.RemoveAll((c) => keys2.Exists((c2) => c2 == c));
 
-            var sb1 = new StringBuilder();
-            keys1.ForEach(c => sb1.AppendLine(c));
+            var sb = new StringBuilder();
+            keys1.ForEach(c => sb.AppendLine(c));
 
-            Debug.Log($"Unique keys of {lang1} against {lang2} = {sb1}");
+            Debug.Log($"Unique keys of {lang1} against {lang2} = {sb}");
         }
     }
 
