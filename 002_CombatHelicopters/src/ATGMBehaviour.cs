@@ -195,9 +195,9 @@ public class ATGMBehaviour : MonoBehaviour {
 	/// <summary>
 	/// compensateTime is extra flight time that FixedUpdate spends as extra acceleration.
 	/// </summary>
-	public void SentBy(Transform targ, float startSpeedFromOwner = 0.0f, float compensateTime = 0.0f) {
+	public void SentBy(Transform owner, float startSpeedFromOwner = 0.0f, float compensateTime = 0.0f) {
 		compensateFlightTime = compensateTime;
-		_owner = targ;
+		_owner = owner;
 		_ownerSpeed = startSpeedFromOwner;
 		speed = _ownerSpeed;
 		_ownerId = _owner.gameObject.GetInstanceID();
@@ -276,18 +276,18 @@ public class ATGMBehaviour : MonoBehaviour {
 			GetComponent<Rigidbody>().MoveRotation(Quaternion.RotateTowards(GetComponent<Rigidbody>().rotation, rotation, targetAngle * Time.fixedDeltaTime));
 		}
 
-		float mult = Time.fixedDeltaTime;
+		float accelerationTime = Time.fixedDeltaTime;
 		// Spends the compensation at half a fixed step per step, so 0.1 s is used up over 0.2 s of
 		// flight. Each step's share is added to the acceleration time only; the position step
 		// still uses fixedDeltaTime.
 		if (compensateFlightTime > 0f) {
-			float oldF = compensateFlightTime;
+			float previousCompensation = compensateFlightTime;
 			compensateFlightTime = Mathf.MoveTowards(compensateFlightTime, 0f, Time.fixedDeltaTime/2f);
-			float compensate = oldF - compensateFlightTime;
-			mult += compensate;
+			float compensate = previousCompensation - compensateFlightTime;
+			accelerationTime += compensate;
 		}
 
-		speed = Mathf.MoveTowards(speed, finalSpeed, acceleration * mult);
+		speed = Mathf.MoveTowards(speed, finalSpeed, acceleration * accelerationTime);
 
 		Vector3 dir = transform.forward * speed;
 		// PingPong gives a sawtooth from 0 to the frequency value; dividing by it and subtracting
