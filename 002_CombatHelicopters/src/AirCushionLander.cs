@@ -339,7 +339,7 @@ public class AirCushionLander : Vehicle {
         return Vector2.Distance(new Vector2(fr.x, fr.z), new Vector2(to.x, to.z));
     }
 
-    private void ToggleWaves(bool val) {
+    private void ToggleWaves(bool enabled) {
         if (wavesRoot != null) {
             // The root is activated so its particle systems can be switched, even when turning
             // emission off.
@@ -347,11 +347,11 @@ public class AirCushionLander : Vehicle {
                 wavesRoot.gameObject.SetActive(true);
             }
             foreach (ParticleSystem cmp in wavesRoot.GetComponents<ParticleSystem>()) {
-                cmp.enableEmission = val;
+                cmp.enableEmission = enabled;
             }
-            foreach (Transform cmp in wavesRoot) {
-                foreach (ParticleSystem cmp2 in cmp.GetComponents<ParticleSystem>()) {
-                    cmp2.enableEmission = val;
+            foreach (Transform child in wavesRoot) {
+                foreach (ParticleSystem childCmp in child.GetComponents<ParticleSystem>()) {
+                    childCmp.enableEmission = enabled;
                 }
             }
         }
