@@ -105,9 +105,9 @@ public class BaseHelipad : MonoBehaviour
             }
         }
 
-        foreach (Vector3 vec3d in updatedReserved)
+        foreach (Vector3 expired in updatedReserved)
         {
-            helipadsReserved.Remove(vec3d);
+            helipadsReserved.Remove(expired);
         }
 
         // helipadsTaken is indexed directly, so it relies on every key in helipads also having an
@@ -120,12 +120,12 @@ public class BaseHelipad : MonoBehaviour
         }
 
         List<Vector3> availablePads = new List<Vector3>();
-        foreach (KeyValuePair<Vector3, EnhancedNationTeam> kvp3 in helipads)
+        foreach (KeyValuePair<Vector3, EnhancedNationTeam> entry in helipads)
         {
-            Vector3 vec3d2 = kvp3.Key;
-            if (kvp3.Value == team && !helipadsTaken[vec3d2] && !helipadsReserved.ContainsKey(vec3d2))
+            Vector3 pad = entry.Key;
+            if (entry.Value == team && !helipadsTaken[pad] && !helipadsReserved.ContainsKey(pad))
             {
-                availablePads.Add(vec3d2);
+                availablePads.Add(pad);
             }
         }
         if(availablePads.Count > 0)
@@ -181,11 +181,11 @@ public class BaseHelipad : MonoBehaviour
     public static void TakeHelipad(Vector3 pos)
     {
         Vector3 helipad = Vector3.zero;
-		foreach (Vector3 vec3d in helipads.Keys)
+		foreach (Vector3 pad in helipads.Keys)
 		{
-			if (vec3d.x == pos.x && vec3d.z == pos.z)
+			if (pad.x == pos.x && pad.z == pos.z)
 			{
-				helipad = vec3d;
+				helipad = pad;
 			}
 		}
         helipadsTaken[helipad] = true;
@@ -199,11 +199,11 @@ public class BaseHelipad : MonoBehaviour
     public static void NetworkHelipadTaken(Vector3 pos)
     {
         Vector3 helipad = pos;
-        foreach (Vector3 vec3d in helipads.Keys)
+        foreach (Vector3 pad in helipads.Keys)
         {
-            if (vec3d.x == pos.x && vec3d.z == pos.z)
+            if (pad.x == pos.x && pad.z == pos.z)
             {
-                helipad = vec3d;
+                helipad = pad;
             }
         }
         helipadsTaken[helipad] = true;
@@ -219,11 +219,11 @@ public class BaseHelipad : MonoBehaviour
     public static void ReleaseHelipad(Vector3 position)
     {
         Vector3 helipad = Vector3.zero;
-        foreach (Vector3 vec3d in helipads.Keys)
+        foreach (Vector3 pad in helipads.Keys)
         {
-            if (vec3d.x == position.x && vec3d.z == position.z)
+            if (pad.x == position.x && pad.z == position.z)
             {
-                helipad = vec3d;
+                helipad = pad;
                 break;
             }
         }
@@ -237,11 +237,11 @@ public class BaseHelipad : MonoBehaviour
     public static void ReleaseHelipad(EnhancedNationTeam team, Vector3 position)
     {
         Vector3 helipad = Vector3.zero;
-        foreach (Vector3 vec3d in takenPads.Keys)
+        foreach (Vector3 pad in takenPads.Keys)
         {
-            if (vec3d.x == position.x && vec3d.z == position.z)
+            if (pad.x == position.x && pad.z == position.z)
             {
-                helipad = vec3d;
+                helipad = pad;
                 break;
             }
         }
@@ -337,11 +337,11 @@ public class BaseHelipad : MonoBehaviour
         Vector3 helipad = Vector3.zero;
 		if (team == 1)
 		{
-			foreach (Vector3 vec3d in redHelipads)
+			foreach (Vector3 pad in redHelipads)
 			{
-				if (vec3d.x == pos.x && vec3d.z == pos.z)
+				if (pad.x == pos.x && pad.z == pos.z)
 				{
-					helipad = vec3d;
+					helipad = pad;
 					break;
 				}
 			}
