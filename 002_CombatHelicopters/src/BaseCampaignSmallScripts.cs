@@ -34,7 +34,7 @@ public class CampaignMission : MonoBehaviour
 
     protected int primaryFailed = 0;
     protected int secondaryFailed = 0;
-    protected int aea = 0;
+    protected int objectivesFailed = 0;
 
     protected List<MissionMaster.SandboxMission> currentMissions = new List<MissionMaster.SandboxMission>();
 
@@ -415,7 +415,7 @@ public class CampaignMission : MonoBehaviour
     {
         Debug.Log("objective failed");
         // This counts every failed objective, primary or not.
-        aea++;
+        objectivesFailed++;
         if (objective.isPrimary)
         {
             this.primaryFailed++;
@@ -749,7 +749,7 @@ public class MagistralFiveScript : CampaignMission
         }
     };
 
-    List<ChatterLine> inZoneChatte = new List<ChatterLine>
+    List<ChatterLine> inZoneChatterLines = new List<ChatterLine>
     {
         new ChatterLine()
         {
@@ -827,7 +827,7 @@ public class MagistralFiveScript : CampaignMission
             if (!inZoneChatter && DistanceToCamera(infantry1[0].transform.position) < zoneDistance)
             {
                 inZoneChatter = true;
-                LaunchChatterSequence(inZoneChatte);
+                LaunchChatterSequence(inZoneChatterLines);
             }
 
             if (IsTimeFor(this.firstWaveAt))
