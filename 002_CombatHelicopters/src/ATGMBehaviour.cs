@@ -323,8 +323,8 @@ public class ATGMBehaviour : MonoBehaviour {
 
 	private void OnCollisionEnter(Collision collision)	{
 		var layer = collision.gameObject.layer;
-		// Layer 12 is treated as helicopters here and in OnTriggerEnter.
-		Explode(PhotonLauncher.IsWater(layer), layer == 12, collision.collider);
+		// The Helicopters layer counts as a helicopter hit here and in OnTriggerEnter.
+		Explode(PhotonLauncher.IsWater(layer), layer == UnityConstants.Layers.Helicopters, collision.collider);
 	}
 
 	private void OnTriggerEnter(Collider other) {
@@ -333,7 +333,7 @@ public class ATGMBehaviour : MonoBehaviour {
 		}
 
 		if (other.attachedRigidbody != null) {
-			if (other.attachedRigidbody.gameObject.layer == 12) {
+			if (other.attachedRigidbody.gameObject.layer == UnityConstants.Layers.Helicopters) {
 				// The proximity trigger ignores the launcher itself, since it sits inside the
 				// trigger at launch.
 				if (other.attachedRigidbody.transform == _owner) {
