@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
+using CombatHelicopters.Behaviours.Landing;
 
 /// <summary>
 /// Базовый абстрактный класс для любого вооружения
@@ -81,10 +82,10 @@ public abstract class ArmamentController : MonoBehaviour {
     // Full refill, drum refill, etc
     public void RefillWeaponsType(int refillType) {
 
-        // Type 1 gives a full refill and type 3 a partial one. Any other value is ignored.
-        if(refillType == 1)
+        // RefillFull gives a full refill and RefillPartial a partial one. Any other value is ignored.
+        if(refillType == EnhancedLandingBayController.RefillFull)
             RefillWeapons();
-        else if(refillType == 3)
+        else if(refillType == EnhancedLandingBayController.RefillPartial)
             RefillWeaponsPartial();     
     }
 
