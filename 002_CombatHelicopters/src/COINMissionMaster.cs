@@ -261,15 +261,15 @@ public class COINMissionMaster : SandboxMissionMaster
 
 	protected override float MinimumObjectiveTime()
 	{
-		if (PlayerData.SandboxSettings.Difficulty == 2)
+		if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			return 5f;
 		}
-		if (PlayerData.SandboxSettings.Difficulty == 3)
+		if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			return 3.5f;
 		}
-		if (PlayerData.SandboxSettings.Difficulty == 4)
+		if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			return 3f;
 		}
@@ -278,15 +278,15 @@ public class COINMissionMaster : SandboxMissionMaster
 
 	protected override float MaximumObjectiveTime()
 	{
-		if (PlayerData.SandboxSettings.Difficulty == 2)
+		if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			return 7f;
 		}
-		if (PlayerData.SandboxSettings.Difficulty == 3)
+		if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			return 5.5f;
 		}
-		if (PlayerData.SandboxSettings.Difficulty == 4)
+		if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			return 4.5f;
 		}
@@ -315,15 +315,15 @@ public class COINMissionMaster : SandboxMissionMaster
 		_ = Setting;
 		int count = Battlefield.landingZones.Count;
 		float zoneFraction = 1f;
-		if (PlayerData.SandboxDifficulty == 2)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			zoneFraction = 0.7f;
 		}
-		else if (PlayerData.SandboxDifficulty == 3)
+		else if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			zoneFraction = 0.5f;
 		}
-		else if (PlayerData.SandboxDifficulty == 4)
+		else if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			zoneFraction = 0.3f;
 		}
@@ -366,31 +366,31 @@ public class COINMissionMaster : SandboxMissionMaster
 			}
 		}
 		float friendlyPostFraction = 0.6f;
-		if (PlayerData.SandboxDifficulty == 2)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			friendlyPostFraction = 0.45f;
 		}
-		else if (PlayerData.SandboxDifficulty == 3)
+		else if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			friendlyPostFraction = 0.3f;
 		}
-		else if (PlayerData.SandboxDifficulty == 4)
+		else if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			friendlyPostFraction = 0.1f;
 		}
 		float reconFraction = 0.25f;
 		float enemyPostFraction = 0f;
-		if (PlayerData.SandboxDifficulty == 2)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			enemyPostFraction = 0.4f;
 			reconFraction = 0.3f;
 		}
-		else if (PlayerData.SandboxDifficulty == 3)
+		else if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			enemyPostFraction = 0.6f;
 			reconFraction = 0.5f;
 		}
-		else if (PlayerData.SandboxDifficulty == 4)
+		else if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			enemyPostFraction = 0.8f;
 			reconFraction = 0.7f;
@@ -522,17 +522,17 @@ public class COINMissionMaster : SandboxMissionMaster
 	private List<string> CreateOutpostVehicles(global::CombatHelicopters.Common.EnhancedNationTeam team)
 	{
 		VehicleComposition vehicleComposition = ((team == PlayerTeam) ? GetSideComposition().friendlyVehicles : GetSideComposition().enemyVehicles);
-		if (PlayerData.SandboxDifficulty == 4)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			// Random.Range with ints excludes the upper bound, so this gives 4 to 7 vehicles. The
 			// smaller ranges below give 3 to 6, 2 to 5 and 2 to 3.
 			return vehicleComposition.GetVehicleComp(Random.Range(4, 8), 0.4f, 0.4f, 0.2f);
 		}
-		if (PlayerData.SandboxDifficulty == 3)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			return vehicleComposition.GetVehicleComp(Random.Range(3, 7), 0.4f, 0.3f, 0.3f);
 		}
-		if (PlayerData.SandboxDifficulty == 2)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			return vehicleComposition.GetVehicleComp(Random.Range(2, 6), 0.3f, 0.3f, 0.3f, 0.1f);
 		}
@@ -549,15 +549,15 @@ public class COINMissionMaster : SandboxMissionMaster
 	/// </summary>
 	public List<string> CreateOutpostConvoy(int ofSize = 0)
 	{
-		if (PlayerData.SandboxDifficulty == 4)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			return GetSideComposition().enemyVehicles.GetVehicleComp((ofSize == 0) ? 6 : ofSize, 0.4f, 0.4f, 0.2f);
 		}
-		if (PlayerData.SandboxDifficulty == 3)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			return GetSideComposition().enemyVehicles.GetVehicleComp((ofSize == 0) ? 5 : ofSize, 0.3f, 0.3f, 0.4f);
 		}
-		if (PlayerData.SandboxDifficulty == 2)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			return GetSideComposition().enemyVehicles.GetVehicleComp((ofSize == 0) ? 4 : ofSize, 0.2f, 0.2f, 0.6f);
 		}
@@ -566,15 +566,15 @@ public class COINMissionMaster : SandboxMissionMaster
 
 	public List<string> CreateLandingDefenseVehicles(int ofSize)
 	{
-		if (PlayerData.SandboxDifficulty == 4)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			return GetSideComposition().enemyVehicles.GetVehicleComp(ofSize, 0.3f, 0.3f, 0.4f);
 		}
-		if (PlayerData.SandboxDifficulty == 3)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			return GetSideComposition().enemyVehicles.GetVehicleComp(ofSize, 0.25f, 0.2f, 0.55f);
 		}
-		if (PlayerData.SandboxDifficulty == 2)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			return GetSideComposition().enemyVehicles.GetVehicleComp(ofSize, 0.1f, 0.2f, 0.7f);
 		}
@@ -583,15 +583,15 @@ public class COINMissionMaster : SandboxMissionMaster
 
 	public List<string> CreateFriendlyConvoyVehicles(int vehicleAmount)
 	{
-		if (PlayerData.SandboxDifficulty == 4)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			return GetSideComposition().friendlyVehicles.GetVehicleComp(vehicleAmount, 0.4f, 0.4f, 0.2f);
 		}
-		if (PlayerData.SandboxDifficulty == 3)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			return GetSideComposition().friendlyVehicles.GetVehicleComp(vehicleAmount, 0.3f, 0.3f, 0.4f);
 		}
-		if (PlayerData.SandboxDifficulty == 2)
+		if (PlayerData.SandboxDifficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			return GetSideComposition().friendlyVehicles.GetVehicleComp(vehicleAmount, 0.2f, 0.2f, 0.6f);
 		}
@@ -782,15 +782,15 @@ public class COINMissionMaster : SandboxMissionMaster
 		if (Time.time > nextNegativeEvent)
 		{
 			float eventSpacing = 4f;
-			if (PlayerData.SandboxSettings.Difficulty == 2)
+			if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 			{
 				eventSpacing = 2f;
 			}
-			else if (PlayerData.SandboxSettings.Difficulty == 3)
+			else if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 			{
 				eventSpacing = 1f;
 			}
-			else if (PlayerData.SandboxSettings.Difficulty == 4)
+			else if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 			{
 				eventSpacing = 0.75f;
 			}
@@ -846,19 +846,19 @@ public class COINMissionMaster : SandboxMissionMaster
 		float reconThreshold = 0f;
 		float defenseThreshold = 0f;
 		float lzThreshold = 0f;
-		if (PlayerData.SandboxSettings.Difficulty == 2)
+		if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 		{
 			reconThreshold = 0.15f;
 			defenseThreshold = 0.15f;
 			lzThreshold = 0f;
 		}
-		else if (PlayerData.SandboxSettings.Difficulty == 3)
+		else if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 		{
 			reconThreshold = 0.2f;
 			defenseThreshold = 0.2f;
 			lzThreshold = 0.2f;
 		}
-		else if (PlayerData.SandboxSettings.Difficulty == 4)
+		else if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 		{
 			reconThreshold = 0.4f;
 			defenseThreshold = 0.4f;
@@ -891,15 +891,15 @@ public class COINMissionMaster : SandboxMissionMaster
 		{
 			LaunchMissions(missionLaunchTimeout);
 			float bonusEventChance = 0.3f;
-			if (PlayerData.SandboxSettings.Difficulty == 2)
+			if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 			{
 				bonusEventChance = 0.2f;
 			}
-			else if (PlayerData.SandboxSettings.Difficulty == 3)
+			else if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 			{
 				bonusEventChance = 0.1f;
 			}
-			else if (PlayerData.SandboxSettings.Difficulty == 4)
+			else if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 			{
 				bonusEventChance = 0.05f;
 			}
@@ -924,19 +924,19 @@ public class COINMissionMaster : SandboxMissionMaster
 			int minRolls = 1;
 			int maxRolls = 1;
 			float negativeEventChance = 0.5f;
-			if (PlayerData.SandboxSettings.Difficulty == 2)
+			if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM)
 			{
 				negativeEventChance = 0.75f;
 				minRolls = 1;
 				maxRolls = 2;
 			}
-			else if (PlayerData.SandboxSettings.Difficulty == 3)
+			else if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_HARD)
 			{
 				negativeEventChance = 1f;
 				minRolls = 2;
 				maxRolls = 3;
 			}
-			else if (PlayerData.SandboxSettings.Difficulty == 4)
+			else if (PlayerData.SandboxSettings.Difficulty == PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD)
 			{
 				negativeEventChance = 1f;
 				minRolls = 2;
