@@ -184,23 +184,23 @@ public class COINMissionMaster : SandboxMissionMaster
 			{
 				switch (type)
 				{
-				case 5:
+				case WarriorController.WARRIOR_HEAVY_MG:
 					return 4;
-				case 4:
-				case 2:
+				case WarriorController.WARRIOR_RIFLEMAN:
+				case WarriorController.WARRIOR_RPG:
 					return 2;
-				case 1:
+				case WarriorController.WARRIOR_MANPAD:
 					return 2;
-				case 0:
+				case WarriorController.WARRIOR_REGULAR:
 					return 2;
 				}
 			}
-			else if (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA && type == 4)
+			else if (PlayerTeam == CombatHelicopters.Common.EnhancedNationTeam.TeamA && type == WarriorController.WARRIOR_RIFLEMAN)
 			{
 				return 3;
 			}
 		}
-		else if (JEMSingletonBehaviour<PhotonLauncher>.Instance.LoadedMapName == "map_fznamznon" && team == CombatHelicopters.Common.EnhancedNationTeam.TeamB && type == 4)
+		else if (JEMSingletonBehaviour<PhotonLauncher>.Instance.LoadedMapName == "map_fznamznon" && team == CombatHelicopters.Common.EnhancedNationTeam.TeamB && type == WarriorController.WARRIOR_RIFLEMAN)
 		{
 			return 4;
 		}
