@@ -1325,7 +1325,7 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 		foreach(int warriorId in pickUpWarriorsCallbacks.Keys)
 		{
 			WarriorController warrior;
-			if (warriors.TryGetValue(warriorId, out warrior) && (warrior.type == type || (type == 0 && warrior.RequiresEvac())))
+			if (warriors.TryGetValue(warriorId, out warrior) && (warrior.type == type || (type == (int)WarriorController.WarriorType.WARRIOR_TYPE_REGULAR_SOLDIER && warrior.RequiresEvac())))
 			{
 				count++;
 			}
@@ -1341,14 +1341,14 @@ public sealed class Battlefield : PhotonSystem<Battlefield>
 		{
 			int   id      = pair.Key;
 			WarriorController warrior = pair.Value;
-			if ((warrior.OwnerID == PhotonStarter.Ref.LocalPlayerId() && warrior.type != 0) || (warrior.Team == PlayerData.CurrentTeam && warrior.RequiresEvac()))
+			if ((warrior.OwnerID == PhotonStarter.Ref.LocalPlayerId() && warrior.type != (int)WarriorController.WarriorType.WARRIOR_TYPE_REGULAR_SOLDIER) || (warrior.Team == PlayerData.CurrentTeam && warrior.RequiresEvac()))
 			{
 				if (!pickUpWarriorsCallbacks.ContainsKey(id))
 				{
 					float dist = warrior.transform.position.Distance2DXZ(position);
 					if (dist < bestDist && warrior.IsSitting)
 					{
-						int t = (int)warrior.type;
+						int t = warrior.type;
 						if (t == (int)WarriorController.WarriorType.WARRIOR_TYPE_CONFU)
 						{
 							t = (int)WarriorController.WarriorType.WARRIOR_TYPE_REGULAR_SOLDIER;
