@@ -346,23 +346,23 @@ public class COINMissionMaster : SandboxMissionMaster
 			PrepareLZ(zone, PlayerTeam, true);
 		}
 		// Relations are refreshed after the friendly caps are set, because the team checks below
-		// read `value.team`.
+		// read `zone.team`.
 		Battlefield.UpdateLandingZoneRelations();
 		List<UnitSpawn> team1Spawns = new List<UnitSpawn>();
 		List<UnitSpawn> team2Spawns = new List<UnitSpawn>();
-		foreach (LandingZone value in Battlefield.landingZones.Values)
+		foreach (LandingZone zone in Battlefield.landingZones.Values)
 		{
-			if (value.team == 1)
+			if (zone.team == 1)
 			{
-				team1Spawns.AddRange(spawns.FindAll((UnitSpawn s) => s.linkedLZ.Contains(value)));
+				team1Spawns.AddRange(spawns.FindAll((UnitSpawn s) => s.linkedLZ.Contains(zone)));
 			}
-			else if (value.team == 2)
+			else if (zone.team == 2)
 			{
-				team2Spawns.AddRange(spawns.FindAll((UnitSpawn s) => s.linkedLZ.Contains(value)));
+				team2Spawns.AddRange(spawns.FindAll((UnitSpawn s) => s.linkedLZ.Contains(zone)));
 			}
-			if (value is ConvoyZone)
+			if (zone is ConvoyZone)
 			{
-				((ConvoyZone)value).controlled = true;
+				((ConvoyZone)zone).controlled = true;
 			}
 		}
 		float friendlyPostFraction = 0.6f;
@@ -835,9 +835,9 @@ public class COINMissionMaster : SandboxMissionMaster
 		enemyDefensePercent = spawns.FindAll((UnitSpawn s) => s is InfantryUnitSpawn && s.postDefense && s.IsTakenByEnemy(PlayerTeam)).Count;
 		enemyDefensePercent /= spawns.FindAll((UnitSpawn s) => s is InfantryUnitSpawn && s.postDefense).Count;
 		enemyLZPercent = 0f;
-		foreach (LandingZone value in Battlefield.landingZones.Values)
+		foreach (LandingZone zone in Battlefield.landingZones.Values)
 		{
-			if (!value.onlyVehicleCapture && value.team == (int)EnemyTeam)
+			if (!zone.onlyVehicleCapture && zone.team == (int)EnemyTeam)
 			{
 				enemyLZPercent += 1f;
 			}
@@ -965,69 +965,69 @@ public class COINMissionMaster : SandboxMissionMaster
 		List<SandboxMission> criticalCandidates = new List<SandboxMission>();
 		List<SandboxMission> candidates = new List<SandboxMission>();
 		int playerZoneCount = 0;
-		foreach (LandingZone value in Battlefield.landingZones.Values)
+		foreach (LandingZone zone in Battlefield.landingZones.Values)
 		{
-			if (value.onlyVehicleCapture)
+			if (zone.onlyVehicleCapture)
 			{
 				continue;
 			}
 			// Any nonzero team other than the player's counts as enemy. Team 0 is neutral.
-			if (value.team != 0 && value.team != (int)PlayerTeam)
+			if (zone.team != 0 && zone.team != (int)PlayerTeam)
 			{
-				candidates.Add(new MissionClearLZ(value));
+				candidates.Add(new MissionClearLZ(zone));
 			}
-			else if (value.team == 0)
+			else if (zone.team == 0)
 			{
-				if (Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 350f).Count == 0)
+				if (Battlefield.GetHelicoptersInRange(PlayerTeam, zone.transform.position, 350f).Count == 0)
 				{
-					candidates.Add(new MissionCaptureLZUnderFire(value));
+					candidates.Add(new MissionCaptureLZUnderFire(zone));
 				}
-				candidates.Add(new MissionCaptureLZ(value));
+				candidates.Add(new MissionCaptureLZ(zone));
 			}
 			else
 			{
-				if (value.team != (int)PlayerTeam)
+				if (zone.team != (int)PlayerTeam)
 				{
 					continue;
 				}
 				playerZoneCount++;
-				if (Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 350f).Count == 0)
+				if (Battlefield.GetHelicoptersInRange(PlayerTeam, zone.transform.position, 350f).Count == 0)
 				{
-					candidates.Add(new MissionClearAroundLZ(value));
+					candidates.Add(new MissionClearAroundLZ(zone));
 				}
-				if (value.GetSoldierPercent() != 100)
+				if (zone.GetSoldierPercent() != 100)
 				{
-					candidates.Add(new MissionResupply(value));
+					candidates.Add(new MissionResupply(zone));
 				}
-				if (Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 150f).Count == 0)
+				if (Battlefield.GetHelicoptersInRange(PlayerTeam, zone.transform.position, 150f).Count == 0)
 				{
-					candidates.Add(new MissionEvacCasualties(value));
+					candidates.Add(new MissionEvacCasualties(zone));
 				}
-				if (!CargoSystem.IsAnyCargoDeployedNear(value.transform.position, 100f))
+				if (!CargoSystem.IsAnyCargoDeployedNear(zone.transform.position, 100f))
 				{
-					candidates.Add(new MissionTransferCargo(value));
+					candidates.Add(new MissionTransferCargo(zone));
 				}
-				if (!(value is ConvoyZone))
+				if (!(zone is ConvoyZone))
 				{
 					continue;
 				}
-				ConvoyZone convoyZone = (ConvoyZone)value;
-				foreach (ConvoyZone allFriendlyCZ in convoyZone.GetAllFriendlyCZs(true))
+				ConvoyZone convoyZone = (ConvoyZone)zone;
+				foreach (ConvoyZone friendlyCZ in convoyZone.GetAllFriendlyCZs(true))
 				{
-					if (convoyZone.HasEmptyRouteTo(allFriendlyCZ, true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(allFriendlyCZ, PlayerTeam) >= 2 && !allFriendlyCZ.HasFriendlyConvoyInbound(true))
+					if (convoyZone.HasEmptyRouteTo(friendlyCZ, true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(friendlyCZ, PlayerTeam) >= 2 && !friendlyCZ.HasFriendlyConvoyInbound(true))
 					{
-						candidates.Add(new MissionEscortVehicleConvoy(value, allFriendlyCZ));
+						candidates.Add(new MissionEscortVehicleConvoy(zone, friendlyCZ));
 					}
 				}
-				foreach (LandingZone allEnemyCZ in convoyZone.GetAllEnemyCZs(false, true))
+				foreach (LandingZone enemyCZ in convoyZone.GetAllEnemyCZs(false, true))
 				{
-					if (allEnemyCZ is ConvoyZone && ((ConvoyZone)allEnemyCZ).HasEmptyRouteTo(convoyZone, true))
+					if (enemyCZ is ConvoyZone && ((ConvoyZone)enemyCZ).HasEmptyRouteTo(convoyZone, true))
 					{
-						candidates.Add(new MissionStopSingleAttack(convoyZone, allEnemyCZ));
+						candidates.Add(new MissionStopSingleAttack(convoyZone, enemyCZ));
 					}
-					if (allEnemyCZ is ConvoyZone && convoyZone.HasEmptyRouteTo(allEnemyCZ, true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(allEnemyCZ, EnemyTeam) >= 2)
+					if (enemyCZ is ConvoyZone && convoyZone.HasEmptyRouteTo(enemyCZ, true) && Battlefield.GetAmountOfFreeVehicleFortifyPositions(enemyCZ, EnemyTeam) >= 2)
 					{
-						candidates.Add(new StopRunawayConvoy(convoyZone, allEnemyCZ));
+						candidates.Add(new StopRunawayConvoy(convoyZone, enemyCZ));
 					}
 				}
 			}
@@ -1142,10 +1142,10 @@ public class COINMissionMaster : SandboxMissionMaster
 			{
 				if (spawn is InfantryUnitSpawn)
 				{
-					LandingZone landingZoneCloseBy = Battlefield.GetLandingZoneCloseBy(spawn.transform.position, PlayerTeam);
-					if (landingZoneCloseBy != null)
+					LandingZone nearbyLZ = Battlefield.GetLandingZoneCloseBy(spawn.transform.position, PlayerTeam);
+					if (nearbyLZ != null)
 					{
-						candidates.Add(new InfiltrateReconGroup((InfantryUnitSpawn)spawn, landingZoneCloseBy));
+						candidates.Add(new InfiltrateReconGroup((InfantryUnitSpawn)spawn, nearbyLZ));
 					}
 					else
 					{
@@ -1155,10 +1155,10 @@ public class COINMissionMaster : SandboxMissionMaster
 			}
 			else if (spawn is InfantryUnitSpawn)
 			{
-				LandingZone landingZoneCloseBy = Battlefield.GetLandingZoneCloseBy(spawn.transform.position, PlayerTeam);
-				if (landingZoneCloseBy != null)
+				LandingZone nearbyLZ = Battlefield.GetLandingZoneCloseBy(spawn.transform.position, PlayerTeam);
+				if (nearbyLZ != null)
 				{
-					candidates.Add(new MissionExfilUnderFireToLZ(spawn, PlayerTeam, landingZoneCloseBy));
+					candidates.Add(new MissionExfilUnderFireToLZ(spawn, PlayerTeam, nearbyLZ));
 				}
 				else
 				{
@@ -1427,30 +1427,30 @@ public class COINMissionMaster : SandboxMissionMaster
 				events.Add(new DestroyDefensePost(post));
 			}
 		}
-		foreach (LandingZone value in Battlefield.landingZones.Values)
+		foreach (LandingZone zone in Battlefield.landingZones.Values)
 		{
-			if (value.onlyVehicleCapture)
+			if (zone.onlyVehicleCapture)
 			{
 				continue;
 			}
-			if (value.team == 0)
+			if (zone.team == 0)
 			{
-				if (Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 600f).Count == 0)
+				if (Battlefield.GetHelicoptersInRange(PlayerTeam, zone.transform.position, 600f).Count == 0)
 				{
-					events.Add(new CaptureLandingZone(value));
+					events.Add(new CaptureLandingZone(zone));
 				}
-				events.Add(new CoverLandingZone(value));
+				events.Add(new CoverLandingZone(zone));
 			}
-			else if (value.team == (int)PlayerTeam)
+			else if (zone.team == (int)PlayerTeam)
 			{
-				events.Add(new AmbushLandingZone(value));
+				events.Add(new AmbushLandingZone(zone));
 			}
 			else
 			{
-				events.Add(new CoverLandingZone(value));
-				if (value.GetSoldierPercent() < 100 && Battlefield.GetHelicoptersInRange(PlayerTeam, value.transform.position, 500f).Count == 0)
+				events.Add(new CoverLandingZone(zone));
+				if (zone.GetSoldierPercent() < 100 && Battlefield.GetHelicoptersInRange(PlayerTeam, zone.transform.position, 500f).Count == 0)
 				{
-					events.Add(new ReinforceLandingZone(value));
+					events.Add(new ReinforceLandingZone(zone));
 				}
 			}
 		}
@@ -1499,25 +1499,25 @@ public class COINMissionMaster : SandboxMissionMaster
 				events.Add(new CaptureDefensePost(post));
 			}
 		}
-		foreach (LandingZone value in Battlefield.landingZones.Values)
+		foreach (LandingZone zone in Battlefield.landingZones.Values)
 		{
-			if (value.onlyVehicleCapture || value.team == 0 || value.team != (int)PlayerTeam)
+			if (zone.onlyVehicleCapture || zone.team == 0 || zone.team != (int)PlayerTeam)
 			{
 				continue;
 			}
-			events.Add(new CoverLandingZone(value));
-			if (!(value is ConvoyZone))
+			events.Add(new CoverLandingZone(zone));
+			if (!(zone is ConvoyZone))
 			{
 				continue;
 			}
-			ConvoyZone convoyZone = value as ConvoyZone;
+			ConvoyZone convoyZone = zone as ConvoyZone;
 			if (convoyZone.IsReinforcedWithVehicles())
 			{
-				foreach (ConvoyZone allFriendlyCZ in convoyZone.GetAllFriendlyCZs(false))
+				foreach (ConvoyZone friendlyCZ in convoyZone.GetAllFriendlyCZs(false))
 				{
-					if (convoyZone.HasEmptyRouteTo(allFriendlyCZ, true) && !allFriendlyCZ.IsReinforcedWithVehicles())
+					if (convoyZone.HasEmptyRouteTo(friendlyCZ, true) && !friendlyCZ.IsReinforcedWithVehicles())
 					{
-						events.Add(new VehicleConvoyReinforcement(convoyZone, allFriendlyCZ));
+						events.Add(new VehicleConvoyReinforcement(convoyZone, friendlyCZ));
 					}
 				}
 			}
