@@ -346,7 +346,7 @@ public class CampaignMission : MonoBehaviour
         {
             // The priority code is 1 for primary, 2 for secondary and 0 otherwise. Primary wins if
             // both flags are set.
-            TaskHUD.UpdateTask(m.UniqueId, m.GetTaskString(), (float)m.deadline, m.isPrimary ? 1 : (m.isSecondary ? 2 : 0), "");
+            TaskHUD.UpdateTask(m.UniqueId, m.GetTaskString(), m.deadline, m.isPrimary ? TaskHUD.OBJECTIVE_TYPE_PRIMARY : (m.isSecondary ? TaskHUD.OBJECTIVE_TYPE_SECONDARY : TaskHUD.OBJECTIVE_TYPE_REGULAR), "");
         }
 
         // The grid is rebuilt from every current objective's positions, so removed objectives drop
