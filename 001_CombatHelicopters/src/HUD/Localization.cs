@@ -182,8 +182,7 @@ namespace CombatHelicopters.HUD
 
             // Throws KeyNotFoundException for a language that was never loaded.
             var dict = Languages[language];
-            var text = GetString(dict, code, fallback);
-            return text;
+            return GetString(dict, code, fallback);
         }
 
         [NotNull]
