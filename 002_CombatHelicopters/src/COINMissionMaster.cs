@@ -480,12 +480,12 @@ public class COINMissionMaster : SandboxMissionMaster
 		int nextJ;
 		for (; j < amount2 && list.Count > 0; j = nextJ)
 		{
-			int currentLine2 = list[0].postLineForTeam1;
-			UnitSpawn unitSpawn2 = list.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLine2).Random();
-			list.Remove(unitSpawn2);
-			if (unitSpawn2 is InfantryUnitSpawn)
+			int currentLine = list[0].postLineForTeam1;
+			UnitSpawn unitSpawn = list.FindAll((UnitSpawn p) => p.postLineForTeam1 == currentLine).Random();
+			list.Remove(unitSpawn);
+			if (unitSpawn is InfantryUnitSpawn)
 			{
-				SpawnInfantryAround(unitSpawn2.transform.position, unitSpawn2.radius, CombatHelicopters.Common.EnhancedNationTeam.TeamB);
+				SpawnInfantryAround(unitSpawn.transform.position, unitSpawn.radius, CombatHelicopters.Common.EnhancedNationTeam.TeamB);
 				nextJ = j + 1;
 				continue;
 			}
