@@ -349,11 +349,11 @@ public class BaseHelipad : MonoBehaviour
 		}
 		if (team == 2)
 		{
-            foreach (Vector3 bhpad in bluHelipads)
+            foreach (Vector3 pad in bluHelipads)
             {
-                if (bhpad.x == pos.x && bhpad.z == pos.z)
+                if (pad.x == pos.x && pad.z == pos.z)
                 {
-                    helipad = bhpad;
+                    helipad = pad;
                     break;
                 }
             }
