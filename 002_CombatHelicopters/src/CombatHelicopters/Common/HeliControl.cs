@@ -33,13 +33,13 @@ namespace CombatHelicopters.Common
     public float desiredX = 0.0f;
     public float desiredY = 0.0f;
     [ProtoMember(1)]
-    public byte[] shots = (byte[]) null;
+    public byte[] shots = null;
     public float specialX = 0.0f;
     public float specialY = 0.0f;
     [ProtoMember(2)]
     public byte simpleControl = 0;
     [ProtoMember(3)]
-    public float[] courseControl = (float[]) null;
+    public float[] courseControl = null;
     [ProtoMember(4)]
     public float[] additionnalControl;
     [ProtoMember(5)]
@@ -49,8 +49,7 @@ namespace CombatHelicopters.Common
     public float actualX = 0.0f;
     public float actualY = 0.0f;
     /// <summary>
-    /// Flag bits of simpleControl. Bit 1 is never set. CodeControls and DecodeControls use the same
-    /// values as literals, so any change must be made in all three places.
+    /// Flag bits of simpleControl, used by CodeControls and DecodeControls. Bit 1 is never set.
     /// </summary>
     private const byte UpMask = 2;
     private const byte DownMask = 4;
@@ -59,9 +58,9 @@ namespace CombatHelicopters.Common
     private const byte ForwardMask = 32;
     private const byte BackwardMask = 64;
 
-    public bool SimpleForward => this.forward || (double) this.simpleMove > 0.0;
+    public bool SimpleForward => this.forward || this.simpleMove > 0f;
 
-    public bool SimpleBackward => this.backward || (double) this.simpleMove < 0.0;
+    public bool SimpleBackward => this.backward || this.simpleMove < 0f;
 
     public void Clear()
     {
@@ -87,7 +86,7 @@ namespace CombatHelicopters.Common
       this.cyclicLateral = 0.0f;
       this.torque = 0.0f;
       this.collective = 0.0f;
-      this.shots = (byte[]) null;
+      this.shots = null;
     }
 
     /// <summary>
@@ -96,7 +95,7 @@ namespace CombatHelicopters.Common
     /// </summary>
     public void CodeControls()
     {
-      this.simpleControl = (byte) 0;
+      this.simpleControl = 0;
       if (this.advanced)
       {
         this.advancedByte = new byte[4]
@@ -116,19 +115,19 @@ namespace CombatHelicopters.Common
       }
       else
       {
-        this.advancedByte = (byte[]) null;
+        this.advancedByte = null;
         if (this.up)
-          this.simpleControl |= (byte) 2;
+          this.simpleControl |= UpMask;
         if (this.down)
-          this.simpleControl |= (byte) 4;
+          this.simpleControl |= DownMask;
         if (this.left)
-          this.simpleControl |= (byte) 8;
+          this.simpleControl |= LeftMask;
         if (this.right)
-          this.simpleControl |= (byte) 16;
+          this.simpleControl |= RightMask;
         if (this.forward)
-          this.simpleControl |= (byte) 32;
+          this.simpleControl |= ForwardMask;
         if (this.backward)
-          this.simpleControl |= (byte) 64;
+          this.simpleControl |= BackwardMask;
         this.courseControl = new float[2]
         {
           this.desiredX,
@@ -143,8 +142,8 @@ namespace CombatHelicopters.Common
       }
       // float.Epsilon threshold: additionnalControl is written only when both specialX and
       // specialY are non-zero, and is cleared otherwise.
-      this.additionnalControl = (float[]) null;
-      if ((double) System.Math.Abs(this.specialX) <= 1.4012984643248171E-45 || (double) System.Math.Abs(this.specialY) <= 1.4012984643248171E-45)
+      this.additionnalControl = null;
+      if (System.Math.Abs(this.specialX) <= float.Epsilon || System.Math.Abs(this.specialY) <= float.Epsilon)
         return;
       this.additionnalControl = new float[2]
       {
@@ -180,12 +179,12 @@ namespace CombatHelicopters.Common
       else
       {
         this.advanced = false;
-        this.up = ((int) this.simpleControl & 2) != 0;
-        this.down = ((int) this.simpleControl & 4) != 0;
-        this.left = ((int) this.simpleControl & 8) != 0;
-        this.right = ((int) this.simpleControl & 16) != 0;
-        this.forward = ((int) this.simpleControl & 32) != 0;
-        this.backward = ((int) this.simpleControl & 64) != 0;
+        this.up = (this.simpleControl & UpMask) != 0;
+        this.down = (this.simpleControl & DownMask) != 0;
+        this.left = (this.simpleControl & LeftMask) != 0;
+        this.right = (this.simpleControl & RightMask) != 0;
+        this.forward = (this.simpleControl & ForwardMask) != 0;
+        this.backward = (this.simpleControl & BackwardMask) != 0;
         this.simpleMove = this.UnpackByte(this.simpleByte[0]);
         this.simpleStrafe = this.UnpackByte(this.simpleByte[1]);
         this.simpleClimb = this.UnpackByte(this.simpleByte[2]);
@@ -198,8 +197,8 @@ namespace CombatHelicopters.Common
     /// </summary>
     private byte PackFloat(float val)
     {
-      int num = (double) val >= 0.0 || (byte) (Mathf.Abs(val) * 100f) == (byte) 0 ? 0 : 100;
-      return (byte) ((int) (byte) (Mathf.Abs(val) * 100f) + num);
+      int negativeOffset = val >= 0f || (byte) (Mathf.Abs(val) * 100f) == 0 ? 0 : 100;
+      return (byte) ((byte) (Mathf.Abs(val) * 100f) + negativeOffset);
     }
 
     /// <summary>
@@ -207,9 +206,9 @@ namespace CombatHelicopters.Common
     /// </summary>
     private float UnpackByte(byte val)
     {
-      float num1 = val > (byte) 100 ? -1f : 1f;
-      byte num2 = val > (byte) 100 ? (byte) ((uint) val - 100U) : val;
-      return num1 * ((float) num2 / 100f);
+      float sign = val > 100 ? -1f : 1f;
+      byte hundredths = val > 100 ? (byte) (val - 100) : val;
+      return sign * (hundredths / 100f);
     }
 
     /// <summary>
@@ -218,7 +217,7 @@ namespace CombatHelicopters.Common
     /// </summary>
     private int PackFloatAngle(float ang)
     {
-      if ((double) ang < 0.0)
+      if (ang < 0f)
         ang += 360f;
       return (int) (ang * 100f);
     }
@@ -229,10 +228,10 @@ namespace CombatHelicopters.Common
     /// </summary>
     private float UnpackFloatAngle(int ang)
     {
-      float num = (float) ang / 100f;
-      if ((double) num > 180.0)
-        num = -(360f - num);
-      return num;
+      float degrees = ang / 100f;
+      if (degrees > 180f)
+        degrees = -(360f - degrees);
+      return degrees;
     }
 
     public float DesiredMoveForward => 100f;
