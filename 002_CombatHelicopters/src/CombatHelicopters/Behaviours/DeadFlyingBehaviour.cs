@@ -51,25 +51,25 @@ namespace CombatHelicopters.Behaviours
 			}
 			// The noise input is fixedDeltaTime rather than time, so with a fixed step the wobble
 			// targets stay constant.
-			float num = 20f * Mathf.PerlinNoise(fixedDeltaTime * 0.2f, 0f);
-			float num2 = 20f * Mathf.PerlinNoise(0f, fixedDeltaTime * 0.6f);
+			float wobblePitch = 20f * Mathf.PerlinNoise(fixedDeltaTime * 0.2f, 0f);
+			float wobbleRoll = 20f * Mathf.PerlinNoise(0f, fixedDeltaTime * 0.6f);
 			Quaternion rotation = this._body.rotation;
-			rotation = Quaternion.Euler(Mathf.MoveTowardsAngle(rotation.eulerAngles.x, num, fixedDeltaTime), Mathf.MoveTowardsAngle(rotation.eulerAngles.y, 0f, 10f * fixedDeltaTime), Mathf.MoveTowardsAngle(rotation.eulerAngles.z, num2, fixedDeltaTime));
+			rotation = Quaternion.Euler(Mathf.MoveTowardsAngle(rotation.eulerAngles.x, wobblePitch, fixedDeltaTime), Mathf.MoveTowardsAngle(rotation.eulerAngles.y, 0f, 10f * fixedDeltaTime), Mathf.MoveTowardsAngle(rotation.eulerAngles.z, wobbleRoll, fixedDeltaTime));
 			this._body.rotation = rotation;
 			// The spin ramps up linearly over _circularStartPeriod. Halfway through the ramp it
 			// runs at 50% of _circularRotationSpeed.
-			float num3 = this._circularRotationSpeed * ((this._circularStartTime > Time.time) ? (1f - (this._circularStartTime - Time.time) / this._circularStartPeriod) : 1f);
-			this._rigidbody.rotation = Quaternion.Euler(Mathf.MoveTowardsAngle(this._rigidbody.rotation.eulerAngles.x, 0f, 10f * fixedDeltaTime), this._rigidbody.rotation.eulerAngles.y + this._circularRotationDirection * num3 * fixedDeltaTime, Mathf.MoveTowardsAngle(this._rigidbody.rotation.eulerAngles.z, 0f, 10f * fixedDeltaTime));
+			float spinSpeed = this._circularRotationSpeed * ((this._circularStartTime > Time.time) ? (1f - (this._circularStartTime - Time.time) / this._circularStartPeriod) : 1f);
+			this._rigidbody.rotation = Quaternion.Euler(Mathf.MoveTowardsAngle(this._rigidbody.rotation.eulerAngles.x, 0f, 10f * fixedDeltaTime), this._rigidbody.rotation.eulerAngles.y + this._circularRotationDirection * spinSpeed * fixedDeltaTime, Mathf.MoveTowardsAngle(this._rigidbody.rotation.eulerAngles.z, 0f, 10f * fixedDeltaTime));
 			this._forwardSpeed = Mathf.MoveTowards(this._forwardSpeed, 0f, this._forwardDropSpeed * fixedDeltaTime);
 			this._strafeSpeed = Mathf.MoveTowards(this._strafeSpeed, 0f, this._strafeDropSpeed * fixedDeltaTime);
 			this._verticalSpeed = Mathf.MoveTowards(this._verticalSpeed, -this._verticalTerminalSpeed, this._verticalDropSpeed * fixedDeltaTime);
-			Vector3 vector = this._initialDirection * (this._forwardSpeed * fixedDeltaTime);
-			Vector3 vector2 = this._initialStrafeDirection * (this._strafeSpeed * fixedDeltaTime);
+			Vector3 forwardStep = this._initialDirection * (this._forwardSpeed * fixedDeltaTime);
+			Vector3 strafeStep = this._initialStrafeDirection * (this._strafeSpeed * fixedDeltaTime);
 			// Vertical motion follows the current up vector, while forward and strafe keep the
 			// directions captured at Initialize.
-			Vector3 vector3 = base.transform.up * (this._verticalSpeed * fixedDeltaTime);
-			Vector3 vector4 = this._rigidbody.position + (vector + vector2 + vector3);
-			this._rigidbody.MovePosition(vector4);
+			Vector3 verticalStep = base.transform.up * (this._verticalSpeed * fixedDeltaTime);
+			Vector3 newPosition = this._rigidbody.position + (forwardStep + strafeStep + verticalStep);
+			this._rigidbody.MovePosition(newPosition);
 		}
 
 		public void FirstHitWater(Vector3 contact)
