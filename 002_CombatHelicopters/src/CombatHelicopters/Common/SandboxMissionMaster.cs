@@ -58,9 +58,9 @@ namespace CombatHelicopters.Common
                 {
                     switch (PlayerData.SandboxSettings.Difficulty)
                     {
-                        case 2: return 10;
-                        case 3: return 5;
-                        case 4: return 3;
+                        case PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM: return 10;
+                        case PlayerData.SandboxMissionSettings.DIFFICULTY_HARD: return 5;
+                        case PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD: return 3;
                     }
                     return -1;
                 }
@@ -92,7 +92,7 @@ namespace CombatHelicopters.Common
         {
             get
             {
-                var difficultySetting = (int)PlayerData.SandboxSettings.Difficulty;
+                var difficultySetting = PlayerData.SandboxSettings.Difficulty;
                 if (!DifficultySettingsDict.ContainsKey(difficultySetting) || DifficultySettingsDict[difficultySetting] == null)
                 {
                     return mediumDifficultySetting;
@@ -166,9 +166,9 @@ namespace CombatHelicopters.Common
         {
             switch (PlayerData.SandboxSettings.Difficulty)
             {
-                case 2: return 3.5f;
-                case 3: return 2f;
-                case 4: return 1.5f;
+                case PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM: return 3.5f;
+                case PlayerData.SandboxMissionSettings.DIFFICULTY_HARD: return 2f;
+                case PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD: return 1.5f;
             }
             return 5.0f;
         }
@@ -177,9 +177,9 @@ namespace CombatHelicopters.Common
         {
             switch (PlayerData.SandboxSettings.Difficulty)
             {
-                case 2: return 7f;
-                case 3: return 4.5f;
-                case 4: return 2.5f;
+                case PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM: return 7f;
+                case PlayerData.SandboxMissionSettings.DIFFICULTY_HARD: return 4.5f;
+                case PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD: return 2.5f;
             }
             return 8;
         }
@@ -198,10 +198,10 @@ namespace CombatHelicopters.Common
 
             // Find returns null when a difficulty is missing, so a key may map to null; the
             // Setting getter then falls back to the medium setting.
-            DifficultySettingsDict.Add(1, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Easy; }));
-            DifficultySettingsDict.Add(2, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Medium; }));
-            DifficultySettingsDict.Add(3, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Hard; }));
-            DifficultySettingsDict.Add(4, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Hard; }));
+            DifficultySettingsDict.Add(PlayerData.SandboxMissionSettings.DIFFICULTY_EASY, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Easy; }));
+            DifficultySettingsDict.Add(PlayerData.SandboxMissionSettings.DIFFICULTY_MEDIUM, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Medium; }));
+            DifficultySettingsDict.Add(PlayerData.SandboxMissionSettings.DIFFICULTY_HARD, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Hard; }));
+            DifficultySettingsDict.Add(PlayerData.SandboxMissionSettings.DIFFICULTY_VERYHARD, tmpDifficulties.Find((s) => { return s.difficulty == MissionMaster.SandboxMissionDifficulty.Hard; }));
 
             Debug.Log("SandboxMissionMaster: Initialized " + DifficultySettingsDict.Count + " difficulties");
 
@@ -1112,18 +1112,18 @@ namespace CombatHelicopters.Common
                 // FUNCTIONAL MISSIONS
                 if (spawn is TankAttackOperation)
                 {
-                    TankAttackOperation t = (TankAttackOperation)spawn;
-                    if ((t.OnlyWhenTeamIs == 0 || t.OnlyWhenTeamIs == (int)this.PlayerTeam))
+                    TankAttackOperation tankAttack = (TankAttackOperation)spawn;
+                    if ((tankAttack.OnlyWhenTeamIs == 0 || tankAttack.OnlyWhenTeamIs == (int)this.PlayerTeam))
                     {
-                        if (t.IsEmpty() && t.towardsLZ.team != (int)this.EnemyTeam)
-                            candidates.Add(new StopTankAttack(t));
+                        if (tankAttack.IsEmpty() && tankAttack.towardsLZ.team != (int)this.EnemyTeam)
+                            candidates.Add(new StopTankAttack(tankAttack));
                     }
                 }
                 else if (spawn is KillOrRescueOperation)
                 {
-                    KillOrRescueOperation k = (KillOrRescueOperation)spawn;
-                    if (k.ArtilleryHuntOp && k.IsEmpty())
-                        candidates.Add(new ArtilleryHunt(k));
+                    KillOrRescueOperation killOrRescue = (KillOrRescueOperation)spawn;
+                    if (killOrRescue.ArtilleryHuntOp && killOrRescue.IsEmpty())
+                        candidates.Add(new ArtilleryHunt(killOrRescue));
                 }
                 else if (spawn.IsTakenByEnemy(this.PlayerTeam))
                 {
@@ -1227,10 +1227,9 @@ namespace CombatHelicopters.Common
         /// </summary>
         protected virtual List<SandboxEvent> RandomizeEvents(int amount, bool positiveEvents, bool unique = true)
         {
-            // flag collects positive events and flag2 negative ones; only the requested kind is
-            // built.
-            bool flag = positiveEvents;
-            bool flag2 = !positiveEvents;
+            // Only the requested kind of events is built.
+            bool buildPositive = positiveEvents;
+            bool buildNegative = !positiveEvents;
 
             SortedList<float, SandboxEvent> sortedList = new SortedList<float, SandboxEvent>();
 
@@ -1243,7 +1242,7 @@ namespace CombatHelicopters.Common
                 if (lz.onlyVehicleCapture) continue;
                 if (lz.team == 0)
                 {
-                    if(flag2)
+                    if(buildNegative)
                     {
                         foreach (UnitSpawn spawn in spawns.FindAll((s) => { return s.IsEmpty() && s.linkedLZ.Contains(lz); }))
                         {
@@ -1257,7 +1256,7 @@ namespace CombatHelicopters.Common
                 }
                 else if (lz.team == (int)this.PlayerTeam)
                 {
-                    if (flag)
+                    if (buildPositive)
                     {
                         foreach (UnitSpawn spawn in spawns.FindAll((s) => { return s.IsEmpty() && s.linkedLZ.Contains(lz); }))
                         {
@@ -1268,19 +1267,18 @@ namespace CombatHelicopters.Common
                             ConvoyZone czfriendly = (ConvoyZone)lz;
                             if(czfriendly.IsReinforcedWithVehicles())
                             {
-                                foreach(var czt1 in czfriendly.GetAllFriendlyCZs(false))
+                                foreach(var linkedCz in czfriendly.GetAllFriendlyCZs(false))
                                 {
-                                    ConvoyZone _czt1 = (ConvoyZone)czt1;
-                                    if (czfriendly.HasEmptyRouteTo(_czt1 as LandingZone, false) && !_czt1.IsReinforcedWithVehicles())
+                                    if (czfriendly.HasEmptyRouteTo(linkedCz as LandingZone, false) && !linkedCz.IsReinforcedWithVehicles())
                                     {
                                         // if line is not armored, then send rooky reinforcement :)
-                                        if (!IsLineArmored(_czt1, this.PlayerTeam) || _czt1.isSelfReinforced)
+                                        if (!IsLineArmored(linkedCz, this.PlayerTeam) || linkedCz.isSelfReinforced)
                                         {
-                                            criticalCandidates.Add(new VehicleConvoyReinforcement(czfriendly, _czt1));
+                                            criticalCandidates.Add(new VehicleConvoyReinforcement(czfriendly, linkedCz));
                                         }
                                         else
                                         {
-                                            positive.Add(new VehicleConvoyReinforcement(czfriendly, _czt1));
+                                            positive.Add(new VehicleConvoyReinforcement(czfriendly, linkedCz));
                                         }
                                     }
                                     
@@ -1292,7 +1290,7 @@ namespace CombatHelicopters.Common
                 }
                 else if (lz.team != (int)this.PlayerTeam)
                 {
-                    if (flag2)
+                    if (buildNegative)
                     {
                         foreach (UnitSpawn spawn in spawns.FindAll((s) => { return s.IsEmpty() && s.linkedLZ.Contains(lz); }))
                         {
@@ -1303,33 +1301,33 @@ namespace CombatHelicopters.Common
                         }
                         if (lz is ConvoyZone)
                         {
-                            ConvoyZone t1 = (ConvoyZone)lz;
-                            var allEnemyLzsFromLz = t1.GetAllEnemyCZs(false, false);
+                            ConvoyZone enemyCz = (ConvoyZone)lz;
+                            var allEnemyLzsFromLz = enemyCz.GetAllEnemyCZs(false, false);
 
-                            foreach(var czt1 in allEnemyLzsFromLz)
+                            foreach(var targetLz in allEnemyLzsFromLz)
                             {
-                                if (t1.HasEmptyRouteTo(czt1, false) && Battlefield.GetHelicoptersInRange(this.PlayerTeam, lz.transform.position, 350f).Count == 0)
+                                if (enemyCz.HasEmptyRouteTo(targetLz, false) && Battlefield.GetHelicoptersInRange(this.PlayerTeam, lz.transform.position, 350f).Count == 0)
                                 {
-                                    negative.Add(new EnemyVehicleAttack(t1, czt1));
+                                    negative.Add(new EnemyVehicleAttack(enemyCz, targetLz));
                                 }
                             }
                             // enemy is reinforced with vehicles - he can reinforce other LZs
-                            if (t1.IsReinforcedWithVehicles())
+                            if (enemyCz.IsReinforcedWithVehicles())
                             {
-                                foreach(ConvoyZone t2 in t1.GetAllFriendlyCZs(false))
+                                foreach(ConvoyZone alliedCz in enemyCz.GetAllFriendlyCZs(false))
                                 {
-                                    if(!t2.IsReinforcedWithVehicles() && t1.HasEmptyRouteTo(t2 as LandingZone, false) && Battlefield.GetHelicoptersInRange(this.PlayerTeam, lz.transform.position, 350f).Count == 0)
+                                    if(!alliedCz.IsReinforcedWithVehicles() && enemyCz.HasEmptyRouteTo(alliedCz as LandingZone, false) && Battlefield.GetHelicoptersInRange(this.PlayerTeam, lz.transform.position, 350f).Count == 0)
                                     {
-                                        negative.Add(new VehicleConvoyReinforcement(t1, t2));
+                                        negative.Add(new VehicleConvoyReinforcement(enemyCz, alliedCz));
                                     }
                                 }
                             }
-                            if (t1.IsReinforcedWithVehicles())
+                            if (enemyCz.IsReinforcedWithVehicles())
                             {
-                                if (t1.GetSoldierPercent() != 100)
+                                if (enemyCz.GetSoldierPercent() != 100)
                                 {
                                     if (Battlefield.GetHelicoptersInRange(this.PlayerTeam, lz.transform.position, 350f).Count == 0)
-                                        negative.Add(new ReinforceLandingZone(t1));
+                                        negative.Add(new ReinforceLandingZone(enemyCz));
 
                                 }
                             }
@@ -1344,7 +1342,7 @@ namespace CombatHelicopters.Common
 
             if (PlayerTeam == EnhancedNationTeam.TeamA)
             {
-                if (flag2 && freeSpawns.Count > 0)
+                if (buildNegative && freeSpawns.Count > 0)
                 {
                     freeSpawns.RemoveAll((p) =>
                     {
@@ -1363,11 +1361,11 @@ namespace CombatHelicopters.Common
                         freeSpawnsEnemy.ForEach((p) => { negative.Add(new CaptureDefensePost(p)); });
                         // The line just taken by enemy events is removed, so positive events never
                         // claim the same line.
-                        freeSpawns.RemoveAll((p2) => { return p2.postLineForTeam1 == currentLineEnemy; });
+                        freeSpawns.RemoveAll((p) => { return p.postLineForTeam1 == currentLineEnemy; });
                     }
                 }
 
-                if (flag && freeSpawns.Count > 0)
+                if (buildPositive && freeSpawns.Count > 0)
                 {
                     freeSpawns.Sort((s1, s2) =>
                     {
@@ -1380,7 +1378,7 @@ namespace CombatHelicopters.Common
             }
             else
             {
-                if (flag2 && freeSpawns.Count > 0)
+                if (buildNegative && freeSpawns.Count > 0)
                 {
                     freeSpawns.RemoveAll((p) =>
                     {
@@ -1396,11 +1394,11 @@ namespace CombatHelicopters.Common
 
                         freeSpawns.FindAll((p) => { return p.postLineForTeam1 == currentLineEnemy; })
                             .ForEach((p) => { negative.Add(new CaptureDefensePost(p)); });
-                        freeSpawns.RemoveAll((p2) => { return p2.postLineForTeam1 == currentLineEnemy; });
+                        freeSpawns.RemoveAll((p) => { return p.postLineForTeam1 == currentLineEnemy; });
                     }
                 }
 
-                if (flag && freeSpawns.Count > 0)
+                if (buildPositive && freeSpawns.Count > 0)
                 {
                     freeSpawns.Sort((s1, s2) =>
                     {
@@ -1412,14 +1410,14 @@ namespace CombatHelicopters.Common
                 }
             }
             // END OF POST EVENTS
-            var readyEvents = flag ? positive : negative;
+            var readyEvents = buildPositive ? positive : negative;
             // selected list of missions
             List<SandboxEvent> result = new List<SandboxEvent>();
             
 
             // Critical reinforcement events exist only for positive draws and get a 50 percent
             // chance to lead the result.
-            if(flag &&
+            if(buildPositive &&
                 criticalCandidates.Count > 0 &&
                 UnityEngine.Random.Range(0f,1f) > 0.5f)
             {
@@ -1483,10 +1481,10 @@ namespace CombatHelicopters.Common
             {
                 foreach (string id in line)
                 {
-                    LandingZone lz2 = Battlefield.GetLandingZone(id);
-                    if (lz2 is ConvoyZone)
+                    LandingZone lineLz = Battlefield.GetLandingZone(id);
+                    if (lineLz is ConvoyZone)
                     {
-                        ConvoyZone cz = lz2 as ConvoyZone;
+                        ConvoyZone cz = lineLz as ConvoyZone;
                         if (cz.team == (int)team && cz.GetSoldierPercent() > 0 && !cz.IsReinforcedWithVehicles())
                         {
                             return false;
@@ -1567,16 +1565,16 @@ namespace CombatHelicopters.Common
 
                     // If every weight ends up zero the roll is 0, falls to the final branch and
                     // draws from unarmed, which may be empty.
-                    float r = UnityEngine.Random.Range(0, unarL);
-                    if (r < heavyL)
+                    float roll = UnityEngine.Random.Range(0, unarL);
+                    if (roll < heavyL)
                     {
                         result.Add(heavy.Random().name);
                     }
-                    else if (r < aaL)
+                    else if (roll < aaL)
                     {
                         result.Add(antiair.Random().name);
                     }
-                    else if (r < lightL)
+                    else if (roll < lightL)
                     {
                         result.Add(light.Random().name);
                     }
