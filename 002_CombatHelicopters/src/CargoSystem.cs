@@ -121,7 +121,7 @@ public class CargoSystem : JEMSingletonBehaviour<CargoSystem>
 
          // если не получилось - пробуем для обратной
          EnhancedNationTeam backTeam =
-            (EnhancedNationTeam) ((int)randomTeam == (int)EnhancedNationTeam.TeamA ? EnhancedNationTeam.TeamB : EnhancedNationTeam.TeamA);
+            (int)randomTeam == (int)EnhancedNationTeam.TeamA ? EnhancedNationTeam.TeamB : EnhancedNationTeam.TeamA;
          if (!PlayerData.IsMission || PlayerData.CurrentTeam == backTeam)
          {
             if (cargoPlaces.Count > behaviours.Count)
@@ -260,8 +260,8 @@ public class CargoSystem : JEMSingletonBehaviour<CargoSystem>
    {
       if (cargo.IsAttachedTo(plh))
       {
-         // Destroyed with 0 passed to GetDestroyed, and other clients are told to do the same.
-         cargo.GetDestroyed(0);
+         // Destroyed with no effect, and other clients are told to do the same.
+         cargo.GetDestroyed(CargoBehaviour.DESTROYED_NO_EFFECT);
          SendCargoDestroyed(cargo);
       }
    }
@@ -272,7 +272,7 @@ public class CargoSystem : JEMSingletonBehaviour<CargoSystem>
       // is sent here.
       if (behaviours.Exists(cargo => cargo.IsAttachedTo(prh)))
       {
-         behaviours.Find(cargo => cargo.IsAttachedTo(prh)).GetDestroyed(0);
+         behaviours.Find(cargo => cargo.IsAttachedTo(prh)).GetDestroyed(CargoBehaviour.DESTROYED_NO_EFFECT);
       }
    }
    
@@ -357,10 +357,10 @@ public class CargoSystem : JEMSingletonBehaviour<CargoSystem>
    public static CargoBehaviour CheckForClosestWaitingCargo2D(int forTeam, Vector3 position, float distance)
    {
       // Only deployed crates of the team count, with the distance measured on the ground plane.
-      var waiting = behaviours.FindAll(b => 
-        b.cargoTeam == forTeam && 
-        b.GetState() == CargoBehaviour.CargoState.CARGO_DEPLOYED &&
-        Vector2.Distance(b.transform.position.GetXZ(), position.GetXZ()) < distance
+      var waiting = behaviours.FindAll(beh => 
+        beh.cargoTeam == forTeam && 
+        beh.GetState() == CargoBehaviour.CargoState.CARGO_DEPLOYED &&
+        Vector2.Distance(beh.transform.position.GetXZ(), position.GetXZ()) < distance
         );
 
       if (waiting.Count > 1)
@@ -579,7 +579,7 @@ public class CargoSystem : JEMSingletonBehaviour<CargoSystem>
          var cargo = behaviours.Find(c => c.cargoId == cargoId);
          // Removed from the list before being destroyed, so later lookups by this id find nothing.
          behaviours.Remove(cargo);
-		 cargo.GetDestroyed(0);
+		 cargo.GetDestroyed(CargoBehaviour.DESTROYED_NO_EFFECT);
       }
       else
       {
@@ -719,18 +719,18 @@ public class CargoSystem : JEMSingletonBehaviour<CargoSystem>
       if (hasConnected)
       {
          var pickedUp = (Hashtable[]) report[1];
-         foreach (var pu in pickedUp)
+         foreach (var info in pickedUp)
          {
-            ReceiveCargoConnected(pu);
+            ReceiveCargoConnected(info);
          }
       }
 
       if (hasDeployed)
       {
          var deployed = (Hashtable[]) report[2];
-         foreach(var d in deployed)
+         foreach(var info in deployed)
          {
-            ReceiveCargoDeployed(d);
+            ReceiveCargoDeployed(info);
          }
       }
    }
