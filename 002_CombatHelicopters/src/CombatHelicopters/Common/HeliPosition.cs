@@ -171,10 +171,9 @@ namespace CombatHelicopters.Common
 
         private void CalculateAdditionalValues(in EnhancedNewFlightPerf nperf)
         {
-            var quaternion = Quaternion.Euler(0f, direction.y, 0f);
-            var forward = quaternion * Vector3.forward;
-            float magnitude = Vector3.Project(forwardMovement, forward).magnitude;
-            lastForwardSpeed = magnitude;
+            var yawRotation = Quaternion.Euler(0f, direction.y, 0f);
+            var forward = yawRotation * Vector3.forward;
+            lastForwardSpeed = Vector3.Project(forwardMovement, forward).magnitude;
             // Sum of magnitudes and signed speeds, so negative strafe or vertical speed lowers it.
             lastCombinedSpeed = forwardMovement.magnitude + strafeSpeed + verticalSpeed;
         }
@@ -235,8 +234,8 @@ namespace CombatHelicopters.Common
 		        // Cyclic input or a pitch past the forward or backward thresholds counts as
 		        // rotor-driven movement.
 		        if (Mathf.Abs(control.cyclicForward) > 0.05f || currentTangage > nperf.angleTangageForward || currentTangage < -nperf.angleTangageBackward) {
-			        float inertiaRedistributionRotor2 = nflp.inertiaRedistributionRotor / 100f;
-			        horizontal_inertia_coef = nflp.GetInertiaRedistribution(in inertiaRedistributionRotor2, in carryingCargo);
+			        float inertiaRedistributionRotor = nflp.inertiaRedistributionRotor / 100f;
+			        horizontal_inertia_coef = nflp.GetInertiaRedistribution(in inertiaRedistributionRotor, in carryingCargo);
 			        horizontal_inertia_decrease = nflp.GetInertiaDecrease(in nflp.inertiaDecreaseAngle, in carryingCargo);
 		        }
 		        else if (Mathf.Abs(strafeTilt) > 5f) {
@@ -249,11 +248,11 @@ namespace CombatHelicopters.Common
 			        if (currentTangage > nperf.angleTangageForward) {
 				        // Gain rises linearly from 0 at angleTangageForward to 1 at
 				        // tangageAngleIdeal and is capped there; equal angles divide by zero.
-				        float gainWithTangage = ((currentTangage > nperf.tangageAngleIdeal ? nperf.tangageAngleIdeal : currentTangage) - nperf.angleTangageForward) / (float)(nperf.tangageAngleIdeal - nperf.angleTangageForward);
+				        float gainWithTangage = ((currentTangage > nperf.tangageAngleIdeal ? nperf.tangageAngleIdeal : currentTangage) - nperf.angleTangageForward) / (nperf.tangageAngleIdeal - nperf.angleTangageForward);
 				        cur_dforwardspeed += nperf.tangageForwardAcceleration * gainWithTangage * control.collective * timepart;
 			        }
 			        else if (-currentTangage > nperf.angleTangageBackward) {
-				        float gainWithTangage = ((-currentTangage > nperf.angleTangageUpSlip ? nperf.angleTangageUpSlip : -currentTangage) - nperf.angleTangageBackward) / (float)(nperf.angleTangageUpSlip - nperf.angleTangageBackward);
+				        float gainWithTangage = ((-currentTangage > nperf.angleTangageUpSlip ? nperf.angleTangageUpSlip : -currentTangage) - nperf.angleTangageBackward) / (nperf.angleTangageUpSlip - nperf.angleTangageBackward);
 				        cur_dforwardspeed -= nperf.rotorBackwardAcceleration * gainWithTangage * control.collective * timepart;
 			        }
 		        }
@@ -262,19 +261,19 @@ namespace CombatHelicopters.Common
 		        horizontal_inertia_decrease = (control.forward ? nflp.GetInertiaDecrease(in nflp.inertiaDecreaseAngle, in carryingCargo) : nflp.GetInertiaDecrease(in nflp.inertiaDecrease, in carryingCargo));
 		        if (control.forward) {
 			        cur_dforwardspeed += control.simpleMove * nperf.rotorForwardAcceleration * timepart;
-			        float inertiaRedistributionRotor3 = nflp.inertiaRedistributionRotor / 100f;
-			        horizontal_inertia_coef = nflp.GetInertiaRedistribution(in inertiaRedistributionRotor3, in carryingCargo);
+			        float inertiaRedistributionRotor = nflp.inertiaRedistributionRotor / 100f;
+			        horizontal_inertia_coef = nflp.GetInertiaRedistribution(in inertiaRedistributionRotor, in carryingCargo);
 		        }
 		        else if (control.backward) {
 			        cur_dforwardspeed += control.simpleMove * nperf.rotorBackwardAcceleration * timepart;
-			        float inertiaRedistributionRotor4 = nflp.inertiaRedistributionRotor / 100f;
-			        horizontal_inertia_coef = nflp.GetInertiaRedistribution(in inertiaRedistributionRotor4, in carryingCargo);
+			        float inertiaRedistributionRotor = nflp.inertiaRedistributionRotor / 100f;
+			        horizontal_inertia_coef = nflp.GetInertiaRedistribution(in inertiaRedistributionRotor, in carryingCargo);
 		        }
 		        else if (control.right || control.left) {
 			        // Strafing adds rotor decrease to the base rather than replacing it.
 			        horizontal_inertia_decrease += nflp.GetInertiaDecrease(in nflp.inertiaDecreaseRotor, in carryingCargo);
-			        float inertiaRedistributionStrafe2 = nflp.inertiaRedistributionStrafe / 100f;
-			        horizontal_inertia_coef = nflp.GetInertiaRedistribution(in inertiaRedistributionStrafe2, in carryingCargo);
+			        float inertiaRedistributionStrafe = nflp.inertiaRedistributionStrafe / 100f;
+			        horizontal_inertia_coef = nflp.GetInertiaRedistribution(in inertiaRedistributionStrafe, in carryingCargo);
 		        }
 	        }
 
@@ -327,12 +326,12 @@ namespace CombatHelicopters.Common
 	        if (currentTangage > nperf.angleTangageForward) {
 		        // Nose-down pitch adds forward acceleration in every mode, on top of any
 		        // collective-driven gain added earlier in advanced mode.
-		        float gainWithTangage = ((currentTangage > nperf.tangageAngleIdeal ? nperf.tangageAngleIdeal : currentTangage) - nperf.angleTangageForward) / (float)(nperf.tangageAngleIdeal - nperf.angleTangageForward);
+		        float gainWithTangage = ((currentTangage > nperf.tangageAngleIdeal ? nperf.tangageAngleIdeal : currentTangage) - nperf.angleTangageForward) / (nperf.tangageAngleIdeal - nperf.angleTangageForward);
 		        dPitchSpeedAccordingTangage += nperf.tangageForwardAcceleration * gainWithTangage * timepart;
 		        if (currentTangage > nperf.angleTangageDownSlip) {
 			        // Past angleTangageDownSlip the nose-down attitude trades lift for descent,
 			        // scaling linearly up to the full tangageAngleDown.
-			        float slip_progress = (currentTangage - nperf.angleTangageDownSlip) / (float)(nperf.tangageAngleDown - nperf.angleTangageDownSlip);
+			        float slip_progress = (currentTangage - nperf.angleTangageDownSlip) / (nperf.tangageAngleDown - nperf.angleTangageDownSlip);
 			        dRotorPitchSpeed -= nperf.tangageDownAcceleration * slip_progress * timepart;
 			        dVerticalSpeed -= nflp.tangageDownSpeedMax * slip_progress;
 			        if (verticalSpeed < 0) {
@@ -356,24 +355,24 @@ namespace CombatHelicopters.Common
 	        }
 	        else if (-currentTangage > nperf.angleTangageBackward) {
 		        float absTangage = -currentTangage;
-		        float gainWithTangage = (absTangage - nperf.angleTangageBackward) / (float)(nperf.tangageAngleUp - nperf.angleTangageBackward);
+		        float gainWithTangage = (absTangage - nperf.angleTangageBackward) / (nperf.tangageAngleUp - nperf.angleTangageBackward);
 		        dPitchSpeedAccordingTangage -= nperf.tangageBackwardAcceleration * gainWithTangage * timepart;
 		        // Nose-up pitch converts forward speed into climb only when the pilot is not
 		        // pushing forward or lowering collective (advanced), or not pressing down or
 		        // backward (simple).
 		        if (cur_forwardspeed > nflp.tangageAdditionalVerticalMinimalSpeed && (control.advanced && control.cyclicForward <= 0f && control.collective >= 0f || !control.advanced && !control.down && !control.backward)) {
 			        if (absTangage > nflp.tangageAdditionalVerticalAngle) {
-				        float gainWithTangage2 = CONST_ALTITUDE_GAIN_ANGLE_PART * (absTangage - nflp.tangageAdditionalVerticalAngle) / (float)(nperf.tangageAngleUp - nflp.tangageAdditionalVerticalAngle);
+				        float climbGainWithTangage = CONST_ALTITUDE_GAIN_ANGLE_PART * (absTangage - nflp.tangageAdditionalVerticalAngle) / (nperf.tangageAngleUp - nflp.tangageAdditionalVerticalAngle);
 				        float gainWithSpeed = CONST_ALTITUDE_GAIN_SPEED_PART * Mathf.Min(cur_forwardspeed, nflp.forwardSpeedMax) / nflp.forwardSpeedMax;
-				        dRotorPitchSpeed += nflp.tangageAdditionalVerticalAcceleration * (gainWithTangage2 + gainWithSpeed) * timepart;
+				        dRotorPitchSpeed += nflp.tangageAdditionalVerticalAcceleration * (climbGainWithTangage + gainWithSpeed) * timepart;
 				        // This assignment overrides any climb or descent target set by the
 				        // collective above.
-				        dVerticalSpeed = nflp.upwardSpeedMax + nflp.tangageAdditionalVerticalMax * gainWithTangage2 / CONST_ALTITUDE_GAIN_ANGLE_PART;
-				        dPitchSpeedAccordingTangage -= nflp.tangageAdditionalVerticalLoss * (gainWithTangage2 + gainWithSpeed) * timepart;
+				        dVerticalSpeed = nflp.upwardSpeedMax + nflp.tangageAdditionalVerticalMax * climbGainWithTangage / CONST_ALTITUDE_GAIN_ANGLE_PART;
+				        dPitchSpeedAccordingTangage -= nflp.tangageAdditionalVerticalLoss * (climbGainWithTangage + gainWithSpeed) * timepart;
 			        }
 		        }
 		        else if (absTangage > nperf.angleTangageUpSlip && cur_forwardspeed < nperf.tangageAdditionalVerticalMinimalSpeed) {
-			        float upSlipProgress = (-currentTangage - nperf.angleTangageUpSlip) / (float)(nperf.tangageAngleUp - nperf.angleTangageUpSlip);
+			        float upSlipProgress = (-currentTangage - nperf.angleTangageUpSlip) / (nperf.tangageAngleUp - nperf.angleTangageUpSlip);
 			        dVerticalSpeed -= nflp.tangageDownSpeedMax * upSlipProgress / 2f;
 			        dRotorPitchSpeed -= nperf.tangageDownAccelerationBackward * upSlipProgress * timepart;
 		        }
@@ -641,13 +640,13 @@ namespace CombatHelicopters.Common
 
 		private float AngleDifference(in float direction1, in float direction2)
 		{
-			float num = direction2 - direction1;
+			float difference = direction2 - direction1;
 			// Wraps the difference into -180..180; e.g. 350 to 10 gives 20.
-			if (Mathf.Abs(num) > 180)
+			if (Mathf.Abs(difference) > 180)
 			{
-				num = Mathf.Sign(num) * (Mathf.Abs(num) - 360);
+				difference = Mathf.Sign(difference) * (Mathf.Abs(difference) - 360);
 			}
-			return num;
+			return difference;
 		}
     }
 }
