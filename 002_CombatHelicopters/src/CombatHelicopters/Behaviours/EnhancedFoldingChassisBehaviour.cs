@@ -49,21 +49,21 @@ namespace CombatHelicopters.Behaviours
 			}
 			if (!this._heliData.position.landing)
 			{
-				bool flag = false;
-				float num = 0f;
+				bool withinEngageDistance = false;
+				float groundDistance = 0f;
 				// The engage distance grows with descent rate. At 10 m/s downward and coefficient
 				// 1, a distance of 10 becomes 20.
-				if (this._heliData.position.GetForwardSpeed() < this._maximumAllowedSpeed && this.TryReachingGroundByRaycast(this._maxRayLength, out num) && num < this._engageDistance + this._engageDistance * Mathf.Clamp(this._heliData.position.verticalSpeed * -1f / 10f, 0f, 1f) * this._startEngageBySpeedCoefficient)
+				if (this._heliData.position.GetForwardSpeed() < this._maximumAllowedSpeed && this.TryReachingGroundByRaycast(this._maxRayLength, out groundDistance) && groundDistance < this._engageDistance + this._engageDistance * Mathf.Clamp(this._heliData.position.verticalSpeed * -1f / 10f, 0f, 1f) * this._startEngageBySpeedCoefficient)
 				{
-					flag = true;
+					withinEngageDistance = true;
 				}
-				if (flag)
+				if (withinEngageDistance)
 				{
 					if (this._heliData.position.verticalSpeed > 1f)
 					{
 						// When climbing faster than 1, the gear folds only after rising above 20%
 						// of the engage distance.
-						if (num > this._engageDistance * 0.2f)
+						if (groundDistance > this._engageDistance * 0.2f)
 						{
 							this._startedTakeoff = true;
 							this._shouldOpenChassis = false;
