@@ -40,16 +40,16 @@ namespace CombatHelicopters.Client
 				return;
 			}
 			float caliber = WeaponDamage.GetCaliber(other.name);
-			float num = WeaponDamage.GetDamage(other.name);
+			float damage = WeaponDamage.GetDamage(other.name);
 			// A damage of zero (below the smallest positive float) means the weapon name is not
 			// known to WeaponDamage, so nothing is sent.
-			if (Math.Abs(num) < 1.401298E-45f)
+			if (Math.Abs(damage) < float.Epsilon)
 			{
 				return;
 			}
 			// Only the first collision event is reported. The others from the same call are
 			// dropped.
-			this.TakeDamageFromGun(caliber, other.transform.position, num, this.collisionEvents[0].intersection, this.collisionEvents[0].colliderComponent.GetInstanceID(), PhotonStarter.Ref.LocalPlayerId());
+			this.TakeDamageFromGun(caliber, other.transform.position, damage, this.collisionEvents[0].intersection, this.collisionEvents[0].colliderComponent.GetInstanceID(), PhotonStarter.Ref.LocalPlayerId());
 		}
 
 		private void TakeDamageFromGun(float caliber, Vector3 origin, float amount, Vector3 damageIntersection, int colliderId, int shooterObjectId)
