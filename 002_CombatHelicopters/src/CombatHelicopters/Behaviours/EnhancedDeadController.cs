@@ -102,9 +102,9 @@ namespace CombatHelicopters.Behaviours
 					EnhancedDeadController.PaintMaterials(particleSystemRenderer);
 				}
 			}
-			foreach (object obj in tr)
+			foreach (Transform child in tr)
 			{
-				EnhancedDeadController.PaintExplosionRecursively((Transform)obj);
+				EnhancedDeadController.PaintExplosionRecursively(child);
 			}
 		}
 
@@ -125,9 +125,9 @@ namespace CombatHelicopters.Behaviours
 				ParticleSystem.EmissionModule emission = particleSystem.emission;
 				emission.enabled = false;
 			}
-			foreach (object obj in current.transform)
+			foreach (Transform child in current.transform)
 			{
-				EnhancedDeadController.StopAllEffectRecursive(((Transform)obj).gameObject);
+				EnhancedDeadController.StopAllEffectRecursive(child.gameObject);
 			}
 		}
 
