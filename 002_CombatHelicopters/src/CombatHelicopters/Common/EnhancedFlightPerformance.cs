@@ -215,45 +215,45 @@ namespace CombatHelicopters.Common
         /// <summary>
         /// Reads one column at a fixed index. The caller owns the offset arithmetic.
         /// </summary>
-        private static float Flo([NotNull] in string[] split, in int num)
+        private static float Flo([NotNull] in string[] split, in int index)
         {
-            return float.Parse(split[num], CultureInfo.InvariantCulture);
+            return float.Parse(split[index], CultureInfo.InvariantCulture);
         }
 
         /// <summary>
         /// Reads three columns in the order limit, acc, dec, which matches SpeedDetails.CSV.
         /// </summary>
-        private static SpeedDetails Speed([NotNull] in string[] split, in int num)
+        private static SpeedDetails Speed([NotNull] in string[] split, in int index)
         {
             return new SpeedDetails
             {
-                limit = Flo(in split, in num),
-                acc = Flo(in split, num + 1),
-                dec = Flo(in split, num + 2)
+                limit = Flo(in split, in index),
+                acc = Flo(in split, index + 1),
+                dec = Flo(in split, index + 2)
             };
         }
 
         /// <summary>
         /// Reads two columns in the order angleFrom, angleTo, which matches AngleRange.CSV.
         /// </summary>
-        private static AngleRange Angle([NotNull] in string[] split, in int num)
+        private static AngleRange Angle([NotNull] in string[] split, in int index)
         {
             return new AngleRange
             {
-                angleFrom = Flo(in split, in num),
-                angleTo = Flo(in split, num + 1)
+                angleFrom = Flo(in split, in index),
+                angleTo = Flo(in split, index + 1)
             };
         }
 
         /// <summary>
         /// Reads two columns in the order min, max, which matches ValueRange.CSV.
         /// </summary>
-        private static ValueRange Range([NotNull] in string[] split, in int num)
+        private static ValueRange Range([NotNull] in string[] split, in int index)
         {
             return new ValueRange
             {
-                min = Flo(in split, in num),
-                max = Flo(in split, num + 1)
+                min = Flo(in split, in index),
+                max = Flo(in split, index + 1)
             };
         }
 
