@@ -263,11 +263,11 @@ namespace CombatHelicopters.Common
 			if (body == null)
 				throw new InvalidOperationException($"Failed to load helicopter of name '{helicopterName}'.");
 
-			// Layer 12 is also set on the remote, training and hangar roots, so every player craft
+			// The same layer is set on the remote, training and hangar roots, so every player craft
 			// shares the layer.
 			GameObject root = new GameObject(helicopterName + "_Root")
 			{
-				layer = 12
+				layer = UnityConstants.Layers.Helicopters
 			};
 			_createdRoots.Add(root);
 
@@ -418,7 +418,7 @@ namespace CombatHelicopters.Common
 			root.GetComponent<Rigidbody>().drag = 0.8f;
 			root.GetComponent<Rigidbody>().angularDrag = 0.8f;
 
-			root.layer = 12;
+			root.layer = UnityConstants.Layers.Helicopters;
 
 			EnhancedLandingCenter ilc = body.GetComponent<EnhancedLandingCenter>();
 			if (ilc != null) root.GetComponent<Rigidbody>().centerOfMass = ilc.Center;
@@ -481,7 +481,7 @@ namespace CombatHelicopters.Common
 			GameObject body = LoadHelicopter(modelname);
 			GameObject root = new GameObject(modelname + "_Root")
 			{
-				layer = 12
+				layer = UnityConstants.Layers.Helicopters
 			};
 			_createdRoots.Add(root);
 
@@ -1044,11 +1044,11 @@ namespace CombatHelicopters.Common
 			public EnhancedNationTeam team;
 			public int armament;
 
-			public LoadLocalRequest(string n, EnhancedNationTeam t, int a)
+			public LoadLocalRequest(string modelName, EnhancedNationTeam helicopterTeam, int armamentId)
 			{
-				name = n;
-				team = t;
-				armament = a;
+				name = modelName;
+				team = helicopterTeam;
+				armament = armamentId;
 			}
 		}
 
@@ -1202,13 +1202,13 @@ namespace CombatHelicopters.Common
 			// while it is being iterated.
 			List<int> removeindexes = new List<int>(airborneLoaded.Keys);
 
-			foreach (int b in removeindexes)
+			foreach (int key in removeindexes)
 			{
-				if (airborneLoaded.ContainsKey(b))
+				if (airborneLoaded.ContainsKey(key))
 				{
-					if (airborneLoaded[b] != null)
+					if (airborneLoaded[key] != null)
 					{
-						airborneLoaded[b].SendMessage("NetworkDeath");
+						airborneLoaded[key].SendMessage("NetworkDeath");
 					}
 				}
 			}
@@ -1219,13 +1219,13 @@ namespace CombatHelicopters.Common
 		/// <summary>
 		/// Identify the object by its position.
 		/// </summary>
-		public void RegisterMapObject(GameObject obj)
+		public void RegisterMapObject(GameObject mapObject)
 		{
 			// A later object at the identical position replaces the earlier one.
-			if (!mapObjects.ContainsKey(obj.transform.position))
-				mapObjects.Add(obj.transform.position, obj);
+			if (!mapObjects.ContainsKey(mapObject.transform.position))
+				mapObjects.Add(mapObject.transform.position, mapObject);
 			else
-				mapObjects[obj.transform.position] = obj;
+				mapObjects[mapObject.transform.position] = mapObject;
 		}
 
 		/// <summary>
