@@ -646,9 +646,9 @@ namespace CombatHelicopters.Client
 		/// <summary>
 		/// Stores the value without calling Save, so it reaches disk with the next flush.
 		/// </summary>
-		public static void CameraZoomPercentChanged(float v)
+		public static void CameraZoomPercentChanged(float zoomPercent)
 		{
-			CameraZoomPercent = v;
+			CameraZoomPercent = zoomPercent;
 			SettingsWorker.SetFloat("Settings.CameraZoomPercent", CameraZoomPercent);
 		}
 
@@ -757,8 +757,8 @@ namespace CombatHelicopters.Client
 
 		public static int[] GetResolutionMax()
 		{
-			var res = Screen.resolutions;
-			return new[] {res[res.Length - 1].width, res[res.Length - 1].height};
+			var resolutions = Screen.resolutions;
+			return new[] {resolutions[resolutions.Length - 1].width, resolutions[resolutions.Length - 1].height};
 		}
 
 		/// <summary>
@@ -784,12 +784,12 @@ namespace CombatHelicopters.Client
 		[Obsolete]
 		public static void SaveGraphicSetting(string groupName, int value)
 		{
-			var tmp = ToSettingsGroup(groupName);
-			if (tmp == GraphicsSettingsGroup.unknown)
+			var group = ToSettingsGroup(groupName);
+			if (group == GraphicsSettingsGroup.unknown)
 				throw new InvalidOperationException(
 					"Failed to parse '" + groupName + "' in  to " + "GraphicsSettingsGroup" + ".");
 
-			SaveGraphicSetting(tmp, value);
+			SaveGraphicSetting(group, value);
 		}
 
 		/// <summary>
@@ -812,13 +812,13 @@ namespace CombatHelicopters.Client
 		[Obsolete]
 		public static int GetGraphicSetting(string groupName)
 		{
-			var tmp = ToSettingsGroup(groupName);
-			if (tmp == GraphicsSettingsGroup.unknown)
+			var group = ToSettingsGroup(groupName);
+			if (group == GraphicsSettingsGroup.unknown)
 			{
 				Debug.LogError("Failed to parse '" + groupName + "' in to " + "GraphicsSettingsGroup" + ".");
 				return -1;
 			}
-			return GetGraphicSetting(tmp);
+			return GetGraphicSetting(group);
 		}
 
 		/// <summary>
@@ -843,12 +843,12 @@ namespace CombatHelicopters.Client
 			if (groupName == null)
 				throw new ArgumentNullException("groupName");
 
-			var tmp = ToSettingsGroup(groupName);
-			if (tmp == GraphicsSettingsGroup.unknown)
+			var group = ToSettingsGroup(groupName);
+			if (group == GraphicsSettingsGroup.unknown)
 				throw new InvalidOperationException(
 					"Failed to parse '" + groupName + "' in  to " + "GraphicsSettingsGroup" + ".");
 
-			return GetGraphicSettingMax(tmp);
+			return GetGraphicSettingMax(group);
 		}
 
 		public static int GetGraphicSettingMax(GraphicsSettingsGroup setting)
@@ -898,35 +898,35 @@ namespace CombatHelicopters.Client
 					xdoc = XDocument.Load(reader);
 
 				// server
-				XElement xServer = (from xml2 in xdoc.Descendants("server")
-					select xml2).FirstOrDefault();
+				XElement xServer = (from element in xdoc.Descendants("server")
+					select element).FirstOrDefault();
 
 				// cursor lock
-				XElement xCursorLock = (from xml2 in xdoc.Descendants("cursor_lock")
-					select xml2).FirstOrDefault();
+				XElement xCursorLock = (from element in xdoc.Descendants("cursor_lock")
+					select element).FirstOrDefault();
 
 				// show developer status
-				XElement xShowDeveloperStatus = (from xml2 in xdoc.Descendants("dev_status")
-					select xml2).FirstOrDefault();
+				XElement xShowDeveloperStatus = (from element in xdoc.Descendants("dev_status")
+					select element).FirstOrDefault();
 
-				XElement xDevSecret = (from xml2 in xdoc.Descendants("dev_secret")
-					select xml2).FirstOrDefault();
+				XElement xDevSecret = (from element in xdoc.Descendants("dev_secret")
+					select element).FirstOrDefault();
 
-				XElement xTestLanguages = (from xml2 in xdoc.Descendants("test_languages")
-					select xml2).FirstOrDefault();
+				XElement xTestLanguages = (from element in xdoc.Descendants("test_languages")
+					select element).FirstOrDefault();
 
 				// This element is read but never applied.
-				XElement xMode = (from xml2 in xdoc.Descendants("test_mode")
-					select xml2).FirstOrDefault();
+				XElement xMode = (from element in xdoc.Descendants("test_mode")
+					select element).FirstOrDefault();
 
-				XElement xControlMode = (from xml2 in xdoc.Descendants("control_mode")
-					select xml2).FirstOrDefault();
+				XElement xControlMode = (from element in xdoc.Descendants("control_mode")
+					select element).FirstOrDefault();
 
-				XElement xSteamInventory = (from xml2 in xdoc.Descendants("steam_inventory")
-					select xml2).FirstOrDefault();
+				XElement xSteamInventory = (from element in xdoc.Descendants("steam_inventory")
+					select element).FirstOrDefault();
 
-				XElement xLocalHitboxGhosting = (from xml2 in xdoc.Descendants("local_hitbox_ghosting")
-					select xml2).FirstOrDefault();
+				XElement xLocalHitboxGhosting = (from element in xdoc.Descendants("local_hitbox_ghosting")
+					select element).FirstOrDefault();
 
 				if (xServer != null)
 					SpecialServer = xServer.Value;
