@@ -160,9 +160,9 @@ public class CameraMode : MonoBehaviour
 
     private void SetHudComponents(in bool hudEnabled)
     {
-        foreach (var component in HUDComponents)
+        foreach (var hudComponent in HUDComponents)
         {
-            component.enabled = hudEnabled;
+            hudComponent.enabled = hudEnabled;
         }
     }
 

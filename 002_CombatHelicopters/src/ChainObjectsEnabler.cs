@@ -26,8 +26,8 @@ public class ChainObjectsEnabler : ModernBehaviour {
 	}
 
 	void SetObjects(bool enabled) {
-		foreach (var obj in Objects) {
-			obj.SetActive(enabled);
+		foreach (var go in Objects) {
+			go.SetActive(enabled);
 		}
 	}
 
