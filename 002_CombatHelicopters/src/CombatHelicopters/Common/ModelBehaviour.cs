@@ -122,27 +122,27 @@ namespace CombatHelicopters.Common
         /// <summary>
         /// The spawn heading sets only yaw, and the height feeds the radio altimeter offset.
         /// </summary>
-        public void PreparePhoton(in Vector3 position, in float yDirection, in EnhancedNewFlightPerf perfor,
-            in EnhancedNationTeam tm, in float heliheight)
+        public void PreparePhoton(in Vector3 position, in float yDirection, in EnhancedNewFlightPerf flightPerf,
+            in EnhancedNationTeam team, in float helicopterHeight)
         {
             _helicopter = new HeliData();
-            Perf = perfor;
+            Perf = flightPerf;
             _helicopter.control = new HeliControl();
             _helicopter.position = new HeliPosition();
             _helicopter.position.position = position;
             _helicopter.position.direction.y = yDirection;
-            _team = tm;
-            _helicopterHeight = heliheight;
+            _team = team;
+            _helicopterHeight = helicopterHeight;
         }
 
-        public void ReceiveLandingCoeffs(in float fsc, in float ssc, in float ysc, in float flfc, in float flf, in float strm)
+        public void ReceiveLandingCoeffs(in float forwardSlide, in float strafeSlide, in float yawCoeff, in float forwardLandingForced, in float forwardLandingFree, in float strafeMax)
         {
-            _forwardSlideCoef = fsc;
-            _strafeSlideCoef = ssc;
-            _yawSlideCoeff = ysc;
-            _forwardLandingForced = flfc;
-            _forwardLandingFree = flf;
-            _strafeLandingMax = strm;
+            _forwardSlideCoef = forwardSlide;
+            _strafeSlideCoef = strafeSlide;
+            _yawSlideCoeff = yawCoeff;
+            _forwardLandingForced = forwardLandingForced;
+            _forwardLandingFree = forwardLandingFree;
+            _strafeLandingMax = strafeMax;
         }
 
         public void PrepareRemote()
@@ -247,10 +247,10 @@ namespace CombatHelicopters.Common
                     // undefined speed. Such a prediction is dropped and the previous correction is kept.
                     if (!float.IsNaN(preDictPosition.x) && !float.IsInfinity(preDictPosition.x))
                     {
-                        var c = Blue ? Color.yellow : Color.green;
+                        var lineColor = Blue ? Color.yellow : Color.green;
                         Debug.DrawLine(preDictPosition + Vector3.right * 1f,
                             _interpolatedServerPosition + Vector3.right * 1f,
-                            c, 5f);
+                            lineColor, 5f);
                         Debug.DrawLine(preDictPosition + Vector3.right * 2f,
                             _helicopter.position.position + Vector3.right * 2f,
                             Color.blue, 5f);
@@ -306,9 +306,9 @@ namespace CombatHelicopters.Common
             _shots.Add(shot);
         }
 
-        public void ReceiveBattleBottle(Transform bb)
+        public void ReceiveBattleBottle(Transform battleBottle)
         {
-            _battleBottle = bb;
+            _battleBottle = battleBottle;
         }
 
         /// <summary>
@@ -330,9 +330,9 @@ namespace CombatHelicopters.Common
             _together.Remove(tr);
         }
 
-        public void EnableCamera(CameraController cc)
+        public void EnableCamera(CameraController cameraController)
         {
-            _newCamera = cc;
+            _newCamera = cameraController;
         }
 
         public void DisableCamera()
@@ -710,14 +710,14 @@ namespace CombatHelicopters.Common
         /// </summary>
         private void RotateHelicopter(in float t)
         {
-            var d = _helicopter;
-            var x = new Vector3(
-                d.position.currentTangage + Perf.defaultTangage,
+            var heliData = _helicopter;
+            var bodyEuler = new Vector3(
+                heliData.position.currentTangage + Perf.defaultTangage,
                 0,
-                d.position.finalTilt);
-            _body.localRotation = Quaternion.Slerp(_body.localRotation, Quaternion.Euler(x), t * 3);
+                heliData.position.finalTilt);
+            _body.localRotation = Quaternion.Slerp(_body.localRotation, Quaternion.Euler(bodyEuler), t * 3);
             var offsetRotate = transform.eulerAngles;
-            offsetRotate = new Vector3(Mathf.MoveTowardsAngle(offsetRotate.x, 0, 10 * t), d.position.direction.y,
+            offsetRotate = new Vector3(Mathf.MoveTowardsAngle(offsetRotate.x, 0, 10 * t), heliData.position.direction.y,
                 Mathf.MoveTowardsAngle(offsetRotate.z, 0, 10 * t));
             transform.eulerAngles = offsetRotate;
         }
@@ -726,15 +726,15 @@ namespace CombatHelicopters.Common
 
         private void MoveHelicopter(in float timepart)
         {
-            var d = _helicopter;
-            var distance = new Vector3(d.position.strafeSpeed, d.position.verticalSpeed, 0);
+            var heliData = _helicopter;
+            var distance = new Vector3(heliData.position.strafeSpeed, heliData.position.verticalSpeed, 0);
             // Climbing is cut off above the map's max height, while descent still works there.
             if (transform.position.y > Battlefield.GetCurrentMaxHeight() && distance.y > 0)
             {
                 distance.y = 0;
             }
 
-            var forwardVector = transform.InverseTransformVector(d.position.forwardMovement);
+            var forwardVector = transform.InverseTransformVector(heliData.position.forwardMovement);
             var thatDistance = (distance + forwardVector) * timepart;
             transform.Translate(thatDistance);
             // thatDistance is the per-frame step, so the 10 m/s hover limit is scaled by the step time.
