@@ -168,9 +168,9 @@ namespace CombatHelicopters.Enhanced.Aerodrome
 
             // All cameras are turned off before the lobby one is turned back on, so only one
             // renders.
-            foreach (KeyValuePair<AerodromeCameraName, GameObject> x in _cameras)
+            foreach (KeyValuePair<AerodromeCameraName, GameObject> entry in _cameras)
             {
-                x.Value.SetActive(false);
+                entry.Value.SetActive(false);
             }
 
             _defaultCameraReference = _cameras[AerodromeCameraName.CameraLobby];
@@ -299,9 +299,9 @@ namespace CombatHelicopters.Enhanced.Aerodrome
             // one stays active.
             _defaultCameraReference.SetActive(false);
 
-            foreach (KeyValuePair<AerodromeCameraName, GameObject> x in _cameras)
+            foreach (KeyValuePair<AerodromeCameraName, GameObject> entry in _cameras)
             {
-                x.Value.SetActive(false);
+                entry.Value.SetActive(false);
             }
 
             // Unknown names fall back to the lobby camera but are still recorded as CurrentCamera.
@@ -358,13 +358,13 @@ namespace CombatHelicopters.Enhanced.Aerodrome
             switch (CurrentCamera)
             {
                 case AerodromeCameraName.CameraSquadEdit: {
-                    Single z = delta.y;
+                    Single scroll = delta.y;
 
                     // Input with near-zero scroll is skipped, so the clamp does not move an
                     // out-of-range zoom.
-                    if (Math.Abs(z) > Single.Epsilon)
+                    if (Math.Abs(scroll) > Single.Epsilon)
                     {
-                        _singleCameraZoom = Mathf.Clamp(_singleCameraZoom + z * zoomFactor * Time.deltaTime,
+                        _singleCameraZoom = Mathf.Clamp(_singleCameraZoom + scroll * zoomFactor * Time.deltaTime,
                             zoomMin, _zoomMax);
                     }
                     break;
