@@ -124,9 +124,9 @@ public class CameraAim : MonoBehaviour
                 // runs after the aim ray has hit nothing for 0.1 s.
                 nextAutoTargetCheck = Time.time + nextAutoTargetCooldown;
 
-                if (layer == 12)
+                if (layer == UnityConstants.Layers.Helicopters)
                 {
-                    // A direct hit on layer 12 locks at once. The search accepts any team and then
+                    // A Helicopters-layer hit locks at once. The search accepts any team and then
                     // rejects the player's own. Death is not checked on this path.
                     PhotonHelicopterBase target_in_layer = Battlefield.FindPhotonHelicopter(hit.collider.attachedRigidbody.transform, EnhancedNationTeam.Unknown);
                     if (target_in_layer != null && target_in_layer.GetTeam() != PlayerData.CurrentTeam)
@@ -154,10 +154,10 @@ public class CameraAim : MonoBehaviour
                     {
                         for (int i = 0, cnt = found; i < cnt; i++)
                         {
-                            var h = helicopterTargets[i];
-                            if (h.collider.attachedRigidbody == null)
+                            var targetHit = helicopterTargets[i];
+                            if (targetHit.collider.attachedRigidbody == null)
                                 continue;
-                            PhotonHelicopterBase targetHelicopter = Battlefield.FindPhotonHelicopter(h.collider.attachedRigidbody.transform, PlayerData.CurrentEnemyTeam);
+                            PhotonHelicopterBase targetHelicopter = Battlefield.FindPhotonHelicopter(targetHit.collider.attachedRigidbody.transform, PlayerData.CurrentEnemyTeam);
                             // The first valid hit takes the lock. Later hits replace it only if
                             // they are closer, so the loop ends holding the nearest enemy it
                             // found.
