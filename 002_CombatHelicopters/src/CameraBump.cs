@@ -80,8 +80,8 @@ public class CameraBump : MonoBehaviour
         // The near clip plane is added to the minimum distance. Example: min 5, near plane 0.3,
         // max 25, zoom 0.5 gives 5.3 + 0.5 × 19.7 = 15.15.
         zoomMinDistance += AttachedCamera.nearClipPlane;
-        float d = zoomMinDistance + GameSettings.CameraZoomPercent * (ZoomMaxDistance - zoomMinDistance);
-        desiredDistance = Mathf.Clamp(d, zoomMinDistance, ZoomMaxDistance);
+        float zoomedDistance = zoomMinDistance + GameSettings.CameraZoomPercent * (ZoomMaxDistance - zoomMinDistance);
+        desiredDistance = Mathf.Clamp(zoomedDistance, zoomMinDistance, ZoomMaxDistance);
     }
     public void CameraUpdate(float zoomMinDistance, float currentSpeed = 0, bool isLanded = false)
     {

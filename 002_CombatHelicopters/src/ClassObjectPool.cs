@@ -79,9 +79,9 @@ public class ClassObjectPool<T> : IEnumerable<T> where T : class
     {
         // Matches are copied into a new list first, so Release can remove from used without
         // breaking the loop.
-        var r = FindAll(match);
-        int count = r.Count;
-        foreach (var t in r)
+        var matches = FindAll(match);
+        int count = matches.Count;
+        foreach (var t in matches)
         {
             Release(t);
         }
