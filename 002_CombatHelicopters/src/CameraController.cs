@@ -174,7 +174,7 @@ using CombatHelicopters.Enhanced.Level;
 			this.playerInput = ReInput.players.GetPlayer(0);
 		}
 
-		public void ModelToFollow(ModelBehaviour mb, Transform dd, PhotonHelicopterBase pl)
+		public void ModelToFollow(ModelBehaviour mb, Transform cameraPoint, PhotonHelicopterBase helicopter)
 		{
 			if (this.CameraMode == null)
 			{
@@ -185,12 +185,12 @@ using CombatHelicopters.Enhanced.Level;
 			{
 				this.modelBeh.DisableCamera();
 			}
-			this.plh = (pl as PhotonLocalHelicopter);
+			this.plh = (helicopter as PhotonLocalHelicopter);
 			this.modelBeh = mb;
-			this.hinfo = pl.GetHelicopterInfo();
+			this.hinfo = helicopter.GetHelicopterInfo();
 			// The cockpit eye point is stored in the model's local space, so it stays valid as the
 			// helicopter moves.
-			this.cockpitCameraPosition = this.modelBeh.transform.InverseTransformPoint(dd.position);
+			this.cockpitCameraPosition = this.modelBeh.transform.InverseTransformPoint(cameraPoint.position);
 			this.perf = this.modelBeh.GetFlightPerformance();
 			this.modelBeh.EnableCamera(this);
 			this.CameraMode.SetParameters(this.hinfo);
@@ -199,13 +199,13 @@ using CombatHelicopters.Enhanced.Level;
 			base.transform.rotation = Quaternion.Euler(0f, this.modelBeh.transform.eulerAngles.y, 0f);
 			// IntoThird reads hinfo.SimpleFOV, so hinfo must be assigned before this call.
 			this.IntoThird();
-			if (pl is PhotonLocalHelicopter)
+			if (helicopter is PhotonLocalHelicopter)
 			{
 				if (GameSettings.DebugModeBool)
 				{
 					Debug.Log("CameraController.ModelToFollow attached to local helicopter");
 				}
-				this.hitDetector = (pl as PhotonLocalHelicopter).hitDetector;
+				this.hitDetector = (helicopter as PhotonLocalHelicopter).hitDetector;
 			}
 			else
 			{
@@ -239,8 +239,7 @@ using CombatHelicopters.Enhanced.Level;
 			this.modelBeh = null;
 			this.perf = null;
 			this.IntoNone();
-			EnhancedHelicopterInfo hInfo = null;
-			this.CameraMode.SetParameters(hInfo);
+			this.CameraMode.SetParameters(null);
 			if (CameraController.OnFollowingModelDead != null)
 			{
 				CameraController.OnFollowingModelDead();
@@ -755,7 +754,7 @@ using CombatHelicopters.Enhanced.Level;
 				else if (isOwnModel && this.playerInput.GetButtonDown("Spectate Mode"))
 				{
 					// Modulo 3 cycles Free, Fixed, Course and never reaches Total.
-					int SpectateModes = 3;
+					int SpectateModes = (int)CameraController.SpectateMode.Total;
 					int Now = (int)this.CurrentSpecteMode;
 					this.CurrentSpecteMode = (CameraController.SpectateMode)((Now + 1) % SpectateModes);
 				}
@@ -879,8 +878,8 @@ using CombatHelicopters.Enhanced.Level;
 				{
 					// Damage shake fades linearly from full to zero over 5 s after the last hit;
 					// the stronger of the two shakes wins.
-					float val = Mathf.Max(0f, 1f - (Time.time - lastDmg) / 5f);
-					float DmgShiftAmount = 0.34f * val * this.hinfo.SpecialVibrationOnMaxSpeed;
+					float damageFade = Mathf.Max(0f, 1f - (Time.time - lastDmg) / 5f);
+					float DmgShiftAmount = 0.34f * damageFade * this.hinfo.SpecialVibrationOnMaxSpeed;
 					shiftAmount = Mathf.Max(shiftAmount, DmgShiftAmount);
 				}
 			}
@@ -918,18 +917,18 @@ using CombatHelicopters.Enhanced.Level;
 
 		private void MoveCameraFirstPerson(ModelBehaviour model, HeliData heli)
 		{
-			float afd;
+			float aimDifference;
 			if (GameSettings.IsAdvancedControl)
 			{
 				Ray ray = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.6f, 0f));
-				afd = Vector3.Angle(ray.direction, Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)).direction);
+				aimDifference = Vector3.Angle(ray.direction, Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)).direction);
 				base.transform.position = model.transform.position;
 				this.aimAxis.position = base.transform.position;
 				if (this.CameraMode.IsFarView)
 				{
 					base.transform.position = model.transform.position;
 					float ElevationGun = (this.plh != null) ? this.plh.GetCurrentGunElevation() : 0f;
-					float DirX = afd - ElevationGun - this.perf.defaultTangage;
+					float DirX = aimDifference - ElevationGun - this.perf.defaultTangage;
 					DirX = heli.position.direction.x + DirX;
 					base.transform.rotation = Quaternion.Euler(DirX, model.transform.eulerAngles.y, 0f);
 					this.aimAxis.position = base.transform.position;
@@ -959,41 +958,41 @@ using CombatHelicopters.Enhanced.Level;
 					float NewDirX = Angles.x;
 					float NewDirY = Angles.y;
 					float ElevationGun = (this.plh != null) ? this.plh.GetCurrentGunElevation() : 0f;
-					float DirX = afd - ElevationGun - this.perf.defaultTangage;
+					float DirX = aimDifference - ElevationGun - this.perf.defaultTangage;
 					DirX = heli.position.direction.x + DirX + NewDirX;
 					float DirY = heli.position.direction.y + NewDirY;
 					base.transform.rotation = Quaternion.Euler(DirX, DirY, 0f);
 					this.aimAxis.eulerAngles = new Vector3(base.transform.eulerAngles.x, base.transform.eulerAngles.y, 0f);
 				}
 				this.cameraObject.localEulerAngles = new Vector3(0f, 0f, heli.position.direction.z);
-				this.firstPersonAim = this.ConstructFirstPersonDesiredAim(afd);
+				this.firstPersonAim = this.ConstructFirstPersonDesiredAim(aimDifference);
 				return;
 			}
 			float TargetMax = this.perf.tangageAngleDown;
 			float TargetMin = -this.perf.tangageAngleUp;
-			Vector2 Angles2 = this.GetAngle(GameSettings.SensitivityFirstPersonCoefficient, this.hudVertical, this.hudHorizontal, TargetMax, TargetMin);
-			float relAngleX = Angles2.x;
-			float RelAngleY = Angles2.y;
-			Ray ray2 = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.6f, 0f));
-			afd = Vector3.Angle(ray2.direction, Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)).direction);
+			Vector2 HudAngles = this.GetAngle(GameSettings.SensitivityFirstPersonCoefficient, this.hudVertical, this.hudHorizontal, TargetMax, TargetMin);
+			float relAngleX = HudAngles.x;
+			float RelAngleY = HudAngles.y;
+			Ray offsetRay = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.6f, 0f));
+			aimDifference = Vector3.Angle(offsetRay.direction, Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f)).direction);
 			float RealMouseRotationX = relAngleX;
 			this.desiredX += RealMouseRotationX;
 			// While landing, pitch input is not applied to the aim axis.
-			float DirX2 = (!heli.position.landing) ? (this.aimAxis.eulerAngles.x + relAngleX) : this.aimAxis.eulerAngles.x;
+			float AimDirX = (!heli.position.landing) ? (this.aimAxis.eulerAngles.x + relAngleX) : this.aimAxis.eulerAngles.x;
 			base.transform.position = model.transform.position;
 			this.aimAxis.position = base.transform.position;
 			if (!ReadInputScript.IsLookingAroundStatic() || this.CameraMode.IsFarView)
 			{
-				float ElevationGun2 = (this.plh != null) ? this.plh.GetCurrentGunElevation() : 0f;
-				float DirX3 = afd - ElevationGun2 - this.perf.defaultTangage;
-				base.transform.rotation = Quaternion.Euler(heli.position.direction.x + DirX3, model.transform.eulerAngles.y, 0f);
+				float GunElevation = (this.plh != null) ? this.plh.GetCurrentGunElevation() : 0f;
+				float RelDirX = aimDifference - GunElevation - this.perf.defaultTangage;
+				base.transform.rotation = Quaternion.Euler(heli.position.direction.x + RelDirX, model.transform.eulerAngles.y, 0f);
 				// Aim yaw may deviate at most 90 degrees from the camera yaw.
 				float newAngleY = this.ClampAngle(base.transform.eulerAngles.y, this.aimAxis.eulerAngles.y + RelAngleY, 90f);
-				this.aimAxis.eulerAngles = new Vector3(DirX2, newAngleY, 0f);
+				this.aimAxis.eulerAngles = new Vector3(AimDirX, newAngleY, 0f);
 			}
 			else
 			{
-				float DirX3 = Mathf.DeltaAngle(heli.position.direction.x, base.transform.eulerAngles.x + relAngleX);
+				float RelDirX = Mathf.DeltaAngle(heli.position.direction.x, base.transform.eulerAngles.x + relAngleX);
 				float DirY = Mathf.DeltaAngle(heli.position.direction.y, base.transform.eulerAngles.y + RelAngleY);
 				GunController TargetGun = PhotonLauncher.Instance.CurrentLocalHelicopter.GetCurrentWeaponComponent() as GunController;
 				float leftMaxAngle = 0f;
@@ -1009,13 +1008,13 @@ using CombatHelicopters.Enhanced.Level;
 				}
 				// Look-around in the cockpit is limited to the gun's traverse, measured relative
 				// to the helicopter.
-				DirX3 = Mathf.Clamp(DirX3, -upMaxAngle, downMaxAngle);
+				RelDirX = Mathf.Clamp(RelDirX, -upMaxAngle, downMaxAngle);
 				DirY = Mathf.Clamp(DirY, -leftMaxAngle, rightMaxAngle);
-				base.transform.rotation = Quaternion.Euler(heli.position.direction.x + DirX3, heli.position.direction.y + DirY, 0f);
+				base.transform.rotation = Quaternion.Euler(heli.position.direction.x + RelDirX, heli.position.direction.y + DirY, 0f);
 				this.aimAxis.eulerAngles = new Vector3(base.transform.eulerAngles.x, base.transform.eulerAngles.y, 0f);
 			}
 			this.cameraObject.localEulerAngles = new Vector3(0f, 0f, heli.position.direction.z);
-			this.firstPersonAim = this.ConstructFirstPersonDesiredAim(afd);
+			this.firstPersonAim = this.ConstructFirstPersonDesiredAim(aimDifference);
 		}
 
 		private Vector3 ConstructFirstPersonDesiredAim(float aimDifference)
