@@ -178,14 +178,14 @@ namespace CombatHelicopters.Behaviours.Landing
                     if (helicopter.IsEvacuationHelo)
                     {
                         _evacuationMode = true;
-                        _maxSoldierAmount[0] = (int)helicopter.MaxSoldierAmount;
+                        _maxSoldierAmount[0] = helicopter.MaxSoldierAmount;
                         _currentSoldierAmount[0] = 0;
-                        _availableSeatsAmount[0] = (int)helicopter.RegularSoldierAmount - specialCount;
+                        _availableSeatsAmount[0] = helicopter.RegularSoldierAmount - specialCount;
                     }
                     else
                     {
-                        _maxSoldierAmount[0] = (int)helicopter.MaxSoldierAmount;
-                        _currentSoldierAmount[0] = (int)helicopter.MaxSoldierAmount - specialCount;
+                        _maxSoldierAmount[0] = helicopter.MaxSoldierAmount;
+                        _currentSoldierAmount[0] = helicopter.MaxSoldierAmount - specialCount;
                         _availableSeatsAmount[0] = 0;
                     }
 
@@ -308,8 +308,8 @@ namespace CombatHelicopters.Behaviours.Landing
                 var maxDist = MatchLogic.GetInstance().PickUpTrooperMaxDistance;
                 var closestEvac = Battlefield.CountEvacueesAround(_dropPoint.position, maxDist);
                 // Evacuee capacity is the regular maximum minus the evacuees already aboard.
-                var remainingSEarch = _maxSoldierAmount[0] - _evacuated;
-                result = Mathf.Min(closestEvac, remainingSEarch);
+                var remainingSeats = _maxSoldierAmount[0] - _evacuated;
+                result = Mathf.Min(closestEvac, remainingSeats);
             }
             return result;
         }
@@ -1057,7 +1057,7 @@ namespace CombatHelicopters.Behaviours.Landing
                     }
 
                     _availableSeatsAmount[type] =
-                        (int)Mathf.Clamp(
+                        Mathf.Clamp(
                             (int)_maxSoldierAmount[type] - ((int)_currentSoldierAmount[type] + GetDeployedSoldierAmount(type)),
                             0,
                             (int)_maxSoldierAmount[type]);
@@ -1139,8 +1139,8 @@ namespace CombatHelicopters.Behaviours.Landing
                 return;
             }
 
-            var res = Battlefield.GetWarrior(id); // get based on "id"
-            var requiresEvac = res.RequiresEvac();
+            var warrior = Battlefield.GetWarrior(id); // get based on "id"
+            var requiresEvac = warrior.RequiresEvac();
 
             Battlefield.PickUpSoldierFinish(id, _localHelicopter.GetActorId(), requiresEvac); // never want to send RPC caller as it would be two events then for remote players
 
