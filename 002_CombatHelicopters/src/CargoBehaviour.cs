@@ -189,13 +189,13 @@ public class CargoBehaviour : MonoBehaviour
     /// Leaving the falling state clears localFalling, so only a falling started by Detach counts as
     /// local.
     /// </summary>
-    private void SwitchStateTo(CargoState sta)
+    private void SwitchStateTo(CargoState newState)
     {
         if (state == CargoState.CARGO_FALLING)
         {
             localFalling = false;
         }
-        state = sta;
+        state = newState;
         // Needs set after 24.07.2016
         if (state == CargoState.CARGO_DEPLOYED)
         {
@@ -698,10 +698,10 @@ public class CargoBehaviour : MonoBehaviour
 
             float verticalSpeed = 0f;
             float planeSpeed = 0f;
-            HeliPosition plh = helicopter.GetLastPosition();
+            HeliPosition lastPosition = helicopter.GetLastPosition();
 
-            verticalSpeed = Mathf.Abs(plh.verticalSpeed);
-            planeSpeed = plh.GetCombinedSpeed();
+            verticalSpeed = Mathf.Abs(lastPosition.verticalSpeed);
+            planeSpeed = lastPosition.GetCombinedSpeed();
 
             // Set down only when the crate's pull and the helicopter's ground and vertical speeds
             // are all under their limits.
@@ -750,22 +750,21 @@ public class CargoBehaviour : MonoBehaviour
 
     void OnParticleCollision(GameObject other)
     {
-        float dam = GetDamage(other.name);
-        if (dam == 0)
+        float damage = GetDamage(other.name);
+        if (damage == 0)
         {
             return;
         }
-        RecordDamage(dam);
+        RecordDamage(damage);
     }
 
     public void MissileBlastDamage(ExplosionData data)
     {
-        float dam = data.Damage;
-        RecordDamage(dam);
+        RecordDamage(data.Damage);
     }
-    private void RecordDamage(float dam)
+    private void RecordDamage(float damage)
     {
-        damageRecorded += dam;
+        damageRecorded += damage;
         // Damage adds up; the destroyed check stops destruction from being reported twice.
         if (damageRecorded >= maxHealth && state != CargoState.CARGO_DESTROYED)
         {
