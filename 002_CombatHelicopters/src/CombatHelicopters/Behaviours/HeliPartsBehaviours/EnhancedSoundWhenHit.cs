@@ -21,8 +21,8 @@ namespace CombatHelicopters.Behaviours.HeliPartsBehaviours
         public void PlayByCaliber()
         {
             // Parameterless overload plays the clip for a fixed 7.62 calibre.
-            var tmpCaliber = 7.62f;
-            PlayByCaliber(in tmpCaliber);
+            var defaultCaliber = 7.62f;
+            PlayByCaliber(in defaultCaliber);
         }
 
         public void PlayByCaliber(in float caliber)
