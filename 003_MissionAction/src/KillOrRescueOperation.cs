@@ -1012,7 +1012,7 @@ public class KillOrRescueOperation : UnitSpawn {
 		List<WarriorController> spawnedWarriors = new List<WarriorController>();
 		foreach (SpawnCircle spawnCircle in spawnCircles) {
 			int amountOfSoldiers = (int)UnityEngine.Random.Range(0.9f * avgInSpawn, 1.1f * avgInSpawn);
-			spawnedWarriors.AddRange(master.SpawnСasualties(spawnCircle.root.position, 7f, radius, amountOfSoldiers, master.PlayerTeam, 0f));
+			spawnedWarriors.AddRange(master.SpawnCasualties(spawnCircle.root.position, 7f, radius, amountOfSoldiers, master.PlayerTeam, 0f));
 		}
 		spawnCenterList = spawnCircles.ConvertAll(sc => sc.root.position);
 		return spawnedWarriors;
@@ -1030,7 +1030,7 @@ public class KillOrRescueOperation : UnitSpawn {
 		SpawnCircle chosenOne = filtered.Random();
 		heloPosition = chosenOne.root.position;
 		List<WarriorController> spawnedWarriors = new List<WarriorController>();
-		spawnedWarriors.AddRange(master.SpawnСasualties(chosenOne.root.position, 7f, radius, soldierAmount, master.PlayerTeam, 0f));
+		spawnedWarriors.AddRange(master.SpawnCasualties(chosenOne.root.position, 7f, radius, soldierAmount, master.PlayerTeam, 0f));
 		return spawnedWarriors;
 	}
 

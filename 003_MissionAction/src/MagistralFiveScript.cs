@@ -33,7 +33,7 @@ public class MagistralFiveScript : CampaignMission
 
     private bool inZoneChatter = false;
 
-    private List<ChatterLine> inZoneChatte = new List<ChatterLine>
+    private List<ChatterLine> inZoneChatterLines = new List<ChatterLine>
     {
         new ChatterLine() {T = 5, L = "Khost.Scenario.Mission.5.Chatter.TakeOff.3"},
         new ChatterLine() {T = 15, L = "Khost.Scenario.Mission.5.Chatter.TakeOff.4"},
@@ -108,7 +108,7 @@ public class MagistralFiveScript : CampaignMission
                 if (DistanceToCamera(this.infantry1[0].transform.position) < zoneDistance)
                 {
                     inZoneChatter = true;
-                    LaunchChatterSequence(inZoneChatte);
+                    LaunchChatterSequence(inZoneChatterLines);
                 }
             }
 

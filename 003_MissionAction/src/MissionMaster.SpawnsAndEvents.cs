@@ -14,7 +14,7 @@ public abstract partial class MissionMaster : MonoBehaviour
     /// </summary>
     public int SpawnSoldiersAround(Vector3 position, float minRadius, float maxRadius, List<int> soldierTypes, int team, float invulnerableTill = 0f, float cleanupTimer = 0f)
     {
-        //SpawnSoldiersAround and SpawnСasualties are similar but much different, do not merge them together
+        //SpawnSoldiersAround and SpawnCasualties are similar but much different, do not merge them together
         var soldierAmount = soldierTypes.Count;
         // Each step is twice the even spacing, so the ring is walked about twice over on average.
         // Example: 4 soldiers give 360 / 2 = 180 degrees.
@@ -136,7 +136,7 @@ public abstract partial class MissionMaster : MonoBehaviour
     {
         // With an int range the upper bound is excluded, so this gives 2 to 4 casualties.
         var amount = UnityEngine.Random.Range(2, 5);
-        return SpawnСasualties(around, 5f, maxRadius, amount, team);
+        return SpawnCasualties(around, 5f, maxRadius, amount, team);
     }
     /// <summary>
     /// The number of casualties grows with the sandbox difficulty. The int ranges exclude their
@@ -165,14 +165,14 @@ public abstract partial class MissionMaster : MonoBehaviour
         // larger.
         var outerRadius = 0.25f * lz.zoneRadius;
         var innerRadius = 0.35f * lz.zoneRadius;
-        return SpawnСasualties(lz.transform.position, innerRadius, outerRadius, amount, team);
+        return SpawnCasualties(lz.transform.position, innerRadius, outerRadius, amount, team);
     }
     /// <summary>
     /// Uses the same ring-and-probe placement as SpawnSoldiersAround, but always spawns type 0,
     /// variant 0, through the immediate drop. It returns the spawned controllers, so the list may
     /// hold fewer than soldierAmount.
     /// </summary>
-    public List<WarriorController> SpawnСasualties(Vector3 position, float minRadius, float maxRadius, int soldierAmount, int team, float invulnerableTill = 0f)
+    public List<WarriorController> SpawnCasualties(Vector3 position, float minRadius, float maxRadius, int soldierAmount, int team, float invulnerableTill = 0f)
     {
         float angleStep = 360 / (soldierAmount / 2.0f);
         float startAngle = UnityEngine.Random.Range(0f, 360f);
