@@ -40,8 +40,8 @@ public static class PlayerPrefsSerializer {
 
 		if (value == string.Empty) return null;
 
-		MemoryStream stream = new MemoryStream(Convert.FromBase64String(value));
 		try {
+			MemoryStream stream = new MemoryStream(Convert.FromBase64String(value));
 			return Formatter.Deserialize(stream);
 		} catch (Exception ex) {
 			Debug.LogException(ex);

@@ -167,4 +167,23 @@ public class SquadTests
         typeof(PlayerData).GetField("squads", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<SquadData>());
         typeof(PlayerData).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
+
+    [Fact]
+    public void AHandEditedCurrentSquadNameThatIsNotBase64IsTakenAsNone() => LoadWithCurrentSquadName(() => PlayerPrefs.SetString("CurrentSquadName", "test-squad"));
+
+    /// <summary>The saved squads load with the current squad name stored by <paramref name="store"/>; the first squad becomes the current one.</summary>
+    private static void LoadWithCurrentSquadName(Action store)
+    {
+        Generation1Squad();
+        var squad = new SquadData(1, "test-squad");
+        squad.AddHelicopter("mi24", 1);
+        PlayerData.NewSquad(squad);
+        store();
+
+        PlayerData.Initialize();
+        Assert.Equal("test-squad", PlayerData.CurrentSquad.Name);
+        EngineLoop.Reset();
+        typeof(PlayerData).GetField("squads", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<SquadData>());
+        typeof(PlayerData).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
 }
