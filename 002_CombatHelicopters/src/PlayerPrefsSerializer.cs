@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Beebyte.Obfuscator;
 using CombatHelicopters.EnhancedSettings;
@@ -11,7 +13,25 @@ using UnityEngine;
 /// </summary>
 [Skip]
 public static class PlayerPrefsSerializer {
-	static readonly BinaryFormatter Formatter = new BinaryFormatter();
+	static readonly BinaryFormatter Formatter = new BinaryFormatter { Binder = new SavedTypesBinder() };
+
+	/// <summary>
+	/// Admits only the types the game saves to PlayerPrefs (squads, the current squad's name, model cooldowns) and refuses any other type a stored value names.
+	/// </summary>
+	sealed class SavedTypesBinder : SerializationBinder {
+		static readonly Type[] SavedTypes = {
+			typeof(List<SquadData>), typeof(SquadData), typeof(List<int>), typeof(List<SquadData.HelicopterData>), typeof(SquadData.HelicopterData),
+			typeof(List<SquadData.SoldierData>), typeof(SquadData.SoldierData),
+			typeof(Dictionary<string, PlayerData.BattleCooldown>), typeof(KeyValuePair<string, PlayerData.BattleCooldown>), typeof(PlayerData.BattleCooldown),
+			typeof(Dictionary<string, DateTime>), typeof(KeyValuePair<string, DateTime>), Type.GetType("System.Collections.Generic.GenericEqualityComparer`1[[System.String]]")
+		};
+
+		public override Type BindToType(string assemblyName, string typeName) {
+			Type type = Type.GetType(typeName + ", " + assemblyName, false);
+			if (type == null || Array.IndexOf(SavedTypes, type) < 0) throw new SerializationException($"Type {typeName} is not saved to PlayerPrefs.");
+			return type;
+		}
+	}
 
 	/// <summary>
 	/// Saved the serializable object to PlayerPrefs.

@@ -171,6 +171,13 @@ public class SquadTests
     [Fact]
     public void AHandEditedCurrentSquadNameThatIsNotBase64IsTakenAsNone() => LoadWithCurrentSquadName(() => PlayerPrefs.SetString("CurrentSquadName", "test-squad"));
 
+    [Fact]
+    public void AStoredCurrentSquadNameOfATypeTheGameNeverSavesIsRefused() => LoadWithCurrentSquadName(() =>
+    {
+        PlayerPrefsSerializer.Save("CurrentSquadName", new List<string> {"test-squad"});
+        Assert.Null(PlayerPrefsSerializer.Load("CurrentSquadName"));
+    });
+
     /// <summary>The saved squads load with the current squad name stored by <paramref name="store"/>; the first squad becomes the current one.</summary>
     private static void LoadWithCurrentSquadName(Action store)
     {
