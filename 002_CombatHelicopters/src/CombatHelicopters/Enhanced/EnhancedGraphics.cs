@@ -13,6 +13,9 @@ namespace CombatHelicopters.Enhanced
 
         public static void ApplyGraphicSettings()
         {
+            // Switching quality level overwrites the QualitySettings values, so it comes before they are set below.
+            QualitySettings.SetQualityLevel(0);
+
             EnhancedTerrainQuality.SetupQualityAll();
             EnhancedWaterQuality.SetupQualityAll();
             EnhancedCameraQuality.SetupQualityAll();
@@ -166,9 +169,6 @@ namespace CombatHelicopters.Enhanced
                 QualitySettings.vSyncCount = 1;
             else
                 QualitySettings.vSyncCount = 0;
-
-            // Switching quality level can overwrite the QualitySettings values set above.
-            QualitySettings.SetQualityLevel(0);
 
             // Build index 0 caps the frame rate at 165; other scenes use the platform default.
             Application.targetFrameRate = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 0
