@@ -215,10 +215,10 @@ namespace CombatHelicopters.Enhanced.GUI.Lobby
 
 				Destroy(instance.gameObject);
 
-				yield return instance.gameObject;
-
-				// Removed only after a frame; Destroy takes effect at the end of the frame anyway.
+				// Removed before the frame's wait, so a rebuild stopped there leaves no destroyed row in the list.
 				m_friendsInstances.Remove(instance);
+
+				yield return instance.gameObject;
 			}
 
 			// Sort
