@@ -365,8 +365,8 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
             }
         }
 
-	    // The gun dictionary is fetched lazily on the first frame. Weapon switching is processed
-	    // only on frames after that.
+	    // The gun dictionary is taken in Start; it is fetched here only if still missing, and
+	    // weapon switching is processed only on frames after that.
 	    if (guns == null)
 	    {
 		    guns = modelBeh.GetGunDict();

@@ -118,6 +118,7 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase {
 
         GatherAllRenderers();
         
+        guns = modelBeh.GetGunDict();
         curWeaponId = GetLowestWeaponId();
         PreviousWeaponID = 0;
 
@@ -313,8 +314,8 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase {
             }
         }
 
-        // The gun dictionary is fetched lazily on the first frame; weapon switching only starts
-        // the frame after, because ProcessWeaponSwitch indexes guns directly.
+        // The gun dictionary is taken in Start; it is fetched here only if still missing, and
+        // weapon switching then waits a frame, because ProcessWeaponSwitch indexes guns directly.
         if (guns == null) {
             guns = modelBeh.GetGunDict();
         } else {
