@@ -64,12 +64,12 @@ public class ToggleList : MonoBehaviour
 
 	private void PrevPressed()
 	{
-		SetValue(CurrentValue + 1);
+		SetValue(CurrentValue - 1);
 	}
 
 	private void NextPressed()
 	{
-		SetValue(CurrentValue - 1);
+		SetValue(CurrentValue + 1);
 	}
 
 	public void SetValue(int newValue, bool force = false)

@@ -82,16 +82,16 @@ namespace CombatHelicopters.GUI
     }
 
     /// <summary>
-    /// Prev raises the value and Next lowers it; both wrap through SetValue.
+    /// Prev lowers the value and Next raises it; both wrap through SetValue.
     /// </summary>
     private void PrevPressed()
     {
-      SetValue(CurrentValue + 1);
+      SetValue(CurrentValue - 1);
     }
 
     private void NextPressed()
     {
-      SetValue(CurrentValue - 1);
+      SetValue(CurrentValue + 1);
     }
 
     public void SetValue(int newValue, bool force = false)
