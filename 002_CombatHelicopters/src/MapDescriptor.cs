@@ -141,12 +141,11 @@ public class MapDescriptor : MonoBehaviour
     }
 
     /// <summary>
-    /// The count starts at 1, so the denominator is the number of zones plus one. With 4 zones and
-    /// 2 owned: 2/5 = 40 %.
+    /// The share of all landing zones the team holds. With 4 zones and 2 owned: 2/4 = 50 %.
     /// </summary>
     private float GetCapturePercent(int team)
     {
-        int numberOfZones = 1;
+        int numberOfZones = 0;
         float numberOfZonesCaptured = 0f;
         foreach (LandingZone zone in Battlefield.landingZones.Values)
         {

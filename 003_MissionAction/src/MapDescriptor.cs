@@ -117,9 +117,8 @@ public class MapDescriptor : MonoBehaviour
 
 	private float GetCapturePercent(int team) 
 	{
-		// total starts at 1, so with 4 zones held by the team the result is 4/5 = 80%, never quite
-		// 100%.
-		var total = 1;
+		// With 4 zones all held by the team the result is 4/4 = 100%.
+		var total = 0;
 		var teamed = 0f;
 		foreach(var lz in Battlefield.landingZones.Values)
 		{

@@ -19,6 +19,9 @@ public class SkirmishTests
     [Fact]
     public void APvPMatchCountsBothTeamsPointsFromTheirZonesAndEndsWhenOneTeamReachesThePointsToWin() => BootTests.Isolated(GetType(), nameof(Skirmish));
 
+    [Fact]
+    public void AZoneCountMatchEndsWhenOneTeamHoldsEveryLandingZone() => BootTests.Isolated(GetType(), nameof(ZoneCount));
+
     public static void Skirmish()
     {
         var other = (OnlinePlayTests.Member)null;
@@ -26,22 +29,7 @@ public class SkirmishTests
         var won = false;
         OnlinePlayTests.Online(_ =>
         {
-            // The local game's PvP pregame, a second member on side B; the local game starts it and is the room's boss.
-            var room = OnlinePlayTests.CreatePregameFromBrowser();
-            var pregame = room.RoomInfo.RoomName;
-            other = new OnlinePlayTests.Member("76561198000000111");
-            other.Send((byte)ServerCommon.Operations.OperationCode.JoinPregame, new Dictionary<byte, object> { { 1, pregame }, { 2, 2 }, { 3, other.NickName } });
-            OnlinePlayTests.RunUntil(() => EnhancedGUIPlayMultiplayerLobby.PregameRoomDetails?.CurrentSize == 2, "the second member did not join the pregame");
-            room.startBattleButton.onClick.Invoke();
-            OnlinePlayTests.RunUntil(() => PhotonLauncher.GetInstance().IsInGame() && PhotonLauncher.Starter.GetCurrentRoomName() == pregame, "the PvP battle's room was not joined");
-            other.LocalPlayer.SetCustomProperties(new Hashtable { ["t"] = 2, ["a"] = other.NickName, ["s"] = other.Identity });
-            other.OpJoinRoom(pregame);
-            OnlinePlayTests.RunUntil(() =>
-            {
-                Input.SetKey(KeyCode.Space, Time.frameCount % 2 == 0);
-                return other.State == ClientState.Joined && !PhotonLauncher.Starter.IsRoomWaiting();
-            }, "the combat did not start");
-            Input.SetKey(KeyCode.Space, false);
+            other = Start();
 
             // Side A's soldiers hold two landing zones' capture points, side B's one; a short match.
             MapDescriptor.Ref.pointsToWin = 210;
@@ -62,5 +50,44 @@ public class SkirmishTests
         Assert.Equal(EnhancedNationTeam.TeamA, results.WinnerTeam);
         Assert.True(results.WinnerPoints >= 100f && results.LoserPoints > 0f && results.LoserPoints < 100f);
         Assert.True(won);
+    }
+
+    public static void ZoneCount()
+    {
+        var results = (ServerCommon.DataClasses.MatchResults)null;
+        OnlinePlayTests.Online(_ =>
+        {
+            Start();
+            // The map scored by the share of landing zones held; side A's soldiers take every one.
+            MapDescriptor.Ref.gameModeSimple = false;
+            MapDescriptor.Ref.gameModeSimpleCount = true;
+            foreach (var point in Object.FindObjectsOfType<CapturePoint>()) point.RestorePosition(EnhancedNationTeam.TeamA);
+        }, () => (results = PhotonLauncher.GetInstance().GetMatchResults()) != null && Battlefield.IsGameEnded());
+
+        // It ended on the zones, not on the match timer.
+        Assert.False(Battlefield.IsTimerExpired());
+        Assert.Equal(EnhancedNationTeam.TeamA, results.WinnerTeam);
+        Assert.Equal(100f, results.WinnerPoints);
+    }
+
+    /// <summary>The local game's PvP pregame, a second member on side B; the local game starts it and is the room's boss.</summary>
+    private static OnlinePlayTests.Member Start()
+    {
+        var room = OnlinePlayTests.CreatePregameFromBrowser();
+        var pregame = room.RoomInfo.RoomName;
+        var other = new OnlinePlayTests.Member("76561198000000111");
+        other.Send((byte)ServerCommon.Operations.OperationCode.JoinPregame, new Dictionary<byte, object> { { 1, pregame }, { 2, 2 }, { 3, other.NickName } });
+        OnlinePlayTests.RunUntil(() => EnhancedGUIPlayMultiplayerLobby.PregameRoomDetails?.CurrentSize == 2, "the second member did not join the pregame");
+        room.startBattleButton.onClick.Invoke();
+        OnlinePlayTests.RunUntil(() => PhotonLauncher.GetInstance().IsInGame() && PhotonLauncher.Starter.GetCurrentRoomName() == pregame, "the PvP battle's room was not joined");
+        other.LocalPlayer.SetCustomProperties(new Hashtable { ["t"] = 2, ["a"] = other.NickName, ["s"] = other.Identity });
+        other.OpJoinRoom(pregame);
+        OnlinePlayTests.RunUntil(() =>
+        {
+            Input.SetKey(KeyCode.Space, Time.frameCount % 2 == 0);
+            return other.State == ClientState.Joined && !PhotonLauncher.Starter.IsRoomWaiting();
+        }, "the combat did not start");
+        Input.SetKey(KeyCode.Space, false);
+        return other;
     }
 }
