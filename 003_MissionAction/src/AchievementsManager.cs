@@ -254,10 +254,15 @@ public partial class AchievementsManager : Singleton<AchievementsManager>
 
     private void SaveImmediately()
     {
-        // Only integer stats are pushed here; float and averaged-rate stats held in the other
-        // dictionaries are not written by this method.
+        // Every held stat is pushed here. An averaged-rate pair is the amount over its duration
+        // since the last push, so it is sent once and then dropped.
         foreach (var stat in StatsInt)
             Singleton<SteamAchievementsManager>.Instance.SetStat(stat.Key, stat.Value);
+        foreach (var stat in StatsFloat)
+            Singleton<SteamAchievementsManager>.Instance.SetStat(stat.Key, stat.Value);
+        foreach (var stat in StatsAvgrate)
+            Singleton<SteamAchievementsManager>.Instance.SetStat(stat.Key, stat.Value.Item1, stat.Value.Item2);
+        StatsAvgrate.Clear();
         // Stats are committed once after all values are set, so a partial set of integer stats is
         // never stored on its own.
         Singleton<SteamAchievementsManager>.Instance.StoreStats();
