@@ -43,9 +43,8 @@ public class AirCushionLander : Vehicle {
     }
 
     protected override void RegularUpdate() {
-        // Death stops movement on every client even before DoDeath's drift finishes there.
+        // A dead craft reports nothing; Update's DoDeath lets it drift to a stop on every client.
         if (state == Status.Death) {
-            DoStop();
             return;
         }
         // Position is not reported while waiting for a path, because pathStep and currentPath are

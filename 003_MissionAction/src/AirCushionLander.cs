@@ -44,7 +44,6 @@ public class AirCushionLander : Vehicle
     {
         if (state == (int)VehicleState.DEAD)
         {
-            DoStop();
             return;
         }
 

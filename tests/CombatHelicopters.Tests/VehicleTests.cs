@@ -30,4 +30,28 @@ public class VehicleTests
         var ahead = VectorExtensions.Distance2DXZ(start, route[route.Count - 1]) - VectorExtensions.Distance2DXZ(apc.transform.position, route[route.Count - 1]);
         Assert.True(ahead > 20f, "the vehicle did not drive along its route: " + ahead);
     });
+
+    [Fact]
+    public void AHovercraftKilledUnderWayDriftsOnUntilItStops() => BootTests.Isolated(GetType(), nameof(HovercraftDrift));
+
+    /// <summary>A lander going 15 m/s when it dies coasts on, losing 2 m/s each second, and stops below 1 m/s: (15² - 1²) / 4 = 56 m.</summary>
+    public static void HovercraftDrift() => CombatTests.InSandbox(heli =>
+    {
+        var craft = new GameObject("Lander");
+        craft.transform.position = new Vector3(300f, 0f, 0f);
+        craft.AddComponent<Rigidbody>();
+        var lander = craft.AddComponent<AirCushionLander>();
+        lander.aliveRoot = new GameObject("Alive");
+        lander.deadRoot = new GameObject("Dead");
+        lander.aliveRoot.transform.SetParent(craft.transform);
+        lander.deadRoot.transform.SetParent(craft.transform);
+        lander.out_speed = 15f;
+        EngineLoop.RunFrames(1);
+        lander.CommitDieDamage();
+        Assert.True(Boot.RunUntil(() => lander.IsDead()), "the lander did not die");
+        var start = craft.transform.position;
+        var until = Time.time + 12f;
+        Boot.RunUntil(() => Time.time > until);
+        Assert.InRange(Vector3.Distance(start, craft.transform.position), 50f, 60f);
+    });
 }
