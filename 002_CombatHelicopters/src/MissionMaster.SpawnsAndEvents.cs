@@ -601,6 +601,8 @@ public abstract partial class MissionMaster : MonoBehaviour
                     return MissionMaster.AmbushLandingZone.GetEventMessageWithArguments(isSuccess, arguments.ToArray());
                 case 11:
                     return MissionMaster.CoverLandingZone.GetEventMessageWithArguments(isSuccess, arguments.ToArray());
+                case 12:
+                    return MissionMaster.DestroyDefensePost.GetEventMessageWithArguments(isSuccess, arguments.ToArray());
                 default:
                     return "Decode sandbox event: event id not recognized";
             }
@@ -711,7 +713,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public DestroyDefensePost(UnitSpawn spawn)
         {
-            SandboxEventId = 2;
+            SandboxEventId = 12;
             atSpawn = spawn;
         }
 

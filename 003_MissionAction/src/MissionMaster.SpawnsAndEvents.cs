@@ -500,6 +500,9 @@ public abstract partial class MissionMaster : MonoBehaviour
                 // Cover Landing Zone
                 case 11:
                     return CoverLandingZone.GetEventMessageWithArguments(positive, networkArguments.ToArray());
+                // Destroy Defense Post
+                case 12:
+                    return DestroyDefensePost.GetEventMessageWithArguments(positive, networkArguments.ToArray());
             }
 
             // Event not recognized
@@ -609,7 +612,7 @@ public abstract partial class MissionMaster : MonoBehaviour
 
         public DestroyDefensePost(UnitSpawn spawn)
         {
-            SandboxEventId = 2;
+            SandboxEventId = 12;
             atSpawn = spawn;
         }
 

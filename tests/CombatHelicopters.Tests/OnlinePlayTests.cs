@@ -66,6 +66,16 @@ public class OnlinePlayTests
         Assert.False(SteamRPCHelper.DecodeConnectSecret(SteamRPCHelper.Base64Encode("127.0.0.1:5055:lobby:PG1_2"), out server, out _, out _));
     }
 
+    [Fact]
+    public void ADestroyedPostEventReadsAsDestroyedOnTheClientsItIsSentTo() => BootTests.Isolated(GetType(), nameof(DestroyedPostEvent));
+
+    /// <summary>A co-op host sends each sandbox event by its id; a client decodes the id back into that event's own text.</summary>
+    public static void DestroyedPostEvent() => BootTests.FromMainMenu(problems =>
+    {
+        var sent = new MissionMaster.DestroyDefensePost(null).GetNetworkMessage(false);
+        Assert.Equal("Enemy destroyed a defense post", MissionMaster.SandboxEvent.DecodeNetworkMessage(sent));
+    });
+
     /// <summary>Signs in behind the Steam check as OnlineLobbyTests do and waits for the online lobby; runs the job and frames until done.</summary>
     internal static void Online(Action<PhotonServer> job, Func<bool> done)
     {
