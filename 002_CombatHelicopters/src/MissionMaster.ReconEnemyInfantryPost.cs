@@ -44,6 +44,12 @@ public abstract partial class MissionMaster : MonoBehaviour
 					// radius.
 					infantryToSpot.AddRange(soldiers.ConvertAll<int>(sld => sld.id));
 				}
+
+				var vehicles = Battlefield.GetVehiclesInRange(master.EnemyTeam, pos, radius[j]);
+				if (vehicles != null && vehicles.Count > 0)
+				{
+					vehiclesToSpot.AddRange(vehicles.ConvertAll<int>(veh => veh.id));
+				}
 			}
 		}
 

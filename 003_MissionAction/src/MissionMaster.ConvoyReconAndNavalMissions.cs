@@ -250,6 +250,12 @@ public abstract partial class MissionMaster : MonoBehaviour {
                         enemies.ConvertAll((sld) => sld.id)
                     );
                 }
+                List<Vehicle> vehicles = Battlefield.GetVehiclesInRange(master.EnemyTeam, r_around, r_radius);
+                if(vehicles != null && vehicles.Count > 0) {
+                    this.vehiclesToSpot.AddRange(
+                        vehicles.ConvertAll((veh) => veh.id)
+                    );
+                }
             }
         }
 

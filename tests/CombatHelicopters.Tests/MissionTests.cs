@@ -118,6 +118,25 @@ public class MissionTests
         Assert.Equal(heli.GetTeam(), zone.GetTeam());
     }, model: model);
 
+    [Fact]
+    public void ReconOfAnEnemyPostCountsTheVehiclesParkedAtIt() => BootTests.Isolated(GetType(), nameof(ReconPostVehicles));
+
+    /// <summary>An enemy post where the respawn's APC stands: the recon task waits for the APC to be spotted too.</summary>
+    public static void ReconPostVehicles() => CombatTests.InSandbox(heli =>
+    {
+        Assert.True(Boot.RunUntil(() => UnityEngine.Object.FindObjectOfType<APCVehicle>() != null), "no vehicle of the mission spawned");
+        var apc = UnityEngine.Object.FindObjectOfType<APCVehicle>();
+        var post = new GameObject("Post").AddComponent<InfantryUnitSpawn>();
+        post.transform.position = apc.transform.position;
+        post.radius = 50f;
+        var master = SandboxMissionMaster.Instance;
+        var recon = new MissionMaster.ReconEnemyInfantryPost(post, master.EnemyTeam);
+        recon.Prepare(master);
+        recon.RegularConditionRefresh(master);
+        Assert.Equal("Scout the enemy posts: 1", recon.GetTaskString());
+        Assert.False(recon.IsCompleted(master));
+    });
+
     // ---- the rules the jobs rest on ----
 
     [Fact]
