@@ -163,7 +163,12 @@ public class SquadTests
         Assert.NotSame(squad, PlayerData.CurrentSquad);
         Assert.DoesNotContain(PlayerData.SquadList, s => s.Name == "test-empty");
         EngineLoop.Reset();
-        // The player's squads are static: leave none of these for the other tests.
+        ForgetSquads();
+    }
+
+    /// <summary>The player's squads are static: leave none of a test's for the other tests.</summary>
+    private static void ForgetSquads()
+    {
         typeof(PlayerData).GetField("squads", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<SquadData>());
         typeof(PlayerData).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
@@ -190,7 +195,6 @@ public class SquadTests
         PlayerData.Initialize();
         Assert.Equal("test-squad", PlayerData.CurrentSquad.Name);
         EngineLoop.Reset();
-        typeof(PlayerData).GetField("squads", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<SquadData>());
-        typeof(PlayerData).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ForgetSquads();
     }
 }
