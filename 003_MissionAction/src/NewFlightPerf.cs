@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 
 public class NewFlightPerf : FlightPerformance
@@ -139,6 +141,8 @@ public class NewFlightPerf : FlightPerformance
     /// </summary>
     public string ToCSV()
     {
+        CultureInfo currentCulture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         var csv = string.Empty;
 
         // Health goes first and is read back as an int, unlike every other value, which is read as
@@ -206,7 +210,7 @@ public class NewFlightPerf : FlightPerformance
         // The last value has no separator after it, so splitting the line gives exactly as many
         // parts as values.
         csv += maximumTilt;
-
+        Thread.CurrentThread.CurrentCulture = currentCulture;
 
         return csv;
     }
@@ -294,7 +298,7 @@ public class NewFlightPerf : FlightPerformance
     /// </summary>
     float flo(string[] split)
     {
-        var val = float.Parse(split[csvIndex]);
+        var val = float.Parse(split[csvIndex], CultureInfo.InvariantCulture);
         csvIndex++;
         return val;
     }
