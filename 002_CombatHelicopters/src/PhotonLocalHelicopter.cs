@@ -1146,9 +1146,9 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 		if (dir < 0f)
 		{
             currentNum++;
-            // Searching upward wraps to WEAPON_NONE once the slot reaches 8. If guns has no key at
-            // WEAPON_NONE or above, this loop keeps climbing and never ends.
-            while (guns.ContainsKey(currentNum) == false)
+            // Searching upward wraps to WEAPON_NONE once the slot reaches 8, and stops back at the
+            // current slot when no other slot is a key in guns.
+            while (guns.ContainsKey(currentNum) == false && currentNum != GetCurrentWeapon())
             {
                 currentNum++;
                 if (currentNum >= 8) currentNum = PhotonLauncher.WEAPON_NONE;
@@ -1157,9 +1157,9 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase
 		else if (dir > 0f)
 		{
             currentNum--;
-            // Searching downward wraps from below zero back to slot 7. This only stops once some
-            // slot in 0..7 is a key in guns.
-            while (guns.ContainsKey(currentNum) == false)
+            // Searching downward wraps from below zero back to slot 7, and stops back at the
+            // current slot when no other slot is a key in guns.
+            while (guns.ContainsKey(currentNum) == false && currentNum != GetCurrentWeapon())
             {
                 currentNum--;
                 if (currentNum < 0) currentNum = 7;

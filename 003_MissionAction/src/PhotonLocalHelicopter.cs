@@ -1047,13 +1047,13 @@ public class PhotonLocalHelicopter : PhotonHelicopterBase {
 
         if (dir < 0.0f) {
             weapon++;
-            while (!guns.ContainsKey(weapon)) {
+            while (!guns.ContainsKey(weapon) && weapon != GetCurrentWeapon()) {
                 weapon++;
                 if (weapon >= 8) weapon = 0;
             }
         } else if (dir > 0.0f) {
             weapon--;
-            while (!guns.ContainsKey(weapon)) {
+            while (!guns.ContainsKey(weapon) && weapon != GetCurrentWeapon()) {
                 weapon--;
                 if (weapon < 0) weapon = 7;
             }
