@@ -5,8 +5,8 @@ namespace MissionAction
 {
     /// <summary>
     /// One mission step. Components on the same object attach through AddAction, and the inspector
-    /// events fire alongside them. Only ActionSucceed invokes OnFinish, so attached components get
-    /// OnActionFinished only on success.
+    /// events fire alongside them. Succeeding, failing and cancelling each invoke OnFinish, so attached
+    /// components get OnActionFinished with the result.
     /// </summary>
     public class MissionAction : MonoBehaviour
     {
